@@ -1,0 +1,5 @@
+namespace GalrozaOne.Azure.IO.FS9;
+
+public partial class OutlookFileSystem9
+{
+}

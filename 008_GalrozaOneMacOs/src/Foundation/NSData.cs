@@ -1,0 +1,25 @@
+using System.Runtime.InteropServices;
+
+using GalrozaOne.MacOs.Aspect;
+namespace GalrozaOne.MacOs.Foundation
+{
+    public class NSData : NSObject
+    {
+        public NSData(ObjC.id id) : base(id) { }
+
+        [ExternObjC]
+        public nint Bytes() => default;
+        [ExternObjC]
+        public ulong Length() => default;
+
+        /// <summary>
+        /// Copies Length() bytes starting at Bytes(). Empty data gives an empty array.
+        /// </summary>
+        public byte[] ToArray()
+        {
+            var result = new byte[Length()];
+            Marshal.Copy(Bytes(), result, 0, result.Length);
+            return result;
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using GalrozaOne.Aspect;
+using System;
+
+namespace GalrozaOne.MacOs.IO.File;
+
+[LightDispose]
+public      class NativeFileHandle : IDisposable, IAutoDisposable
+{
+    private int _fd;
+
+    public NativeFileHandle(int fd)
+    {
+        _fd = fd;
+    }
+
+    /// <summary>
+    /// Zero counts as invalid here, so a handle wrapping descriptor 0 is never closed by dispose.
+    /// </summary>
+    public bool IsValid => _fd > 0;
+
+    public void LightDispose(bool disposing)
+    {
+        if (IsValid)
+        {
+            Mono.Unix.Native.Syscall.close(_fd);
+            // Setting -1 makes IsValid false, so a second dispose never closes the descriptor
+            // again or closes a reused number.
+            _fd = -1;
+        }
+    }
+
+    public static implicit operator int(NativeFileHandle fileHandle) => fileHandle._fd;
+}

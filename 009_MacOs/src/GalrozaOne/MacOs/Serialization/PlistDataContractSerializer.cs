@@ -1,0 +1,11 @@
+using GalrozaOne.Serialization;
+
+namespace GalrozaOne.MacOs.Serialization;
+
+public class PlistDataContractSerializer : MappingSerializer
+{
+    /// <summary>
+    /// Default options for mapping.
+    /// </summary>
+    public const DataContractSerializationMapperOptions MappingDefaults = (DataContractSerializationMapperOptions)3100;
+}

@@ -1,0 +1,14 @@
+using GalrozaOne.Server.Api;
+using GalrozaOne.Server.Api.Descriptors;
+using GalrozaOne.Utility;
+using GalrozaOne.Dimensional;
+
+namespace GalrozaOne.Backup.Core.Report.Parts;
+
+public class ConfigurationHeaderReportPart : ReportPart
+{
+    /// <summary>
+    /// This part needs no report data.
+    /// </summary>
+    public override IEnumerable<ReportPartRequirement> Requirements => [];
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using GalrozaOne.Diagnostic.Invocation;
+
+/// <summary>
+/// Launches the application itself with the stored argument list.
+/// </summary>
+internal sealed class ApplicationProcessInvocation : DotNetProcessInvocation
+{
+    public override string ProcessPath => ApplicationPath;
+
+    protected override IEnumerable<string> ProcessArguments => Arguments.Arguments;
+}

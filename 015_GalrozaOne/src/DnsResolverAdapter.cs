@@ -1,0 +1,16 @@
+/// <summary>
+/// Keeps the connection given at construction; a null connection is stored unchanged.
+/// </summary>
+internal sealed class DnsResolverAdapter : DnsResolverBase
+{
+    private readonly IRemoteConnection connection;
+
+    #region Constructors
+
+    public DnsResolverAdapter(IRemoteConnection connection)
+    {
+        this.connection = connection;
+    }
+
+    #endregion
+}

@@ -1,0 +1,12 @@
+using System.Collections.Concurrent;
+using GalrozaOne.Dbm;
+using GalrozaOne.Dbm.Compression;
+using GalrozaOne.Events;
+using GalrozaOne.IO.FS9.CredentialAccess;
+using GalrozaOne.IO.FS9.Impersonation;
+using GalrozaOne.Serialization;
+using GalrozaOne.Threading;
+using GalrozaOne.Utility;
+using GuerrillaNtp;
+using MessagePack;
+using MessagePack.Formatters;

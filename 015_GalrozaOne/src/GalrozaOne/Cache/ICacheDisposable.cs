@@ -1,0 +1,6 @@
+namespace GalrozaOne.Cache;
+
+public interface ICacheDisposable
+{
+    void DisposeCache();
+}

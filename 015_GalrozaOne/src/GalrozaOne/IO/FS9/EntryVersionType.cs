@@ -1,0 +1,20 @@
+namespace GalrozaOne.IO.FS9;
+
+/// <summary>
+/// Type of entry
+/// </summary>
+public enum EntryVersionType
+{
+    /// <summary>
+    /// File is 0, the default; values follow declaration order.
+    /// </summary>
+    File,
+    Directory,
+    FileSymlink,
+    DirectorySymlink,
+    MountPoint,
+    Fifo,
+    Socket,
+    BlockDevice,
+    CharacterDevice,
+}

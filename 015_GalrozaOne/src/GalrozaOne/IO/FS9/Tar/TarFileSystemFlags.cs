@@ -1,0 +1,26 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Immutable;
+using System.Security.AccessControl;
+using GalrozaOne.Diagnostic;
+using GalrozaOne.Extensions;
+using GalrozaOne.IO.FS9.Cache;
+using GalrozaOne.IO.FS9.CredentialAccess;
+using GalrozaOne.IO.FS9.Security;
+using GalrozaOne.IO.FS9.Statistics;
+using GalrozaOne.Tar;
+using GalrozaOne.Threading;
+
+namespace GalrozaOne.IO.FS9.Tar;
+
+/// <summary>
+///     Options for the tar file system
+/// </summary>
+[Flags]
+public enum TarFileSystemFlags
+{
+    /// <summary>
+    ///     Virtual folders
+    /// </summary>
+    VirtualFolders = 1
+}

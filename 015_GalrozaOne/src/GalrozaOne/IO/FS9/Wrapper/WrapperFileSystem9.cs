@@ -1,0 +1,19 @@
+namespace GalrozaOne.IO.FS9.Wrapper;
+
+public abstract class WrapperFileSystem9 : WrapperFileSystem9<WrapperEntry>
+{
+    public abstract string WrapperEntryGroup { get; }
+
+    /// <inheritdoc />
+    protected sealed override bool IsAllowed(WrapperEntry wrapperEntry)
+    {
+        return wrapperEntry.IsAllowed(this);
+    }
+
+    protected sealed override WrapperEntry CreateWrapperEntry(EntryPath innerEntryPath, EntryPath outerEntryPath)
+    {
+        // Passing this tags the entry with this file system's group, so IsAllowed later accepts
+        // it.
+        return new WrapperEntry(innerEntryPath, outerEntryPath, this);
+    }
+}

@@ -1,0 +1,6 @@
+namespace GalrozaOne.IO;
+
+public interface IRetainedStream
+{
+    void ActualDispose();
+}

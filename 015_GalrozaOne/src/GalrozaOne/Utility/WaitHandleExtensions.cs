@@ -1,0 +1,32 @@
+namespace GalrozaOne.Utility;
+
+/// <summary>
+/// Wait handle extensions
+/// </summary>
+public static class WaitHandleExtensions
+{
+    /// <summary>
+    /// Sets (true) or resets (false) a <see cref="ManualResetEventSlim"/>
+    /// </summary>
+    public static void Set(this ManualResetEventSlim manualResetEventSlim, bool set)
+    {
+        // true sets and false resets, letting a boolean state drive the event directly.
+        if (set)
+            manualResetEventSlim.Set();
+        else
+            manualResetEventSlim.Reset();
+    }
+
+    /// <summary>
+    /// Waits the specified manual reset event slim, optionally for some time
+    /// </summary>
+    /// <param name="manualResetEventSlim">The manual reset event slim.</param>
+    /// <param name="timeout">The timeout, if specified.</param>
+    public static void Wait(this ManualResetEventSlim manualResetEventSlim, TimeSpan? timeout)
+    {
+        // A null timeout returns at once without waiting, not forever; whether the event was
+        // signalled is discarded.
+        if (timeout != null)
+            _ = manualResetEventSlim.Wait(timeout.Value);
+    }
+}

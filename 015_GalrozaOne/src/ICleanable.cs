@@ -1,0 +1,7 @@
+internal interface ICleanable
+{
+    /// <summary>
+    /// Takes no arguments and returns nothing, so failures can only surface as exceptions.
+    /// </summary>
+    void Cleanup();
+}

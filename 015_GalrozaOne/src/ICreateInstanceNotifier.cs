@@ -1,0 +1,6 @@
+using GalrozaOne.Serialization;
+
+internal interface ICreateInstanceNotifier
+{
+    event EventHandler<CreateInstanceEventArgs> CreateInstance;
+}

@@ -1,0 +1,6 @@
+internal interface ILookupTable
+{
+    int GetCount();
+
+    string this[int index] { get; }
+}

@@ -1,0 +1,19 @@
+using Markdig.Renderers;
+using Markdig.Syntax.Inlines;
+using GalrozaOne.Utility;
+
+internal abstract class SelectionInline : Inline
+{
+    public abstract void Write2(RendererBase Renderer);
+
+    /// <summary>
+    /// Returns null for any identifier other than "selection-set", compared without regard to case,
+    /// so callers must handle no inline being made.
+    /// </summary>
+    public static SelectionInline? Create(string Identifier, string InnerText)
+    {
+        if (Identifier.NoCaseEquals("selection-set"))
+            return new ColoredSelectionRenderer(InnerText);
+        return null;
+    }
+}

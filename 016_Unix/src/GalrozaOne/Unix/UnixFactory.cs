@@ -1,0 +1,18 @@
+namespace GalrozaOne.Unix;
+
+/// <summary>
+/// Entry point that binds Unix implementations of system logging and task scheduling into the
+/// abstract factory.
+/// </summary>
+public static class UnixFactory
+{
+    /// <summary>
+    /// Invoked by reflection, so static analysis sees no caller.
+    /// </summary>
+    [JetBrains.Annotations.UsedImplicitly]
+    public static void Register(GalrozaOne.MetaAssembly.IAbstractFactory abstractFactory)
+    {
+        abstractFactory.RegisterDefaultImplementation<GalrozaOne.Log.ISystemLogger, global::UnixSystemLogger>();
+        abstractFactory.RegisterDefaultImplementation<GalrozaOne.Scheduler.IScheduledTaskProvider, global::UnixScheduledTaskProvider>();
+    }
+}

@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using GalrozaOne.IO.FS9;
+using GalrozaOne.IO.FS9.Transactions;
+using GalrozaOne.Transactions;
+
+namespace GalrozaOne.Server.IO.FS9;
+
+/// <summary>
+/// Prilanix file system 9
+/// </summary>
+/// <seealso cref="FileSystem9{PrilanixEntry}"/>
+/// <seealso cref="INetworkingFileSystem9" />
+/// <seealso cref="ICredentialFileSystem9" />
+public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworkingFileSystem9, IProxyFileSystem9, ICredentialFileSystem9, IAuditFileSystem9, ITransactionFileSystem9, ICopyFileSystem9, IBatchFileSystem9
+{
+    /// <summary>
+    /// Enumerates the request pools attached to the source and its ancestors, starting from the source.
+    /// </summary>
+    /// <param name="source"></param>
+    /// <param name="includeSelf">if set to <c>true</c>, a request pool is attached to the source when it has none.</param>
+    /// <returns></returns>
+    private IEnumerable<RequestPool> ReadTransactions(TransactionSource source, bool includeSelf = false)
+    {
+        // A missing source has no transaction chain, so nothing is enumerated and no pool is
+        // created.
+        if (source.IsNone())
+            yield break;
+
+        // Only the first element, the source itself, may receive a new pool; ancestors are only
+        // read.
+        var inRegistration = true;
+        foreach (var s in source.GetSelfAndAncestors())
+        {
+            // The lock stays held while the caller handles each yielded pool, until the iterator
+            // moves on.
+            lock (s)
+            {
+                // Pools are stored per transaction under this key; a transaction without one reads
+                // as null.
+                var t = (RequestPool)s["PrilanixFS9.Transaction"];
+                if (t == null & includeSelf & inRegistration)
+                {
+                    source["PrilanixFS9.Transaction"] = t = new RequestPool(GetSchemeName() + source.ID);
+                    // Hooks are registered only when the pool is created, so later calls find the
+                    // stored pool and register nothing again.
+                    source.Register(new AggregateAction(PostCreateTransaction), new AggregateAction(CheckNotSuspended));
+                }
+
+                inRegistration = false;
+                if (t != null)
+                    yield return t;
+            }
+        }
+    }
+}

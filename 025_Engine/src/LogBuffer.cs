@@ -1,0 +1,87 @@
+#nullable disable
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Runtime.InteropServices;
+using GalrozaOne;
+using GalrozaOne.Aspect;
+using GalrozaOne.Backup;
+using GalrozaOne.Log;
+
+[LightDispose]
+internal sealed class LogBuffer : ILog9Writer, IAutoDisposable
+{
+    /// <summary>
+    /// Holds at most the last 1000 entries; older ones are dropped as new ones arrive.
+    /// </summary>
+    private readonly Queue<Log9Entry> _buffer;
+    private long _offset;
+    private Func<IAgentApi> _getAgentApi;
+
+    public LogBuffer()
+    {
+        this._buffer = new Queue<Log9Entry>();
+    }
+
+    /// <summary>
+    ///   <para>Gets the level that the current log interested in.</para>
+    /// </summary>
+    Log9Level ILog9Writer.MinimumLevel => default;
+
+
+    /// <summary>
+    /// Copied under the lock so the returned array does not change with later writes.
+    /// </summary>
+    public ImmutableArray<Log9Entry> Snapshot()
+    {
+        lock (_buffer)
+        {
+            Log9Entry[] entries = new Log9Entry[this._buffer.Count];
+            int entryIndex = 0;
+
+            foreach (Log9Entry logEntry in this._buffer)
+                entries[entryIndex++] = logEntry;
+
+            return ImmutableCollectionsMarshal.AsImmutableArray<Log9Entry>(entries);
+        }
+    }
+
+    /// <summary>
+    /// Counts every entry ever written, including dropped ones, so a reader can tell how many it
+    /// missed.
+    /// </summary>
+    public long GetSequence() => this._offset;
+
+    private void SetAskedCount(long askedCount)
+    {
+        this._offset = askedCount;
+    }
+
+    void IAutoDisposable.LightDispose(bool disposing)
+    {
+    }
+
+    void ILog9Writer.Flush()
+    {
+    }
+
+    void ILog9Writer.Write(IEnumerable<Log9Entry> entries)
+    {
+        lock (this._buffer)
+        {
+            foreach (Log9Entry logEntry in entries)
+            {
+                this._buffer.Enqueue(logEntry);
+                SetAskedCount(this.GetSequence() + 1L);
+                // Trimmed after each entry, so the queue never holds more than 1000 entries.
+                while (this._buffer.Count > 1000)
+                    this._buffer.Dequeue();
+            }
+        }
+    }
+
+    public void SetAgentProvider(Func<IAgentApi> getAgentApi)
+    {
+        _getAgentApi = getAgentApi;
+    }
+}
