@@ -43,10 +43,11 @@ public class FIGdriver
         {
             var row = DrawingBoard.Row(y);
             var line = y < character.Height ? character.Lines[y] : "";
+            var start = row.Count - overlap;
             for (var x = 0; x < character.Width; x++)
             {
                 var glyph = x < line.Length ? line[x] : ' ';
-                var position = row.Count - overlap + x;
+                var position = start + x;
                 if (position < row.Count)
                 {
                     var existing = row[position];
