@@ -562,6 +562,22 @@ namespace GalrozaOne.MetaAssembly
         }
 
         /// <summary>
+        /// Gets the registration of the default implementation for a type, or null when there is none.
+        /// </summary>
+        /// <param name="type">The interface or type.</param>
+        /// <returns></returns>
+        public FactoryInformation? GetDefaultRegistration(Type type)
+        {
+            lock (_createLock)
+            {
+                EnsureAssembliesLoaded();
+                RegisterAssembly(type.Assembly);
+                var name = _informations.GetDefaultImplementationName(type);
+                return name is null ? null : _informations.Get(name);
+            }
+        }
+
+        /// <summary>
         /// Enumerates all implementations related to this interface
         /// </summary>
         public IEnumerable<Ref> GetImplementations(Type interfaceType)

@@ -24,7 +24,7 @@ public static class AssemblyResolver
     /// <summary>
     /// Returning null leaves the failure to the runtime, as if no handler were attached.
     /// </summary>
-    private static Assembly? Resolve(object? sender, ResolveEventArgs args)
+    private static Assembly? Resolve(object? sender, System.ResolveEventArgs args)
     {
         Trace("start " + args.Name);
         var requested = new AssemblyName(args.Name);
