@@ -6,12 +6,12 @@ namespace GalrozaOne.MetaAssembly
     /// <summary>
     /// Sets an assembly's factory class.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Assembly)]
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public class FactoryAttribute : Attribute
     {
         /// <summary>
-        /// The type is stored as given, without checks, and the attribute is only allowed on
-        /// assemblies.
+        /// The type is stored as given, without checks; the attribute is only allowed on
+        /// assemblies, one for each factory class of the assembly.
         /// </summary>
         private readonly Type _factoryClass;
 
