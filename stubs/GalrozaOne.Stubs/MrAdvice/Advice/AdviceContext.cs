@@ -6,7 +6,7 @@ namespace GalrozaOne.MrAdvice.Advice;
 /// <summary>
 /// The advised call: its target instance and type.
 /// </summary>
-public abstract class AdviceContext
+public abstract class AdviceContext : IAdviceContextTarget
 {
     /// <summary>
     /// Gets the target instance (null for a static member; for a constructor, the new instance once it has run).

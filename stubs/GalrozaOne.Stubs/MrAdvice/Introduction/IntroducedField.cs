@@ -19,13 +19,13 @@ public struct IntroducedField<TFieldType>
     /// <summary>
     /// Gets or sets the value for the context's target.
     /// </summary>
-    public TFieldType this[AdviceContext context]
+    public TFieldType this[IAdviceContextTarget context]
     {
         get => GetBox(context).Value;
         set => GetBox(context).Value = value;
     }
 
-    private static StrongBox<TFieldType> GetBox(AdviceContext context)
+    private static StrongBox<TFieldType> GetBox(IAdviceContextTarget context)
     {
         if (context.Target is { } target)
             return InstanceValues.GetValue(target, _ => new StrongBox<TFieldType>());
