@@ -19,7 +19,7 @@ namespace GalrozaOne.MetaAssembly
         /// Initializes a new instance of the <see cref="InjectDependencyAttribute"/> class.
         /// </summary>
         /// <param name="customParameter">The custom parameter.</param>
-        public InjectDependencyAttribute(object customParameter)
+        public InjectDependencyAttribute(object customParameter = null)
         {
             _customParameter = customParameter;
         }
