@@ -12,13 +12,15 @@ public static class AssemblyResolver
     /// Setups the resolver.
     /// </summary>
     /// <param name="flags">The assembly version resolution flags.</param>
-    public static void Setup(ResolveFlags flags = ResolveFlags.DefaultVersion | ResolveFlags.StrongNamed)
+    /// <returns>true when this call set the resolver up (the first call).</returns>
+    public static bool Setup(ResolveFlags flags = ResolveFlags.DefaultVersion | ResolveFlags.StrongNamed)
     {
         // Only the first call counts; later flags are ignored and the handler is attached once.
         if (_resolveFlags != null)
-            return;
+            return false;
         _resolveFlags = flags;
         AppDomain.CurrentDomain.AssemblyResolve += Resolve;
+        return true;
     }
 
     /// <summary>
@@ -49,6 +51,11 @@ public static class AssemblyResolver
             .FirstOrDefault();
         if (result == null)
         {
+            if (LoadFromInitialAssembly(requested, localVersionFlags) is { } loaded)
+            {
+                Trace("loaded " + args.Name);
+                return loaded;
+            }
             // Failed lookups for resource assemblies are left out of the trace.
             if (!(requested.Name.EndsWith(".resources")))
                 Trace("unable to resolve " + args.Name);
@@ -57,6 +64,30 @@ public static class AssemblyResolver
         
         Trace("resolved " + args.Name);
         return result.Assembly;
+    }
+
+    /// <summary>
+    /// Loads the requested assembly from beside the initial (entry) assembly, or from its embedded resources, as the
+    /// flags allow; null when not found.
+    /// </summary>
+    private static Assembly? LoadFromInitialAssembly(AssemblyName requested, ResolveFlags flags)
+    {
+        var initialAssembly = Assembly.GetEntryAssembly();
+        if (initialAssembly == null || requested.Name == null)
+            return null;
+        var fileName = requested.Name + ".dll";
+        if ((flags & ResolveFlags.InitialAssembly) != 0 && Path.GetDirectoryName(initialAssembly.Location) is { Length: > 0 } directory
+            && File.Exists(Path.Combine(directory, fileName)))
+            return Assembly.LoadFrom(Path.Combine(directory, fileName));
+        if ((flags & ResolveFlags.Embedded) != 0
+            && initialAssembly.GetManifestResourceNames().FirstOrDefault(n => n.EndsWith(fileName, StringComparison.OrdinalIgnoreCase)) is { } resourceName)
+        {
+            using var resourceStream = initialAssembly.GetManifestResourceStream(resourceName)!;
+            using var memoryStream = new MemoryStream();
+            resourceStream.CopyTo(memoryStream);
+            return Assembly.Load(memoryStream.ToArray());
+        }
+        return null;
     }
 
     /// <summary>

@@ -17,4 +17,16 @@ public enum ResolveFlags
     /// Exact version (assembly or type)
     /// </summary>
     StrongNamed=2,
+    /// <summary>
+    /// Also resolves from the folder of the initial (entry) assembly
+    /// </summary>
+    InitialAssembly=4,
+    /// <summary>
+    /// Also resolves from the assemblies embedded as resources in the initial (entry) assembly
+    /// </summary>
+    Embedded=8,
+    /// <summary>
+    /// The default resolution (as <see cref="AssemblyResolver.Setup"/> without flags)
+    /// </summary>
+    Setup=DefaultVersion | StrongNamed,
 }
