@@ -47,9 +47,10 @@ public static class AdviceExtensions
 }
 
 /// <summary>
-/// The proxy made by <see cref="AdviceExtensions.Handle(IAdvice, Type)"/>.
+/// The proxy made by <see cref="AdviceExtensions.Handle(IAdvice, Type)"/>. It owns its handling advices: disposing
+/// the proxy disposes them.
 /// </summary>
-public class AdviceProxy : DispatchProxy
+public class AdviceProxy : DispatchProxy, IDisposable
 {
     private Type _interfaceType;
     private IMethodAdvice[] _handlers;
@@ -66,6 +67,11 @@ public class AdviceProxy : DispatchProxy
     /// <inheritdoc />
     protected override object Invoke(MethodInfo targetMethod, object[] args)
     {
+        if (targetMethod.DeclaringType == typeof(IDisposable))
+        {
+            Dispose();
+            return null;
+        }
         var advices = GetAdvices(targetMethod);
         Func<object, object[], object> invoke = _target == null ? null : (t, a) => targetMethod.Invoke(t, a);
         var chain = new AdviceChain(_target ?? this, targetMethod, args, advices, invoke);
@@ -87,6 +93,15 @@ public class AdviceProxy : DispatchProxy
             _advices[targetMethod] = advices;
             return advices;
         }
+    }
+
+    /// <summary>
+    /// Disposes the handling advices.
+    /// </summary>
+    public virtual void Dispose()
+    {
+        foreach (var handler in _handlers?.OfType<IDisposable>() ?? [])
+            handler.Dispose();
     }
 
     /// <inheritdoc />
