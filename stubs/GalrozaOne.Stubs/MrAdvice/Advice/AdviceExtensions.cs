@@ -69,7 +69,7 @@ public class AdviceProxy : DispatchProxy, IDisposable
     {
         if (targetMethod.DeclaringType == typeof(IDisposable))
         {
-            Dispose();
+            DisposeHandlers();
             return null;
         }
         var advices = GetAdvices(targetMethod);
@@ -98,7 +98,9 @@ public class AdviceProxy : DispatchProxy, IDisposable
     /// <summary>
     /// Disposes the handling advices.
     /// </summary>
-    public virtual void Dispose()
+    public virtual void Dispose() => DisposeHandlers();
+
+    private void DisposeHandlers()
     {
         foreach (var handler in _handlers?.OfType<IDisposable>() ?? [])
             handler.Dispose();
