@@ -132,7 +132,7 @@ public class OneFactory : IOneFactory, IDisposable
         var registration = _abstractFactory.GetDefaultRegistration(type);
         if (registration != null)
         {
-            if (registration.Creator != null || registration.ImplementationType == null || IsPlainType(registration.ImplementationType))
+            if (registration.Creator != null || registration.ImplementationType == null || (arguments.Length == 0 && IsPlainType(registration.ImplementationType)))
             {
                 trace?.Invoke($"{type.Name} registered as {registration.ImplementationName}");
                 if (!asSingleton)
