@@ -147,9 +147,8 @@ public class OneFactory : IOneFactory, IDisposable
         if (implementationType.IsInterface || implementationType.IsAbstract || implementationType.ContainsGenericParameters)
             return null;
         trace?.Invoke($"Building {implementationType.Name} for {type.Name}");
-        var instance = Construct(implementationType, arguments);
-        if (instance == null)
-            return null;
+        var instance = Construct(implementationType, arguments, out var missing)
+            ?? throw new MetaAssemblyException($"Can't build '{implementationType.FullName}': nothing to give its constructor parameter {missing}");
         return Built(instance, asSingleton, type, startables);
     }
 
@@ -186,8 +185,9 @@ public class OneFactory : IOneFactory, IDisposable
     /// <summary>
     /// Builds an instance with constructor injection; null when no constructor can be fed.
     /// </summary>
-    private object? Construct(Type type, object[] arguments)
+    private object? Construct(Type type, object[] arguments, out string? missing)
     {
+        missing = "(no public constructor takes the given arguments)";
         var constructors = type.GetConstructors()
             .OrderByDescending(IsAdvised)
             .ThenByDescending(c => c.GetParameters().Length);
@@ -204,8 +204,11 @@ public class OneFactory : IOneFactory, IDisposable
                 return OneFactoryInstance.InvokeConstructor(proceed, (c, a) => injections.Concat(Resolve(c, a)).ToArray(), OnConstructed);
             }
             injections.AddRange(Resolve(constructor, constructorArguments));
-            if (constructor.GetParameters().Where((p, i) => constructorArguments[i] == null && !p.IsOptional).Any())
+            if (constructor.GetParameters().FirstOrDefault(p => constructorArguments[p.Position] == null && !p.IsOptional) is { } missingParameter)
+            {
+                missing = $"'{missingParameter.Name}' ({missingParameter.ParameterType.Name})";
                 continue;
+            }
             var instance = constructor.Invoke(constructorArguments);
             OnConstructed(instance, injections);
             return instance;
@@ -260,7 +263,16 @@ public class OneFactory : IOneFactory, IDisposable
                 continue;
             var wasShared = _singletons.ContainsKey(parameterType);
             var startables = new List<IStartable>();
-            var value = wasShared ? _singletons[parameterType] : Make(parameterType, null, [], true, startables, null);
+            object? value;
+            try
+            {
+                value = wasShared ? _singletons[parameterType] : Make(parameterType, null, [], true, startables, null);
+            }
+            catch (MetaAssemblyException)
+            {
+                // left to the constructor (an optional parameter keeps its default)
+                continue;
+            }
             StartRange(startables);
             if (value == null)
                 continue;
