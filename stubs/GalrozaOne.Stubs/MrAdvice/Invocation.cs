@@ -20,7 +20,7 @@ public static class Invocation
     /// <param name="methodHandle">The advised method: its attributes name the advices.</param>
     /// <param name="innerMethodHandle">The method holding the body.</param>
     /// <param name="abstractedMethodHandle">A static <c>(object target, object[] arguments)</c> method that calls the body, when there is one; otherwise the body is called directly.</param>
-    /// <param name="typeHandle">The declaring type, for methods of generic types (typeof(void) otherwise).</param>
+    /// <param name="typeHandle">The declaring type, for methods of generic types (typeof(void) when not needed).</param>
     /// <param name="abstractedTarget">true when the method has no body of its own: only the advices run.</param>
     /// <param name="genericArguments">The method's generic arguments, for generic methods.</param>
     public static object ProceedAdvice2(object target, object[] parameters, RuntimeMethodHandle methodHandle, RuntimeMethodHandle innerMethodHandle,
@@ -45,7 +45,16 @@ public static class Invocation
     private static MethodBase GetMethod(RuntimeMethodHandle handle, RuntimeTypeHandle typeHandle, object target)
     {
         if (!typeHandle.Equals(typeof(void).TypeHandle))
-            return MethodBase.GetMethodFromHandle(handle, typeHandle);
+        {
+            try
+            {
+                return MethodBase.GetMethodFromHandle(handle, typeHandle);
+            }
+            catch (ArgumentException)
+            {
+                // not the declaring type (some callers give the return type): found below
+            }
+        }
         try
         {
             return MethodBase.GetMethodFromHandle(handle);
