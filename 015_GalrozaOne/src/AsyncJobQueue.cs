@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading;
+using GalrozaOne;
 using GalrozaOne.Aspect;
 using GalrozaOne.Cache;
 using GalrozaOne.Exceptions;

@@ -140,6 +140,13 @@ sealed partial class DbmEntryCatalog : IBatchRawEntryCatalog
         // ReSharper disable once IteratorNeverReturns
     }
 
+    IEnumerable<EntryCatalogChild> IRawEntryCatalog.GetChildren(EntryPath entryPath)
+    {
+        var key = GetKey(entryPath);
+        // Null means the directory was never recorded, distinct from an empty child list.
+        return WithDbm(dbm => dbm.TryGet(key, out var data) ? GetChildren(data) : (IEnumerable<EntryCatalogChild>?)null);
+    }
+
     void IBatchRawEntryCatalog.SetChildren(EntryPath entryPath, IEnumerable<EntryCatalogChild> entryCatalogChildren)
     {
         var key = GetKey(entryPath);
@@ -186,6 +193,13 @@ sealed partial class DbmEntryCatalog : IBatchRawEntryCatalog
             dbm.Delete(key);
         });
     }
+
+    private void WithDbm([InstantHandle] Action<IDbm> action)
+        => WithDbm<object?>(dbm =>
+        {
+            action(dbm);
+            return null;
+        });
 
     private TResult WithDbm<TResult>([InstantHandle] Func<IDbm, TResult> action)
     {

@@ -1,3 +1,7 @@
+using System;
+using System.Linq;
+using System.Net;
+
 /// <summary>
 /// Keeps the connection given at construction; a null connection is stored unchanged.
 /// </summary>
@@ -13,4 +17,7 @@ internal sealed class DnsResolverAdapter : DnsResolverBase
     }
 
     #endregion
+
+    protected override IPAddress[] ResolveAddresses(string hostName, TimeSpan timeout)
+        => connection.GetAddresses(hostName, timeout)?.ToArray() ?? [];
 }

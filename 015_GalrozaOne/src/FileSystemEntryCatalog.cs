@@ -108,7 +108,7 @@ internal sealed class FileSystemEntryCatalog(EntryPath root, string name, IFileS
         }
     }
 
-    IEnumerable<(EntryPath Path, DateTime LastTouchTime)> IFineRawEntryCatalog.GetDirectories()
+    IEnumerable<(EntryPath, DateTime)> IFineRawEntryCatalog.GetDirectories()
     {
         if (!_fs.Exists(_directoryPath, EntryAccess.Read))
             yield break;

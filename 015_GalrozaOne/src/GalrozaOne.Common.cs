@@ -134,7 +134,7 @@ internal class PooledSerializer : FastBinarySerializer {
         }
         return content;
     }
-    public override void WriteTypedValue(CountingStream stream, int count, object value, Type type) {
+    public override void ReadMembers(CountingStream stream, int count, object value, Type type) {
         short memberCount = ReadInt16(stream);
         base.ReadMembers(stream, memberCount, value, type);
     }

@@ -11,7 +11,7 @@ using JetBrains.Annotations;
 /// <summary>
 /// Audit provider for the memory
 /// </summary>
-internal sealed class MemoryAuditProvider : IMemoryAuditProvider
+internal sealed class MemoryAuditProvider : IMemoryAuditProvider, IDisposable
 {
     private TimeSpan? _collectDelay;
     private IDisposable? _collectionMonitor;

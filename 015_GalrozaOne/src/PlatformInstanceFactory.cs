@@ -20,7 +20,7 @@ sealed class PlatformInstanceFactory : IOneSubFactory
             exclude = true;
             // Exclude is set even when the entry is not fully implemented, so other factories are
             // skipped for this type.
-            return serverPlatform.GetMetadata() == ImplementationStatus.Implemented;
+            return serverPlatform.GetMetadata() == ImplementationStatus.Found;
         }
         catch (NotImplementedException)
         { }

@@ -4,6 +4,11 @@
 /// </summary>
 internal sealed class UnsupportedTransactionSource : GalrozaOne.IO.FS9.Transactions.TransactionSource
 {
+    public UnsupportedTransactionSource()
+        : base(null, null)
+    {
+    }
+
     #region Properties
 
     #region Item
@@ -23,4 +28,9 @@ internal sealed class UnsupportedTransactionSource : GalrozaOne.IO.FS9.Transacti
     #endregion
 
     #endregion
+
+    public override void Register(GalrozaOne.Transactions.AggregateAction commit, GalrozaOne.Transactions.AggregateAction? rollback = null)
+    {
+        throw new System.InvalidOperationException();
+    }
 }

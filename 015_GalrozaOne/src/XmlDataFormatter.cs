@@ -130,7 +130,7 @@ internal sealed class XmlDataFormatter : IDataFormatter
         return (Value as ICollection<object?>);
     }
 
-    public (Object? Value, string Name) Deserialize(Stream Stream)
+    public (object? Object, string RootNodeName) Deserialize(Stream Stream)
     {
         var doc = System.Xml.Linq.XDocument.Load(Stream);
         var contents = DeserializeElement(doc.Root);
