@@ -30,3 +30,12 @@ sealed partial class CachedDnsResolver
         throw new SocketException();
     }
 }
+
+sealed partial class CachedDnsResolver
+{
+    /// <summary>
+    /// Queries the system resolver, waiting at most the given timeout.
+    /// </summary>
+    private static System.Net.IPAddress[] QueryAddresses(string host, TimeSpan timeout)
+        => WaitEnd((callback, state) => System.Net.Dns.BeginGetHostAddresses(host, callback, state), System.Net.Dns.EndGetHostAddresses, timeout);
+}

@@ -34,7 +34,7 @@ internal sealed class ConsoleTerminal : ITerminal
 
     public void Write(string text)
     {
-        Console.Write(text);
+        System.Console.Write(text);
     }
 
     /// <summary>

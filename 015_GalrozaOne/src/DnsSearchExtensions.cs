@@ -22,7 +22,7 @@ internal static class DnsSearchExtensions
     {
         // The deadline is stored as an absolute UTC instant so every nested lookup shares one
         // budget instead of restarting the timeout.
-        var context = new SearchContext { Requestor = requestor, HostName = host, Timeout = Time.Now.DateTimeUtc + timeout };
+        var context = new SearchContext { Requestor = requestor, HostName = host, Timeout = GalrozaOne.Time.Now.DateTimeUtc + timeout };
         return GetAddresses(context);
     }
 
@@ -159,7 +159,7 @@ internal static class DnsSearchExtensions
         public void CheckTimeout()
         {
             // MinValue means no deadline, so an unset Timeout never throws.
-            if (Timeout > DateTime.MinValue && Time.Now.DateTimeUtc > Timeout)
+            if (Timeout > DateTime.MinValue && GalrozaOne.Time.Now.DateTimeUtc > Timeout)
                 throw new TimeoutException();
         }
 

@@ -98,6 +98,7 @@ internal sealed partial class MailjetEmailClient : IEmailClient
     /// </summary>
     private static MailjetMessage CreateMessage(Email email)
     {
+        var attachments = email.Attachments;
         var message = new MailjetMessage
         {
             Headers = new Dictionary<string, object>(),
@@ -111,20 +112,17 @@ internal sealed partial class MailjetEmailClient : IEmailClient
             TrackOpens = "disabled",
             TrackClicks = "disabled",
             ReplyTo = email.ReplyToAddress.IsNullOrEmpty() ? null : new MailjetEmailRecipient { Email = email.ReplyToAddress },
+            // Attachments without a ContentID go out as regular attachments and those with one as
+            // inlined; an empty or null list yields null for both.
+            Attachments = attachments != null && attachments.Length > 0
+                ? attachments.Where(attachment => attachment.ContentID == null)
+                    .Select(attachment => CreateAttachment(attachment, attachment.Data.Length >= UnitsUtility.MiB(10))).ToArray()
+                : null,
+            InlinedAttachments = attachments != null && attachments.Length > 0
+                ? attachments.Where(attachment => attachment.ContentID != null)
+                    .Select(attachment => CreateAttachment(attachment, attachment.Data.Length >= UnitsUtility.MiB(10))).ToArray()
+                : null,
         };
-
-        var attachments = email.Attachments;
-        // Attachments without a ContentID go out as regular attachments and those with one as
-        // inlined; an empty or null list yields null for both.
-        message.Attachments = attachments != null && attachments.Length > 0
-            ? attachments.Where(attachment => attachment.ContentID == null)
-                .Select(attachment => CreateAttachment(attachment, attachment.Data.Length >= UnitsUtility.MiB(10))).ToArray()
-            : null;
-        attachments = email.Attachments;
-        message.InlinedAttachments = attachments != null && attachments.Length > 0
-            ? attachments.Where(attachment => attachment.ContentID != null)
-                .Select(attachment => CreateAttachment(attachment, attachment.Data.Length >= UnitsUtility.MiB(10))).ToArray()
-            : null;
 
         AddAutoResponseHeaders(message);
         return message;

@@ -1,3 +1,4 @@
+using GalrozaOne.Diagnostic.Arguments;
 using System.Collections.Generic;
 using System.Diagnostics;
 using GalrozaOne.Diagnostic;
@@ -6,7 +7,8 @@ using GalrozaOne.Diagnostic.Invocation;
 /// <summary>
 ///     .NET Process invocation.
 /// </summary>
-internal class ManagedProcessInvocation : DotNetProcessInvocation
+internal class ManagedProcessInvocation(string applicationPath, CommandLineArguments commandLineArguments)
+    : DotNetProcessInvocation(applicationPath, commandLineArguments)
 {
     /// <summary>
     ///     Gets the process path.

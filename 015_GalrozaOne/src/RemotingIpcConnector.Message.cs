@@ -64,7 +64,7 @@ sealed class SocketMessage : IMessage, IDisposable, IAutoDisposable
         int num = 300;
         int timeout = num * 1000;
         _socket.LingerState = new LingerOption(enable: true, num);
-        _stream = new SafeNetworkStream(socket)
+        _stream = new SafeNetworkStream(socket, false)
         {
             ReadTimeout = timeout,
             WriteTimeout = timeout

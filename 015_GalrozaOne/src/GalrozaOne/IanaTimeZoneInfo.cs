@@ -28,6 +28,11 @@ public sealed partial class IanaTimeZoneInfo : IEquatable<IanaTimeZoneInfo> {
         IanaName = ianaName;
     }
 
+    private IanaTimeZoneInfo(TimeZoneInfo timeZoneInfo)
+        : this(timeZoneInfo, ToIanaTimeZoneName(timeZoneInfo))
+    {
+    }
+
     /// <summary>
     /// Gets the time zone information.
     /// </summary>
