@@ -38,9 +38,9 @@ namespace GalrozaOne
             // so HTTP and SOCKS4 providers are each registered for the same interface.
             abstractFactory.RegisterImplementation<IProxyConnectionProvider, HttpProxyConnectionProvider>();
             abstractFactory.RegisterImplementation<IProxyConnectionProvider, Socks4ProxyConnectionProvider>();
-            // Platform assemblies are registered in reverse of the order GetPlatformAssemblies
+            // Platform assemblies are registered in reverse of the order GetCommonAssemblies
             // returns them.
-            foreach (var platformAssembly in PlatformProvider.GetPlatformAssemblies().Reverse())
+            foreach (var platformAssembly in PlatformProvider.GetCommonAssemblies().Reverse())
                 abstractFactory.Register(platformAssembly);
         }
 
