@@ -21,7 +21,7 @@ internal static class AdviceInvoker
         return GalrozaOne.MrAdvice.Invocation.ProceedAdvice2(null, parameters, methodHandle, innerMethodHandle, innerMethodHandle, typeHandle, false, genericArguments);
     }
 
-    public static object ProceedWithMethodHandles(object target, object[] parameters, System.RuntimeMethodHandle methodHandle, System.RuntimeMethodHandle innerMethodHandle, System.RuntimeMethodHandle abstractedMethodHandle)
+    public static object Proceed(object target, object[] parameters, System.RuntimeMethodHandle methodHandle, System.RuntimeMethodHandle innerMethodHandle, System.RuntimeMethodHandle abstractedMethodHandle)
     {
         // With no type handle given, the void type's handle is passed, and generic arguments are
         // null.
