@@ -66,7 +66,12 @@ internal sealed class TcpMessageServer : IMessagingServer, IDisposable, IAutoDis
     /// <param name="socket">The socket, connected to a client.</param>
     /// <param name="poolConnection">if set to <c>true</c> connection is pooled.</param>
     /// <param name="release">The callback to call to release socket connection; if there is no callback, then it is not a pooled connection.</param>
-    private void ListenerConnect(Socket socket, bool poolConnection, Action? release) => ListenerConnect(socket);
+    /// <returns>true: the connection was served.</returns>
+    private bool ListenerConnect(Socket socket, bool poolConnection, Action? release)
+    {
+        ListenerConnect(socket);
+        return true;
+    }
 
     /// <summary>
     /// Called when client is connected.
