@@ -15,6 +15,7 @@ using JetBrains.Annotations;
 sealed class ColoredFigletDriver :FIGdriver
 {
     System.Nullable<RgbColor>color;
+    public ColoredFigletDriver(FIGfont font) : base(font) {}
     public System.Nullable<RgbColor> GetColor() {return color;}
     public void SetColor(System.Nullable<RgbColor> value){color=value;}
     protected override DrawingElement CreateDrawingElement(char glyph,FIGcharacter character)

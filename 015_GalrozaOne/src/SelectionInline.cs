@@ -10,7 +10,7 @@ internal abstract class SelectionInline : Inline
     /// Returns null for any identifier other than "selection-set", compared without regard to case,
     /// so callers must handle no inline being made.
     /// </summary>
-    public static SelectionInline? Create(string Identifier, string InnerText)
+    public static SelectionInline? Get(string Identifier, string InnerText)
     {
         if (Identifier.NoCaseEquals("selection-set"))
             return new ColoredSelectionRenderer(InnerText);

@@ -33,6 +33,15 @@ internal sealed class TransactionKey : IEquatable<TransactionKey>
     }
 
     /// <summary>
+    /// Key of a path in a transaction: the login names the transaction (user, process and
+    /// transaction ID), the token the path (and suffix).
+    /// </summary>
+    public TransactionKey(EntryPath? entryPath, TransactionSource transactionSource, IdentitySource identitySource, string suffix)
+        : this(CreateToken(transactionSource, identitySource), GetPathKey(entryPath, suffix))
+    {
+    }
+
+    /// <summary>
     /// Gets the random key of this process, created on first use.
     /// </summary>
     private static string GetProcessKey()
