@@ -29,6 +29,9 @@ internal static class AdviceInvoker
         return GalrozaOne.MrAdvice.Invocation.ProceedAdvice2(target, parameters, methodHandle, innerMethodHandle, abstractedMethodHandle, typeHandle, false, null);
     }
 
+    public static object ProceedWithArgs(object target, object[] parameters, System.RuntimeMethodHandle methodHandle, System.RuntimeMethodHandle innerMethodHandle, System.RuntimeMethodHandle abstractedMethodHandle)
+        => Proceed(target, parameters, methodHandle, innerMethodHandle, abstractedMethodHandle);
+
     public static object ProceedOnVoid(object target, System.RuntimeMethodHandle methodHandle, System.RuntimeMethodHandle innerMethodHandle, System.RuntimeMethodHandle abstractedMethodHandle)
     {
         System.RuntimeTypeHandle typeHandle = typeof(void).TypeHandle;
