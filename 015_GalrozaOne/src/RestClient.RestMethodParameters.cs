@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using GalrozaOne.IO.FS9;
+using GalrozaOne.Net.Http;
 using GalrozaOne.Net.Http.Rest;
 using GalrozaOne.Utility;
 

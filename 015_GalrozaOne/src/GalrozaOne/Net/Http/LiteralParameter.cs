@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GalrozaOne.Convert;
+using GalrozaOne.Utility;
 using Newtonsoft.Json;
 
-namespace GalrozaOne.Utility;
+namespace GalrozaOne.Net.Http;
 
 /// <summary>
 ///     Literal form of REST parameters and plain-text bodies: a path is its escaped parts joined by
