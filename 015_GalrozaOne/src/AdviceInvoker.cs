@@ -21,13 +21,16 @@ internal static class AdviceInvoker
         return GalrozaOne.MrAdvice.Invocation.ProceedAdvice2(null, parameters, methodHandle, innerMethodHandle, innerMethodHandle, typeHandle, false, genericArguments);
     }
 
-    public static object ProceedWithMethodHandles(object target, object[] parameters, System.RuntimeMethodHandle methodHandle, System.RuntimeMethodHandle innerMethodHandle, System.RuntimeMethodHandle abstractedMethodHandle)
+    public static object Proceed(object target, object[] parameters, System.RuntimeMethodHandle methodHandle, System.RuntimeMethodHandle innerMethodHandle, System.RuntimeMethodHandle abstractedMethodHandle)
     {
         // With no type handle given, the void type's handle is passed, and generic arguments are
         // null.
         System.RuntimeTypeHandle typeHandle = typeof(void).TypeHandle;
         return GalrozaOne.MrAdvice.Invocation.ProceedAdvice2(target, parameters, methodHandle, innerMethodHandle, abstractedMethodHandle, typeHandle, false, null);
     }
+
+    public static object ProceedWithArgs(object target, object[] parameters, System.RuntimeMethodHandle methodHandle, System.RuntimeMethodHandle innerMethodHandle, System.RuntimeMethodHandle abstractedMethodHandle)
+        => Proceed(target, parameters, methodHandle, innerMethodHandle, abstractedMethodHandle);
 
     public static object ProceedOnVoid(object target, System.RuntimeMethodHandle methodHandle, System.RuntimeMethodHandle innerMethodHandle, System.RuntimeMethodHandle abstractedMethodHandle)
     {
