@@ -1,7 +1,6 @@
 using GalrozaOne.MetaAssembly;
 using GalrozaOne.Security.Certificates;
 using GalrozaOne.Security.Cryptography.Asymmetric;
-using GalrozaOne.Security.Cryptography.Hashing;
 using GalrozaOne.Security.Cryptography.Symmetric;
 using NeinMath;
 

@@ -26,4 +26,19 @@ public enum DataProtectionLevel : byte
     /// Computer and user-bound: CryptProtectData(CRYPTPROTECT_LOCAL_MACHINE)
     /// </summary>
     ComputerAndUser = 3,
+
+    /// <summary>
+    /// Cryptographic protection only (product identifier and data key), bound to no computer or user.
+    /// </summary>
+    CryptographicProtection = 4,
+
+    /// <summary>
+    /// Default local protection: computer and user-bound.
+    /// </summary>
+    LocalComputerUserDefault = ComputerAndUser,
+
+    /// <summary>
+    /// Current user on the current computer (the service account when run as a service).
+    /// </summary>
+    CurrentUserOrMachine = ComputerAndUser,
 }

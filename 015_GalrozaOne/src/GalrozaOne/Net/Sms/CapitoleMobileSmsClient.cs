@@ -5,7 +5,7 @@ using GalrozaOne.IO;
 using GalrozaOne.Net.Proxy;
 using GalrozaOne.Net.Utility;
 using GalrozaOne.Utility;
-using GalrozaOne.Utility.StringEscaping;
+using static GalrozaOne.Utility.StringEscaping;
 
 namespace GalrozaOne.Net.Sms;
 

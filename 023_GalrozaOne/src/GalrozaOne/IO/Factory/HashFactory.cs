@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using K4os.Hash.xxHash;
 
 namespace GalrozaOne.IO.Factory;

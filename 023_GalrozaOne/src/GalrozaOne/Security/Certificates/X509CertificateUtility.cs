@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using GalrozaOne.Security.Cryptography;
 using GalrozaOne.Utility;
 using CPI.DirectoryServices;

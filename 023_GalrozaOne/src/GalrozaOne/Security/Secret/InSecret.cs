@@ -14,6 +14,23 @@ namespace GalrozaOne.Security.Secret;
 public class InSecret<TSecret> : InSecret
 {
     /// <summary>
+    /// Initializes a new instance of the <see cref="InSecret{TSecret}"/> class (deserialization).
+    /// </summary>
+    public InSecret()
+    {
+    }
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="InSecret{TSecret}"/> class.
+    /// </summary>
+    /// <param name="secret">The secret.</param>
+    /// <param name="publicKeyAlgorithm">The public key of the receiver.</param>
+    public InSecret(TSecret secret, PublicKeyAlgorithm publicKeyAlgorithm)
+        : base(ToBytes(secret), publicKeyAlgorithm)
+    {
+    }
+
+    /// <summary>
     /// Serializes secret to byte array
     /// </summary>
     /// <param name="secret">The secret.</param>
