@@ -1,7 +1,6 @@
 using System.Security;
 using System.Security.Cryptography;
 using GalrozaOne.Information.Platform;
-using GalrozaOne.Patch;
 using GalrozaOne.Threading;
 using GalrozaOne.Utility;
 

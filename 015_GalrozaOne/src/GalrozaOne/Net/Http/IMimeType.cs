@@ -1,4 +1,3 @@
-using GalrozaOne.Extensions;
 using GalrozaOne.Information;
 using GalrozaOne.Information.Platform;
 

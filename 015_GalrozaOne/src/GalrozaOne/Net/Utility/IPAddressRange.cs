@@ -16,5 +16,10 @@ public enum IPAddressRange
     /// <summary>
     /// Internet
     /// </summary>
-    Internet
+    Internet,
+
+    /// <summary>
+    /// Not a valid host address (unspecified, broadcast)
+    /// </summary>
+    NotValid
 }

@@ -50,7 +50,7 @@ public class NetworkProbeProvider : INetworkProbeProvider
         {
             return NetworkInterface.GetAllNetworkInterfaces()
                 .SelectMany(i => i.GetIPProperties().UnicastAddresses, (i, a) => new { Interface = i, Address = a })
-                .Where(a => a.Address.Address.GetAddressRange() != IPAddressUtility.AddressRange.NotValid)
+                .Where(a => a.Address.Address.GetAddressRange() != IPAddressRange.NotValid)
                 .Select(a => a.Address.Address)
                 .Any();
         }
