@@ -32,13 +32,17 @@ public static class RSAUtility
 	/// Encrypts the data with the public key; data longer than one packet is encrypted packet by packet.
 	/// </summary>
 	public static byte[] Encrypt(RSA rsa, byte[] data, RSAPadding padding)
-		=> ExecuteInPackets(data, GetPacketLength(rsa, padding), packet => rsa.Encrypt(packet, ToEncryptionPadding(padding)));
+		=> padding == RSAPadding.GALROZA1
+			? rsa.ToRSAManaged().Encrypt(data, padding)
+			: ExecuteInPackets(data, GetPacketLength(rsa, padding), packet => rsa.Encrypt(packet, ToEncryptionPadding(padding)));
 
 	/// <summary>
 	/// Decrypts the data with the private key (packets of the key size).
 	/// </summary>
 	public static byte[] Decrypt(RSA rsa, byte[] data, RSAPadding padding)
-		=> ExecuteInPackets(data, rsa.KeySize / 8, packet => rsa.Decrypt(packet, ToEncryptionPadding(padding)));
+		=> padding == RSAPadding.GALROZA1
+			? rsa.ToRSAManaged().Decrypt(data, padding)
+			: ExecuteInPackets(data, rsa.KeySize / 8, packet => rsa.Decrypt(packet, ToEncryptionPadding(padding)));
 
 	private static byte[] ExecuteInPackets(byte[] data, int packetLength, Func<byte[], byte[]> action)
 	{
@@ -72,5 +76,40 @@ public static class RSAUtility
 		return withPrivate
 			? PemEncoding.WriteString("RSA PRIVATE KEY", rsa.ExportRSAPrivateKey())
 			: PemEncoding.WriteString("RSA PUBLIC KEY", rsa.ExportRSAPublicKey());
+	}
+
+	/// <summary>
+	/// Encrypts one packet with GALROZA1 padding: 0x00, hash of the message, message length (2 bytes, big-endian), message, zeros up to the key length.
+	/// </summary>
+	public static byte[] EncryptGALROZA1(RSA rsa, HashAlgorithm hashAlgorithm, byte[] packet, int length)
+	{
+		var size = rsa.KeySize / 8;
+		var hashLength = hashAlgorithm.HashSize / 8;
+		if (length > size - 3 - hashLength)
+			throw new CryptographicException("Data too big");
+		var encoded = new byte[size];
+		hashAlgorithm.ComputeHash(packet, 0, length).CopyTo(encoded, 1);
+		encoded[1 + hashLength] = (byte)(length >> 8);
+		encoded[2 + hashLength] = (byte)length;
+		Array.Copy(packet, 0, encoded, 3 + hashLength, length);
+		return rsa.EncryptValue(encoded);
+	}
+
+	/// <summary>
+	/// Decrypts one GALROZA1 packet.
+	/// </summary>
+	/// <returns>The message, or null if the packet is not valid</returns>
+	public static byte[]? DecryptGALROZA1(RSA rsa, HashAlgorithm hashAlgorithm, byte[] packet)
+	{
+		var encoded = rsa.DecryptValue(packet);
+		var hashLength = hashAlgorithm.HashSize / 8;
+		if (encoded.Length < 3 + hashLength || encoded[0] != 0)
+			return null;
+		var length = (encoded[1 + hashLength] << 8) | encoded[2 + hashLength];
+		if (3 + hashLength + length > encoded.Length)
+			return null;
+		var message = encoded.AsSpan(3 + hashLength, length).ToArray();
+		var hash = hashAlgorithm.ComputeHash(message);
+		return CryptographicOperations.FixedTimeEquals(hash, encoded.AsSpan(1, hashLength)) ? message : null;
 	}
 }
