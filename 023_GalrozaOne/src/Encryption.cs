@@ -14,6 +14,16 @@ internal sealed class CompressionSettings
     /// </summary>
     [Serialize(Name = "Compression")]
     public string? Compression { get; set; }
+
+    /// <summary>
+    /// Sets the compression algorithm.
+    /// </summary>
+    public void SetCompression(string? compression) => Compression = compression;
+
+    /// <summary>
+    /// Gets the compression algorithm.
+    /// </summary>
+    public string? GetCompression() => Compression;
 }
 
 /// <summary>

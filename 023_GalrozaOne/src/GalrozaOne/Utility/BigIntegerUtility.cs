@@ -48,7 +48,7 @@ namespace GalrozaOne.Utility
                 list.Reverse();
             return list.ToArray();
         }
-        public static byte[] ToBytes(this Integer bigInteger, BigIntegerFormat format = BigIntegerFormat.None, int? minimumLength = null)
+        public static byte[] ToBytes(this Integer bigInteger, BigIntegerFormat format = BigIntegerFormat.None, int? length = null)
         {
             var list = (IntegerConverter.ToByteArray(bigInteger).ToList());
             // Drops the one trailing zero sign byte of a positive value, so 128 yields {0x80}
@@ -56,8 +56,8 @@ namespace GalrozaOne.Utility
             if (!format.HasAny(BigIntegerFormat.Signed))
                 if (list.Count > 0 && list[list.Count - 1] == 0)
                     list.RemoveAt(list.Count - 1);
-            if (minimumLength != null)
-                while (list.Count < minimumLength.Value)
+            if (length != null)
+                while (list.Count < length.Value)
                     list.Add(0);
             if (!format.HasAny(BigIntegerFormat.LittleEndian))
                 list.Reverse();

@@ -96,7 +96,7 @@ public class ProtectedPathValue : AnyValue<EntryPath>
         // The raw form is "readable path", then Separator, then the encrypted part; with no
         // separator the whole string is the path and nothing is protected.
         var (clearOrAnonymizedPathString, encryptedPath) = raw.SplitHalf(Separator);
-        var clearOrAnonymizedPath = clearOrAnonymizedPathString == null ? null : EntryPath.FromUriOrPlatform(clearOrAnonymizedPathString, kernelType ?? Platform.PlatformProvider.Kernel);
+        var clearOrAnonymizedPath = clearOrAnonymizedPathString == null ? null : EntryPath.FromUriOrPlatform(clearOrAnonymizedPathString, kernelType ?? Information.Platform.PlatformProvider.Kernel);
         if (encryptedPath == null)
             return new PathPayload { ClearOrAnonymizedPath = clearOrAnonymizedPath, RawValue = raw };
         // A leading '?' marks V2 bytes, written base64 with the '=' padding trimmed; anything else
@@ -113,7 +113,7 @@ public class ProtectedPathValue : AnyValue<EntryPath>
                 RawValue = raw,
             };
         }
-        var bytes = Convert.FromBase64String(encryptedPath);
+        var bytes = System.Convert.FromBase64String(encryptedPath);
         var p = DecryptV1(bytes, encryptionKey);
         return new PathPayload
         {
@@ -195,7 +195,7 @@ public class ProtectedPathValue : AnyValue<EntryPath>
             // Only the first line is read, matching EncryptV2, which writes one path with no line
             // break.
             var path = reader.ReadLine();
-            return EntryPath.FromUriOrPlatform(path, kernelType ?? Platform.PlatformProvider.Kernel);
+            return EntryPath.FromUriOrPlatform(path, kernelType ?? Information.Platform.PlatformProvider.Kernel);
         }
         catch (CryptographicException)
         {

@@ -16,10 +16,10 @@ public static class PasswordUtility
         if (password is null || password.Length == 0)
             return 0;
         using var reader = new SecureStringReader(password);
-        return GetBits(reader.ExposedString);
+        return GetCharsBits(reader.ExposedString);
     }
 
-    private static int GetBits(string password)
+    private static int GetCharsBits(IEnumerable<char> password)
     {
         bool upper = false, lower = false, digit = false, special = false, unicode = false;
         foreach (var c in password)
@@ -31,7 +31,7 @@ public static class PasswordUtility
             else unicode = true;
         }
         var alphabet = (upper ? 26 : 0) + (lower ? 26 : 0) + (digit ? 10 : 0) + (special ? 33 : 0) + (unicode ? 100 : 0);
-        return (int)Math.Floor(password.Length * Math.Log2(Math.Max(alphabet, 1)));
+        return (int)Math.Floor(password.Count() * Math.Log2(Math.Max(alphabet, 1)));
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using GalrozaOne.Utility;
 using System.IO.Compression;
 using K4os.Compression.LZ4.Streams;
 using QuickLZ;

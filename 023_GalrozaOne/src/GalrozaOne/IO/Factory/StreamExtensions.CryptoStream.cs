@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+using GalrozaOne.Utility;
 using GalrozaOne.IO.Security.Key;
 using GalrozaOne.Security.Cryptography.Authenticated;
 

@@ -1,3 +1,4 @@
+using GalrozaOne.Serialization;
 namespace GalrozaOne.IO.Factory;
 
 public static partial class StreamExtensions

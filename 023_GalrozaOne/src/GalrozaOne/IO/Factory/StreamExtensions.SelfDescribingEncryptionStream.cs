@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using GalrozaOne.IO.Security.Key;
 using GalrozaOne.Serialization;
 

@@ -137,7 +137,7 @@ public static class Cryptography
         using (var encryptionStream = memoryStream.CreateDecryptionStream(cipherName, cipherMode, cipherPadding, key, cryptoTransformCache, iv))
         using (var workStream = new MemoryStream())
         {
-            encryptionStream.Copy(workStream);
+            encryptionStream.CopyTo(workStream);
             return workStream.ToArray();
         }
     }
@@ -175,7 +175,7 @@ public static class Cryptography
         using (var encryptionStream = memoryStream.CreateAutoDecryptionStream(key, cryptoTransformCache))
         using (var workStream = new MemoryStream())
         {
-            encryptionStream.Copy(workStream);
+            encryptionStream.CopyTo(workStream);
             return workStream.ToArray();
         }
     }
@@ -275,7 +275,7 @@ public static class Cryptography
     /// <exception cref="System.Security.Cryptography.CryptographicException">
     /// Unknown algorithm '" + algorithmName + "'
     /// </exception>
-    public static SymmetricAlgorithm CreateSymmetricAlgorithm(string algorithmName)
+    public static SymmetricAlgorithm CreateSymmetricAlgorithm(this string algorithmName)
     {
         if (algorithmName.NoCaseEquals("AES"))
             return Aes.Create();

@@ -8,6 +8,7 @@ using System.Text;
 using GalrozaOne.Utility;
 using System.Linq;
 using GalrozaOne.Security.Pem;
+using GalrozaOne.Serialization.Pem;
 using RC4Cryptography;
 
 namespace GalrozaOne.Security.Certificates;

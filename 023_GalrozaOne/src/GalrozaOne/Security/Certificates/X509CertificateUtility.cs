@@ -44,7 +44,7 @@ public static class X509CertificateUtility
     /// <returns>base64 line</returns>
     public static string? ToBase64Line(this X509Certificate certificate)
         => certificate is null ? null
-            : Convert.ToBase64String(certificate.Export(X509ContentType.Cert));
+            : System.Convert.ToBase64String(certificate.Export(X509ContentType.Cert));
 
     /// <summary>
     /// Creates a certificate from a base64 encoded line
@@ -59,7 +59,7 @@ public static class X509CertificateUtility
         {
             // Base64 that is malformed raises FormatException and bytes that are not a certificate
             // raise CryptographicException; both are caught below and lead to null.
-            var certificate = new X509Certificate2(Convert.FromBase64String(base64Line));
+            var certificate = new X509Certificate2(System.Convert.FromBase64String(base64Line));
             // Rejects a certificate whose version is negative as if it were unreadable, so callers
             // only ever see null, never an exception, for bad input.
             return certificate.Version < 0 ? null : certificate;
@@ -182,7 +182,7 @@ public static class X509CertificateUtility
         // Caller extensions are added after the built-in ones without checking OIDs, so one that
         // repeats a built-in OID produces two extensions of the same type.
         if (extensions is not null)
-            extensions.ForEach(a => certificateRequest.CertificateExtensions.Add(new X509Extension(a.Oid, a.Value)));
+            extensions.ForEach(a => certificateRequest.CertificateExtensions.Add(new X509Extension(a.Oid, a.Value, false)));
 
         var notBefore = Time.Now.DateTimeUtc;
         // Every created certificate gets this fixed expiry, whatever its purpose; notBefore is the

@@ -31,7 +31,7 @@ public static class RSAUtility
 	/// <summary>
 	/// Encrypts the data with the public key; data longer than one packet is encrypted packet by packet.
 	/// </summary>
-	public static byte[] Encrypt(RSA rsa, byte[] data, RSAPadding padding)
+	public static byte[] Encrypt(this RSA rsa, byte[] data, RSAPadding padding)
 		=> padding == RSAPadding.GALROZA1
 			? rsa.ToRSAManaged().Encrypt(data, padding)
 			: ExecuteInPackets(data, GetPacketLength(rsa, padding), packet => rsa.Encrypt(packet, ToEncryptionPadding(padding)));
@@ -39,7 +39,7 @@ public static class RSAUtility
 	/// <summary>
 	/// Decrypts the data with the private key (packets of the key size).
 	/// </summary>
-	public static byte[] Decrypt(RSA rsa, byte[] data, RSAPadding padding)
+	public static byte[] Decrypt(this RSA rsa, byte[] data, RSAPadding padding)
 		=> padding == RSAPadding.GALROZA1
 			? rsa.ToRSAManaged().Decrypt(data, padding)
 			: ExecuteInPackets(data, rsa.KeySize / 8, packet => rsa.Decrypt(packet, ToEncryptionPadding(padding)));
@@ -55,7 +55,7 @@ public static class RSAUtility
 	/// <summary>
 	/// Determines whether the RSA key holds its private part.
 	/// </summary>
-	public static bool HasPrivateKey(RSA rsa)
+	public static bool HasPrivateKey(this RSA rsa)
 	{
 		try
 		{
@@ -70,7 +70,7 @@ public static class RSAUtility
 	/// <summary>
 	/// Exports the key as PKCS#1 PEM; <paramref name="includePrivateKey"/> null exports the private key when there is one.
 	/// </summary>
-	public static string ToPKCS1(RSA rsa, bool? includePrivateKey)
+	public static string ToPKCS1(this RSA rsa, bool? includePrivateKey)
 	{
 		var withPrivate = includePrivateKey ?? HasPrivateKey(rsa);
 		return withPrivate

@@ -29,4 +29,9 @@ public enum PemPartType
     /// Unknown type
     /// </summary>
     Unknown,
+
+    /// <summary>
+    /// Public key (SubjectPublicKeyInfo)
+    /// </summary>
+    PublicKey,
 }

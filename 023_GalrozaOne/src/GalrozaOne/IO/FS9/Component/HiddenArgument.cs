@@ -42,7 +42,7 @@ public class HiddenArgument : ILiteralParameter
     protected HiddenArgument(string protectedValue, StreamingContext context)
     {
         _encryptedValue = protectedValue;
-        _literalValue = GetLiteralValue(protectedValue, Time.Now.DateTimeUtc);
+        _literalValue = GetLiteralValue(protectedValue, GalrozaOne.Time.Now.DateTimeUtc);
     }
 
     /// <summary>
@@ -65,7 +65,7 @@ public class HiddenArgument : ILiteralParameter
     /// <param name="version">Version of the "protected"</param>
     /// <returns></returns>
     public static HiddenArgument FromUnprotected(string unprotectedValue, DateTime? utcNow = default, char version = '1')
-        => new HiddenArgument(unprotectedValue, GetProtectedValue(unprotectedValue, utcNow ?? Time.Now.DateTimeUtc, version));
+        => new HiddenArgument(unprotectedValue, GetProtectedValue(unprotectedValue, utcNow ?? GalrozaOne.Time.Now.DateTimeUtc, version));
 
     /// <summary>
     /// Initializes a protected argument from "protected" value
@@ -74,7 +74,7 @@ public class HiddenArgument : ILiteralParameter
     /// <param name="utcNow">Current date/time in UTC, or null to use now</param>
     /// <returns></returns>
     public static HiddenArgument FromProtected(string protectedValue, DateTime? utcNow = default)
-        => new HiddenArgument(GetLiteralValue(protectedValue, utcNow ?? Time.Now.DateTimeUtc), protectedValue);
+        => new HiddenArgument(GetLiteralValue(protectedValue, utcNow ?? GalrozaOne.Time.Now.DateTimeUtc), protectedValue);
 
     /// <summary>
     /// To be provided to the literal parameter

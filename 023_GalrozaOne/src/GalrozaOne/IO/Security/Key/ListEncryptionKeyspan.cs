@@ -44,7 +44,7 @@ public sealed class ListEncryptionKeyspan : EncryptionKeyspan
     public override int GetHashCode()
     {
         lock (_lock)
-            return _rawKey.Take(4).Aggregate(0, (a, b) => a.RotateLeft(3) ^ b);
+            return _rawKey.Take(4).Aggregate(0, (a, b) => int.RotateLeft(a, 3) ^ b);
     }
 
     #endregion
