@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalrozaOne.Http;
+using GalrozaOne.Net.Proxy;
 
 namespace GalrozaOne.Net.Sms;
 
@@ -11,6 +12,15 @@ namespace GalrozaOne.Net.Sms;
 /// </summary>
 public class SendinblueSmsClient : HttpJsonSmsClient
 {
+    /// <summary>
+    /// Initializes a new instance of the <see cref="SendinblueSmsClient"/> class.
+    /// </summary>
+    /// <param name="apiUri">The API URI.</param>
+    /// <param name="proxyConfiguration">The proxy configuration.</param>
+    public SendinblueSmsClient(Uri apiUri, ProxyConfiguration proxyConfiguration) : base(apiUri, proxyConfiguration)
+    {
+    }
+
     /// <summary>
     /// Determines whether this instance can handle the specified URI.
     /// </summary>

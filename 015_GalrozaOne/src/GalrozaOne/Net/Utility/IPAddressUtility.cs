@@ -48,4 +48,16 @@ public static class IPAddressUtility
                         || (b[0] == 100 && b[1] >= 64 && b[1] <= 127);
         return isPrivate ? IPAddressRange.Intranet : IPAddressRange.Internet;
     }
+
+    /// <summary>
+    /// Determines whether the address is an IPv4 or IPv6 one.
+    /// </summary>
+    public static bool IsIPv4orIPv6(this IPAddress address)
+        => address.AddressFamily is AddressFamily.InterNetwork or AddressFamily.InterNetworkV6;
+
+    /// <summary>
+    /// Gets the address as displayed (IPv4-mapped IPv6 addresses as IPv4).
+    /// </summary>
+    public static string ToDisplayString(this IPAddress address)
+        => (address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address).ToString();
 }

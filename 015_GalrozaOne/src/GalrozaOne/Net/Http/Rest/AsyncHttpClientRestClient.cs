@@ -8,6 +8,7 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using TaskCompletionSource = GalrozaOne.Async.TaskCompletionSource;
 
 namespace GalrozaOne.Net.Http.Rest;
 

@@ -1,6 +1,7 @@
 using GalrozaOne.Exceptions;
 using GalrozaOne.Http;
 using GalrozaOne.Http.Exceptions;
+using HttpProtocolException = GalrozaOne.Http.Exceptions.HttpProtocolException;
 using GalrozaOne.MrAdvice.Advice;
 using GalrozaOne.Utility;
 using System.Net.Sockets;
@@ -71,7 +72,7 @@ public class HttpClientRestClient : IMethodAdvice
     /// <returns></returns>
     public object? Get(string path, Type resultType)
     {
-        var call = new RestCall("GET", path);
+        var call = new RestCall("GET", path, null, null, null, default);
         return Invoke(call, resultType);
     }
 

@@ -357,9 +357,9 @@ public class RestMethod
             ?? false;
 
         // When authentication is required, AllowLocalAnonymous takes precedence over AllowSession,
-        // and ViaEnvironment applies when neither is set.
+        // and WwwAuthenticate applies when neither is set.
         var authenticationType = requiresAuthentication ?
-            (authenticateAsLocal ? RestMethodAuthenticationType.AnonymousLocalOrWwwAuthenticate : (allowSession ? RestMethodAuthenticationType.ViaSession : RestMethodAuthenticationType.ViaEnvironment))
+            (authenticateAsLocal ? RestMethodAuthenticationType.AnonymousLocalOrWwwAuthenticate : (allowSession ? RestMethodAuthenticationType.Session : RestMethodAuthenticationType.WwwAuthenticate))
             : RestMethodAuthenticationType.None;
 
         // Placeholders positioned after the first '?' are query parameters; those before it, or

@@ -22,14 +22,17 @@ namespace GalrozaOne.Net.Http.Rest
         /// The messaging client
         /// </summary>
         private readonly IMessagingClient _messagingClient;
+        private readonly byte _origin;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="SerializeMessagingClientRestClient"/> class.
         /// </summary>
         /// <param name="messagingClient">The messaging client.</param>
-        public SerializeMessagingClientRestClient(IMessagingClient messagingClient)
+        /// <param name="origin">The origin of the messages (0 is a ping).</param>
+        public SerializeMessagingClientRestClient(IMessagingClient messagingClient, byte origin)
         {
             _messagingClient = messagingClient;
+            _origin = origin;
         }
 
         /// <summary>
@@ -45,7 +48,7 @@ namespace GalrozaOne.Net.Http.Rest
             var call = RestClient.GetCall(null, method, context.Arguments, null);
 
             // The message is disposed when Advise returns, after the response has been read.
-            using var message = _messagingClient.Send();
+            using var message = _messagingClient.Send(_origin);
             // The request must be fully written before the response stream is asked for, since the
             // server reads the request first.
             _serializer.Serialize(message.RequestStream, call);
