@@ -2,7 +2,7 @@ namespace GalrozaOne.Utility;
 
 /// <summary>
 /// Stream extensions to read and write variable-size integers (7 bits a byte, high bit set when more bytes follow)
-/// and length-prefixed byte blocks, and to read fully.
+/// and length-prefixed byte blocks, to read fully and to copy.
 /// </summary>
 public static class VariableSizeStreamExtensions
 {
@@ -82,6 +82,23 @@ public static class VariableSizeStreamExtensions
             var read = stream.Read(buffer, offset + total, count - total);
             if (read == 0)
                 break;
+            total += read;
+        }
+        return total;
+    }
+
+    /// <summary>
+    /// Copies the rest of the stream to the target stream.
+    /// </summary>
+    /// <returns>The number of bytes copied</returns>
+    public static long Copy(this Stream stream, Stream target)
+    {
+        var buffer = new byte[81920];
+        long total = 0;
+        int read;
+        while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+        {
+            target.Write(buffer, 0, read);
             total += read;
         }
         return total;

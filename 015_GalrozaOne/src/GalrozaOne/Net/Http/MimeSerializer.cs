@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Mime;
 using GalrozaOne.Http;
 using GalrozaOne.Serialization;
+using GalrozaOne.Utility;
 
 namespace GalrozaOne.Net.Http
 {

@@ -5,6 +5,7 @@ using GalrozaOne.Http.IO;
 using GalrozaOne.Http.Security;
 using GalrozaOne.Http.Utility;
 using GalrozaOne.Utility;
+using HttpClient = GalrozaOne.Http.HttpClient;
 
 namespace GalrozaOne.Net.Proxy;
 
@@ -27,7 +28,7 @@ public class HttpProxyConnectionProvider : IProxyConnectionProvider
             var socket = HttpClient.ConnectDirect(proxyEndPoint, timeout, timeout, timeout);
             using var proxyNetworkStream = new NetworkStream(socket, FileAccess.ReadWrite, false);
             using var httpProxyRequest =
-                new HttpRequest(new Uri($"http://{targetHost}:{targetPort}"), Http11.Method.Connect);
+                new HttpRequest(new Uri($"http://{targetHost}:{targetPort}"), HttpRequestMethod.Connect);
             if (proxyCredential != null)
                 httpProxyRequest.SetHeader(BasicClientAuthenticationModule.ProxyAuthorizationHeader,
                     BasicClientAuthenticationModule.GetAuthorization(proxyCredential));

@@ -2,6 +2,7 @@ using GalrozaOne.Http;
 using GalrozaOne.Net.Http.Rest;
 using GalrozaOne.Net.Proxy;
 using GalrozaOne.Utility;
+using HttpClient = GalrozaOne.Http.HttpClient;
 
 namespace GalrozaOne.Net.Sms;
 

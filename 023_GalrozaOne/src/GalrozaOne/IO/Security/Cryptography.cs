@@ -137,7 +137,7 @@ public static class Cryptography
         using (var encryptionStream = memoryStream.CreateDecryptionStream(cipherName, cipherMode, cipherPadding, key, cryptoTransformCache, iv))
         using (var workStream = new MemoryStream())
         {
-            encryptionStream.CopyTo(workStream);
+            encryptionStream.Copy(workStream);
             return workStream.ToArray();
         }
     }
@@ -175,7 +175,7 @@ public static class Cryptography
         using (var encryptionStream = memoryStream.CreateAutoDecryptionStream(key, cryptoTransformCache))
         using (var workStream = new MemoryStream())
         {
-            encryptionStream.CopyTo(workStream);
+            encryptionStream.Copy(workStream);
             return workStream.ToArray();
         }
     }

@@ -4,8 +4,10 @@ using GalrozaOne.Http.Exceptions;
 using HttpProtocolException = GalrozaOne.Http.Exceptions.HttpProtocolException;
 using GalrozaOne.MrAdvice.Advice;
 using GalrozaOne.Utility;
+using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using HttpClient = GalrozaOne.Http.HttpClient;
 
 namespace GalrozaOne.Net.Http.Rest;
 
@@ -30,6 +32,18 @@ public class HttpClientRestClient : IMethodAdvice
         // or fragment on it is dropped.
         this.uri = uri;
         this.httpClient = httpClient;
+    }
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="HttpClientRestClient"/> class, with its own HTTP client.
+    /// </summary>
+    /// <param name="uri">The URI.</param>
+    /// <param name="parameters">The HTTP client parameters.</param>
+    /// <param name="credentialsByHost">The credentials.</param>
+    /// <param name="clientModules">The client modules.</param>
+    public HttpClientRestClient(Uri uri, HttpClientParameters parameters, ICredentialsByHost credentialsByHost, params IHttpModule[] clientModules)
+        : this(uri, new HttpClient(parameters, credentialsByHost, clientModules))
+    {
     }
 
     /// <summary>

@@ -6,6 +6,7 @@ using GalrozaOne.Log;
 using GalrozaOne.Net.Name;
 using GalrozaOne.Net.Proxy;
 using GalrozaOne.Net.Utility;
+using HttpClient = GalrozaOne.Http.HttpClient;
 
 // ReSharper disable UseNameofExpression
 
@@ -78,7 +79,7 @@ public class NetworkProbeProvider : INetworkProbeProvider
                     HttpProxy = proxyConfiguration?.HttpProxy,
                     ConnectProxy = proxyConfiguration?.ConnectProxy
                 });
-            using var request = new HttpRequest(url, Http11.Method.Get);
+            using var request = new HttpRequest(url, HttpRequestMethod.Get);
             using var response = httpClient.SendRequest(request);
             return !response.StatusCode.IsError();
         }
