@@ -103,4 +103,17 @@ public static class VariableSizeStreamExtensions
         }
         return total;
     }
+
+    /// <summary>
+    /// Reads the rest of the stream into an array, then disposes the stream.
+    /// </summary>
+    public static byte[] DisposeToBytes(this Stream stream)
+    {
+        using (stream)
+        {
+            using var memoryStream = new MemoryStream();
+            stream.Copy(memoryStream);
+            return memoryStream.ToArray();
+        }
+    }
 }

@@ -70,7 +70,7 @@ namespace GalrozaOne.Net.Http.Rest
                     // stream must be fully consumed inside this block.
                     using (var context = _messagingClient.Send(_origin))
                     {
-                        httpRequest.WriteToStream(context.RequestStream);
+                        httpRequest.WriteToStream(context.RequestStream, null);
 
                         var taskType = ((MethodInfo)ctx.TargetMethod).ReturnType;
 
