@@ -3,11 +3,12 @@ namespace GalrozaOne.Security.Cryptography.Asymmetric;
 using System;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using GalrozaOne.Utility;
 
 /// <summary>
 /// Public key (asymmetric) encryption algorithm, holding a public key and optionally its private key.
 /// </summary>
-public abstract class PublicKeyAlgorithm
+public abstract class PublicKeyAlgorithm : ILiteralParameter
 {
 	/// <summary>
 	/// Gets the name.
