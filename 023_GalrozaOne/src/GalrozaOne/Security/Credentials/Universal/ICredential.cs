@@ -1,8 +1,10 @@
+using System.Security.Principal;
+
 namespace GalrozaOne.Security.Credentials.Universal;
 
 /// <summary>
-/// A credential (password, key, token…) that can be handed to a connection.
+/// A credential (password, key, token…) that can be handed to a connection; its <see cref="IIdentity.Name"/> names who it authenticates.
 /// </summary>
-public interface ICredential
+public interface ICredential : IIdentity
 {
 }
