@@ -3,7 +3,7 @@ using System.Text;
 namespace GalrozaOne.Security;
 
 /// <summary>
-/// Base32 (RFC 4648 alphabet, without padding when encoding; padding, case and spaces are ignored when decoding).
+/// Base32 (RFC 4648 alphabet, padded with '=' on request when encoding; padding, case and spaces are ignored when decoding).
 /// </summary>
 public static class Base32
 {
@@ -12,7 +12,9 @@ public static class Base32
     /// <summary>
     /// Encodes the specified data.
     /// </summary>
-    public static string Encode(byte[] data)
+    /// <param name="data">The data.</param>
+    /// <param name="pad">if set to <c>true</c>, pads with '=' to a multiple of 8 characters.</param>
+    public static string Encode(ReadOnlySpan<byte> data, bool pad = false)
     {
         var result = new StringBuilder((data.Length * 8 + 4) / 5);
         int buffer = 0, bits = 0;
@@ -28,6 +30,9 @@ public static class Base32
         }
         if (bits > 0)
             result.Append(Alphabet[(buffer << (5 - bits)) & 31]);
+        if (pad)
+            while (result.Length % 8 != 0)
+                result.Append('=');
         return result.ToString();
     }
 

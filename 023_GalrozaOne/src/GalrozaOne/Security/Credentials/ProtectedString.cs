@@ -7,7 +7,7 @@ namespace GalrozaOne.Security.Credentials;
 /// <summary>
 /// A string (typically a password) held either in clear or in its protected form (see <see cref="UnprotectedBlock"/>).
 /// </summary>
-public sealed class ProtectedString
+public sealed class ProtectedString : IEquatable<ProtectedString>
 {
     private readonly SecureString? _clear;
     private readonly byte[]? _protected;
@@ -55,4 +55,25 @@ public sealed class ProtectedString
     /// </summary>
     /// <param name="dataKey">The data key given at protection.</param>
     public SecureString? GetUnprotected(EncryptionKeyspan? dataKey = null) => _clear ?? _protected.Unprotect(null, dataKey);
+
+    /// <summary>
+    /// Gets a value indicating whether the string is empty.
+    /// </summary>
+    public bool IsEmpty => _protected is not null ? _protected.Length == 0 : _clear is null || _clear.Length == 0;
+
+    /// <inheritdoc />
+    public bool Equals(ProtectedString? other)
+    {
+        if (other is null)
+            return false;
+        if (IsProtected && other.IsProtected)
+            return _protected.AsSpan().SequenceEqual(other._protected);
+        return !IsProtected && !other.IsProtected && _clear.SecureEquals(other._clear);
+    }
+
+    /// <inheritdoc />
+    public override bool Equals(object? obj) => Equals(obj as ProtectedString);
+
+    /// <inheritdoc />
+    public override int GetHashCode() => IsProtected.GetHashCode();
 }
