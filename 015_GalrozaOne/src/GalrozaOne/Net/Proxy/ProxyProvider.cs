@@ -72,14 +72,14 @@ public static class ProxyProvider
         if (proxyDescription.ProxyOrPac is null)
             return;
         if (proxyDescription.ProxyOrPac.Host.IsNullOrEmpty())
-            throw new ConnectionException("E4117", proxyDescription.ProxyOrPac);
+            throw new ConnectionException("E4117", proxyDescription.ProxyOrPac, null);
         // check the proxy exists
         try
         {
             // A host that resolves to no address is reported separately from a resolution that
             // throws.
             if (!ArrayHelpers.HasItems(DnsEx.GetHostAddresses(proxyDescription.ProxyOrPac.Host, DnsTimeout)))
-                throw new ConnectionException("E4070", proxyDescription.ProxyOrPac);
+                throw new ConnectionException("E4070", proxyDescription.ProxyOrPac, null);
         }
         catch (SocketException se)
         {

@@ -16,7 +16,7 @@ public class CryptographyPlatformLauncherCheck : IPlatformLauncherCheck
     /// Checks if Mac OS is properly set-up to encrypt.
     /// </summary>
     bool IPlatformLauncherCheck.MustRelaunch(bool mustSetup) =>
-        PlatformProvider.Kernel == OSKernelType.Darwin && MustRelaunchMacOS();
+        PlatformProvider.Kernel == OSKernelType.MacOS && MustRelaunchMacOS();
 
     /// <summary>
     /// A trial AES-GCM encryption on a null stream tells whether the native crypto library loads;
