@@ -275,7 +275,7 @@ public static class Cryptography
     /// <exception cref="System.Security.Cryptography.CryptographicException">
     /// Unknown algorithm '" + algorithmName + "'
     /// </exception>
-    public static SymmetricAlgorithm CreateSymmetricAlgorithm(string algorithmName)
+    public static SymmetricAlgorithm CreateSymmetricAlgorithm(this string algorithmName)
     {
         if (algorithmName.NoCaseEquals("AES"))
             return Aes.Create();
