@@ -1,5 +1,4 @@
 using System.IO;
-using GalrozaOne.Http.Config;
 using GalrozaOne.Http.Processors;
 using K4os.Compression.LZ4.Streams;
 
