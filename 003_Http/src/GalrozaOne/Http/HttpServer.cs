@@ -168,7 +168,7 @@ public partial class HttpServer : IDisposable
 
     private HttpStream GetHttpStream(Socket socket, bool secure)
     {
-        var networkStream = new NetworkStream(socket);
+        var networkStream = new System.Net.Sockets.NetworkStream(socket);
         try {
             var timeout = (int)Timeout.TotalMilliseconds;
             Stream stream = secure
@@ -186,7 +186,7 @@ public partial class HttpServer : IDisposable
         }
     }
 
-    private Stream GetSecureStream(NetworkStream networkStream)
+    private Stream GetSecureStream(System.Net.Sockets.NetworkStream networkStream)
     {
         var sslStream = new TlsStream(networkStream, false, null, null);
         try {

@@ -24,6 +24,11 @@ public interface IHttpServerModule : IHttpModule
 /// </summary>
 public interface IHttpRequestClientModule : IHttpModule
 {
+    /// <summary>
+    /// Name under which the module keeps its data in the client environment.
+    /// </summary>
+    string ID { get; }
+
     void OnBeforeWriteRequest(HttpRequest request, IHttpClient httpClient, HttpEnvironment environment);
 
     bool ResendRequest(HttpRequest request, HttpResponse response, IHttpClient httpClient, HttpEnvironment environment);
@@ -35,12 +40,4 @@ public interface IHttpRequestClientModule : IHttpModule
 public interface IHttpRequestHandler : IDisposable
 {
     HttpResponse? ProcessRequest(HttpRequest request, HttpRequestContext context);
-}
-
-/// <summary>
-/// Something that tells which MIME types it accepts.
-/// </summary>
-public interface IAcceptMimeType
-{
-    IEnumerable<System.Net.Mime.ContentType> Accept { get; }
 }

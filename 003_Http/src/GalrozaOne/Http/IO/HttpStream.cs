@@ -1,4 +1,5 @@
 using System.IO;
+using GalrozaOne.Http.Utility;
 using System.Net;
 using System.Net.Sockets;
 

@@ -6,7 +6,7 @@ namespace GalrozaOne.Http.IO;
 /// End of a writer chain: what is written goes to the stream added after it, and reading reads that stream back
 /// (used to buffer a message body before its headers are complete).
 /// </summary>
-public class NetworkStream : Stream
+internal class NetworkStream : Stream
 {
     private Stream? _after;
 

@@ -523,9 +523,9 @@ namespace GalrozaOne.Http.Net
 					catch (NullReferenceException)
 					{
 						if (socketAndEndPoint.Socket == null)
-							Logger.Invoke(HttpLogLevel.Error, "socket inner socket is null");
+							Logger.Invoke(HttpLogLevel.Error, $"socket inner socket is null");
 						else
-							Logger.Invoke(HttpLogLevel.Error, "something else is null");
+							Logger.Invoke(HttpLogLevel.Error, $"something else is null");
 					}
 				}
 			}

@@ -347,7 +347,7 @@ namespace GalrozaOne.Http.Security
         {
             // Hashing reads the transfer stream to its end; the stream position is left wherever
             // ComputeHash leaves it.
-            Check.NotNull(httpRequest.ContentStream.TransferStream);
+            ArgumentNullException.ThrowIfNull(httpRequest.ContentStream.TransferStream);
             using HashAlgorithm hashAlgorithm = GetHashAlgorithmByName(hashName);
             return hashAlgorithm.ComputeHash(httpRequest.ContentStream.TransferStream);
         }

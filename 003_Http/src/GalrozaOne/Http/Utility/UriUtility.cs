@@ -27,6 +27,41 @@ public static class UriUtility
         string.Concat(query.Select(c => c <= ' ' || c > '~' || c == '"' || c == '<' || c == '>' ? Uri.EscapeDataString(c.ToString()) : c.ToString()));
 
     /// <summary>
+    /// The path of a URI as it was given (still escaped).
+    /// </summary>
+    public static string GetRawAbsolutePath(this Uri uri)
+    {
+        if (uri.IsAbsoluteUri)
+            return uri.GetComponents(UriComponents.Path | UriComponents.KeepDelimiter, UriFormat.UriEscaped);
+        var relative = uri.OriginalString;
+        var end = relative.IndexOfAny(['?', '#']);
+        return end < 0 ? relative : relative[..end];
+    }
+
+    /// <summary>
+    /// Encodes each segment of a path (RFC 3986: only unreserved characters stay), keeping the slashes.
+    /// </summary>
+    public static string GetEncodedAbsolutePath(this string rawAbsolutePath, System.Text.Encoding encoding) =>
+        string.Join("/", rawAbsolutePath.Split('/').Select(segment => EncodeRfc3986(Uri.UnescapeDataString(segment), encoding)));
+
+    /// <summary>
+    /// Percent-encodes all but the unreserved characters (letters, digits, '-', '.', '_', '~').
+    /// </summary>
+    public static string EncodeRfc3986(string value, System.Text.Encoding encoding)
+    {
+        var builder = new System.Text.StringBuilder();
+        foreach (var b in encoding.GetBytes(value))
+        {
+            var c = (char)b;
+            if (c is >= 'A' and <= 'Z' or >= 'a' and <= 'z' or >= '0' and <= '9' or '-' or '.' or '_' or '~')
+                builder.Append(c);
+            else
+                builder.Append('%').Append(b.ToString("X2"));
+        }
+        return builder.ToString();
+    }
+
+    /// <summary>
     /// Credential given in the user information of a URI ("user:password@host"), or null.
     /// </summary>
     public static NetworkCredential? GetCredential(Uri uri) => uri.IsAbsoluteUri ? GetCredentialFromUserInfo(uri.UserInfo) : null;
@@ -64,6 +99,12 @@ public class QueryParameter
 
     public bool Matches(string name, bool caseSensitive) =>
         string.Equals(Name, name, caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>
+    /// "name=value", both encoded the RFC 3986 way.
+    /// </summary>
+    public string GetEncoded(System.Text.Encoding encoding) =>
+        UriUtility.EncodeRfc3986(Name, encoding) + "=" + UriUtility.EncodeRfc3986(Value ?? "", encoding);
 
     public override string ToString() => Value == null ? Uri.EscapeDataString(Name) : Uri.EscapeDataString(Name) + "=" + Uri.EscapeDataString(Value);
 }
