@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Authentication;
+using GalrozaOne.Http.Audit;
 using GalrozaOne.Http.Exceptions;
 using GalrozaOne.Http.IO;
 using GalrozaOne.Http.Utility;
@@ -39,10 +40,9 @@ public class HttpClient : IHttpClient
     public event EventHandler<HttpClientEventArgs> Event;
 
     /// <summary>
-    /// Number of bytes written and read through this client's connections.
+    /// Connections opened and content bytes sent and received by this client.
     /// </summary>
-    public event EventHandler<long>? DataWritten;
-    public event EventHandler<long>? DataRead;
+    public HttpAudit Audit { get; } = new();
 
     private List<HttpClientStream> Pool => Parameters.GlobalConnectionPool ? GlobalPool : _localPool;
 
@@ -145,8 +145,10 @@ public class HttpClient : IHttpClient
                                ?? throw new IOException("Connection closed before any response");
                 // the body is read now, so that the connection can serve the next request
                 response.ContentStream?.Buffer();
+                if (httpRequest.ContentStream is { CanSeek: true } sentContent)
+                    Audit.AddSent(sentContent.Length);
                 if (response.ContentStream != null)
-                    DataRead?.Invoke(this, response.ContentStream.Length);
+                    Audit.AddReceived(response.ContentStream.Length);
                 if (response.ConnectionClose)
                     clientStream.Dispose();
                 else
@@ -246,6 +248,7 @@ public class HttpClient : IHttpClient
             }
         }
         socket ??= ConnectDirect(target.ResolveToIPEndPoint(Parameters.NameResolution), Parameters.ConnectTimeout, Parameters.SendTimeout, Parameters.ReceiveTimeout);
+        Audit.AddConnection();
         RaiseEvent("connect", $"Connected to {uri.Host}:{uri.Port} ({socket.RemoteEndPoint})");
 
         Stream stream = new System.Net.Sockets.NetworkStream(socket, true);
