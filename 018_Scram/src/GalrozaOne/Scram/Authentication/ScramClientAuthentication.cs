@@ -67,13 +67,15 @@ public class ScramClientAuthentication : ScramAuthentication
     /// <param name="keys">The keys.</param>
     internal ScramData CreateClientFinalMessage(ScramCredential credential, ScramData clientFirstMessage, ScramData receivedMessage, out ScramKeys keys)
     {
-        var clientFinalMessage = new ScramData();
-        // The channel binding echoes the first message header so both sides hash the same gs2
-        // header.
-        clientFinalMessage.Channel = clientFirstMessage.Header;
-        // The final message carries the server's nonce, which extends the client nonce, and must
-        // be set before the proof because the proof covers this message.
-        clientFinalMessage.Nonce = receivedMessage.Nonce;
+        var clientFinalMessage = new ScramData
+        {
+            // The channel binding echoes the first message header so both sides hash the same gs2
+            // header.
+            Channel = clientFirstMessage.Header,
+            // The final message carries the server's nonce, which extends the client nonce, and must
+            // be set before the proof because the proof covers this message.
+            Nonce = receivedMessage.Nonce,
+        };
 
         // The proof is added last through a copy, so the message it was computed over stays
         // proof-free.

@@ -22,7 +22,7 @@ public record ScramData
     /// <summary>
     /// Initializes a new instance of the <see cref="ScramData"/> class.
     /// </summary>
-    public ScramData(Gs2Header? header)
+    public ScramData(Gs2Header? header = null)
     {
         Header = header;
     }

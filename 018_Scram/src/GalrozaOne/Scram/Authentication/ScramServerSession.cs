@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace GalrozaOne.Scram.Authentication;
 
 [DataContract(Name = "ScramServerSession")]
-public record ScramServerSession(ScramServerSessionStep Step)
+public record ScramServerSession(ScramServerSessionStep Step = ScramServerSessionStep.ClientFirstMessage)
 {
     [DataMember(Name = "Step")]
     public ScramServerSessionStep Step { get; init; } = Step;

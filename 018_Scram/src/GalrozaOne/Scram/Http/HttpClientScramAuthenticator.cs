@@ -127,7 +127,7 @@ public class HttpClientScramAuthenticator : HttpScramAuthenticator
             var sid = authenticationState.SessionID == null ? "realm=" + authenticationState.Realm : "sid=" + authenticationState.SessionID;
             // Shape: "SCRAM-<algorithm> realm=<realm>, data=<base64>" until a sid is known, then
             // "SCRAM-<algorithm> sid=<sid>, data=<base64>".
-            authenticationState = authenticationState with { Authorization = new($"{AuthenticationTypePrefix}{authenticationState.Algorithm} {sid}, data={scramData.LiteralBase64}") };
+            authenticationState = authenticationState with { Authorization = [$"{AuthenticationTypePrefix}{authenticationState.Algorithm} {sid}, data={scramData.LiteralBase64}"] };
         }
         return authenticationState;
     }

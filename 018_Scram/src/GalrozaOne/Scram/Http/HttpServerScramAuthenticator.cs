@@ -85,7 +85,7 @@ public class HttpServerScramAuthenticator : HttpScramAuthenticator
             return null;
         }
 
-        var scramData = ScramData.FromData(scramText, isComplete: false);
+        var scramData = ScramData.FromData(scramText, expectHeader: false);
         var authenticatorSession = session.Session;
         // Process updates the authenticator session by reference, so the record is rebuilt from
         // the updated value afterwards.
