@@ -231,7 +231,7 @@ public partial class HttpRequest : HttpContent, IFormattable, IAcceptMimeType
         if (Method == "CONNECT")
             pathAndQuery = $"{Uri.Host}:{Uri.Port}";
         else if (httpProxyType == HttpProxyType.Http)
-            pathAndQuery = Uri.AbsolutePath;
+            pathAndQuery = Uri.AbsoluteUri;
         else
             pathAndQuery = GetEncodedPathAndQuery();
         return $"{Method} {pathAndQuery} HTTP/{HttpVersion}";

@@ -40,6 +40,16 @@ public class HttpStream : Stream, IHttpStream
     public Socket? Socket => _socket;
 
     /// <summary>
+    /// True over TLS.
+    /// </summary>
+    public bool IsSecure => _innerStream is System.Net.Security.SslStream;
+
+    /// <summary>
+    /// Host name the TLS client asked for (server name indication), if any.
+    /// </summary>
+    public string? HostName => _innerStream is System.Net.Security.SslStream { IsServer: true } sslStream && !string.IsNullOrEmpty(sslStream.TargetHostName) ? sslStream.TargetHostName : null;
+
+    /// <summary>
     /// True while the socket is connected (a closed peer makes a readable socket with no data).
     /// </summary>
     public bool IsConnected => !_disposed && (_socket == null || _socket.IsConnected(false));

@@ -45,6 +45,22 @@ public class TcpSocketListener : SocketListener5<ListenerConnect>
             Register(IPAddress.Any, port.Value, ssl, SocketType.Stream, ProtocolType.Tcp);
     }
 
+    /// <summary>
+    /// Listener on a port, for IPv4, IPv6 or both (an IPv6 socket in dual mode takes both).
+    /// </summary>
+    public TcpSocketListener(int port, bool ipv4, bool ipv6, IThreadContext? threadContext = null, HttpLogger? logger = null, bool ssl = false)
+        : this(logger, null, ssl, ipv6, true, true, threadContext)
+    {
+        if (ipv6 && HasIPv6())
+            Register(IPAddress.IPv6Any, port, ssl, SocketType.Stream, ProtocolType.Tcp);
+        else if (ipv4)
+            Register(IPAddress.Any, port, ssl, SocketType.Stream, ProtocolType.Tcp);
+        // an IPv6 socket takes IPv4 only in dual mode; without IPv4 it is IPv6 only
+        if (ipv6 && !ipv4 && HasIPv6())
+            foreach (var socketUse in _socketUses.Values)
+                socketUse.Socket.DualMode = false;
+    }
+
     protected override void ListenerWatcher(ListenerConnect dispatch, SocketListener5<ListenerConnect>.EndPoint endPoint, string threadNameSuffix)
     {
         OwnedThread? listenerThread = null;
