@@ -472,7 +472,7 @@ public partial class HttpRequest : HttpContent, IFormattable, IAcceptMimeType
     /// </summary>
     /// <param name="stream">The stream.</param>
     /// <param name="pipeline">The pipeline.</param>
-    public static HttpRequest ReadFromStream(Stream stream, ContentReaderPipeline pipeline)
+    public static HttpRequest ReadFromStream(Stream stream, ContentReaderPipeline pipeline = null)
         => ReadFromStream(stream, pipeline, out _, null);
 
     /// <summary>
@@ -502,7 +502,7 @@ public partial class HttpRequest : HttpContent, IFormattable, IAcceptMimeType
     /// <param name="onBeforeWriteRequest">Called after header but before content is sent</param>
     public void WriteToStream(
         Stream stream,
-        ContentWriterPipeline pipeline,
+        ContentWriterPipeline pipeline = null,
         HttpProxyType httpProxyType = HttpProxyType.None,
         HttpProtocolOptions options = HttpProtocolOptions.Default,
         Action<HttpRequest> onBeforeWriteRequest = null)

@@ -22,7 +22,7 @@ public partial class HttpResponse : HttpContent, IFormattable
     /// </summary>
     /// <param name="statusCode">The status code.</param>
     /// <param name="httpVersion">The http version.</param>
-    public HttpResponse(HttpStatusCode statusCode, string httpVersion)
+    public HttpResponse(HttpStatusCode statusCode, string httpVersion = "1.1")
     {
         // Setting the code through the property also sets a default description.
         StatusCode = statusCode;
@@ -229,7 +229,7 @@ public partial class HttpResponse : HttpContent, IFormattable
     /// <param name="pipeline">The pipeline; can be null, in which case default is used</param>
     /// <param name="ignoreContent">if set to <c>true</c> the content is ignored</param>
     /// <returns></returns>
-    public static HttpResponse ReadFromStream(Stream stream, ContentReaderPipeline pipeline, bool ignoreContent = false)
+    public static HttpResponse ReadFromStream(Stream stream, ContentReaderPipeline pipeline = null, bool ignoreContent = false)
         => ReadFromStream(stream, pipeline, out _, ignoreContent);
 
     /// <summary>
@@ -250,7 +250,7 @@ public partial class HttpResponse : HttpContent, IFormattable
     /// <param name="writerHandlers">The writer pipeline</param>
     /// <param name="options">The options.</param>
     /// <param name="ignoreContent">if set to <c>true</c> the content is ignored</param>
-    public void WriteToStream(Stream stream, ContentWriterPipeline? writerHandlers, HttpProtocolOptions options = HttpProtocolOptions.Default, bool ignoreContent = false)
+    public void WriteToStream(Stream stream, ContentWriterPipeline? writerHandlers = null, HttpProtocolOptions options = HttpProtocolOptions.Default, bool ignoreContent = false)
         => WriteToStream(stream, HttpProxyType.None, options, writerHandlers, ignoreContent, () => { }, false);
 
     /// <summary>
