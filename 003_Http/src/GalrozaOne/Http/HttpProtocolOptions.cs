@@ -20,7 +20,11 @@ public enum HttpProtocolOptions
 
     /// <summary>Plain HTTP/1.1, no content encoding.</summary>
     Standard = None,
-    /// <summary>HTTP/1.1 over a secure channel: responses may be encoded.</summary>
-    Http11Secure = SupportContentEncoderForResponse | OpportunisticTlsCompression,
-    Default = SupportContentEncoderForResponse,
+    /// <summary>HTTP/1.1 over a secure channel.</summary>
+    Http11Secure = OpportunisticTlsCompression,
+    /// <summary>
+    /// No content encoding: an encoder does not know what the peer accepts (a browser does not read "lz4"),
+    /// so encoding is only used where a caller asks for it.
+    /// </summary>
+    Default = None,
 }
