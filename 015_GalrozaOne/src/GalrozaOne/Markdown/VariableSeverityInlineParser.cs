@@ -2,6 +2,7 @@ using System.Text.RegularExpressions;
 using GalrozaOne.Text;
 using Markdig.Helpers;
 using Markdig.Renderers.Html;
+using GalrozaOne.Markdown.MarkdigWorkarounds;
 
 // ReSharper disable once CheckNamespace
 namespace GalrozaOne.Markdown;

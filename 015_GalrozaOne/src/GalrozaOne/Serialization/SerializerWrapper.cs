@@ -12,6 +12,14 @@ public class SerializerWrapper(Action<Stream, object?, Type> serializer, Func<St
     private readonly Action<Stream, object?, Type> serializer = serializer;
     private readonly Func<Stream, Type, object?> deserializer = deserializer;
 
+    /// <summary>
+    /// Wraps another serializer, with its MIME types.
+    /// </summary>
+    public SerializerWrapper(Serializer serializer)
+        : this(serializer.Serialize, serializer.Deserialize, serializer.MimeTypes)
+    {
+    }
+
     public override void Serialize(Stream outputStream, object? item, Type itemType)
     {
         serializer(outputStream, item, itemType);

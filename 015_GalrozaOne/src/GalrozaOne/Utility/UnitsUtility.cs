@@ -216,4 +216,19 @@ public static class UnitsUtility
     /// Creates a TimeSpan from years
     /// </summary>
     public static TimeSpan years(this int y) => TimeSpan.FromDays(y * 365.2425);
+
+    /// <summary>Short form of <see cref="Milliseconds(int)"/>.</summary>
+    public static TimeSpan ms(this int ms) => Milliseconds(ms);
+
+    /// <summary>Short form of <see cref="Seconds(int)"/>.</summary>
+    public static TimeSpan s(this int s) => Seconds(s);
+
+    /// <summary>Short form of <see cref="Seconds(double)"/>.</summary>
+    public static TimeSpan s(this double s) => Seconds(s);
+
+    /// <summary>Short form of <see cref="Minutes(int)"/>.</summary>
+    public static TimeSpan mn(this int mn) => Minutes(mn);
+
+    /// <summary>Short form of <see cref="Hours(int)"/>.</summary>
+    public static TimeSpan h(this int h) => Hours(h);
 }

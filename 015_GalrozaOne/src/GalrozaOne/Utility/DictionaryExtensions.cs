@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace GalrozaOne.Utility;
+
+/// <summary>
+/// Dictionary helpers.
+/// </summary>
+public static class DictionaryExtensions
+{
+    /// <summary>
+    /// Gets the value stored under <paramref name="key"/>, or the default value when there is none.
+    /// </summary>
+    public static TValue? TryGetOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+        => dictionary.TryGetValue(key, out var value) ? value : default;
+}
