@@ -10,7 +10,7 @@ namespace GalrozaOne.Cache
     /// <typeparam name="TKey">The type of the key.</typeparam>
     /// <typeparam name="TValue">The type of the value.</typeparam>
     [LightDispose]
-    public class FallbackCache<TKey, TValue> : ICache<TKey, TValue>
+    public class FallbackCache<TKey, TValue> : ICache<TKey, TValue>, IAutoDisposable
     {
         private readonly ICache<TKey, TValue> _level1;
         private readonly ICache<TKey, TValue> _level2;
@@ -84,6 +84,10 @@ namespace GalrozaOne.Cache
         /// <returns>
         /// <see langword="true" /> if value found; otherwise <see langword="false" />.
         /// </returns>
+        public TValue Get(TKey key, Func<TKey, TValue> getValue) => this.GetOrAdd(key, getValue);
+
+        public void Dispose() => global::GalrozaOne.Aspect.LightDispose.DisposeSurrogate(this);
+
         public bool TryGet(TKey key, out TValue value)
         {
             if (_level1.TryGet(key, out value))

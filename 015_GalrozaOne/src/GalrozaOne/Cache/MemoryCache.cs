@@ -126,6 +126,8 @@ public class MemoryCache<TKey, TValue> : ICache<TKey, TValue>, ICleanable, IAuto
         return TryGet(key, out var _);
     }
 
+    public TValue Get(TKey key, Func<TKey, TValue> getValue) => this.GetOrAdd(key, getValue);
+
     /// <summary>
     /// An expired entry is removed on read and raises CacheValueExpired; with sliding expiration a
     /// hit moves the entry to the newest serial and restarts its lifetime.

@@ -145,6 +145,8 @@ public abstract class PersistentFileCache<TKey, TValue> : ICache<TKey, TValue>
     {
     }
 
+    public bool ContainsKey(TKey key) => TryGet(key, out _);
+
     /// <summary>
     /// Attempts to get cached value (and/or resets it).
     /// </summary>

@@ -100,6 +100,8 @@ public class SwapMemoryCache<TKey, TValue> : ICache<TKey, TValue>, IDisposable, 
     /// <param name="value">The value.</param>
     public void Set(TKey key, TValue value) => memoryCache.Set(key, value);
 
+    public TValue Get(TKey key, Func<TKey, TValue> getValue) => this.GetOrAdd(key, getValue);
+
     /// <summary>
     /// Removes the specified key.
     /// </summary>

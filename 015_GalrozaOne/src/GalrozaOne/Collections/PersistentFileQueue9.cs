@@ -1,3 +1,5 @@
+using GalrozaOne.Aspect;
+using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.Serialization;
 using System.IO.Compression;

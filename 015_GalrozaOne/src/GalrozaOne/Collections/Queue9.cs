@@ -1,3 +1,7 @@
+using GalrozaOne.Aspect;
+using GalrozaOne.IO.FS9;
+using GalrozaOne.Serialization;
+
 namespace GalrozaOne.Collections;
 
 /// <summary>

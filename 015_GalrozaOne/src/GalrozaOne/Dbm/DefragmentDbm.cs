@@ -322,7 +322,7 @@ namespace GalrozaOne.Dbm
         /// <returns>
         /// Enumeration of all the data.
         /// </returns>
-        public IEnumerable<(ReadOnlyMemory<byte> key, ReadOnlyMemory<byte> data)> Enumerate()
+        public IEnumerable<(ReadOnlyMemory<byte> Key, ReadOnlyMemory<byte> Value)> Enumerate()
         {
             // During a pass keys set then show up twice: once from the main store and once from
             // the insertion log.

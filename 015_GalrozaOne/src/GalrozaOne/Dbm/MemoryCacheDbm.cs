@@ -187,7 +187,7 @@ namespace GalrozaOne.Dbm
         /// <returns>
         /// Enumeration of all the data.
         /// </returns>
-        IEnumerable<(ReadOnlyMemory<byte> key, ReadOnlyMemory<byte> data)> IDbm.Enumerate()
+        IEnumerable<(ReadOnlyMemory<byte> Key, ReadOnlyMemory<byte> Value)> IDbm.Enumerate()
         {
             // Entries written back by Flush or eviction are no longer in the cache, but cached
             // entries also in the backing store are listed twice.

@@ -16,7 +16,7 @@ namespace GalrozaOne.Dimensional
         /// <param name="instance">The instance.</param>
         /// <param name="log9Entry">The log9 entry.</param>
         /// <param name="action">The action.</param>
-        public static void IfGet<TValue>(this Instance<TValue> instance, Log9Entry? log9Entry, Action<TValue> action) where TValue : Value
+        public static void IfGet<TValue>(this Instance<TValue> instance, Log9Entry? log9Entry, Action<TValue> action) where TValue : AnyValue
         {
             // The action runs only when a value is obtained; otherwise nothing happens and nothing
             // is returned.

@@ -58,7 +58,7 @@ namespace GalrozaOne.Serialization
         /// </summary>
         /// <param name="inputStream">The input stream.</param>
         /// <returns></returns>
-        public (object Model, string RootNodeFullName) Deserialize(Stream inputStream)
+        public (object Object, string RootNodeName) Deserialize(Stream inputStream)
         {
             using (var streamReader = new StreamReader(inputStream.Retain()))
                 return (Deserialize(streamReader), null);

@@ -701,7 +701,7 @@ namespace GalrozaOne.Dbm.Sparrow
         /// Enumerates all entries
         /// </summary>
         /// <returns></returns>
-        public IEnumerable<(ReadOnlyMemory<byte> Key, ReadOnlyMemory<byte> Data)> Enumerate()
+        public IEnumerable<(ReadOnlyMemory<byte> Key, ReadOnlyMemory<byte> Value)> Enumerate()
         {
             return EnumerateNodes(RootNode());
         }
