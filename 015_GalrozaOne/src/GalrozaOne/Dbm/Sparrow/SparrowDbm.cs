@@ -16,7 +16,7 @@ namespace GalrozaOne.Dbm.Sparrow
     /// Implements database using a user-defined stream
     /// </summary>
     [LightDispose]
-    public class SparrowDbm : IDbm
+    public class SparrowDbm : IDbm, IAutoDisposable
     {
         private const int CurrentVersion = 56119;
 
