@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+
+namespace GalrozaOne.Utility;
+
+/// <summary>
+/// Null-safe helpers on any object.
+/// </summary>
+public static class ObjectExtensions
+{
+    /// <summary>
+    /// Compares two objects, either of which may be null (two nulls are equal).
+    /// </summary>
+    public static bool SafeEquals(this object? a, object? b)
+        => a is null ? b is null : a.Equals(b);
+
+    /// <summary>
+    /// Gets the hash code of an object, 0 for null.
+    /// </summary>
+    public static int GetSafeHashCode(this object? o)
+        => o?.GetHashCode() ?? 0;
+
+    /// <summary>
+    /// Disposes the object if it is disposable (and not null).
+    /// </summary>
+    public static void TryDispose(this object? o)
+    {
+        if (o is IDisposable disposable)
+            disposable.Dispose();
+    }
+
+    /// <summary>
+    /// Disposes the object if it is not null.
+    /// </summary>
+    public static void SafeDispose(this IDisposable? disposable)
+        => disposable?.Dispose();
+
+    /// <summary>
+    /// Makes an array of one item.
+    /// </summary>
+    public static T[] ToSingleton<T>(this T item) => [item];
+
+    /// <summary>
+    /// Makes a read-only list of one item.
+    /// </summary>
+    public static IReadOnlyList<T> ToReadOnlySingleton<T>(this T item) => Array.AsReadOnly(new[] { item });
+
+    /// <summary>
+    /// Runs the action on the object if it is of the given type.
+    /// </summary>
+    public static void IfType<T>(this object? o, Action<T> action)
+    {
+        if (o is T t)
+            action(t);
+    }
+
+    /// <summary>
+    /// Compares two doubles, with a tolerance relative to their size.
+    /// </summary>
+    public static bool IsEqualTo(this double a, double b)
+        => Math.Abs(a - b) <= Math.Max(Math.Abs(a), Math.Abs(b)) * 1e-12 || a.Equals(b);
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+
+namespace GalrozaOne.Utility;
+
+/// <summary>
+/// Reflection helpers.
+/// </summary>
+public static class ReflectionExtensions
+{
+    /// <summary>
+    /// Creates an instance through its parameterless constructor (public or not), or without constructor when there is none.
+    /// </summary>
+    public static object CreateInstanceOrUninitializedObject(Type type)
+    {
+        if (type.IsValueType)
+            return Activator.CreateInstance(type)!;
+        var constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);
+        return constructor != null ? constructor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);
+    }
+
+    /// <summary>
+    /// Gets the data member attribute of a member, if any.
+    /// </summary>
+    public static DataMemberAttribute? GetDataMemberAttribute(this MemberInfo memberInfo)
+        => memberInfo.GetCustomAttribute<DataMemberAttribute>();
+
+    /// <summary>
+    /// Gets the value of a field or property (target is null for static members).
+    /// </summary>
+    public static object? GetMemberValue(this MemberInfo memberInfo, object? target) => memberInfo switch
+    {
+        PropertyInfo propertyInfo => propertyInfo.GetValue(target),
+        FieldInfo fieldInfo => fieldInfo.GetValue(target),
+        _ => throw new NotSupportedException($"Member {memberInfo.Name} is neither a field nor a property")
+    };
+
+    /// <summary>
+    /// Sets the value of a field or property.
+    /// </summary>
+    public static void SetMemberValue(this MemberInfo memberInfo, object? target, object? value)
+    {
+        switch (memberInfo)
+        {
+            case PropertyInfo propertyInfo:
+                propertyInfo.SetValue(target, value);
+                break;
+            case FieldInfo fieldInfo:
+                fieldInfo.SetValue(target, value);
+                break;
+            default:
+                throw new NotSupportedException($"Member {memberInfo.Name} is neither a field nor a property");
+        }
+    }
+
+    /// <summary>
+    /// Gets the types of an assembly, leaving out those that can not be loaded.
+    /// </summary>
+    public static IEnumerable<Type> SafeGetTypes(this Assembly assembly) => assembly.GetSafeTypes();
+
+    /// <summary>
+    /// Gets the title of the entry assembly (its name when it has no title).
+    /// </summary>
+    public static string? GetEntryAssemblyTitle()
+    {
+        var assembly = Assembly.GetEntryAssembly();
+        return assembly?.GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? assembly?.GetName().Name;
+    }
+}
