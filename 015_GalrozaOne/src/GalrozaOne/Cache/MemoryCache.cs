@@ -58,6 +58,26 @@ public class MemoryCache<TKey, TValue> : ICache<TKey, TValue>, ICleanable, IAuto
             CacheRegistry.Register(this);
     }
 
+    public MemoryCache()
+        : this(null, false)
+    {
+    }
+
+    public MemoryCache(TimeSpan? expiration)
+        : this(expiration, false)
+    {
+    }
+
+    public MemoryCache(int capacity, bool dispose = true, IEqualityComparer<TKey> keyComparer = null)
+        : this(null, false, capacity, dispose, keyComparer)
+    {
+    }
+
+    public MemoryCache(bool dispose, IEqualityComparer<TKey> keyComparer = null)
+        : this(null, false, 0, dispose, keyComparer)
+    {
+    }
+
     public bool CanGetKeys => true;
 
     public long Count

@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Text;
 using GalrozaOne.IO;
+using GalrozaOne.Text;
 using MessagePack;
 using MessagePack.Resolvers;
 using Newtonsoft.Json;

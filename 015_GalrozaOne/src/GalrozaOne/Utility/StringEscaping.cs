@@ -151,6 +151,32 @@ public class StringEscaping
     /// <summary>
     /// Gets the escape character.
     /// </summary>
+    /// <summary>
+    /// C-like escaping (control characters as \b \f \n \r \t or \uXXXX), where each given sequence is the escape
+    /// character followed by a character that must be escaped, such as <c>\"</c>.
+    /// </summary>
+    public StringEscaping(params string[] escapeSequences)
+        : this(escapeSequences[0][0], escapeControls: true, mustEscape: string.Concat(escapeSequences.Select(s => s.Substring(1))),
+            knownEscapes: CreateKnownEscapes(escapeSequences),
+            escapeUnicodePrefix: "u")
+    {
+    }
+
+    private static Dictionary<char, string> CreateKnownEscapes(string[] escapeSequences)
+    {
+        var knownEscapes = new Dictionary<char, string>
+        {
+            {'\b', "b"},
+            {'\f', "f"},
+            {'\n', "n"},
+            {'\r', "r"},
+            {'\t', "t"},
+        };
+        foreach (var escapeSequence in escapeSequences)
+            knownEscapes[escapeSequence[1]] = escapeSequence.Substring(1);
+        return knownEscapes;
+    }
+
     public char EscapeChar => _escapeChar;
 
     /// <summary>
