@@ -43,6 +43,14 @@ namespace GalrozaOne.Dbm
         /// <param name="totalEntries">The total entries.</param>
         /// <param name="overwrittenLength">Length of the overwritten.</param>
         /// <param name="totalLength">Length of the total.</param>
+        /// <summary>
+        /// Asks about a catalog operation whose counts are not known.
+        /// </summary>
+        public DbmDefragmentEventArgs(SeekOrigin catalogOperation)
+            : this(catalogOperation, 0, 0, 0, 0)
+        {
+        }
+
         public DbmDefragmentEventArgs(SeekOrigin catalogOperation, long overwrittenEntries, long totalEntries, long overwrittenLength, long totalLength)
         {
             this.catalogOperation = catalogOperation;

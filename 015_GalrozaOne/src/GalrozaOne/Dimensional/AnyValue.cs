@@ -395,12 +395,12 @@ public abstract class AnyValue : IFormattable
                 // The constructor is matched against the runtime type of Dimensions, so a
                 // constructor that declares a different dictionary type is not found.
                 if (type.GetConstructor(new[] { Dimensions.GetType(), valueType }) != null)
-                    return (AnyValue)Activator.CreateInstance(type, Dimensions, Convert.ChangeType(raw, valueType))!;
+                    return (AnyValue)Activator.CreateInstance(type, Dimensions, System.Convert.ChangeType(raw, valueType))!;
             }
             else
             {
                 if (type.GetConstructor(new[] { valueType }) != null)
-                    return (AnyValue)Activator.CreateInstance(type, Convert.ChangeType(raw, valueType))!;
+                    return (AnyValue)Activator.CreateInstance(type, System.Convert.ChangeType(raw, valueType))!;
             }
         }
         catch

@@ -202,10 +202,10 @@ namespace GalrozaOne.Dimensional
             var formatProvider = CultureInfo.InvariantCulture;
             try
             {
-                // Non-string inputs go through Convert.ToDecimal; an unconvertible type or text
+                // Non-string inputs go through System.Convert.ToDecimal; an unconvertible type or text
                 // ends in the catch blocks and yields null.
                 if (!(value is string stringValue))
-                    return new DecimalValue(FromLiteralDimensions(dimensions), Convert.ToDecimal(value, formatProvider));
+                    return new DecimalValue(FromLiteralDimensions(dimensions), System.Convert.ToDecimal(value, formatProvider));
                 // A leading sign, a decimal point, thousands separators and an exponent are
                 // accepted; surrounding whitespace is not.
                 if (!decimal.TryParse(stringValue, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands | NumberStyles.AllowExponent, formatProvider, out var decimalValue))

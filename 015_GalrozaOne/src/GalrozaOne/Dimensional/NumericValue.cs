@@ -42,7 +42,7 @@ namespace GalrozaOne.Dimensional
         /// Gets the value of present amount.
         /// </summary>
         /// <value>The value.</value>
-        public virtual decimal DecimalValue => Convert.ToDecimal(Value);
+        public virtual decimal DecimalValue => System.Convert.ToDecimal(Value);
 
         /// <summary>
         /// Performs an implicit conversion from <see cref="value"/> to <see cref="NumericValue"/>.

@@ -121,7 +121,7 @@ public static class ShortTypeIdentifier
         string from = default!;
         // Expansion runs in reverse order so that each marker is restored in the opposite sequence
         // to compaction.
-        foreach ((var key, var value) in _knownTypeMapping.Reverse())
+        foreach ((var key, var value) in Enumerable.Reverse(_knownTypeMapping))
         {
             to = key;
             from = value;

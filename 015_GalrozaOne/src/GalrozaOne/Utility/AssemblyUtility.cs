@@ -138,7 +138,7 @@ public static class AssemblyUtility
     /// <returns></returns>
     public static string GetTitle(this Assembly assembly)
     {
-        var assemblyTitle = assembly.GetCustomAttribute<AssemblyTitleAttribute>(true);
+        var assemblyTitle = assembly.GetCustomAttribute<AssemblyTitleAttribute>();
         if (assemblyTitle == null)
             return string.Empty;
         return assemblyTitle.Title;
@@ -154,7 +154,7 @@ public static class AssemblyUtility
         return GetTitle(assembly);
     }
 
-    public static IEnumerable<Type> GetAllTypes(this Assembly assembly)
+    public static IEnumerable<Type> GetAllTypes(Assembly assembly)
     {
         return assembly.SafeGetTypes().SelectMany(m => m.GetSelfAndNested());
     }

@@ -148,7 +148,7 @@ namespace GalrozaOne.Utility
             for (var i = 0; i < hexString.Length; i += 2)
             {
                 // Each pair is parsed base 16, so a non-hex character throws FormatException.
-                var b = Convert.ToByte(hexString.Substring(i, 2), 16);
+                var b = System.Convert.ToByte(hexString.Substring(i, 2), 16);
                 bytes.Add(b);
             }
             return bytes.ToArray();
@@ -334,13 +334,13 @@ namespace GalrozaOne.Utility
         /// <returns></returns>
         public static string ToBase64String(this byte[] bytes)
         {
-            return Convert.ToBase64String(bytes);
+            return System.Convert.ToBase64String(bytes);
         }
 
 
         public static string ToBase64String(this ReadOnlySpan<byte> bytes)
         {
-            return Convert.ToBase64String(bytes);
+            return System.Convert.ToBase64String(bytes);
         }
 
 
@@ -351,7 +351,7 @@ namespace GalrozaOne.Utility
         /// <returns></returns>
         public static string ToBase64String(this IEnumerable<byte> bytes)
         {
-            return Convert.ToBase64String(bytes.ToArray());
+            return System.Convert.ToBase64String(bytes.ToArray());
         }
 
         public static IEnumerable<byte> Xor(this IEnumerable<byte> source, ReadOnlySpan<byte> xorKey)

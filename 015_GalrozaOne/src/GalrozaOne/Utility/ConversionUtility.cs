@@ -46,7 +46,7 @@ public static class ConversionUtility
             {
                 // A literal that is no member name is read as a number of the underlying type, so
                 // "3" becomes the member with value 3.
-                return Convert.ChangeType(ConvertTo(literalValue, Enum.GetUnderlyingType(targetType)), targetType, CultureInfo.InvariantCulture)!;
+                return System.Convert.ChangeType(ConvertTo(literalValue, Enum.GetUnderlyingType(targetType)), targetType, CultureInfo.InvariantCulture)!;
             }
         }
         try
@@ -71,7 +71,7 @@ public static class ConversionUtility
                     if (parseMethodInfo2 != null)
                         result = parseMethodInfo2.Invoke(null, [literalValue])!;
                     else
-                        result = Convert.ChangeType(literalValue, targetType, CultureInfo.InvariantCulture)!;
+                        result = System.Convert.ChangeType(literalValue, targetType, CultureInfo.InvariantCulture)!;
                 }
             }
         }
@@ -106,7 +106,7 @@ public static class ConversionUtility
     /// </summary>
     /// <param name="instance">The instance.</param>
     /// <returns></returns>
-    public static string? ConvertToString(object? instance)
+    public static string? ConvertToString(this object? instance)
     {
         string? stringValue;
         switch (instance)
@@ -144,7 +144,7 @@ public static class ConversionUtility
             if (conversionType.GetGenericTypeDefinition() == typeof(Nullable<>))
                 return Activator.CreateInstance(conversionType, ChangeType(value, conversionType.GetGenericArguments()[0]))!;
 
-        return Convert.ChangeType(value, conversionType, CultureInfo.InvariantCulture)!;
+        return System.Convert.ChangeType(value, conversionType, CultureInfo.InvariantCulture)!;
     }
 
     /// <summary>
@@ -174,7 +174,7 @@ public static class ConversionUtility
     /// </summary>
     /// <param name="s">The string.</param>
     /// <returns></returns>
-    public static bool? ToNullableBoolean(String s)
+    public static bool? ToNullableBoolean(this String s)
     {
         if (IsNullForBoolean(s))
             return null;

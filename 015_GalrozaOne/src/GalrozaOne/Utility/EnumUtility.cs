@@ -36,7 +36,7 @@ public static class EnumUtility
     /// Enumerates the values of an enum.
     /// </summary>
     public static IEnumerable<TEnum> EnumerateValues<TEnum>()
-        where TEnum : struct, Enum
+        where TEnum : struct
         => Enum.GetValues(typeof(TEnum)).Cast<TEnum>();
 
     /// <summary>

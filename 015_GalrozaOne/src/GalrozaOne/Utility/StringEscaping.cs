@@ -462,7 +462,7 @@ public class StringEscaping
             pos += 4;
             // Exactly four hex digits are read after the prefix. If the input is too short,
             // Substring throws.
-            return (char)Convert.ToInt16(hex, 16);
+            return (char)System.Convert.ToInt16(hex, 16);
         }
 
         if (EscapeHexPrefix != null && escaped.IndexOf(EscapeHexPrefix, pos, StringComparison.Ordinal) == pos)
@@ -485,7 +485,7 @@ public class StringEscaping
                 pos += 2;
             }
 
-            return (char)Convert.ToInt16(hex, 16);
+            return (char)System.Convert.ToInt16(hex, 16);
         }
 
         // basic escape, the escaped character becomes itself

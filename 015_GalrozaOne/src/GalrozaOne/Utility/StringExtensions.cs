@@ -532,7 +532,7 @@ public static class StringExtensions
     /// </summary>
     /// <param name="base64String">The base64 string.</param>
     /// <returns></returns>
-    public static byte[] Base64ToBytes(this string base64String) => Convert.FromBase64String(base64String.Base64Pad());
+    public static byte[] Base64ToBytes(this string base64String) => System.Convert.FromBase64String(base64String.Base64Pad());
 
     /// <summary>
     /// Repeats the specified string.

@@ -36,7 +36,7 @@ public class PemSerializer
             // Only lines inside a BEGIN/END pair carry a marker, and only those are
             // base64-decoded. Unmarked lines get empty content. Invalid base64 inside a marked
             // block throws FormatException whatever throwException says.
-            yield return (marker, marker == null ? null : Convert.FromBase64String(string.Join("", pemText.Headers)), pemText.Headers);
+            yield return (marker, marker == null ? null : System.Convert.FromBase64String(string.Join("", pemText.Headers)), pemText.Headers);
         }
     }
 
@@ -140,7 +140,7 @@ public class PemSerializer
         // Base64 lines are wrapped at 76 characters. For example, 100 bytes give 136 characters,
         // split into lines of 76 and 60. These breaks and AppendLine use CRLF or
         // Environment.NewLine, while the marker lines end with "\n".
-        result.AppendLine(Convert.ToBase64String(content, Base64FormattingOptions.InsertLineBreaks));
+        result.AppendLine(System.Convert.ToBase64String(content, Base64FormattingOptions.InsertLineBreaks));
         result.AppendFormat("-----END {0}-----\n", marker);
         return result.ToString();
     }
