@@ -1,3 +1,8 @@
+using System.Collections.Immutable;
+using GalrozaOne.Events;
+using GalrozaOne.IO.FS9.Exceptions;
+using GalrozaOne.Net.Http;
+using GalrozaOne.Utility;
 using GalrozaOne.Aspect;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Security;

@@ -1,3 +1,4 @@
+using GalrozaOne.Utility;
 using GalrozaOne.Aspect;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Serialization;
