@@ -287,7 +287,7 @@ public abstract class AnyValue : IFormattable
     /// <returns>A value.</returns>
     /// <exception cref="FormatException"></exception>
     public static AnyValue FromString(string s) =>
-        NumericValue<decimal>.TryParse(s) ?? AnyValue<string>.TryParse(s) ?? throw new FormatException("Unknown format for a Value");
+        (AnyValue?)NumericValue<decimal>.TryParse(s) ?? AnyValue<string>.TryParse(s) ?? throw new FormatException("Unknown format for a Value");
 
     /// <summary>
     /// Creates a value from a string.
@@ -297,7 +297,7 @@ public abstract class AnyValue : IFormattable
     /// <returns>A value</returns>
     /// <exception cref="FormatException"></exception>
     public static AnyValue FromValueDimensions(object value, string? dimensions) =>
-        NumericValue<decimal>.TryParse(value, dimensions) ?? AnyValue<string>.TryParse(value, dimensions) ??
+        (AnyValue?)NumericValue<decimal>.TryParse(value, dimensions) ?? AnyValue<string>.TryParse(value, dimensions) ??
         throw new FormatException("Unknown format for a Value");
 
     private static string? FormatDimensionPart(KeyValuePair<Dimension, int> dim, bool isDividing, IFormatProvider formatProvider,

@@ -395,7 +395,7 @@ public abstract class Value : IFormattable, IEquatable<Value>
     /// <returns></returns>
     /// <exception cref="FormatException">Unknown format for a Value</exception>
     public static Value FromString(string s)
-        => DecimalValue.TryParse(s) ??
+        => (Value?)DecimalValue.TryParse(s) ??
             LiteralValue.TryParse(s) ??
             throw new FormatException("Unknown format for a Value");
 
@@ -407,7 +407,7 @@ public abstract class Value : IFormattable, IEquatable<Value>
     /// <returns></returns>
     /// <exception cref="FormatException">Unknown format for a Value</exception>
     public static Value FromString(string literalValue, string? literalDimension)
-        => DecimalValue.TryParse((object)literalValue, literalDimension) ??
+        => (Value?)DecimalValue.TryParse((object)literalValue, literalDimension) ??
             LiteralValue.TryParse(literalValue, literalDimension) ??
             throw new FormatException("Unknown format for a Value");
 
@@ -426,7 +426,7 @@ public abstract class Value : IFormattable, IEquatable<Value>
     /// <returns></returns>
     /// <exception cref="FormatException">Unknown format for a Value</exception>
     public static Value FromValueDimensions(object value, string dimensions)
-        => DecimalValue.TryParse(value, dimensions) ??
+        => (Value?)DecimalValue.TryParse(value, dimensions) ??
             LiteralValue.TryParse(value, dimensions) ??
             throw new FormatException("Unknown format for a Value");
     #endregion

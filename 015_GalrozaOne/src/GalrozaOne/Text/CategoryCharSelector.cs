@@ -36,8 +36,8 @@ public class CategoryCharSelector : CharSelector
         charMaximum = maximum;
         // A string of include characters takes priority over the UnicodeChar array; when both are
         // null the filter stays null, which means "no restriction", not "match nothing".
-        this.includeChars = includeChars == null ? includeUnicodeChars == null ? null : includeUnicodeChars.ToImmutableArray() : SpanExtensions.ToImmutableArray(includeChars.GetUnicodeChars());
-        this.excludeChars = excludeChars == null ? excludeUnicodeChars == null ? null : excludeUnicodeChars.ToImmutableArray() : SpanExtensions.ToImmutableArray(excludeChars.GetUnicodeChars());
+        this.includeChars = includeChars == null ? includeUnicodeChars == null ? null : ImmutableArray.Create(includeUnicodeChars) : includeChars.GetUnicodeChars().ToImmutableArray();
+        this.excludeChars = excludeChars == null ? excludeUnicodeChars == null ? null : ImmutableArray.Create(excludeUnicodeChars) : excludeChars.GetUnicodeChars().ToImmutableArray();
     }
 
     /// <summary>

@@ -30,6 +30,15 @@ public static class TypeUtility
     }
 
     /// <summary>
+    /// Gets the type and its base types, nearest first.
+    /// </summary>
+    public static IEnumerable<Type> GetSelfAndAncestors(this Type type)
+    {
+        for (var t = type; t != null; t = t.BaseType)
+            yield return t;
+    }
+
+    /// <summary>
     /// Gets the type and all the types nested in it, at any depth.
     /// </summary>
     public static IEnumerable<Type> GetSelfAndNested(this Type type)
