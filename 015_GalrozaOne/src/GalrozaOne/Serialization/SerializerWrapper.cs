@@ -13,10 +13,10 @@ public class SerializerWrapper(Action<Stream, object?, Type> serializer, Func<St
     private readonly Func<Stream, Type, object?> deserializer = deserializer;
 
     /// <summary>
-    /// Wraps another serializer, with its MIME types.
+    /// Wraps another serializer, with the given MIME types (its own when none is given).
     /// </summary>
-    public SerializerWrapper(Serializer serializer)
-        : this(serializer.Serialize, serializer.Deserialize, serializer.MimeTypes)
+    public SerializerWrapper(Serializer serializer, params string[] mimeTypes)
+        : this(serializer.Serialize, serializer.Deserialize, mimeTypes.Length > 0 ? mimeTypes : serializer.MimeTypes)
     {
     }
 
