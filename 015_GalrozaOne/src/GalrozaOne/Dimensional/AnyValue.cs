@@ -6,7 +6,7 @@ using GalrozaOne.Cache;
 using GalrozaOne.Collections;
 using GalrozaOne.Globalization;
 using GalrozaOne.MetaAssembly.Utility;
-using GalrozaOne.MrAdvice.Utility;
+
 using GalrozaOne.Reflection;
 using GalrozaOne.Utility;
 using JetBrains.Annotations;
