@@ -1,5 +1,6 @@
 // The constructors of the value classes: each value stands in the dimension named by its [DimensionProperties]
 // attribute (none for plain values; the value type's name for SerializedValue).
+using System;
 using System.Collections.Immutable;
 using System.Net;
 using GalrozaOne.Dimensional;
@@ -34,6 +35,11 @@ public partial class DurationValue
     public DurationValue() : base("s") { }
 
     public DurationValue(TimeSpan value) : base("s", value) { }
+
+    /// <summary>
+    /// A duration given in seconds.
+    /// </summary>
+    public DurationValue(decimal seconds) : this(TimeSpan.FromSeconds((double)seconds)) { }
 }
 
 public partial class EntriesValue
