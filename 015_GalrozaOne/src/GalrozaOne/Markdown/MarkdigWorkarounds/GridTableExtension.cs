@@ -29,6 +29,6 @@ public class GridTableExtension : IMarkdownExtension
         // The grid renderer is added only when no HtmlTableRenderer is registered, so an existing
         // table renderer is kept.
         if (!htmlRenderer.ObjectRenderers.Contains<HtmlTableRenderer>())
-            htmlRenderer.ObjectRenderers.Add(new GridTableRenderer());
+            htmlRenderer.ObjectRenderers.Add(new HtmlTableRenderer());
     }
 }

@@ -43,7 +43,7 @@ public class PipeTableExtension : IMarkdownExtension
         {
             if (!htmlRenderer.ObjectRenderers.Contains<HtmlTableRenderer>())
             {
-                htmlRenderer.ObjectRenderers.Add(new PipeTableHtmlRenderer());
+                htmlRenderer.ObjectRenderers.Add(new HtmlTableRenderer());
             }
         }
     }
