@@ -214,6 +214,28 @@ namespace GalrozaOne.Dimensional
         }
 
         /// <summary>
+        /// Tries to parse a numeric value from its literal value and dimensions; null when the value is not a number.
+        /// </summary>
+        public new static NumericValue<TValue>? TryParse(object? value, string? dimensions)
+        {
+            try
+            {
+                var parsedValue = ConversionUtility.ConvertToString(value).FromString<TValue>();
+                return new NumericValue<TValue>(AnyValue.FromLiteralDimensions(dimensions), parsedValue);
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Adds two values; the sum has the dimensions of the first one.
+        /// </summary>
+        public static NumericValue<TValue> operator +(NumericValue<TValue> a, NumericValue<TValue> b)
+            => new(a.Dimensions, (TValue)System.Convert.ChangeType(a.DecimalValue + b.DecimalValue, typeof(TValue), System.Globalization.CultureInfo.InvariantCulture));
+
+        /// <summary>
         /// Gets a value indicating whether dimensions are equal.
         /// </summary>
         /// <param name="b">The b.</param>
