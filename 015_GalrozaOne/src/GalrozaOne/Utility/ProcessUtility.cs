@@ -8,6 +8,7 @@ using GalrozaOne.Diagnostic;
 using GalrozaOne.Diagnostic.Arguments;
 using GalrozaOne.Diagnostic.Invocation;
 using GalrozaOne.Http;
+using HttpClient = GalrozaOne.Http.HttpClient;
 using GalrozaOne.Information.Platform;
 using GalrozaOne.IO;
 using GalrozaOne.Log;
