@@ -1,3 +1,8 @@
+using GalrozaOne.Utility;
+using GalrozaOne.Aspect;
+using GalrozaOne.IO.FS9;
+using GalrozaOne.Serialization;
+
 namespace GalrozaOne.Collections;
 
 /// <summary>

@@ -12,6 +12,14 @@ public class SerializerWrapper(Action<Stream, object?, Type> serializer, Func<St
     private readonly Action<Stream, object?, Type> serializer = serializer;
     private readonly Func<Stream, Type, object?> deserializer = deserializer;
 
+    /// <summary>
+    /// Wraps another serializer, with the given MIME types (its own when none is given).
+    /// </summary>
+    public SerializerWrapper(Serializer serializer, params string[] mimeTypes)
+        : this(serializer.Serialize, serializer.Deserialize, mimeTypes.Length > 0 ? mimeTypes : serializer.MimeTypes)
+    {
+    }
+
     public override void Serialize(Stream outputStream, object? item, Type itemType)
     {
         serializer(outputStream, item, itemType);

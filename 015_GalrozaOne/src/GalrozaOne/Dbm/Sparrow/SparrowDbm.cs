@@ -16,7 +16,7 @@ namespace GalrozaOne.Dbm.Sparrow
     /// Implements database using a user-defined stream
     /// </summary>
     [LightDispose]
-    public class SparrowDbm : IDbm
+    public class SparrowDbm : IDbm, IAutoDisposable
     {
         private const int CurrentVersion = 56119;
 
@@ -701,7 +701,7 @@ namespace GalrozaOne.Dbm.Sparrow
         /// Enumerates all entries
         /// </summary>
         /// <returns></returns>
-        public IEnumerable<(ReadOnlyMemory<byte> Key, ReadOnlyMemory<byte> Data)> Enumerate()
+        public IEnumerable<(ReadOnlyMemory<byte> Key, ReadOnlyMemory<byte> Value)> Enumerate()
         {
             return EnumerateNodes(RootNode());
         }
