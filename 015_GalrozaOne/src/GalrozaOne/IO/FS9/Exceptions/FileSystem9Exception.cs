@@ -30,6 +30,11 @@ public class FileSystem9Exception : Exception, ILog9Exception
     /// <param name="path">The path.</param>
     /// <param name="innerException">The inner exception.</param>
     /// <param name="eventDescriptor">The event descriptor.</param>
+    public FileSystem9Exception(string? message, EntryPath? path, ValueLog9EventDescriptor<PathValue>? eventDescriptor, Exception? innerException = null)
+        : this(message, path, innerException, eventDescriptor ?? Event9.FilesystemFileError)
+    {
+    }
+
     public FileSystem9Exception(string message, EntryPath? path, Exception? innerException, [NotNull] ValueLog9EventDescriptor<PathValue> eventDescriptor) :
         base(message ?? "", innerException)
     {
