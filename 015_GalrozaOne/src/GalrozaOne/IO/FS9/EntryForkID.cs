@@ -3,8 +3,6 @@ using System.Runtime.Serialization;
 using System.Diagnostics;
 using GalrozaOne.Utility;
 using System.Resources;
-using GalrozaOne.IO.Resources;
-using GalrozaOne.IO.Utility;
 
 namespace GalrozaOne.IO.FS9
 {

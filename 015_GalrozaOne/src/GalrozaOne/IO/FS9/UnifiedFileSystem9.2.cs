@@ -1,16 +1,7 @@
 using GalrozaOne.Aspect;
 using GalrozaOne.IO.FS9.Component;
-using GalrozaOne.IO.FS9.Controllers;
-using GalrozaOne.IO.FS9.DirectoryInformation;
-using GalrozaOne.IO.FS9.Discovery;
-using GalrozaOne.IO.FS9.Drive;
 using GalrozaOne.IO.FS9.Exceptions;
-using GalrozaOne.IO.FS9.Metadata;
-using GalrozaOne.IO.FS9.Networking;
-using GalrozaOne.IO.FS9.Networking.Wan;
-using GalrozaOne.IO.FS9.Notification;
 using GalrozaOne.IO.FS9.Security;
-using GalrozaOne.IO.FS9.Storage;
 using GalrozaOne.IO.FS9.Transactions;
 using GalrozaOne.Log;
 using GalrozaOne.Reflection;

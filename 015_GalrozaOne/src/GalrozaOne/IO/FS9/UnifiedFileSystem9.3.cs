@@ -1,8 +1,6 @@
 using System.Collections.Immutable;
 using GalrozaOne.Http;
-using GalrozaOne.IO.FS9.Auth;
 using GalrozaOne.IO.FS9.Component;
-using GalrozaOne.IO.FS9.Observe;
 using GalrozaOne.Log;
 using GalrozaOne.Net.Name;
 using GalrozaOne.Net.Proxy;

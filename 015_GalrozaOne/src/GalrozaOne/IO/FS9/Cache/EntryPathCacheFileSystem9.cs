@@ -2,7 +2,6 @@ using System;
 using GalrozaOne.Cache;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
-using GalrozaOne.IO.FS9.Versions;
 using GalrozaOne.IO.FS9.Wrapper;
 using GalrozaOne.Utility;
 

@@ -1,4 +1,3 @@
-using GalrozaOne.IO.FS9.Location;
 namespace GalrozaOne.IO.FS9.Component;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using GalrozaOne.Exceptions;
-using GalrozaOne.IO.FS9.Log;
 using GalrozaOne.Log;
 using GalrozaOne.Log.Descriptors;
 using GalrozaOne.Log.Events;

@@ -1,6 +1,5 @@
 using GalrozaOne.Http;
 using GalrozaOne.IO.FS9.Aspect;
-using GalrozaOne.IO.FS9.ReadWrite;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
 using GalrozaOne.Log;

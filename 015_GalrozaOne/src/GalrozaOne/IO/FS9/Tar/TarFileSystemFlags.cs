@@ -5,9 +5,7 @@ using System.Security.AccessControl;
 using GalrozaOne.Diagnostic;
 using GalrozaOne.Extensions;
 using GalrozaOne.IO.FS9.Cache;
-using GalrozaOne.IO.FS9.CredentialAccess;
 using GalrozaOne.IO.FS9.Security;
-using GalrozaOne.IO.FS9.Statistics;
 using GalrozaOne.Tar;
 using GalrozaOne.Threading;
 

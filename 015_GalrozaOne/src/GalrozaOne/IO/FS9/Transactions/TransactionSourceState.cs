@@ -3,7 +3,6 @@ using GalrozaOne.Collections;
 using GalrozaOne.IO.FS9.Cache;
 using GalrozaOne.IO.FS9.Catalog;
 using GalrozaOne.IO.FS9.Component;
-using GalrozaOne.IO.VFS9;
 using GalrozaOne.Threading;
 using GalrozaOne.Utility;
 
