@@ -6,6 +6,7 @@ namespace GalrozaOne.IO.FS9;
 [Flags]
 public enum EntryAccess
 {
+    None = 0,
     /// <summary>
     /// Bits 64, 128, 512 and 1024 are unused. ReadWrite is 3, so an equality test against Read
     /// misses ReadWrite; test bits instead.

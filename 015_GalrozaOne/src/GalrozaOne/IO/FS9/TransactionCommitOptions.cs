@@ -8,6 +8,10 @@ namespace GalrozaOne.IO.FS9;
 [Flags]
 public enum TransactionCommitOptions
 {
+    None = 0,
+
+    Default = None,
+
     // Transaction can be committed asynchronously
     AllowAsynchronous = 1,
 

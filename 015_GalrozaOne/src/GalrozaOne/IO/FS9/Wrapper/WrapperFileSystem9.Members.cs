@@ -4,6 +4,7 @@ using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
 using GalrozaOne.Net.Proxy;
 using GalrozaOne.Security.Credentials.Universal;
+using GalrozaOne.Threading;
 using GalrozaOne.Utility;
 
 namespace GalrozaOne.IO.FS9.Wrapper;
