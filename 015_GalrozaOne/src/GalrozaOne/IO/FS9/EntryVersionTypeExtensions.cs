@@ -1,4 +1,3 @@
-using GalrozaOne.Tar.Tar;
 
 namespace GalrozaOne.IO.FS9;
 
