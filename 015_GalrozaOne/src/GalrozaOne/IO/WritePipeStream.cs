@@ -1,4 +1,3 @@
-using GalrozaOne.Diagnostics;
 using GalrozaOne.Threading;
 using System;
 using System.Diagnostics;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using GalrozaOne.Log.Values;
 using GalrozaOne.Utility;
 using JetBrains.Annotations;
 

@@ -5,7 +5,6 @@ using GalrozaOne.IO.FS9.Cache;
 using GalrozaOne.IO.FS9.Component;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
-using GalrozaOne.Maintenance;
 using GalrozaOne.Reflection;
 using GalrozaOne.Threading;
 using GalrozaOne.Utility;

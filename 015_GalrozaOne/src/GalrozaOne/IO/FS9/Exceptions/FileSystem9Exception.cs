@@ -2,8 +2,6 @@ using System;
 using GalrozaOne.Exceptions;
 using GalrozaOne.Log;
 using GalrozaOne.Log.Descriptors;
-using GalrozaOne.Log.Events;
-using GalrozaOne.Log.Values;
 using GalrozaOne.Utility;
 using GalrozaOne.Values;
 using JetBrains.Annotations;

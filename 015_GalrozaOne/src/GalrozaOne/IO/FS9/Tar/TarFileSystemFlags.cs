@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Immutable;
 using System.Security.AccessControl;
 using GalrozaOne.Diagnostic;
-using GalrozaOne.Extensions;
 using GalrozaOne.IO.FS9.Cache;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.Tar;
