@@ -101,7 +101,7 @@ public partial class UnifiedFileSystem9 : IFileSystem9, ICredentialFileSystem9, 
             apiKeysFileSystem.SetApiKeys(getApiKey);
     }
 
-    public (DateTime? ModificationTime, string ContentHash) GetReferenceVersion(EntryPath sourcePath)
+    public (DateTime? LastWriteTime, string? Checksum) GetReferenceVersion(EntryPath sourcePath)
     {
         var (serviceProvider, servicePath) = ResolveComponentAndPath(sourcePath, null, LookupMode.Required);
         // A component without change-block support yields default, meaning a null time and a null
@@ -256,7 +256,7 @@ public partial class UnifiedFileSystem9 : IFileSystem9, ICredentialFileSystem9, 
             try
             {
                 // Each file is loaded on its own, so one bad file does not stop the others.
-                Assembly.LoadFile(path);
+                Assembly.LoadFrom(path);
             }
             catch (Exception e)
             {
