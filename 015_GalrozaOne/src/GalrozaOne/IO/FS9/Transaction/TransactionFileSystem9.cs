@@ -42,7 +42,7 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 	/// <summary>
 	/// The transaction log store
 	/// </summary>
-	private readonly TransactionStore _transactionStore;
+	private readonly TransactionOperationCache _transactionStore;
 	/// <summary>
 	/// The per transaction lock
 	/// </summary>
@@ -57,6 +57,21 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 	private readonly ImmutableArray<Type> _implementedServices = ([typeof(ITransactionFileSystem9)]);
 
 	/// <inheritdoc />
+	/// <summary>
+	/// Stages the operations of each transaction in <paramref name="transactionPath"/> of the inner file
+	/// system (under “_Transaction_” when no path is given), and applies them on commit.
+	/// </summary>
+	public TransactionFileSystem9(IFileSystem9 innerFileSystem, EntryPath? transactionPath)
+		: base(innerFileSystem)
+	{
+		if (transactionPath != null)
+			_transactionsRoot = transactionPath / "Operations";
+		_transactionStore = new TransactionOperationCache(null, false, innerFileSystem, _transactionsRoot);
+		_commitCache = new MemoryCache<TransactionKey, TransactionOperation>(null, false);
+		_operationCache = new FallbackCache<TransactionKey, TransactionOperation>(_commitCache, _transactionStore);
+		_transactionLock = new LocalLock<string>();
+	}
+
 	protected override ImmutableArray<Type> ImplementedServices => _implementedServices;
 
 	/// <inheritdoc />
