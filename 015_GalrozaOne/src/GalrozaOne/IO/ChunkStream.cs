@@ -140,6 +140,15 @@ namespace GalrozaOne.IO
         /// Releases the unmanaged resources used by the <see cref="Stream"/> and optionally releases the managed resources.
         /// </summary>
         /// <param name="disposing"><see langword="true"/> to release both managed and unmanaged resources; <see langword="false"/> to release only unmanaged resources.</param>
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            // Only the bytes of the current chunk, from the position to the length, can be read.
+            var available = (int)Math.Max(0, Math.Min(count, _length - Position));
+            Buffer.BlockCopy(_current, (int)Position, buffer, offset, available);
+            Position += available;
+            return available;
+        }
+
         protected override void Dispose(bool disposing)
         {
             // Disposal hands over the remaining bytes, even an empty chunk, because Complete does

@@ -31,6 +31,22 @@ public class ConcurrencyLimit : ILimit
     /// <summary>
     /// Tries to reserve...
     /// </summary>
+    /// <summary>
+    /// Runs the function once a thread slot is free; the quantity is not counted by this limit.
+    /// </summary>
+    public TResult Process<TResult>(Func<TResult> func, long quantity)
+    {
+        Enter();
+        try
+        {
+            return func();
+        }
+        finally
+        {
+            Exit();
+        }
+    }
+
     private void Enter()
     {
         // The loop re-checks the count after each wake-up, since an auto-reset event wakes only
