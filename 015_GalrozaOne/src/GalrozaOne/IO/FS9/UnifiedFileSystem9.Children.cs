@@ -1,6 +1,7 @@
 using System.Collections.Immutable;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
+using GalrozaOne.Collections;
 using GalrozaOne.Reflection;
 using GalrozaOne.Utility;
 
