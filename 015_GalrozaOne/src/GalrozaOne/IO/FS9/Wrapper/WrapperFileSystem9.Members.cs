@@ -13,7 +13,7 @@ namespace GalrozaOne.IO.FS9.Wrapper;
 /// The members of <see cref="WrapperFileSystem9{TWrapperEntry}"/> that its callers and derived systems use:
 /// each interface member forwards to its "InnerSystem…" implementation, which works on the inner file system.
 /// </summary>
-public abstract partial class WrapperFileSystem9<TWrapperEntry>
+public abstract partial class WrapperFileSystem9<TWrapperEntry> : IAutoDisposable, IServiceProvider
 {
     protected WrapperFileSystem9(IFileSystem9 innerFileSystem)
     {
