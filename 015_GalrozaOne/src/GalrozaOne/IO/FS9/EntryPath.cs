@@ -114,6 +114,65 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
         IsAbsolute = isAbsolute;
     }
 
+    /// <summary>
+    /// An empty path, absolute (the root) or relative.
+    /// </summary>
+    protected EntryPath(bool isAbsolute)
+        : this(isAbsolute, FilterFactory.Empty)
+    {
+    }
+
+    protected EntryPath(bool isAbsolute, ReadOnlySpan<string> parts)
+        : this(isAbsolute, FilterFactory.FromStrings(parts))
+    {
+    }
+
+    protected EntryPath(bool isAbsolute, IEnumerable<string> parts)
+        : this(isAbsolute, FilterFactory.FromSequence(parts))
+    {
+    }
+
+    /// <summary>
+    /// A path made of a first part (the host, for an absolute path) and the following parts.
+    /// </summary>
+    protected EntryPath(bool isAbsolute, string? firstPart, string[] parts)
+        : this(isAbsolute, firstPart is null ? FilterFactory.FromStrings(parts) : FilterFactory.FromPrefixAndParts(firstPart, parts))
+    {
+    }
+
+    /// <summary>
+    /// The parts of <paramref name="entryPath"/>, as an absolute or relative path.
+    /// </summary>
+    protected EntryPath(bool isAbsolute, EntryPath entryPath)
+        : this(isAbsolute, entryPath._parts)
+    {
+    }
+
+    /// <summary>
+    /// A copy of <paramref name="entryPath"/> (derived entries carry a path this way).
+    /// </summary>
+    protected EntryPath(EntryPath entryPath)
+        : this(entryPath.IsAbsolute, entryPath._parts)
+    {
+    }
+
+    /// <summary>
+    /// The first <paramref name="length"/> parts of <paramref name="entryPath"/>.
+    /// </summary>
+    private EntryPath(EntryPath entryPath, int length)
+        : this(entryPath, 0, length)
+    {
+    }
+
+    /// <summary>
+    /// <paramref name="length"/> parts of <paramref name="entryPath"/> from <paramref name="startIndex"/>;
+    /// only a path that starts at the first part keeps being absolute.
+    /// </summary>
+    private EntryPath(EntryPath entryPath, int startIndex, int length)
+        : this(entryPath.IsAbsolute && startIndex == 0, FilterFactory.Wrap(entryPath._parts, startIndex, length))
+    {
+    }
+
     private EntryPath(Uri? uri)
     {
         if (uri is null)

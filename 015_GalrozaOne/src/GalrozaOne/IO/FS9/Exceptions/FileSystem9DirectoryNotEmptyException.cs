@@ -10,13 +10,18 @@ namespace GalrozaOne.IO.FS9.Exceptions;
 /// </summary>
 public class FileSystem9DirectoryNotEmptyException : FileSystem9EntryException
 {
-    public FileSystem9DirectoryNotEmptyException(string? message, EntryPath? path = null, Exception? innerException = null)
-        : this(message, path, null, innerException)
+    public FileSystem9DirectoryNotEmptyException(string? message, EntryPath? path = null)
+        : this(message, path, null, null)
     {
     }
 
-    public FileSystem9DirectoryNotEmptyException(string? message, EntryPath? path, ValueLog9EventDescriptor<PathValue>? eventDescriptor, Exception? innerException = null)
-        : base(message, path, eventDescriptor ?? Event9.FilesystemFileErrorNotEmpty, innerException)
+    public FileSystem9DirectoryNotEmptyException(string? message, EntryPath? path, ValueLog9EventDescriptor<PathValue>? eventDescriptor)
+        : this(message, path, null, eventDescriptor)
+    {
+    }
+
+    public FileSystem9DirectoryNotEmptyException(string? message, EntryPath? path, Exception? innerException, ValueLog9EventDescriptor<PathValue>? eventDescriptor = null)
+        : base(message, path, innerException, eventDescriptor ?? Event9.FilesystemFileErrorNotEmpty)
     {
     }
 }

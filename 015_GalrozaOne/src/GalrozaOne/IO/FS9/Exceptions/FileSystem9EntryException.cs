@@ -10,13 +10,18 @@ namespace GalrozaOne.IO.FS9.Exceptions;
 /// </summary>
 public class FileSystem9EntryException : FileSystem9Exception
 {
-    public FileSystem9EntryException(string? message, EntryPath? path = null, Exception? innerException = null)
-        : this(message, path, null, innerException)
+    public FileSystem9EntryException(string? message, EntryPath? path = null)
+        : this(message, path, null, null)
     {
     }
 
-    public FileSystem9EntryException(string? message, EntryPath? path, ValueLog9EventDescriptor<PathValue>? eventDescriptor, Exception? innerException = null)
-        : base(message, path, eventDescriptor ?? Event9.FilesystemFileErrorTechnical, innerException)
+    public FileSystem9EntryException(string? message, EntryPath? path, ValueLog9EventDescriptor<PathValue>? eventDescriptor)
+        : this(message, path, null, eventDescriptor)
+    {
+    }
+
+    public FileSystem9EntryException(string? message, EntryPath? path, Exception? innerException, ValueLog9EventDescriptor<PathValue>? eventDescriptor = null)
+        : base(message, path, innerException, eventDescriptor ?? Event9.FilesystemFileErrorTechnical)
     {
     }
 }

@@ -10,13 +10,18 @@ namespace GalrozaOne.IO.FS9.Exceptions;
 /// </summary>
 public class FileSystem9SecurityException : FileSystem9Exception
 {
-    public FileSystem9SecurityException(string? message, EntryPath? path = null, Exception? innerException = null)
-        : this(message, path, null, innerException)
+    public FileSystem9SecurityException(string? message, EntryPath? path = null)
+        : this(message, path, null, null)
     {
     }
 
-    public FileSystem9SecurityException(string? message, EntryPath? path, ValueLog9EventDescriptor<PathValue>? eventDescriptor, Exception? innerException = null)
-        : base(message, path, eventDescriptor ?? Event9.FilesystemFileErrorSecurity, innerException)
+    public FileSystem9SecurityException(string? message, EntryPath? path, ValueLog9EventDescriptor<PathValue>? eventDescriptor)
+        : this(message, path, null, eventDescriptor)
+    {
+    }
+
+    public FileSystem9SecurityException(string? message, EntryPath? path, Exception? innerException, ValueLog9EventDescriptor<PathValue>? eventDescriptor = null)
+        : base(message, path, innerException, eventDescriptor ?? Event9.FilesystemFileErrorSecurity)
     {
     }
 }
