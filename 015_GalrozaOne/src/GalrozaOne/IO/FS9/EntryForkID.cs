@@ -26,6 +26,30 @@ namespace GalrozaOne.IO.FS9
         /// The fork name.
         /// Null means main data stream.
         /// </summary>
+        public EntryForkID()
+        {
+        }
+
+        /// <summary>
+        /// A fork known by its name and/or type; the main data fork has neither.
+        /// </summary>
+        public EntryForkID(string? name, string? type = null, uint precedence = 0)
+        {
+            Name = name;
+            Type = type;
+            Precedence = precedence;
+        }
+
+        /// <summary>
+        /// Tells whether this is the main data fork (the content of the entry).
+        /// </summary>
+        public bool IsMainData() => Matches(MainData);
+
+        /// <summary>
+        /// Tells whether this is the security fork (the rights of the entry).
+        /// </summary>
+        public bool IsSecurity() => Matches(Security);
+
         [DataMember(Name = nameof(Name))]
         public virtual string Name { get; init; }
         /// <summary>
@@ -87,6 +111,20 @@ namespace GalrozaOne.IO.FS9
         /// <summary>
         /// Size, in bytes, of the entity.
         /// </summary>
+        public EntryForkInformation()
+        {
+        }
+
+        /// <summary>
+        /// The fork <paramref name="forkID"/> (the main data fork by default) with its length.
+        /// </summary>
+        public EntryForkInformation(EntryForkID? forkID = null, ulong? Length = null, bool IsLengthEstimated = false)
+            : base((forkID ?? MainData).Name, (forkID ?? MainData).Type, (forkID ?? MainData).Precedence)
+        {
+            this.Length = Length;
+            this.IsLengthEstimated = IsLengthEstimated;
+        }
+
         [DataMember(Name = nameof(Length))]
         public virtual ulong? Length { get; init; }
         /// <summary>

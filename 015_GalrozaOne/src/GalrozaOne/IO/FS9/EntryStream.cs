@@ -55,11 +55,11 @@ public class EntryStream : Stream, IMimeType, IServiceProvider
     /// <param name="forkID">The fork identifier.</param>
     /// <param name="mimeType">Content type.</param>
     /// <param name="serializedType">Type of the serialized content, previously known type.</param>
-    public EntryStream(Stream innerStream, EntryPath entryPath, DateTime version, EntryForkID forkID, string mimeType = null, Type serializedType = null)
+    public EntryStream(Stream innerStream, EntryPath entryPath, DateTime version, EntryForkID forkID = null, string mimeType = null, Type serializedType = null)
     {
         this.entryPath = entryPath;
         this.version = version;
-        this.forkID = forkID;
+        this.forkID = forkID ?? EntryForkID.MainData;
         // An explicit MIME type wins; otherwise it is taken from the inner stream when that stream
         // exposes IMimeType, and it may stay null.
         this.mimeType = mimeType ?? (innerStream as IMimeType)?.MimeType;
