@@ -133,7 +133,7 @@ public class TarArchive
     private static void WriteOctal(byte[] block, int offset, int length, long value)
     {
         // length - 1 digits, then NUL
-        var digits = Convert.ToString(value, 8).PadLeft(length - 1, '0');
+        var digits = System.Convert.ToString(value, 8).PadLeft(length - 1, '0');
         Encoding.ASCII.GetBytes(digits).CopyTo(block, offset);
         block[offset + length - 1] = 0;
     }

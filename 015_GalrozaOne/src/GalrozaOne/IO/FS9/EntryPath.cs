@@ -471,6 +471,11 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
     /// <summary>
     /// Gets the parent, or <see langword="null" /> if there is no parent.
     /// </summary>
+    /// <summary>
+    /// The root of the path: its host and protocol (the path itself when it has no more parts).
+    /// </summary>
+    public EntryPath GetRoot() => Length <= 2 ? this : new EntryPath(this, 2);
+
     [DebuggerStepThrough]
     public virtual EntryPath? GetParent()
     {

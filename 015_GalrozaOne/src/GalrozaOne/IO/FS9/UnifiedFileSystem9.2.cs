@@ -335,8 +335,8 @@ namespace GalrozaOne.IO.FS9
             EntryVersionInformationAttributes attributes)
         {
             return versionInformations
-                .Select(evi => new EntryVersionInformation(evi.LastWriteTimeUtc, attributes, evi.Version, evi.Size, evi.CreationTimeUtc, evi.LastAccessTimeUtc, evi.Type,
-                    evi.VersionType, evi.State, evi.Target, evi.Reparse, evi.EntryVersionAttributes));
+                .Select(evi => new EntryVersionInformation(evi.Version, evi.Size, evi.CreationTimeUtc, evi.LastWriteTimeUtc, evi.Type,
+                    evi.Attributes, evi.State, evi.InternalName, attributes));
         }
 
         /// <summary>
@@ -406,7 +406,7 @@ namespace GalrozaOne.IO.FS9
         /// 2.
         /// </summary>
         private static ImmutableArray<EntryVersionInformation>? GetRootVersions(EntryPath path) =>
-            path.Length <= 1 ? new(ImmutableArray<EntryVersionInformation>.Empty) : null;
+            path.Length <= 1 ? ImmutableArray<EntryVersionInformation>.Empty : null;
 
         /// <summary>
         /// Gets the forks.

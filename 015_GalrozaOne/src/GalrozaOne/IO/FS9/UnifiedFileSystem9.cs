@@ -547,7 +547,7 @@ public partial class UnifiedFileSystem9 : IAutoDisposable, IDisposable, IFileSys
         return ImmutableCollectionsMarshal.AsImmutableArray(
             components.Item1.Select(
                 v =>
-                    new ComponentHolder(v.ComponentSystem, true, v)).ToArray());
+                    new ComponentHolder(v.ComponentSystem, true, v.VersionInformation)).ToArray());
     }
 
     /// <summary>

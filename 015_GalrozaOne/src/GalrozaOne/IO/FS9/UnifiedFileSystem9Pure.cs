@@ -21,6 +21,11 @@ namespace GalrozaOne.IO.FS9
                 VersionInformation = versionInformation;
             }
 
+            /// <summary>
+            /// The date of the version this component holds; null for a component that is not a version.
+            /// </summary>
+            public DateTime? ComponentDate => VersionInformation?.Version;
+
             public bool ReadIsEmpty() => isEmpty;
 
             public void Deconstruct(out IComponentSystem9 componentSystem, out bool isVirtual, out EntryVersionInformation componentVersion)

@@ -242,7 +242,7 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 	private EntryStream WrapInner(EntryStream innerStream)
 	{
 		var entryPath = innerStream.EntryPath;
-		return new WrapperEntryStream(innerStream, CreateWrapperEntry(entryPath, entryPath), innerStream.Version, innerStream.ForkID, GetType());
+		return new WrapperEntryStream<TransactionEntry>(innerStream, CreateWrapperEntry(entryPath, entryPath), innerStream.Version, innerStream.ForkID, GetType());
 	}
 
 	/// <inheritdoc />
@@ -274,7 +274,7 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 	/// <inheritdoc />
 	public override EntryStream CreateFork(EntryStream entryStream, EntryForkID entryFork, EntryAccess access = EntryAccess.Write, TransactionSource? transactionSource = null, IdentitySource? identitySource = null, ulong? length = null, EntryVersionInformation? previousVersion = null)
 	{
-		var wrapperEntryStream = (WrapperEntryStream)entryStream;
+		var wrapperEntryStream = (WrapperEntryStream<TransactionEntry>)entryStream;
 		if (transactionSource.IsNone())
 			return WrapInner(InnerFileSystem.CreateFork(wrapperEntryStream, entryFork, access, TransactionSource.None, identitySource, length, previousVersion));
 
@@ -387,7 +387,7 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 
 	/// <inheritdoc />
 	protected virtual EntryStream Wrap(EntryStream innerStream, WrapperEntry wrapperEntry)
-		=> new WrapperEntryStream(innerStream, wrapperEntry, innerStream.Version, innerStream.ForkID, GetType());
+		=> new WrapperEntryStream<TransactionEntry>(innerStream, wrapperEntry, innerStream.Version, innerStream.ForkID, GetType());
 
 
 	/// <inheritdoc />

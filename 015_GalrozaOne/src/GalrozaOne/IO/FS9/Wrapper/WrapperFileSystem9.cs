@@ -2,6 +2,11 @@ namespace GalrozaOne.IO.FS9.Wrapper;
 
 public abstract class WrapperFileSystem9 : WrapperFileSystem9<WrapperEntry>
 {
+    protected WrapperFileSystem9(IFileSystem9 innerFileSystem)
+        : base(innerFileSystem)
+    {
+    }
+
     public abstract string WrapperEntryGroup { get; }
 
     /// <inheritdoc />
