@@ -19,6 +19,20 @@ public partial class EntryVersionEvent
     /// <value>
     /// The version.
     /// </value>
+    public EntryVersionEvent(DateTime version, EntryState state = EntryState.None)
+    {
+        this.version = version;
+        this.state = state;
+    }
+
+    /// <summary>
+    /// A copy of <paramref name="other"/>'s version and state.
+    /// </summary>
+    protected EntryVersionEvent(EntryVersionEvent other)
+        : this(other.Version, other.State)
+    {
+    }
+
     [DataMember(Name = "Version")]
     public virtual DateTime Version { get => version; init => version = value; }
 

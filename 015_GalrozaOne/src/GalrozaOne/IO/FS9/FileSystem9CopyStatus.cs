@@ -33,8 +33,7 @@ public class FileSystem9CopyStatus
     /// <param name="totalBytes">The total bytes.</param>
     private FileSystem9CopyStatus(FileSystem9CopyOperation operation, EntryPath sourcePath, long bytesCopied, long? totalBytes)
     {
-        // Only the private constructor exists, so instances are created inside this class alone
-        // and every field stays fixed afterwards.
+        // Every field stays fixed after construction.
         this.operation = operation;
         this.sourcePath = sourcePath;
         this.bytesCopied = bytesCopied;
@@ -49,6 +48,22 @@ public class FileSystem9CopyStatus
     /// <value>
     /// The operation.
     /// </value>
+    /// <summary>
+    /// Progress of a copy: the bytes copied from the source so far, out of the total when it is known.
+    /// </summary>
+    public FileSystem9CopyStatus(EntryPath sourcePath, long bytesCopied, long? totalBytes)
+        : this(FileSystem9CopyOperation.Copy, sourcePath, bytesCopied, totalBytes)
+    {
+    }
+
+    /// <summary>
+    /// An operation (such as a failure) on the source, with no byte count.
+    /// </summary>
+    public FileSystem9CopyStatus(FileSystem9CopyOperation operation, EntryPath sourcePath)
+        : this(operation, sourcePath, 0, null)
+    {
+    }
+
     public FileSystem9CopyOperation Operation => operation;
 
     /// <summary>

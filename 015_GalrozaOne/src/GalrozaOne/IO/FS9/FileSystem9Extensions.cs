@@ -1462,6 +1462,21 @@ public static class FileSystem9Extensions
     }
 
     /// <summary>
+    /// Gets the latest versions of the entry: the versions with the newest version date (usually one),
+    /// an empty array for an entry without versions (such as a folder), or null when the file system
+    /// gives no version information.
+    /// </summary>
+    public static ImmutableArray<EntryVersionInformation>? GetLatestVersions(this IFileSystem9 fileSystem, AnyPath path,
+        EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
+    {
+        var versions = fileSystem.GetVersions(path, access, transactionSource, identitySource);
+        if (versions is not { Length: > 0 } allVersions)
+            return versions;
+        var latest = allVersions.Max(v => v.Version);
+        return allVersions.Where(v => v.Version == latest).ToImmutableArray();
+    }
+
+    /// <summary>
     /// Gets the most recent version of an entry; if the entry is a directory, it's the most recent date contained in it.
     /// </summary>
     /// <param name="fileSystem">The file system.</param>

@@ -313,7 +313,7 @@ namespace GalrozaOne.IO.FS9
             var a = csf.ComponentSystem?.GetVersions(entryPath, access, transactionSource, identitySource);
             if (a == null)
                 if (current != null && csf.VersionInformation != null)
-                    a = new[] { new EntryVersionInformation(csf.VersionInformation.Version, null, null, null, EntryVersionType.File, EntryVersionAttributes.None, EntryState.Deleted, null, EntryVersionInformationAttributes.None) }.ToImmutableArray();
+                    a = ImmutableArray.Create(new EntryVersionInformation(csf.VersionInformation.Version, null, null, null, EntryVersionType.File, EntryVersionAttributes.None, EntryState.Deleted, null, EntryVersionInformationAttributes.None));
 
             var r = MergeVersions(current, a);
             if (r == null)

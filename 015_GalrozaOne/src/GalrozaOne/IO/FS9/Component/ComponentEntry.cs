@@ -26,7 +26,7 @@ public class ComponentEntry : EntryPath
     /// <param name="componentType">The type of the component.</param>
     /// <param name="componentName">Name of the component.</param>
     /// <param name="componentFiles">The component files.</param>
-    public ComponentEntry(EntryPath entry, IComponentSource componentSource, IComponentType componentType, string? componentName = null, IReadOnlyCollection<EntryPath>? componentFiles = null) : base(entry)
+    public ComponentEntry(EntryPath entry, IComponentSource? componentSource = null, IComponentType? componentType = null, string? componentName = null, IReadOnlyCollection<EntryPath>? componentFiles = null) : base(entry)
     {
         // The componentFiles argument is accepted but not stored, so it is not available from this
         // entry.

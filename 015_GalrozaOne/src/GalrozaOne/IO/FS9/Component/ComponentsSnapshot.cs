@@ -57,7 +57,7 @@ namespace GalrozaOne.IO.FS9.Component
             var componentSnapshot = GetSnapshot(path);
             if (componentSnapshot == null)
             {
-                return path.TryRebase(_drives);
+                return path.TryRebase(_drives, EntryPathComparer.Local);
             }
             return null;
         }

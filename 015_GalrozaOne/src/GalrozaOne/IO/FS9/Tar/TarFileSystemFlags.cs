@@ -16,6 +16,7 @@ namespace GalrozaOne.IO.FS9.Tar;
 [Flags]
 public enum TarFileSystemFlags
 {
+    None = 0,
     /// <summary>
     ///     Virtual folders
     /// </summary>

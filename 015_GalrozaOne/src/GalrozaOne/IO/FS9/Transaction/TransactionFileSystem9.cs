@@ -387,7 +387,7 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 
 	/// <inheritdoc />
 	protected virtual EntryStream Wrap(EntryStream innerStream, WrapperEntry wrapperEntry)
-		=> new WrapperEntryStream<TransactionEntry>(innerStream, wrapperEntry, innerStream.Version, innerStream.ForkID, GetType());
+		=> new WrapperEntryStream<TransactionEntry>(innerStream, (TransactionEntry)wrapperEntry, innerStream.Version, innerStream.ForkID, GetType());
 
 
 	/// <inheritdoc />
