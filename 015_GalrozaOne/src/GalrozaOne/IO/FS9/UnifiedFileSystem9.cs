@@ -73,9 +73,9 @@ public partial class UnifiedFileSystem9 : IAutoDisposable, IDisposable, IFileSys
         = new ConcurrentDictionary<string, IReadOnlyCollection<Type>>();
 
     /// <summary>
-    /// Lazy&lt;T&gt; by default runs Create once, even under concurrent first access.
+    /// Lazy&lt;T&gt; by default runs CreateLocal once, even under concurrent first access.
     /// </summary>
-    private static readonly Lazy<IFileSystem9> defaultInstance = new Lazy<IFileSystem9>(() => Create());
+    private static readonly Lazy<IFileSystem9> defaultInstance = new Lazy<IFileSystem9>(() => CreateLocal());
 
     private static bool assembliesLoaded;
 

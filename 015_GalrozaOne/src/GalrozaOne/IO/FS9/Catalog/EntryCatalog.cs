@@ -57,7 +57,7 @@ public interface IEntryCatalog<TEntry> : IDisposable
     /// <param name="strategy">The strategy when loading cached elements.</param>
     /// <param name="postLoad">Modifier to apply to each loaded element</param>
     /// <returns>Children</returns>
-    IReadOnlyDictionary<string, TEntry> GetChildren(EntryPath directoryPath, EntryCatalogStrategy strategy,
+    IReadOnlyDictionary<string, TEntry> GetChildren(EntryPath directoryPath, EntryCatalogStrategy strategy = EntryCatalogStrategy.Default,
         EntryCatalogPostLoad<TEntry>? postLoad = null);
 
     /// <summary>
@@ -66,14 +66,14 @@ public interface IEntryCatalog<TEntry> : IDisposable
     /// <param name="directoryPath">The directory path.</param>
     /// <param name="directoryContent">Content of the directory.</param>
     /// <param name="strategy">The strategy.</param>
-    void Set(EntryPath directoryPath, IEnumerable<TEntry> directoryContent, EntryCatalogStrategy strategy);
+    void Set(EntryPath directoryPath, IEnumerable<TEntry> directoryContent, EntryCatalogStrategy strategy = EntryCatalogStrategy.Default);
 
     /// <summary>
     /// Updates the specified cached entries.
     /// </summary>
     /// <param name="entry">The entry.</param>
     /// <param name="strategy">The strategy.</param>
-    void Update(TEntry entry, EntryCatalogStrategy strategy);
+    void Update(TEntry entry, EntryCatalogStrategy strategy = EntryCatalogStrategy.Default);
 
     /// <summary>
     /// Updates the specified cached entries.
@@ -81,7 +81,7 @@ public interface IEntryCatalog<TEntry> : IDisposable
     /// <param name="parentDirectory">The parent directory.</param>
     /// <param name="entries">The entries.</param>
     /// <param name="strategy">The strategy.</param>
-    void Update(EntryPath parentDirectory, IEnumerable<TEntry> entries, EntryCatalogStrategy strategy);
+    void Update(EntryPath parentDirectory, IEnumerable<TEntry> entries, EntryCatalogStrategy strategy = EntryCatalogStrategy.Default);
 
     /// <summary>
     /// Flushes cache to persistent storage
@@ -98,5 +98,5 @@ public interface IEntryCatalog<TEntry> : IDisposable
     /// Invalidates the cache for the specified directory path.
     /// </summary>
     /// <param name="directoryPath">The directory path.</param>
-    void Invalidate(EntryPath directoryPath);
+    void Invalidate(EntryPath? directoryPath = null);
 }

@@ -13,7 +13,7 @@ public class MemoryEntryCatalog<TEntry> : IEntryCatalog<TEntry> where TEntry : c
     public MemoryEntryCatalog(ICache<EntryPath, Dictionary<string, TEntry>> entries = null, TimeSpan? entryLifeTime = null)
     {
         // 5 minutes is default lifetime
-        _entries = entries ?? new MemoryCache<EntryPath, Dictionary<string, TEntry>>(entryLifeTime ?? 5.Minutes());
+        _entries = entries ?? new MemoryCache<EntryPath, Dictionary<string, TEntry>>(entryLifeTime ?? 5.Minutes(), false);
     }
 
     bool IEntryCatalog<TEntry>.HasCache => true;

@@ -36,12 +36,22 @@ public class TarFileSystem9 : FileSystem9<TarEntry>, IAuditFileSystem9
     /// Holds the padding bytes appended after file content. Its size is given as a range through
     /// Unit.From.
     /// </summary>
-    private readonly ByteBuffer paddingBuffer = new(Start.A.Random.UInt64.Next(), Unit.From(512, 1024));
+    private readonly ByteBuffer paddingBuffer = new();
     private readonly IEntryCatalog<CatalogTarEntry> entryCatalog;
     private readonly ManualResetEventSlim catalogReady = new();
     private Exception? catalogError;
 
     protected readonly char[] TarPathSeparator;
+
+    /// <summary>
+    /// Where the catalog of the archive may be kept.
+    /// </summary>
+    public EntryPath CatalogEntryDirectory { get; }
+
+    /// <summary>
+    /// The name the catalog of this archive is kept under.
+    /// </summary>
+    public string CatalogEntryNameBase { get; }
 
     /// <inheritdoc/>
     [method: ExecutionPoint]
@@ -78,7 +88,7 @@ public class TarFileSystem9 : FileSystem9<TarEntry>, IAuditFileSystem9
             TarPathSeparator = new char[] { catalogEntryNameBase[0] };
 
         // catalog builder...
-        TaskEx.StartNew(() => LoadInitialCatalog(!tarStream.CanSeek));
+        Task.Run(() => LoadInitialCatalog(!tarStream.CanSeek));
     }
 
     /// <summary>
@@ -350,7 +360,7 @@ public class TarFileSystem9 : FileSystem9<TarEntry>, IAuditFileSystem9
 
         // Tar time is stored in whole seconds, so the sub-second part of now is lost in the header
         // and in the catalog.
-        var timeStamp = now.ToTimeT();
+        var timeStamp = new DateTimeOffset(now).ToUnixTimeSeconds();
         var contentStream = new TemporaryStream(UnitsUtility.MiB(3), "TarWriterFS");
 
         // adding Disposed avoids a lot of dispose issues
@@ -425,7 +435,7 @@ public class TarFileSystem9 : FileSystem9<TarEntry>, IAuditFileSystem9
         EnsureFolders(parentEntry, GetCatalog());
 
         var now = Time.Now.DateTimeUtc;
-        var timeStamp = now.ToTimeT();
+        var timeStamp = new DateTimeOffset(now).ToUnixTimeSeconds();
         var catalogEntry = new CatalogTarEntry { IsFolder = true, Path = path, TimeStamp = timeStamp };
         GetCatalog().Update(catalogEntry);
         // Gives the new folder an empty child list, so it can be listed and EnsureFolders stops at
@@ -498,7 +508,7 @@ public class TarFileSystem9 : FileSystem9<TarEntry>, IAuditFileSystem9
         // Only one version is ever reported, built from the catalog timestamp.
         return ImmutableCollectionsMarshal.AsImmutableArray(new[]
         {
-            new EntryVersionInformation(timeStamp, new EntrySize(Length: (long)entry.Length), timeStamp, type: entry.CatalogEntry.IsFolder ? EntryVersionType.Directory : EntryVersionType.File)
+            new EntryVersionInformation(timeStamp, new EntrySize(logicalLength: (long?)entry.CatalogEntry.Length), timeStamp, type: entry.CatalogEntry.IsFolder ? EntryVersionType.Directory : EntryVersionType.File)
         });
     }
 
