@@ -26,7 +26,7 @@ public class HttpFileSystem9ExceptionWrapper : FileSystem9ExceptionWrapper
         if (base.IsEntry(e))
             return true;
         // HTTP protocol errors are treated as entry failures rather than connection failures.
-        return e is HttpProtocolException;
+        return e is GalrozaOne.Http.Exceptions.HttpProtocolException;
     }
 
     /// <inheritdoc />

@@ -24,7 +24,7 @@ namespace GalrozaOne.IO.FS9.Cache
             _wrapperEntryGroup = GetType().AssemblyQualifiedName;
             // A default cacheSize of zero and a null lifetime are passed straight to the memory
             // cache, which decides what they mean.
-            _pathCache = new MemoryCache<CacheKey, EntryPath>(lifeTime, size:cacheSize);
+            _pathCache = new MemoryCache<CacheKey, EntryPath>(lifeTime, false, capacity: cacheSize);
         }
 
         public override string WrapperEntryGroup => _wrapperEntryGroup;
