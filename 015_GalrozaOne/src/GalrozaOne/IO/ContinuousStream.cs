@@ -5,6 +5,11 @@ namespace GalrozaOne.IO;
 /// </summary>
 public class ContinuousStream : WrapperStream
 {
+    public ContinuousStream(Stream backgroundStream)
+        : base(backgroundStream)
+    {
+    }
+
     /// When overridden in a derived class, reads a sequence of bytes from the current stream and advances the position within the stream by the number of bytes read.
     /// <param name="buffer">An array of bytes. When this method returns, the buffer contains the specified byte array with the values between <paramref name="offset" /> and (<paramref name="offset" /> + <paramref name="count" /> - 1) replaced by the bytes read from the current source.</param>
     /// <param name="count">The maximum number of bytes to be read from the current stream.</param>

@@ -43,5 +43,13 @@ public enum ConsoleVisibility
     /// <summary>
     /// During process start
     /// </summary>
-    UntilUse
+    UntilUse,
+    /// <summary>
+    /// Hidden (same as never shown)
+    /// </summary>
+    Hidden = Never,
+    /// <summary>
+    /// Always shown
+    /// </summary>
+    Visible,
 }

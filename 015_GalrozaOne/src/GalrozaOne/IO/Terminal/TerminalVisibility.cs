@@ -18,5 +18,14 @@ public enum TerminalVisibility
     /// <summary>
     /// Hide when nothing has been typed
     /// </summary>
-    UntilUse
+    UntilUse,
+
+    /// <summary>Shown as the process decides (same as <see cref="Default"/>)</summary>
+    Auto = Default,
+
+    /// <summary>Always shown</summary>
+    ForceVisibility,
+
+    /// <summary>Never shown</summary>
+    ForceInvisibility = Never,
 }

@@ -4,6 +4,11 @@ namespace GalrozaOne.IO.Terminal.Graphics;
 
 public class VTRgbTerminalGraphics : VTTerminalGraphics
 {
+    public VTRgbTerminalGraphics(Action<string> write, bool darkMode)
+        : base(write, darkMode)
+    {
+    }
+
     public override bool FullRgb => true;
 
     /// <summary>
