@@ -45,9 +45,9 @@ public enum ConsoleVisibility
     /// </summary>
     UntilUse,
     /// <summary>
-    /// Hidden (same as never shown)
+    /// Hidden
     /// </summary>
-    Hidden = Never,
+    Hidden,
     /// <summary>
     /// Always shown
     /// </summary>

@@ -27,5 +27,5 @@ public enum TerminalVisibility
     ForceVisibility,
 
     /// <summary>Never shown</summary>
-    ForceInvisibility = Never,
+    ForceInvisibility,
 }
