@@ -1,16 +1,7 @@
 using GalrozaOne.Aspect;
 using GalrozaOne.IO.FS9.Component;
-using GalrozaOne.IO.FS9.Controllers;
-using GalrozaOne.IO.FS9.DirectoryInformation;
-using GalrozaOne.IO.FS9.Discovery;
-using GalrozaOne.IO.FS9.Drive;
 using GalrozaOne.IO.FS9.Exceptions;
-using GalrozaOne.IO.FS9.Metadata;
-using GalrozaOne.IO.FS9.Networking;
-using GalrozaOne.IO.FS9.Networking.Wan;
-using GalrozaOne.IO.FS9.Notification;
 using GalrozaOne.IO.FS9.Security;
-using GalrozaOne.IO.FS9.Storage;
 using GalrozaOne.IO.FS9.Transactions;
 using GalrozaOne.Log;
 using GalrozaOne.Reflection;
@@ -322,7 +313,7 @@ namespace GalrozaOne.IO.FS9
             var a = csf.ComponentSystem?.GetVersions(entryPath, access, transactionSource, identitySource);
             if (a == null)
                 if (current != null && csf.VersionInformation != null)
-                    a = new[] { new EntryVersionInformation(csf.VersionInformation.Version, null, null, null, EntryVersionType.File, EntryVersionAttributes.None, EntryState.Deleted, null, EntryVersionInformationAttributes.None) }.ToImmutableArray();
+                    a = ImmutableArray.Create(new EntryVersionInformation(csf.VersionInformation.Version, null, null, null, EntryVersionType.File, EntryVersionAttributes.None, EntryState.Deleted, null, EntryVersionInformationAttributes.None));
 
             var r = MergeVersions(current, a);
             if (r == null)
@@ -344,8 +335,8 @@ namespace GalrozaOne.IO.FS9
             EntryVersionInformationAttributes attributes)
         {
             return versionInformations
-                .Select(evi => new EntryVersionInformation(evi.LastWriteTimeUtc, attributes, evi.Version, evi.Size, evi.CreationTimeUtc, evi.LastAccessTimeUtc, evi.Type,
-                    evi.VersionType, evi.State, evi.Target, evi.Reparse, evi.EntryVersionAttributes));
+                .Select(evi => new EntryVersionInformation(evi.Version, evi.Size, evi.CreationTimeUtc, evi.LastWriteTimeUtc, evi.Type,
+                    evi.Attributes, evi.State, evi.InternalName, attributes));
         }
 
         /// <summary>
@@ -415,7 +406,7 @@ namespace GalrozaOne.IO.FS9
         /// 2.
         /// </summary>
         private static ImmutableArray<EntryVersionInformation>? GetRootVersions(EntryPath path) =>
-            path.Length <= 1 ? new(ImmutableArray<EntryVersionInformation>.Empty) : null;
+            path.Length <= 1 ? ImmutableArray<EntryVersionInformation>.Empty : null;
 
         /// <summary>
         /// Gets the forks.

@@ -1,0 +1,27 @@
+using System;
+using GalrozaOne.Log;
+using GalrozaOne.Log.Descriptors;
+using GalrozaOne.Values;
+
+namespace GalrozaOne.IO.FS9.Exceptions;
+
+/// <summary>
+/// An operation on an entry failed.
+/// </summary>
+public class FileSystem9EntryException : FileSystem9Exception
+{
+    public FileSystem9EntryException(string? message, EntryPath? path = null)
+        : this(message, path, null, null)
+    {
+    }
+
+    public FileSystem9EntryException(string? message, EntryPath? path, ValueLog9EventDescriptor<PathValue>? eventDescriptor)
+        : this(message, path, null, eventDescriptor)
+    {
+    }
+
+    public FileSystem9EntryException(string? message, EntryPath? path, Exception? innerException, ValueLog9EventDescriptor<PathValue>? eventDescriptor = null)
+        : base(message, path, innerException, eventDescriptor ?? Event9.FilesystemFileErrorTechnical)
+    {
+    }
+}
