@@ -16,7 +16,7 @@ namespace GalrozaOne.CommandLine
 
         private readonly IList<Parameter> parameters = new List<Parameter>();
 
-        private ArgumentsParser(ArgumentsParser chain = null)
+        public ArgumentsParser(ArgumentsParser chain = null)
         {
             chainedParser = chain;
         }

@@ -7,6 +7,10 @@ namespace GalrozaOne.Exceptions
     /// </summary>
     public partial class MisconceptionException : CommonException
     {
+        public MisconceptionException(ExceptionCode code) : base(code, null)
+        {
+        }
+
         /// <summary>
         /// The message is the code text alone, so the code must be readable on its own.
         /// </summary>

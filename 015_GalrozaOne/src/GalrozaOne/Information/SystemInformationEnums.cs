@@ -176,6 +176,11 @@ public enum ProcessorArchitecture
 public enum SystemSupportOptions
 {
     /// <summary>
+    /// No support option
+    /// </summary>
+    None = 0,
+
+    /// <summary>
     /// The .NET 6 system
     /// </summary>
     DotNet6 = 1,

@@ -1,7 +1,6 @@
 using GalrozaOne.Annotations;
 using GalrozaOne.Drawing;
 using GalrozaOne.Log.Descriptors;
-using GalrozaOne.Log.Event;
 using GalrozaOne.Values;
 
 namespace GalrozaOne.Log;

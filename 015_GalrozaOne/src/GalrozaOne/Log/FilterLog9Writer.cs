@@ -8,7 +8,7 @@ namespace GalrozaOne.Log;
 /// Filters writes.
 /// </summary>
 [LightDispose]
-public class FilterLog9Writer : ILog9Writer
+public class FilterLog9Writer : ILog9Writer, IAutoDisposable
 {
     private readonly ILog9Writer _log9Writer;
     private readonly IReadOnlyList<Log9EventID> _ignore;

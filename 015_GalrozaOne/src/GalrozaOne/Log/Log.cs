@@ -40,7 +40,28 @@ public enum Log9Level : byte
     /// <summary>
     /// Failure, non recoverable
     /// </summary>
-    Failure = 50
+    Failure = 50,
+
+    // other names for the levels above, and the levels between them
+    Trace = 2,
+    Verbose = 5,
+    Diagnostic = 7,
+    Data = 15,
+    Information = Default,
+    Info = Default,
+    Log = Default,
+    Notice = 25,
+    Warn = Warning,
+    Critical = 43,
+    Alert = 46,
+    Fatal = Failure,
+    SystemFailure = Failure,
+    Emergency = 55,
+
+    /// <summary>
+    /// Above every level: always written
+    /// </summary>
+    None = byte.MaxValue
 }
 
 /// <summary>
@@ -56,7 +77,18 @@ public enum Log9Kind : byte
     /// <summary>
     /// Detail type
     /// </summary>
-    Details = 10
+    Details = 10,
+
+    // other kinds
+    Information = 20,
+    Info = Information,
+    Value = 30,
+    Transfer = 40,
+    History = 50,
+    Trace = 60,
+    Debug = 70,
+    CommandLineUsage = 80,
+    GroupSuffix = 90
 }
 
 /// <summary>

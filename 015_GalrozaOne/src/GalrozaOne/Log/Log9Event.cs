@@ -10,11 +10,12 @@ using System.Globalization;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
 using static System.String;
 
 namespace GalrozaOne.Log;
 
-[DebuggerDisplay("{" + nameof(Literal) + "}")]
+[DebuggerDisplay("{" + nameof(LiteralID) + "}")]
 [DataContract(Name = "Log9Event")]
 public class Log9Event : Log9EventID
 {

@@ -16,7 +16,6 @@ using GalrozaOne.IO;
 using GalrozaOne.IO.Console;
 using GalrozaOne.Log.Descriptors;
 using GalrozaOne.Log.Fonts;
-using GalrozaOne.Log.Localization;
 using GalrozaOne.Log.Parameters;
 using GalrozaOne.Utility;
 

@@ -9,7 +9,7 @@ namespace GalrozaOne.Log.Descriptors
     /// <summary>
     /// Fixed contract name omits generic arguments, so all closed types share one serialized name.
     /// </summary>
-    [DataContract(Name = nameof(DynamicValueLog9EventDescriptor))]
+    [DataContract(Name = nameof(DynamicValueLog9EventDescriptor<,>))]
     public class DynamicValueLog9EventDescriptor<TValue, TSubEventID> : ValueLog9EventDescriptor<TValue>
         where TValue : AnyValue
         where TSubEventID : struct, IConvertible
