@@ -121,7 +121,7 @@ public static class Log9
 	/// <param name="log9Entry">The log9 entry</param>
 	/// <param name="comment">The comment.</param>
 	public static void Write(Log9Entry log9Entry, FormattableString comment)
-		=> Write(log9Entry.WithValue(new FormattedLiteralValue(comment), ".comment"));
+		=> Write(log9Entry.WithValue(new FormattedLiteralValue(comment.Format, comment.GetArguments()), ".comment"));
 
 	/// <summary>
 	/// Writes the specified log9 entry.
@@ -129,7 +129,7 @@ public static class Log9
 	/// <param name="log9Entry">The log9 entry</param>
 	/// <param name="comment">The comment.</param>
 	public static void Write(Log9Entry log9Entry, object comment)
-		=> Write(log9Entry.WithValue(new FormattedLiteralValue(comment.ToString()), ".comment"));
+		=> Write(log9Entry.WithValue(new FormattedLiteralValue(comment.ToString(), Array.Empty<object>()), ".comment"));
 	#endregion
 
 	#region Standard methods

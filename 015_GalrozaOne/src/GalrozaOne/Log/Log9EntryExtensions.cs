@@ -90,6 +90,18 @@ public static partial class Log9EntryExtensions
     }
 
     /// <summary>
+    /// Determines whether it is event, or descendant, of any of <paramref name="log9Events" />.
+    /// </summary>
+    public static bool IsSameOrDescendantOf(this Log9Entry log9Entry, IEnumerable<Log9Event> log9Events)
+        => log9Entry.Event.IsSameOrDescendantOf(log9Events);
+
+    /// <summary>
+    /// Determines whether it is event, or descendant, of <paramref name="log9Event1" /> or any of <paramref name="log9EventsN" />.
+    /// </summary>
+    public static bool IsSameOrDescendantOf(this Log9Entry log9Entry, Log9Event log9Event1, params Log9Event[] log9EventsN)
+        => log9Entry.IsSameOrDescendantOf(log9Event1) || log9Entry.IsSameOrDescendantOf(log9EventsN);
+
+    /// <summary>
     /// Returns the latest value, if it exists.
     /// </summary>
     /// <typeparam name="TValue">The type of the value.</typeparam>

@@ -62,8 +62,8 @@ public class Log9Event : Log9EventID
 
     /// <summary>
     /// Lazily creates the registry on first use; later calls return the same instance. The assembly
-    /// scan only filters types carrying EventPartAttribute and adds nothing itself, so entries come
-    /// from Register.
+    /// scan runs the static initializers of the types carrying EventPartAttribute, whose events
+    /// then come in through Register.
     /// </summary>
     private static IDictionary<IReadOnlyList<int>, Log9Event> EnsureInit()
     {
@@ -74,7 +74,12 @@ public class Log9Event : Log9EventID
         {
             assembly.SafeGetTypes()
             .Where(type=>type.GetCustomAttribute<EventPartAttribute>() !=null)
-                    .ForEach(type => { });
+                    .ForEach(type =>
+                    {
+                        // a part that fails its own initialization fails where it is used, not here
+                        try { System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle); }
+                        catch (TypeInitializationException) { }
+                    });
 
 
         });
@@ -205,6 +210,12 @@ public class Log9Event : Log9EventID
         EnsureInit().TryGetValue(id, out var log9Event);
         return (TLog9Event)log9Event;
     }
+
+    /// <summary>
+    /// The registered event of this ID, or the one <paramref name="create"/> makes when none is.
+    /// </summary>
+    public static Log9Event TryGetOrCreate(IReadOnlyList<int> id, Func<IEnumerable<int>, Log9Event> create)
+        => TryGet<Log9Event>(id) ?? create(id);
 
     [return: NotNull]
     protected static TLog9Event Register<TLog9Event>(TLog9Event log9Event) where TLog9Event : Log9Event

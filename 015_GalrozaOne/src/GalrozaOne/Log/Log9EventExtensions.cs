@@ -119,6 +119,10 @@ namespace GalrozaOne.Log
             private Log9Event? _event;
             private readonly Dictionary<int, EventTreeNode> _children = new Dictionary<int, EventTreeNode>();
 
+            public EventTreeNode() : this(Array.Empty<int>())
+            {
+            }
+
             private EventTreeNode(IEnumerable<int> path)
             {
                 _path = path.ToImmutableArray();

@@ -49,6 +49,21 @@ namespace GalrozaOne.Log
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="Log9EventID" /> class from its literal, when deserialized.
+        /// </summary>
+        protected Log9EventID(string literalParameter, StreamingContext context) : this(literalParameter)
+        {
+        }
+
+        /// <summary>
+        /// Initializes an empty ID, to be set through <see cref="LiteralID"/> when deserialized.
+        /// </summary>
+        protected Log9EventID()
+        {
+            _id = Array.Empty<int>();
+        }
+
+        /// <summary>
         /// The list is kept whole; only the first newLength parts count toward the ID, equality and
         /// the hash.
         /// </summary>

@@ -32,6 +32,13 @@ public abstract class QueueLog9Writer : ILog9Writer, IDisposable, IAutoDisposabl
         this.sendSliceSize = sendSliceSize;
     }
 
+    /// <summary>
+    /// Initializes a new instance of the <see cref="QueueLog9Writer" /> class, pushing every ten seconds.
+    /// </summary>
+    protected QueueLog9Writer(ILog9Writer writer, int sendSliceSize) : this(writer, TimeSpan.FromSeconds(10), sendSliceSize)
+    {
+    }
+
     /// <inheritdoc />
     public Log9Level MinimumLevel => nestedWriter.MinimumLevel;
 

@@ -17,6 +17,13 @@ namespace GalrozaOne.Threading
         private readonly Hashtable _data;
 
         /// <summary>
+        /// Initializes a new, empty instance of the <see cref="FiberContext"/> class.
+        /// </summary>
+        public FiberContext() : this(new Hashtable())
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="FiberContext"/> class.
         /// </summary>
         /// <param name="data">The data.</param>

@@ -13,6 +13,17 @@ public partial class ContextObject
     private readonly string key;
 
     /// <summary>
+    /// Initializes a new instance of the <see cref="ContextObject"/> class, keeping its value in the bag the factory gives.
+    /// </summary>
+    /// <param name="bagFactory">The factory of the current context bag.</param>
+    public ContextObject(Func<IContextBag> bagFactory)
+    {
+        this.bagFactory = bagFactory;
+        syncRoot = new object();
+        key = nameof(ContextObject) + "." + Guid.NewGuid().ToString("N");
+    }
+
+    /// <summary>
     /// Gets the context bag.
     /// </summary>
     /// <value>
@@ -91,6 +102,14 @@ public partial class ContextObject
 /// <typeparam name="TObject">The type of the object.</typeparam>
 public partial class ContextObject<TObject> : ContextObject
 {
+    /// <summary>
+    /// Initializes a new instance of the <see cref="ContextObject{TObject}"/> class.
+    /// </summary>
+    /// <param name="bagFactory">The factory of the current context bag.</param>
+    public ContextObject(Func<IContextBag> bagFactory) : base(bagFactory)
+    {
+    }
+
     /// <summary>
     /// Gets or sets the object.
     /// </summary>
