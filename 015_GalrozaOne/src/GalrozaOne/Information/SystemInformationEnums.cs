@@ -42,7 +42,12 @@ public enum ChannelProduct
     /// <summary>
     /// NSE (Network Setup Engine).
     /// </summary>
-    NUI
+    NUI,
+
+    /// <summary>
+    /// Unknown product
+    /// </summary>
+    Unknown = -1
 }
 
 /// <summary>

@@ -23,7 +23,7 @@ public class AndToken : Token
     {
         // Nested AndTokens are flattened, so (x & y) & z becomes one sequence of three rather than
         // a tree.
-        tokens = Read(GetTokens(a).Concat(GetTokens(b)));
+        tokens = GetTokens(a).Concat(GetTokens(b)).Read();
     }
 
     /// <summary>
@@ -72,5 +72,5 @@ public class AndToken : Token
     /// <param name="b">The b.</param>
     /// <returns></returns>
     protected override Token CreateAndToken(Token b) =>
-        new AndToken(Read(tokens.Concat(GetTokens(b))));
+        new AndToken(tokens.Concat(GetTokens(b)).Read());
 }

@@ -76,3 +76,18 @@ public class CaptureToken<TCapture> : Token
         return false;
     }
 }
+
+/// <summary>
+/// Capture token, storing the matched text as is
+/// </summary>
+public class CaptureToken : CaptureToken<string>
+{
+    /// <summary>
+    /// Initializes a new instance of the <see cref="CaptureToken"/> class.
+    /// </summary>
+    /// <param name="innerToken">The inner token.</param>
+    /// <param name="captureName">Name of the capture.</param>
+    public CaptureToken(Token innerToken, string captureName) : base(innerToken, captureName, null)
+    {
+    }
+}

@@ -61,5 +61,5 @@ public class OrToken: Token
     /// <param name="b">The b.</param>
     /// <returns></returns>
     protected override Token CreateOrToken(Token b) =>
-        new OrToken(Read(innerTokens.ConcatSingle(b)));
+        new OrToken(innerTokens.ConcatSingle(b).Read());
 }

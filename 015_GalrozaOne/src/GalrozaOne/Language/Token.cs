@@ -30,6 +30,9 @@ namespace GalrozaOne.Language
         public static readonly Token Integer = new StringToken(s => { var c = s.Last(); return char.IsWhiteSpace(c) ? false : (char.IsDigit(c) ? true : (bool?)null); });
         public static readonly Token RequiredWhitespace = new WhitespaceToken();
         public static readonly Token OptionalWhitespace = new WhitespaceToken(false);
+        public static readonly Token N = Nothing;
+        public static readonly Token WS0N = OptionalWhitespace;
+        public static readonly Token WS1N = RequiredWhitespace;
 
         public abstract bool Parse(Context context);
 

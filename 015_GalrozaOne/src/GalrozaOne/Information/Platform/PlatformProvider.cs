@@ -223,7 +223,17 @@ public static class PlatformProvider
 
     private static Assembly? FindAlternateAssembly(AssemblyName argName)
     {
-        return null;
+        // Platform modules are not in the application's dependencies: they are loaded from the
+        // folder of this assembly, by file name.
+        var folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        if (folder.IsNullOrEmpty())
+            return null;
+        var path = Path.Combine(folder!, argName.Name + ".dll");
+        if (!File.Exists(path))
+            return null;
+        var assembly = Assembly.LoadFrom(path);
+        AssemblyTraceAssemblyLoad(assembly);
+        return assembly;
     }
 
     /// <summary>

@@ -189,7 +189,7 @@ public class CsvLog9Writer : ILog9Writer
     {
         try
         {
-            TextWriter textWriter = new StreamWriterEx(OpenAppend(path, isNew), Encoding.UTF8);
+            TextWriter textWriter = new StreamWriter(OpenAppend(path, isNew), Encoding.UTF8);
             if (isNew)
                 WriteHeader(textWriter);
             return textWriter;
@@ -255,7 +255,7 @@ public class CsvLog9Writer : ILog9Writer
 
         // Creation is serialized across processes so two writers do not both truncate and head the
         // same file; the lock waits at most 5000 ms.
-        using (Lock.GlobalLock.Enter("csv9lock", 5000, false))
+        using (Threading.Lock.GlobalLock.Enter("csv9lock", 5000, false))
         {
             var entryStream = FileSystem9.Create(path);
             WriteBom(entryStream);
