@@ -200,7 +200,7 @@ namespace GalrozaOne.Log
         /// all others take "=&lt;value&gt;".
         /// </summary>
         private static string GetSyntax(this Parameter a)
-            => a is LiteralParameter ? a.DashedName : a is BoolParameter ? $"--{a.DashedName}" : $"--{a.DashedName}=<value>";
+            => a is CommandLine.LiteralParameter ? a.DashedName : a is BoolParameter ? $"--{a.DashedName}" : $"--{a.DashedName}=<value>";
 
         /// <summary>
         /// Writes the parameters.

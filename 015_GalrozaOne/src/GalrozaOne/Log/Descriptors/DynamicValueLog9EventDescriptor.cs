@@ -27,6 +27,15 @@ namespace GalrozaOne.Log.Descriptors
 
         public ValueLog9EventDescriptor<TValue> Get(TSubEventID id) => TryGet(id) ?? throw new InvalidOperationException();
 
+        /// <summary>
+        /// The event of the sub-event ID: the registered one, or a temporary one when none is, to match entries by ID.
+        /// </summary>
+        public Log9Event RawSubEvent(TSubEventID id)
+        {
+            var subEventID = GetSubEventID(id.ToInt32(null)).ToArray();
+            return Log9Event.TryGet<Log9Event>(subEventID) ?? Log9Event.CreateTemporary(subEventID);
+        }
+
         private ValueLog9EventDescriptor<TValue> TryGet(TSubEventID id) => Log9Event.TryGet<ValueLog9EventDescriptor<TValue>>(GetSubEventID(id.ToInt32(null)).ToArray());
     }
 }
