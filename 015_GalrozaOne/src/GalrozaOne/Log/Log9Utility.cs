@@ -15,7 +15,7 @@ using GalrozaOne.Information.Platform;
 using GalrozaOne.IO;
 using GalrozaOne.IO.Console;
 using GalrozaOne.Log.Descriptors;
-using GalrozaOne.Log.Fonts;
+using FIGlet;
 using GalrozaOne.Log.Parameters;
 using GalrozaOne.Utility;
 
