@@ -78,7 +78,7 @@ public abstract class ProcessProvider : IProcessProvider
 			writer.WriteLine(currentProcess.Id);
 		// Disposing removes this entry; if the process ends without disposing, the entry stays
 		// until GetRunning finds it stale.
-		return Disposable.Create<EntryPath>(RemovePidEntry, pidPath);
+		return Utility.Disposable.Create<EntryPath>(RemovePidEntry, pidPath);
 	}
 
 	/// <summary>

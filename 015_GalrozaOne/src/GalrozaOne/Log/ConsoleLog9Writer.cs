@@ -115,7 +115,7 @@ namespace GalrozaOne.Log
                 if (logEntry.Level < MinimumLevel) continue;
                 // Values are flattened into "name=value" pairs joined by commas; this literal text
                 // is what WriteLine9 later highlights.
-                var literals = string.Join(", ", logEntry.Values.Select(_ => string.Join("=", Values.ToLiteral3(_))));
+                var literals = string.Join(", ", logEntry.Values.Select(_ => string.Join("=", Dimensional.Values.ToLiteral3(_))));
                 // An event whose first ID component is 0 (or that has no ID) is printed without
                 // the event ID, name and group prefix, and any exception while writing it is
                 // swallowed.

@@ -45,13 +45,15 @@ public static class Log9
 		FiberContext.GetOrCreate("Log9.Writers",
 			() =>
 			{
+				// Only the first access in a context runs this factory. It builds the default
+				// writer set for that context, stored before the warning below goes through it.
+				var writers = new WriterList();
+				FiberContext.Current["Log9.Writers"] = writers;
 				// at this time, we should not have initialized Log9 consoles
 				if (!Fiber.Current.IsMain)
 					// ReSharper disable once FormatStringProblem
 					WriteWarning($"Initializing Log9 default writers from a non-main thread");
-				// Only the first access in a context runs this factory. It builds the default
-				// writer set for that context.
-				return new WriterList();
+				return writers;
 			});
 
 	/// <summary>

@@ -91,7 +91,7 @@ namespace GalrozaOne.Log
             SetCurrent(group);
             // Disposing restores the group that was current when the scope opened, even if that
             // was null.
-            return Disposable.Create<Log9Group?>(previousGroup =>
+            return Utility.Disposable.Create<Log9Group?>(previousGroup =>
             {
                 Log9.WriteDebug("Popping current Log9 scope");
                 SetCurrent(previousGroup);

@@ -831,7 +831,7 @@ public abstract class Fiber : IEquatable<Fiber>
 
         // With dispose false nothing is returned, so the callback can only be removed by
         // InterruptAll.
-        return dispose ? Disposable.Create(RemoveEvery, name) : null;
+        return dispose ? Utility.Disposable.Create(RemoveEvery, name) : null;
     }
 
     /// <summary>

@@ -130,7 +130,7 @@ public abstract class ParallelContext<TItem>
 
         if (useCurrentThread)
             RunFibers();
-        return Disposable.Create(Dispose);
+        return Utility.Disposable.Create(Dispose);
     }
 
     protected void WaitFibersEnded()
