@@ -42,7 +42,7 @@ namespace GalrozaOne.Aspect
             // cannot tell a timeout from a real default result.
             if (ThrowException)
                 throw new TimeoutException($"Method {context.TargetMethod.Name} did not respond in {DelayS}s");
-            context.ReturnValue = ((MethodInfo)context.TargetMethod).ReturnType.Default();
+            context.ReturnValue = TypeUtility.Default(((MethodInfo)context.TargetMethod).ReturnType);
         }
     }
 }

@@ -635,7 +635,7 @@ public static class PlatformProvider
             // Only concrete classes count; the interface may be implemented directly or through a
             // base type.
             return assembly.SafeGetTypes().Where(t => t.IsClass).Where(t => !t.IsAbstract)
-                .Where(a => a.GetAllInterfaces().Contains(interfaceType));
+                .Where(a => TypeUtility.GetAllInterfaces(a).Contains(interfaceType));
         }
         catch (Exception ex)
         {
