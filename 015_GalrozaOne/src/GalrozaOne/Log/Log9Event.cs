@@ -61,15 +61,34 @@ public class Log9Event : Log9EventID
     }
 
     /// <summary>
-    /// Lazily creates the registry on first use; later calls return the same instance. The assembly
-    /// scan runs the static initializers of the types carrying EventPartAttribute, whose events
-    /// then come in through Register.
+    /// Lazily creates the registry on first use; later calls return the same instance. Entries
+    /// come from Register.
     /// </summary>
     private static IDictionary<IReadOnlyList<int>, Log9Event> EnsureInit()
     {
         if (_events != null)
             return _events;
         _events = new Dictionary<IReadOnlyList<int>, Log9Event>(ReadOnlyCollectionEqualityComparer<int>.Default);
+        return _events;
+    }
+
+    /// <summary>
+    /// Set once the loaded assemblies were scanned for event parts.
+    /// </summary>
+    private static bool _scanned;
+
+    /// <summary>
+    /// The registry for lookups: on the first one, the static initializers of the types carrying
+    /// EventPartAttribute are run, so that their events are registered before they are looked up
+    /// by ID. Registering does not scan, so that no event part starts while another one is being
+    /// initialized.
+    /// </summary>
+    private static IDictionary<IReadOnlyList<int>, Log9Event> EnsureScanned()
+    {
+        var events = EnsureInit();
+        if (_scanned)
+            return events;
+        _scanned = true;
         AppDomainUtility.GetLoadableAssemblies(AppDomain.CurrentDomain).ForEach(assembly =>
         {
             assembly.SafeGetTypes()
@@ -80,10 +99,8 @@ public class Log9Event : Log9EventID
                         try { System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle); }
                         catch (TypeInitializationException) { }
                     });
-
-
         });
-        return _events;
+        return events;
     }
 
     [DataMember(Name = "FriendlyName")]
@@ -188,7 +205,7 @@ public class Log9Event : Log9EventID
     {
         // Callers receive copies, so the registered instances cannot be altered through this list;
         // the copies carry no descriptions or aliases.
-        return EnsureInit().Values.Select(e => e.ShallowClone()).OrderBy(e => e.LiteralID).ToList();
+        return EnsureScanned().Values.Select(e => e.ShallowClone()).OrderBy(e => e.LiteralID).ToList();
     }
 
     public static TLog9Event TryGet<TLog9Event>(IEnumerable<int> id) where TLog9Event : Log9Event
@@ -198,7 +215,7 @@ public class Log9Event : Log9EventID
 
     public static TLog9Event TryGet<TLog9Event>(IReadOnlyList<int> id) where TLog9Event : Log9Event
     {
-        EnsureInit().TryGetValue(id, out var candidate);
+        EnsureScanned().TryGetValue(id, out var candidate);
         // Returns null when the ID is unknown; a registered event of another type makes the cast
         // throw.
         return (TLog9Event)candidate;
@@ -207,7 +224,7 @@ public class Log9Event : Log9EventID
     public static TLog9Event TryGet<TLog9Event>(string literalID) where TLog9Event : Log9Event
     {
         var id = FromLiteralID(literalID);
-        EnsureInit().TryGetValue(id, out var log9Event);
+        EnsureScanned().TryGetValue(id, out var log9Event);
         return (TLog9Event)log9Event;
     }
 
@@ -326,7 +343,7 @@ public class Log9Event : Log9EventID
         List<int> id = [..ID];
         while (id.Count > 0)
         {
-            if (EnsureInit().TryGetValue(id, out var e))
+            if (EnsureScanned().TryGetValue(id, out var e))
                 yield return e;
             id.RemoveAt(id.Count - 1);
         }
