@@ -35,7 +35,7 @@ public static class ExtensionProvider
         // The target is created even when the source is missing, so callers can rely on it
         // existing afterwards.
         if (!fs.Exists(target))
-            fs.CreateDirectory(target, options: EntryAccess.Write);
+            fs.CreateDirectory(target, access: EntryAccess.Write);
 
         if (!fs.Exists(source))
             return [];
@@ -154,7 +154,7 @@ public static class ExtensionProvider
                     break;
                 default:
                     if (!sourceFile)
-                        fs.Copy(folder, versionFile);
+                        fs.Copy(folder, null, fs, versionFile, null, EntryCopyOptions.Recurse);
                     break;
             }
 
@@ -220,7 +220,7 @@ public static class ExtensionProvider
     /// </summary>
     private static Version GetFileVersion(EntryPath executablePath, IFileSystem9 fs)
     {
-        using var executable = fs.Open(executablePath, accessMode: EntryAccess.Read);
+        using var executable = fs.Open(executablePath, access: EntryAccess.Read);
         using var hash = System.Security.Cryptography.SHA256.Create();
         var fileChecksum = hash.ComputeHash(executable);
         // Masking with int.MaxValue clears the top bit, so each value fits a non-negative int,
