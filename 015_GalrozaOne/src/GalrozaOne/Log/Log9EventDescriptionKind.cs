@@ -13,5 +13,20 @@ public enum Log9EventDescriptionKind
     /// <summary>
     /// Creates a detailed event description based off a <see cref="EntryEvent"/>'s machine, user, file path, and details
     /// </summary>
-    Detailed
+    Detailed,
+
+    /// <summary>
+    /// Same as <see cref="Detailed"/>
+    /// </summary>
+    Verbose = Detailed,
+
+    /// <summary>
+    /// Long text, for reports
+    /// </summary>
+    LongText,
+
+    /// <summary>
+    /// Shortest text, for narrow columns
+    /// </summary>
+    Tiny
 }
