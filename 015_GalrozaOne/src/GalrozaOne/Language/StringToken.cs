@@ -32,6 +32,7 @@ public class StringToken : Token
     /// <summary>
     /// Matches characters one by one: the selector is given the text read so far, the new character last;
     /// <c>true</c> takes the character and goes on, <c>false</c> ends the match before it, <c>null</c> rejects the token.
+    /// At the end of the text the match ends; with no character left at all, the token does not match.
     /// </summary>
     /// <param name="select">The selector.</param>
     public StringToken(Func<string, bool?> select)
@@ -53,6 +54,9 @@ public class StringToken : Token
 
     private bool ParseSelection(Context context)
     {
+        // at the end of the text, there is no character for the selector to accept: no match
+        if (context.Peek() == '\0')
+            return false;
         var read = "";
         while (context.Peek() != '\0')
         {
