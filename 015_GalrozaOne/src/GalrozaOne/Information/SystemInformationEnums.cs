@@ -42,7 +42,12 @@ public enum ChannelProduct
     /// <summary>
     /// NSE (Network Setup Engine).
     /// </summary>
-    NUI
+    NUI,
+
+    /// <summary>
+    /// Unknown product
+    /// </summary>
+    Unknown = -1
 }
 
 /// <summary>
@@ -175,6 +180,11 @@ public enum ProcessorArchitecture
 [Flags]
 public enum SystemSupportOptions
 {
+    /// <summary>
+    /// No support option
+    /// </summary>
+    None = 0,
+
     /// <summary>
     /// The .NET 6 system
     /// </summary>

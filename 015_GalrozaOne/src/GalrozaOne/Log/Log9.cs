@@ -45,13 +45,15 @@ public static class Log9
 		FiberContext.GetOrCreate("Log9.Writers",
 			() =>
 			{
+				// Only the first access in a context runs this factory. It builds the default
+				// writer set for that context, stored before the warning below goes through it.
+				var writers = new WriterList();
+				FiberContext.Current["Log9.Writers"] = writers;
 				// at this time, we should not have initialized Log9 consoles
 				if (!Fiber.Current.IsMain)
 					// ReSharper disable once FormatStringProblem
 					WriteWarning($"Initializing Log9 default writers from a non-main thread");
-				// Only the first access in a context runs this factory. It builds the default
-				// writer set for that context.
-				return new WriterList();
+				return writers;
 			});
 
 	/// <summary>
@@ -121,7 +123,7 @@ public static class Log9
 	/// <param name="log9Entry">The log9 entry</param>
 	/// <param name="comment">The comment.</param>
 	public static void Write(Log9Entry log9Entry, FormattableString comment)
-		=> Write(log9Entry.WithValue(new FormattedLiteralValue(comment), ".comment"));
+		=> Write(log9Entry.WithValue(new FormattedLiteralValue(comment.Format, comment.GetArguments()), ".comment"));
 
 	/// <summary>
 	/// Writes the specified log9 entry.
@@ -129,7 +131,7 @@ public static class Log9
 	/// <param name="log9Entry">The log9 entry</param>
 	/// <param name="comment">The comment.</param>
 	public static void Write(Log9Entry log9Entry, object comment)
-		=> Write(log9Entry.WithValue(new FormattedLiteralValue(comment.ToString()), ".comment"));
+		=> Write(log9Entry.WithValue(new FormattedLiteralValue(comment.ToString(), Array.Empty<object>()), ".comment"));
 	#endregion
 
 	#region Standard methods

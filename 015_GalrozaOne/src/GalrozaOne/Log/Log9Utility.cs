@@ -15,8 +15,7 @@ using GalrozaOne.Information.Platform;
 using GalrozaOne.IO;
 using GalrozaOne.IO.Console;
 using GalrozaOne.Log.Descriptors;
-using GalrozaOne.Log.Fonts;
-using GalrozaOne.Log.Localization;
+using FIGlet;
 using GalrozaOne.Log.Parameters;
 using GalrozaOne.Utility;
 
@@ -201,7 +200,7 @@ namespace GalrozaOne.Log
         /// all others take "=&lt;value&gt;".
         /// </summary>
         private static string GetSyntax(this Parameter a)
-            => a is LiteralParameter ? a.DashedName : a is BoolParameter ? $"--{a.DashedName}" : $"--{a.DashedName}=<value>";
+            => a is CommandLine.LiteralParameter ? a.DashedName : a is BoolParameter ? $"--{a.DashedName}" : $"--{a.DashedName}=<value>";
 
         /// <summary>
         /// Writes the parameters.

@@ -223,7 +223,17 @@ public static class PlatformProvider
 
     private static Assembly? FindAlternateAssembly(AssemblyName argName)
     {
-        return null;
+        // Platform modules are not in the application's dependencies: they are loaded from the
+        // folder of this assembly, by file name.
+        var folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+        if (folder.IsNullOrEmpty())
+            return null;
+        var path = Path.Combine(folder!, argName.Name + ".dll");
+        if (!File.Exists(path))
+            return null;
+        var assembly = Assembly.LoadFrom(path);
+        AssemblyTraceAssemblyLoad(assembly);
+        return assembly;
     }
 
     /// <summary>
@@ -625,7 +635,7 @@ public static class PlatformProvider
             // Only concrete classes count; the interface may be implemented directly or through a
             // base type.
             return assembly.SafeGetTypes().Where(t => t.IsClass).Where(t => !t.IsAbstract)
-                .Where(a => a.GetAllInterfaces().Contains(interfaceType));
+                .Where(a => TypeUtility.GetAllInterfaces(a).Contains(interfaceType));
         }
         catch (Exception ex)
         {

@@ -9,7 +9,7 @@ namespace GalrozaOne.Log.Descriptors
     /// <summary>
     /// Fixed contract name omits generic arguments, so all closed types share one serialized name.
     /// </summary>
-    [DataContract(Name = nameof(DynamicValueLog9EventDescriptor))]
+    [DataContract(Name = nameof(DynamicValueLog9EventDescriptor<,>))]
     public class DynamicValueLog9EventDescriptor<TValue, TSubEventID> : ValueLog9EventDescriptor<TValue>
         where TValue : AnyValue
         where TSubEventID : struct, IConvertible
@@ -26,6 +26,15 @@ namespace GalrozaOne.Log.Descriptors
         public void Write(TSubEventID id, TValue value) => TryGet(id).Write(value);
 
         public ValueLog9EventDescriptor<TValue> Get(TSubEventID id) => TryGet(id) ?? throw new InvalidOperationException();
+
+        /// <summary>
+        /// The event of the sub-event ID: the registered one, or a temporary one when none is, to match entries by ID.
+        /// </summary>
+        public Log9Event RawSubEvent(TSubEventID id)
+        {
+            var subEventID = GetSubEventID(id.ToInt32(null)).ToArray();
+            return Log9Event.TryGet<Log9Event>(subEventID) ?? Log9Event.CreateTemporary(subEventID);
+        }
 
         private ValueLog9EventDescriptor<TValue> TryGet(TSubEventID id) => Log9Event.TryGet<ValueLog9EventDescriptor<TValue>>(GetSubEventID(id.ToInt32(null)).ToArray());
     }
