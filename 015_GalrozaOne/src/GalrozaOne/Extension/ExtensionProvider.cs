@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using System.Diagnostics;
 using GalrozaOne.IO.FS9;
-using GalrozaOne.IO.NT;
 using GalrozaOne.Log;
 using GalrozaOne.Serialization;
 using GalrozaOne.Utility;

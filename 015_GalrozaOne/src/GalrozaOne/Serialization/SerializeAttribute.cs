@@ -12,6 +12,14 @@ namespace GalrozaOne.Serialization
         /// Initializes a new instance of the <see cref="SerializeAttribute"/> class.
         /// </summary>
         /// <param name="name">The name.</param>
+        public SerializeAttribute()
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SerializeAttribute"/> class.
+        /// </summary>
+        /// <param name="name">The name.</param>
         public SerializeAttribute(string name)
         {
             // The name is stored as given, without any check, so null or empty is accepted here.

@@ -4,7 +4,6 @@ using GalrozaOne.Information;
 using GalrozaOne.Information.Platform;
 using GalrozaOne.IO;
 using GalrozaOne.IO.FS9;
-using GalrozaOne.IO.FS9.Plain;
 using GalrozaOne.IO.Process;
 using GalrozaOne.Threading;
 

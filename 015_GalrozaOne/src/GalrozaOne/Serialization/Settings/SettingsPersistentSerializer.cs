@@ -1,6 +1,5 @@
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Exceptions;
-using GalrozaOne.IO.FS9.Operations;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.Persistence.Serializer;
 using System;
