@@ -36,7 +36,7 @@ namespace GalrozaOne.MacOs.Aspect
 
         private static void Invoke(MethodAdviceContext context, ObjC.IID receiver)
         {
-            var methodInformation = GetMethodInformation(context.TargetMethod) ??
+            var methodInformation = GetMethodInformation((MethodInfo)context.TargetMethod) ??
                 throw new MissingMethodException($"Couldn’t find method '{context.TargetMethod.Name}'");
 
             // Arguments must be unwrapped before the call, because the invoke step reads them.
@@ -66,7 +66,7 @@ namespace GalrozaOne.MacOs.Aspect
         {
             var signature = GetSignature(context, methodInformation);
 
-            var returnType = context.TargetMethod.ReturnType;
+            var returnType = ((MethodInfo)context.TargetMethod).ReturnType;
 
             var result = methodInformation.Invoke(receiver.ID, context.Arguments.ToArray(), signature);
 
@@ -104,7 +104,7 @@ namespace GalrozaOne.MacOs.Aspect
 
             if (methodInformation.ReturnValue.IsStruct)
             {
-                var returnType = context.TargetMethod.ReturnType;
+                var returnType = ((MethodInfo)context.TargetMethod).ReturnType;
                 // A struct result needs the struct-return form of the send.
                 signature = signature.ReplaceReturnType(returnType).AsReturnsStruct();
             }

@@ -1,5 +1,4 @@
 using JetBrains.Annotations;
-using GalrozaOne.Runtime;
 using GalrozaOne.Unix.Platform;
 
 /// <summary>

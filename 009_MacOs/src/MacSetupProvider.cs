@@ -15,7 +15,7 @@ sealed class MacSetupProvider : GalrozaOne.Setup.SetupProvider
         EntryPath path,
         GalrozaOne.Information.ChannelProduct channelProduct,
         Version channelVersion,
-        SetupOptions options = SetupOptions.RestartApplication,
+        SetupOptions options = SetupOptions.Relaunch,
         IEnumerable<EntryPath>? mappingSource = null)
     {
         // A one-byte marker file flags the next start as following an update.

@@ -2,17 +2,13 @@ using GalrozaOne.Diagnostic;
 using GalrozaOne.Information;
 using GalrozaOne.MacOs.IO;
 using GalrozaOne.MacOs.Scheduler;
-using GalrozaOne.MacOs.Secrets;
 using GalrozaOne.MacOs.Security;
 using GalrozaOne.MacOs.SystemService;
-using GalrozaOne.MacOs.User;
 using GalrozaOne.MetaAssembly;
 using GalrozaOne.Net.Http;
-using GalrozaOne.Secrets;
 using GalrozaOne.Security;
 using GalrozaOne.SystemService;
 using GalrozaOne.Unix.Scheduler;
-using GalrozaOne.User;
 
 namespace GalrozaOne.MacOs;
 
@@ -30,11 +26,11 @@ public static class MacOsFactory
         // All registrations except the scheduled-task provider go through
         // RegisterDefaultImplementation, so each binds one macOS implementation to its service
         // interface.
-        abstractFactory.RegisterDefaultImplementation<IMimeTypeProvider, MacOsMimeTypeProvider>();
-        abstractFactory.RegisterDefaultImplementation<IProcessInformationProvider, MacOsProcessInformationProvider>();
-        abstractFactory.RegisterDefaultImplementation<IProcessProvider, MacOsProcessProvider>();
+        abstractFactory.RegisterDefaultImplementation<IMimeTypeProvider, UtiMimeTypeProvider>();
+        abstractFactory.RegisterDefaultImplementation<IProcessInformationProvider, ProcessInformationStub>();
+        abstractFactory.RegisterDefaultImplementation<IProcessProvider, MacProcessProvider>();
         abstractFactory.RegisterDefaultImplementation<IServiceController, LaunchctlServiceController>();
-        abstractFactory.RegisterDefaultImplementation<ISystemProvider, MacOsSystemProvider>();
+        abstractFactory.RegisterDefaultImplementation<ISystemProvider, MacSystemProvider>();
         // macOS gets a firewall provider that performs no firewall operations.
         abstractFactory.RegisterDefaultImplementation<IFirewallProvider, NoFirewallProvider>();
         // The scheduled-task provider alone uses RegisterImplementation rather than the default
