@@ -58,6 +58,26 @@ public class MemoryCache<TKey, TValue> : ICache<TKey, TValue>, ICleanable, IAuto
             CacheRegistry.Register(this);
     }
 
+    public MemoryCache()
+        : this(null, false)
+    {
+    }
+
+    public MemoryCache(TimeSpan? expiration)
+        : this(expiration, false)
+    {
+    }
+
+    public MemoryCache(int capacity, bool dispose = true, IEqualityComparer<TKey> keyComparer = null)
+        : this(null, false, capacity, dispose, keyComparer)
+    {
+    }
+
+    public MemoryCache(bool dispose, IEqualityComparer<TKey> keyComparer = null)
+        : this(null, false, 0, dispose, keyComparer)
+    {
+    }
+
     public bool CanGetKeys => true;
 
     public long Count
@@ -125,6 +145,8 @@ public class MemoryCache<TKey, TValue> : ICache<TKey, TValue>, ICleanable, IAuto
     {
         return TryGet(key, out var _);
     }
+
+    public TValue Get(TKey key, Func<TKey, TValue> getValue) => this.GetOrAdd(key, getValue);
 
     /// <summary>
     /// An expired entry is removed on read and raises CacheValueExpired; with sliding expiration a

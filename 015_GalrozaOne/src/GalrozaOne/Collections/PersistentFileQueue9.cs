@@ -1,3 +1,10 @@
+using System.Collections.Immutable;
+using GalrozaOne.Events;
+using GalrozaOne.IO.FS9.Exceptions;
+using GalrozaOne.Net.Http;
+using GalrozaOne.Utility;
+using GalrozaOne.Aspect;
+using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.Serialization;
 using System.IO.Compression;

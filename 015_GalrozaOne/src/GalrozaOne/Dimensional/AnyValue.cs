@@ -6,7 +6,7 @@ using GalrozaOne.Cache;
 using GalrozaOne.Collections;
 using GalrozaOne.Globalization;
 using GalrozaOne.MetaAssembly.Utility;
-using GalrozaOne.MrAdvice.Utility;
+
 using GalrozaOne.Reflection;
 using GalrozaOne.Utility;
 using JetBrains.Annotations;
@@ -287,7 +287,7 @@ public abstract class AnyValue : IFormattable
     /// <returns>A value.</returns>
     /// <exception cref="FormatException"></exception>
     public static AnyValue FromString(string s) =>
-        NumericValue<decimal>.TryParse(s) ?? AnyValue<string>.TryParse(s) ?? throw new FormatException("Unknown format for a Value");
+        (AnyValue?)NumericValue<decimal>.TryParse(s) ?? AnyValue<string>.TryParse(s) ?? throw new FormatException("Unknown format for a Value");
 
     /// <summary>
     /// Creates a value from a string.
@@ -297,7 +297,7 @@ public abstract class AnyValue : IFormattable
     /// <returns>A value</returns>
     /// <exception cref="FormatException"></exception>
     public static AnyValue FromValueDimensions(object value, string? dimensions) =>
-        NumericValue<decimal>.TryParse(value, dimensions) ?? AnyValue<string>.TryParse(value, dimensions) ??
+        (AnyValue?)NumericValue<decimal>.TryParse(value, dimensions) ?? AnyValue<string>.TryParse(value, dimensions) ??
         throw new FormatException("Unknown format for a Value");
 
     private static string? FormatDimensionPart(KeyValuePair<Dimension, int> dim, bool isDividing, IFormatProvider formatProvider,
@@ -395,12 +395,12 @@ public abstract class AnyValue : IFormattable
                 // The constructor is matched against the runtime type of Dimensions, so a
                 // constructor that declares a different dictionary type is not found.
                 if (type.GetConstructor(new[] { Dimensions.GetType(), valueType }) != null)
-                    return (AnyValue)Activator.CreateInstance(type, Dimensions, Convert.ChangeType(raw, valueType))!;
+                    return (AnyValue)Activator.CreateInstance(type, Dimensions, System.Convert.ChangeType(raw, valueType))!;
             }
             else
             {
                 if (type.GetConstructor(new[] { valueType }) != null)
-                    return (AnyValue)Activator.CreateInstance(type, Convert.ChangeType(raw, valueType))!;
+                    return (AnyValue)Activator.CreateInstance(type, System.Convert.ChangeType(raw, valueType))!;
             }
         }
         catch

@@ -42,7 +42,7 @@ namespace GalrozaOne.Dimensional
         /// Gets the value of present amount.
         /// </summary>
         /// <value>The value.</value>
-        public virtual decimal DecimalValue => Convert.ToDecimal(Value);
+        public virtual decimal DecimalValue => System.Convert.ToDecimal(Value);
 
         /// <summary>
         /// Performs an implicit conversion from <see cref="value"/> to <see cref="NumericValue"/>.
@@ -212,6 +212,28 @@ namespace GalrozaOne.Dimensional
             var (literalValue, dimensionsValue) = GetLiteralValueAndDimensions(s);
             return TryParse(literalValue, dimensionsValue);
         }
+
+        /// <summary>
+        /// Tries to parse a numeric value from its literal value and dimensions; null when the value is not a number.
+        /// </summary>
+        public new static NumericValue<TValue>? TryParse(object? value, string? dimensions)
+        {
+            try
+            {
+                var parsedValue = ConversionUtility.ConvertToString(value).FromString<TValue>();
+                return new NumericValue<TValue>(AnyValue.FromLiteralDimensions(dimensions), parsedValue);
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Adds two values; the sum has the dimensions of the first one.
+        /// </summary>
+        public static NumericValue<TValue> operator +(NumericValue<TValue> a, NumericValue<TValue> b)
+            => new(a.Dimensions, (TValue)System.Convert.ChangeType(a.DecimalValue + b.DecimalValue, typeof(TValue), System.Globalization.CultureInfo.InvariantCulture));
 
         /// <summary>
         /// Gets a value indicating whether dimensions are equal.

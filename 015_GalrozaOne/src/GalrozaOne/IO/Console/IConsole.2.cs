@@ -43,5 +43,13 @@ public enum ConsoleVisibility
     /// <summary>
     /// During process start
     /// </summary>
-    UntilUse
+    UntilUse,
+    /// <summary>
+    /// Hidden
+    /// </summary>
+    Hidden,
+    /// <summary>
+    /// Always shown
+    /// </summary>
+    Visible,
 }

@@ -2,19 +2,11 @@ using GalrozaOne.Aspect;
 using GalrozaOne.Collections;
 using GalrozaOne.Http;
 using GalrozaOne.Information.Platform;
-using GalrozaOne.IO.FS9.Audit;
 using GalrozaOne.IO.FS9.Cache;
-using GalrozaOne.IO.FS9.Change;
 using GalrozaOne.IO.FS9.Component;
-using GalrozaOne.IO.FS9.Copy;
-using GalrozaOne.IO.FS9.Discovery;
 using GalrozaOne.IO.FS9.Exceptions;
-using GalrozaOne.IO.FS9.Notify;
-using GalrozaOne.IO.FS9.Owner;
-using GalrozaOne.IO.FS9.Purge;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
-using GalrozaOne.IO.FS9.Version;
 using GalrozaOne.Log;
 using GalrozaOne.Net.Proxy;
 using GalrozaOne.Reflection;
@@ -109,7 +101,7 @@ public partial class UnifiedFileSystem9 : IFileSystem9, ICredentialFileSystem9, 
             apiKeysFileSystem.SetApiKeys(getApiKey);
     }
 
-    public (DateTime? ModificationTime, string ContentHash) GetReferenceVersion(EntryPath sourcePath)
+    public (DateTime? LastWriteTime, string? Checksum) GetReferenceVersion(EntryPath sourcePath)
     {
         var (serviceProvider, servicePath) = ResolveComponentAndPath(sourcePath, null, LookupMode.Required);
         // A component without change-block support yields default, meaning a null time and a null
@@ -264,7 +256,7 @@ public partial class UnifiedFileSystem9 : IFileSystem9, ICredentialFileSystem9, 
             try
             {
                 // Each file is loaded on its own, so one bad file does not stop the others.
-                Assembly.LoadFile(path);
+                Assembly.LoadFrom(path);
             }
             catch (Exception e)
             {

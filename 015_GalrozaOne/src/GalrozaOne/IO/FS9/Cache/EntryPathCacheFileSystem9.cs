@@ -2,7 +2,6 @@ using System;
 using GalrozaOne.Cache;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
-using GalrozaOne.IO.FS9.Versions;
 using GalrozaOne.IO.FS9.Wrapper;
 using GalrozaOne.Utility;
 
@@ -25,7 +24,7 @@ namespace GalrozaOne.IO.FS9.Cache
             _wrapperEntryGroup = GetType().AssemblyQualifiedName;
             // A default cacheSize of zero and a null lifetime are passed straight to the memory
             // cache, which decides what they mean.
-            _pathCache = new MemoryCache<CacheKey, EntryPath>(lifeTime, size:cacheSize);
+            _pathCache = new MemoryCache<CacheKey, EntryPath>(lifeTime, false, capacity: cacheSize);
         }
 
         public override string WrapperEntryGroup => _wrapperEntryGroup;

@@ -3,11 +3,8 @@ using System.Collections.Concurrent;
 using System.Collections.Immutable;
 using System.Security.AccessControl;
 using GalrozaOne.Diagnostic;
-using GalrozaOne.Extensions;
 using GalrozaOne.IO.FS9.Cache;
-using GalrozaOne.IO.FS9.CredentialAccess;
 using GalrozaOne.IO.FS9.Security;
-using GalrozaOne.IO.FS9.Statistics;
 using GalrozaOne.Tar;
 using GalrozaOne.Threading;
 
@@ -19,6 +16,7 @@ namespace GalrozaOne.IO.FS9.Tar;
 [Flags]
 public enum TarFileSystemFlags
 {
+    None = 0,
     /// <summary>
     ///     Virtual folders
     /// </summary>

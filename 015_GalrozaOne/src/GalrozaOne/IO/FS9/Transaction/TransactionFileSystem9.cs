@@ -42,7 +42,7 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 	/// <summary>
 	/// The transaction log store
 	/// </summary>
-	private readonly TransactionStore _transactionStore;
+	private readonly TransactionOperationCache _transactionStore;
 	/// <summary>
 	/// The per transaction lock
 	/// </summary>
@@ -57,6 +57,21 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 	private readonly ImmutableArray<Type> _implementedServices = ([typeof(ITransactionFileSystem9)]);
 
 	/// <inheritdoc />
+	/// <summary>
+	/// Stages the operations of each transaction in <paramref name="transactionPath"/> of the inner file
+	/// system (under “_Transaction_” when no path is given), and applies them on commit.
+	/// </summary>
+	public TransactionFileSystem9(IFileSystem9 innerFileSystem, EntryPath? transactionPath)
+		: base(innerFileSystem)
+	{
+		if (transactionPath != null)
+			_transactionsRoot = transactionPath / "Operations";
+		_transactionStore = new TransactionOperationCache(null, false, innerFileSystem, _transactionsRoot);
+		_commitCache = new MemoryCache<TransactionKey, TransactionOperation>(null, false);
+		_operationCache = new FallbackCache<TransactionKey, TransactionOperation>(_commitCache, _transactionStore);
+		_transactionLock = new LocalLock<string>();
+	}
+
 	protected override ImmutableArray<Type> ImplementedServices => _implementedServices;
 
 	/// <inheritdoc />
@@ -227,7 +242,7 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 	private EntryStream WrapInner(EntryStream innerStream)
 	{
 		var entryPath = innerStream.EntryPath;
-		return new WrapperEntryStream(innerStream, CreateWrapperEntry(entryPath, entryPath), innerStream.Version, innerStream.ForkID, GetType());
+		return new WrapperEntryStream<TransactionEntry>(innerStream, CreateWrapperEntry(entryPath, entryPath), innerStream.Version, innerStream.ForkID, GetType());
 	}
 
 	/// <inheritdoc />
@@ -259,7 +274,7 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 	/// <inheritdoc />
 	public override EntryStream CreateFork(EntryStream entryStream, EntryForkID entryFork, EntryAccess access = EntryAccess.Write, TransactionSource? transactionSource = null, IdentitySource? identitySource = null, ulong? length = null, EntryVersionInformation? previousVersion = null)
 	{
-		var wrapperEntryStream = (WrapperEntryStream)entryStream;
+		var wrapperEntryStream = (WrapperEntryStream<TransactionEntry>)entryStream;
 		if (transactionSource.IsNone())
 			return WrapInner(InnerFileSystem.CreateFork(wrapperEntryStream, entryFork, access, TransactionSource.None, identitySource, length, previousVersion));
 
@@ -372,7 +387,7 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 
 	/// <inheritdoc />
 	protected virtual EntryStream Wrap(EntryStream innerStream, WrapperEntry wrapperEntry)
-		=> new WrapperEntryStream(innerStream, wrapperEntry, innerStream.Version, innerStream.ForkID, GetType());
+		=> new WrapperEntryStream<TransactionEntry>(innerStream, (TransactionEntry)wrapperEntry, innerStream.Version, innerStream.ForkID, GetType());
 
 
 	/// <inheritdoc />

@@ -1,0 +1,27 @@
+using System;
+using GalrozaOne.Log;
+using GalrozaOne.Log.Descriptors;
+using GalrozaOne.Values;
+
+namespace GalrozaOne.IO.FS9.Exceptions;
+
+/// <summary>
+/// The operation is not implemented by the file system.
+/// </summary>
+public class FileSystem9NotImplementedException : FileSystem9UnsupportedException
+{
+    public FileSystem9NotImplementedException(string? message, EntryPath? path = null)
+        : this(message, path, null, null)
+    {
+    }
+
+    public FileSystem9NotImplementedException(string? message, EntryPath? path, ValueLog9EventDescriptor<PathValue>? eventDescriptor)
+        : this(message, path, null, eventDescriptor)
+    {
+    }
+
+    public FileSystem9NotImplementedException(string? message, EntryPath? path, Exception? innerException, ValueLog9EventDescriptor<PathValue>? eventDescriptor = null)
+        : base(message, path, innerException, eventDescriptor ?? Event9.FilesystemFileErrorUnsupported)
+    {
+    }
+}
