@@ -2,6 +2,10 @@ using System.Diagnostics;
 
 sealed class LiveUnixProcess : GalrozaOne.Unix.Diagnostic.UnixSystemProcess
 {
+    public LiveUnixProcess(int id) : base(id)
+    {
+    }
+
     #region Properties
 
     /// <summary>

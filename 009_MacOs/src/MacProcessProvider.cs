@@ -35,7 +35,7 @@ sealed class MacProcessProvider : GalrozaOne.Unix.Diagnostic.UnixProcessProvider
         => LiveUnixProcess.ProcessExists(pid) ? Convert(Process.GetProcessById(pid)) : null;
 
     public override IEnumerable<SystemProcess> GetByName(string name)
-        => ((ProcessProvider)this).GetProcessesByName(name).Select(Convert);
+        => GetProcessesByName(name).Select(Convert);
 
     [return: NotNullIfNotNull("process")]
     private static LiveUnixProcess? Convert(Process? process)

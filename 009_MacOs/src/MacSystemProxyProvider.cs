@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using GalrozaOne.IO.Process;
 using GalrozaOne.Log;
 using GalrozaOne.Net.Proxy;
+using GalrozaOne.Utility;
 using JetBrains.Annotations;
 
 /// <summary>

@@ -145,7 +145,7 @@ sealed class UserProfileProvider : IUserProfile
         if (uidn < 500)
             flags |= UserProfileFlags.System;
         if (uidn <= 3)
-            flags |= UserProfileFlags.Special;
+            flags |= UserProfileFlags.WellKnown;
 
         return new(p.login, homePath, p.uid, p.uid, flags);
     }

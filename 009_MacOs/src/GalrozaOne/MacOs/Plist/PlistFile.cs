@@ -1,7 +1,6 @@
 using GalrozaOne.Diagnostic.Arguments;
 using System.Globalization;
 using GalrozaOne.IO.FS9;
-using GalrozaOne.Time;
 
 namespace GalrozaOne.MacOs.Plist;
 
@@ -51,7 +50,7 @@ public class PlistFile
     /// <summary>
     /// Gets the weekly start times of the job.
     /// </summary>
-    public List<HourOfWeek> Schedules { get; } = new();
+    public List<GalrozaOne.Time.HourOfWeek> Schedules { get; } = new();
 
     /// <summary>
     /// Initializes a new job, labelled <paramref name="label"/>, to be saved at <paramref name="path"/>.
@@ -70,7 +69,7 @@ public class PlistFile
         _values = values;
         // "Program", when present, is the executable; else it is the first of "ProgramArguments"
         var programArguments = values.TryGetValue(ProgramArgumentsKey, out var a) && a is object[] array
-            ? array.Select(o => Convert.ToString(o, CultureInfo.InvariantCulture)!).ToArray()
+            ? array.Select(o => System.Convert.ToString(o, CultureInfo.InvariantCulture)!).ToArray()
             : [];
         if (values.TryGetValue(ProgramKey, out var program) && program is string programPath)
             ApplicationPath = programPath;
@@ -89,10 +88,10 @@ public class PlistFile
                 // only weekly intervals (a day of week and an hour) are schedules of this kind
                 if (!interval.TryGetValue(WeekdayKey, out var weekday) || !interval.TryGetValue(HourKey, out var hour))
                     continue;
-                var minute = interval.TryGetValue(MinuteKey, out var m) ? Convert.ToInt32(m, CultureInfo.InvariantCulture) : 0;
+                var minute = interval.TryGetValue(MinuteKey, out var m) ? System.Convert.ToInt32(m, CultureInfo.InvariantCulture) : 0;
                 // launchd counts 0 and 7 as Sunday
-                Schedules.Add(new HourOfWeek((DayOfWeek)(Convert.ToInt32(weekday, CultureInfo.InvariantCulture) % 7),
-                    new TimeSpan(Convert.ToInt32(hour, CultureInfo.InvariantCulture), minute, 0)));
+                Schedules.Add(new GalrozaOne.Time.HourOfWeek((DayOfWeek)(System.Convert.ToInt32(weekday, CultureInfo.InvariantCulture) % 7),
+                    new TimeSpan(System.Convert.ToInt32(hour, CultureInfo.InvariantCulture), minute, 0)));
             }
         }
     }

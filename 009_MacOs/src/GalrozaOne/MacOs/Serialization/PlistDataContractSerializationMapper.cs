@@ -9,6 +9,11 @@ namespace GalrozaOne.MacOs.Serialization
     /// <seealso cref="GalrozaOne.Serialization.DataContractSerializationMapper" />
     public class PlistDataContractSerializationMapper : DataContractSerializationMapper
     {
+        public PlistDataContractSerializationMapper(DataContractSerializationMapperOptions options = DataContractSerializationMapperOptions.Default)
+            : base(options)
+        {
+        }
+
         /// <summary>
         /// Gets the storage type for specified type.
         /// Not serializable types raise an exception.

@@ -8,4 +8,9 @@ public class PlistDataContractSerializer : MappingSerializer
     /// Default options for mapping.
     /// </summary>
     public const DataContractSerializationMapperOptions MappingDefaults = (DataContractSerializationMapperOptions)3100;
+
+    public PlistDataContractSerializer(DataContractSerializationMapperOptions mapperOptions = MappingDefaults)
+        : base(new PlistDataContractSerializationMapper(mapperOptions), PlistDataFormatter.Instance)
+    {
+    }
 }
