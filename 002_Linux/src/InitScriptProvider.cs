@@ -39,7 +39,7 @@ internal sealed class InitScriptProvider : IServiceBackend
     /// <param name="programName">Name of the program.</param>
     /// <param name="arguments">The arguments.</param>
     /// <returns></returns>
-    public (string path, string[] arguments, bool hasOutput) PrepareServiceCommand(string programName,
+    public (string path, string[] args, bool self) PrepareServiceCommand(string programName,
                                                                                    string arguments)
     {
         // The program name is lower-cased to form the script file name. For example, "MyService"

@@ -6,6 +6,10 @@ using System.Text;
 
 sealed class LinuxSystemProcess : SystemProcess
 {
+    public LinuxSystemProcess(int id) : base(id)
+    {
+    }
+
     /// <summary>
     /// Exit is inferred only from the /proc entry vanishing, so a reused ID reads as still running.
     /// </summary>
@@ -81,12 +85,12 @@ sealed class LinuxSystemProcess : SystemProcess
     /// <summary>
     /// Kills this process.
     /// </summary>
-    public override void Kill()
+    public override void Kill(bool force)
     {
         var kill = "kill";
-        var killArguments = ID.ToString();
-        // With no signal option, kill sends its default signal; this method does not wait for the
-        // process to end.
+        var killArguments = force ? "-9 " + ID : ID.ToString();
+        // Without force, kill sends its default signal (TERM), with force KILL; this method does not
+        // wait for the process to end.
         ProcessUtility.Run(kill, killArguments);
     }
 }

@@ -23,7 +23,7 @@ sealed class SystemdCommandProvider : IServiceBackend
     /// <summary>
     /// Binary candidates for systemctl
     /// </summary>
-    public (string Exe, string[] Args, bool Passthrough) PrepareServiceCommand(string command, string service)
+    public (string path, string[] args, bool self) PrepareServiceCommand(string command, string service)
     {
         // The absolute path is preferred; otherwise the bare name is left to PATH lookup when the
         // command runs.

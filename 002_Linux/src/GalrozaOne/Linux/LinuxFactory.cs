@@ -28,11 +28,9 @@ namespace GalrozaOne.Linux
         /// <param name="abstractFactory">The abstract factory.</param>
         public static void Register(IAbstractFactory abstractFactory)
         {
-            // The proxy lookup comes from the shared Unix library rather than a Linux-specific
-            // type.
-            abstractFactory.RegisterDefaultImplementation<ISystemProxyProvider, UnixSystemProxyProvider>();
+            abstractFactory.RegisterDefaultImplementation<ISystemProxyProvider, EnvironmentProxyProvider>();
             abstractFactory.RegisterDefaultImplementation<IMimeTypeProvider, LinuxMimeTypeProvider>();
-            abstractFactory.RegisterDefaultImplementation<IProcessInformationProvider, LinuxProcessInformationProvider>();
+            abstractFactory.RegisterDefaultImplementation<IProcessInformationProvider, LinuxProcessInfoProvider>();
             abstractFactory.RegisterDefaultImplementation<IProcessProvider, LinuxProcessProvider>();
             abstractFactory.RegisterDefaultImplementation<IServiceController, LinuxServiceController>();
             // Firewall rules are not managed on Linux, so this provider is registered to let

@@ -12,7 +12,7 @@ public static class UnixFactory
     [JetBrains.Annotations.UsedImplicitly]
     public static void Register(GalrozaOne.MetaAssembly.IAbstractFactory abstractFactory)
     {
-        abstractFactory.RegisterDefaultImplementation<GalrozaOne.Log.ISystemLogger, global::UnixSystemLogger>();
-        abstractFactory.RegisterDefaultImplementation<GalrozaOne.Scheduler.IScheduledTaskProvider, global::UnixScheduledTaskProvider>();
+        abstractFactory.RegisterDefaultImplementation<GalrozaOne.Log.ISystemLogger, global::SyslogLogger>();
+        abstractFactory.RegisterDefaultImplementation<GalrozaOne.Scheduler.IScheduledTaskProvider, global::CrondirTaskProvider>();
     }
 }

@@ -8,7 +8,7 @@ namespace GalrozaOne.Linux.Security
     /// </summary>
     public class NoFirewallProvider : IFirewallProvider
     {
-        public bool Allow(string ruleID, Assembly assembly) => true;
-        public bool Disallow(string ruleID) => true;
+        public bool Allow(string ruleID, Assembly assembly, int? port) => true;
+        public bool Disallow(string ruleID, int? port) => true;
     }
 }

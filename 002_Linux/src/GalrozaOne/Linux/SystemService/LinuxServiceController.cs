@@ -125,7 +125,7 @@ public partial class LinuxServiceController : IServiceController
         return init switch
         {
             "systemd" => new SystemdCommandProvider(),
-            _ => new BackChecker(),
+            _ => new InitScriptProvider(),
         };
     }
 

@@ -1,10 +1,9 @@
 using System.Reflection;
 using System.Security.Cryptography;
 using GalrozaOne.IO.FS9;
-using GalrozaOne.IO.FS9.Dedicated;
-using GalrozaOne.IO.FS9.Unix;
 using GalrozaOne.Log;
 using GalrozaOne.SystemService;
+using GalrozaOne.Unix.SystemService;
 
 namespace GalrozaOne.Linux.SystemService;
 
