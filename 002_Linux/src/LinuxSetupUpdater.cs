@@ -48,7 +48,7 @@ internal sealed class LinuxSetupUpdater : LinuxSetupProvider
     /// <param name="currentVersion"></param>
     /// <param name="setupOptions">The setup options.</param>
     /// <returns></returns>
-    public override UpdateStartInfo StartUpdate(EntryPath setupPath, ChannelProduct channel, Version currentVersion, SetupOptions setupOptions = SetupOptions.Default)
+    public override UpdateStartInfo StartUpdate(EntryPath setupPath, ChannelProduct channel, Version currentVersion, SetupOptions setupOptions = SetupOptions.Default, IEnumerable<EntryPath> dependenciesPath = null)
     {
         // Any distribution that is not deb-based is treated as rpm-based.
         if (PlatformProvider.Distribution.IsDeb())
