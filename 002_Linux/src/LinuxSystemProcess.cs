@@ -1,5 +1,5 @@
 using GalrozaOne.Diagnostic;
-using GalrozaOne.IO.Process;
+using GalrozaOne.Utility;
 using GalrozaOne.Threading;
 using System.IO;
 using System.Text;

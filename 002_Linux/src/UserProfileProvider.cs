@@ -65,7 +65,7 @@ internal sealed class UserProfileProvider : IUserProfile
     private static EntryPath GetKnownPath(EntryPath profileDirectory, string subPath)
     {
         var final = profileDirectory/subPath;
-        return UnifiedFileSystem9.Local.Exists(final, null, null) ? final : null;
+        return UnifiedFileSystem9.Local.Exists(final, EntryAccess.Read, null, null) ? final : null;
     }
 
     UserProfileDetails IUserProfile.GetProfileDetails(UserProfileSummary profile)

@@ -16,19 +16,19 @@ sealed class SyslogLogger : SystemLogger
     }
 
     /// <summary>
-    /// Trace and Debug share LOG_DEBUG, Emergency maps to LOG_CRIT, and any unknown level falls
+    /// LowDebug and Debug share LOG_DEBUG, Failure maps to LOG_CRIT, and any unknown level falls
     /// back to LOG_DEBUG rather than throwing.
     /// </summary>
     private static Mono.Unix.Native.SyslogLevel ToSyslogLevel(Log9Level level)
     {
         return level switch
         {
-            Log9Level.Trace => Mono.Unix.Native.SyslogLevel.LOG_DEBUG,
+            Log9Level.LowDebug => Mono.Unix.Native.SyslogLevel.LOG_DEBUG,
             Log9Level.Debug => Mono.Unix.Native.SyslogLevel.LOG_DEBUG,
-            Log9Level.Log => Mono.Unix.Native.SyslogLevel.LOG_INFO,
-            Log9Level.Warn => Mono.Unix.Native.SyslogLevel.LOG_WARNING,
+            Log9Level.Default => Mono.Unix.Native.SyslogLevel.LOG_INFO,
+            Log9Level.Warning => Mono.Unix.Native.SyslogLevel.LOG_WARNING,
             Log9Level.Error => Mono.Unix.Native.SyslogLevel.LOG_ERR,
-            Log9Level.Emergency => Mono.Unix.Native.SyslogLevel.LOG_CRIT,
+            Log9Level.Failure => Mono.Unix.Native.SyslogLevel.LOG_CRIT,
             _ => Mono.Unix.Native.SyslogLevel.LOG_DEBUG,
         };
     }

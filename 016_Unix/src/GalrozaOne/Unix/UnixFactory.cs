@@ -1,3 +1,5 @@
+using GalrozaOne.MetaAssembly;
+
 namespace GalrozaOne.Unix;
 
 /// <summary>

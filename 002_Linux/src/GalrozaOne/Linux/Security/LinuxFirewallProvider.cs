@@ -3,7 +3,7 @@
 using System.IO;
 using GalrozaOne.Diagnostic;
 using GalrozaOne.Diagnostic.Arguments;
-using GalrozaOne.IO.Process;
+using GalrozaOne.Utility;
 using GalrozaOne.Log;
 using GalrozaOne.Security;
 using JetBrains.Annotations;
@@ -72,7 +72,7 @@ namespace GalrozaOne.Linux.Security
             var arg = add ? "add-port" : "remove-port";
             // Only TCP is handled, for example "--add-port=8080/tcp".
             var commandLine = CommandLineArguments.FromArguments($"--{arg}={port.Value}/tcp");
-            var (exitCode, output) = ProcessUtility.Run(@"/usr/bin/firewall-cmd", commandLine, null, ProcessRunOptions.WaitExit);
+            var (exitCode, output) = ProcessUtility.Run(@"/usr/bin/firewall-cmd", commandLine, null, ProcessRunOptions.WaitForExit);
             Log9.WriteDebug($"Firewall result={exitCode}, output={output}, command={commandLine.Line}");
             // Any non-zero exit code counts as failure.
             return exitCode == 0;

@@ -1,6 +1,5 @@
 using GalrozaOne.Diagnostic;
 using GalrozaOne.Diagnostic.Arguments;
-using GalrozaOne.IO.Process;
 using GalrozaOne.IO.FS9;
 using JetBrains.Annotations;
 using GalrozaOne.Log;

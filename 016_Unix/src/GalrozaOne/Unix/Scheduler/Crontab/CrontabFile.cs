@@ -181,7 +181,7 @@ public class CrontabFile
                 Write(stream, MutableTaskCrontabLine);
         }
         // On macOS the file is limited to owner read and write after every save.
-        if (systemInformation.Distribution == GalrozaOne.Information.OSDistributionType.Darwin)
+        if (systemInformation.Kernel == GalrozaOne.Information.OSKernelType.MacOS)
         {
             Syscall.chmod(path, FilePermissions.S_IRUSR | FilePermissions.S_IWUSR); // 0600
         }
