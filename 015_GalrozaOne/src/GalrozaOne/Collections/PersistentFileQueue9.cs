@@ -2,6 +2,7 @@ using System.Collections.Immutable;
 using GalrozaOne.Events;
 using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.Net.Http;
+using GalrozaOne.Reflection;
 using GalrozaOne.Utility;
 using GalrozaOne.Aspect;
 using GalrozaOne.IO.FS9;

@@ -1,3 +1,4 @@
+using GalrozaOne.Reflection;
 using GalrozaOne.Utility;
 using GalrozaOne.Aspect;
 using GalrozaOne.IO.FS9;

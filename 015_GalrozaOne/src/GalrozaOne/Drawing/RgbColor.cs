@@ -24,6 +24,10 @@ namespace GalrozaOne.Drawing
             B = b;
         }
 
+        public RgbColor(byte r, byte g, byte b) : this(255, r, g, b)
+        {
+        }
+
         private string Debug => ToHexString(true);
 
         public static RgbColor FromRgb(byte r, byte g, byte b) => new RgbColor(255, r, g, b);

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 
 namespace GalrozaOne.Events
 {
@@ -36,6 +37,32 @@ namespace GalrozaOne.Events
             if (exceptionEventArgs == null)
                 return;
             @event(sender, eventArgs);
+        }
+
+        /// <summary>
+        /// Adds a handler to an event field, safe against concurrent adds and removes.
+        /// </summary>
+        public static void Add<TDelegate>(ref TDelegate? field, TDelegate? handler) where TDelegate : Delegate
+        {
+            TDelegate? current, updated;
+            do
+            {
+                current = field;
+                updated = (TDelegate?)Delegate.Combine(current, handler);
+            } while (Interlocked.CompareExchange(ref field, updated, current) != current);
+        }
+
+        /// <summary>
+        /// Removes a handler from an event field, safe against concurrent adds and removes.
+        /// </summary>
+        public static void Remove<TDelegate>(ref TDelegate? field, TDelegate? handler) where TDelegate : Delegate
+        {
+            TDelegate? current, updated;
+            do
+            {
+                current = field;
+                updated = (TDelegate?)Delegate.Remove(current, handler);
+            } while (Interlocked.CompareExchange(ref field, updated, current) != current);
         }
     }
 }

@@ -12,4 +12,16 @@ public static class IntExtensions
     /// </summary>
     public static int RotateLeft(this int value, int count)
         => (int)BitOperations.RotateLeft((uint)value, count);
+
+    /// <summary>
+    /// Adds two values where a null counts as 0; the result is null only when both are null.
+    /// </summary>
+    public static long? AddWeakNull(this long? a, long? b)
+        => a == null && b == null ? null : (a ?? 0) + (b ?? 0);
+
+    /// <summary>
+    /// Subtracts two values where a null counts as 0; the result is null only when both are null.
+    /// </summary>
+    public static long? SubWeakNull(this long? a, long? b)
+        => a == null && b == null ? null : (a ?? 0) - (b ?? 0);
 }

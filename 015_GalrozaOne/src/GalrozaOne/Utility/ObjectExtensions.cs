@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using GalrozaOne.Reflection;
 
 namespace GalrozaOne.Utility;
 
@@ -52,6 +53,16 @@ public static class ObjectExtensions
     {
         if (o is T t)
             action(t);
+    }
+
+    /// <summary>
+    /// Calls the function on the service of the object, if it has one.
+    /// </summary>
+    /// <returns>The function's result, or the default of <typeparamref name="TResult"/> without the service</returns>
+    public static TResult? IfService<TService, TResult>(this object o, Func<TService, TResult> function) where TService : class
+    {
+        var service = o.AsService<TService>();
+        return service != null ? function(service) : default;
     }
 
     /// <summary>

@@ -105,6 +105,51 @@ public static class VariableSizeStreamExtensions
     }
 
     /// <summary>
+    /// Copies up to <paramref name="length"/> bytes (the rest of the stream when null) to the target stream,
+    /// reporting each step to the callback; a callback returning false stops the copy.
+    /// </summary>
+    /// <returns>The number of bytes copied, or null when the callback stopped the copy</returns>
+    public static long? Copy(this Stream stream, Stream target, long? length, StreamCopyCallback? copyCallback)
+    {
+        var buffer = new byte[81920];
+        long total = 0;
+        while (length == null || total < length.Value)
+        {
+            var toRead = length == null ? buffer.Length : (int)Math.Min(buffer.Length, length.Value - total);
+            var read = stream.Read(buffer, 0, toRead);
+            if (read == 0)
+                break;
+            target.Write(buffer, 0, read);
+            total += read;
+            if (copyCallback != null && !copyCallback(read, total))
+                return null;
+        }
+        return total;
+    }
+
+    /// <summary>
+    /// Reads exactly <paramref name="count"/> bytes.
+    /// </summary>
+    /// <exception cref="EndOfStreamException">The stream ends before</exception>
+    public static byte[] ReadAllBytes(this Stream stream, int count)
+    {
+        var bytes = new byte[count];
+        if (stream.ReadAll(bytes, 0, count) != count)
+            throw new EndOfStreamException();
+        return bytes;
+    }
+
+    /// <summary>
+    /// Moves the stream to its beginning.
+    /// </summary>
+    /// <returns>The same stream</returns>
+    public static TStream SeekToBegin<TStream>(this TStream stream) where TStream : Stream
+    {
+        stream.Seek(0, SeekOrigin.Begin);
+        return stream;
+    }
+
+    /// <summary>
     /// Reads the rest of the stream into an array, then disposes the stream.
     /// </summary>
     public static byte[] DisposeToBytes(this Stream stream)

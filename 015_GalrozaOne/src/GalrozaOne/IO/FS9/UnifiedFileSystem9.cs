@@ -120,9 +120,9 @@ public partial class UnifiedFileSystem9 : IAutoDisposable, IDisposable, IFileSys
         // Without auto-dispose the registered components are left untouched.
         if (!autoDisposeEnabled)
             return;
-        componentSystems.ForEach(d => d.TrySuppress());
+        componentSystems.ForEach(d => d.TryDispose());
         // Nested file systems are only suppressed when they implement IDisposable.
-        nestedFileSystems.OfType<IDisposable>().ForEach(d => d.TrySuppress());
+        nestedFileSystems.OfType<IDisposable>().ForEach(d => d.TryDispose());
     }
 
     /// <summary>

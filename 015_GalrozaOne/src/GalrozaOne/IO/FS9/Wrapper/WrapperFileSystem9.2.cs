@@ -1560,7 +1560,7 @@ namespace GalrozaOne.IO.FS9.Wrapper
         private void InnerSystemDiscoverHosts(bool backgroundDiscovery)
         {
             // Ignored when the inner system has no discovery.
-            InnerFileSystem.AsService<IHostDiscoveryFileSystem9>().IfNonNull(_ => _.DiscoverHosts = backgroundDiscovery);
+            InnerFileSystem.IfService<IHostDiscoveryFileSystem9>(_ => _.DiscoverHosts = backgroundDiscovery);
         }
 
         /// <inheritdoc />
