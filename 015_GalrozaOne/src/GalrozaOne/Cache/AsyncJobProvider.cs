@@ -93,5 +93,5 @@ public class AsyncJobProvider : IAutoDisposable, IDisposable, IAsyncJobProvider
             _queues.Values.ForEach(q => q.DrainQueue(flushMemory));
     }
 
-    public void Dispose() => this.LightDispose();
+    public void Dispose() => this.DisposeSurrogate();
 }

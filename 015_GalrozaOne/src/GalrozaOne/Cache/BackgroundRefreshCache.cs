@@ -279,7 +279,7 @@ public class BackgroundRefreshCache<TKey, TValue> : IAutoDisposable, IDisposable
             _items.Remove(key);
     }
 
-    public void Dispose() => this.LightDispose();
+    public void Dispose() => this.DisposeSurrogate();
 
     /// <summary>
     /// Lifecycle: Queued, then Loading, then Idle. Expiry or invalidation moves an item back to

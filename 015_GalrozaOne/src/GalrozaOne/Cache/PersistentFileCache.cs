@@ -179,7 +179,7 @@ public abstract class PersistentFileCache<TKey, TValue> : ICache<TKey, TValue>
             }
             // here's the sliding trick: update updated time
             if (_slidingExpiration)
-                FileSystem.SetVersionAttributes(itemPath, lastWriteTimeUtc: now);
+                FileSystem.SetVersionAttributes(itemPath, lastWriteTime: now);
             // The entry is read while the lock is held, so a concurrent Set cannot replace the
             // file mid-read.
             using var stream = FileSystem.Open(itemPath, default, EntryAccess.Read);
@@ -197,7 +197,7 @@ public abstract class PersistentFileCache<TKey, TValue> : ICache<TKey, TValue>
         // After the file goes, removing the folder too leaves no empty folder behind; this
         // presumably takes effect only when the folder is empty.
         RemoveFile(path);
-        FileSystem.TryRemove(Folder, versioned: false);
+        FileSystem.TryRemove(Folder, recurse: false);
     }
 
     /// <summary>
@@ -206,7 +206,7 @@ public abstract class PersistentFileCache<TKey, TValue> : ICache<TKey, TValue>
     /// <param name="path">The path.</param>
     protected virtual void RemoveFile(EntryPath path)
     {
-        FileSystem.TryRemove(path, versioned: false);
+        FileSystem.TryRemove(path, recurse: false);
     }
 
     /// <summary>
@@ -297,7 +297,7 @@ public abstract class PersistentFileCache<TKey, TValue> : ICache<TKey, TValue>
     {
         // Clearing removes the whole folder, and the next Set creates it again.
         lock (_lock)
-            FileSystem.TryRemove(Folder, versioned: true);
+            FileSystem.TryRemove(Folder, recurse: true);
     }
 
     /// <summary>
@@ -305,7 +305,7 @@ public abstract class PersistentFileCache<TKey, TValue> : ICache<TKey, TValue>
     /// </summary>
     /// <param name="key">The key.</param>
     /// <returns>file relative path</returns>
-    protected virtual EntryPath GetFileRelativePath(TKey key) => GetKey(key).ToBase32String().RP();
+    protected virtual EntryPath GetFileRelativePath(TKey key) => GetKey(key).ToBase32String().ToRelativePath();
 
     /// <summary>
     /// Gets the file path.

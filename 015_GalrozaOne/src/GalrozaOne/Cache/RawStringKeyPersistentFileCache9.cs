@@ -14,6 +14,11 @@ namespace GalrozaOne.Cache;
 /// <seealso cref="PersistentFileCache9{TKey,TValue}" />
 public class RawStringKeyPersistentFileCache9<TValue> : StringKeyPersistentFileCache9<TValue>
 {
+	public RawStringKeyPersistentFileCache9(string id, TimeSpan? expiration = null, bool slidingExpiration = false, Serializer? serializer = null, IFileSystem9? fileSystem = null, EntryPath? subDirectory = null, CacheTargetDirectory target = CacheTargetDirectory.Cache)
+		: base(id, expiration, slidingExpiration, serializer, fileSystem, subDirectory, target)
+	{
+	}
+
 	/// <summary>
 	/// Gets a value indicating whether this <see cref="ICache{TKey,TValue}"/> can get keys.
 	/// If not, data may be expired, but stay in the cache, taking up resources.

@@ -2,6 +2,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using GalrozaOne.IO.FS9;
+using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.Utility;
 
 namespace GalrozaOne.Cache;
@@ -11,6 +12,11 @@ namespace GalrozaOne.Cache;
 /// </summary>
 public class StringDictionaryPersistentFileCache : PersistentFileCache9<string, string>
 {
+    public StringDictionaryPersistentFileCache(IFileSystem9? fileSystem, TimeSpan? expiration, bool slidingExpiration = false, int? capacity = null, EntryPath? cacheDirectory = null, IdentitySource? identitySource = null)
+        : base(fileSystem, expiration, slidingExpiration, capacity, cacheDirectory, identitySource)
+    {
+    }
+
     #region Path management
     /// <summary>
     /// Gets the key path.

@@ -8,6 +8,7 @@ using GalrozaOne.Aspect;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.Serialization;
+using GalrozaOne.Threading.Lock;
 using System.IO.Compression;
 
 namespace GalrozaOne.Collections;
@@ -59,7 +60,7 @@ public class PersistentFileQueue9 : IAutoDisposable, IDisposable
         this.fileSystem = fileSystem ?? UnifiedFileSystem9.CreateLocal();
         var parent = parentDirectory ?? this.fileSystem.AsService<ISpecialDirectoriesFileSystem9>().GetTempDirectory();
         queueDirectory = parent / this.fileSystem.GetCreatableEntryName(parent, name);
-        this.fileSystem.CreateDirectory(queueDirectory, options: EntryAccess.Write | EntryAccess.Truncate);
+        this.fileSystem.CreateDirectory(queueDirectory, access: EntryAccess.Write | EntryAccess.Truncate);
         // if we can notify: we'll listen all the time, to make it easier to check for IsEmpty when it crashes (file locking crash)
         var notificationProvider = this.fileSystem.AsService<INotifyFileSystem9>();
         if (notificationProvider != null)
@@ -147,7 +148,7 @@ public class PersistentFileQueue9 : IAutoDisposable, IDisposable
                 // and on a random GUID so that there's no conflict when using multiple PCs
                 var entryName = $"{uid:D18}-{Guid.NewGuid():N}{fileExtension}";
                 // Disposing the compression stream flushes its trailer before the file is closed.
-                using (var stream = CreateCompressionStream(fileSystem.Create(queueDirectory / entryName, options: EntryAccess.Write, identitySource: identitySource)))
+                using (var stream = CreateCompressionStream(fileSystem.Create(queueDirectory / entryName, access: EntryAccess.Write, identitySource: identitySource)))
                     serializer.Serialize(stream, value, valueType);
                 // Marks the queue non-empty so the next TryPull scans the directory instead of
                 // returning early.
@@ -215,13 +216,13 @@ public class PersistentFileQueue9 : IAutoDisposable, IDisposable
                 return false;
             }
 
-            using (var stream = CreateDecompressionStream(fileSystem.Open(firstFileName, options: EntryAccess.Read, identitySource: identitySource)))
+            using (var stream = CreateDecompressionStream(fileSystem.Open(firstFileName, access: EntryAccess.Read, identitySource: identitySource)))
                 value = serializer.Deserialize(stream, valueType);
             // When the callback refuses, the file stays and the same item will be read again next
             // time; the method still returns true.
             if (beforeDeletion == null || beforeDeletion(value))
             {
-                fileSystem.Delete(firstFileName, options: EntryAccess.Write, identitySource: identitySource);
+                fileSystem.Delete(firstFileName, access: EntryAccess.Write, identitySource: identitySource);
                 // if we deleted the only file, we're pretty sure the thing is empty == NoChanges
                 state = fileNames.Length == 2 ? State.Possible : HasNotifications ? State.NoChanges : State.Unknown;
             }
@@ -253,7 +254,7 @@ public class PersistentFileQueue9 : IAutoDisposable, IDisposable
     /// </summary>
     /// <returns>An <see cref="IDisposable"/> to unlock</returns>
     protected virtual IDisposable Lock()
-        => syncRoot.Enter();
+        => MonitorLock.Enter(syncRoot)!;
 
     private Stream CreateDecompressionStream(Stream stream)
     {

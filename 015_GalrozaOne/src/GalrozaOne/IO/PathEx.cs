@@ -4,7 +4,7 @@ namespace GalrozaOne.IO
     using System.IO;
     using System.Threading;
     using GalrozaOne.Utility;
-    using Security;
+    using GalrozaOne.Security;
     
     /// <summary>
     /// Extension of System.IO.Path

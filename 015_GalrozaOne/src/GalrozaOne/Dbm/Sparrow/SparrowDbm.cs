@@ -80,7 +80,7 @@ namespace GalrozaOne.Dbm.Sparrow
             _offsetByteSize = offsetByteSize;
             _nodeBitSize = nodeBitSize;
             fileSystem ??= UnifiedFileSystem9.Local;
-            _stream = fileSystem.OpenOrCreate(path, entryAccess: EntryAccess.ReadWrite);
+            _stream = fileSystem.OpenOrCreate(path, access: EntryAccess.ReadWrite);
             _keySpace = new byte[maximumKeyLength];
             try
             {

@@ -417,7 +417,7 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
     public static bool IsLocalHost(string? host)
     {
         // "~" counts as local as well, matching the host normalization in the URI constructor.
-        return host == LocalHostName || host == "~" || host.IsLoopback();
+        return host == LocalHostName || host == "~" || DnsEx.IsLoopback(host);
     }
 
     /// <summary>

@@ -72,7 +72,7 @@ namespace GalrozaOne.Net.Http
         /// </summary>
         /// <param name="mimeType">Type of the mime.</param>
         /// <returns>extensions, or null if no association found</returns>
-        public static string? ToExtension(string mimeType)
+        public static string? ToExtension(this string mimeType)
         {
             var implementation = PlatformProvider.GetImplementation<IMimeTypeProvider>();
             return implementation.GetExtensionByMimeType(mimeType);
