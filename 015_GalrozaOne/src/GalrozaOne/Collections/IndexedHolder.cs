@@ -14,6 +14,11 @@ public class IndexedHolder<TIndex, TValue> : Indexed<TIndex, TValue>
     private TIndex _index;
     private TValue _value;
 
+    public IndexedHolder(Func<TIndex, TValue> getter, Action<TIndex, TValue>? setter = null)
+        : base(getter, setter!)
+    {
+    }
+
     /// <inheritdoc />
     public override object Get(object index) => base.Get(index);
 

@@ -268,10 +268,10 @@ namespace GalrozaOne.Dbm.Sparrow
         /// </summary>
         private void ReadMetadata()
         {
-            SetEntriesCount(_stream.ReadFixedSizeLong(8) ?? 0);
-            SetOverwrittenEntriesCount(_stream.ReadFixedSizeLong(8) ?? 0);
+            SetEntriesCount((ulong)(_stream.ReadFixedSizeLong(8) ?? 0));
+            SetOverwrittenEntriesCount((ulong)(_stream.ReadFixedSizeLong(8) ?? 0));
             if (_version >= 56119)
-                SetOverwrittenBytesCount(_stream.ReadFixedSizeLong(8) ?? 0);
+                SetOverwrittenBytesCount((ulong)(_stream.ReadFixedSizeLong(8) ?? 0));
         }
 
         /// <summary>
@@ -279,10 +279,10 @@ namespace GalrozaOne.Dbm.Sparrow
         /// </summary>
         private void WriteMetadata(Stream stream)
         {
-            stream.WriteFixedSize(EntriesCount, 8);
-            stream.WriteFixedSize(OverwrittenEntriesCount, 8);
+            stream.WriteFixedSize((long)EntriesCount, 8);
+            stream.WriteFixedSize((long)OverwrittenEntriesCount, 8);
             if (_version >= 56119)
-                stream.WriteFixedSize(OverwrittenBytesCount, 8);
+                stream.WriteFixedSize((long)OverwrittenBytesCount, 8);
         }
 
         /// <summary>

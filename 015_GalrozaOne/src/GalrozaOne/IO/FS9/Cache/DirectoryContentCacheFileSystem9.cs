@@ -54,7 +54,7 @@ namespace GalrozaOne.IO.FS9.Cache
         // locks paths, needed for children refresh
         private readonly LocalLock<EntryPath> lockArea = new();
 
-        private readonly ColorMetaParameter metaParameter = new(color: RgbColor.FromRgb(255, 112, 0), colorDisabled: RgbColor.FromRgb(112, 49, 0));
+        private readonly ColorMetaParameter metaParameter = new(foregroundColor: RgbColor.FromRgb(255, 112, 0), backgroundColor: RgbColor.FromRgb(112, 49, 0));
 
         // cached implemented components
         private readonly ImmutableArray<Type> implementedTypes;
@@ -287,7 +287,7 @@ namespace GalrozaOne.IO.FS9.Cache
         {
             try
             {
-                return TryGetCacheChildren(entryPath.GetParent(), cacheStrategy, transactionSource, identitySource, forceRefresh).TryGetOrDefault(entryPath.Name);
+                return TryGetCacheChildren(entryPath.GetParent(), cacheStrategy, transactionSource, identitySource, forceRefresh).GetValueOrDefault(entryPath.Name);
             }
             catch (FileSystem9EntryNotFoundException)
             {

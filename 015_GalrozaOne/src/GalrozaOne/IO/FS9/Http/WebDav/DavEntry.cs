@@ -19,6 +19,11 @@ public class DavEntry : EntryPath
     private readonly ulong? contentLength;
     private readonly ImmutableDictionary<EntryForkID, Fork> forks;
 
+    public DavEntry(EntryPath entryPath)
+        : base(entryPath)
+    {
+    }
+
     [DataMember(Name = "Information")]
     public required EntryVersionInformation Information { get => information; init => information = value; }
 
