@@ -643,12 +643,12 @@ internal readonly struct Bitfield
 
 	public void Write(Stream stream, int size)
 	{
-		stream.WriteFixedSize(value, size);
+		stream.WriteFixedSize((long)value, size);
 	}
 
 	public static Bitfield Read(Stream stream, int size)
 	{
-		return new Bitfield(stream.ReadFixedSizeLong(size).Value);
+		return new Bitfield((ulong)stream.ReadFixedSizeLong(size).Value);
 	}
 
 	public bool SeekTo(Stream stream)

@@ -4,6 +4,7 @@ using System.Collections.Immutable;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using static GalrozaOne.CommandLine.LiteralParameters;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Net.Http;
 using GalrozaOne.Net.Http.Rest;

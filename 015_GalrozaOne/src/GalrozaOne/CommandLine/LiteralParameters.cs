@@ -92,7 +92,7 @@ namespace GalrozaOne.CommandLine
         /// <summary>
         /// A DefaultValueAttribute takes precedence over the declared C# default.
         /// </summary>
-        public static object GetDefaultValue(ParameterInfo parameterInfo)
+        public static object GetDefaultValue(this ParameterInfo parameterInfo)
         {
             var defaultParameter = parameterInfo.GetCustomAttribute<System.ComponentModel.DefaultValueAttribute>();
             if (defaultParameter != null)

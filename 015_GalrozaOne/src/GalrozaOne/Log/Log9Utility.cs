@@ -273,7 +273,7 @@ namespace GalrozaOne.Log
                 labels = labels.Where(a => cells.Any(c => c.ContainsKey(a.Key))).Read();
             // Column width is the longest of the label and every cell rendered in that column;
             // missing cells count as zero width.
-            var padding = labels.ToSafeImmutableDictionary(a => a.Key, a => cells.Aggregate(a.Label.Length, (b, c) => Math.Max(b, c.TryGetOrDefault(a.Key)?.ToString().Length ?? 0)));
+            var padding = labels.ToSafeImmutableDictionary(a => a.Key, a => cells.Aggregate(a.Label.Length, (b, c) => Math.Max(b, c.GetValueOrDefault(a.Key)?.ToString().Length ?? 0)));
             const string separator = " ";
             // Each header label is padded with its own last character, so a label ending in a
             // marker such as '-' or ':' extends to the column width. An empty label would fail
@@ -282,7 +282,7 @@ namespace GalrozaOne.Log
             // Each row is built as one FormattableString by concatenating padded cells, each
             // widened by the separator length so cells line up under the space-joined header.
             foreach (var row in cells)
-                Log9.Write(Log9Level.None, labels.Aggregate<(TKey Key, string Label), FormattableString>(null, (a, b) => a.Concat(row.TryGetOrDefault(b.Key).PadRight(padding[b.Key] + separator.Length))));
+                Log9.Write(Log9Level.None, labels.Aggregate<(TKey Key, string Label), FormattableString>(null, (a, b) => a.Concat(row.GetValueOrDefault(b.Key).PadRight(padding[b.Key] + separator.Length))));
         }
 
         /// <summary>

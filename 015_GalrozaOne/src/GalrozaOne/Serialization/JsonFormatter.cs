@@ -22,6 +22,21 @@ namespace GalrozaOne.Serialization
         private static readonly StringEscaping DoubleQuotesEscaping = new(@"\""", @"\\");
         private static readonly StringEscaping SingleQuoteEscaping = new(@"\'", @"\\");
         /// <summary>
+        /// With <see cref="JsonFormatterOptions.ASCII"/>, characters from 0x7F up are also escaped, as \uXXXX.
+        /// </summary>
+        private static readonly StringEscaping AsciiDoubleQuotesEscaping = CreateAsciiEscaping('"');
+        private static readonly StringEscaping AsciiSingleQuoteEscaping = CreateAsciiEscaping('\'');
+
+        private static StringEscaping CreateAsciiEscaping(char quote) =>
+            new('\\', escapeControls: true,
+                mustEscape: quote + new string(Enumerable.Range(0x7F, char.MaxValue - 0x7F + 1).Select(c => (char)c).ToArray()),
+                knownEscapes: new Dictionary<char, string>
+                {
+                    { '\\', "\\" }, { quote, quote.ToString() }, { '\b', "b" }, { '\f', "f" }, { '\n', "n" }, { '\r', "r" }, { '\t', "t" },
+                },
+                escapeUnicodePrefix: "u");
+
+        /// <summary>
         /// Structural characters, quotes, backslash, slash and control escapes; a value containing
         /// any of these must be quoted, and an unquoted token stops at them when read.
         /// </summary>
@@ -39,7 +54,10 @@ namespace GalrozaOne.Serialization
 
         private StringEscaping GetStringEscaping()
         {
-            return (_options & JsonFormatterOptions.SingleQuotes) == JsonFormatterOptions.SingleQuotes ? SingleQuoteEscaping : DoubleQuotesEscaping;
+            var singleQuotes = (_options & JsonFormatterOptions.SingleQuotes) == JsonFormatterOptions.SingleQuotes;
+            if ((_options & JsonFormatterOptions.ASCII) != 0)
+                return singleQuotes ? AsciiSingleQuoteEscaping : AsciiDoubleQuotesEscaping;
+            return singleQuotes ? SingleQuoteEscaping : DoubleQuotesEscaping;
         }
 
         private char GetQuote()

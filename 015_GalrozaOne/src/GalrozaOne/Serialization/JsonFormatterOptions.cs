@@ -37,6 +37,10 @@ public enum JsonFormatterOptions
     /// </summary>
     OrderDictionaries = 0x0010,
     /// <summary>
+    /// ASCII only: characters above 0x7E in strings are written as \uXXXX
+    /// </summary>
+    ASCII = 0x0020,
+    /// <summary>
     /// Default: Same as None
     /// </summary>
     Default = None

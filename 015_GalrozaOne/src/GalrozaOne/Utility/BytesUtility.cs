@@ -166,6 +166,18 @@ namespace GalrozaOne.Utility
         }
 
         /// <summary>
+        /// Reads an unsigned integer stored on <paramref name="size"/> bytes at <paramref name="offset"/>, most significant byte first,
+        /// each byte giving <paramref name="bitsPerByte"/> bits.
+        /// </summary>
+        public static ulong GetLong(this byte[] bytes, int size, int bitsPerByte, int offset)
+        {
+            ulong value = 0;
+            for (var index = 0; index < size; index++)
+                value = (value << bitsPerByte) | bytes[offset + index];
+            return value;
+        }
+
+        /// <summary>
         /// Little endian conversion from bytes to int64
         /// </summary>
         /// <param name="bytes">The bytes.</param>

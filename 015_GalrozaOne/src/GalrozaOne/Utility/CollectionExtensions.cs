@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Numerics;
 
 namespace GalrozaOne.Utility
 {
@@ -87,6 +88,18 @@ namespace GalrozaOne.Utility
             removedItems.ForEach(t => collection.Remove(t));
             // Counts matches; with duplicates, ICollection.Remove takes one equal item per call.
             return removedItems.Length;
+        }
+
+        /// <summary>
+        /// Finds the most frequent gap between consecutive elements (in ascending order), each gap passed through
+        /// <paramref name="denoise"/> first; on a tie the smaller gap wins, and with less than two elements the gap is default.
+        /// </summary>
+        public static TGap FindStatisticalGap<TElement, TGap>(this IEnumerable<TElement> elements, Func<TGap, TGap> denoise)
+            where TElement : ISubtractionOperators<TElement, TElement, TGap>
+        {
+            var sorted = elements.OrderBy(e => e).ToArray();
+            return sorted.Skip(1).Select((e, i) => denoise(e - sorted[i]))
+                .GroupBy(g => g).OrderByDescending(g => g.Count()).ThenBy(g => g.Key).Select(g => g.Key).FirstOrDefault()!;
         }
 
         public static TimeSpan FindStatisticalGap(this IEnumerable<DateTimeOffset> elements,

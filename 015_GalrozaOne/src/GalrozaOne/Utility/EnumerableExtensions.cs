@@ -963,4 +963,10 @@ public static class EnumerableExtensions
         while (enumerator.MoveNext())
             yield return enumerator.Current;
     }
+
+    /// <summary>
+    /// Gets the largest item, or <paramref name="defaultValue"/> when there is none.
+    /// </summary>
+    public static TItem MaxOrDefault<TItem>(this IEnumerable<TItem> enumerable, TItem defaultValue = default!)
+        => enumerable.DefaultIfEmpty(defaultValue).Max()!;
 }

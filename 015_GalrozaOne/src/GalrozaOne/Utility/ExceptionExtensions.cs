@@ -17,6 +17,12 @@ namespace GalrozaOne.Utility
     public static class ExceptionExtensions
     {
         /// <summary>
+        ///     Stack frames skipped by <see cref="ToDisplayString"/> when called through ExceptionObfuscation.ToObfuscatedString:
+        ///     ToDisplayString itself and ToObfuscatedString, so the trace starts at the caller
+        /// </summary>
+        public const int ObfusactedBacktrace = 2;
+
+        /// <summary>
         ///     Preserves exception stack trace
         /// </summary>
         /// <param name="exception">The exception.</param>

@@ -11,6 +11,7 @@ using GalrozaOne.Http;
 using HttpClient = GalrozaOne.Http.HttpClient;
 using GalrozaOne.Information.Platform;
 using GalrozaOne.IO;
+using GalrozaOne.IO.Process;
 using GalrozaOne.Log;
 using GalrozaOne.Net.Name;
 using GalrozaOne.Net.Proxy;
@@ -186,8 +187,7 @@ public static class ProcessUtility
         var httpClientParameters = new HttpClientParameters { NameResolution = DnsEx.GetHostAddresses };
         if (proxyConfiguration != null)
         {
-            httpClientParameters.HttpProxy = proxyConfiguration.HttpProxy;
-            httpClientParameters.ConnectProxy = proxyConfiguration.ConnectProxy;
+            httpClientParameters = httpClientParameters with { HttpProxy = proxyConfiguration.HttpProxy, ConnectProxy = proxyConfiguration.ConnectProxy };
         }
 
         try
@@ -291,7 +291,7 @@ public static class ProcessUtility
     /// <param name="process">The process.</param>
     public static void KillOthers(this Process process)
     {
-        GetOthers(process).Read().ForEach(p => p.SafeWaitKill());
+        GetOthers(process).Read().ForEach(p => p.SafeWaitKill(ProcessTermination.DefaultForce));
     }
 
     /// <summary>

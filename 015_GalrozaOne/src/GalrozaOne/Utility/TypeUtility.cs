@@ -71,8 +71,23 @@ public static class TypeUtility
     /// <summary>
     /// Gets the default value of a type (null for reference types).
     /// </summary>
-    public static object? Default(Type type)
+    public static object? Default(this Type type)
         => type.IsValueType ? Activator.CreateInstance(type) : null;
+
+    /// <summary>
+    /// Gets the type, its base types (nearest first) and its interfaces, as <paramref name="baseType"/> selects.
+    /// </summary>
+    public static IEnumerable<Type> GetBaseTypes(this Type type, BaseType baseType)
+    {
+        if (baseType.HasFlag(BaseType.Type))
+            yield return type;
+        if (baseType.HasFlag(BaseType.BaseTypes))
+            foreach (var ancestor in GetAncestors(type))
+                yield return ancestor;
+        if (baseType.HasFlag(BaseType.Interfaces))
+            foreach (var @interface in type.GetInterfaces())
+                yield return @interface;
+    }
 
     /// <summary>
     /// Tells whether the type is a dictionary, and gives its key and value types.

@@ -109,4 +109,17 @@ public static class UriExtensions
     /// <param name="uri">The URI.</param>
     /// <returns>Joint host and port, like used in HTTP Host header</returns>
     public static string GetHostPort(this Uri uri) => JoinHostPort(uri.Host, uri.GetPort());
+
+    /// <summary>
+    /// Gets the port: the one written in the URI, else the default port of its scheme; null when there is neither.
+    /// </summary>
+    /// <param name="uri">The URI.</param>
+    public static int? GetPort(this Uri uri) => uri.Port == -1 ? null : uri.Port;
+
+    /// <summary>
+    /// Gets the port to connect to: the one written in the URI, else the default port of its scheme.
+    /// </summary>
+    /// <param name="uri">The URI.</param>
+    /// <exception cref="UriFormatException">The URI has no port and its scheme has no default port</exception>
+    public static int GetSafePort(this Uri uri) => uri.GetPort() ?? throw new UriFormatException($"No port in '{uri}'");
 }

@@ -1,4 +1,5 @@
-// Stand-in for the aspect weaver's (MrAdvice) type helpers: the type walk that the common library calls.
+// Stand-in for the aspect weaver's (MrAdvice) type helpers. Internal: the common library calls GalrozaOne.Utility.TypeUtility.GetSelfAndAncestors,
+// the same walk; a public copy here made its calls ambiguous.
 using System;
 using System.Collections.Generic;
 
@@ -7,7 +8,7 @@ namespace GalrozaOne.MrAdvice.Utility
     /// <summary>
     /// Type helpers.
     /// </summary>
-    public static class TypeExtensions
+    internal static class TypeExtensions
     {
         /// <summary>
         /// The type, then its base types up to object.

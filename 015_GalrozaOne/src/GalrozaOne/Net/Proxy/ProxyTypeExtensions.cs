@@ -19,7 +19,7 @@ public static class ProxyTypeExtensions
         if (transferTimeout != null)
             tcpSocket.SendTimeout = tcpSocket.ReceiveTimeout = (int)transferTimeout.Value.TotalMilliseconds;
         if (connectTimeout != null)
-            tcpSocket.Connect(endPoint.GetHost(), endPoint.GetPort(), connectTimeout.Value);
+            SocketUtility.Connect(tcpSocket, endPoint.GetHost(), endPoint.GetPort(), connectTimeout.Value);
         else
             tcpSocket.Connect(endPoint.GetHost(), endPoint.GetPort());
         // Connect can return without raising while the socket is still not connected; this makes

@@ -24,7 +24,7 @@ public static class UriUtility
     /// <summary>
     /// Credential given in the user information of a URI ("user:password@host"), or null.
     /// </summary>
-    public static NetworkCredential? GetCredential(Uri uri) => global::GalrozaOne.Http.Utility.UriUtility.GetCredential(uri);
+    public static NetworkCredential? GetCredential(this Uri uri) => global::GalrozaOne.Http.Utility.UriUtility.GetCredential(uri);
 
     public static NetworkCredential? GetCredentialFromUserInfo(string? userInfo) => global::GalrozaOne.Http.Utility.UriUtility.GetCredentialFromUserInfo(userInfo);
 }

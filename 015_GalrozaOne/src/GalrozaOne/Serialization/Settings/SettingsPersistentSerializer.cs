@@ -49,7 +49,7 @@ public class SettingsPersistentSerializer : IPersistentSerializer
         {
             // The optional identity is passed on every access, so loads and saves run under the
             // same identity.
-            using var stream = localFileSystem.Open(TransformName(name), access: EntryAccess.Read, identity: identitySource);
+            using var stream = localFileSystem.Open(TransformName(name), access: EntryAccess.Read, identitySource: identitySource);
             value = serializer.Deserialize(stream, valueType);
             return true;
         }
@@ -67,12 +67,12 @@ public class SettingsPersistentSerializer : IPersistentSerializer
         {
             // The old file is deleted first so the new content never follows bytes left over from
             // a longer earlier save; a missing file is expected on first save and ignored.
-            localFileSystem.Delete(p, access: EntryAccess.Write, identity: identitySource);
+            localFileSystem.Delete(p, access: EntryAccess.Write, identitySource: identitySource);
         }
         catch (FileSystem9EntryNotFoundException)
         {
         }
-        using var stream = localFileSystem.Create(p, access: EntryAccess.Write, identity: identitySource);
+        using var stream = localFileSystem.Create(p, access: EntryAccess.Write, identitySource: identitySource);
         serializer.Serialize(stream, value, valueType);
     }
 }

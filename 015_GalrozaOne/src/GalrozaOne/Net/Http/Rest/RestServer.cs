@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using GalrozaOne.Http;
+using GalrozaOne.CommandLine;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Net.Http.Rest.Attributes;
 using GalrozaOne.Serialization;
