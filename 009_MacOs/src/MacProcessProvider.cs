@@ -1,6 +1,7 @@
 #nullable enable
 using System;
 using System.Collections.Generic;
+using GalrozaOne.Utility;
 using GalrozaOne.Diagnostic;
 using GalrozaOne.Diagnostic.Arguments;
 using GalrozaOne.MacOs.Plist;

@@ -50,5 +50,13 @@ public enum ServiceStopReason
     /// <summary>
     /// Machine is shutting down
     /// </summary>
-    SystemShutdown
+    SystemShutdown,
+    /// <summary>
+    /// The service was asked to stop
+    /// </summary>
+    Stop,
+    /// <summary>
+    /// The service is still running
+    /// </summary>
+    NotStoppedYet
 }

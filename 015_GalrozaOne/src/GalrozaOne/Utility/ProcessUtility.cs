@@ -100,6 +100,11 @@ public static class ProcessUtility
     )
     {
         var readStdOut = !options.HasAny(ProcessRunOptions.DoNotRedirectStd);
+        if (options.HasAny(ProcessRunOptions.WithRoot) && Environment.UserName != "root")
+        {
+            arguments = CommandLineArguments.FromArguments(new[] { command }.Concat(arguments?.Arguments ?? []).ToArray());
+            command = "sudo";
+        }
         var startInfo = new ProcessStartInfo(command, arguments?.Line ?? "")
         {
             UseShellExecute = options.HasAny(ProcessRunOptions.UseShellExecute),
@@ -147,7 +152,8 @@ public static class ProcessUtility
 
         var stdOutWriter = new StringBuilder();
         var readStdOutTask = ReadStreamLines(process.StandardOutput, stdOutWriter, stdOutCallback);
-        var readStdErrTask = ReadStreamLines(process.StandardError, null, null);
+        var stdErrWriter = options.HasAny(ProcessRunOptions.ThrowOnStandardError) ? new StringBuilder() : null;
+        var readStdErrTask = ReadStreamLines(process.StandardError, stdErrWriter, null);
         process.WaitForExit();
 
         var stopwatch = Stopwatch.StartNew();
@@ -155,6 +161,8 @@ public static class ProcessUtility
         if (!options.HasAny(ProcessRunOptions.DoNotUsePlatform))
             stopwatch.WriteDebugPerformance($"Waited for full output from {command} {arguments?.Line}");
 
+        if (stdErrWriter is { Length: > 0 })
+            throw new InvalidOperationException($"{command} {arguments?.Line}: {stdErrWriter}");
 
         return (process.ExitCode, stdOutWriter.ToString());
     }

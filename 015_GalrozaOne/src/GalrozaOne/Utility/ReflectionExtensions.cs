@@ -12,6 +12,11 @@ namespace GalrozaOne.Utility;
 public static class ReflectionExtensions
 {
     /// <summary>
+    /// Opens the resource embedded beside the type (named after its namespace), or null when absent.
+    /// </summary>
+    public static Stream? OpenSiblingResource(this Type type, string name) => type.Assembly.GetManifestResourceStream(type, name);
+
+    /// <summary>
     /// Creates an instance through its parameterless constructor (public or not), or without constructor when there is none.
     /// </summary>
     public static object CreateInstanceOrUninitializedObject(Type type)

@@ -1,5 +1,6 @@
 #region Using directives
 
+using GalrozaOne.IO.Process;
 using System.IO;
 using GalrozaOne.Diagnostic;
 using GalrozaOne.Diagnostic.Arguments;

@@ -1,3 +1,4 @@
+using GalrozaOne.IO.Process;
 using GalrozaOne.Diagnostic;
 using GalrozaOne.Diagnostic.Arguments;
 using GalrozaOne.IO.FS9;
@@ -136,7 +137,7 @@ public partial class LinuxServiceController : IServiceController
         var processRunOptions = ProcessRunOptions.ThrowOnStandardError;
         if (withRoot)
             processRunOptions |= ProcessRunOptions.WithRoot;
-        return ProcessUtility.Run(path, commandLineArguments, null, processRunOptions).ExitCode == 0;
+        return ProcessUtility.Run(path, commandLineArguments, null, processRunOptions).exitCode == 0;
     }
 
     /// <summary>

@@ -36,7 +36,17 @@ public enum ProcessRunOptions
     /// <summary>
     ///     Do not use the platform
     /// </summary>
-    DoNotUsePlatform = 16
+    DoNotUsePlatform = 16,
+
+    /// <summary>
+    /// Output on standard error is a failure: Run throws with it.
+    /// </summary>
+    ThrowOnStandardError = 32,
+
+    /// <summary>
+    /// The command needs root: when the process is not root, it runs through sudo.
+    /// </summary>
+    WithRoot = 64
 }
 
 /// <summary>

@@ -55,6 +55,11 @@ public interface IUserProfile
 public enum UserProfileFlags
 {
     /// <summary>
+    ///     No flag.
+    /// </summary>
+    None = 0,
+
+    /// <summary>
     ///     The profile is roaming.
     /// </summary>
     Roaming = 1,
@@ -67,5 +72,10 @@ public enum UserProfileFlags
     /// <summary>
     ///     The profile is a system account.
     /// </summary>
-    System = 4
+    System = 4,
+
+    /// <summary>
+    ///     The profile is an administrator account.
+    /// </summary>
+    Administrator = 8
 }
