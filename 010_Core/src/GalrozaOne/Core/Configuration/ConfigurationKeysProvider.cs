@@ -2,6 +2,8 @@ using System.Collections.Immutable;
 using System.ComponentModel;
 using System.Reflection;
 using System.Xml.Linq;
+using GalrozaOne.Backup.Api;
+using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Utility;
 
 namespace GalrozaOne.Core.Configuration;
@@ -48,11 +50,8 @@ public static class ConfigurationKeysProvider
         // An explicit Format attribute overrides the hint derived from the type. An unresolved
         // type yields an empty hint.
         var format = xElement.Attribute("Format")?.Value ?? FormatDefaultPlaceHolder(type);
-        return new()
-        {
-            Key = key, Descriptions = ReadDescriptions(xElement).ToImmutableDictionary(o => o.locale!,
-                o => o.description!), Format = format
-        };
+        return new(key, ReadDescriptions(xElement).ToImmutableDictionary(o => o.locale!,
+                o => o.description!), format);
     }
 
     private static IEnumerable<(string? locale, string? description)> ReadDescriptions(XElement xElement)
