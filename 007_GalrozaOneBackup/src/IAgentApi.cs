@@ -132,10 +132,26 @@ public enum BackupRequestOrigin : byte
     /// </summary>
     Internal = 10,
     /// <summary>
+    /// A process attached to the agent's console (local).
+    /// </summary>
+    Attach = 11,
+    /// <summary>
+    /// The local console.
+    /// </summary>
+    LocalConsole = 20,
+    /// <summary>
     /// Localhost and Public share the twenties, which keeps the two direct-connection origins next
     /// to each other.
     /// </summary>
     Localhost = 21,
     Public = 22,
-    ReverseProxy = 30
+    ReverseProxy = 30,
+    /// <summary>
+    /// A shell session.
+    /// </summary>
+    Shell = 40,
+    /// <summary>
+    /// An SSH shadow session; the authenticated user comes from the request header.
+    /// </summary>
+    SshShadow26 = 41
 }

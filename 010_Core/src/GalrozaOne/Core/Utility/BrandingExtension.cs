@@ -15,10 +15,25 @@ namespace GalrozaOne.Core.Utility
         /// <param name="from">From.</param>
         public static void CopyFrom(this IBranding to, IBranding from)
         {
-            // This call resolves to the extension method itself, because it has the same signature
-            // as the caller, so it recurses until the stack overflows unless IBranding declares an
-            // instance CopyFrom that takes precedence.
-            to.CopyFrom(from);
+            to.BrandName = from.BrandName;
+            to.ProductName = from.ProductName;
+            to.SupportPhone = from.SupportPhone;
+            to.DisplaySupportPhone = from.DisplaySupportPhone;
+            to.RawSupportEmail = from.RawSupportEmail;
+            to.SupportUrl = from.SupportUrl;
+            to.RemoteControlUrl = from.RemoteControlUrl;
+            to.DisplayRemoteControlUrl = from.DisplayRemoteControlUrl;
+            to.ConsoleUrl = from.ConsoleUrl;
+            to.PrimaryHueLightColor = from.PrimaryHueLightColor;
+            to.PrimaryHueLightForegroundColor = from.PrimaryHueLightForegroundColor;
+            to.PrimaryHueMidColor = from.PrimaryHueMidColor;
+            to.PrimaryHueMidForegroundColor = from.PrimaryHueMidForegroundColor;
+            to.PrimaryHueDarkColor = from.PrimaryHueDarkColor;
+            to.PrimaryHueDarkForegroundColor = from.PrimaryHueDarkForegroundColor;
+            to.SecondaryAccentColor = from.SecondaryAccentColor;
+            to.SecondaryAccentForegroundColor = from.SecondaryAccentForegroundColor;
+            to.ReportEmail = from.ReportEmail;
+            to.ReportEmailDomain = from.ReportEmailDomain;
         }
 
         /// <summary>
@@ -26,6 +41,6 @@ namespace GalrozaOne.Core.Utility
         /// </summary>
         /// <param name="from">From.</param>
         /// <returns></returns>
-        public static string GetSupportEmail(this IBranding from) => from.GetSupportEmail();
+        public static string GetSupportEmail(this IBranding from) => from.RawSupportEmail;
     }
 }
