@@ -285,7 +285,7 @@ public record TransferSessionMetrics
 		// when there is one, otherwise by their own event, so each wrapped failure is counted
 		// under the event that caused it.
 		var nonOKEvents = detailsEntries.Where(a => a.Level >= Log9Level.Warning)
-			.GroupBy(a => (EventID: (Log9EventID)(ValueInstance.Error.TryGet(a)?.Value.Event ?? a.Event), a.Level)).ToDictionary(a => a.Key, a => a.Count());
+			.GroupBy(a => (EventID: (Log9EventID)(GalrozaOne.ValueInstance.Error.TryGet(a)?.Value.Event ?? a.Event), a.Level)).ToDictionary(a => a.Key, a => a.Count());
 		// The session warning and error counts are passed as zero, and the per-level counts go
 		// into the warning and erroneous entry slots instead.
 		return Create(transferEntries, processedEntry, warningCount, errorCount, archivedEntry, analyzedSize, processedSize, transferredSize, 0, 0, nonOKEvents: nonOKEvents);

@@ -123,7 +123,7 @@ namespace GalrozaOne.Core.Supervision
                         () => SupervisionEventLocale.BackupEndFailure,
                         cultureInfo);
 
-                    var exceptionMessage = ValueInstance.ExceptionMessage.TryGet(e.Entry)?.Value;
+                    var exceptionMessage = GalrozaOne.ValueInstance.ExceptionMessage.TryGet(e.Entry)?.Value;
                     if (exceptionMessage != null)
                     {
                         yield return LocalizedResource

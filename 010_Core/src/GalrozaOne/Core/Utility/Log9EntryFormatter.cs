@@ -78,7 +78,7 @@ public static partial class Log9EntryFormatter
 
     private static string SimplifyText(string text, Log9Entry log9Entry, CultureInfo cultureInfo, Log9EventDescriptionKind kind)
     {
-        var error = ValueInstance.Error.TryGet(log9Entry);
+        var error = GalrozaOne.ValueInstance.Error.TryGet(log9Entry);
         if (error == null)
             return text;
         var lines = text.Split('\u200D');
