@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using System.Runtime.Serialization;
-using GalrozaOne.Core.Api;
 using GalrozaOne.Core.Objects;
 using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using GalrozaOne.Annotations;
-using GalrozaOne.Binary;
 using GalrozaOne.Core.Objects;
 using GalrozaOne.Log;
 using GalrozaOne.Log.Descriptors;

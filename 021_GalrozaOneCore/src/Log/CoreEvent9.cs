@@ -1,5 +1,4 @@
 using GalrozaOne.Annotations;
-using GalrozaOne.Core.Management.Protocol;
 using GalrozaOne.Core.Objects;
 using GalrozaOne.Core.Values;
 using GalrozaOne.Dimensional;

@@ -1,7 +1,6 @@
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Log;
-using GalrozaOne.Log.Serialization;
 using GalrozaOne.Security.Cryptography.Asymmetric;
 using GalrozaOne.Security.Cryptography.Symmetric;
 using GalrozaOne.Security.Credentials.Universal;

@@ -1,6 +1,5 @@
 using GalrozaOne.Dimensional;
 using GalrozaOne.Log;
-using GalrozaOne.Log.Serialization;
 using GalrozaOne.Values;
 using System.Runtime.Serialization;
 

@@ -12,6 +12,7 @@ using GalrozaOne.Server.Client.Http;
 using GalrozaOne.MrAdvice.Annotation;
 using System.Collections.Immutable;
 using System.ComponentModel;
+using ProductInformation = GalrozaOne.Backup.Api.Objects.ProductInformation;
 
 namespace GalrozaOne.Backup.Api;
 

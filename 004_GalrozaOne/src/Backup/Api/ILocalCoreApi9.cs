@@ -12,6 +12,7 @@ using GalrozaOne.Net.Email;
 using GalrozaOne.Net.Sms;
 using GalrozaOne.Security.Secret;
 using GalrozaOne.Server.Objects;
+using ConfigurationKey = GalrozaOne.Backup.Api.Objects.ConfigurationKey;
 
 namespace GalrozaOne.Backup.Api {
     /// <summary>

@@ -1,7 +1,6 @@
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Log;
-using GalrozaOne.Log.Serialization;
 using GalrozaOne.Utility;
 using System.Diagnostics;
 using System.Runtime.Serialization;

@@ -7,7 +7,7 @@ namespace GalrozaOne.Backup.Api.Data;
 ///Permissioned supervision report configuration.
 ///</summary>
 [DataContract(Name = "PermissionedSupervisionReportConfiguration")]
-public record PermissionedSupervisionReportConfiguration : SupervisionReportConfiguration
+public record PermissionedSupervisionReportConfiguration : GalrozaOne.Core.Objects.Configuration.SupervisionReportConfiguration
 {
     #region Field(s)
     /// <summary>

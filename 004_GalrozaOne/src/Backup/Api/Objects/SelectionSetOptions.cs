@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using GalrozaOne.Backup.Exclude;
 
 namespace GalrozaOne.Backup.Api.Objects;
 

@@ -1,7 +1,6 @@
 using System.Buffers.Binary;
 using System.Collections.Immutable;
 using System.Runtime.Serialization;
-using GalrozaOne.Backup.Log;
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects.Configuration;
 using GalrozaOne.Core.Objects.Storage;
@@ -9,10 +8,8 @@ using GalrozaOne.Information;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Log;
 using GalrozaOne.Log.Descriptors;
-using GalrozaOne.Log.Transporting;
 using GalrozaOne.Values;
 using GalrozaOne.MetaAssembly.Threading;
-using GalrozaOne.Runtime;
 using GalrozaOne.Security;
 using GalrozaOne.Threading;
 using GalrozaOne.Threading.Lock;

@@ -1,4 +1,3 @@
-using GalrozaOne.Common.Utility;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.Log;

@@ -1,7 +1,6 @@
 using GalrozaOne.Http;
 using GalrozaOne.Http.Security;
 using GalrozaOne.Log;
-using GalrozaOne.Core.Cryptography;
 using JetBrains.Annotations;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Scram.Authentication;

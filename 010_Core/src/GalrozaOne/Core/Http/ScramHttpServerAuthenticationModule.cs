@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
-using GalrozaOne.Core.Cryptography;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Serialization;
 using GalrozaOne.Utility;

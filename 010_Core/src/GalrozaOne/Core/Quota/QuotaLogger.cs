@@ -1,7 +1,6 @@
 using GalrozaOne.Aspect;
 using GalrozaOne.Cache;
 using GalrozaOne.Core.Objects.Security;
-using GalrozaOne.Core.Objects.Security.AccountDBEntries;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.Reflection;

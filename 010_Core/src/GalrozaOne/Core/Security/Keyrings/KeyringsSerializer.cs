@@ -1,5 +1,3 @@
-using GalrozaOne.Common;
-using GalrozaOne.Core.Cryptography;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.IO.Factory;
 using GalrozaOne.IO.FS9;

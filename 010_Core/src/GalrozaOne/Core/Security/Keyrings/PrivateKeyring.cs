@@ -5,7 +5,6 @@ using System.IO;
 using System.Security;
 using System.Security.Cryptography;
 using System.Text;
-using GalrozaOne.Core.Cryptography;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.IO.Factory;
 using GalrozaOne.IO.Security;

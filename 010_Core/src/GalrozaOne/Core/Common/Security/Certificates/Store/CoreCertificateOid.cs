@@ -1,5 +1,4 @@
 using System.Security.Cryptography.X509Certificates;
-using GalrozaOne.Security.Certificates.Store;
 
 namespace GalrozaOne.Core.Common.Security.Certificates.Store
 {
