@@ -52,7 +52,7 @@ internal sealed class ScramHashProvider(
     /// H and Hi are the SCRAM names for the plain hash and the PBKDF2 derivation; they forward to
     /// the public methods.
     /// </summary>
-    ImmutableArray<byte> IScramAlgorithms.H(ReadOnlySpan<byte> value) => ComputeHash2(value);
+    ImmutableArray<byte> IScramAlgorithms.Hash(ReadOnlySpan<byte> value) => ComputeHash2(value);
 
-    ImmutableArray<byte> IScramAlgorithms.Hi(ReadOnlySpan<byte> binaryData, ReadOnlySpan<byte> salt, int hashIterations) => DeriveKey(binaryData, salt, hashIterations);
+    ImmutableArray<byte> IScramAlgorithms.Pbkdf2(ReadOnlySpan<byte> binaryData, ReadOnlySpan<byte> salt, int hashIterations) => DeriveKey(binaryData, salt, hashIterations);
 }

@@ -17,7 +17,7 @@ namespace GalrozaOne.Core.Log
         /// same instance.
         /// </summary>
         public static Log9Event[] TransferAssessmentEnds
-            => allEvents ??= [TransferAssessmentEnd, TransferAssessmentLegacyEnd, TransferAssessmentSecurityError];
+            => events ??= [TransferAssessmentEnd, TransferAssessmentLegacyEnd, TransferAssessmentSecurityError];
 
         /// <summary>
         /// Returns null when there is no entry; otherwise the latest entry's time in UTC and its

@@ -232,7 +232,7 @@ namespace GalrozaOne.Core.Update
         /// <param name="distribution">The distribution.</param>
         /// <param name="systemVersion">The system version.</param>
         /// <returns></returns>
-        public Download ForPlatform(OSKernelType kernel, OSDistributionType distribution = OSDistributionType.Unknown, Version systemVersion = null)
+        public Download ForPlatform(OSKernelType kernel, OSDistributionType distribution = OSDistributionType.Default, Version systemVersion = null)
         {
             var download = new Download(this);
             download.SystemKernel = kernel;

@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using GalrozaOne.Log;
+using GalrozaOne.Log.Descriptors;
+
+namespace GalrozaOne.Core.Log
+{
+    public static partial class CoreEvent9
+    {
+        /// <summary>
+        /// The branch of the core events under the root of all events.
+        /// </summary>
+        private const int CoreBranchID = 9;
+
+        /// <summary>
+        /// Creates the core events. Their tree follows their names: an event's parent is the event declared before it
+        /// whose name is the longest start of its own name (TransferAssessmentStartBackup is a child of
+        /// TransferAssessmentStart), and each child is numbered after its elder siblings, in the order of declaration.
+        /// The friendly name of an event is the part of its name that its parent's name doesn't hold.
+        /// </summary>
+        static CoreEvent9()
+        {
+            var declared = new Dictionary<string, Log9Event>();
+            var childrenCount = new Dictionary<Log9Event, int>();
+            var fields = typeof(CoreEvent9).GetFields(BindingFlags.Public | BindingFlags.Static)
+                .Where(f => f.IsInitOnly && typeof(Log9EventDescriptor).IsAssignableFrom(f.FieldType))
+                .OrderBy(f => f.MetadataToken);
+            foreach (var field in fields)
+            {
+                var parentName = declared.Keys.Where(n => field.Name.Length > n.Length && field.Name.StartsWith(n))
+                    .OrderByDescending(n => n.Length).FirstOrDefault();
+                Log9Event parent = parentName == null ? VoidLog9EventDescriptor.Root : declared[parentName];
+                int id;
+                if (parentName == null)
+                    id = CoreBranchID;
+                else
+                    childrenCount[parent] = id = childrenCount.GetValueOrDefault(parent) + 1;
+                var friendlyName = GetFriendlyName(field.Name.Substring(parentName?.Length ?? 0));
+                var descriptor = (Log9Event)System.Activator.CreateInstance(field.FieldType, parent, id, friendlyName, null, null, null)!;
+                field.SetValue(null, descriptor);
+                declared[field.Name] = descriptor;
+            }
+            RegisterEventDescriptions();
+            RegisterFrenchDescriptions();
+        }
+
+        private static string GetFriendlyName(string namePart)
+            => Regex.Replace(namePart, "(?<=[a-z0-9])(?=[A-Z])", " ").ToLowerInvariant();
+    }
+}
