@@ -1,4 +1,5 @@
 using GalrozaOne.Annotations;
+using JetBrains.Annotations;
 using System;
 
 namespace GalrozaOne.Core.Configuration

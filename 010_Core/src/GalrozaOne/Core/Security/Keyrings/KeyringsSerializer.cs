@@ -14,6 +14,7 @@ using GalrozaOne.Security.Certificates;
 using GalrozaOne.Security.Cryptography;
 using GalrozaOne.Security.Pem;
 using GalrozaOne.Serialization;
+using GalrozaOne.Serialization.Pem;
 using GalrozaOne.Transactions;
 using GalrozaOne.Utility;
 using System;
