@@ -214,7 +214,7 @@ public class JWToken
     /// <returns></returns>
     private static IJwtAlgorithm GetJwtAlgorithm(SignatureAlgorithm signatureAlgorithm)
     {
-        return new JwtAlgorithm(signatureAlgorithm);
+        return new RsJwtAlgorithm(signatureAlgorithm);
     }
 
     /// <summary>
