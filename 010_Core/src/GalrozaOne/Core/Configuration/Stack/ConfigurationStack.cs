@@ -81,7 +81,8 @@ namespace GalrozaOne.Core.Configuration.Stack
                 {
                     if (!reader.TryGet(key, out var literals))
                         continue;
-                    var valueSource = new ConfigurationValueSource(source, isWriter);
+                    // a value given by a layer above the writer can't be changed there; one from the writer or below can
+                    var valueSource = new ConfigurationValueSource(source, writerSource != null && _sources.IndexOf(source) >= _sources.IndexOf(writerSource));
                     if (literals == null)
                         return new(defaultValue, valueSource);
                     if (TryFromLiterals(literals.Value, typeof(TValue), out var value))
