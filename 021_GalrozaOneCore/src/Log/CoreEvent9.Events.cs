@@ -18,12 +18,14 @@ namespace GalrozaOne.Core.Log
         /// Creates the core events. Their tree follows their names: an event's parent is the event declared before it
         /// whose name is the longest start of its own name (TransferAssessmentStartBackup is a child of
         /// TransferAssessmentStart), and each child is numbered after its elder siblings, in the order of declaration.
-        /// The friendly name of an event is the part of its name that its parent's name doesn't hold.
+        /// The first declared event (Root) is the core branch; events whose names start with no other event's name are its
+        /// children. The friendly name of an event is the part of its name that its parent's name doesn't hold.
         /// </summary>
         static CoreEvent9()
         {
             var declared = new Dictionary<string, Log9Event>();
             var childrenCount = new Dictionary<Log9Event, int>();
+            Log9Event? branch = null;
             var fields = typeof(CoreEvent9).GetFields(BindingFlags.Public | BindingFlags.Static)
                 .Where(f => f.IsInitOnly && typeof(Log9EventDescriptor).IsAssignableFrom(f.FieldType))
                 .OrderBy(f => f.MetadataToken);
@@ -31,9 +33,12 @@ namespace GalrozaOne.Core.Log
             {
                 var parentName = declared.Keys.Where(n => field.Name.Length > n.Length && field.Name.StartsWith(n))
                     .OrderByDescending(n => n.Length).FirstOrDefault();
-                Log9Event parent = parentName == null ? VoidLog9EventDescriptor.Root : declared[parentName];
+                // the first event (Root) is the core branch; an event whose name starts with no other one hangs under it
+                var isBranch = branch == null;
+                Log9Event parent = isBranch ? VoidLog9EventDescriptor.Root
+                    : parentName == null ? branch! : declared[parentName];
                 int id;
-                if (parentName == null)
+                if (isBranch)
                     id = CoreBranchID;
                 else
                     childrenCount[parent] = id = childrenCount.GetValueOrDefault(parent) + 1;
@@ -41,6 +46,7 @@ namespace GalrozaOne.Core.Log
                 var descriptor = (Log9Event)System.Activator.CreateInstance(field.FieldType, parent, id, friendlyName, null, null, null)!;
                 field.SetValue(null, descriptor);
                 declared[field.Name] = descriptor;
+                branch ??= descriptor;
             }
             RegisterEventDescriptions();
             RegisterFrenchDescriptions();
