@@ -1,5 +1,3 @@
-using GalrozaOne.Common;
-using GalrozaOne.Core.Cryptography;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.IO.Factory;
 using GalrozaOne.IO.FS9;
@@ -16,6 +14,7 @@ using GalrozaOne.Security.Certificates;
 using GalrozaOne.Security.Cryptography;
 using GalrozaOne.Security.Pem;
 using GalrozaOne.Serialization;
+using GalrozaOne.Serialization.Pem;
 using GalrozaOne.Transactions;
 using GalrozaOne.Utility;
 using System;
