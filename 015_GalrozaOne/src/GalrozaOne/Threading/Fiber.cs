@@ -680,11 +680,10 @@ public abstract class Fiber : IEquatable<Fiber>
     /// </returns>
     public static bool operator ==(Fiber? left, Fiber? right)
     {
-        // A null left operand always gives false, so (null == null) is false and (null != null) is
-        // true.
+        // Two nulls are equal; a null and a fiber are not.
         if (left is not null)
             return left.Equals(right);
-        return false;
+        return right is null;
     }
 
     /// <summary>
