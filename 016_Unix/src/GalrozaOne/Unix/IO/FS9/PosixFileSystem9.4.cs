@@ -13,6 +13,7 @@ using GalrozaOne.IO.FS9.Transactions;
 using GalrozaOne.Net.Http;
 using GalrozaOne.Threading;
 using GalrozaOne.Utility;
+using JetBrains.Annotations;
 using Mono.Unix;
 using Mono.Unix.Native;
 

@@ -1,6 +1,5 @@
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Log;
-using GalrozaOne.Unix.IO.File;
 using GalrozaOne.Utility;
 using Mono.Unix.Native;
 
@@ -8,22 +7,22 @@ namespace GalrozaOne.Unix.IO.FS9;
 #pragma warning disable CS0618
 public abstract partial class PosixFileSystem9 : FileSystem9<PosixEntry>,
     IAuditFileSystem9, ICopyFileSystem9, INotifyFileSystem9, IDriveFileSystem9, INameFileSystem9,
-    IAttributesFileSystem9, IOwnerFileSystem9, IChildrenComponentSystem
+    IAttributesFileSystem9, IOwnerFileSystem9, IChildrenComponentSystem, IEntryForkComponent
 {
     #region IDriveFileSystem9
 
     /// <summary>
-    /// Gets the drives.
+    /// Gets the drives (IDriveFileSystem9 has no GetDrives member to implement yet).
     /// </summary>
     /// <returns></returns>
-    IEnumerable<(EntryPath Path, DriveType DriveType)> IDriveFileSystem9.GetDrives()
+    private IEnumerable<(EntryPath Path, DriveType DriveType)> GetDriveTypes()
     {
         foreach (var (mountPoint, driveInfo) in GetCachedDrives())
         {
             DriveType? driveType;
             try
             {
-                driveType = hx(driveInfo);
+                driveType = GetDriveType(driveInfo);
                 Log9.WriteLowDebug($"Found drive “{mountPoint}”");
             }
             catch (Exception e)
@@ -84,7 +83,7 @@ public abstract partial class PosixFileSystem9 : FileSystem9<PosixEntry>,
     /// <inheritdoc />
     IEnumerable<EntryForkInformation> IEntryForkComponent.EnumerateForks(AnyPath path, EntryAccess access)
     {
-        var entry = hk(path);
+        var entry = GetPosixEntry(path, access);
         var securityStat = entry.Security;
         if (securityStat.HasValue)
             yield return new EntryForkInformation(SecurityForkID, null);
@@ -98,7 +97,7 @@ public abstract partial class PosixFileSystem9 : FileSystem9<PosixEntry>,
         // Containers have no main data stream, so only non-containers report one with their
         // length.
         if (!entry.IsContainer)
-            yield return new EntryForkInformation(EntryForkID.MainData, (ulong)entry.Length);
+            yield return new EntryForkInformation(EntryForkID.MainData, (ulong?)entry.Size.MainDataForkLength);
     }
 
     #region Drive Info

@@ -11,13 +11,11 @@ using GalrozaOne.Aspect;
 using GalrozaOne.Diagnostic;
 using GalrozaOne.Events;
 using GalrozaOne.IO.FS9;
-using GalrozaOne.IO.FS9.Audit;
 using GalrozaOne.IO.FS9.Transactions;
 using GalrozaOne.Utility;
-using SupportLevel = GalrozaOne.IO.FS9.SupportLevel;
 
-using OpenFlags = GalrozaOne.IO.FS9.OpenFlags;
 using Stat = Mono.Unix.Native.Stat;
+using Timeout = GalrozaOne.Aspect.Timeout;
 
 namespace GalrozaOne.Unix.IO.FS9
 {
@@ -70,10 +68,8 @@ namespace GalrozaOne.Unix.IO.FS9
         /// <returns>Path forks</returns>
         private IEnumerable<EntryForkInformation> EnumerateForks(AnyPath path, EntryAccess access)
         {
-            var entryPath = GetEntryPath(path, access);
-            // A POSIX entry has exactly one fork, the entry itself. The version argument of
-            // GetForks is not used.
-            yield return new EntryForkInformation(this, entryPath);
+            // The version argument of GetForks is not used: an entry has only its current forks.
+            return ((IEntryForkComponent)this).EnumerateForks(path, access);
         }
 
         /// <summary>
@@ -85,7 +81,9 @@ namespace GalrozaOne.Unix.IO.FS9
         /// </returns>
         private static IEnumerable<EntryForkInformation> EnumerateEntryForks(PosixEntry posixEntry)
         {
-            yield return new EntryForkInformation(posixEntry.FileSystem, posixEntry.EntryPath);
+            // Beyond the security, symlink and main data forks listed by the caller, a POSIX entry
+            // has no named forks.
+            yield break;
         }
 
         /// <summary>
@@ -135,9 +133,9 @@ namespace GalrozaOne.Unix.IO.FS9
             if (filesAndDirectories.ContainsKey(true))
                 throw new IOException();
 
-            // The entry itself is removed last, only after its children are gone, as a directory
-            // delete. ENOENT and ENOTDIR are tolerated here too.
-            ThrowUnlessErrnoAllowed(posixEntry, DeleteDirectory, Errno.ENOENT, Errno.ENOTDIR);
+            // The entry itself is removed last, only after its children are gone (a file is
+            // unlinked, a directory removed). ENOENT and ENOTDIR are tolerated here too.
+            ThrowUnlessErrnoAllowed(posixEntry, posixEntry.IsDirectory ? DeleteDirectory : DeleteFile, Errno.ENOENT, Errno.ENOTDIR);
         }
 
         internal void RaiseChanged(long id)
@@ -181,14 +179,11 @@ namespace GalrozaOne.Unix.IO.FS9
 
         protected override EntryPath TryParsePath(string literal)
         {
-            // Null or empty literals are rejected before any PosixEntryPath is built. A literal
-            // that SetLiteral refuses also gives null, not an exception.
+            // Null or empty literals are rejected before any path is built. A literal that
+            // ParsePath refuses also gives null, not an exception.
             if (string.IsNullOrEmpty(literal))
                 return null;
-            var entryPath = new PosixEntryPath(this);
-            if (!entryPath.SetLiteral(literal))
-                return null;
-            return entryPath;
+            return ParsePath(literal);
         }
 
         #region IOwnerFileSystem9
