@@ -21,17 +21,17 @@ namespace GalrozaOne.Unix.Utility
             switch (filePermissions & FilePermissions.S_IFMT)
             {
                 case FilePermissions.S_IFIFO:
-                    return EntryVersionType.NamedPipe;
+                    return EntryVersionType.Fifo;
                 case FilePermissions.S_IFCHR:
                     return EntryVersionType.CharacterDevice;
                 case FilePermissions.S_IFDIR:
                     return EntryVersionType.Directory;
                 case FilePermissions.S_IFBLK:
-                    return EntryVersionType.Device;
+                    return EntryVersionType.BlockDevice;
                 case FilePermissions.S_IFREG:
                     return EntryVersionType.File;
                 case FilePermissions.S_IFLNK:
-                    return EntryVersionType.Symlink;
+                    return EntryVersionType.FileSymlink;
                 case FilePermissions.S_IFSOCK:
                     return EntryVersionType.Socket;
                 // Any type value outside the seven handled ones is rejected instead of being

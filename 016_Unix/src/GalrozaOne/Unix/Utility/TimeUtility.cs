@@ -14,9 +14,8 @@ namespace GalrozaOne.Unix.Utility
         /// <returns><see cref="DateTime"/></returns>
         public static DateTime ToDateTime(this Timespec timespec)
         {
-            // Seconds and nanoseconds are passed through as they stand; range checking is left to
-            // the shared conversion, which may throw.
-            return GalrozaOne.Utility.DateTimeUtility.ToDateTime(timespec.tv_sec, timespec.tv_nsec);
+            // Seconds and nanoseconds are taken as they stand; a value out of the DateTime range throws.
+            return DateTime.UnixEpoch.AddSeconds(timespec.tv_sec).AddTicks(timespec.tv_nsec / 100);
         }
 
         /// <summary>

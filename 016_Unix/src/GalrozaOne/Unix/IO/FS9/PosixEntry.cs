@@ -130,7 +130,7 @@ namespace GalrozaOne.Unix.IO.FS9
         /// <summary>
         /// Renames this entry to <paramref name="target"/>.
         /// </summary>
-        /// <returns>The errno, <see cref="Errno.NONE"/> on success</returns>
+        /// <returns>The errno, 0 on success</returns>
         public Errno Rename(PosixEntry target, RenameFlags flags) => RenameSyscall.Rename(LiteralPath, target.LiteralPath, flags);
     }
 }

@@ -75,7 +75,7 @@ namespace GalrozaOne.Unix.IO.FS9
             var drive = Map(volumeID);
             if (encryptionKey != null)
             {
-                var bytes = Convert.FromBase64String(encryptionKey);
+                var bytes = System.Convert.FromBase64String(encryptionKey);
                 var path = Dos.Combine(drive, encryptionKeyName);
                 // EntryMode.Create writes the key file before the unlock below, so the volume is
                 // never unlocked without its key in place.
@@ -164,7 +164,7 @@ namespace GalrozaOne.Unix.IO.FS9
                     var readBytes = stream.Read(keyBytes, 0, keyBytes.Length);
                     if (readBytes <= 0)
                         return null;
-                    return Convert.ToBase64String(keyBytes, 0, readBytes);
+                    return System.Convert.ToBase64String(keyBytes, 0, readBytes);
                 }
             }
             catch (ArgumentException)

@@ -111,7 +111,7 @@ namespace GalrozaOne.Unix.IO.FS9
             //
             // Support only basic copy (no callbacks, timestamps, etc.)
             //
-            if (options.HasOther(EntryCopyOptions.HardlinkCopy | EntryCopyOptions.Overwrite | EntryCopyOptions.ContinueOnException))
+            if (options.HasOther(EntryCopyOptions.HardLink | EntryCopyOptions.Overwrite | EntryCopyOptions.ContinueOnException))
                 return false;
 
             // Containers are never fast-copied; returning false leaves directories to the default
@@ -131,10 +131,10 @@ namespace GalrozaOne.Unix.IO.FS9
                     throw new FileSystem9EntryAlreadyExistsException("Target already exists", to);
             }
 
-            if (options.HasAny(EntryCopyOptions.HardlinkCopy))
+            if (options.HasAny(EntryCopyOptions.HardLink))
             {
                 // call link
-                if (options.HasOther(EntryCopyOptions.HardlinkCopy))
+                if (options.HasOther(EntryCopyOptions.HardLink))
                     return false;
                 // A hard link needs source and target on the same file system; a non-zero return
                 // from link makes the caller fall back to its default copy instead of throwing.

@@ -3,6 +3,8 @@ using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
+using GalrozaOne.Net.Http;
+using GalrozaOne.Utility;
 using Microsoft.Win32.SafeHandles;
 using Mono.Unix;
 using Mono.Unix.Native;
@@ -31,6 +33,7 @@ public abstract partial class PosixFileSystem9
     private EventHandler<IOEventArgs>? changeHandler;
     private EventHandler<IOEventArgs>? ioChangedHandlers;
     private StandardNotifyFileSystem9? notifyFileSystem;
+    private readonly IEnumerable<string> entryNames = [];
 
     /// <summary>
     /// A mounted drive, as <see cref="System.IO.DriveInfo"/> tells it.
@@ -78,10 +81,15 @@ public abstract partial class PosixFileSystem9
     private PosixEntry? TryGetEntryPath(AnyPath path, EntryAccess access, TransactionSource? transactionSource, IdentitySource? identitySource)
         => TryGetEntry(path);
 
-    private IStat GetStat(AnyPath path)
+    /// <summary>
+    /// The entry of <paramref name="path"/>, with its stat read.
+    /// </summary>
+    /// <exception cref="FileSystem9EntryNotFoundException">When the entry does not exist</exception>
+    private PosixEntry GetStat(AnyPath path)
     {
         var entry = GetEntry(path);
-        return entry.Stat ?? throw new FileSystem9EntryNotFoundException("Entry does not exist", entry);
+        entry.CheckExists();
+        return entry;
     }
 
     private static string ToLiteralPath(EntryPath entryPath) => entryPath.ToUnix() ?? "/";
@@ -287,14 +295,14 @@ public abstract partial class PosixFileSystem9
     private EntryStream? OpenSecurityFork(EntryForkID forkId, PosixEntry entry)
     {
         var security = entry.Security ?? throw new FileSystem9EntryNotFoundException("Entry does not exist", entry);
-        var text = $"{security.UserId}:{security.GroupId}:{Convert.ToString((uint)security.Permissions & 0xFFF, 8)}";
+        var text = $"{security.UserId}:{security.GroupId}:{System.Convert.ToString((uint)security.Permissions & 0xFFF, 8)}";
         return new EntryStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(text), false), entry, entry.Version, SecurityForkID, null, null);
     }
 
     private EntryStream? OpenAttributeFork(EntryForkID forkId, PosixEntry entry)
     {
         var security = entry.Security ?? throw new FileSystem9EntryNotFoundException("Entry does not exist", entry);
-        var text = Convert.ToString((uint)security.Permissions & 0xFFF, 8);
+        var text = System.Convert.ToString((uint)security.Permissions & 0xFFF, 8);
         return new EntryStream(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(text), false), entry, entry.Version, AttributeForkID, null, null);
     }
 
@@ -313,15 +321,16 @@ public abstract partial class PosixFileSystem9
     private bool TryCopy(PosixEntry source, PosixEntry target, EntryCopyOptions options, FileSystem9CopyCallback callback, TransactionSource? transactionSource, IdentitySource? identitySource)
         => CopyEntry(source, [null], target, options, callback, transactionSource, identitySource);
 
-    private static void DefaultCallback(FileSystem9CopyStatus status)
-    {
-    }
+    /// <summary>
+    /// Copy callback that lets the copy go on.
+    /// </summary>
+    private static bool DefaultCallback(FileSystem9CopyStatus status) => true;
 
     #endregion
 
     #region Notifications, audit
 
-    private StandardNotifyFileSystem9 GetNotifyFileSystem() => notifyFileSystem ??= new StandardNotifyFileSystem9(this, ToLiteralPath);
+    private INotifyFileSystem9 GetNotifyFileSystem() => notifyFileSystem ??= new StandardNotifyFileSystem9(this, ToLiteralPath);
 
     /// <inheritdoc />
     public bool Listen(AnyPath anyPath, bool recursive, bool useQueue = true) => StartListening(anyPath, recursive, useQueue);
@@ -388,5 +397,39 @@ public abstract partial class PosixFileSystem9
             var ticks = dateTime.Value.ToUniversalTime().Ticks - DateTime.UnixEpoch.Ticks;
             return new Timespec { tv_sec = ticks / TimeSpan.TicksPerSecond, tv_nsec = ticks % TimeSpan.TicksPerSecond * 100 };
         }
+    }
+}
+
+public abstract partial class PosixFileSystem9
+{
+    /// <summary>
+    /// The callbacks that the other parts hand to LINQ and to <see cref="ThrowUnlessErrnoAllowed{TEntry}"/>.
+    /// </summary>
+    private sealed class DelegateCache
+    {
+        public static readonly DelegateCache Instance = new();
+
+        public uint GetPrecedence(EntryForkInformation fork) => fork.Precedence;
+
+        public int GetLength(EntryPath entryPath) => entryPath.Length;
+
+        public EntryPath ToDrivePath(System.IO.DriveInfo drive) => EntryPath.FromUnix(drive.Name);
+
+        public IDriveInfo CreateDriveInfo(System.IO.DriveInfo drive) => new DriveInfoAdapter(drive);
+
+        public int RemoveDirectory(EntryPath entryPath) => Syscall.rmdir(ToPath(entryPath));
+
+        public int UnlinkEntry(EntryPath entryPath) => Syscall.unlink(ToPath(entryPath));
+    }
+
+    /// <summary>
+    /// Keeps the drives that hold <see cref="Path"/>.
+    /// </summary>
+    private sealed class AncestorFilter
+    {
+        public EntryPath Path;
+        public EntryPathComparer Comparer;
+
+        public bool IsSameOrAncestor(EntryPath drive) => Comparer.IsSameOrAncestorOf(drive, Path);
     }
 }

@@ -160,7 +160,7 @@ namespace GalrozaOne.Unix.IO.FS9
             // it, RENAME_NOREPLACE makes the rename fail when the target already exists. Failure
             // comes back as false, not as an exception.
             var errno = posixSourceFile.Rename(posixTargetFile, overWrite ? RenameFlags.RENAME_EXCHANGE : RenameFlags.RENAME_NOREPLACE);
-            return errno == Errno.NONE;
+            return errno == 0;
         }
 
         /// <inheritdoc />
@@ -320,10 +320,9 @@ namespace GalrozaOne.Unix.IO.FS9
         public EntryPath GetOwnerDrive(AnyPath referencePath, TransactionSource transactionSource = null, IdentitySource identitySource = null)
         {
             referencePath = GetPosixEntry(referencePath, EntryAccess.Read, transactionSource, identitySource).EntryPath;
-            // Among drives that are ancestors of the path, the one SelectMinimumOrDefault ranks
-            // lowest is chosen. The result is null or default when no cached drive contains the
-            // path.
-            return GetCachedDrives().Keys.SelectMinimumOrDefault(d => d.IsAncestorOf(referencePath));
+            // Among drives that hold the path, the nearest (longest) is chosen. The result is null
+            // when no cached drive contains the path.
+            return GetCachedDrives().Keys.Where(d => d.StartsWith(referencePath.EntryPath)).MaxBy(d => d.Length);
         }
 
         #endregion

@@ -30,11 +30,11 @@ namespace GalrozaOne.Unix.IO.FS9
         /// <summary>
         /// Renames <paramref name="source"/> to <paramref name="target"/> (paths from the current directory).
         /// </summary>
-        /// <returns>0, or the errno of the failure</returns>
+        /// <returns>0 on success, or the errno of the failure</returns>
         public static Errno Rename(string source, string target, RenameFlags flags)
         {
             if (renameat2(AT_FDCWD, source, AT_FDCWD, target, flags) == 0)
-                return Errno.NONE;
+                return 0;
             return NativeConvert.ToErrno(Marshal.GetLastWin32Error());
         }
     }
