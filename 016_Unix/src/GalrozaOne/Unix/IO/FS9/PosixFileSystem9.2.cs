@@ -146,7 +146,7 @@ namespace GalrozaOne.Unix.IO.FS9
 
         public string LoadEncryptionKey(VolumeID volumeID)
         {
-            var drive = Dos.Combine(ToString(), volumeID.Value);
+            var drive = Dos.Combine(ToString(), volumeID.ID);
             var keyPath = Dos.Combine(drive, encryptionKeyName);
             // Missing, oversized, empty or unreadable key files all give null instead of throwing.
             try
@@ -185,7 +185,7 @@ namespace GalrozaOne.Unix.IO.FS9
         public bool IsVolumeLocked(VolumeID volumeID)
         {
             // A volume is locked exactly when its lock label entry exists under the volume folder.
-            var drive = Dos.Combine(ToString(), volumeID.Value);
+            var drive = Dos.Combine(ToString(), volumeID.ID);
             return Exists(Dos.Combine(drive, lockLabel));
         }
 
@@ -230,12 +230,12 @@ namespace GalrozaOne.Unix.IO.FS9
         {
             // Names compare ordinally and case-insensitively; GetNameHashCode must use the same
             // comparer so equal names hash alike.
-            return ((IComparer<string?>)CndStringComparer.OrdinalIgnoreCase).Compare(aName, bName);
+            return ((IComparer<string?>)StringComparer.OrdinalIgnoreCase).Compare(aName, bName);
         }
 
         public int GetNameHashCode(AnyPath parent, string name)
         {
-            return CndStringComparer.OrdinalIgnoreCase.GetHashCode(name);
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(name);
         }
 
         #endregion
