@@ -55,3 +55,32 @@ namespace GalrozaOne.Unix.IO.FS9
         public static readonly IReadOnlyDictionary<TKey, TValue> Dictionary = new Dictionary<TKey, TValue>();
     }
 }
+
+namespace GalrozaOne.Unix.IO.FS9
+{
+    /// <summary>
+    /// Entry path helpers of the POSIX FS9.
+    /// </summary>
+    internal static class PosixEntryPathExtensions
+    {
+        /// <summary>
+        /// Whether <paramref name="path"/> is below <paramref name="parent"/>.
+        /// </summary>
+        public static bool IsChildOf(this EntryPath path, EntryPath parent) => parent.IsAncestorOf(path);
+
+        /// <summary>
+        /// <paramref name="path"/> with its base <paramref name="oldBase"/> replaced by <paramref name="newBase"/>.
+        /// </summary>
+        public static EntryPath ReplaceBase(this EntryPath path, EntryPath oldBase, EntryPath newBase)
+            => path.StartsWith(oldBase) ? newBase / path.Parts.Skip(oldBase.Length) : path;
+
+        /// <summary>
+        /// The mount point (drive) that holds <paramref name="path"/>.
+        /// </summary>
+        public static EntryPath Drive(this EntryPath path)
+            => System.IO.DriveInfo.GetDrives()
+                .Select(d => EntryPath.FromUnix(d.Name))
+                .Where(path.StartsWith)
+                .MaxBy(d => d.Length) ?? path;
+    }
+}

@@ -37,8 +37,8 @@ namespace GalrozaOne.Unix.IO.FS9
                     return null;
                 }
                 var driveAttributes = DriveAttributes.None;
-                if (drive.IsReady)
-                    driveAttributes |= DriveAttributes.IsReady;
+                if (!drive.IsReady)
+                    driveAttributes |= DriveAttributes.NotReady;
                 if (GetDriveType(drive) == DriveType.CDRom)
                     driveAttributes |= DriveAttributes.IsCDRom;
                 // Used space is total minus total free, e.g. 500 GB total with 120 GB free gives
@@ -77,9 +77,9 @@ namespace GalrozaOne.Unix.IO.FS9
             {
                 var bytes = System.Convert.FromBase64String(encryptionKey);
                 var path = Dos.Combine(drive, encryptionKeyName);
-                // EntryMode.Create writes the key file before the unlock below, so the volume is
-                // never unlocked without its key in place.
-                using (var stream = Open(path, EntryMode.Create))
+                // The key file is written before the unlock below, so the volume is never unlocked
+                // without its key in place.
+                using (var stream = Create(path))
                     stream.Write(bytes, 0, bytes.Length);
                 // Only a temporary unlock records the key path; a permanent one leaves
                 // encryptionKeyPath as it was.
@@ -127,33 +127,36 @@ namespace GalrozaOne.Unix.IO.FS9
             // Without a mount path, a random-named entry under the drive itself is used.
             if (mountPath == null)
                 mountPath = ToRelative(Path.Combine(drivePath.ToString(), Path.GetRandomFileName()));
-            var s = Map(mountPath);
+            var s = ToPath(Map(mountPath));
             // An existing directory at the mount path is removed first, because CreateSymbolicLink
             // fails when the path already exists.
             if (Directory.Exists(s))
             {
                 RemoveVirtualDirectory(s);
             }
-            Directory.CreateSymbolicLink(s, drivePath.ToString());
+            Directory.CreateSymbolicLink(s, ToPath(drivePath));
+            mountPoints[volumeID] = mountPath;
             return mountPath;
         }
 
         public void UnmountVolume(EntryPath mountPath)
         {
-            var s = Map(mountPath);
+            var s = ToPath(Map(mountPath));
             RemoveVirtualDirectory(s);
+            foreach (var mountPoint in mountPoints.Where(m => m.Value.Equals(mountPath)).ToList())
+                mountPoints.TryRemove(mountPoint.Key, out _);
         }
 
         public string LoadEncryptionKey(VolumeID volumeID)
         {
-            var drive = Dos.Combine(ToString(), volumeID.ID);
+            var drive = Map(volumeID);
             var keyPath = Dos.Combine(drive, encryptionKeyName);
             // Missing, oversized, empty or unreadable key files all give null instead of throwing.
             try
             {
-                if (!Exists(keyPath))
+                if (!this.Exists(keyPath))
                     return null;
-                using (var stream = OpenRead(keyPath))
+                using (var stream = Open(keyPath))
                 {
                     // Key files above 1024 bytes are rejected as null rather than read.
                     if (stream.Length > 1024)
@@ -185,8 +188,8 @@ namespace GalrozaOne.Unix.IO.FS9
         public bool IsVolumeLocked(VolumeID volumeID)
         {
             // A volume is locked exactly when its lock label entry exists under the volume folder.
-            var drive = Dos.Combine(ToString(), volumeID.ID);
-            return Exists(Dos.Combine(drive, lockLabel));
+            var drive = Map(volumeID);
+            return this.Exists(Dos.Combine(drive, lockLabel));
         }
 
 
@@ -210,10 +213,11 @@ namespace GalrozaOne.Unix.IO.FS9
             var result = new List<EntryPath>() { path };
             foreach (var mountPoint in mountPoints
                 .Where(mountPoint => path.IsChildOf(mountPoint.Value))
-                .Where(mountPoint => File.GetAttributes(mountPoint.Value.ToString()).HasFlag(FileAttributes.ReparsePoint))
-                .Select(mountPoint => MapR(new FileInfo(mountPoint.Value.ToString()).LinkTarget)))
+                .Where(mountPoint => File.GetAttributes(ToPath(mountPoint.Value)).HasFlag(FileAttributes.ReparsePoint))
+                .Select(mountPoint => (Link: mountPoint.Value, Target: MapR(new FileInfo(ToPath(mountPoint.Value)).LinkTarget))))
             {
-                result.Add(path.ReplaceBase(mountPoint, mountPoint));
+                // The path as seen through the mount point's target
+                result.Add(path.ReplaceBase(mountPoint.Link, mountPoint.Target));
             }
             // The longest candidate wins; ties keep the earlier entry, which is the given path
             // first.

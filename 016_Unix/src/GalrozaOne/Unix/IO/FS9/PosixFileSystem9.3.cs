@@ -126,7 +126,7 @@ public abstract partial class PosixFileSystem9 : FileSystem9<PosixEntry>, IAudit
             // removal runs; the child deletions pass false, since the outer recursion already
             // covers every level.
             if (setChildren)
-                foreach (var child in this.GetChildrenRecursive(pathEntry, RecursionDirection.LeafFirst, transactionSource, identitySource))
+                foreach (var child in this.GetChildrenRecursive(pathEntry, RecursionDirection.DownTop, transactionSource, identitySource))
                     Delete(entryPath = child, dateTime, version, false, transactionSource, identitySource);
             // An empty errno list means any failure of the directory removal is thrown, including
             // a directory that is not empty when setChildren is false.
