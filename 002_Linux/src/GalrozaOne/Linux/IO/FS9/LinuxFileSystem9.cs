@@ -34,6 +34,14 @@ namespace GalrozaOne.Linux.IO.FS9
         /// </summary>
         public LinuxFileSystem9()
         {
+            // The process temp directory (TMPDIR or /tmp); the RAM disk /dev/shm where there is one;
+            // /etc for root, the user's configuration directory otherwise (as GetSystemWideDirectory).
+            tempDirectory = EntryPath.FromUnix(System.IO.Path.GetTempPath());
+            fastTempDirectory = System.IO.Directory.Exists("/dev/shm") ? EntryPath.FromUnix("/dev/shm") : tempDirectory;
+            configurationDirectory = IsRunAsRoot()
+                ? EntryPath.FromUnix("/etc")
+                : EntryPath.FromUnix(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME")
+                                     ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config"));
         }
 
         /// <inheritdoc />

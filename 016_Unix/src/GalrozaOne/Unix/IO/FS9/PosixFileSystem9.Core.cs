@@ -188,11 +188,7 @@ public abstract partial class PosixFileSystem9
 
     /// <inheritdoc />
     public override IEnumerable<EntryPath> GetChildren(AnyPath path, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
-    {
-        var entry = GetPosixEntry(path, access, transactionSource, identitySource);
-        entry.CheckExists();
-        return GetChildren(entry, out _, access);
-    }
+        => EnumerateEntryChildren(path, access, transactionSource, identitySource);
 
     private IEnumerable<PosixEntry> GetEntries(EntryPath entryPath) => GetChildren(entryPath, out _, EntryAccess.Enumerate);
 
