@@ -73,7 +73,7 @@ public abstract partial class PosixFileSystem9
     private PosixEntry? TryGetEntry(AnyPath path)
     {
         var entry = FindEntry(path);
-        if (entry == null)
+        if (entry is null)
             return null;
         return entry.Exists() ? entry : null;
     }
@@ -101,7 +101,7 @@ public abstract partial class PosixFileSystem9
     /// </summary>
     private static void CreateTree(EntryPath? path)
     {
-        if (path == null || path.Length <= 2)
+        if (path is null || path.Length <= 2)
             return;
         CreateDirectory(path);
     }
