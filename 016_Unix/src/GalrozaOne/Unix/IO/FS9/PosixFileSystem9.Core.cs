@@ -230,9 +230,15 @@ public abstract partial class PosixFileSystem9
     private static int OpenFileDescriptor(PosixEntry entry, OpenFlags flags)
     {
         var fd = Syscall.open(entry.LiteralPath, flags, FilePermissions.DEFFILEMODE);
-        if (fd >= 0)
-            return fd;
         var errno = Stdlib.GetLastError();
+        if (fd >= 0)
+        {
+            // A directory opens read-only on POSIX, but has no content: it is refused as Win32 does (EISDIR)
+            if (Syscall.fstat(fd, out var stat) != 0 || (stat.st_mode & FilePermissions.S_IFMT) != FilePermissions.S_IFDIR)
+                return fd;
+            Syscall.close(fd);
+            errno = Errno.EISDIR;
+        }
         var message = $"{UnixMarshal.GetErrorDescription(errno)}: {entry.LiteralPath}";
         throw errno switch
         {
