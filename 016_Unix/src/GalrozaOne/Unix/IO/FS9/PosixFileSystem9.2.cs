@@ -246,7 +246,11 @@ namespace GalrozaOne.Unix.IO.FS9
 
         #region INotifyFileSystem9
 
-        public event EventHandler<NotifyFileSystem9EventArgs> EntryChanged;
+        public event EventHandler<NotifyFileSystem9EventArgs> EntryChanged
+        {
+            add => AddEntryChangedHandler(value);
+            remove => RemoveEntryChangedHandler(value);
+        }
 
         #endregion
     }

@@ -270,8 +270,9 @@ public abstract partial class PosixFileSystem9
         var entry = GetPosixEntry(path, access, transactionSource, identitySource);
         if (type.IsContainer())
         {
+            // A directory has no content: its stream is empty, as Open gives it
             CreateDirectory(entry);
-            return null;
+            return new EntryStream(Stream.Null, entry, entry.Version, EntryForkID.MainData, null, null);
         }
         CreateTree(entry.GetParent());
         var fileDescriptor = OpenFileDescriptorOrThrow(entry, GetOpenFlags(access | EntryAccess.Write, true));
