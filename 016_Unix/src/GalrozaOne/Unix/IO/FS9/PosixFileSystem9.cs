@@ -322,7 +322,7 @@ namespace GalrozaOne.Unix.IO.FS9
             referencePath = GetPosixEntry(referencePath, EntryAccess.Read, transactionSource, identitySource).EntryPath;
             // Among drives that hold the path, the nearest (longest) is chosen. The result is null
             // when no cached drive contains the path.
-            return GetCachedDrives().Keys.Where(d => d.StartsWith(referencePath.EntryPath)).MaxBy(d => d.Length);
+            return GetCachedDrives().Keys.Where(d => referencePath.EntryPath!.StartsWith(d)).MaxBy(d => d.Length);
         }
 
         #endregion
