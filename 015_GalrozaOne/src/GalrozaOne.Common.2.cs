@@ -244,11 +244,11 @@ internal sealed class FileSystemPathComparer : EntryPathComparer
 
 	public override bool Equals(EntryPath x, EntryPath y)
 	{
-		if (x == null)
+		if (x is null)
 		{
-			return y == null;
+			return y is null;
 		}
-		if (y == null)
+		if (y is null)
 		{
 			return false;
 		}

@@ -15,4 +15,5 @@ public enum DriveAttributes
     Encrypted = 4,
     Unlocked = 8,
     Pluggable = 16,
+    IsCDRom = 32,
 }

@@ -54,5 +54,8 @@ public enum EntryCopyOptions
     /// Assuming change tracking supported, reuses result
     /// </summary>
     /// <remarks>Only in batch compare, if applicable</remarks>
+    Overwrite = 0x1000,
+    NoOverwrite = 0x2000,
+    ContinueOnException = 0x4000,
     UseChangeTracking = 0x10000,
 }
