@@ -1,0 +1,81 @@
+// Stand-in for the backup server (the "Prilanix" S9 API that 020's client calls), for local runs and tests only.
+// It serves over TLS (the client reaches prilanix://host:port over HTTPS) with a self-signed certificate kept in its
+// data folder, so the client runs with Network.AllowInvalidCertificate=true. It keeps everything it is sent under
+// the data folder and answers from there. Accounts log in with SCRAM; an account reaches its own data and its
+// descendants' (parent-child) and delegates' (user,delegate), nothing else.
+//
+//   dotnet out/GalrozaOne.Stubs.BackupServer.dll --port 18443 --data /tmp/backup-server [--account name:password]…
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using GalrozaOne.Stubs.BackupServer;
+
+var port = 18443;
+string? dataDirectory = null;
+var accounts = new List<(string Name, string Password)>();
+for (var index = 0; index < args.Length; index++)
+{
+    string Next() => index + 1 < args.Length ? args[++index] : throw new ArgumentException($"{args[index]} needs a value");
+    switch (args[index])
+    {
+        case "--port":
+            port = int.Parse(Next());
+            break;
+        case "--data":
+            dataDirectory = Next();
+            break;
+        case "--account":
+            var literal = Next();
+            var colon = literal.IndexOf(':');
+            if (colon <= 0)
+                throw new ArgumentException("--account takes name:password");
+            accounts.Add((literal[..colon], literal[(colon + 1)..]));
+            break;
+        default:
+            Console.Error.WriteLine("usage: GalrozaOne.Stubs.BackupServer --port <port> --data <folder> [--account name:password]…");
+            return 2;
+    }
+}
+if (dataDirectory == null)
+{
+    Console.Error.WriteLine("--data <folder> is required");
+    return 2;
+}
+Directory.CreateDirectory(dataDirectory);
+
+var accountStore = new AccountStore(dataDirectory);
+// accounts the server is set up with (a reseller's top account, for instance); an existing one keeps its key
+foreach (var (name, password) in accounts)
+    if (!accountStore.TryCreate(name, "Password", System.Text.Encoding.UTF8.GetBytes(password)))
+        Console.WriteLine($"Account {name} already exists");
+
+var certificate = LoadOrCreateCertificate(Path.Combine(dataDirectory, "server.pfx"));
+var handler = new S9Handler(dataDirectory, accountStore, certificate);
+
+var builder = WebApplication.CreateSlimBuilder();
+builder.Logging.ClearProviders();
+builder.WebHost.ConfigureKestrel(options =>
+{
+    options.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(certificate));
+    options.Limits.MaxRequestBodySize = null;
+});
+var app = builder.Build();
+app.Run(handler.HandleAsync);
+Console.WriteLine($"Backup server stand-in listening on https://127.0.0.1:{port}/ (data in {Path.GetFullPath(dataDirectory)})");
+app.Run();
+return 0;
+
+static X509Certificate2 LoadOrCreateCertificate(string path)
+{
+    if (File.Exists(path))
+        return new X509Certificate2(path, (string?)null, X509KeyStorageFlags.Exportable);
+    using var rsa = RSA.Create(2048);
+    var request = new CertificateRequest("CN=127.0.0.1, OU=Servers, O=Backup server stand-in", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+    var san = new SubjectAlternativeNameBuilder();
+    san.AddIpAddress(IPAddress.Loopback);
+    san.AddDnsName("localhost");
+    request.CertificateExtensions.Add(san.Build());
+    using var created = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(5));
+    File.WriteAllBytes(path, created.Export(X509ContentType.Pfx));
+    return new X509Certificate2(path, (string?)null, X509KeyStorageFlags.Exportable);
+}

@@ -1,0 +1,639 @@
+// Stand-in for the backup server's S9 API routes that the client calls: API level and features, security
+// (certificate, client address, identity, login check), nop, account creation and status (administration),
+// per-account files (keyrings, storage, data), data log lines, session data, session reports and e-mail.
+// Everything sent is kept under the data folder, and answers are read from there.
+using System.Globalization;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using GalrozaOne.Scram.Http;
+using GalrozaOne.Scram.Log;
+using Microsoft.AspNetCore.Http.Features;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GalrozaOne.Stubs.BackupServer;
+
+public sealed class S9Handler
+{
+    private const string ApiLevel = "2026.11.16.1";
+    private const string JsonMimeType = "application/json.newtonsoft";
+    private static readonly string[] FileNamespaces = ["keyrings", "storage", "data"];
+    private static readonly string[] PublicNamespaces =
+        ["/s9", "/s9/security", "/s9/{account}/security", "/s9/{account}/keyrings", "/s9/{account}/storage", "/s9/{account}/data", "/s9/{account}/session-data",
+         "/s9/{account}/administration", "/s9/report", "/s9/mail", "keyrings", "storage", "data"];
+
+    private readonly string _dataDirectory;
+    private readonly AccountStore _accounts;
+    private readonly X509Certificate2 _certificate;
+    private readonly HttpServerScramAuthenticator _scram;
+    private readonly string _identity;
+    private readonly object _writeLock = new();
+
+    public S9Handler(string dataDirectory, AccountStore accounts, X509Certificate2 certificate)
+    {
+        _dataDirectory = dataDirectory;
+        _accounts = accounts;
+        _certificate = certificate;
+        _scram = new HttpServerScramAuthenticator(new AccountScramInformations(accounts), new ScramSessions(), null, new Logger(_ => { }, _ => { }, Console.Error.WriteLine));
+        _identity = certificate.Thumbprint.ToLowerInvariant();
+    }
+
+    public async Task HandleAsync(HttpContext context)
+    {
+        // the client's ETag makes each write unique; the server does not answer with one
+        context.Features.Get<IHttpResponseBodyFeature>()?.DisableBuffering();
+        try
+        {
+            await RouteAsync(context);
+        }
+        catch (KeyNotFoundException)
+        {
+            await TextAsync(context, 404, "not found");
+        }
+        catch (Exception exception) when (exception is JsonException or FormatException or ArgumentException or CryptographicException)
+        {
+            await TextAsync(context, 400, exception.Message);
+        }
+    }
+
+    private async Task RouteAsync(HttpContext context)
+    {
+        var request = context.Request;
+        var method = request.Headers["X-HTTP-Method-Override"].FirstOrDefault() ?? request.Method;
+        var rawPath = request.Path.Value ?? "/";
+        // a few routes carry their parameters after '&' in the path
+        var pathParameters = ParsePathParameters(ref rawPath);
+        var parts = rawPath.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
+        var endsWithSlash = rawPath.EndsWith('/') && parts.Length > 0;
+        if (parts.Length == 0 || parts[0] != "s9")
+        {
+            await TextAsync(context, 404, "not a S9 route");
+            return;
+        }
+
+        // unauthenticated routes
+        switch (method, parts.Length > 1 ? parts[1] : "", parts.Length > 2 ? parts[2] : "", parts.Length)
+        {
+            case ("GET", "api", "level", 3):
+                context.Response.Headers["X-GalrozaOne-Handshake"] = _identity;
+                await TextAsync(context, 200, ApiLevel);
+                return;
+            case ("GET", "api", "features", 3):
+                await JsonAsync(context, new JObject
+                {
+                    ["HostName"] = "127.0.0.1",
+                    ["ServerVersion"] = ApiLevel,
+                    ["Version"] = ApiLevel,
+                    ["ApiLevel"] = ApiLevel,
+                    ["Namespaces"] = new JArray(PublicNamespaces),
+                    ["PerConnectionAuthenticationKey"] = false,
+                });
+                return;
+            case ("GET", "security", "certificate", 3):
+                await TextAsync(context, 200, _certificate.ExportCertificatePem());
+                return;
+            case ("GET", "security", "clientip", 3):
+                await TextAsync(context, 200, context.Connection.RemoteIpAddress?.ToString() ?? "");
+                return;
+            case ("GET", "security", "identity", 3):
+                await TextAsync(context, 200, _identity);
+                return;
+            case ("PUT", _, "security", 4) when parts[3] == "login":
+                await LoginAsync(context, parts[1]);
+                return;
+            case ("GET" or "HEAD", _, "keyrings", _) when parts.Length >= 3 && !endsWithSlash && parts.Length > 3:
+                // keyring files are read before login (the private keyring is encrypted by the password)
+                if (_accounts.TryGet(parts[1]) is not { Enabled: true })
+                {
+                    await TextAsync(context, 404, "no such account");
+                    return;
+                }
+                await FileAsync(context, method, parts[1], "keyrings", parts[3..], endsWithSlash, null);
+                return;
+        }
+
+        var user = await AuthenticateAsync(context);
+        if (user == null)
+            return;
+
+        if (parts.Length == 2 && parts[1] == "nop" && method == "POST")
+        {
+            context.Response.StatusCode = 204;
+            return;
+        }
+        if (parts.Length == 2 && parts[1] == "mail" && method == "POST")
+        {
+            await StoreAsync(context, Path.Combine(_dataDirectory, "mail"), user);
+            return;
+        }
+        if (parts.Length == 3 && parts[1] == "report" && parts[2] == "session" && method == "PUT")
+        {
+            await StoreAsync(context, Path.Combine(_accounts.GetDirectory(user), "reports"), user);
+            return;
+        }
+        if (parts.Length < 3)
+        {
+            await TextAsync(context, 404, "unknown route");
+            return;
+        }
+
+        var account = parts[1];
+        if (!AccountStore.IsSelfOrAncestor(user, account))
+        {
+            await TextAsync(context, 403, $"{user} can’t reach {account}");
+            return;
+        }
+        var area = parts[2];
+        if (area == "administration")
+        {
+            await AdministrationAsync(context, method, user, account, parts[3..], request.Query);
+            return;
+        }
+        if (_accounts.TryGet(account) is not { Enabled: true })
+        {
+            await TextAsync(context, 404, "no such account");
+            return;
+        }
+        if (area == "data" && parts.Length == 3 && !endsWithSlash)
+        {
+            await LinesAsync(context, method, Path.Combine(_accounts.GetDirectory(account), "data.log"), request.Query["skip"], request.Query["limit"]);
+            return;
+        }
+        if (area == "data" && parts.Length == 4 && parts[3] == "latest" && method == "GET")
+        {
+            await LinesAsync(context, method, Path.Combine(_accounts.GetDirectory(account), "data.log"), request.Query["skip"], request.Query["limit"], true);
+            return;
+        }
+        if (area == "session-data")
+        {
+            var file = Path.Combine(_accounts.GetDirectory(account), "session-data.log");
+            if (parts.Length == 4 && parts[3] == "count")
+                await TextAsync(context, 200, ReadLines(file).Length.ToString(CultureInfo.InvariantCulture));
+            else
+                await LinesAsync(context, method, file, pathParameters.GetValueOrDefault("skip"), pathParameters.GetValueOrDefault("limit"));
+            return;
+        }
+        if (area == "report" && parts.Length == 4 && parts[3] == "configuration")
+        {
+            await DocumentAsync(context, method, Path.Combine(_accounts.GetDirectory(account), "report-configuration.json"));
+            return;
+        }
+        if (FileNamespaces.Contains(area))
+        {
+            await FileAsync(context, method, account, area, parts[3..], endsWithSlash, request.Query);
+            return;
+        }
+        await TextAsync(context, 404, "unknown route");
+    }
+
+    #region Authentication
+
+    /// <summary>
+    /// Gives the account authenticated by SCRAM, or answers 401 (with the challenge to go on) and gives null.
+    /// </summary>
+    private async Task<string?> AuthenticateAsync(HttpContext context)
+    {
+        var authorization = context.Request.Headers.Authorization.Select(v => v ?? "").Where(v => v.Length > 0).ToArray();
+        var user = _scram.GetAuthenticatedUser(authorization).User;
+        if (user != null)
+        {
+            // the step that proves the client also gives the server's signature (once per session)
+            if (_scram.GetAuthenticationInfo(authorization) is { } information && information.ContainsKey("Authentication-Info"))
+                AddHeaders(context, information);
+            return IsEnabled(user) ? user : await RefuseAsync(context, null);
+        }
+        var challengeAccount = context.Request.Headers["X-GalrozaOne-Challenge-Account"].FirstOrDefault();
+        var result = authorization.Length == 0 && challengeAccount == null ? null : _scram.ProcessAuthentication(authorization, challengeAccount);
+        if (result != null && result.ContainsKey("Authentication-Info"))
+        {
+            // the client's proof was right: this request is served, with the server's signature
+            AddHeaders(context, result);
+            user = _scram.GetAuthenticatedUser(authorization).User;
+            if (user != null && IsEnabled(user))
+                return user;
+        }
+        return await RefuseAsync(context, result);
+    }
+
+    private bool IsEnabled(string account) => _accounts.TryGet(account) is { Enabled: true };
+
+    private static async Task<string?> RefuseAsync(HttpContext context, IReadOnlyDictionary<string, string>? headers)
+    {
+        AddHeaders(context, headers);
+        await TextAsync(context, 401, "authentication required");
+        return null;
+    }
+
+    private static void AddHeaders(HttpContext context, IReadOnlyDictionary<string, string>? headers)
+    {
+        foreach (var (name, value) in headers ?? new Dictionary<string, string>())
+            context.Response.Headers.Append(name, value);
+    }
+
+    /// <summary>
+    /// Checks the account's authentication key (login page): 204 when right, 401 when not.
+    /// </summary>
+    private async Task LoginAsync(HttpContext context, string account)
+    {
+        var credential = JObject.Parse(await ReadTextAsync(context));
+        var key = GetAuthenticationKey(credential);
+        if (key == null || !_accounts.CheckPassword(account, key.Value.Realm, key.Value.Password))
+        {
+            await TextAsync(context, 401, "wrong account or password");
+            return;
+        }
+        context.Response.StatusCode = 204;
+    }
+
+    /// <summary>
+    /// Reads the authentication key of an account credential: encrypted for this server (InAuthenticationKey,
+    /// AuthKey, InPassword), or plain (AuthenticationKey, Password).
+    /// </summary>
+    private (string? Realm, byte[] Password)? GetAuthenticationKey(JObject credential)
+    {
+        foreach (var name in new[] { "InAuthenticationKey", "AuthKey" })
+            if (credential[name] is JObject inSecret)
+                return ReadAuthenticationKey(JToken.Parse(Encoding.UTF8.GetString(Decrypt(inSecret))));
+        if (credential["AuthenticationKey"] is { Type: not JTokenType.Null } authenticationKey)
+            return ReadAuthenticationKey(authenticationKey);
+        if (credential["InPassword"] is JObject inPassword)
+            return ("Password", Encoding.UTF8.GetBytes(JToken.Parse(Encoding.UTF8.GetString(Decrypt(inPassword))).Value<string>()!));
+        if (credential["Password"]?.Value<string>() is { } password)
+            return ("Password", Encoding.UTF8.GetBytes(password));
+        return null;
+    }
+
+    private static (string? Realm, byte[] Password)? ReadAuthenticationKey(JToken token)
+    {
+        if (token.Type == JTokenType.String)
+            return ("Password", Encoding.UTF8.GetBytes(token.Value<string>()!));
+        if (token is not JObject key)
+            return null;
+        var realm = key["Realm"]?.Value<string>();
+        foreach (var name in new[] { "Password", "Key", "Data", "Value" })
+        {
+            switch (key[name])
+            {
+                case JValue { Type: JTokenType.String } text:
+                    var literal = text.Value<string>()!;
+                    var bytes = new byte[literal.Length];
+                    return (realm, Convert.TryFromBase64String(literal, bytes, out var length) ? bytes[..length] : Encoding.UTF8.GetBytes(literal));
+                case JArray array:
+                    return (realm, array.Select(b => (byte)b.Value<int>()).ToArray());
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Opens a secret sent to this server: an AES-GCM key encrypted with the server certificate's RSA key, and the
+    /// data (nonce, tag, cipher text).
+    /// </summary>
+    private byte[] Decrypt(JObject inSecret)
+    {
+        var encryptedKey = Convert.FromBase64String(inSecret["Key"]!.Value<string>()!);
+        var data = Convert.FromBase64String(inSecret["Data"]!.Value<string>()!);
+        using var rsa = _certificate.GetRSAPrivateKey()!;
+        byte[]? key = null;
+        foreach (var padding in new[] { RSAEncryptionPadding.OaepSHA256, RSAEncryptionPadding.OaepSHA1, RSAEncryptionPadding.Pkcs1 })
+        {
+            try
+            {
+                key = rsa.Decrypt(encryptedKey, padding);
+                break;
+            }
+            catch (CryptographicException)
+            {
+                // another padding
+            }
+        }
+        if (key == null)
+            throw new CryptographicException("Can’t open the secret");
+        const int nonceLength = 12, tagLength = 16;
+        var plain = new byte[data.Length - nonceLength - tagLength];
+        using var aesGcm = new AesGcm(key, tagLength);
+        aesGcm.Decrypt(data.AsSpan(0, nonceLength), data.AsSpan(nonceLength + tagLength), data.AsSpan(nonceLength, tagLength), plain);
+        return plain;
+    }
+
+    #endregion
+
+    #region Administration
+
+    private async Task AdministrationAsync(HttpContext context, string method, string user, string account, string[] rest, IQueryCollection query)
+    {
+        var route = string.Join('/', rest);
+        switch (method, route)
+        {
+            case ("POST", "descendant/v3" or "delegate/v3"):
+            {
+                // a descendant is created by one of its ancestors, a delegate by its user
+                var parent = AccountStore.GetParent(account);
+                var isDelegate = route.StartsWith("delegate");
+                if (parent == null || isDelegate != account.Contains(',') || !AccountStore.IsSelfOrAncestor(user, parent) || !IsEnabled(parent))
+                {
+                    await TextAsync(context, 403, $"{user} can’t create {account}");
+                    return;
+                }
+                var creation = JObject.Parse(await ReadTextAsync(context));
+                var key = GetAuthenticationKey(creation);
+                if (key == null)
+                {
+                    await TextAsync(context, 400, "no authentication key");
+                    return;
+                }
+                if (!_accounts.TryCreate(account, key.Value.Realm ?? "Password", key.Value.Password))
+                {
+                    await TextAsync(context, 409, $"{account} exists");
+                    return;
+                }
+                // the keyrings sent with the account are its first keyring files
+                var keyrings = Path.Combine(_accounts.GetDirectory(account), "keyrings");
+                Directory.CreateDirectory(keyrings);
+                if (creation["SerializedPublicKeyring"]?.Value<string>() is { } publicKeyring)
+                    await File.WriteAllTextAsync(Path.Combine(keyrings, "keyring-public[PSco].json"), publicKeyring);
+                if (creation["SerializedPrivateKeyring"]?.Value<string>() is { } privateKeyring)
+                    await File.WriteAllTextAsync(Path.Combine(keyrings, "keyring-private[PSco].json"), privateKeyring);
+                context.Response.StatusCode = 204;
+                return;
+            }
+            case ("DELETE", "descendant"):
+                if (user == account || _accounts.TryGet(account) == null)
+                {
+                    await TextAsync(context, user == account ? 403 : 404, "can’t delete");
+                    return;
+                }
+                _accounts.Delete(account);
+                context.Response.StatusCode = 204;
+                return;
+            case ("PUT", "descendant/enabled"):
+                if (user == account || _accounts.TryGet(account) == null)
+                {
+                    await TextAsync(context, user == account ? 403 : 404, "can’t change");
+                    return;
+                }
+                _accounts.SetEnabled(account, !bool.TryParse(query["enable"], out var enable) || enable);
+                context.Response.StatusCode = 204;
+                return;
+            case ("GET", "status"):
+            {
+                // the account and (by default) its descendants, as far as the caller may see them
+                var hierarchy = query["hierarchy"].FirstOrDefault() ?? "Descendants";
+                var names = _accounts.GetNames().Where(n => n == account
+                    || (hierarchy.Contains("Descendant", StringComparison.OrdinalIgnoreCase) && AccountStore.IsSelfOrAncestor(account, n)));
+                var states = new JArray(names.Select(n => _accounts.TryGet(n)!).Select(a => new JObject
+                {
+                    ["AccountName"] = a.Name,
+                    ["Enabled"] = a.Enabled,
+                    ["CreationTime"] = a.CreationTimeUtc,
+                }));
+                await JsonAsync(context, states);
+                return;
+            }
+        }
+        await TextAsync(context, 404, "unknown administration route");
+    }
+
+    #endregion
+
+    #region Files
+
+    /// <summary>
+    /// Serves the files of an account's namespace: GET (file or directory listing), HEAD, POST (create), PUT
+    /// (create or replace), DELETE. A path ending with '/' is a directory.
+    /// </summary>
+    private async Task FileAsync(HttpContext context, string method, string account, string area, string[] path, bool isDirectoryPath, IQueryCollection? query)
+    {
+        if (path.Any(p => p is "." or ".." || p.Contains('\\')))
+        {
+            await TextAsync(context, 400, "bad path");
+            return;
+        }
+        var root = Path.Combine(_accounts.GetDirectory(account), area);
+        Directory.CreateDirectory(root);
+        var fullPath = Path.Combine([root, .. path.Select(EscapeName)]);
+        switch (method)
+        {
+            case "GET" or "HEAD":
+                if (Directory.Exists(fullPath))
+                {
+                    SetEntryHeaders(context, true, null, Directory.GetLastWriteTimeUtc(fullPath));
+                    if (method == "HEAD")
+                        return;
+                    var entries = new DirectoryInfo(fullPath).EnumerateFileSystemInfos().OrderBy(e => e.Name, StringComparer.Ordinal)
+                        .Skip(int.TryParse(query?["skip"], out var skip) ? skip : 0)
+                        .Take(int.TryParse(query?["take"], out var take) ? take : int.MaxValue);
+                    await JsonAsync(context, new JArray(entries.Select(e => new JObject
+                    {
+                        ["Name"] = Uri.UnescapeDataString(e.Name),
+                        ["IsDirectory"] = e is DirectoryInfo,
+                        ["Length"] = e is FileInfo f ? f.Length : 0,
+                        ["CreationTime"] = e.CreationTimeUtc,
+                        ["LastWriteTime"] = e.LastWriteTimeUtc,
+                    })));
+                    return;
+                }
+                if (!File.Exists(fullPath) || isDirectoryPath)
+                {
+                    await TextAsync(context, 404, "not found");
+                    return;
+                }
+                var length = new FileInfo(fullPath).Length;
+                SetEntryHeaders(context, false, length, File.GetLastWriteTimeUtc(fullPath));
+                context.Response.ContentType = "application/octet-stream";
+                context.Response.ContentLength = length;
+                if (method == "GET")
+                    await context.Response.SendFileAsync(fullPath);
+                return;
+            case "POST" or "PUT":
+                if (path.Length == 0)
+                {
+                    await TextAsync(context, 400, "no path");
+                    return;
+                }
+                lock (_writeLock)
+                {
+                    if (method == "POST" && (File.Exists(fullPath) || Directory.Exists(fullPath)))
+                    {
+                        context.Response.StatusCode = 409;
+                        return;
+                    }
+                    if (isDirectoryPath)
+                        Directory.CreateDirectory(fullPath);
+                    else
+                        Directory.CreateDirectory(Path.GetDirectoryName(fullPath)!);
+                }
+                if (!isDirectoryPath)
+                {
+                    var temporary = fullPath + ".part-" + Guid.NewGuid().ToString("N");
+                    await using (var file = File.Create(temporary))
+                        await context.Request.Body.CopyToAsync(file);
+                    File.Move(temporary, fullPath, true);
+                    if (DateTime.TryParse(context.Request.Headers["X-GalrozaOne-LastWriteDate"], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var lastWrite))
+                        File.SetLastWriteTimeUtc(fullPath, lastWrite);
+                }
+                context.Response.StatusCode = 204;
+                return;
+            case "DELETE":
+                if (Directory.Exists(fullPath) && path.Length > 0)
+                {
+                    if (Directory.EnumerateFileSystemEntries(fullPath).Any())
+                    {
+                        // not empty
+                        context.Response.StatusCode = 413;
+                        return;
+                    }
+                    Directory.Delete(fullPath);
+                }
+                else if (File.Exists(fullPath))
+                    File.Delete(fullPath);
+                else
+                {
+                    await TextAsync(context, 404, "not found");
+                    return;
+                }
+                context.Response.StatusCode = 204;
+                return;
+        }
+        await TextAsync(context, 405, "method not allowed");
+    }
+
+    private static string EscapeName(string name) => Uri.EscapeDataString(name).Replace("%5B", "[").Replace("%5D", "]");
+
+    private static void SetEntryHeaders(HttpContext context, bool isDirectory, long? length, DateTime lastWriteTimeUtc)
+    {
+        context.Response.Headers["X-GalrozaOne-Is-Directory"] = isDirectory ? "true" : "false";
+        if (length != null)
+            context.Response.Headers["X-GalrozaOne-Main-Size"] = length.Value.ToString(CultureInfo.InvariantCulture);
+        context.Response.Headers["Last-Modified"] = lastWriteTimeUtc.ToString("o", CultureInfo.InvariantCulture);
+    }
+
+    #endregion
+
+    #region Lines and documents
+
+    /// <summary>
+    /// POST appends the lines sent; GET gives them back (oldest first, or newest first for "latest").
+    /// </summary>
+    private async Task LinesAsync(HttpContext context, string method, string file, string? skipLiteral, string? limitLiteral, bool latest = false)
+    {
+        if (method == "POST")
+        {
+            var text = await ReadTextAsync(context);
+            lock (_writeLock)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+                File.AppendAllLines(file, text.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0));
+            }
+            context.Response.StatusCode = 204;
+            return;
+        }
+        IEnumerable<string> lines = ReadLines(file);
+        if (latest)
+            lines = lines.Reverse();
+        lines = lines.Skip(int.TryParse(skipLiteral, out var skip) ? skip : 0);
+        if (int.TryParse(limitLiteral, out var limit))
+            lines = lines.Take(limit);
+        await TextAsync(context, 200, string.Join("\n", lines));
+    }
+
+    private string[] ReadLines(string file)
+    {
+        lock (_writeLock)
+            return File.Exists(file) ? File.ReadAllLines(file) : [];
+    }
+
+    /// <summary>
+    /// PUT keeps the document sent; GET gives it back.
+    /// </summary>
+    private async Task DocumentAsync(HttpContext context, string method, string file)
+    {
+        if (method == "PUT")
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+            await File.WriteAllTextAsync(file, await ReadTextAsync(context));
+            context.Response.StatusCode = 204;
+            return;
+        }
+        if (!File.Exists(file))
+        {
+            await TextAsync(context, 404, "not set");
+            return;
+        }
+        context.Response.ContentType = "application/json";
+        await context.Response.WriteAsync(await File.ReadAllTextAsync(file));
+    }
+
+    /// <summary>
+    /// Keeps a message sent (report, e-mail) as a JSON file with who sent it and when.
+    /// </summary>
+    private async Task StoreAsync(HttpContext context, string directory, string user)
+    {
+        var body = await ReadTextAsync(context);
+        var document = new JObject
+        {
+            ["Account"] = user,
+            ["ReceivedTime"] = DateTime.UtcNow,
+            ["ContentType"] = context.Request.ContentType,
+            ["Content"] = TryParseJson(body) ?? body,
+        };
+        Directory.CreateDirectory(directory);
+        var name = $"{DateTime.UtcNow:yyyyMMdd-HHmmss-fffffff}-{Guid.NewGuid():N}.json";
+        await File.WriteAllTextAsync(Path.Combine(directory, name), document.ToString(Formatting.Indented));
+        context.Response.StatusCode = 204;
+    }
+
+    private static JToken? TryParseJson(string text)
+    {
+        try
+        {
+            return JToken.Parse(text);
+        }
+        catch (JsonException)
+        {
+            return null;
+        }
+    }
+
+    #endregion
+
+    #region Protocol
+
+    private static Dictionary<string, string> ParsePathParameters(ref string path)
+    {
+        var parameters = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        var ampersand = path.IndexOf('&');
+        if (ampersand < 0)
+            return parameters;
+        foreach (var pair in path[(ampersand + 1)..].Split('&'))
+        {
+            var (name, value) = pair.IndexOf('=') is var equal and >= 0 ? (pair[..equal], pair[(equal + 1)..]) : (pair, "");
+            parameters[Uri.UnescapeDataString(name)] = Uri.UnescapeDataString(value);
+        }
+        path = path[..ampersand];
+        return parameters;
+    }
+
+    private static async Task<string> ReadTextAsync(HttpContext context)
+    {
+        using var reader = new StreamReader(context.Request.Body, Encoding.UTF8);
+        return await reader.ReadToEndAsync();
+    }
+
+    private static async Task TextAsync(HttpContext context, int statusCode, string text)
+    {
+        context.Response.StatusCode = statusCode;
+        context.Response.ContentType = "text/plain; charset=utf-8";
+        await context.Response.WriteAsync(text);
+    }
+
+    private static async Task JsonAsync(HttpContext context, JToken value)
+    {
+        context.Response.StatusCode = 200;
+        context.Response.ContentType = JsonMimeType;
+        await context.Response.WriteAsync(value.ToString(Formatting.None));
+    }
+
+    #endregion
+}
