@@ -11,7 +11,6 @@ using GalrozaOne.Log;
 using GalrozaOne.Reflection;
 using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Server.Client.Unified;
-using GalrozaOne.Security.Authentication.Scram;
 
 namespace GalrozaOne.Server.Client;
 public static partial class PrilanixClientExtensions

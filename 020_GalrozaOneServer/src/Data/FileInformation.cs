@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.Serialization;
-using GalrozaOne.Core.Objects.FileSystem;
 using GalrozaOne.IO.FS9;
 
 namespace GalrozaOne.Server.Data

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Text;
-using GalrozaOne.Core.Api;
 using GalrozaOne.Core.Utility;
 using GalrozaOne.Drawing;
 using Sprache;

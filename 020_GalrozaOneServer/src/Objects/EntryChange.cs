@@ -1,6 +1,6 @@
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Utility;
-using GalrozaOne.Utility.StringEscaping;
+using static GalrozaOne.Utility.StringEscaping;
 using Sprache;
 using System;
 using System.Collections.Generic;

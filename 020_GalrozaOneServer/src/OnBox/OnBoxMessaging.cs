@@ -4,7 +4,6 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using GalrozaOne.Core.Objects.Security;
-using GalrozaOne.DnsProxy.Connector;
 using GalrozaOne.Security.Cryptography.Asymmetric;
 using GalrozaOne.Utility;
 using JetBrains.Annotations;

@@ -26,7 +26,6 @@ namespace GalrozaOne.Server.IO.FS9
     /// FileSystem9 over HTTP
     /// </summary>
     /// <seealso cref="GalrozaOne.IO.FS9.FileSystem9{PrilanixEntry}" />
-    [HttpFileSystem9ExceptionWrapper]
     public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworkingFileSystem9, IProxyFileSystem9, ICredentialFileSystem9, IAuditFileSystem9, ITransactionFileSystem9, ICopyFileSystem9, IBatchFileSystem9
     {
         /// <summary>
@@ -133,7 +132,7 @@ namespace GalrozaOne.Server.IO.FS9
         /// <param name="length">The length.</param>
         /// <param name="previousVersion">The previous version.</param>
         /// <returns></returns>
-        public override EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, EntryVersionType type = EntryVersionType.Default, EntryVersionAttributes attributes = EntryVersionAttributes.None, TransactionSource transactionSource = null, IdentitySource identitySource = null, ulong? length = null, EntryVersionInformation previousVersion = null)
+        public override EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, EntryVersionType type = EntryVersionType.File, EntryVersionAttributes attributes = EntryVersionAttributes.None, TransactionSource transactionSource = null, IdentitySource identitySource = null, ulong? length = null, EntryVersionInformation previousVersion = null)
         {
             // A missing version defaults to local time, not UTC.
             var entryStream = CreateAzure(path, version ?? DateTime.Now, access, type, attributes, transactionSource, identitySource, length, previousVersion: previousVersion);

@@ -1,12 +1,10 @@
 using System.Collections.Immutable;
 using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
-using GalrozaOne.Diagnostics.Objects;
 using GalrozaOne.Http;
 using GalrozaOne.IO;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Aspect;
-using GalrozaOne.IO.FS9.Entries;
 using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
@@ -17,11 +15,6 @@ using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Server.Client.Unified;
 using GalrozaOne.Time;
 using GalrozaOne.Utility;
-using Microsoft.Extensions.DependencyInjection;
-using Prilanix.Graph;
-using Prilanix.IO.FS9.Http;
-using Prilanix.IO.FS9.Http.B;
-using Prilanix.IO.FS9.Http.B.Json;
 
 namespace GalrozaOne.Server.IO.FS9;
 
@@ -46,49 +39,49 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
                                                                       ?? HttpDate.TryParse(response["Date"])?.ToUniversalTime()
                                                                       ?? Time.Now.DateTimeUtc;
 
-    public void SetProxy(ProxyConfiguration proxyConfiguration) => SetOptionalService(proxyConfiguration);
+    public void SetProxy(ProxyConfiguration proxyConfiguration)
+    {
+        this.proxyConfiguration = proxyConfiguration;
+        DisposeClients();
+    }
 
     /// <summary>
-    /// Only the connect timeout is registered; the retry, read and write values are not used here.
+    /// Sets the retry and connect timeouts; the next requests use them.
     /// </summary>
-    public void SetTimeout(TimeSpan? retryTimeout = null, TimeSpan? connectTimeout = null, TimeSpan? readTimeout = null, TimeSpan? writeTimeout = null) => 
-        SetOptionalService(connectTimeout);
+    public void SetTimeout(TimeSpan? retryTimeout = null, TimeSpan? connectTimeout = null, TimeSpan? readTimeout = null, TimeSpan? writeTimeout = null)
+    {
+        this.connectTimeout = connectTimeout ?? this.connectTimeout;
+        responseTimeout = retryTimeout ?? responseTimeout;
+        DisposeClients();
+    }
 
-    public void SetMtu(int mtu) => SetOptionalService(mtu);
+    public void SetMtu(int mtu)
+    {
+        this.mtu = mtu;
+        DisposeClients();
+    }
 
     /// <summary>
-    /// A persistent cookie source on the path's service is what makes this return true.
+    /// True when the credentials set gives a credential for the path.
     /// </summary>
-    public bool DependsOnCredential(AnyPath path) => GetService(path).GetService<IPersistentCookieSource>() != null;
+    public bool DependsOnCredential(AnyPath path) => credentials?.GetCredential(GetEntryPath(path)) != null;
 
-    public void SetCredentials(ICredentialsSet credentials) => 
-        SetOptionalService(credentials);
+    public void SetCredentials(ICredentialsSet credentials)
+    {
+        this.credentials = credentials;
+        DisposeClients();
+    }
 
     /// <summary>
-    /// Returns null when no credential supplier is registered for the path.
+    /// Returns null when the credentials set gives no credential for the path.
     /// </summary>
-    public ICredential? GetNewCredential(AnyPath path) => GetService(path).GetService<ISupplier<ICredential>>()?.GetObject();
+    public ICredential? GetNewCredential(AnyPath path) => credentials?.GetCredential(GetEntryPath(path));
 
     public override bool TryMove(AnyPath sourcePath, AnyPath targetPath, EntryMoveOptions options = EntryMoveOptions.None,
         TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
     {
-        // Returns false instead of throwing when the paths belong to different file systems, so
-        // the caller can use another route.
-        if (!SameFileSystem(sourcePath, targetPath)) return false;
-        var sourceEntryPath = ResolveEntry(sourcePath, transactionSource, identitySource);
-        var targetEntryPath = ResolveEntry(targetPath, transactionSource, identitySource);
-        // The root has no parent to update or move under, so it is rejected before any parent
-        // access.
-        if (sourceEntryPath.IsRoot || targetEntryPath.IsRoot) throw new IOException("Cannot rename root");
-        // With the same parent only the name changes, so the parent updates the entry in place;
-        // otherwise the entry moves under the target parent.
-        var batch = sourceEntryPath.Parent == targetEntryPath.Parent;
-        // Without the Overwrite flag, the move fails if the target name already exists.
-        var policy = options.HasFlag(EntryMoveOptions.Overwrite) ? StoragePolicy.Overwrite : StoragePolicy.FailIfExists;
-        // name change only
-        return batch
-            ? sourceEntryPath.Parent.Update(targetEntryPath.Name, policy, transactionSource)
-            : sourceEntryPath.Move(targetEntryPath.Parent, policy, transactionSource);
+        // the S9 file API has no move: the caller copies and deletes
+        return false;
     }
 
     /// <summary>
@@ -106,13 +99,13 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <returns></returns>
     public ImmutableArray<EntryPath> TryPreload(IEnumerable<AnyPath> paths, TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
     {
-        var scheme = new EntryPath([PrilanixUrlScheme.NAME]);
+        var scheme = new EntryPath([ServerDefinitions.Scheme]);
         // The root, the scheme node itself and its direct children are dropped before loading.
         var files = paths.Select(p => ResolveEntry(p, transactionSource, identitySource)).Where(p => !p.IsRoot)
             .Where(p => p != scheme && p.Parent != scheme)
             .ToArray();
-        TryLoadFilesContent(files);
-        files.DispatchInParallel().TryInvoke(TryLoadFilesContent);
+        // the files are read by the batch API when they are resolved
+        ResolveEntryPaths(files.Select(f => (AnyPath)f), transactionSource, identitySource);
         // The result is always empty, whatever was loaded.
         return ImmutableArray<EntryPath>.Empty;
     }

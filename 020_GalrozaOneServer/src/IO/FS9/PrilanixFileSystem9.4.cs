@@ -69,17 +69,6 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
         return EnumerateEntries(fileSystem, EntryPath.Relative());
     }
 
-    /// <summary>
-    /// Enumerates the entries.
-    /// </summary>
-    /// <param name="fileSystem">The file system.</param>
-    /// <param name="directoryPath">The directory path.</param>
-    /// <returns></returns>
-    private static IEnumerable<(EntryPath Path, DateTime Time)> EnumerateEntries(IFileSystem9 fileSystem, EntryPath directoryPath)
-    {
-        // The enumerator is lazy; nothing is listed until it is iterated.
-        return new EntryEnumerator(-2) { FileSystem = fileSystem, Path = directoryPath };
-    }
     #endregion
     #endregion
 

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Security;
 using System.Security.Cryptography;
 using GalrozaOne.Core.Objects.Network;
-using GalrozaOne.Crypto.Algorithm;
 using GalrozaOne.IO;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Aspect;
@@ -24,9 +23,7 @@ using GalrozaOne.Server.Objects;
 using GalrozaOne.Http;
 using GalrozaOne.Http.Exceptions;
 using GalrozaOne.Http.IO.ContentStream;
-using GalrozaOne.Server.Prilanix;
 using GalrozaOne.Utility;
-using FileAccess = GalrozaOne.IO.FS9.FileAccess;
 
 namespace GalrozaOne.Server.IO.FS9;
 
