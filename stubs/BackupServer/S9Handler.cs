@@ -17,7 +17,8 @@ namespace GalrozaOne.Stubs.BackupServer;
 public sealed class S9Handler
 {
     private const string ApiLevel = "2026.11.16.1";
-    private const string JsonMimeType = "application/json.newtonsoft";
+    // JSON answers are for the client's Newtonsoft serializer ("text/json")
+    private const string JsonMimeType = "text/json";
     private static readonly string[] FileNamespaces = ["keyrings", "storage", "data"];
     private static readonly string[] PublicNamespaces =
         ["/s9", "/s9/security", "/s9/{account}/security", "/s9/{account}/keyrings", "/s9/{account}/storage", "/s9/{account}/data", "/s9/{account}/session-data",
@@ -624,7 +625,7 @@ public sealed class S9Handler
     private static async Task TextAsync(HttpContext context, int statusCode, string text)
     {
         context.Response.StatusCode = statusCode;
-        context.Response.ContentType = "text/plain; charset=utf-8";
+        context.Response.ContentType = "text/plain";
         await context.Response.WriteAsync(text);
     }
 

@@ -1,6 +1,5 @@
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Core.Configuration.Stack;
-using GalrozaOne.Core.Extensions;
 using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.IO.FS9;
@@ -11,7 +10,6 @@ using GalrozaOne.Server.Cache;
 using GalrozaOne.Server.Client.Http;
 using GalrozaOne.Server.Client.Unified;
 using GalrozaOne.Server.Objects;
-using GalrozaOne.Server.Strategy.Handshake;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;

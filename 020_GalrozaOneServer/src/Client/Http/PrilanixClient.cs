@@ -13,6 +13,7 @@ using GalrozaOne.MrAdvice.Advice;
 using GalrozaOne.Net.Http.Rest;
 using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Server.Objects;
+using GalrozaOne.Utility;
 using GalrozaOne.Core.Objects.Network;
 using HttpClient = GalrozaOne.Http.HttpClient;
 
@@ -190,7 +191,7 @@ public class PrilanixClient : IDisposable
         return new PrilanixServerStatus { Uri = uri, MirrorUri = mirrorUri, ConnectionStatus = status, TlsProtocol = tlsProtocol };
     }
 
-    private static string GetKey(Uri uri) => $"{uri.Host}:{uri.Port}";
+    private static string GetKey(Uri uri) => GetTransportUri(uri).GetHostPort();
 
     #endregion
 
@@ -284,7 +285,7 @@ public class PrilanixClient : IDisposable
             SendTimeout = Parameters.SendTimeout,
             ReceiveTimeout = Parameters.ReceiveTimeout,
             RetryParameters = Parameters.RetryTimeout,
-            CertificateValidation = Parameters.AllowInvalidCertificate ? (_, _, _) => true : null!,
+            CertificateValidation = Parameters.AllowInvalidCertificate ? (HttpClientCertificateValidation)((_, _, _) => true) : null!,
             // authentication state is kept per client, not shared between credentials
             Environment = new(),
         };
