@@ -389,7 +389,8 @@ public sealed class S9Handler
                     ["Enabled"] = a.Enabled,
                     ["CreationTime"] = a.CreationTimeUtc,
                 }));
-                await JsonAsync(context, states);
+                // account names are literals: the product's own JSON reads them from strings
+                await JsonAsync(context, states, "application/json");
                 return;
             }
         }
@@ -629,10 +630,10 @@ public sealed class S9Handler
         await context.Response.WriteAsync(text);
     }
 
-    private static async Task JsonAsync(HttpContext context, JToken value)
+    private static async Task JsonAsync(HttpContext context, JToken value, string mimeType = JsonMimeType)
     {
         context.Response.StatusCode = 200;
-        context.Response.ContentType = JsonMimeType;
+        context.Response.ContentType = mimeType;
         await context.Response.WriteAsync(value.ToString(Formatting.None));
     }
 
