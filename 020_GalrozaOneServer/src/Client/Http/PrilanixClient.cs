@@ -140,6 +140,9 @@ public class PrilanixClient : IDisposable
         {
             throw new FileSystem9ConnectionException($"Can’t connect to {uri.Host}", EntryPath.FromUri(uri), e);
         }
+        // an answer that isn't a feature list is no Prilanix server
+        if (features == null)
+            throw new FileSystem9ConnectionException($"No Prilanix server at {uri.Host}", EntryPath.FromUri(uri));
         return _features[key] = features;
     }
 
@@ -170,7 +173,6 @@ public class PrilanixClient : IDisposable
     private PrilanixServerStatus CheckServer(Uri uri, Uri mirrorUri)
     {
         PrilanixServerConnectionStatus status;
-        System.Security.Authentication.SslProtocols? tlsProtocol = null;
         try
         {
             using var httpClient = CreateHttpClient(null, p => p with { RetryParameters = Parameters.ConnectTimeout });
@@ -188,7 +190,7 @@ public class PrilanixClient : IDisposable
                 ? PrilanixServerConnectionStatus.NoValidCertificate
                 : PrilanixServerConnectionStatus.NoConnection;
         }
-        return new PrilanixServerStatus { Uri = uri, MirrorUri = mirrorUri, ConnectionStatus = status, TlsProtocol = tlsProtocol };
+        return new PrilanixServerStatus { Uri = uri, MirrorUri = mirrorUri, ConnectionStatus = status };
     }
 
     private static string GetKey(Uri uri) => GetTransportUri(uri).GetHostPort();
