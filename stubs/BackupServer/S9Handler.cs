@@ -564,7 +564,7 @@ public sealed class S9Handler
             return;
         }
         context.Response.ContentType = "application/json";
-        await context.Response.WriteAsync(await File.ReadAllTextAsync(file));
+        await WriteAsync(context, await File.ReadAllTextAsync(file));
     }
 
     /// <summary>
@@ -627,14 +627,24 @@ public sealed class S9Handler
     {
         context.Response.StatusCode = statusCode;
         context.Response.ContentType = "text/plain";
-        await context.Response.WriteAsync(text);
+        await WriteAsync(context, text);
     }
 
     private static async Task JsonAsync(HttpContext context, JToken value, string mimeType = JsonMimeType)
     {
         context.Response.StatusCode = 200;
         context.Response.ContentType = mimeType;
-        await context.Response.WriteAsync(value.ToString(Formatting.None));
+        await WriteAsync(context, value.ToString(Formatting.None));
+    }
+
+    /// <summary>
+    /// Writes a text body with its length (no chunked encoding).
+    /// </summary>
+    private static async Task WriteAsync(HttpContext context, string text)
+    {
+        var bytes = Encoding.UTF8.GetBytes(text);
+        context.Response.ContentLength = bytes.Length;
+        await context.Response.Body.WriteAsync(bytes);
     }
 
     #endregion
