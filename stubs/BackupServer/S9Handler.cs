@@ -1,5 +1,5 @@
 // Stand-in for the backup server's S9 API routes that the client calls: API level and features, security
-// (certificate, client address, identity, login check), nop, account creation and status (administration),
+// (certificate, client address, identity, login check), nop, account creation, status and servers (administration),
 // per-account files (keyrings, storage, data), data log lines, session data, session reports and e-mail.
 // Everything sent is kept under the data folder, and answers are read from there.
 using System.Globalization;
@@ -391,6 +391,28 @@ public sealed class S9Handler
                 }));
                 // account names are literals: the product's own JSON reads them from strings
                 await JsonAsync(context, states, "application/json");
+                return;
+            }
+            case ("GET", "servers"):
+            {
+                // every account this server holds is served by this server alone
+                var nodes = new JArray(new JObject
+                {
+                    ["Host"] = context.Request.Host.Host,
+                    ["Port"] = context.Request.Host.Port,
+                    ["Affinity"] = 0,
+                });
+                var accountNodes = new JArray();
+                for (string? current = account; current != null; current = AccountStore.GetParent(current))
+                    if (IsEnabled(current))
+                        accountNodes.Add(new JObject
+                        {
+                            ["AccountName"] = current,
+                            ["ServerNodes"] = nodes,
+                            ["ServerNodesInherited"] = current != account,
+                            ["SingleCluster"] = true,
+                        });
+                await JsonAsync(context, accountNodes, "application/json");
                 return;
             }
         }
