@@ -39,38 +39,23 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
                                                                       ?? HttpDate.TryParse(response["Date"])?.ToUniversalTime()
                                                                       ?? Time.Now.DateTimeUtc;
 
-    public void SetProxy(ProxyConfiguration proxyConfiguration)
-    {
-        this.proxyConfiguration = proxyConfiguration;
-        DisposeClients();
-    }
+    public void SetProxy(ProxyConfiguration proxyConfiguration) => SetProxyConfigurationCore(proxyConfiguration);
 
     /// <summary>
-    /// Sets the retry and connect timeouts; the next requests use them.
+    /// Only the retry and connect timeouts are kept; the read and write values are not used here.
     /// </summary>
-    public void SetTimeout(TimeSpan? retryTimeout = null, TimeSpan? connectTimeout = null, TimeSpan? readTimeout = null, TimeSpan? writeTimeout = null)
-    {
-        this.connectTimeout = connectTimeout ?? this.connectTimeout;
-        responseTimeout = retryTimeout ?? responseTimeout;
-        DisposeClients();
-    }
+    public void SetTimeout(TimeSpan? retryTimeout = null, TimeSpan? connectTimeout = null, TimeSpan? readTimeout = null, TimeSpan? writeTimeout = null) =>
+        SetTimeoutsCore(retryTimeout, connectTimeout, readTimeout, writeTimeout);
 
-    public void SetMtu(int mtu)
-    {
-        this.mtu = mtu;
-        DisposeClients();
-    }
+    public void SetMtu(int mtu) => SetMtuCore(mtu);
 
     /// <summary>
     /// True when the credentials set gives a credential for the path.
     /// </summary>
     public bool DependsOnCredential(AnyPath path) => credentials?.GetCredential(GetEntryPath(path)) != null;
 
-    public void SetCredentials(ICredentialsSet credentials)
-    {
-        this.credentials = credentials;
-        DisposeClients();
-    }
+    public void SetCredentials(ICredentialsSet credentials) => 
+        SetCredentialsCore(credentials);
 
     /// <summary>
     /// Returns null when the credentials set gives no credential for the path.
@@ -80,8 +65,8 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     public override bool TryMove(AnyPath sourcePath, AnyPath targetPath, EntryMoveOptions options = EntryMoveOptions.None,
         TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
     {
-        // the S9 file API has no move: the caller copies and deletes
-        return false;
+        // moves within one account's storage go through the storage operations API; others give false
+        return MoveCore(sourcePath, targetPath, options, transactionSource.NonNull(), identitySource);
     }
 
     /// <summary>
