@@ -190,12 +190,25 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <summary>
     /// Occurs on data on write.
     /// </summary>
-    public event EventHandler<IOEventArgs> DataWritten;
+    public event EventHandler<IOEventArgs> DataWritten
+    {
+        add => AddStartedHandler(value);
+        remove => RemoveStartedHandler(value);
+    }
 
     /// <summary>
     /// Occurs on data on read.
     /// </summary>
-    public event EventHandler<IOEventArgs> DataRead;
+    public event EventHandler<IOEventArgs> DataRead
+    {
+        add => AddCompletedHandler(value);
+        remove => RemoveCompletedHandler(value);
+    }
+
+    /// <summary>
+    /// The handlers of <see cref="DataWritten"/> and <see cref="DataRead"/>.
+    /// </summary>
+    private EventHandler<IOEventArgs>? dataWritten, completedHandlers;
 
     /// <summary>
     /// Occurs when [on data written with handler].
@@ -203,7 +216,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <param name="args">The arguments.</param>
     public void OnDataWrittenWithHandler(IOEventArgs args)
     {
-        DataWritten?.Invoke(this, args);
+        dataWritten?.Invoke(this, args);
     }
 
     /// <summary>
