@@ -234,13 +234,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// </returns>
     public bool Pending(TransactionSource transactionSource = default, IdentitySource? identitySource = default)
     {
-        var arguments = new object?[] { transactionSource, identitySource };
-        // The call goes through the advice dispatcher so aspects run around it; the second handle
-        // is the method that does the work and the third invokes it with boxed arguments.
-        return (bool)AdviceDispatcher.ProceedWithArgsAndTarget(this, arguments,
-            GetAdviceMethodHandle(nameof(Pending), BindingFlags.Public | BindingFlags.Instance, typeof(TransactionSource), typeof(IdentitySource)),
-            GetAdviceMethodHandle("acb", BindingFlags.NonPublic | BindingFlags.Instance, typeof(TransactionSource), typeof(IdentitySource)),
-            GetAdviceMethodHandle("acc", BindingFlags.NonPublic | BindingFlags.Static, typeof(object), typeof(object[])));
+        return HasTransactionCore(transactionSource, identitySource);
     }
 
     /// <summary>
@@ -252,13 +246,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     public void Commit(TransactionCommitOptions commitOptions = default,
         TransactionSource transactionSource = default, IdentitySource? identitySource = default)
     {
-        var arguments = new object?[] { commitOptions, transactionSource, identitySource };
-        // The argument array order must match the casts in InvokeCommitInternal: options, source,
-        // identity.
-        AdviceDispatcher.ProceedWithArgsAndTarget(this, arguments,
-            GetAdviceMethodHandle(nameof(Commit), BindingFlags.Public | BindingFlags.Instance, typeof(TransactionCommitOptions), typeof(TransactionSource), typeof(IdentitySource)),
-            GetAdviceMethodHandle(nameof(CommitInternal), BindingFlags.NonPublic | BindingFlags.Instance, typeof(TransactionCommitOptions), typeof(TransactionSource), typeof(IdentitySource)),
-            GetAdviceMethodHandle(nameof(InvokeCommitInternal), BindingFlags.NonPublic | BindingFlags.Static, typeof(object), typeof(object[])));
+        CommitInternal(commitOptions, transactionSource, identitySource);
     }
 
     /// <summary>
@@ -268,11 +256,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <param name="identitySource">The identity source.</param>
     public void Rollback(TransactionSource transactionSource = default, IdentitySource? identitySource = default)
     {
-        var arguments = new object?[] { transactionSource, identitySource };
-        AdviceDispatcher.ProceedWithArgsAndTarget(this, arguments,
-            GetAdviceMethodHandle(nameof(Rollback), BindingFlags.Public | BindingFlags.Instance, typeof(TransactionSource), typeof(IdentitySource)),
-            GetAdviceMethodHandle("acd", BindingFlags.NonPublic | BindingFlags.Instance, typeof(TransactionSource), typeof(IdentitySource)),
-            GetAdviceMethodHandle("ace", BindingFlags.NonPublic | BindingFlags.Static, typeof(object), typeof(object[])));
+        RollbackCore(transactionSource, identitySource);
     }
 
     /// <summary>
@@ -281,11 +265,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <returns></returns>
     public ImmutableArray<(TransactionSource TransactionSource, IdentitySource? IdentitySource)> GetCommittedTransactions()
     {
-        // The dispatcher returns object, so the cast must match the declared return type exactly.
-        return (ImmutableArray<(TransactionSource TransactionSource, IdentitySource? IdentitySource)>)AdviceDispatcher.Proceed(this,
-            GetAdviceMethodHandle(nameof(GetCommittedTransactions), BindingFlags.Public | BindingFlags.Instance),
-            GetAdviceMethodHandle("abn", BindingFlags.NonPublic | BindingFlags.Instance),
-            GetAdviceMethodHandle("abo", BindingFlags.NonPublic | BindingFlags.Static, typeof(object), typeof(object[])));
+        return GetTransactionsCore();
     }
 
     /// <summary>
