@@ -115,7 +115,7 @@ namespace GalrozaOne.Server.IO.FS9
 
             // Statuses listed in ignoreErrors do not throw. The caller then receives the response
             // and must check its status itself.
-            ThrowIfError(() => GetEntryPath(request), response, ignoreErrors);
+            ThrowIfError(() => EntryPath.FromUri(request.Uri), response, ignoreErrors);
             return response;
         }
 
