@@ -22,6 +22,12 @@ internal sealed class AgentLogWriter : ILog9Writer
     }
 
     /// <inheritdoc />
+    public void Write(IEnumerable<Log9Entry> entries)
+    {
+        _agentFactory().Log(entries.ToArray());
+    }
+
+    /// <inheritdoc />
     public void Flush()
     {
     }

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Net.Sockets;
+using GalrozaOne.Configuration;
 using GalrozaOne.Diagnostic;
 using GalrozaOne.Http;
 using GalrozaOne.Http.Net.Tcp;
@@ -35,8 +36,13 @@ internal sealed class AutoHttpServer : IDisposable
 
     public int GetPort()
     {
-        return 10060;
+        return ConfiguredPort;
     }
+
+    /// <summary>
+    /// The engine's HTTP port: the <c>GalrozaOneEngineHttpPort</c> setting (environment), or <see cref="Service.DefaultEngineHttpPort"/>.
+    /// </summary>
+    public static int ConfiguredPort => int.TryParse(Environment.GetEnvironmentVariable("GalrozaOneEngineHttpPort"), out var port) && port > 0 ? port : Service.DefaultEngineHttpPort;
 
     private string? _serverName;
 
@@ -101,7 +107,7 @@ internal sealed class AutoHttpServer : IDisposable
                 FiberUtility.Sleep(10.s());
                 // if we have tried sufficiently many times, kill other instances
                 if (retry == 30)
-                    ProcessUtility.KillOthers(System.Diagnostics.Process.GetCurrentProcess(), ProcessTermination.DefaultForce);
+                    System.Diagnostics.Process.GetCurrentProcess().KillOthers();
             }
             catch (Exception exception)
             {

@@ -17,6 +17,8 @@ using GalrozaOne.Http.Utility;
 using GalrozaOne.IO;
 using GalrozaOne.Log;
 using GalrozaOne.MetaAssembly.One;
+using GalrozaOne.MrAdvice.Advice;
+using GalrozaOne.Net.Http.Rest;
 using GalrozaOne.Remoting;
 using GalrozaOne.Serialization;
 using GalrozaOne.Utility;
@@ -26,7 +28,7 @@ internal sealed partial class BackupRequestHandler : IHttpRequestHandler, IAutoD
 {
     private readonly IMessagingChannel _backupSubProcess;
     private readonly IAgentApi _agentApi;
-    private readonly ICache<string, byte[]> _cache;
+    private readonly ICache<string, byte[]> _cache = new MemoryCache<string, byte[]>();
     private EventHandler _onLoaded;
     private int _requestId;
 
@@ -54,10 +56,27 @@ internal sealed partial class BackupRequestHandler : IHttpRequestHandler, IAutoD
                 log9Writer.Write(log9Entry.ToReadOnlySingleton<Log9Entry>());
         };
 
-        _agentApi = oneFactory.Create<IAgentApi>(subProcessV2);
+        _agentApi = new MessagingClientRestClient(subProcessV2, (byte)BackupRequestOrigin.Attach).Handle<IAgentApi>();
     }
 
     public IAgentApi GetAgentApi() => _agentApi;
+
+    /// <summary>
+    /// Answers a request of the local HTTP server: from this machine as local console, otherwise as public.
+    /// </summary>
+    public HttpResponse ProcessRequest(HttpRequest request, HttpRequestContext context)
+    {
+        var origin = context?.ClientAddress is { } address && IPAddress.IsLoopback(address) ? BackupRequestOrigin.LocalConsole : BackupRequestOrigin.Public;
+        return FailSafe(() => ProcessPlus(request, origin), null);
+    }
+
+    /// <summary>
+    /// Answers a request relayed by the remote server.
+    /// </summary>
+    public HttpResponse Serve(HttpRequest request)
+    {
+        return FailSafe(() => ProcessPlus(request, BackupRequestOrigin.ReverseProxy), null);
+    }
 
     public void AddChangedHandler(EventHandler eventHandler)
     {

@@ -5,7 +5,6 @@ using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Dimensional;
 using GalrozaOne.Drawing;
-using GalrozaOne.Engine.Log;
 using GalrozaOne.Exceptions;
 using GalrozaOne.Http;
 using GalrozaOne.Http.Exceptions;
@@ -34,6 +33,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Authentication;
 using System.Threading;
+using HttpClient = GalrozaOne.Http.HttpClient;
 
 /// <summary>
 /// Main service that is executed when service runs
@@ -115,14 +115,14 @@ internal sealed partial class EngineServer
     {
         try
         {
-            var prilanixApi = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(prilanixClientInformation.Credential, prilanixClientInformation.ServerNodes), new PrilanixClientParameters { ProxyConfiguration = ProxyProvider.GetProxyConfiguration(prilanixClientInformation.Proxy), AllowInvalidCertificate = prilanixClientInformation.AllowInvalidCertificate });
+            var prilanixApi = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters((ICredentialsSet)prilanixClientInformation.Credential, prilanixClientInformation.ServerNodes), new PrilanixClientParameters { ProxyConfiguration = ProxyProvider.GetProxyConfiguration(prilanixClientInformation.Proxy), AllowInvalidCertificate = prilanixClientInformation.AllowInvalidCertificate });
             try
             {
                 // The last logged version is fetched from the server only once per process, since
                 // lastVersion is static. Later calls compare against the in-memory value, so every
                 // instance shares it.
                 if (lastVersion == null)
-                    lastVersion = prilanixApi.AsService<IDataPrilanixApi9>()?.GetLatestData(CoreEvent9.SetupUpdate, 0).SingleOrDefault()?.TryGet<VersionValue>(Log9.AgentVersionValueName)?.Value;
+                    lastVersion = prilanixApi.AsService<IDataPrilanixApi9>()?.GetLatestData(CoreEvent9.SetupUpdate, 0).SingleOrDefault()?.TryGet<VersionValue>()?.Value;
                 var previousVersion = lastVersion;
                 var agentVersion = prilanixClientInformation.Agent.Version;
                 // An entry is written only when the agent version differs from the last known one.
@@ -135,7 +135,7 @@ internal sealed partial class EngineServer
                     lastVersion = agentVersion.Value;
                     var log9Entry = CoreEvent9.SetupUpdate.GetLog9Entry(agentVersion);
                     if (previousVersion != null)
-                        log9Entry = log9Entry.WithValue(ValueInstance.PreviousVersion, (VersionValue)previousVersion);
+                        log9Entry = log9Entry.WithValue(GalrozaOne.Core.ValueInstance.PreviousVersion, (VersionValue)previousVersion);
                     log9Entry.Write();
                 }
             }
@@ -164,8 +164,8 @@ internal sealed partial class EngineServer
         stopReason = reason;
         VoidLog9EventDescriptor descriptor = reason switch
         {
-            ServiceStopReason.ComputerHibernate => CoreEvent9.ServiceStopComputerHibernate,
-            ServiceStopReason.ComputerShutdown => CoreEvent9.ServiceStopComputerShutdown,
+            ServiceStopReason.SystemHibernate => CoreEvent9.ServiceStopComputerHibernate,
+            ServiceStopReason.SystemShutdown => CoreEvent9.ServiceStopComputerShutdown,
             _ => CoreEvent9.ServiceStopService,
         };
         log.Write([descriptor.GetLog9Entry()]);
@@ -310,7 +310,7 @@ internal sealed partial class EngineServer
     {
         // The system log is written first because Log9 may be unavailable, for instance during
         // stop.
-        systemLogger.WriteError($"EngineServer - Unhandled exception: {exception.ToDisplayString(FormattableExceptionStringOptions.Any)}");
+        systemLogger.WriteError($"EngineServer - Unhandled exception: {exception.ToDisplayString()}");
         try
         {
             Log9.WriteError($"{exception}");
@@ -418,7 +418,7 @@ internal sealed partial class EngineServer
         if (reverseProxyInformation.LiteralCoreAuthenticationKey != null)
             return new ScramClientAuthenticationModule(new CoreAuthenticationKey(reverseProxyInformation.AccountName, reverseProxyInformation.LiteralCoreAuthenticationKey.FromJsonString<AuthenticationKey>()));
         if (reverseProxyInformation.LiteralPrivateKeyCredential != null)
-            return new AWSChallengeClientAuthenticationModule(PrivateKeyCredential.FromSerializable(SerializablePrivateKeyCredential.FromLiteral(reverseProxyInformation.LiteralPrivateKeyCredential)));
+            return new AwsChallengeClientModule(PrivateKeyCredential.FromSerializable(SerializablePrivateKeyCredential.FromLiteral(reverseProxyInformation.LiteralPrivateKeyCredential)), uri => uri.Host == reverseProxyInformation.Host.Host);
         return null;
     }
 

@@ -17,6 +17,7 @@ internal sealed class LogBuffer : ILog9Writer, IAutoDisposable
     private readonly Queue<Log9Entry> _buffer;
     private long _offset;
     private Func<IAgentApi> _getAgentApi;
+    private PrilanixClientInformation _clientInformation;
 
     public LogBuffer()
     {
@@ -83,5 +84,20 @@ internal sealed class LogBuffer : ILog9Writer, IAutoDisposable
     public void SetAgentProvider(Func<IAgentApi> getAgentApi)
     {
         _getAgentApi = getAgentApi;
+    }
+
+    /// <summary>
+    /// The agent, when one is running (null otherwise).
+    /// </summary>
+    public IAgentApi jn() => _getAgentApi?.Invoke();
+
+    /// <summary>
+    /// The last client information the agent gave (null while it is still loading).
+    /// </summary>
+    public PrilanixClientInformation jr() => _clientInformation;
+
+    public void SetClientInformation(PrilanixClientInformation clientInformation)
+    {
+        _clientInformation = clientInformation;
     }
 }

@@ -12,13 +12,14 @@ internal sealed class RemoteHttpResponse : HttpResponse
     private readonly IMessage _message;
 
     public RemoteHttpResponse(IMessage message)
+        : base(System.Net.HttpStatusCode.OK)
     {
         // The message is held so its streams stay open as long as this response lives.
         this._message = message;
         Stream responseStream = message.GetResponseStream();
         // The stream is retained, so reading it does not close it before the message itself is
         // disposed.
-        base.Read(responseStream.Retain());
+        base.Read(responseStream.Retain(), null);
     }
 
     protected override void Dispose(bool disposing)
@@ -37,4 +38,9 @@ internal sealed partial class NonSeekableMemoryStream : MemoryStream
     ///   <para>Gets a value indicating whether the current stream supports seeking.</para>
     /// </summary>
     public override bool CanSeek => false;
+
+    public NonSeekableMemoryStream(byte[] buffer)
+        : base(buffer)
+    {
+    }
 }

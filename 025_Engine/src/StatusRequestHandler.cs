@@ -7,7 +7,6 @@ using System.Net;
 using System.Text;
 using System.Text.Json.Serialization;
 using GalrozaOne;
-using GalrozaOne.Agent.Api;
 using GalrozaOne.Aspect;
 using GalrozaOne.Backup;
 using GalrozaOne.Backup.Api.Objects;
@@ -25,7 +24,6 @@ using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.Log;
 using GalrozaOne.Reflection;
-using GalrozaOne.Resource;
 using GalrozaOne.Security;
 using GalrozaOne.Serialization;
 using GalrozaOne.Server.Client.Http;
@@ -38,7 +36,7 @@ using Console = System.Console;
 internal sealed class StatusRequestHandler : IHttpRequestHandler, IDisposable, IAutoDisposable
 {
     private readonly LogBuffer logBuffer;
-    private readonly Serializer serializer = Serializer.CreateGalrozaOneJsonDataContractSerializer(JsonFormatterOptions.Indented, DataContractSerializationMapperOptions.HttpDefault);
+    private readonly Serializer serializer = Serializer.CreateGalrozaOneJsonDataContractSerializer(JsonFormatterOptions.Default, DataContractSerializationMapperOptions.Default);
     public StatusRequestHandler(LogBuffer logBuffer)
     {
         this.logBuffer = logBuffer;

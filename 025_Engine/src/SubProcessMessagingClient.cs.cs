@@ -33,7 +33,7 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
     public SubProcessMessagingClient(string prefix, bool elevate, IProcessProvider? processProvider = null)
     {
         _prefix = prefix;
-        _processProvider = processProvider ?? ProcessProviders.Current;
+        _processProvider = processProvider ?? ProcessProvider.Instance;
     }
 
     /// <summary>

@@ -1,15 +1,11 @@
 using GalrozaOne.Agent;
-using GalrozaOne.Agent.Api;
 using GalrozaOne.Agent.Configuration;
-using GalrozaOne.Agent.Core;
-using GalrozaOne.Client;
 using GalrozaOne.CommandLine;
 using GalrozaOne.Core;
 using GalrozaOne.Core.Http;
 using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Core.Security.Keyrings;
-using GalrozaOne.Core.Synchronization;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
@@ -24,7 +20,6 @@ using GalrozaOne.Security.Cryptography.Asymmetric;
 using GalrozaOne.Security.Secret;
 using GalrozaOne.Server;
 using GalrozaOne.Server.Client.Http;
-using GalrozaOne.Server.Client.MetaAssembly;
 using GalrozaOne.Server.Client.Unified;
 using GalrozaOne.Server.Objects;
 using GalrozaOne.SystemService;
@@ -118,7 +113,7 @@ public static partial class ServiceApplication
         // them.
         var nodes = GetServers(credential, hostPart, agent);
         // instance to connect to server
-        using var api = PrilanixApi9Client.Create(new(credential, nodes), agent.PrilanixClientParameters);
+        using var api = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(credential, nodes), agent.PrilanixClientParameters);
         // no way to avoid creating a key
         var authKey = new AuthenticationKey(RandomGenerator.GenerateBytes(64).AsSpan(), "AuthKey");
         // now get the server key
@@ -171,7 +166,7 @@ public static partial class ServiceApplication
         // instance to connect to server
         // from brand or override
         var nodes = !hostPart.IsNullOrEmpty() ? new(ServerNode.FromServerName(hostPart).ToReadOnlySingleton()) : agent.BrandNodes;
-        using var api = PrilanixApi9Client.Create(new(credential, nodes), agent.PrilanixClientParameters);
+        using var api = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(credential, nodes), agent.PrilanixClientParameters);
         // Returns null when the server lists no entry, and throws when it lists more than one.
         var create = api.AsService<IAdministrationPrilanixApi9>().GetServers(credential.Account).SingleOrDefault()?.ServerNodes;
         return create;
