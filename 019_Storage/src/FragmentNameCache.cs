@@ -44,4 +44,6 @@ internal sealed class FragmentNameCache : INameCache, IDirectoryNameCache
     {
         _map.Set(name, fullName);
     }
+
+    public void Dispose() => GalrozaOne.Aspect.LightDispose.DisposeSurrogate(this);
 }

@@ -2,21 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using GalrozaOne.Backup.Storage.IO.FS9.Fragment.Collections;
-using GalrozaOne.Backup.Storage.IO.FS9.Fragment.Operations;
-using GalrozaOne.Backup.Storage.IO.FS9.Types;
 using GalrozaOne.Collections;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Aspect;
-using GalrozaOne.IO.FS9.Attribute;
-using GalrozaOne.IO.FS9.Fragment;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
 using GalrozaOne.Log;
 using GalrozaOne.Utility;
 using GalrozaOne.Cache;
-using GalrozaOne.Common;
-using GalrozaOne.IO.FS9.Generic;
 
 namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment;
 

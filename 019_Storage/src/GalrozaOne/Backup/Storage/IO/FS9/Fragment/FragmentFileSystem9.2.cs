@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using GalrozaOne.Backup.Storage.IO.FS9.Description;
 using GalrozaOne.Cache;
 using GalrozaOne.IO.Factory;
 using GalrozaOne.IO.FS9;

@@ -1,15 +1,11 @@
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Exceptions;
-using GalrozaOne.IO.FS9.Fragment;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
 using GalrozaOne.IO.Factory;
-using GalrozaOne.IO.FilePattern;
 using GalrozaOne.Serialization;
-using GalrozaOne.Sys;
 
 
-using GalrozaOne.Common.Cryptography;
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
@@ -54,7 +50,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
 
     /// <inheritdoc />
     [SuppressMessage("Simplification", "HAA0101:Array allocation for params parameter", Justification = "<Pending>")]
-    public override EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, EntryVersionType type = EntryVersionType.Normal,
+    public override EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, EntryVersionType type = EntryVersionType.File,
         EntryVersionAttributes attributes = EntryVersionAttributes.None,
         TransactionSource transactionSource = null, IdentitySource identitySource = null, ulong? length = null, EntryVersionInformation previousVersion = null)
     {
@@ -248,6 +244,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
             typeof(FragmentFileSystem9).GetMethod("InvokeGetForkInformation", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(object), typeof(object[]) }, null).MethodHandle);
     }
 
+#if false // a repeat: the forks of a version are read from its sealed archive by FragmentFileSystem9.12.cs
     /// <summary>
     /// Gets the forks.
     /// </summary>
@@ -297,6 +294,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
             yield return new(version.Name, fragmentInformation, data, encryption, fragmentSize);
         }
     }
+
+#endif
 
     /// <summary>
     /// Reads the fragment entry.

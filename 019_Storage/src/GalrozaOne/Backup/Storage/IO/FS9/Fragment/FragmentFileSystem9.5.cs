@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
-using GalrozaOne.Common.Cryptography;
 using GalrozaOne.IO;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Aspect;
@@ -17,7 +16,6 @@ using GalrozaOne.Log;
 using GalrozaOne.Reflection;
 using GalrozaOne.Serialization;
 using GalrozaOne.Utility;
-using GalrozaOne.Backup.IO;
 
 namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment;
 

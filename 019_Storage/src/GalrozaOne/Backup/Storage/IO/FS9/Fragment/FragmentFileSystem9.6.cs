@@ -1,16 +1,9 @@
-using GalrozaOne.Backup.IO.Aspect;
-using GalrozaOne.Backup.IO.FragmentStore;
 using GalrozaOne.Cache;
-using GalrozaOne.Cache.LowLevel;
-using GalrozaOne.Cache.Memory;
-using GalrozaOne.Crypto;
 using GalrozaOne.IO;
 using GalrozaOne.IO.Factory;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Aspect;
 using GalrozaOne.IO.FS9.Exceptions;
-using GalrozaOne.IO.FS9.Fragment;
-using GalrozaOne.IO.FS9.Primitive;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Tar;
 using GalrozaOne.IO.FS9.Transactions;

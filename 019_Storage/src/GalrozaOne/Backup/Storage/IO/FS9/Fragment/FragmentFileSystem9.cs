@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using GalrozaOne.Backup.Storage.IO.FS9.Fragment;
-using GalrozaOne.Backup.Storage.IO.FS9.Fragment.Serialization;
 using GalrozaOne.IO.Factory;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Aspect;
@@ -14,8 +13,6 @@ using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using GalrozaOne.Cache;
-using GalrozaOne.Common;
-using GalrozaOne.IO.FS9.ReferenceCounting;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.Log;
 using GalrozaOne.Utility;
@@ -150,7 +147,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
     }
 
     /// <inheritdoc />
-    public bool TryWrite(IEnumerable<(AnyPath Path, byte[] Data)> files, EntryAccess access = EntryAccess.Write, TransactionSource? transactionSource = default, IdentitySource? identitySource = default)
+    public bool TryWrite(IEnumerable<(AnyPath path, byte[] content)> files, EntryAccess access = EntryAccess.Write, TransactionSource? transactionSource = default, IdentitySource? identitySource = default)
     {
         return CanWriteFragments(files, access, transactionSource, identitySource);
     }
@@ -190,6 +187,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         return EnumerateFileChecks(filesDirectory, o);
     }
 
+#if false // a repeat: the check of version files builds from FragmentFileSystem9.12.cs
     [SuppressMessage("Style", "IDE0060:Supprimer le paramètre inutilisé", Justification = "We want to ensure the whole storage is read, so we use existing iterators")]
     private IEnumerable<FileSystemCheck> EnumerateFileChecks(EntryPath path, FileSystemCheckOptions options)
     {
@@ -199,6 +197,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         foreach (var check in checker.Check(path))
             yield return check;
     }
+
+#endif
 
     private IEnumerable<EntryPath> GetFragmentChildren(FileSystemCheckOptions o)
     {
