@@ -18,7 +18,7 @@ public class SessionDurationReportPart : ReportPart
     /// </summary>
 		private readonly IEnumerable<ReportPartRequirement> _requirements =
     [
-        new ReportPartRequirement(CoreEvent9.TransferAssessment, ReportPartRequirementType.Group)
+        new ReportPartRequirement(CoreEvent9.TransferAssessment, ReportPartRequirementType.Session)
     ];
 
     /// <summary>

@@ -21,7 +21,7 @@ public class SessionHeaderReportPart : ReportPart
     /// </summary>
 		private readonly IEnumerable<ReportPartRequirement> _requirements =
     [
-        new ReportPartRequirement(CoreEvent9.TransferAssessment, ReportPartRequirementType.Group)
+        new ReportPartRequirement(CoreEvent9.TransferAssessment, ReportPartRequirementType.Session)
     ];
 
     /// <summary>

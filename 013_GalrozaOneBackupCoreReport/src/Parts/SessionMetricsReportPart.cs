@@ -14,7 +14,7 @@ public class SessionMetricsReportPart : ReportPart
 {
     private readonly IEnumerable<ReportPartRequirement> _requirements = new[]
     {
-        new ReportPartRequirement(CoreEvent9.TransferAssessment, ReportPartRequirementType.Group)
+        new ReportPartRequirement(CoreEvent9.TransferAssessment, ReportPartRequirementType.Session)
     };
 
     /// <inheritdoc />

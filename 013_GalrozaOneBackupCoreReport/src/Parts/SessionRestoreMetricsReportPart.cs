@@ -12,7 +12,7 @@ public class SessionRestoreMetricsReportPart : ReportPart
 {
     private readonly IEnumerable<ReportPartRequirement> _requirements = new[]
     {
-        new ReportPartRequirement(CoreEvent9.TransferAssessment, ReportPartRequirementType.Group)
+        new ReportPartRequirement(CoreEvent9.TransferAssessment, ReportPartRequirementType.Session)
     };
 
     /// <inheritdoc />

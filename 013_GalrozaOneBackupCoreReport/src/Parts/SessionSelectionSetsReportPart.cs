@@ -15,7 +15,7 @@ public class SessionSelectionSetsReportPart : ReportPart
 {
     private readonly IEnumerable<ReportPartRequirement> _requirements = new[]
     {
-        new ReportPartRequirement(CoreEvent9.TransferAssessmentSelectionSets, ReportPartRequirementType.Group)
+        new ReportPartRequirement(CoreEvent9.TransferAssessmentSelectionSets, ReportPartRequirementType.Session)
     };
 
     /// <inheritdoc />

@@ -29,8 +29,8 @@ namespace GalrozaOne.Backup.Core.Report.Parts
 
         readonly IEnumerable<ReportPartRequirement> _requirements = new[]
         {
-            new ReportPartRequirement(CoreEvent9.TransferAssessment, ReportPartRequirementType.Group),
-            new ReportPartRequirement(CoreEvent9.TransferEntry, ReportPartRequirementType.Group, 500000)
+            new ReportPartRequirement(CoreEvent9.TransferAssessment, ReportPartRequirementType.Session),
+            new ReportPartRequirement(CoreEvent9.TransferEntry, ReportPartRequirementType.Session, 500000)
         };
 
         public override IEnumerable<ReportPartRequirement> Requirements => _requirements;
