@@ -2,11 +2,10 @@ using GalrozaOne.Collections;
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects;
 using GalrozaOne.Core.Objects.Security;
-using GalrozaOne.Core.ValueInstance;
+using static GalrozaOne.Core.ValueInstance;
 using GalrozaOne.Dimensional;
 using GalrozaOne.Log;
 using GalrozaOne.Values;
-using GalrozaOne.Values.Suffixes;
 using System.Diagnostics;
 
 namespace GalrozaOne.Backup.Core.Report.Model;

@@ -1,5 +1,3 @@
-using GalrozaOne.Server.Api;
-using GalrozaOne.Server.Api.Descriptors;
 using GalrozaOne.Utility;
 using GalrozaOne.Dimensional;
 

@@ -1,7 +1,3 @@
-using GalrozaOne.Backup.Recipe;
-using GalrozaOne.Compatibility;
-using GalrozaOne.Server.Api;
-using GalrozaOne.Server.Api.Descriptors;
 using GalrozaOne.Utility;
 using System.Globalization;
 using GalrozaOne.Dimensional;

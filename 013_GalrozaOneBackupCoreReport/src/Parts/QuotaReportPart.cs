@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects.Security;
-using GalrozaOne.Log.Objects;
 using GalrozaOne.Server.Objects;
 using GalrozaOne.Utility;
 using GalrozaOne.Backup.Core.Report.Model;

@@ -1,12 +1,10 @@
 using System.Collections.Immutable;
 using System.Globalization;
 using GalrozaOne.Backup.Core.Report.Model;
-using GalrozaOne.Core.Api;
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Utility;
 using GalrozaOne.Values;
-using GalrozaOne.Values.Formatting.Culture;
 
 namespace GalrozaOne.Backup.Core.Report.Parts;
 

@@ -1,13 +1,10 @@
 using System.Globalization;
 using GalrozaOne.Backup.Core.Report.Model;
-using GalrozaOne.Core.Api;
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Log;
-using GalrozaOne.Log.Formatting.Culture;
 using GalrozaOne.Utility;
 using GalrozaOne.Values;
-using GalrozaOne.Values.Formatting.Culture;
 
 namespace GalrozaOne.Backup.Core.Report.Parts;
 
