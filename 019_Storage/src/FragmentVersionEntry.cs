@@ -34,7 +34,7 @@ internal sealed class FragmentVersionEntry
             EnsureAttributes(true).Type = type;
             // Folder state is kept in the flags as well, so it can be read even when no attributes
             // object exists.
-            if (type == EntryVersionType.Folder) _flags |= FragmentEntryVersionFlags.IsFolder;
+            if (type == EntryVersionType.Directory) _flags |= FragmentEntryVersionFlags.IsFolder;
         }
     }
     public EntryPath GetPath() => _path;

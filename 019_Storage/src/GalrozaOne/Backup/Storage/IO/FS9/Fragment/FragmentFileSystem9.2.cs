@@ -221,10 +221,8 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
         /// <returns></returns>
         protected virtual byte[] EncryptName(string name)
         {
-            // No encryption is applied here; the name is returned as plain UTF-8 bytes unless an
-            // override changes this.
-            var buffer = Encoding.UTF8.GetBytes(name);
-            return buffer;
+            // The name is encrypted with its 2-byte header, as DecryptName reads it back.
+            return EncryptName2(name);
         }
 
         /// <summary>
@@ -327,7 +325,19 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
         /// <param name="encryptionKey"></param>
         /// <returns></returns>
         private int DecryptNameBytes(byte[] buffer, int index, int count, byte[] destinationBuffer, int destinationIndex, string encryptionAlgorithm, string encryptionCipherMode, string encryptionPaddingMode, EncryptionKey encryptionKey)
-            => buffer.Decrypt(index, count, destinationBuffer, destinationIndex, encryptionAlgorithm, encryptionCipherMode, encryptionPaddingMode, encryptionKey, cryptoTransformCache);
+            => Cryptography.Decrypt(buffer, index, count, destinationBuffer, destinationIndex, encryptionAlgorithm, encryptionCipherMode, encryptionPaddingMode, encryptionKey, cryptoTransformCache);
+
+        /// <summary>
+        /// Decrypts a name with the name cipher and the key EncryptName2 uses.
+        /// </summary>
+        private int Decrypt(byte[] buffer, int index, int count, byte[] destinationBuffer, int destinationIndex, bool random)
+            => DecryptNameBytes(buffer, index, count, destinationBuffer, destinationIndex, NameEncryptionAlgorithm, NameEncryptionAlgorithm != null ? NameEncryptionCipherMode : null, NameEncryptionAlgorithm != null ? NameEncryptionPaddingMode : null, EncryptionKey[0]);
+
+        /// <summary>
+        /// Opens the decrypting reader of an encrypted file, giving its encryption header.
+        /// </summary>
+        private Stream CreateEncryptedStream(Stream stream, out EncryptionInformation encryption)
+            => stream.CreateAutoDecryptionStream(EncryptionKey, cryptoTransformCache, out encryption);
 
         /// <summary>
         /// Gets the inner file system.

@@ -2,6 +2,7 @@ using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
+using GalrozaOne.IO;
 using GalrozaOne.IO.Factory;
 using GalrozaOne.Serialization;
 

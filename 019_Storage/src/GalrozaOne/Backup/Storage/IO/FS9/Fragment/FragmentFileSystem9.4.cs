@@ -18,7 +18,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
 {
     public override void Delete(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.ReadWrite, bool recurse = false, TransactionSource transactionSource = null, IdentitySource identitySource = null)
     {
-        base.Delete(path, version, access, recurse, transactionSource, identitySource);
+        CreateDeletedMarker(GetExistingEntry(path, transactionSource, identitySource), version, transactionSource, identitySource);
     }
 
     protected override EntryPath TryParsePath(string literal)

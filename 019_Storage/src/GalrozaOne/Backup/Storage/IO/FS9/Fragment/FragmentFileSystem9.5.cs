@@ -16,6 +16,7 @@ using GalrozaOne.Log;
 using GalrozaOne.Reflection;
 using GalrozaOne.Serialization;
 using GalrozaOne.Utility;
+using GalrozaOne.Security;
 
 namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment;
 

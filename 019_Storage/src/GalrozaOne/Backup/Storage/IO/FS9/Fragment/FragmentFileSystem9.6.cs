@@ -63,7 +63,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         // The whole sealed version file is copied into memory before it is opened as a tar.
         var memoryStream = new MemoryStream();
         using (var stream = GetInnerFileSystem()
-            .Open(s.BackingPath, access: EntryAccess.Read, source: transactionSource, identitySource: identitySource))
+            .Open(s.BackingPath, access: EntryAccess.Read, transactionSource: transactionSource, identitySource: identitySource))
             stream.CopyTo(memoryStream);
 
         RaiseSecondaryPhysicalEvent(memoryStream.Length);
@@ -72,7 +72,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         memoryStream.SeekToBegin();
 
         // The tar file system owns the memory stream and disposes it.
-        var fileSystem = new TarFileSystem9(memoryStream, dispose: true);
+        var fileSystem = new TarFileSystem9(memoryStream, ownsStream: true);
         return (fileSystem, EntryPath.Relative());
     }
 
@@ -147,7 +147,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         {
             var folderPath = folder.FullBackingDirectoryPath / (entryFileName + ".folder");
             GetInnerFileSystem().CreateDirectory(folderPath, access: EntryAccess.Write | EntryAccess.Create,
-                source: transactionSource, identitySource: identitySource);
+                transactionSource: transactionSource, identitySource: identitySource);
         }
     }
 
@@ -217,12 +217,12 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         using var tarStream = new TemporaryStream(WriteFragmentSize + UnitsUtility.KiB(10), "version");
         // The tar file system is disposed before the stream is rewound. This flushes the tar
         // structure, while dispose: false keeps the stream itself open.
-        using (var fileSystem = new TarFileSystem9(tarStream, dispose: false))
+        using (var fileSystem = new TarFileSystem9(tarStream, ownsStream: false))
             foreach (var part in parts)
                 WriteFork(part, fileSystem, transactionSource, identitySource);
 
         tarStream.SeekToBegin();
-        using var stream = GetInnerFileSystem().Create(path, source: transactionSource, identitySource: identitySource);
+        using var stream = GetInnerFileSystem().Create(path, transactionSource: transactionSource, identitySource: identitySource);
         tarStream.CopyTo(stream);
         return tarStream.Length;
     }
@@ -259,7 +259,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
 
         // The marker is an empty file. Its meaning lies only in its name, which carries the
         // deleted, immediate-only and sealed flags.
-        using var stream = GetInnerFileSystem().Create(versionPath, source: transactionSource, identitySource: identitySource);
+        using var stream = GetInnerFileSystem().Create(versionPath, transactionSource: transactionSource, identitySource: identitySource);
     }
 
     /// <summary>
@@ -279,7 +279,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         {
             GetInnerFileSystem()
                .TryWrite(fragments.Select(p => (AnyPath: (AnyPath)p.Name, p.Data)),
-                    access: EntryAccess.Write | EntryAccess.Create, source: transactionSource, identitySource: identitySource);
+                    access: EntryAccess.Write | EntryAccess.Create, transactionSource: transactionSource, identitySource: identitySource);
 
             foreach (var (_, data) in fragments)
                 RaisePhysicalEvent(data.Length);
@@ -319,7 +319,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         TransactionSource transactionSource, IdentitySource identitySource)
     {
         var partPath = GetForkFileName((EntryForkID)part);
-        using var stream = fileSystem.Create(EntryPath.Relative(partPath), access: EntryAccess.Write, source: transactionSource, identitySource: identitySource);
+        using var stream = fileSystem.Create(EntryPath.Relative(partPath), access: EntryAccess.Write, transactionSource: transactionSource, identitySource: identitySource);
         // A fork is encrypted when the parameters request it for fragmented forks, or whenever it
         // carries fragment data.
         using var streamToWrite = CreateConditionalEncryptedStream(stream, parameters.EncryptFragmentedForks || part.Data != null);
@@ -366,7 +366,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         // When reindexing, the move keeps the old entry as well.
         if (reindex)
             options |= EntryMoveOptions.KeepOld;
-        GetInnerFileSystem().Move(from, to, options, source: transactionSource, identitySource: identitySource);
+        GetInnerFileSystem().Move(from, to, options, transactionSource: transactionSource, identitySource: identitySource);
     }
 
     #endregion

@@ -139,7 +139,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
             {
                 if (count != WriteFragmentSize)
                     throw new ArgumentException("E1026: count must be a multiple of block size");
-                return new FragmentReference(fragment: null, version: version);
+                return new FragmentReference(fragmentSignature: null, version: version);
             }
 
             // The reference is derived from a hash of the content. Identical data maps to the same

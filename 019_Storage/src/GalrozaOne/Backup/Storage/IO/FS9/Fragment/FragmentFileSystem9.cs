@@ -116,7 +116,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
     {
         innerFileSystem = storageFileSystem9;
         this.parameters = parameters;
-        cryptoTransformCache = new(encryptionKey: this.parameters.EncryptionKey);
+        cryptoTransformCache = new();
         nameCache = this.parameters.NameCache;
         rootEntry = new(storageFileSystem9.Root);
     }
