@@ -228,7 +228,7 @@ internal sealed class FragmentStream2 : FragmentStream, IFragmentStream
         // version are never written twice.
         if (!_fragmentSignatures.Contains(fragmentReference.FragmentSignature) && !IsEmptyFragment(value, count))
         {
-            fileSystem.WriteFragment(value, 0, count, _now, _transactionSource, _identitySource);
+            fileSystem.WriteFragment(value, 0, count, _now, _transactionSource, _identitySource, fragmentReference);
             // The signature is recorded only after WriteFragment returns. If the write throws, the
             // same content will be tried again on a later segment.
             _fragmentSignatures.Add(fragmentReference.FragmentSignature);
@@ -296,7 +296,7 @@ internal sealed class FragmentStream2 : FragmentStream, IFragmentStream
             return forkReference;
         }
         // otherwise, create a ref with default content
-        return _fileSystem.WriteFragment(null, 0, FragmentSize, _now, _transactionSource, _identitySource);
+        return _fileSystem.WriteFragment(null, 0, FragmentSize, _now, _transactionSource, _identitySource, null);
     }
 
     #region Close / Flush

@@ -63,7 +63,7 @@ public class FragmentEntryFork : EntryForkInformation
             return FragmentReferences.Select(s => s.FragmentSignature).ToArray();
         }
         [Serialize(Name = "Fragments")]
-        set => FragmentReferences = value?.Select(s => new FragmentReference(s)).ToArray();
+        set => FragmentReferences = value?.Select(s => new FragmentReference(s, null)).ToArray();
     }
 
     // ReSharper disable once MemberCanBePrivate.Global

@@ -62,7 +62,7 @@ internal sealed class FragmentEntryStream : Stream, IFragmentReferenceSource
 		int fragmentSize, TransactionSource transactionSource, IdentitySource identitySource)
 	{
 		this.fragmentFileSystem9 = fragmentFileSystem9;
-		length = fork.Length;
+		length = fork.ForkLength;
 		this.fragmentSize = fragmentSize;
 		fragmentReferences = fork.FragmentReferences;
 		// -1 never matches a fragment index, so the first read always loads.

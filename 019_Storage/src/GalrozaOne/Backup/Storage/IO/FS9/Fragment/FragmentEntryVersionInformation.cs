@@ -155,7 +155,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
         /// <exception cref="ArgumentException">Version must be UTC</exception>
         internal FragmentEntryVersionInformation(EntryPath backingPath, DateTime version, FragmentEntryVersionFlags flags, EntryVersionInformationAttributes attributes,
             FragmentFileSystem9 fragmentFileSystem, TransactionSource transactionSource, IdentitySource identitySource)
-            : base(version, null, version, version, flags.HasAny(FragmentEntryVersionFlags.IsFolder) ? EntryVersionType.Directory : EntryVersionType.File, 0, GetState(flags), attributes: attributes)
+            : base(version, null, version, version, flags.HasAny(FragmentEntryVersionFlags.IsFolder) ? EntryVersionType.Directory : EntryVersionType.File, 0, GetState(flags), extendedAttributes: attributes)
         {
             // Only UTC versions are accepted, because the version time also seeds the creation and
             // last-write times.

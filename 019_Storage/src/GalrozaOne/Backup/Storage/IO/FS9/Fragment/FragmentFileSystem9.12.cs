@@ -82,7 +82,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 		/// <param name="identitySource">The identity source.</param>
 		/// <returns></returns>
 		/// <exception cref="System.Security.Cryptography.CryptographicException"></exception>
-		private IEnumerable<FragmentEntryFork?> EnumerateForks(FragmentEntryVersionInformation versionInfo, bool allowUnencrypted,
+		internal IEnumerable<FragmentEntryFork?> EnumerateForks(FragmentEntryVersionInformation versionInfo, bool allowUnencrypted,
 			TransactionSource? transactionSource, IdentitySource? identitySource)
 		{
 			if (EnumUtility.HasAny(versionInfo.Flags, FragmentEntryVersionFlags.IsDeleted | FragmentEntryVersionFlags.IsPotentiallyCorruptedLegacy | FragmentEntryVersionFlags.IsCorrupted))

@@ -401,7 +401,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
             tuple =>
             {
                 var (fragmentReference, transactionSource, identitySource) = tuple;
-                return ReadFragmentBytesFromDisk(fragmentReference, transactionSource, identitySource);
+                return Read(fragmentReference, transactionSource, identitySource);
             });
         return fragment;
     }

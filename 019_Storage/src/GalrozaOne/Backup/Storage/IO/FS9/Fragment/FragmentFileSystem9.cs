@@ -119,6 +119,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         cryptoTransformCache = new();
         nameCache = this.parameters.NameCache;
         rootEntry = new(storageFileSystem9.Root);
+        checkCache = new MemoryCache<(FragmentReference, TransactionSource, IdentitySource), byte[]>(16);
     }
 
     /// <summary>

@@ -44,7 +44,7 @@ public class FragmentReference : IEquatable<FragmentReference>
         if (FragmentSignature == null || other.FragmentSignature == null)
             return (FragmentSignature == null) == (other.FragmentSignature == null);
 
-        if (!FragmentSignature.SequenceEqual(other.FragmentSignature))
+        if (!FragmentSignature.AsSpan().SequenceEqual(other.FragmentSignature))
             return false;
 
         return Version == other.Version;
