@@ -72,7 +72,7 @@ internal sealed class FragmentVersionEntry
         if (!create || _nullableAttributes != null)
             return _nullableAttributes;
         // LastWriteTime is the moment of first use, while CreationTime comes from the entry.
-        var now = Time.Now.DateTimeUtc;
+        var now = GalrozaOne.Time.Now.DateTimeUtc;
         _nullableAttributes = new()
         {
             CreationTime = GetCreationTime(),

@@ -61,6 +61,11 @@ public class FragmentEntry : ParentedEntryPath
     internal bool HasVersions() => VersionsByDate != null;
 
     /// <summary>
+    /// Tells whether this entry is the root of the fragment file system.
+    /// </summary>
+    internal bool IsFragmentRoot() => Length == 0;
+
+    /// <summary>
     /// Historical of versions.
     /// </summary>
     public IReadOnlyDictionary<DateTime, IReadOnlyList<FragmentEntryVersionInformation>>? VersionsByDate

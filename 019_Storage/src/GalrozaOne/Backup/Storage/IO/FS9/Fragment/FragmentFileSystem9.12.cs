@@ -126,7 +126,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 		private IEnumerable<FileSystemCheck> EnumerateFileChecks(EntryPath path, FileSystemCheckOptions options)
 		{
 			var children = ((IComponentSystem9)GetInnerFileSystem()).GetChildren(path, EntryAccess.Read);
-			foreach (var (_, versionText, format, childPath) in FilterPaths(children, null))
+			foreach (var (_, versionText, format, childPath) in GetPossibleVersions(children, null))
 			{
 				var (version, flags) = ParseVersionSpecifier(versionText, format);
 				// Folder names hold further versions, so the check recurses into them before any

@@ -113,10 +113,12 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         {
             // Tilde and dot entries are never treated as versions, and the filter sees only the
             // name, not the full path.
-            if (IsTildeEntry(dataPath) || IsDotEntry(dataPath) || filter != null && !filter(dataPath.Name))
+            if (IsTildeEntry(dataPath) || IsDotEntry(dataPath))
                 continue;
 
             var (directoryName, signature, format) = SplitBackingFileName(dataPath.Name);
+            if (filter != null && !filter(directoryName))
+                continue;
             yield return (directoryName, signature, format, dataPath);
         }
     }

@@ -102,7 +102,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         }
 
         // fake a file entry
-        return new FragmentEntry(path.Name, entryPath, parentDirectoryEntry:parentEntry);
+        return new FragmentEntry(path.Name, entryPath, null, parentEntry);
     }
 
     protected override EntryPath? TryPrefetchEntry(EntryPath entryPath, TransactionSource transactionSource = null, IdentitySource identitySource = null)
@@ -288,7 +288,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         {
             // Name filtering runs before batch resolution and the entry map, so those steps only
             // see matching names.
-            var names = FilterPaths(paths, filterName).List();
+            var names = GetPossibleVersions(paths, filterName).List();
 
             names = ResolveBatchEntries(directoryEntry, names, filterName, transactionSource, identitySource);
 
@@ -297,7 +297,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
             var entries = new List<FragmentEntry>();
             // Null map values are names that could not be turned into an entry; they are dropped
             // rather than recomposed.
-            entries.AddRange(entryExtraInformationDictionary.Values.Where(nei => nei != null).Select(directoryEntry.Recompose));
+            entries.AddRange(entryExtraInformationDictionary.Values.Where(nei => nei != null).Select(node => CreateEntry(node, directoryEntry)));
             // Entries are built eagerly and returned read-only, so the result stays valid after
             // the cache scope ends.
             return new ReadOnlyListWrapper<FragmentEntry>(entries);

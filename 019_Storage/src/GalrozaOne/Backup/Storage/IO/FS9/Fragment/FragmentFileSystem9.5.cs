@@ -111,7 +111,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>
             IdentitySource = identitySource,
         };
         // we could have also limited that in each pass, but there is only one pass for listing
-        uncachedInfoVersions = FilterPaths(uncachedInfoVersions
+        uncachedInfoVersions = GetPossibleVersions(uncachedInfoVersions
             .Select(t => (AnyPath)t.path)
             .ToArray()
             .Chunk(batchFileSystem.BatchSize).SelectMany(batchContext.TryPreloadEntries).Read(), isCacheOutdated).ToList();
