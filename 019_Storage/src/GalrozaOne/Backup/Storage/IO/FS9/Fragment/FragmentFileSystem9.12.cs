@@ -109,7 +109,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 					}
 					// Without allowUnencrypted, a fork that cannot be read stops the whole
 					// enumeration, and the versions after it are never reached.
-					throw new CryptographicException { Data = { { nameof(EntryFlags.Regular), null }, } };
+					throw new CryptographicException { Data = { { "Regular", true }, } };
 				}
 				fork.Version = (DateTime)versionInfo;
 				fork.EncryptionInformation = encryptionInformation;
@@ -146,7 +146,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 				var versionInformation = new FragmentEntryVersionInformation(childPath, version.Value, flags, default(EntryVersionInformationAttributes), this, null, null);
 				// The forks are read once here because they feed both the sealed-archive step and
 				// the missing-fragment check.
-				var forks = EnumerableExtensions.Read(EnumerateForks(versionInformation, true, null, null));
+				var forks = EnumerateForks(versionInformation, true, null, null).ToList();
 				if (EnumUtility.HasAny(flags, FragmentEntryVersionFlags.IsSealed))
 				{
 					// The fork archive is rewritten only when every fork was readable, so it never

@@ -348,7 +348,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         // The first fork whose path equals the identifier is used. A missing version or a missing
         // fork each throw not found, with their own messages.
         return GetVersionOrThrow(path, version, transactionSource, identitySource).GetForks()
-                   .FirstOrDefault(fork => forkID.Equals(fork.Path))
+                   .FirstOrDefault(fork => forkID.Matches(fork))
                ?? throw new FileSystem9EntryNotFoundException("Fork not found", GetEntryPath(path));
     }
 

@@ -189,9 +189,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
                 FragmentReferences = fork.GetFragmentReferences().ToArray(),
             };
             parts.Add(versionFork);
-            // Fragments go to a folder derived from the entry path and creation time. The same
-            // path and time always yield the same fragment names.
-            WriteForkData(fork, pathPrefix, fullPath, transactionSource, identitySource);
+            // The fragments were stored by the fork stream as they were written (WriteFragment);
+            // the version file only lists their references.
         }
 
         {
@@ -262,6 +261,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         using var stream = GetInnerFileSystem().Create(versionPath, transactionSource: transactionSource, identitySource: identitySource);
     }
 
+#if false // an older layout (fragments under the version path) that no reader reads; FragmentStream2 stores fragments through WriteFragment
     /// <summary>
     /// Writes the fragments for this fork.
     /// </summary>
@@ -314,6 +314,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
             byte[] GetData() => sourceChunk.ReadAllBytes();
         });
     }
+
+#endif
 
     private void WriteFork(FragmentEntryFork part, IFileSystem9 fileSystem,
         TransactionSource transactionSource, IdentitySource identitySource)

@@ -118,7 +118,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         this.parameters = parameters;
         cryptoTransformCache = new();
         nameCache = this.parameters.NameCache;
-        rootEntry = new(storageFileSystem9.Root);
+        rootEntry = new(EntryPath.Relative(), null);
         checkCache = new MemoryCache<(FragmentReference, TransactionSource, IdentitySource), byte[]>(16);
     }
 
