@@ -155,7 +155,11 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
 
     public void SetVersionAttributes(AnyPath path, DateTime? version = null, EntryVersionAttributes removeAttributes = default, EntryVersionAttributes setAttributes = default, DateTime? lastWriteTime = null, DateTime? creationTime = null, TransactionSource transactionSource = null, IdentitySource identitySource = null)
     {
-        ResolveEntry(path, transactionSource, identitySource)?.SetVersionAttributes(version, removeAttributes, setAttributes, lastWriteTime, creationTime, transactionSource, identitySource);
+        var parameterTypes = new[] { typeof(AnyPath), typeof(DateTime?), typeof(EntryVersionAttributes), typeof(EntryVersionAttributes), typeof(DateTime?), typeof(DateTime?), typeof(TransactionSource), typeof(IdentitySource) };
+        AdviceInvoker.ProceedWithArgs(this, new object[] { path, version, removeAttributes, setAttributes, lastWriteTime, creationTime, transactionSource, identitySource },
+            typeof(FragmentFileSystem9).GetMethod("SetVersionAttributes", parameterTypes).MethodHandle,
+            typeof(FragmentFileSystem9).GetMethod("SetVersionAttributes2", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, parameterTypes, null).MethodHandle,
+            typeof(FragmentFileSystem9).GetMethod("InvokeSetVersionAttributes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new[] { typeof(object), typeof(object[]) }, null).MethodHandle);
     }
 
     public override bool TryMove(AnyPath sourcePath, AnyPath targetPath, EntryMoveOptions options = 0, TransactionSource transactionSource = null, IdentitySource identitySource = null)
