@@ -201,8 +201,8 @@ public partial class FragmentFileSystem9: FileSystem9<FragmentEntry>,
         // codes are added.
         sb.Append(version.ToString("yyyyMMdd\\THHmmss"));
         var millisecond = version.Millisecond;
-        var microsecond = version.GetMicrosecond();
-        var nanosecond = version.GetNanosecond();
+        var microsecond = version.Microsecond;
+        var nanosecond = version.Nanosecond;
         // The sub-second part is written with the fewest three-digit groups it needs: milliseconds
         // only, then microseconds, then nanoseconds. Trailing all-zero groups are left out, so
         // whole seconds carry no fraction at all.
