@@ -95,10 +95,9 @@ internal sealed class FragmentStream3 : Stream, IFragmentReferenceSource
     {
         _fileSystem9 = fileSystem9;
         _entry = entry;
-        // A fork without data gives a zero length, so every read returns 0 without touching any
-        // fragment.
-        _length = fork.Data?.DataSize ?? 0;
-        _fragmentReferences = fork.Fragments;
+        // The fork's length, read from its fragments.
+        _length = fork.ForkLength;
+        _fragmentReferences = fork.FragmentReferences;
         // A null entry means that piece's length is not yet known; lengths are filled in lazily,
         // the first time each fragment is read.
         _pieceLenths = new int?[_fragmentReferences.Length];

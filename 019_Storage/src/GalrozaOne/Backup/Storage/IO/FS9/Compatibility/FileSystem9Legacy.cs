@@ -51,7 +51,7 @@ public static class FileSystem9Legacy
     /// <param name="access">The access.</param>
     private static void MigrateV10(FileSystemRoot fileSystemRoot, IDictionary<EntryPath, IList<EntryPath>> listCache, EntryAccess access)
     {
-        var relativePath = EntryPath.Relative(null);
+        var relativePath = EntryPath.Relative();
         if (!HasTarget(fileSystemRoot, relativePath, listCache))
             return;
 
