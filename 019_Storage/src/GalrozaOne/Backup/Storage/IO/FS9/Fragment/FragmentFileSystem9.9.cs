@@ -130,9 +130,8 @@ partial class FragmentFileSystem9
     /// </summary>
     private void WriteFragment(byte[] buffer, int index, int length, DateTime lastWriteTime, TransactionSource? source, IdentitySource? identitySource)
     {
-        // Passes null for the last argument, the only difference from a direct
-        // WriteFragmentsInternal call.
-        WriteFragmentsInternal(buffer, index, length, lastWriteTime, source, identitySource, null);
+        // Passes null for the reference: it is computed from the data.
+        WriteFragment(buffer, index, length, lastWriteTime, source, identitySource, null);
     }
 
     /// <summary>

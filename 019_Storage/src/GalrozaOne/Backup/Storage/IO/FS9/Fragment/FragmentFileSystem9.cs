@@ -120,6 +120,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         nameCache = this.parameters.NameCache;
         rootEntry = new(EntryPath.Relative(), null);
         checkCache = new MemoryCache<(FragmentReference, TransactionSource, IdentitySource), byte[]>(16);
+        serializer2 = new DataContractJsonSerializer();
     }
 
     /// <summary>
