@@ -376,7 +376,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
         /// <summary>
         /// Calls <see cref="DataWritten"/> event handler
         /// </summary>
-        public void OnDataWrittenWithHandler(IOEventArgs args) => OnDataWritten(FileSystem, DataWritten, args);
+        public void OnDataWrittenWithHandler(IOEventArgs args) => DataWritten?.Invoke(this, args);
 
         /// <summary>
         /// <see cref="Dispose" /> implementation part: dispose internal part
