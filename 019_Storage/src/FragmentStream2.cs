@@ -121,7 +121,7 @@ internal sealed class FragmentStream2 : FragmentStream, IFragmentStream
         // The set is seeded with the previous version's signatures, so fragments unchanged since
         // that version are referenced rather than stored again.
         _fragmentSignatures = CollectFragmentSignatures(entryVersionInformation as FragmentEntryVersionInformation);
-        _fragmentSize = FragmentSize;
+        _fragmentSize = fileSystem.WriteFragmentSize;
         _fragmentReferences = new List<FragmentReference>();
         // The buffer is given WriteSegment as its sink for each fragment-sized chunk.
         _writeBuffer = new WriteBuffer(_fragmentSize, WriteSegment);

@@ -250,10 +250,10 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
     #endregion
 
     /// <summary>
-    /// One billion bytes per written fragment, against ten thousand for the immediate size.
+    /// The size of written fragments, and the size up to which data stays in the version file (from the parameters).
     /// </summary>
-    public int WriteFragmentSize => 1000_000_000;
-    public int? ImmediateFragmentSize => 10_000;
+    public int WriteFragmentSize => GetFragmentSize();
+    public int? ImmediateFragmentSize => GetImmediateFragmentSize();
 
     #region Find
 

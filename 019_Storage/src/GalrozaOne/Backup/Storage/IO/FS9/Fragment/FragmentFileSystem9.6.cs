@@ -168,7 +168,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         // perhaps all parts are immediate (stored in version file)
         if (version.Forks.All(p => !p.Item2.HasFragments()))
             versionFlags |= FragmentEntryVersionFlags.HasOnlyImmediateParts;
-        var versionFileName = GetVersionBackingFileName(entryFileName, version.GetCreationTime(), versionFlags);
+        // a sealed version is a tar archive, which its ".tar" suffix tells the reader
+        var versionFileName = GetVersionBackingFileName(entryFileName, version.GetCreationTime(), versionFlags) + ".tar";
         var versionPath = entry.FullBackingDirectoryPath / versionFileName;
         var pathPrefix = ComputeVersionFolderName(version.GetPath(), version.GetCreationTime());
         var fullPath = GetRelativePath(versionPath);
