@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using System.Linq;
+using GalrozaOne.IO.FS9;
+using GalrozaOne.IO.FS9.Exceptions;
+using Xunit;
+
+namespace GalrozaOne.Tests.Platform;
+
+public class PosixFileSystemTests : IDisposable
+{
+    private readonly string folder = Directory.CreateTempSubdirectory("galroza-fs9-").FullName;
+
+    public void Dispose() => Directory.Delete(folder, true);
+
+    [Fact]
+    public void TheLocalFileSystemListsReadsAndWritesAFolder()
+    {
+        File.WriteAllText(Path.Combine(folder, "a.txt"), "hello");
+        Directory.CreateDirectory(Path.Combine(folder, "sub"));
+        var fs = UnifiedFileSystem9.Local;
+        var root = EntryPath.FromUnix(folder);
+
+        var names = fs.GetChildren(root).Select(p => p.Name).OrderBy(n => n).ToArray();
+        Assert.Equal(new[] { "a.txt", "sub" }, names);
+
+        using (var reader = new StreamReader(fs.Open(root / "a.txt")))
+            Assert.Equal("hello", reader.ReadToEnd());
+
+        using (var writer = fs.Create(root / "sub" / "b.txt"))
+            writer.Write(new byte[] { 1, 2, 3 });
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "sub", "b.txt")));
+    }
+
+    [Fact]
+    public void OpeningAMissingEntryRaisesNotFound()
+    {
+        var fs = UnifiedFileSystem9.Local;
+        Assert.Throws<FileSystem9EntryNotFoundException>(() => fs.Open(EntryPath.FromUnix(folder) / "missing.txt"));
+    }
+}
