@@ -243,8 +243,7 @@ public abstract partial class PosixFileSystem9
         throw errno switch
         {
             Errno.EACCES or Errno.EPERM or Errno.EISDIR => new UnauthorizedAccessException(message),
-            Errno.ENOENT => new FileNotFoundException(message, entry.LiteralPath),
-            Errno.ENOTDIR => new DirectoryNotFoundException(message),
+            Errno.ENOENT or Errno.ENOTDIR => new FileSystem9EntryNotFoundException(message, entry),
             Errno.ENAMETOOLONG => new PathTooLongException(message),
             _ => new IOException(message),
         };
@@ -275,24 +274,12 @@ public abstract partial class PosixFileSystem9
             return new EntryStream(Stream.Null, entry, entry.Version, EntryForkID.MainData, null, null);
         }
         CreateTree(entry.GetParent());
-        var fileDescriptor = OpenFileDescriptorOrThrow(entry, GetOpenFlags(access | EntryAccess.Write, true));
+        var fileDescriptor = OpenFileDescriptor(entry, GetOpenFlags(access | EntryAccess.Write, true));
         var stream = new PosixFileStream(this, fileDescriptor, access | EntryAccess.Write, entry, EntryForkID.MainData, MimeType.FromFileName(entry.LiteralPath), null);
         // The requested version is the last write time the file is given once written.
         if (version.HasValue)
             SetTimestamps(stream, version, attributes, EntryVersionAttributes.None, null, version, transactionSource, identitySource);
         return stream;
-    }
-
-    private static int OpenFileDescriptorOrThrow(PosixEntry entry, OpenFlags flags)
-    {
-        try
-        {
-            return OpenFileDescriptor(entry, flags);
-        }
-        catch (FileNotFoundException e)
-        {
-            throw new FileSystem9EntryNotFoundException(e.Message, entry, e);
-        }
     }
 
     private EntryStream? OpenSecurityFork(EntryForkID forkId, PosixEntry entry)
