@@ -1,0 +1,29 @@
+using System.IO;
+using System.Linq;
+using GalrozaOne.IO.FS9;
+using GalrozaOne.IO.FS9.Tar;
+using Xunit;
+
+namespace GalrozaOne.Tests.Common;
+
+public class TarFileSystemTests
+{
+    [Fact]
+    public void ATarWrittenThroughTheFileSystemIsReadBack()
+    {
+        var archive = new MemoryStream();
+        using (var writer = new TarFileSystem9(archive, ownsStream: false))
+        {
+            using (var stream = writer.Create(EntryPath.Relative("dir", "a.txt")))
+                stream.Write("first"u8);
+            using (var stream = writer.Create(EntryPath.Relative("b.bin")))
+                stream.Write(new byte[] { 0, 1, 2 });
+        }
+
+        archive.Position = 0;
+        using var reader = new TarFileSystem9(archive, ownsStream: false);
+        Assert.Equal(new[] { "b.bin", "dir" }, reader.GetChildren(EntryPath.Relative()).Select(p => p.Name).OrderBy(n => n));
+        using var text = new StreamReader(reader.Open(EntryPath.Relative("dir", "a.txt")));
+        Assert.Equal("first", text.ReadToEnd());
+    }
+}
