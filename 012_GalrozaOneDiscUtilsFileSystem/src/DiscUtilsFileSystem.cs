@@ -39,7 +39,8 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
     }
 
 
-    private readonly char _directorySeparator = Path.DirectorySeparatorChar;
+    // DiscUtils paths use '\\' on every platform
+    private readonly char _directorySeparator = '\\';
     private readonly Dictionary<(string, string), DiscFileSystem> _diskFileSystems;
 
     // LOCK
@@ -69,13 +70,13 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
 
     private static ImmutableDictionary<string, PhysicalVolumeInfo> GetPartitionsFromManager(VolumeManager volManager)
     {
-        // Numbering counts only volumes that have a partition, so names are "Partition1",
-        // "Partition2"... with no gaps even when partition-less volumes are skipped.
+        // Names are "Partition1", "Partition2"... A disk with no partition table (such as an ISO
+        // image) is one whole-disk volume, named "Partition1".
         var partitionNumber = 1;
         // NOTE : If we use an ImmutableDictionary, we will never update the partition list with newcomers!
         return
             volManager.GetPhysicalVolumes()
-                .Where(volume => volume.Partition != null)
+                .Where(volume => volume.Partition != null || volume.VolumeType == PhysicalVolumeType.EntireDisk)
                 .ToImmutableDictionary(
                     _ => $"Partition{partitionNumber++}",
                     y => y);
@@ -177,7 +178,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         var (diskName, partitionName) = (path[0], path[1]);
         // Only the first detected file system is used when detection reports several.
         var fileSystemInfo = FileSystemManager.DetectFileSystems(partitionToExtractFrom.Open());
-        if (fileSystemInfo.Count <= 0) return (null, "");
+        if (fileSystemInfo.Length <= 0) return (null, "");
 
         var fileSystem = fileSystemInfo.First().Open(partitionToExtractFrom);
         // The cache holds the file system returned by AdjustOptions, while the return value is the
@@ -328,13 +329,13 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         var info = fileSystem.GetFileSystemInfo(localPath);
         if (!info.Exists) return null;
         var entrySize = info is DiscFileInfo fileInfo ? new EntrySize(null, fileInfo.Length, null) : null;
-        // A partition root gets the Container attribute; everything below it is reported without
-        // one.
-        var fileAttributes = localPath == "" ? EntryVersionInformationAttributes.Container : EntryVersionInformationAttributes.None;
-        return new[]
+        // A partition root gets the NestedContainer attribute; everything below it is reported
+        // without one.
+        var fileAttributes = localPath == "" ? EntryVersionInformationAttributes.NestedContainer : EntryVersionInformationAttributes.None;
+        return ImmutableArray.Create(new[]
         {
-            new EntryVersionInformation(info.LastWriteTimeUtc, entrySize, info.CreationTimeUtc, info.LastWriteTimeUtc, info.Attributes.ToEntryVersionType(), info.Attributes.ToEntryVersionAttributes(), attributes: fileAttributes )
-        }.ToImmutableArray();
+            new EntryVersionInformation(info.LastWriteTimeUtc, entrySize, info.CreationTimeUtc, info.LastWriteTimeUtc, info.Attributes.ToEntryVersionType(), info.Attributes.ToEntryVersionAttributes(), extendedAttributes: fileAttributes )
+        });
     }
 
     public IEnumerable<EntryForkInformation> GetForks(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
@@ -391,7 +392,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
 
     public bool CanCreate(AnyPath path) => false;
     
-    public EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, EntryVersionType type = EntryVersionType.Regular, EntryVersionAttributes attributes = EntryVersionAttributes.None, TransactionSource? transactionSource = null, IdentitySource? identitySource = null, ulong? length = null, EntryVersionInformation? previousVersion = null)
+    public EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, EntryVersionType type = EntryVersionType.File, EntryVersionAttributes attributes = EntryVersionAttributes.None, TransactionSource? transactionSource = null, IdentitySource? identitySource = null, ulong? length = null, EntryVersionInformation? previousVersion = null)
     {
         throw new NotSupportedException();
     }
