@@ -121,6 +121,10 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
 
     public EntryPath ExtendEntryPath(EntryPath basePath, string extension) => basePath / extension.Split(_directorySeparator).Last();
 
+    // DiscUtils gives a file or directory info (DiscFileInfo, DiscDirectoryInfo) only from GetFileInfo / GetDirectoryInfo
+    private static DiscFileSystemInfo GetFileSystemInfo(DiscFileSystem fileSystem, string path) =>
+        fileSystem.FileExists(path) ? fileSystem.GetFileInfo(path) : fileSystem.DirectoryExists(path) ? fileSystem.GetDirectoryInfo(path) : fileSystem.GetFileSystemInfo(path);
+
     private static bool IsDirectory(DiscFileSystemInfo discFileSystemInfo)
     {
         if (!discFileSystemInfo.Exists) return false;
@@ -231,12 +235,12 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         try
         {
             // An empty local path is the partition root, which is always treated as a directory.
-            var discFileSystemInfo = fileSystem.GetFileSystemInfo(localPath);
+            var discFileSystemInfo = GetFileSystemInfo(fileSystem, localPath);
             // files have no child
             if (localPath.Length > 0 && !IsDirectory(discFileSystemInfo)) return new List<EntryPath>();
 
             return fileSystem.GetFileSystemEntries(localPath)
-                .Where(e => fileSystem.GetFileSystemInfo(e).Exists)
+                .Where(e => GetFileSystemInfo(fileSystem, e).Exists)
                 .Select(p => ExtendEntryPath(path, p))
                 .ToList();
         }
@@ -245,7 +249,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         {
             // After a failure while listing, a path that is a file yields no children; anything
             // else is reported as an entry error with the original exception kept.
-            var info = fileSystem.GetFileSystemInfo(localPath);
+            var info = GetFileSystemInfo(fileSystem, localPath);
             if (info.Exists && info is DiscFileInfo)
                 return new List<EntryPath>();
             throw new FileSystem9EntryException("Cannot get children of file", path, ex);
@@ -261,7 +265,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         using var _ = Lock();
         var (fileSystem, localPath) = GetDiskFileSystem(parsedPath);
         // file must exist
-        if (!fileSystem.GetFileSystemInfo(localPath).Exists)
+        if (!GetFileSystemInfo(fileSystem, localPath).Exists)
             throw new FileSystem9EntryNotFoundException("File not found.", parsedPath);
         Stream stream;
         try
@@ -326,7 +330,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         // throwNotFound false lets missing entries return null instead of an exception.
         var (fileSystem, localPath) = GetDiskFileSystem(parsedPath, false);
         if (fileSystem == null) return null;
-        var info = fileSystem.GetFileSystemInfo(localPath);
+        var info = GetFileSystemInfo(fileSystem, localPath);
         if (!info.Exists) return null;
         var entrySize = info is DiscFileInfo fileInfo ? new EntrySize(null, fileInfo.Length, null) : null;
         // A partition root gets the NestedContainer attribute; everything below it is reported
@@ -349,7 +353,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         using (Lock())
         {
             (fileSystem, localPath) = GetDiskFileSystem(parsedPath);
-            info = fileSystem.GetFileSystemInfo(localPath);
+            info = GetFileSystemInfo(fileSystem, localPath);
             if (!info.Exists)
                 throw new FileSystem9EntryNotFoundException("Cannot get forks : file does not exist.", parsedPath);
             // A directory has no fork; a file has exactly one main data fork with its length,
@@ -365,7 +369,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         var (fileSystem, localPath) = GetDiskFileSystem(parsedPath);
         // Only the main data fork of a non-directory can be opened; Open takes the same lock
         // again, which assumes the monitor is re-entrant.
-        if (!IsDirectory(fileSystem.GetFileSystemInfo(localPath)) && Equals(entryFork, EntryForkID.MainData))
+        if (!IsDirectory(GetFileSystemInfo(fileSystem, localPath)) && Equals(entryFork, EntryForkID.MainData))
             return Open(path, version, access, transactionSource, identitySource);
         throw new FileSystem9EntryNotFoundException("Entry fork not found.", parsedPath);
     }
