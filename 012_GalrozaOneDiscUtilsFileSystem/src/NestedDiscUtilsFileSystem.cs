@@ -21,8 +21,9 @@ public class NestedDiscUtilsFileSystem : INestedFileSystem, IDisposable
         // the file systems mounted here take paths from their mount point only
         if (outerFileSystem9 == null || _fileSystems.Values.Any(f => ReferenceEquals(f.FileSystem, outerFileSystem9)))
             return null;
-        // the last part is the image itself, which stays the outer file system's
-        for (var index = 0; index < localPath.Length - 1; index++)
+        // for the image itself, nothing remains: the unified file system keeps it in the outer file system and marks it a
+        // nested container
+        for (var index = 0; index < localPath.Length; index++)
         {
             var diskType = GetDiskType(localPath[index]);
             if (diskType == null)
