@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
-using GalrozaOne.Common.Cryptography;
 using GalrozaOne.IO;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Aspect;
@@ -17,7 +16,7 @@ using GalrozaOne.Log;
 using GalrozaOne.Reflection;
 using GalrozaOne.Serialization;
 using GalrozaOne.Utility;
-using GalrozaOne.Backup.IO;
+using GalrozaOne.Security;
 
 namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment;
 
@@ -112,7 +111,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>
             IdentitySource = identitySource,
         };
         // we could have also limited that in each pass, but there is only one pass for listing
-        uncachedInfoVersions = FilterPaths(uncachedInfoVersions
+        uncachedInfoVersions = GetPossibleVersions(uncachedInfoVersions
             .Select(t => (AnyPath)t.path)
             .ToArray()
             .Chunk(batchFileSystem.BatchSize).SelectMany(batchContext.TryPreloadEntries).Read(), isCacheOutdated).ToList();
