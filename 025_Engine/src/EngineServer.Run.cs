@@ -24,7 +24,7 @@ internal sealed partial class EngineServer
         var serviceRunner = ServiceRunner.Instance;
         EventHandler<ServiceStopEventArgs> onServiceStop = (_, e) => WriteServiceStop(log, e.Reason);
         serviceRunner.ServiceStop += onServiceStop;
-        using var handler = new BackupRequestHandler(log, oneFactory);
+        using var handler = oneFactory.Create(() => new BackupRequestHandler(log, null));
         logBuffer?.SetAgentProvider(() => handler.IsAgentAlive() ? handler.GetAgentApi() : null);
         var startState = new AgentStartState();
         // each time the agent (re)starts, its client information gives the log writer and the status page

@@ -31,7 +31,7 @@ using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Arguments = GalrozaOne.CommandLine.ArgumentsParser;
-using ProcessUtility = GalrozaOne.IO.Process.ProcessUtility;
+using ProcessUtility = GalrozaOne.Utility.ProcessUtility;
 
 namespace GalrozaOne.Engine;
 
