@@ -10,7 +10,7 @@ internal sealed partial class EngineServer
 {
     /// <summary>
     /// Runs the service until the stop handle is signalled: the agent is started and watched, the local HTTP server
-    /// forwards to it, the backup schedule and the remote relay are followed.
+    /// forwards to it, the backup schedule and the remote relay are followed, each on its own fiber.
     /// </summary>
     /// <param name="stop">The service stop handle.</param>
     /// <param name="httpServer">The local HTTP server.</param>
@@ -32,25 +32,41 @@ internal sealed partial class EngineServer
         httpServer.RegisterHandler(handler);
         var scheduler = Fiber.Start("EngineServer.BackupScheduler", BackupScheduler2, handler);
         var remote = Fiber.Start("EngineServer.Remote", () => ServeRemote(handler, stop));
+        var watch = Fiber.Start("EngineServer.Watch", () => WatchAgent(handler, log, startState, stop));
         try
         {
-            // the agent is loaded at once; then the keepalive is sent until the service stops
-            LoadClientInformation(handler, log, startState);
-            while (!stop.WaitOne(MinimumAgentUpdateTime))
-            {
-                LogKeepalive(handler, log);
-                if (logBuffer?.jr() == null)
-                    LoadClientInformation(handler, log, startState);
-            }
+            stop.WaitOne();
         }
         finally
         {
             serviceRunner.ServiceStop -= onServiceStop;
             WriteServiceStop(log, ServiceStopReason.Stop);
+            watch.Interrupt();
             scheduler.Interrupt();
             remote.Interrupt();
-            SafeSend(GetAgentApi(handler), a => { a.Exit(); return true; }, false);
+            if (handler.IsAgentAlive())
+                SafeSend(GetAgentApi(handler), a => { a.Exit(); return true; }, false);
             AppDomain.CurrentDomain.UnhandledException -= OnUnhandledException;
+        }
+    }
+
+    /// <summary>
+    /// Keeps the agent running (a call to a stopped agent starts it again), sends the keepalive and refreshes the
+    /// client information, until the service stops.
+    /// </summary>
+    private void WatchAgent(BackupRequestHandler handler, BufferedLogWriter log, AgentStartState startState, WaitHandle stop)
+    {
+        try
+        {
+            do
+            {
+                LogKeepalive(handler, log);
+                LoadClientInformation(handler, log, startState);
+            }
+            while (!stop.WaitOne(MinimumAgentUpdateTime));
+        }
+        catch (ThreadInterruptedException)
+        {
         }
     }
 
