@@ -222,6 +222,11 @@ public static partial class ServiceApplication
                 CreateAccount(account.Value, password.Value, createWithToken.Value, overrideAccount.Value);
             executed = true;
         }
+        if (cloud.Value)
+        {
+            SetupCloud();
+            executed = true;
+        }
         // Upgrade wins over install, and install over uninstall, when several are given.
         if (install.Value || uninstall.Value || upgrade.Value)
         {
