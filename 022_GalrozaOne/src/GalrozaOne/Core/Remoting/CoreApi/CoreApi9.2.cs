@@ -34,19 +34,19 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Gets the storage units (online devices and restore physical sources).
     /// </summary>
-    private StorageUnit[] GetStorageUnits()
+    public StorageUnit[] GetRestoreStorageUnits()
         => [..GetOnlineDevices(), ..GetRestorePhysicalSources()];
 
     /// <summary>
     /// Gets the session certificate as a base64 line.
     /// </summary>
-    private string GetSessionCertificateLine()
+    public string GetSessionCertificate()
         => SessionCertificate.ToBase64Line();
 
     /// <summary>
     /// Gets the transfer sessions.
     /// </summary>
-    private ImmutableArray<TransferSessionInformation> GetTransferSessions()
+    public ImmutableArray<TransferSessionInformation> GetSessionInformations()
         => TransferSessionsProvider.AllInformations;
 
     #region File system
@@ -54,7 +54,7 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Gets a file.
     /// </summary>
-    private File? GetFile(EntryPath path, GetFileFlags flags, EntryPath? userIdPath)
+    public File? GetStorageFile(EntryPath path, GetFileFlags flags, EntryPath? userIdPath)
     {
         var fileSystem = GetRemoteFileSystem(userIdPath);
         // A null file system yields null rather than an exception.
@@ -67,7 +67,7 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Gets the files below a path.
     /// </summary>
-    private File[]? GetFiles(EntryPath path, GetFileFlags flags, EntryPath? userIdPath)
+    public File[]? GetStorageFileChildren(EntryPath path, GetFileFlags flags, EntryPath? userIdPath)
     {
         var fileSystem = GetRemoteFileSystem(userIdPath);
         try
@@ -106,7 +106,7 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Opens a file version as a stream.
     /// </summary>
-    private Stream OpenFileStream(EntryPath path, DateTime dateTime, out long? length, out string? contentDisposition, out string? connection, EntryPath? userIdPath)
+    public Stream GetStorageFileVersion(EntryPath path, DateTime dateTime, out long? length, out string? contentDisposition, out string? connection, EntryPath? userIdPath)
     {
         var fileSystem = GetRemoteFileSystem(userIdPath);
         ImmutableArray<EntryVersionInformation>? versionsInformation = fileSystem.GetVersions(path);
@@ -131,7 +131,7 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Gets the versions of an entry.
     /// </summary>
-    private EntryVersionInformation[]? GetEntryVersions(EntryPath path, EntryPath? userIdPath)
+    public EntryVersionInformation[]? GetStorageFileVersions(EntryPath path, EntryPath? userIdPath)
     {
         // Each version is shallow cloned before being returned.
         var versions = GetRemoteFileSystem(userIdPath).GetVersions(path);
@@ -147,7 +147,7 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Saves account data.
     /// </summary>
-    private void SaveAccountData(string name, byte[] bytes)
+    public void SetAccountData(string name, byte[] bytes)
     {
         var dataName = GetDataName(name);
         WriteAccountData(CoreAccount, CoreAccountServerNodes, dataName, bytes, false);
@@ -156,7 +156,7 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Sets the allowed space of an account.
     /// </summary>
-    private void SetAllowedSpace(AccountName account, long size)
+    public void SetAllowedSpace(AccountName account, long size)
     {
         // The allowed space is stored in the account configuration first; the quota event is
         // written afterwards with the same size.
@@ -173,7 +173,7 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Starts a restore from a selection.
     /// </summary>
-    private string RestoreSelection(Selection selection, DateTime? pointInTime, EntryPath? sourcePath, EntryPath? destinationPath, DateTime? modificationDate, bool includeTarget)
+    public string StartRestore(Selection selection, DateTime? pointInTime, EntryPath? sourcePath, EntryPath? destinationPath, DateTime? modificationDate, bool includeTarget)
     {
         // The configuration built from the selection is marked as uninitialized.
         var ec = EntryConfiguration.From(selection, ConfigurationSource.Uninitialized);

@@ -93,14 +93,14 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// </summary>
         /// <param name="sessionId">ID of the session.</param>
         /// <returns>Whether the session existed</returns>
-        private bool AbortTransfer(string sessionId) => TransferSessionsProvider.Abort(sessionId, BackupControllerState.UserInterrupted);
+        public bool AbortSession(string sessionId) => TransferSessionsProvider.Abort(sessionId, BackupControllerState.UserInterrupted);
 
         /// <summary>
         /// Sets the branding preferences.
         /// </summary>
         /// <param name="accountName">Account name override.</param>
         /// <param name="branding">The branding.</param>
-        private void SaveBranding(AccountName accountName,BrandingPreferences branding)
+        public void SetBrandingPreferences(AccountName accountName,BrandingPreferences branding)
         {
             var context = new BrandingContext();
             using var client = CreatePrilanixApi9Client();
@@ -124,7 +124,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// <param name="accountName">Account name.</param>
         /// <param name="password">The password.</param>
         /// <returns>Compatibility result.</returns>
-        private AccountCheckResult CheckAccount(AccountName accountName, InSecret<string> password)
+        public AccountCheckResult CheckAccount(AccountName accountName, InSecret<string> password)
         {
             try
             {
@@ -148,7 +148,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// <returns>
         /// Whether the file can be downloaded.
         /// </returns>
-        private bool IsPathReachable(EntryPath path)
+        public bool CheckHost(EntryPath path)
         {
             try
             {
@@ -168,7 +168,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// Removes online storage space.
         /// </summary>
         /// <param name="accountName">Account name.</param>
-        private void ClearAllowedSpace(AccountName accountName)
+        public void DeleteAllowedSpace(AccountName accountName)
         {
             // Setting the value to null removes the allowed space limit from this account's
             // configuration. GetAllowedSpace then returns null.
@@ -180,7 +180,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// </summary>
         /// <param name="keyUri">The key URI.</param>
         /// <returns>Public key</returns>
-        private byte[]? GetAccountKeyData(string keyUri)
+        public byte[]? GetAccountData(string keyUri)
         {
             var hash = GetCoreAccountKeyHash(keyUri);
             // The public key is always looked up on the core account and its server nodes, never
@@ -192,13 +192,13 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// Gets the API version.
         /// </summary>
         /// <returns></returns>
-        private string GetApiVersion() => ApiVersion.ToString();
+        public string GetApiLevel() => ApiVersion.ToString();
 
         /// <summary>
         /// Gets the contact information.
         /// </summary>
         /// <returns></returns>
-        private ContactInformation GetContactInformation()
+        public ContactInformation GetContactInformation()
         {
             // The visibility flags are inverted from the Hide settings, so contact and quota are
             // shown unless they are explicitly hidden.
@@ -223,7 +223,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// <param name="accountName">Name of the account.</param>
         /// <param name="includeInformation">If true, includes information messages</param>
         /// <returns></returns>
-        private ImmutableArray<Log9Entry> GetPagedLogEntries(Log9EventID eventID, DateTimeOffset? start, DateTimeOffset? end,
+        public ImmutableArray<Log9Entry> GetData(Log9EventID eventID, DateTimeOffset? start, DateTimeOffset? end,
             Log9Kind? kind, Log9Group group, int offset, int? count, AccountName accountName, bool includeInformation)
         {
             using var client = CreateAccountPrilanixApi9Client(accountName);
@@ -241,7 +241,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// <returns>
         ///   <c>true</c> if the specified account is visible; otherwise, <c>false</c>.
         /// </returns>
-        private bool IsV9AccountVisible(AccountName accountName) => PresentationConfiguration.ShowV9Accounts;
+        public bool GetDisplayV9Accounts(AccountName accountName) => PresentationConfiguration.ShowV9Accounts;
 
         /// <summary>
         /// Gets the top log.
@@ -255,7 +255,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// <returns>
         /// Array of log entries.
         /// </returns>
-        private ImmutableArray<Log9Entry> GetLatestLogEntries(Log9EventID eventID, int count, int? maxKind, AccountName accountName, bool includeFilters, bool excludeFilters)
+        public ImmutableArray<Log9Entry> GetLatestData(Log9EventID eventID, int count, int? maxKind, AccountName accountName, bool includeFilters, bool excludeFilters)
         {
             using var client = CreateAccountPrilanixApi9Client(accountName);
             return client.AsService<IDataPrilanixApi9>()
@@ -266,14 +266,14 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// Gets the API level.
         /// </summary>
         /// <returns></returns>
-        private string ReadApiLevel() => GetApiLevel();
+        public string GetLegacyApiLevel() => GetApiLevel();
 
         /// <summary>
         /// Gets the information.
         /// </summary>
         /// <param name="path">The path.</param>
         /// <returns>Array of children</returns>
-        private File GetFileInfo(EntryPath path,GetFileFlags flags, string uiCulture, string acceptedCultures)
+        public virtual File GetLocalFile(EntryPath path,GetFileFlags flags, string uiCulture, string acceptedCultures)
         {
             var fileSystem = GetUnifiedFileSystem();
             return GetFileInternal(path,flags,fileSystem);
@@ -284,7 +284,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// </summary>
         /// <param name="path">The path.</param>
         /// <returns>Array of children</returns>
-        private File[] GetChildFiles(EntryPath path, GetFileFlags flags, string uiCulture, string acceptedCultures)
+        public virtual File[] GetLocalFileChildren(EntryPath path, GetFileFlags flags, string uiCulture, string acceptedCultures)
         {
             try
             {
@@ -348,7 +348,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// <param name="pixelsNumber">The pixels number.</param>
         /// <param name="acceptedCultures">The accepted cultures.</param>
         /// <returns>Thumbnail JSON representation</returns>
-        private byte[]? GetPreviewImage(EntryPath path, out string contentType, int pixelsNumber, string acceptedCultures)
+        public byte[]? GetLocalFileIcon(EntryPath path, out string? contentType, int pixelsNumber, string? acceptedCultures)
         {
             try
             {
@@ -373,7 +373,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         /// Gets the latest available product version.
         /// </summary>
         /// <returns></returns>
-        private Version GetLatestVersion()
+        public Version? GetOnlineClientVersion()
         {
             // The download is created for this assembly's version. The latest version is then read
             // from that download's own product channel.
