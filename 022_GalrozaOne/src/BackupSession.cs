@@ -1,3 +1,4 @@
+using GalrozaOne.Backup.Core;
 using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core.Backup;
 using GalrozaOne.Core.Configuration;
@@ -474,7 +475,7 @@ internal sealed class BackupSession : TransferSession, IEquatable<BackupSession>
         if (((TransferSessionInformation)GetTransferContext()).StorageDescriptor.Type == StorageType.Remote)
             return;
         // test for controller state
-        if (ControllerState == BackupControllerState.Progress)
+        if (ControllerState == BackupControllerState.None)
             RefreshLock(LockOrigin.ApplicationSupport);
     }
 

@@ -1,3 +1,4 @@
+using GalrozaOne.Backup.Core;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;

@@ -1,9 +1,10 @@
+using GalrozaOne.Backup.Core;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Text;
 using GalrozaOne.Core.Configuration;
-using GalrozaOne.Core.Log.CoreEvent9;
+using static GalrozaOne.Core.Log.CoreEvent9;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Server;
 using GalrozaOne.Server.Objects;
@@ -156,16 +157,16 @@ internal sealed class RestoreSession : TransferSession, IEquatable<RestoreSessio
 		output.Append(" { ");
 		// A space before the closing brace is added only when members were printed, giving
 		// "RestoreSession { ... }".
-		if (OnPrintMembers(output))
+		if (PrintMembers(output))
 			output.Append(' ');
 		output.Append('}');
 		return output.ToString();
 	}
 
-	protected override bool OnPrintMembers(StringBuilder output)
+	protected override bool PrintMembers(StringBuilder output)
 	{
 		// The comma is written only if the base printed something, so no leading ", " appears.
-		if (base.OnPrintMembers(output))
+		if (base.PrintMembers(output))
 			output.Append(", ");
 		output.Append("CustomRestoreLocation = ");
 		output.Append((object)GetCustomRestoreLocation());

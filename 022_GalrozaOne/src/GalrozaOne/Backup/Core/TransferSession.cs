@@ -29,7 +29,7 @@ using GalrozaOne.Utility;
 
 namespace GalrozaOne.Backup.Core;
 
-internal record TransferSession : IBackupController
+internal class TransferSession : IBackupController, IEquatable<TransferSession>
 {
     private CoreAccount coreAccount;
     private ServerNodes serverNodes;
@@ -57,6 +57,85 @@ internal record TransferSession : IBackupController
         SetStorageDescriptor(storageDescriptor);
         SetPrilanixClientParameters(prilanixClientParameters);
         SetEntryConfiguration(entryConfiguration);
+    }
+
+    /// <summary>
+    /// Copies every field of another session; derived sessions copy theirs in their own copy constructor.
+    /// </summary>
+    protected TransferSession(TransferSession model)
+    {
+        coreAccount = model.coreAccount;
+        serverNodes = model.serverNodes;
+        controllerState = model.controllerState;
+        transferContext = model.transferContext;
+        useSnapshot = model.useSnapshot;
+        entryConfiguration = model.entryConfiguration;
+        storageDescriptor = model.storageDescriptor;
+        prilanixClientParameters = model.prilanixClientParameters;
+        credentialsSet = model.credentialsSet;
+        endEmail = model.endEmail;
+        callerProcess = model.callerProcess;
+        SharedLogKeyAccountNames = model.SharedLogKeyAccountNames;
+    }
+
+    /// <summary>
+    /// The runtime type that equality compares, so sessions of different kinds are never equal.
+    /// </summary>
+    protected virtual Type ActualType => typeof(TransferSession);
+
+    /// <summary>
+    /// Creates a copy of this session.
+    /// </summary>
+    public virtual TransferSession Clone() => new TransferSession(this);
+
+    public override bool Equals(object? obj) => Equals(obj as TransferSession);
+
+    public virtual bool Equals(TransferSession? other)
+    {
+        if (ReferenceEquals(this, other))
+            return true;
+        return other is not null && ActualType == other.ActualType
+            && EqualityComparer<CoreAccount>.Default.Equals(coreAccount, other.coreAccount)
+            && EqualityComparer<ServerNodes>.Default.Equals(serverNodes, other.serverNodes)
+            && controllerState == other.controllerState
+            && EqualityComparer<TransferSessionContext>.Default.Equals(transferContext, other.transferContext)
+            && useSnapshot == other.useSnapshot
+            && EqualityComparer<IEntryConfiguration>.Default.Equals(entryConfiguration, other.entryConfiguration)
+            && EqualityComparer<StorageDescriptor9>.Default.Equals(storageDescriptor, other.storageDescriptor)
+            && EqualityComparer<PrilanixClientParameters>.Default.Equals(prilanixClientParameters, other.prilanixClientParameters)
+            && EqualityComparer<ICredentialsSet?>.Default.Equals(credentialsSet, other.credentialsSet)
+            && EqualityComparer<TransferSessionEndEmail?>.Default.Equals(endEmail, other.endEmail)
+            && EqualityComparer<SystemProcess?>.Default.Equals(callerProcess, other.callerProcess)
+            && EqualityComparer<IReadOnlyCollection<AccountName>?>.Default.Equals(SharedLogKeyAccountNames, other.SharedLogKeyAccountNames);
+    }
+
+    public override int GetHashCode()
+    {
+        var hashCode = new HashCode();
+        hashCode.Add(ActualType);
+        hashCode.Add(coreAccount);
+        hashCode.Add(serverNodes);
+        hashCode.Add(controllerState);
+        hashCode.Add(transferContext);
+        hashCode.Add(useSnapshot);
+        hashCode.Add(entryConfiguration);
+        hashCode.Add(storageDescriptor);
+        hashCode.Add(prilanixClientParameters);
+        hashCode.Add(credentialsSet);
+        hashCode.Add(endEmail);
+        hashCode.Add(callerProcess);
+        hashCode.Add(SharedLogKeyAccountNames);
+        return hashCode.ToHashCode();
+    }
+
+    public override string ToString()
+    {
+        var builder = new StringBuilder(nameof(TransferSession));
+        builder.Append(" { ");
+        if (PrintMembers(builder))
+            builder.Append(' ');
+        builder.Append('}');
+        return builder.ToString();
     }
 
     public CoreAccount GetCoreAccount() => coreAccount;
@@ -234,8 +313,7 @@ internal record TransferSession : IBackupController
     }
 
     /// <summary>
-    /// Overrides the record's generated member printing so ToString goes through the getter
-    /// methods, which the record cannot see as properties.
+    /// Prints the members for ToString, through the getter methods.
     /// </summary>
     protected virtual bool PrintMembers(StringBuilder builder)
     {

@@ -47,6 +47,7 @@ using GalrozaOne.Threading;
 using GalrozaOne.Time;
 using GalrozaOne.Utility;
 using GalrozaOne.Values;
+using Event9 = GalrozaOne.Log.Event9;
 
 namespace GalrozaOne.Core.Backup9
 {
@@ -209,8 +210,8 @@ namespace GalrozaOne.Core.Backup9
         private void Transfer(BackupSession backupSession, IEntryTaskCriteria criteria, IFileSystem9 targetFileSystem, QuotaLogger quotaLogger, ImmutableArray<ServerNode> serverNodes, ILockPrilanixApi9 lockPrilanixApi9, UnifiedFileSystem9 unifiedFileSystem9, EntryPath rootStateSourcePath, EntryPath rootStateTargetPath, RetentionPlan retentionPlan)
         {
             var coreAccount = backupSession.GetCoreAccount();
-            var parameters = backupSession.GetClientParameters();
-            var transferSessionContext = backupSession.GetTransferSessionContext();
+            var parameters = backupSession.GetPrilanixClientParameters();
+            var transferSessionContext = backupSession.GetTransferContext();
             var bandwidthLimit = backupSession.GetBandwidthLimit();
 
             // Audit is attached only for Online storage, before any transfer, so that all traffic
@@ -220,8 +221,8 @@ namespace GalrozaOne.Core.Backup9
 
             LogTargetNetwork(transferSessionContext.StorageDescriptor, serverNodes);
             Log9Utility.WriteFormat(Event9.LogRootPersistent, Log9Level.Debug, $"Set credentials");
-            if (backupSession.GetCredentials() != null)
-                unifiedFileSystem9.AsService<ICredentialFileSystem9>()?.SetCredentials(backupSession.GetCredentials());
+            if (backupSession.GetCredentialsSet() != null)
+                unifiedFileSystem9.AsService<ICredentialFileSystem9>()?.SetCredentials(backupSession.GetCredentialsSet());
             // The limit is applied to the target file system only, not to the source.
             if (bandwidthLimit.HasValue)
                 targetFileSystem.IfService<INetworkingFileSystem9>(networkingFileSystem9 => networkingFileSystem9.BytesPerSecond = bandwidthLimit.Value);
@@ -243,7 +244,7 @@ namespace GalrozaOne.Core.Backup9
 
                     var componentFiles = new BackupComponents();
                     var comparer = EntryPathComparer.Create(unifiedFileSystem9);
-                    var rootBackupState = EntryRawBackupState.Root(backupSession.GetRootState(), comparer);
+                    var rootBackupState = EntryRawBackupState.Root(backupSession.GetEntryConfiguration(), comparer);
                     using (AgentStatus.Instance.SetOnReload(CoreEvent9.TransferAssessmentEndBackupFailureAgentCrashBackupSnapshot.GetLog9Entry()))
                     using (var snapshot = GetUnifiedFileSystemForBackup(backupSession.GetUseSnapshot(), unifiedFileSystem9,
                                rootBackupState, selectionSets,
@@ -1169,8 +1170,8 @@ namespace GalrozaOne.Core.Backup9
         )
         {
             var coreAccount = restoreSession.GetCoreAccount();
-            var parameters = restoreSession.GetClientParameters();
-            var transferSessionContext = restoreSession.GetTransferSessionContext();
+            var parameters = restoreSession.GetPrilanixClientParameters();
+            var transferSessionContext = restoreSession.GetTransferContext();
 
             // Hibernation is prevented for the whole restore, including the logging of the session
             // end.
@@ -1187,7 +1188,7 @@ namespace GalrozaOne.Core.Backup9
                         transferSessionContext.EncryptionKey = new LogEncryptionKey(null, "AES", "CBC", "PKCS7");
                     // The key is written before session start, once per account that has a public
                     // keyring.
-                    WriteEncryptionKey(transferSessionContext.EncryptionKey, coreAccount, restoreSession.GetServerNodes(), parameters, restoreSession.SharedLogEncryptionKeyAccountNames);
+                    WriteEncryptionKey(transferSessionContext.EncryptionKey, coreAccount, restoreSession.GetServerNodes(), parameters, restoreSession.SharedLogKeyAccountNames);
                     Exception exception = null;
                     try
                     {
@@ -1212,10 +1213,10 @@ namespace GalrozaOne.Core.Backup9
                             null, false, false, null, null);
                         using var unifiedFileSystem9 = UnifiedFileSystem9.CreateUnified(null, null, null, null);
                         transferSessionContext.SetStatus(TransferSessionStatus.Scanning);
-                        unifiedFileSystem9.AsService<ICredentialFileSystem9>()?.SetCredentials(restoreSession.GetCredentials());
+                        unifiedFileSystem9.AsService<ICredentialFileSystem9>()?.SetCredentials(restoreSession.GetCredentialsSet());
                         var apiKeysProvider = new ApiKeysProvider(coreAccount, restoreSession.GetServerNodes(), parameters);
                         unifiedFileSystem9.AsService<IApiKeysFileSystem>()?.SetApiKeys(apiKeysProvider.GetApiKey);
-                        var rootBackupState = EntryRawBackupState.Root(restoreSession.GetRootState(), EntryPathComparer.Default);
+                        var rootBackupState = EntryRawBackupState.Root(restoreSession.GetEntryConfiguration(), EntryPathComparer.Default);
                         // With no selection top there is nothing to restore. No scripts run, and
                         // only the session end is logged.
                         var sourceRoot = rootBackupState.GetSelectionTop(null)?.GetCorrectCaseEntryPath(sourceFileSystem);

@@ -1,3 +1,4 @@
+using GalrozaOne.Backup.Core;
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;

@@ -1,6 +1,6 @@
 using GalrozaOne.Aspect;
 using GalrozaOne.Backup.Api;
-using GalrozaOne.Backup.Api.Core;
+using static GalrozaOne.Backup.Api.Core;
 using GalrozaOne.Backup.Api.Data;
 using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core.Backup;
