@@ -1,6 +1,5 @@
 using GalrozaOne.Collections;
 using GalrozaOne.IO.FS9;
-using GalrozaOne.IO.FS9.Filter;
 using GalrozaOne.Utility;
 
 namespace GalrozaOne.Core.Backup9;

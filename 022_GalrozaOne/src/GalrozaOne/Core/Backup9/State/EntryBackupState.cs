@@ -19,6 +19,22 @@ public abstract class EntryBackupState
         Children = new ConcurrentDictionary<ConfigurationNodeName, IEntryBackupState>(entryPath.GetChildrenNamesComparer());
     }
 
+    /// <summary>
+    /// The root state, at the root path.
+    /// </summary>
+    protected EntryBackupState()
+        : this(ConfigurationNodePath.Root)
+    {
+    }
+
+    /// <summary>
+    /// A child state, below its parent (at the parent's own path when no name is given).
+    /// </summary>
+    protected EntryBackupState(EntryBackupState parent, ConfigurationNodeName? name)
+        : this(GetChildPath(parent, name))
+    {
+    }
+
     private static ConfigurationNodePath GetChildPath(EntryBackupState state, ConfigurationNodeName name)
     {
         var ret = state._entryPath;

@@ -183,6 +183,69 @@ public partial class EntryRawBackupState : EntryBackupState, IEntryBackupState
     }
 
     /// <summary>
+    /// Takes this node's values from its configuration entry, resolved against the parent's (null for the root): the
+    /// selection is the parent's plus the added and less the removed selection sets; the filters add to the parent's
+    /// unless they are cleared; every other value that the entry leaves unset comes from the parent.
+    /// </summary>
+    private void Assign(EntryRawBackupState? parent, IEntryConfiguration entryConfiguration)
+    {
+        _entryConfiguration = entryConfiguration;
+
+        var addSelection = entryConfiguration.AddSelection;
+        var removeSelection = entryConfiguration.RemoveSelection;
+        var parentSelection = parent?.Selection.Value ?? (IReadOnlySet<string>)new HashSet<string>();
+        if ((addSelection?.Value?.Count ?? 0) == 0 && (removeSelection?.Value?.Count ?? 0) == 0)
+            SetSelection(parent?.Selection ?? new ConfigurationValue<IReadOnlySet<string>>(parentSelection, ConfigurationSource.Default));
+        else
+        {
+            var selection = new HashSet<string>(parentSelection);
+            selection.UnionWith(addSelection?.Value ?? Array.Empty<string>());
+            selection.ExceptWith(removeSelection?.Value ?? Array.Empty<string>());
+            SetSelection(new ConfigurationValue<IReadOnlySet<string>>(selection, (addSelection?.Source ?? 0) | (removeSelection?.Source ?? 0)));
+        }
+
+        var clearFilters = entryConfiguration.ClearFilters?.Value ?? false;
+        SetInclusionFilters(AssignFilters(parent?.InclusionFilters, entryConfiguration.InclusionFilters, clearFilters));
+        SetExclusionFilters(AssignFilters(parent?.ExclusionFilters, entryConfiguration.ExclusionFilters, clearFilters));
+
+        SetRetentionRules(entryConfiguration.RetentionRules?.Value != null || parent == null
+            ? entryConfiguration.RetentionRules!
+            : parent.RetentionRules);
+        Credential = entryConfiguration.Credential?.Value != null || parent == null
+            ? entryConfiguration.Credential!
+            : parent.Credential;
+        FollowSymlinks = AssignValue(parent?.FollowSymlinks, entryConfiguration.FollowSymlinks);
+        OpenSymlinks = AssignValue(parent?.OpenSymlinks, entryConfiguration.OpenSymlinks);
+        UseRct = AssignValue(parent?.UseRct, entryConfiguration.UseRct);
+        UseArchiveBit = AssignValue(parent?.UseArchiveBit, entryConfiguration.UseArchiveBit);
+    }
+
+    /// <summary>
+    /// The entry's filters, after the parent's unless they are cleared.
+    /// </summary>
+    private static IConfigurationValue<IReadOnlyCollection<FileFilter9>> AssignFilters(IConfigurationValue<IReadOnlyCollection<FileFilter9>>? parentFilters,
+        IConfigurationValue<IReadOnlyCollection<string>>? filters, bool clearFilters)
+    {
+        var ownFilters = filters?.Value ?? Array.Empty<string>();
+        if (!clearFilters && ownFilters.Count == 0)
+            return parentFilters ?? DefaultFileFilters;
+        IEnumerable<FileFilter9> resolved = ownFilters.Select(FileFilter9.Create);
+        if (!clearFilters && parentFilters != null)
+            resolved = parentFilters.Value.Concat(resolved);
+        return new ConfigurationValue<IReadOnlyCollection<FileFilter9>>(resolved.ToArray(), filters!.Source);
+    }
+
+    /// <summary>
+    /// The entry's value where it sets one, otherwise the parent's (false at the root).
+    /// </summary>
+    private static IConfigurationValue<bool> AssignValue(IConfigurationValue<bool>? parentValue, IConfigurationValue<bool>? value)
+    {
+        if (value != null && (parentValue == null || value.Source != ConfigurationSource.Default))
+            return value;
+        return parentValue ?? new ConfigurationValue<bool>(false, ConfigurationSource.Default);
+    }
+
+    /// <summary>
     /// Gets the remaining children, that is to say, the ones that are not explicitly configured
     /// </summary>
     /// <param name="exclude">The configured children.</param>

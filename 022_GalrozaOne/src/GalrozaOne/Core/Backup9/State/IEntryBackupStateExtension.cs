@@ -23,7 +23,7 @@ public static class IEntryBackupStateExtension
         // A null or all-sets filter counts any selection; otherwise only selections whose ID
         // matches one of the listed sets count.
         if (selectionSets is not null && !selectionSets.AllSets)
-            return selectionSets.Sets.Any(s => selection.Contains(s.ID));
+            return selectionSets.Sets.Value.Any(s => selection.Contains(s.ID));
         return selection.Count > 0;
     }
 
