@@ -61,7 +61,7 @@ public abstract partial class CoreApi9
         if (fileSystem == null)
             return null;
         // Flags control what LoadFile fills in for the single entry.
-        return LoadFile(path, flags, fileSystem);
+        return GetFile(path, flags, fileSystem);
     }
 
     /// <summary>
@@ -75,7 +75,7 @@ public abstract partial class CoreApi9
             var children = fileSystem?.GetChildren(path);
             // Virtual files are appended after the real children; when the remote file system is
             // null, the null-conditional chain returns null instead of only the virtual files.
-            return children?.Select(child => LoadFile(child, flags, fileSystem)).Concat(GetVirtualFiles(path)).ToArray();
+            return children?.Select(child => GetFile(child, flags, fileSystem)).Concat(GetVirtualFiles(path)).ToArray();
         }
         catch (FileSystem9EntryNotFoundException)
         {
@@ -112,12 +112,12 @@ public abstract partial class CoreApi9
         ImmutableArray<EntryVersionInformation>? versionsInformation = fileSystem.GetVersions(path);
         // Single throws unless exactly one version matches the requested point in time, so the
         // date must equal a stored version exactly.
-        var versionInformation = versionsInformation.Value.Single(v => v.PointInTime == dateTime);
+        var versionInformation = versionsInformation.Value.Single(v => v.Version == dateTime);
         connection = "close";
         // The stored main data fork length is preferred; the stream length is only read when the
         // version does not record one.
         length = versionInformation.Size.MainDataForkLength;
-        var stream = fileSystem.Open(path, pointInTime: dateTime);
+        var stream = fileSystem.Open(path, version: dateTime);
         length ??= stream.Length;
         var unifiedFileSystem = GetUnifiedFileSystem();
         // The download name is made creatable in the temp directory, so the suggested file name

@@ -10,7 +10,6 @@ using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Utility;
 using GalrozaOne.Core.Security.Keyrings;
-using GalrozaOne.Core.StorageUnit.Adapters;
 using GalrozaOne.Core.Target;
 using GalrozaOne.Core.Utility;
 using GalrozaOne.Information;
@@ -276,7 +275,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
         public virtual File GetLocalFile(EntryPath path,GetFileFlags flags, string uiCulture, string acceptedCultures)
         {
             var fileSystem = GetUnifiedFileSystem();
-            return GetFileInternal(path,flags,fileSystem);
+            return GetFile(path,flags,fileSystem);
         }
 
         /// <summary>
@@ -302,7 +301,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
                     // not fail the whole listing.
                     try
                     {
-                        files.Add(GetFileInternal(childPath, flags, fileSystem));
+                        files.Add(GetFile(childPath, flags, fileSystem));
                     }
                     catch (FileSystem9Exception)
                     {
