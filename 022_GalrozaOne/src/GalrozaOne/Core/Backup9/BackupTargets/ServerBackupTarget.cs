@@ -171,7 +171,7 @@ public class ServerBackupTarget : BackupTarget
     protected override IEnumerable<string> GetLiteralParametersParts()
     {
         // Absent options are empty strings, so only the clauses that are set get written.
-        return new ReadOnlyArray<string>(new[]
+        return new ReadOnlyArrayList<string>(new[]
         {
             Key.EnquoteIfNecessary(),
             "server", GetServer(),
@@ -208,6 +208,6 @@ public class ServerBackupTarget : BackupTarget
         var seed = ToLiteralParameter();
         // The key is "serv" plus 5 of the 8 Base64 characters of a 4-byte hash, so 9 characters.
         // The random number makes repeated calls on identical text yield different keys.
-        return "serv" + Convert.ToBase64String(BitConverter.GetBytes((seed + RandomGenerator.GenerateInt(int.MaxValue)).GetHashCode())).Substring(0, 5);
+        return "serv" + System.Convert.ToBase64String(BitConverter.GetBytes((seed + RandomGenerator.GenerateInt(int.MaxValue)).GetHashCode())).Substring(0, 5);
     }
 }

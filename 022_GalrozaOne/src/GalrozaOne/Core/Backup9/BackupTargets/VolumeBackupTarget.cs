@@ -8,12 +8,11 @@ using GalrozaOne.Security;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Core.Objects.Storage;
 using GalrozaOne.IO.FS9.Exceptions;
-using GalrozaOne.Core.Backup9.BackupTargetVolumes;
 using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Backup.Api.Data;
 using GalrozaOne.IO.FS9.Transactions;
-using GalrozaOne.Backup.Api.Exceptions;
 using GalrozaOne.Reflection;
+using GalrozaOne.Utility;
 
 namespace GalrozaOne.Core.Backup9.BackupTargets
 {
@@ -207,7 +206,7 @@ namespace GalrozaOne.Core.Backup9.BackupTargets
             // Four hash bytes encode to eight Base64 characters, the last two being padding, so
             // the first five are always real characters and the key is "vol" plus five, eight in
             // all.
-            return "vol" + Convert.ToBase64String(bytes).Substring(0, 5);
+            return "vol" + System.Convert.ToBase64String(bytes).Substring(0, 5);
         }
     }
 }
