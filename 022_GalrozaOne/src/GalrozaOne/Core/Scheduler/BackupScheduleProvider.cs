@@ -1,7 +1,6 @@
 using GalrozaOne.Backup.Api;
 using GalrozaOne.Backup.Api.Data;
 using GalrozaOne.CommandLine;
-using GalrozaOne.Core.Api.Service;
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Core.Information;
 using GalrozaOne.Information;
@@ -93,7 +92,7 @@ public partial class BackupScheduleProvider : IBackupScheduleProvider
             commandParameters.Bandwidth,
             commandParameters.LocalReplicationVolume,
             commandParameters.LocalReplicationPath,
-            commandParameters.Targets ?? BackupTargets.Local,
+            commandParameters.Targets ?? BackupTargetsLegacy.Local,
             commandParameters.RandomDelayMn ?? 15,
             commandParameters.UnmountVolume,
             commandParameters.RelockVolume);
@@ -173,7 +172,7 @@ public partial class BackupScheduleProvider : IBackupScheduleProvider
             // still carries the duration.
             var parameters = new
             {
-                backupSchedule.SelectionSets,
+                SelectionSets = backupSchedule.SelectionSets?.ToArray(),
                 backupSchedule.Bandwidth,
                 Duration = ScheduledTaskProvider.CanLimitTasks ? (TimeSpan?)null : backupSchedule.Duration,
                 LocalReplicationVolume = backupSchedule.LocalReplicationVolume,
@@ -253,9 +252,9 @@ public partial class BackupScheduleProvider : IBackupScheduleProvider
     }
 
     /// <inheritdoc />
-    DateTimeOffset? IBackupScheduleProvider.GetNextSchedule(out BackupSchedule schedule, DateTimeOffset? anchor)
+    DateTime? IBackupScheduleProvider.GetNextSchedule(out BackupSchedule schedule, DateTime? anchor)
     {
-        DateTimeOffset? resultDateTimeOffset = null;
+        DateTime? resultDateTimeOffset = null;
         schedule = null;
         foreach (var (scheduledTask, commandParameters, _) in EnumerateScheduledTasks())
         {
