@@ -18,6 +18,7 @@ using GalrozaOne.Reflection;
 using GalrozaOne.Security;
 using GalrozaOne.Utility;
 using GalrozaOne.Values;
+using Event9 = GalrozaOne.Log.Event9;
 using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;
@@ -25,7 +26,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Text;
-using static GalrozaOne.Core.Backup9.State.EntryBackupStateExtension;
+using static GalrozaOne.Core.Backup9.State.IEntryBackupStateExtension;
 
 /// <summary>
 /// From FileSystem9, extracts EntryTasks (for Transfer, Delete...).
@@ -135,10 +136,11 @@ internal sealed partial class DefaultEntryTaskProvider : GalrozaOne.Core.Backup9
             }
             catch (FileSystem9EntryNotFoundException)
             {
+                return new Dictionary<string, EntryPath>();
             }
         }
 
-        return new Dictionary<string, EntryPath>();
+        return (isSourceFileSystem ? fileSystem.GetChildren(entryPath, EntryAccess.ReadData) : fileSystem.GetChildren(entryPath, EntryAccess.ReadData | EntryAccess.NoTracking)).ToSafeDictionary(path => path.Name);
     }
 
     /// <summary>
@@ -265,11 +267,8 @@ internal sealed partial class DefaultEntryTaskProvider : GalrozaOne.Core.Backup9
         ExceptionDispatchInfo? mayBeDispatchInfo = null;
         try
         {
-            // The argument order is easy to misread here. `isSource` goes into the `mute` slot and
-            // `true` into `isSourceFileSystem`. So the destination side never reads children and
-            // always gets an empty dictionary, while the source side always reads with plain
-            // ReadData, without NoTracking.
-            children = TryGetChildren(fileSystem, isSource, path, true);
+            // A missing destination is muted; errors reading the source reach the catch below.
+            children = TryGetChildren(fileSystem, !isSource, path, isSource);
             if (ShouldForecastPath(path))
             {
                 if (isSource)

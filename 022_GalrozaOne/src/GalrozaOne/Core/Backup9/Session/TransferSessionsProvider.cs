@@ -33,6 +33,7 @@ using GalrozaOne.SystemService;
 using GalrozaOne.Threading;
 using GalrozaOne.Utility;
 using GalrozaOne.Values;
+using Event9 = GalrozaOne.Log.Event9;
 using JetBrains.Annotations;
 using GalrozaOne.Server.Client.Http;
 
