@@ -36,7 +36,7 @@ internal sealed class EntryChangeCriteria : IEntryTaskCriteria
     {
         _integrityCheckLevel = integrityCheckLevel;
         _rehashWeeks = rehashWeeks ?? 13;
-        _rehashWeekBucket = (int)((Time.Now.DateTimeOffset - DateTimeOffset.MinValue).TotalDays % _rehashWeeks);
+        _rehashWeekBucket = (int)((GalrozaOne.Time.Now.DateTimeOffset - DateTimeOffset.MinValue).TotalDays % _rehashWeeks);
     }
 
     TaskCode IEntryTaskCriteria.GetTaskCode(EntryPath entryPath, EntryVersionInformation? sourceInformation,

@@ -5,6 +5,7 @@ using GalrozaOne.Core.Backup.Rotation;
 using GalrozaOne.Core.Backup9;
 using GalrozaOne.Core.Backup9.Criteria;
 using GalrozaOne.Core.Backup9.EntryTaskProcessor;
+using GalrozaOne.Backup.Impl;
 using GalrozaOne.Core.Backup9.Retention;
 using GalrozaOne.Core.Log;
 using GalrozaOne.Drawing;

@@ -8,7 +8,7 @@ using GalrozaOne.Values;
 /// </summary>
 internal sealed class NotProcessedNoVersionWriter : BackupTaskProcessor
 {
-    protected override void Process(EntryPath entryPath, TransferSessionContext context)
+    protected override void LogNotProcessedUpToDate(EntryPath entryPath, TransferSessionContext context)
     {
         CoreEvent9.TransferEntryNotProcessedNoVersion.Write(new ProtectedPathValue(entryPath, context.EncryptionKey));
     }

@@ -198,7 +198,7 @@ internal sealed class QueueEntryTaskProvider : IEntryTaskProvider, IDisposable, 
                     EntryTask entryTaskProvided = null;
                     // The queue is drained before terminated is checked, so entries pushed just
                     // before the end are still yielded.
-                    if (queue.TryPull(ref entryTaskProvided))
+                    if (queue.TryPull(out entryTaskProvided))
                     {
                         lastUsefulLog = GalrozaOne.Time.Now.DateTimeUtc;
                         yield return entryTaskProvided;

@@ -290,14 +290,14 @@ internal sealed class QueueEntryTaskProvider2 : IEntryTaskProvider, IAutoDisposa
             });
             try
             {
-                var lastData = Time.Now.DateTimeUtc;
+                var lastData = GalrozaOne.Time.Now.DateTimeUtc;
                 for (; ; )
                 {
                     // The 10-second wait bounds each poll, so exited and the stall check are still
                     // re-examined when no push arrives.
                     if (index.TryTake(out var task, TimeSpan.FromSeconds(10)))
                     {
-                        lastData = Time.Now.DateTimeUtc;
+                        lastData = GalrozaOne.Time.Now.DateTimeUtc;
                         yield return task;
                         continue;
                     }
@@ -312,12 +312,12 @@ internal sealed class QueueEntryTaskProvider2 : IEntryTaskProvider, IAutoDisposa
                     }
                     // Every 5 minutes without data, this only logs; the loop keeps waiting. It
                     // also reports a fiber that ended without reaching its finally block.
-                    if (Time.Now.DateTimeUtc - lastData > TimeSpan.FromMinutes(5))
+                    if (GalrozaOne.Time.Now.DateTimeUtc - lastData > TimeSpan.FromMinutes(5))
                     {
                         Log9.WriteDebug("Waiting for analysis entries for more than 5mn");
                         if (analyzer.HasExited && !exited)
                             Log9.WriteError("Analysis fiber has exited, no end triggered");
-                        lastData = Time.Now.DateTimeUtc;
+                        lastData = GalrozaOne.Time.Now.DateTimeUtc;
                     }
                     Fiber.Sleep(0);
                 }
@@ -346,7 +346,7 @@ internal sealed class QueueEntryTaskProvider2 : IEntryTaskProvider, IAutoDisposa
     /// <summary>
     /// Handles the PostCopy event of the EntryTaskProvider control.
     /// </summary>
-    public void PostCopy(IFileSystem9 fileSystem9, EntryPath entryPath, DateTime copyTime, TransferSessionContext transferSessionContext, TaskCodeCriteria? taskCode)
+    public void PostCopy(IFileSystem9 fileSystem9, EntryPath entryPath, DateTime copyTime, TransferSessionContext transferSessionContext, TaskCodeCriteria taskCode)
     {
         entryTaskProvider.PostCopy(fileSystem9, entryPath, copyTime,
             transferSessionContext, taskCode);
