@@ -8,6 +8,11 @@ using static GalrozaOne.Core.Log.CoreEvent9;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Server;
 using GalrozaOne.Server.Objects;
+using GalrozaOne.Backup.Api.Objects;
+using GalrozaOne.Core.Objects.Network;
+using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.Core.Objects.Storage;
+using GalrozaOne.Server.Client.Http;
 
 /// <summary>
 /// Restore session, with its restore options.
@@ -26,6 +31,15 @@ internal sealed class RestoreSession : TransferSession, IEquatable<RestoreSessio
 	/// <summary>
 	/// Initializes a new instance as a copy of another one.
 	/// </summary>
+	/// <summary>
+	/// Initializes a new restore session of an account, from a storage.
+	/// </summary>
+	public RestoreSession(CoreAccount coreAccount, ServerNodes serverNodes, TransferSessionType type, DateTimeOffset? date,
+		IEntryConfiguration entryConfiguration, StorageDescriptor9 storageDescriptor, PrilanixClientParameters prilanixClientParameters)
+		: base(coreAccount, serverNodes, type, date, entryConfiguration, storageDescriptor, prilanixClientParameters)
+	{
+	}
+
 	protected RestoreSession(RestoreSession other) : base(other)
 	{
 		// Copies every restore option; a field added to the class must also be copied here, or

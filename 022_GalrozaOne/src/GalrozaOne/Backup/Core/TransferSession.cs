@@ -190,7 +190,7 @@ internal class TransferSession : IBackupController, IEquatable<TransferSession>
     public void SetCallerProcess(SystemProcess? value) => callerProcess = value;
 
     [CanBeNull]
-    public IReadOnlyCollection<AccountName>? SharedLogKeyAccountNames { get; init; }
+    public IReadOnlyCollection<AccountName>? SharedLogKeyAccountNames { get; set; }
 
     /// <summary>
     /// Maps each session type to its log group prefix; an unknown type gets an empty prefix.

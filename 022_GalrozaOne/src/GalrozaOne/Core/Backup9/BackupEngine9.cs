@@ -54,7 +54,7 @@ namespace GalrozaOne.Core.Backup9
     /// <summary>
     /// Backup engine (based on file systems)
     /// </summary>
-    public class BackupEngine9
+    public partial class BackupEngine9
     {
         /// <summary>
         /// Log available space
