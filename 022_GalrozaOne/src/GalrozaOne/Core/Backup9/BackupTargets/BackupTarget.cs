@@ -96,6 +96,12 @@ public abstract class BackupTarget
     internal virtual BackupSession ApplyRelockAndUnmount(BackupSession session, bool integrationBackup, AccountName accountName) => session;
 
     /// <summary>
+    /// Sets the settings of this target on a backup session: bandwidth limit and random delay, then relock and unmount.
+    /// </summary>
+    internal BackupSession ConfigureSession(BackupSession session, bool integrationBackup, AccountName accountName)
+        => ApplyRelockAndUnmount(ApplyLimitAndDelay(session, integrationBackup, accountName), integrationBackup, accountName);
+
+    /// <summary>
     /// Makes the target that a target unit describes, from the storage its path names: a server for online storage, a
     /// volume for a volume, a path otherwise. A unit with no key gets one.
     /// </summary>
