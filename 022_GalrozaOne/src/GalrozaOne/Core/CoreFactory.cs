@@ -1,17 +1,11 @@
 using GalrozaOne.Backup.Api;
-using GalrozaOne.Core.Backup9.Server;
 using GalrozaOne.Core.Backup9.Session;
 using GalrozaOne.MetaAssembly.One;
 using GalrozaOne.Server.Client.Http;
 using GalrozaOne.Core.Configuration;
-using GalrozaOne.Core.Backup8.Axis;
-using GalrozaOne.Core.Backup8.Core;
-using GalrozaOne.Core.Backup8.Notification;
 using GalrozaOne.Core.Strategy;
 using GalrozaOne.Core.Configuration.Stack;
 using GalrozaOne.Security.Credentials;
-// ReSharper disable once RedundantUsingDirective
-using GalrozaOne.Security.Credentials.Store;
 using GalrozaOne.Security.Credentials.Universal;
 
 namespace GalrozaOne.Core;

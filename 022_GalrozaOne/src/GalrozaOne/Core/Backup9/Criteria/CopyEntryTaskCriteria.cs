@@ -6,7 +6,7 @@ using GalrozaOne.Utility;
 
 namespace GalrozaOne.Core.Backup9.Criteria
 {
-	using IO.FS9;
+	using GalrozaOne.IO.FS9;
 	using GalrozaOne.Backup.Api.Objects;
 	using GalrozaOne.IO.FS9.Transactions;
 
