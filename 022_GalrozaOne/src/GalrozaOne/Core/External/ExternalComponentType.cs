@@ -2,15 +2,15 @@ namespace GalrozaOne.Core.External
 {
     using Resources;
     using Extension;
-    using IO.FS9;
-    using IO.FS9.Component;
-    using IO.FS9.Security;
+    using GalrozaOne.IO.FS9;
+    using GalrozaOne.IO.FS9.Component;
+    using GalrozaOne.IO.FS9.Security;
     using MrAdvice.Advice;
     using System.Collections.Immutable;
     using System.Globalization;
-    using Utility;
-    using Cache;
-    using IO.FS9.Exceptions;
+    using GalrozaOne.Utility;
+    using GalrozaOne.Cache;
+    using GalrozaOne.IO.FS9.Exceptions;
     using Reflection;
     using Security.Credentials.Universal;
 
