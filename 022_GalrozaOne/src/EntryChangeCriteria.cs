@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalrozaOne;
-using GalrozaOne.Backup.Api.BackupObjects;
 using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core.Backup9;
 using GalrozaOne.Core.Backup9.Criteria;

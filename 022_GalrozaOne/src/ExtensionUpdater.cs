@@ -1,12 +1,8 @@
 using GalrozaOne.Backup.Api.Objects;
-using GalrozaOne.Backup.Api.Server.Update;
-using GalrozaOne.Core.Storage;
 using GalrozaOne.Net.Proxy;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.IO.FS9.Security;
-using GalrozaOne.IO.FS9.Security.Authentication;
-using GalrozaOne.IO.FS9.Security.Authorization;
 using GalrozaOne.IO.FS9.Transactions;
 using GalrozaOne.Extension;
 

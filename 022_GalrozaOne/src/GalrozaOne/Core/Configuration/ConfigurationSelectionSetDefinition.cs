@@ -1,5 +1,4 @@
 using GalrozaOne.Core.Configuration.Stack;
-using GalrozaOne.Core.Literals;
 using GalrozaOne.Core.Objects.Configuration;
 using GalrozaOne.Drawing;
 using System;

@@ -4,7 +4,6 @@ using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core;
 using GalrozaOne.Core.Backup9.BackupTargets;
 using GalrozaOne.Core.Configuration.Stack;
-using GalrozaOne.Core.Literals;
 using GalrozaOne.Core.Utility;
 using Sprache;
 

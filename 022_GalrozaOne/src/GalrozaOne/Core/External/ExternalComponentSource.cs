@@ -1,7 +1,6 @@
 using GalrozaOne.Extension;
 using GalrozaOne.Information.Platform;
 using GalrozaOne.IO.FS9;
-using GalrozaOne.IO.FS9.Access;
 using GalrozaOne.IO.FS9.Component;
 using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.IO.FS9.Security;

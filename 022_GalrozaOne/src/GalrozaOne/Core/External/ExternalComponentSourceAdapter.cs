@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using GalrozaOne.Diagnostic.Arguments;
-using GalrozaOne.Diagnostic.Log;
 using GalrozaOne.Information;
 using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Serialization;

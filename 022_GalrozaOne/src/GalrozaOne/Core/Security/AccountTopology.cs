@@ -11,7 +11,6 @@ using GalrozaOne.Server.Client.Unified;
 using GalrozaOne.Server.Objects;
 using GalrozaOne.Utility;
 using System.Security.Authentication;
-using GalrozaOne.Utility.Async;
 
 namespace GalrozaOne.Core.Security;
 

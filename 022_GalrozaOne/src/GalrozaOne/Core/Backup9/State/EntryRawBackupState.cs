@@ -4,7 +4,6 @@ using GalrozaOne.Core.Configuration.Filter;
 using System.Collections.Generic;
 using System.Linq;
 using GalrozaOne.Core.Backup.Rotation;
-using GalrozaOne.Core.Configuration.Sources;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Security.Credentials.Universal;
 
