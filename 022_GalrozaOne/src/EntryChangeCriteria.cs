@@ -16,7 +16,6 @@ using GalrozaOne.Log;
 using GalrozaOne.Utility;
 using GalrozaOne.Values;
 using Log9 = GalrozaOne.Log.Log9;
-using static GalrozaOne.IO.FS9.Security.Constants;
 
 /// <summary>
 /// Determines the transfer task of an entry from its source information and its target versions

@@ -5,6 +5,7 @@ using GalrozaOne.Core;
 using GalrozaOne.Core.Backup9.BackupTargets;
 using GalrozaOne.Core.Configuration.Stack;
 using GalrozaOne.Core.Utility;
+using GalrozaOne.Utility;
 using Sprache;
 
 namespace GalrozaOne.Core.Configuration

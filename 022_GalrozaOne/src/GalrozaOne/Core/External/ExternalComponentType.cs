@@ -12,7 +12,7 @@ namespace GalrozaOne.Core.External
     using GalrozaOne.Cache;
     using GalrozaOne.IO.FS9.Exceptions;
     using Reflection;
-    using Security.Credentials.Universal;
+    using GalrozaOne.Security.Credentials.Universal;
 
     /// <summary>
     /// External component type, uses a script extension to manage backup
@@ -123,7 +123,7 @@ namespace GalrozaOne.Core.External
         }
 
         /// <inheritdoc />
-        public override IEnumerable<IO.FS9.Component.Component> EnumerateComponents(EntryPath path)
+        public override IEnumerable<GalrozaOne.IO.FS9.Component.Component> EnumerateComponents(EntryPath path)
         {
             return ExternalComponentSource.GetComponents(_componentName).Components.Select(ToComponent);
         }
@@ -144,7 +144,7 @@ namespace GalrozaOne.Core.External
         /// </summary>
         /// <param name="components">The components.</param>
         /// <returns>Snapshot map</returns>
-        public (IDictionary<ComponentKey, ImmutableArray<SnapshotFile>> snapshot, EntryPath snapshotPath) Snapshot(IEnumerable<IO.FS9.Component.Component> components)
+        public (IDictionary<ComponentKey, ImmutableArray<SnapshotFile>> snapshot, EntryPath snapshotPath) Snapshot(IEnumerable<GalrozaOne.IO.FS9.Component.Component> components)
         {
             // Without copy support no folder is created and the returned path is null; the map
             // comes from the tool's own snapshot, or is empty when neither is supported.
@@ -165,9 +165,9 @@ namespace GalrozaOne.Core.External
         /// <summary>
         /// ToDictionary throws if two components give the same key.
         /// </summary>
-        private IDictionary<ComponentKey, ImmutableArray<SnapshotFile>> TryCopy(IEnumerable<IO.FS9.Component.Component> components, EntryPath snapshotPath) => components.ToDictionary(s => s.ToComponentKey(), s => TryCopy(snapshotPath, s));
+        private IDictionary<ComponentKey, ImmutableArray<SnapshotFile>> TryCopy(IEnumerable<GalrozaOne.IO.FS9.Component.Component> components, EntryPath snapshotPath) => components.ToDictionary(s => s.ToComponentKey(), s => TryCopy(snapshotPath, s));
 
-        private ImmutableArray<SnapshotFile> TryCopy(EntryPath snapshotPath, IO.FS9.Component.Component c)
+        private ImmutableArray<SnapshotFile> TryCopy(EntryPath snapshotPath, GalrozaOne.IO.FS9.Component.Component c)
         {
             // Colons in the component type name are replaced by dashes because a colon is not
             // valid in a Windows folder name.
@@ -264,13 +264,13 @@ namespace GalrozaOne.Core.External
         /// </summary>
         /// <param name="components">The components.</param>
         /// <returns>Snapshot map</returns>
-        private IDictionary<ComponentKey, ImmutableArray<SnapshotFile>> TrySnapshot(IEnumerable<IO.FS9.Component.Component> components)
+        private IDictionary<ComponentKey, ImmutableArray<SnapshotFile>> TrySnapshot(IEnumerable<GalrozaOne.IO.FS9.Component.Component> components)
         {
             // Each component is snapshotted in place by the tool, so its SnapshotFile entries
             // carry only the reported paths, with no original to pair them with.
             return components.ToDictionary(t => t.ToComponentKey(), Snapshot);
 
-            ImmutableArray<SnapshotFile> Snapshot(IO.FS9.Component.Component component)
+            ImmutableArray<SnapshotFile> Snapshot(GalrozaOne.IO.FS9.Component.Component component)
                 => ExternalComponentSource.Snapshot(component.Name, _componentName).GetFiles(GetLocalFileSystem()).Select(s => new SnapshotFile(s)).ToImmutableArray();
         }
 
@@ -323,11 +323,11 @@ namespace GalrozaOne.Core.External
         /// </summary>
         /// <param name="name">The name.</param>
         /// <returns></returns>
-        private IO.FS9.Component.Component ToComponent(string name)
+        private GalrozaOne.IO.FS9.Component.Component ToComponent(string name)
         {
             // The file list comes through the one-minute cache, so components listed together do
             // not each start a new call to the tool.
-            return new IO.FS9.Component.Component(name, null, this, GetExternalComponentFiles(name).Read(), GetImageMimeType(this.Extension.Name), null);
+            return new GalrozaOne.IO.FS9.Component.Component(name, null, this, GetExternalComponentFiles(name).Read(), GetImageMimeType(this.Extension.Name), null);
         }
     }
 }
