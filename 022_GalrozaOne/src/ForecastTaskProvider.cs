@@ -50,7 +50,7 @@ internal sealed partial class ForecastTaskProvider : IEntryTaskProvider
         var entryState = entryStates.GetChild(sourcePath);
 
         // ask for forecast
-        context.EnableForecast();
+        context.EnableForecast(true);
 
         // An explicit start date takes precedence over the session start as the transfer time
         // passed to task creation.

@@ -48,6 +48,7 @@ using GalrozaOne.Time;
 using GalrozaOne.Utility;
 using GalrozaOne.Values;
 using Event9 = GalrozaOne.Log.Event9;
+using ProductInformation = GalrozaOne.Information.ProductInformation;
 
 namespace GalrozaOne.Core.Backup9
 {
@@ -349,7 +350,7 @@ namespace GalrozaOne.Core.Backup9
                 // Children that no longer exist are skipped. UseRct true passes true; UseRct false
                 // passes null.
                 if (fileSystem9.Exists(entryPath, EntryAccess.Read))
-                    resilientChangeTrackingFileSystem.CheckComponent(entryPath, entryBackupState.UseRct == true ? true : null);
+                    resilientChangeTrackingFileSystem.CheckComponent(entryPath, entryBackupState.UseRct.Value == true ? true : null);
             }
         }
 
