@@ -41,5 +41,5 @@ public static class RetentionOperationExtensions
     /// <summary>
     /// Any operation ranked above NoChange counts as a purge.
     /// </summary>
-    public static bool IsPurge(this RetentionOperation operation) => operation > RetentionOperation.NoChange;
+    public static bool IsPurge(this RetentionOperation operation) => operation > RetentionOperation.None;
 }
