@@ -1,3 +1,4 @@
+using GalrozaOne.Backup.Core;
 using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core.Backup;
 using GalrozaOne.Core.Configuration;
@@ -6,11 +7,8 @@ using GalrozaOne.Core.Objects.Configuration;
 using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Core.Objects.Storage;
-using GalrozaOne.Core.ServerData;
-using GalrozaOne.Diagnostics.Log;
 using GalrozaOne.Http;
 using GalrozaOne.Server;
-using GalrozaOne.Server.Api;
 using GalrozaOne.Server.Client.Http;
 using GalrozaOne.Server.Objects;
 using GalrozaOne.Time;
@@ -474,7 +472,7 @@ internal sealed class BackupSession : TransferSession, IEquatable<BackupSession>
         if (((TransferSessionInformation)GetTransferContext()).StorageDescriptor.Type == StorageType.Remote)
             return;
         // test for controller state
-        if (ControllerState == BackupControllerState.Progress)
+        if (ControllerState == BackupControllerState.None)
             RefreshLock(LockOrigin.ApplicationSupport);
     }
 
