@@ -344,8 +344,8 @@ public static class Cryptography
             // sorting along their "distance", smaller first on equal distance
             requestedKeyLength = legalKeySizes
                 .SelectMany(a => Sizes(a)
-                    .Select(size => new Duo<KeySizes, int>(a, size)))
-                    .Select(a => new Pair<Duo<KeySizes, int>, int>(a, Math.Abs(requiredLength - a.Second())))
+                    .Select(size => new Pair<KeySizes, int>(a, size)))
+                    .Select(a => new Pair<Pair<KeySizes, int>, int>(a, Math.Abs(requiredLength - a.Second())))
                     .OrderBy(a => a.Second()).Select(a => a.First().Second()).First() / 8;
             // cache it
             keyLengthCache[key.Length] = requestedKeyLength;
