@@ -4,8 +4,8 @@ using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core;
 using GalrozaOne.Core.Backup9.BackupTargets;
 using GalrozaOne.Core.Configuration.Stack;
-using GalrozaOne.Core.Literals;
 using GalrozaOne.Core.Utility;
+using GalrozaOne.Utility;
 using Sprache;
 
 namespace GalrozaOne.Core.Configuration
