@@ -10,10 +10,10 @@ using System.Runtime.CompilerServices;
 using System.Security.Authentication;
 using System.Threading;
 using System.Threading.Tasks;
-using GalrozaOne.Azure.Models;
+using GalrozaOne.AzureFileSystem.Models;
 using GalrozaOne.Http;
 
-namespace GalrozaOne.Azure.Common {
+namespace GalrozaOne.AzureFileSystem.Common {
     public static class HttpClientExtensions {
         public static Task<HttpResponseMessage> PatchAsync(this HttpClient client, string requestUri, HttpContent content) {
             return client.PatchAsync(GetUri(requestUri), content);

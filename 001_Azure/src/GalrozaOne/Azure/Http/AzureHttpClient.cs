@@ -1,13 +1,13 @@
 using System;
 using System.Net.Http;
-using GalrozaOne.Azure.Common;
-using GalrozaOne.Azure.Services;
+using GalrozaOne.AzureFileSystem.Common;
+using GalrozaOne.AzureFileSystem.Services;
 using GalrozaOne.Http;
 using GalrozaOne.Utility;
 
-namespace GalrozaOne.Azure.Http
+namespace GalrozaOne.AzureFileSystem.Http
 {
-    public class AzureHttpClient : IAsyncHttpClient
+    public partial class AzureHttpClient : IAsyncHttpClient
     {
         private readonly Func<(HttpClient, DateTime)> createAuthenticatedClient;
         private readonly Func<HttpClient> createAnonymousClient;
@@ -49,9 +49,9 @@ namespace GalrozaOne.Azure.Http
         }
 
         private HttpResponseMessage Invoke(Func<HttpClient, System.Threading.Tasks.Task<HttpResponseMessage>> send, int defaultRetryCount)
-            => send.Invoke(() => Client(), Reset, defaultRetryCount);
+            => Common.HttpClientExtensions.Invoke(send, () => Client(), Reset, defaultRetryCount);
 
-        private static HttpContent ToContent(object? o) => o.ToHttpContent();
+        private static HttpContent ToContent(object? o) => BodyConverter.ToHttpContent(o);
 
         private HttpResponseMessage Invoke(string requestUri, object? o, Func<HttpClient, string, HttpContent?, System.Threading.Tasks.Task<HttpResponseMessage>> send)
             => Invoke(c => send(c, requestUri, ToContent(o)), 2);

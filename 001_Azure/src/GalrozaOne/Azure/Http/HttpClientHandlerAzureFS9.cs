@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using GalrozaOne.Azure.Helper;
+using GalrozaOne.AzureFileSystem.Helper;
 using GalrozaOne.Log;
 using GalrozaOne.Threading;
 using GalrozaOne.Threading.Lock;
 
-namespace GalrozaOne.Azure.Http
+namespace GalrozaOne.AzureFileSystem.Http
 {
     public class HttpClientHandlerAzureFS9 : HttpClientHandler
     {

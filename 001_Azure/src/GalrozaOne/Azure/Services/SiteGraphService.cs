@@ -1,18 +1,27 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using GalrozaOne.Azure.Cache;
-using GalrozaOne.Azure.Models;
+using GalrozaOne.AzureFileSystem.Http;
+using GalrozaOne.AzureFileSystem.Models;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Utility;
 
-namespace GalrozaOne.Azure.Services;
+namespace GalrozaOne.AzureFileSystem.Services;
 
 /// <summary>
 /// Graph services (sites...)
 /// </summary>
 public class SiteGraphService : GraphService, ISiteService
 {
+    /// <summary>
+    /// Initializes a new instance of the <see cref="SiteGraphService" /> class.
+    /// </summary>
+    /// <param name="client">The client.</param>
+    public SiteGraphService(AzureHttpClient client)
+        : base(client)
+    {
+    }
+
     /// <summary>
     /// Built once on first use and kept for the lifetime of this service, so sites created later
     /// are not seen.

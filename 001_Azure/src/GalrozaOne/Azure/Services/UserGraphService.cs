@@ -1,17 +1,26 @@
 using System.Collections.Generic;
 using System.Linq;
-using GalrozaOne.Azure.Cache;
-using GalrozaOne.Azure.Models;
+using GalrozaOne.AzureFileSystem.Http;
+using GalrozaOne.AzureFileSystem.Models;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Utility;
 
-namespace GalrozaOne.Azure.Services;
+namespace GalrozaOne.AzureFileSystem.Services;
 
 /// <summary>
 /// Graph services (users...)
 /// </summary>
 public class UserGraphService : GraphService, IUserService
 {
+    /// <summary>
+    /// Initializes a new instance of the <see cref="UserGraphService" /> class.
+    /// </summary>
+    /// <param name="client">The client.</param>
+    public UserGraphService(AzureHttpClient client)
+        : base(client)
+    {
+    }
+
     /// <summary>
     /// Loaded on first call and cached; later calls never query again.
     /// </summary>

@@ -1,4 +1,3 @@
-using GalrozaOne.Common;
 using GalrozaOne.Http;
 using Newtonsoft.Json;
 using System.Net.Http;

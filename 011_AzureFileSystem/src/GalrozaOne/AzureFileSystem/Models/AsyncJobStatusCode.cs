@@ -13,6 +13,7 @@ namespace GalrozaOne.AzureFileSystem.Models
         failed,
         deletePending,
         deleteFailed,
+        running,
         waiting
     }
 }

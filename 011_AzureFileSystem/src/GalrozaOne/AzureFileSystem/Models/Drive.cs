@@ -19,7 +19,7 @@ namespace GalrozaOne.AzureFileSystem.Models
 
         public EntryVersionType Type => EntryVersionType.Volume;
 
-        public EntryVersionAttributes Attributes => EntryVersionAttributes.NoAttributes;
+        public EntryVersionAttributes Attributes => EntryVersionAttributes.None;
 
     }
 }

@@ -27,7 +27,7 @@ namespace GalrozaOne.AzureFileSystem.Models
 
         [MappedProperty("size")]
         public long Size { get; set; }
-        public EntryVersionAttributes Attributes => EntryVersionAttributes.NoAttributes;
+        public EntryVersionAttributes Attributes => EntryVersionAttributes.None;
 
         public EntryVersionType EntryType
         {

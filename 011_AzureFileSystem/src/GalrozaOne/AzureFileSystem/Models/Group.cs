@@ -1,4 +1,3 @@
-using GalrozaOne.MrAdvice.Api;
 
 namespace GalrozaOne.AzureFileSystem.Models
 {

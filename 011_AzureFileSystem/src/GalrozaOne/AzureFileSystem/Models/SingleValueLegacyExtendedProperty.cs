@@ -18,8 +18,8 @@ public class SingleValueLegacyExtendedProperty
             var property = FullID.Split(' ')[1];
             // Hex only with a 0x prefix, any case; otherwise parsed as decimal.
             if (property.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
-                return Convert.ToInt64(property[2..], 16);
-            return Convert.ToInt64(property, 10);
+                return System.Convert.ToInt64(property[2..], 16);
+            return System.Convert.ToInt64(property, 10);
         }
     }
 }

@@ -28,6 +28,6 @@ public class ValueMappedObject<TValue> : MappedObject
     private TValue[] GetValue()
     {
         var valueProperty = GetValueFromDictionary();
-        return valueProperty.Select(v => v.To<TValue>()).ToArray();
+        return valueProperty.Select(v => v.ToTypedObject<TValue>()).ToArray();
     }
 }

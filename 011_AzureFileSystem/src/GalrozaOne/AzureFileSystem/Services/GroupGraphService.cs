@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GalrozaOne.AzureFileSystem.Http;
 using GalrozaOne.AzureFileSystem.Models;
-using GalrozaOne.AzureFileSystem.Users;
 using GalrozaOne.Utility;
 
 namespace GalrozaOne.AzureFileSystem.Services

@@ -1,6 +1,7 @@
 using GalrozaOne.AzureFileSystem.Common;
 using GalrozaOne.AzureFileSystem.Models;
 using GalrozaOne.AzureFileSystem.IO.FS9;
+using System.Net.Http;
 using System.Net.Http.Headers;
 using GalrozaOne.AzureFileSystem.Http;
 using Newtonsoft.Json;

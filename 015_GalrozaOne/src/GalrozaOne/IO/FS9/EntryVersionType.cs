@@ -17,4 +17,6 @@ public enum EntryVersionType
     Socket,
     BlockDevice,
     CharacterDevice,
+    Volume,
+    Drive,
 }

@@ -131,7 +131,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
 		/// </summary>
 		/// <returns>HTTP client to be disposed</returns>
 		protected HttpClient CreateAnonymousHttpClient() =>
-			HttpClientHelper.CreateHttpClient(proxyConfiguration: _proxyConfiguration, timeout: RetryTimeout);
+			HttpClientHelper.CreateHttpClient(null, _proxyConfiguration, RetryTimeout);
 
 		/// <summary>
 		/// Gets an authenticated HTTP client for a given service key.

@@ -681,7 +681,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
             var oneDriveEntry = GetOneDriveEntry(anyPath);
             if (oneDriveEntry.Type != EntryVersionType.Volume)
                 return null;
-            return new DriveInformation(0, null, null, null, oneDriveEntry.Name, new VolumeID(oneDriveEntry.DriveItemID), oneDriveEntry);
+            return new DriveInformation(0, null, null, null, oneDriveEntry.Name, new VolumeID(oneDriveEntry.DriveItemID, null), oneDriveEntry);
         }
 
         public EntryPath MountVolume(VolumeID volumeID, EntryPath mountPath = null, EntryAccess access = EntryAccess.ReadWrite, bool temporary = true) => null;

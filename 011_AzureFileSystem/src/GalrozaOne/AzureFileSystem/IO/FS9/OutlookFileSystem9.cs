@@ -771,7 +771,7 @@ public partial class OutlookFileSystem9 : AzureFileSystem9<OutlookEntry>, ICopyF
     /// <param name="identitySource">The identity source.</param>
     /// <param name="length">Length of the stream</param>
     /// <param name="previousVersion">The version to replace (a new version will be created if null).</param>
-    public override EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Reset, EntryVersionType type = EntryVersionType.RegularFile, EntryVersionAttributes attributes = default, TransactionSource? transactionSource = null, IdentitySource? identitySource = null, ulong? length = null, EntryVersionInformation? previousVersion = null)
+    public override EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Reset, EntryVersionType type = EntryVersionType.File, EntryVersionAttributes attributes = default, TransactionSource? transactionSource = null, IdentitySource? identitySource = null, ulong? length = null, EntryVersionInformation? previousVersion = null)
     {
         var entryPath = TryParse(path);
 

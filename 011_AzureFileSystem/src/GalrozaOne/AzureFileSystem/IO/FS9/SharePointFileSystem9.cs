@@ -1,15 +1,10 @@
 using GalrozaOne.AzureFileSystem.Models;
-using GalrozaOne.AzureFileSystem.Security;
 using GalrozaOne.AzureFileSystem.Services;
 using GalrozaOne.Cache;
 using GalrozaOne.Collections;
-using GalrozaOne.Http.Client;
-using GalrozaOne.Http.Client.Headers;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Exceptions;
-using GalrozaOne.IO.FS9.Options;
 using GalrozaOne.IO.FS9.Security;
-using GalrozaOne.IO.FS9.Sources;
 using GalrozaOne.Localization;
 using System;
 using System.Collections.Generic;
@@ -493,7 +488,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
             {
                 3 => GetResourceEntry(entryPath),
                 4 => GetDriveEntry(entryPath),
-                _ => GetDriveItemEntry(entryPath, remotePath),
+                _ => LoadItemEntry(entryPath, remotePath),
             };
         }
 
@@ -642,7 +637,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
         /// <param name="entryPath">The entry path.</param>
         /// <param name="azurePath">The remote path.</param>
         /// <returns></returns>
-        internal override OneDriveEntry? GetDriveItemEntry(EntryPath entryPath, AzurePath azurePath)
+        internal override OneDriveEntry? LoadItemEntry(EntryPath entryPath, AzurePath azurePath)
         {
             // The incoming path still locates the item by its path segments; a null result means
             // the item does not exist and is reported as a missing entry instead of an error.
