@@ -22,6 +22,16 @@ namespace GalrozaOne.AzureFileSystem.Helper
         static readonly object SyncRoot = new object();
 
         /// <summary>
+        /// Base address of Microsoft Graph; the environment variable GALROZAONE_AZURE_GRAPH_URI points it elsewhere.
+        /// </summary>
+        public static Uri GraphUri { get; set; } = new Uri(Environment.GetEnvironmentVariable("GALROZAONE_AZURE_GRAPH_URI") is { Length: > 0 } uri ? uri : "https://graph.microsoft.com/v1.0/");
+
+        /// <summary>
+        /// Base address of the sign-in service; the environment variable GALROZAONE_AZURE_LOGIN_URI points it elsewhere.
+        /// </summary>
+        public static Uri LoginUri { get; set; } = new Uri(Environment.GetEnvironmentVariable("GALROZAONE_AZURE_LOGIN_URI") is { Length: > 0 } uri ? uri : "https://login.microsoftonline.com/");
+
+        /// <summary>
         /// Returns a client authorised for Graph v1.0 together with the token expiry. Throws
         /// AuthenticationException when the credential has neither a user name nor a password.
         /// </summary>
@@ -130,7 +140,7 @@ namespace GalrozaOne.AzureFileSystem.Helper
             var tenantID = passwordCredential.UserName.IsNullOrEmpty() ? passwordCredential.Password : passwordCredential.UserName;
             Log9.WriteDebug($"TenantID={tenantID}");
             var token = GetToken(tenantID, clientID, secretID, retryTimeout, proxyConfiguration, messageHandlerOverride);
-            var httpClient = CreateHttpClient(new Uri("https://graph.microsoft.com/v1.0/"), proxyConfiguration, retryTimeout, messageHandlerOverride);
+            var httpClient = CreateHttpClient(GraphUri, proxyConfiguration, retryTimeout, messageHandlerOverride);
             // Each client carries the token for its whole lifetime, so callers must replace it
             // after the returned expiry.
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(token.TokenType, token.AccessToken);
@@ -139,7 +149,7 @@ namespace GalrozaOne.AzureFileSystem.Helper
 
         private static (HttpClient HttpClient, DateTime Expiry) AcceptToken(AuthenticationToken token, TimeSpan? retryTimeout, ProxyConfiguration proxyConfiguration, HttpMessageHandler messageHandlerOverride)
         {
-            var httpClient = CreateHttpClient(new Uri("https://graph.microsoft.com/v1.0/"), proxyConfiguration, retryTimeout, messageHandlerOverride);
+            var httpClient = CreateHttpClient(GraphUri, proxyConfiguration, retryTimeout, messageHandlerOverride);
             {
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(token.TokenType, token.AccessToken);
                 // Only clients built from a refresh token ask for JSON by default. The
@@ -165,7 +175,7 @@ namespace GalrozaOne.AzureFileSystem.Helper
             if (string.IsNullOrEmpty(token?.RefreshToken))
                 throw new AuthenticationException("No refresh token found.");
 
-            using (var httpClient = CreateHttpClient(new Uri("https://login.microsoftonline.com/"), proxyConfiguration, retryTimeout, messageHandlerOverride))
+            using (var httpClient = CreateHttpClient(LoginUri, proxyConfiguration, retryTimeout, messageHandlerOverride))
             {
                 var keyValues = new Dictionary<string, string>
                 {
@@ -223,7 +233,7 @@ namespace GalrozaOne.AzureFileSystem.Helper
         {
             // The base address is the full token endpoint, so posting to an empty relative URI
             // targets it exactly.
-            using (var httpClient = CreateHttpClient(new Uri("https://login.microsoftonline.com/" + tenant + "/oauth2/V2.0/token"), proxyConfiguration, retryTimeout, messageHandlerOverride))
+            using (var httpClient = CreateHttpClient(new Uri(LoginUri, tenant + "/oauth2/V2.0/token"), proxyConfiguration, retryTimeout, messageHandlerOverride))
             {
                 // https://www.nuget.org/packages/MicrosoftGraphSecurityAuth/#readme-body-tab
                 // https://learn.microsoft.com/en-us/azure/active-directory/develop/v2-oauth2-client-creds-grant-flow#first-case-access-token-request-with-a-shared-secret

@@ -14,7 +14,7 @@ namespace GalrozaOne.AzureFileSystem.Models
     /// <summary>
     /// Raw object
     /// </summary>
-    public class MappedObject : JObject
+    public partial class MappedObject : JObject
     {
         /// <summary>
         /// Gets or sets whole dictionary
@@ -32,6 +32,7 @@ namespace GalrozaOne.AzureFileSystem.Models
                     Dictionary.Clear();
                 else
                     Dictionary.SetRange(value);
+                ReadMappedProperties();
             }
         }
 
