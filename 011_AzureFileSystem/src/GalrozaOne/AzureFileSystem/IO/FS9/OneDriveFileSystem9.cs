@@ -52,6 +52,27 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
             set => bigFileThreshold = value;
         }
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="OneDriveFileSystem9"/> class, reaching Graph with the credentials it is given.
+        /// </summary>
+        public OneDriveFileSystem9()
+            : this(null)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="OneDriveFileSystem9"/> class over the given drive service (all accounts share it).
+        /// </summary>
+        /// <param name="driveService">The drive service, or null for one Graph service per account.</param>
+        public OneDriveFileSystem9(IDriveService driveService)
+        {
+            protocols = new[] { "onedrive" };
+            this.driveService = driveService;
+            driveServiceCache = new MemoryCache<ServiceKey, DriveGraphService>().AsThreadSafe();
+            // files up to the size of a simple upload are sent at once; bigger ones go through an upload session
+            bigFileThreshold = (int)UnitsUtility.MiB(4);
+        }
+
         [DebuggerStepThrough]
         protected IDriveService DriveService(ServiceKey serviceKey)
         {
