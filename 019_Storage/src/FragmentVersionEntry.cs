@@ -34,7 +34,7 @@ internal sealed class FragmentVersionEntry
             EnsureAttributes(true).Type = type;
             // Folder state is kept in the flags as well, so it can be read even when no attributes
             // object exists.
-            if (type == EntryVersionType.Folder) _flags |= FragmentEntryVersionFlags.IsFolder;
+            if (type == EntryVersionType.Directory) _flags |= FragmentEntryVersionFlags.IsFolder;
         }
     }
     public EntryPath GetPath() => _path;
@@ -72,7 +72,7 @@ internal sealed class FragmentVersionEntry
         if (!create || _nullableAttributes != null)
             return _nullableAttributes;
         // LastWriteTime is the moment of first use, while CreationTime comes from the entry.
-        var now = Time.Now.DateTimeUtc;
+        var now = GalrozaOne.Time.Now.DateTimeUtc;
         _nullableAttributes = new()
         {
             CreationTime = GetCreationTime(),

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Security;
 using System.Security.Cryptography;
 using GalrozaOne.Core.Objects.Network;
-using GalrozaOne.Crypto.Algorithm;
 using GalrozaOne.IO;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Aspect;
@@ -24,9 +23,7 @@ using GalrozaOne.Server.Objects;
 using GalrozaOne.Http;
 using GalrozaOne.Http.Exceptions;
 using GalrozaOne.Http.IO.ContentStream;
-using GalrozaOne.Server.Prilanix;
 using GalrozaOne.Utility;
-using FileAccess = GalrozaOne.IO.FS9.FileAccess;
 
 namespace GalrozaOne.Server.IO.FS9;
 
@@ -193,12 +190,25 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <summary>
     /// Occurs on data on write.
     /// </summary>
-    public event EventHandler<IOEventArgs> DataWritten;
+    public event EventHandler<IOEventArgs> DataWritten
+    {
+        add => AddStartedHandler(value);
+        remove => RemoveStartedHandler(value);
+    }
 
     /// <summary>
     /// Occurs on data on read.
     /// </summary>
-    public event EventHandler<IOEventArgs> DataRead;
+    public event EventHandler<IOEventArgs> DataRead
+    {
+        add => AddCompletedHandler(value);
+        remove => RemoveCompletedHandler(value);
+    }
+
+    /// <summary>
+    /// The handlers of <see cref="DataWritten"/> and <see cref="DataRead"/>.
+    /// </summary>
+    private EventHandler<IOEventArgs>? dataWritten, completedHandlers;
 
     /// <summary>
     /// Occurs when [on data written with handler].
@@ -206,7 +216,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <param name="args">The arguments.</param>
     public void OnDataWrittenWithHandler(IOEventArgs args)
     {
-        DataWritten?.Invoke(this, args);
+        dataWritten?.Invoke(this, args);
     }
 
     /// <summary>

@@ -82,7 +82,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 		/// <param name="identitySource">The identity source.</param>
 		/// <returns></returns>
 		/// <exception cref="System.Security.Cryptography.CryptographicException"></exception>
-		private IEnumerable<FragmentEntryFork?> EnumerateForks(FragmentEntryVersionInformation versionInfo, bool allowUnencrypted,
+		internal IEnumerable<FragmentEntryFork?> EnumerateForks(FragmentEntryVersionInformation versionInfo, bool allowUnencrypted,
 			TransactionSource? transactionSource, IdentitySource? identitySource)
 		{
 			if (EnumUtility.HasAny(versionInfo.Flags, FragmentEntryVersionFlags.IsDeleted | FragmentEntryVersionFlags.IsPotentiallyCorruptedLegacy | FragmentEntryVersionFlags.IsCorrupted))
@@ -109,7 +109,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 					}
 					// Without allowUnencrypted, a fork that cannot be read stops the whole
 					// enumeration, and the versions after it are never reached.
-					throw new CryptographicException { Data = { { nameof(EntryFlags.Regular), null }, } };
+					throw new CryptographicException { Data = { { "Regular", true }, } };
 				}
 				fork.Version = (DateTime)versionInfo;
 				fork.EncryptionInformation = encryptionInformation;
@@ -126,7 +126,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 		private IEnumerable<FileSystemCheck> EnumerateFileChecks(EntryPath path, FileSystemCheckOptions options)
 		{
 			var children = ((IComponentSystem9)GetInnerFileSystem()).GetChildren(path, EntryAccess.Read);
-			foreach (var (_, versionText, format, childPath) in FilterPaths(children, null))
+			foreach (var (_, versionText, format, childPath) in GetPossibleVersions(children, null))
 			{
 				var (version, flags) = ParseVersionSpecifier(versionText, format);
 				// Folder names hold further versions, so the check recurses into them before any
@@ -146,7 +146,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 				var versionInformation = new FragmentEntryVersionInformation(childPath, version.Value, flags, default(EntryVersionInformationAttributes), this, null, null);
 				// The forks are read once here because they feed both the sealed-archive step and
 				// the missing-fragment check.
-				var forks = EnumerableExtensions.Read(EnumerateForks(versionInformation, true, null, null));
+				var forks = EnumerateForks(versionInformation, true, null, null).ToList();
 				if (EnumUtility.HasAny(flags, FragmentEntryVersionFlags.IsSealed))
 				{
 					// The fork archive is rewritten only when every fork was readable, so it never

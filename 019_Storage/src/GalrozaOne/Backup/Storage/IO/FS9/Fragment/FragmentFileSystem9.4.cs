@@ -18,7 +18,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
 {
     public override void Delete(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.ReadWrite, bool recurse = false, TransactionSource transactionSource = null, IdentitySource identitySource = null)
     {
-        base.Delete(path, version, access, recurse, transactionSource, identitySource);
+        CreateDeletedMarker(GetExistingEntry(path, transactionSource, identitySource), version, transactionSource, identitySource);
     }
 
     protected override EntryPath TryParsePath(string literal)
@@ -102,7 +102,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         }
 
         // fake a file entry
-        return new FragmentEntry(path.Name, entryPath, parentDirectoryEntry:parentEntry);
+        return new FragmentEntry(path.Name, entryPath, null, parentEntry);
     }
 
     protected override EntryPath? TryPrefetchEntry(EntryPath entryPath, TransactionSource transactionSource = null, IdentitySource identitySource = null)
@@ -155,7 +155,11 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
 
     public void SetVersionAttributes(AnyPath path, DateTime? version = null, EntryVersionAttributes removeAttributes = default, EntryVersionAttributes setAttributes = default, DateTime? lastWriteTime = null, DateTime? creationTime = null, TransactionSource transactionSource = null, IdentitySource identitySource = null)
     {
-        ResolveEntry(path, transactionSource, identitySource)?.SetVersionAttributes(version, removeAttributes, setAttributes, lastWriteTime, creationTime, transactionSource, identitySource);
+        var parameterTypes = new[] { typeof(AnyPath), typeof(DateTime?), typeof(EntryVersionAttributes), typeof(EntryVersionAttributes), typeof(DateTime?), typeof(DateTime?), typeof(TransactionSource), typeof(IdentitySource) };
+        AdviceInvoker.ProceedWithArgs(this, new object[] { path, version, removeAttributes, setAttributes, lastWriteTime, creationTime, transactionSource, identitySource },
+            typeof(FragmentFileSystem9).GetMethod("SetVersionAttributes", parameterTypes).MethodHandle,
+            typeof(FragmentFileSystem9).GetMethod("SetVersionAttributes2", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, parameterTypes, null).MethodHandle,
+            typeof(FragmentFileSystem9).GetMethod("InvokeSetVersionAttributes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null, new[] { typeof(object), typeof(object[]) }, null).MethodHandle);
     }
 
     public override bool TryMove(AnyPath sourcePath, AnyPath targetPath, EntryMoveOptions options = 0, TransactionSource transactionSource = null, IdentitySource identitySource = null)
@@ -246,10 +250,10 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
     #endregion
 
     /// <summary>
-    /// One billion bytes per written fragment, against ten thousand for the immediate size.
+    /// The size of written fragments, and the size up to which data stays in the version file (from the parameters).
     /// </summary>
-    public int WriteFragmentSize => 1000_000_000;
-    public int? ImmediateFragmentSize => 10_000;
+    public int WriteFragmentSize => GetFragmentSize();
+    public int? ImmediateFragmentSize => GetImmediateFragmentSize();
 
     #region Find
 
@@ -288,7 +292,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         {
             // Name filtering runs before batch resolution and the entry map, so those steps only
             // see matching names.
-            var names = FilterPaths(paths, filterName).List();
+            var names = GetPossibleVersions(paths, filterName).List();
 
             names = ResolveBatchEntries(directoryEntry, names, filterName, transactionSource, identitySource);
 
@@ -297,7 +301,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
             var entries = new List<FragmentEntry>();
             // Null map values are names that could not be turned into an entry; they are dropped
             // rather than recomposed.
-            entries.AddRange(entryExtraInformationDictionary.Values.Where(nei => nei != null).Select(directoryEntry.Recompose));
+            entries.AddRange(entryExtraInformationDictionary.Values.Where(nei => nei != null).Select(node => CreateEntry(node, directoryEntry)));
             // Entries are built eagerly and returned read-only, so the result stays valid after
             // the cache scope ends.
             return new ReadOnlyListWrapper<FragmentEntry>(entries);

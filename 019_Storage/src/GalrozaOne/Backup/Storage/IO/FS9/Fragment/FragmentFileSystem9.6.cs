@@ -1,16 +1,9 @@
-using GalrozaOne.Backup.IO.Aspect;
-using GalrozaOne.Backup.IO.FragmentStore;
 using GalrozaOne.Cache;
-using GalrozaOne.Cache.LowLevel;
-using GalrozaOne.Cache.Memory;
-using GalrozaOne.Crypto;
 using GalrozaOne.IO;
 using GalrozaOne.IO.Factory;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Aspect;
 using GalrozaOne.IO.FS9.Exceptions;
-using GalrozaOne.IO.FS9.Fragment;
-using GalrozaOne.IO.FS9.Primitive;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Tar;
 using GalrozaOne.IO.FS9.Transactions;
@@ -70,7 +63,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         // The whole sealed version file is copied into memory before it is opened as a tar.
         var memoryStream = new MemoryStream();
         using (var stream = GetInnerFileSystem()
-            .Open(s.BackingPath, access: EntryAccess.Read, source: transactionSource, identitySource: identitySource))
+            .Open(s.BackingPath, access: EntryAccess.Read, transactionSource: transactionSource, identitySource: identitySource))
             stream.CopyTo(memoryStream);
 
         RaiseSecondaryPhysicalEvent(memoryStream.Length);
@@ -79,7 +72,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         memoryStream.SeekToBegin();
 
         // The tar file system owns the memory stream and disposes it.
-        var fileSystem = new TarFileSystem9(memoryStream, dispose: true);
+        var fileSystem = new TarFileSystem9(memoryStream, ownsStream: true);
         return (fileSystem, EntryPath.Relative());
     }
 
@@ -154,7 +147,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         {
             var folderPath = folder.FullBackingDirectoryPath / (entryFileName + ".folder");
             GetInnerFileSystem().CreateDirectory(folderPath, access: EntryAccess.Write | EntryAccess.Create,
-                source: transactionSource, identitySource: identitySource);
+                transactionSource: transactionSource, identitySource: identitySource);
         }
     }
 
@@ -175,7 +168,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         // perhaps all parts are immediate (stored in version file)
         if (version.Forks.All(p => !p.Item2.HasFragments()))
             versionFlags |= FragmentEntryVersionFlags.HasOnlyImmediateParts;
-        var versionFileName = GetVersionBackingFileName(entryFileName, version.GetCreationTime(), versionFlags);
+        // a sealed version is a tar archive, which its ".tar" suffix tells the reader
+        var versionFileName = GetVersionBackingFileName(entryFileName, version.GetCreationTime(), versionFlags) + ".tar";
         var versionPath = entry.FullBackingDirectoryPath / versionFileName;
         var pathPrefix = ComputeVersionFolderName(version.GetPath(), version.GetCreationTime());
         var fullPath = GetRelativePath(versionPath);
@@ -196,9 +190,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
                 FragmentReferences = fork.GetFragmentReferences().ToArray(),
             };
             parts.Add(versionFork);
-            // Fragments go to a folder derived from the entry path and creation time. The same
-            // path and time always yield the same fragment names.
-            WriteForkData(fork, pathPrefix, fullPath, transactionSource, identitySource);
+            // The fragments were stored by the fork stream as they were written (WriteFragment);
+            // the version file only lists their references.
         }
 
         {
@@ -224,12 +217,12 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         using var tarStream = new TemporaryStream(WriteFragmentSize + UnitsUtility.KiB(10), "version");
         // The tar file system is disposed before the stream is rewound. This flushes the tar
         // structure, while dispose: false keeps the stream itself open.
-        using (var fileSystem = new TarFileSystem9(tarStream, dispose: false))
+        using (var fileSystem = new TarFileSystem9(tarStream, ownsStream: false))
             foreach (var part in parts)
                 WriteFork(part, fileSystem, transactionSource, identitySource);
 
         tarStream.SeekToBegin();
-        using var stream = GetInnerFileSystem().Create(path, source: transactionSource, identitySource: identitySource);
+        using var stream = GetInnerFileSystem().Create(path, transactionSource: transactionSource, identitySource: identitySource);
         tarStream.CopyTo(stream);
         return tarStream.Length;
     }
@@ -266,9 +259,10 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
 
         // The marker is an empty file. Its meaning lies only in its name, which carries the
         // deleted, immediate-only and sealed flags.
-        using var stream = GetInnerFileSystem().Create(versionPath, source: transactionSource, identitySource: identitySource);
+        using var stream = GetInnerFileSystem().Create(versionPath, transactionSource: transactionSource, identitySource: identitySource);
     }
 
+#if false // an older layout (fragments under the version path) that no reader reads; FragmentStream2 stores fragments through WriteFragment
     /// <summary>
     /// Writes the fragments for this fork.
     /// </summary>
@@ -286,7 +280,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         {
             GetInnerFileSystem()
                .TryWrite(fragments.Select(p => (AnyPath: (AnyPath)p.Name, p.Data)),
-                    access: EntryAccess.Write | EntryAccess.Create, source: transactionSource, identitySource: identitySource);
+                    access: EntryAccess.Write | EntryAccess.Create, transactionSource: transactionSource, identitySource: identitySource);
 
             foreach (var (_, data) in fragments)
                 RaisePhysicalEvent(data.Length);
@@ -322,11 +316,13 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         });
     }
 
+#endif
+
     private void WriteFork(FragmentEntryFork part, IFileSystem9 fileSystem,
         TransactionSource transactionSource, IdentitySource identitySource)
     {
         var partPath = GetForkFileName((EntryForkID)part);
-        using var stream = fileSystem.Create(EntryPath.Relative(partPath), access: EntryAccess.Write, source: transactionSource, identitySource: identitySource);
+        using var stream = fileSystem.Create(EntryPath.Relative(partPath), access: EntryAccess.Write, transactionSource: transactionSource, identitySource: identitySource);
         // A fork is encrypted when the parameters request it for fragmented forks, or whenever it
         // carries fragment data.
         using var streamToWrite = CreateConditionalEncryptedStream(stream, parameters.EncryptFragmentedForks || part.Data != null);
@@ -373,7 +369,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         // When reindexing, the move keeps the old entry as well.
         if (reindex)
             options |= EntryMoveOptions.KeepOld;
-        GetInnerFileSystem().Move(from, to, options, source: transactionSource, identitySource: identitySource);
+        GetInnerFileSystem().Move(from, to, options, transactionSource: transactionSource, identitySource: identitySource);
     }
 
     #endregion
@@ -408,7 +404,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
             tuple =>
             {
                 var (fragmentReference, transactionSource, identitySource) = tuple;
-                return ReadFragmentBytesFromDisk(fragmentReference, transactionSource, identitySource);
+                return Read(fragmentReference, transactionSource, identitySource);
             });
         return fragment;
     }
