@@ -35,6 +35,11 @@ internal static class JTokenExtensions
     /// </returns>
     public static object? ToObjectOfType(this JToken token, Type objectType)
     {
+        // Mapped models are built from the JSON object through MappedObject.Create rather than the
+        // serializer (before the collection case: a MappedObject is a JObject, hence a collection).
+        if (typeof(MappedObject).IsAssignableFrom(objectType) && token is JObject jObject)
+            return MappedObject.Create(jObject, objectType);
+
         // For collection types, the token must be a JArray; each element is converted recursively
         // to the element type.
         if (objectType.IsCollection(out Type typedType))
@@ -46,11 +51,6 @@ internal static class JTokenExtensions
                 return ((IEnumerable)enumeration).ToTypedEnumeration(typedType).ConvertCollection(objectType);
             return Activator.CreateInstance(objectType, enumeration);
         }
-
-        // Mapped models are built from the JSON object through MappedObject.Create rather than the
-        // serializer.
-        if (typeof(MappedObject).IsAssignableFrom(objectType) && token is JObject jObject)
-            return MappedObject.Create(jObject, objectType);
 
         // Everything else falls back to the Newtonsoft.Json deserializer.
         return token.ToObject(objectType);

@@ -15,7 +15,6 @@ public static class ReflectionExtensions
     /// Opens the resource embedded beside the type (named after its namespace), or null when absent.
     /// </summary>
     public static Stream? OpenSiblingResource(this Type type, string name) => type.Assembly.GetManifestResourceStream(type, name);
-    public static byte[]? GetSiblingResourceBytes(this Type type, string name) => type.OpenSiblingResource(name)?.DisposeToBytes();
 
     /// <summary>
     /// Creates an instance through its parameterless constructor (public or not), or without constructor when there is none.
