@@ -21,7 +21,7 @@ public class AzurePath : IAzurePath
     /// <summary>
     /// Leaves both parts null; members reading DrivePart or DriveItemPart throw until they are set.
     /// </summary>
-    protected AzurePath(string host, string protocol)
+    internal AzurePath(string host, string protocol)
     {
         Host = host;
         Protocol = protocol;
@@ -34,7 +34,7 @@ public class AzurePath : IAzurePath
     /// <param name="protocol">The protocol.</param>
     /// <param name="drivePart">The drive path.</param>
     /// <param name="driveItemPart">The drive item path.</param>
-    public AzurePath(string host, string protocol, AzurePathDrivePart drivePart, AzurePathDriveItemPart driveItemPart)
+    public AzurePath(string host, string protocol, AzurePathDrivePart drivePart, AzurePathDriveItemPart driveItemPart = null)
     {
         Host = host;
         Protocol = protocol;

@@ -15,7 +15,7 @@ public class AzurePathResourceDrivePart : AzurePathDrivePart
     /// <summary>
     /// Initializes a new instance of the <see cref="AzurePathResourceDrivePart" /> class.
     /// </summary>
-    public AzurePathResourceDrivePart(string type, string id, string name)
+    public AzurePathResourceDrivePart(string type, string id = null, string name = null)
     {
         Type = type;
         ID = id;

@@ -128,7 +128,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
         /// <param name="packageType">The package type.</param>
         /// <param name="timeZone">The time zone.</param>
         [SuppressMessage("ReSharper", "ArrangeRedundantParentheses")]
-        internal OneDriveEntry(OneDriveEntry parent, EntryPath name, EntryVersionType type, EntryVersionAttributes attributes, DateTime? lastModifiedDateTime, long size, string driveItemID, AzurePath azurePath, string packageType, int timeZone) : base(name)
+        internal OneDriveEntry(OneDriveEntry parent, EntryPath name, EntryVersionType type, EntryVersionAttributes attributes, DateTime? lastModifiedDateTime, long size, string driveItemID, AzurePath azurePath, string packageType, int timeZone = 0) : base(name)
         {
             // Setting the init properties here instead of the fields keeps the constructor on the
             // same path as object initializers.
