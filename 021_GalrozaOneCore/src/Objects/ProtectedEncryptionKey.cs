@@ -19,6 +19,11 @@ namespace GalrozaOne.Core.Objects;
 public partial class ProtectedEncryptionKey
 {
     /// <summary>
+    /// The value name under which the key entries hold the key (the default value of an entry)
+    /// </summary>
+    private const string DefaultKey = "";
+
+    /// <summary>
     /// Gets the name of the account.
     /// </summary>
     /// <value>

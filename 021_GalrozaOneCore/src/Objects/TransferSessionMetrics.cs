@@ -359,7 +359,7 @@ public record TransferSessionMetrics
 			return a.ToImmutableDictionary();
 		// A key present on only one side adds to zero on the other, so { Full: 3 } plus { Full: 2,
 		// Delta: 1 } gives { Full: 5, Delta: 1 }.
-		return a.Keys.Union(b.Keys).ToImmutableDictionary(key => key, key => a.TryGetOrDefault(key) + b.TryGetOrDefault(key));
+		return a.Keys.Union(b.Keys).ToImmutableDictionary(key => key, key => a.GetValueOrDefault(key) + b.GetValueOrDefault(key));
 	}
 
 	#endregion

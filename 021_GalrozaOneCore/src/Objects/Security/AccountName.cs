@@ -17,7 +17,7 @@ namespace GalrozaOne.Core.Objects.Security;
 /// <seealso cref="Credential" />
 [DataContract(Name = "AccountName")]
 [DebuggerDisplay("Account {QualifiedName}")]
-public class AccountName : Credential, IFormattable, IComparable, IComparable<AccountName>, ILiteralParameter, ILogStyle
+public partial class AccountName : Credential, IFormattable, IComparable, IComparable<AccountName>, ILiteralParameter, ILogStyle
 {
     #region Constants
     /// <summary>
@@ -82,7 +82,7 @@ public class AccountName : Credential, IFormattable, IComparable, IComparable<Ac
     /// <summary>
     /// Gets the fully qualified name.
     /// </summary>
-    public string QualifiedName => CredentialNameUtility.GetLogin(CredentialFormat.Login, Domain, FullName);
+    public string QualifiedName => NetworkCredentialExtensions.GetLogin(FullName, Domain);
 
     /// <summary>
     /// Gets the domain.
@@ -250,7 +250,7 @@ public class AccountName : Credential, IFormattable, IComparable, IComparable<Ac
     /// Gets name to be used as argument in a command line, for example
     /// </summary>
     /// <returns></returns>
-    public string ToLiteralParameter() => CredentialNameUtility.GetLogin(CredentialFormat.Login, Domain, FullName);
+    public string ToLiteralParameter() => NetworkCredentialExtensions.GetLogin(FullName, Domain);
 
     #endregion
 
@@ -491,7 +491,7 @@ public class AccountName : Credential, IFormattable, IComparable, IComparable<Ac
         // The last two dot parts stay joined as one part. For example "a.b.example.com" yields
         // "example.com", "b", "a".
         yield return $"{serverNameParts[^2]}.{serverNameParts[^1]}";
-        foreach (var namePart in serverNameParts.Reverse().Skip(2))
+        foreach (var namePart in Enumerable.Reverse(serverNameParts).Skip(2))
             yield return namePart;
     }
 
@@ -615,7 +615,7 @@ public class AccountName : Credential, IFormattable, IComparable, IComparable<Ac
     /// Gets the child account name for this account as server
     /// </summary>
     /// <returns></returns>
-    public AccountName GetServerChildName() => this.AsImpersonableOrSelf().AsAccountName().GetChild(new SingleItemList<string>(".-"));
+    public AccountName GetServerChildName() => this.AsImpersonableOrSelf().AsAccountName().GetChild(new[] { ".-" });
 
     /// <summary>
     /// Gets the child account name for this account as server

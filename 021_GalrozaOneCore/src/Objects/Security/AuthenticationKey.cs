@@ -51,7 +51,7 @@ namespace GalrozaOne.Core.Objects.Security
             => authKey == null ? null : new AuthenticationKey(authKey.AsBytes().AsSpan(), "AuthKey");
 
         public bool Equals(AuthenticationKey? other)
-            => other is not null && Realm == other.Realm && Password.AsSpan().SequenceEqual(other.Password.AsSpan());
+            => other is not null && Realm == other.Realm && MemoryExtensions.SequenceEqual(Password.AsSpan(), other.Password.AsSpan());
 
         public override bool Equals(object? obj) => Equals(obj as AuthenticationKey);
 

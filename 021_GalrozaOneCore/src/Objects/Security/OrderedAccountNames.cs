@@ -32,6 +32,14 @@ namespace GalrozaOne.Core.Objects.Security
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="OrderedAccountNames"/> class, under the anonymous root.
+        /// </summary>
+        protected OrderedAccountNames()
+            : this(new Node(AccountName.Anonymous(), null!, false))
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="OrderedAccountNames"/> class.
         /// </summary>
         /// <param name="accountNames">The account names.</param>

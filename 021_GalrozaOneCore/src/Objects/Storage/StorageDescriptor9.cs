@@ -239,7 +239,7 @@ public partial class StorageDescriptor9 : ILiteralParameter, ILiteralParameterFa
             case StorageType.Online:
                 return $"{Server?.ToString() ?? "http://*"}";
             case StorageType.LocalReplication:
-                return Path.LiteralUri;
+                return PhysicalStoragePath.LiteralUri;
             case StorageType.DiskFirstBackup:
                 return GetLiteralDescriptor();
             case StorageType.ServerExtraction:

@@ -28,13 +28,13 @@ public record StrategyAssignment
     {
         // Only one of StrategyID and StrategyData is serialized: a StrategyData value is written
         // under StrategyData, and any other strategy ID under StrategyID.
-        get => StrategyID is StrategyData ? null! : StrategyID;
+        get => StrategyID is global::GalrozaOne.Core.Objects.Strategy.StrategyData ? null! : StrategyID;
         init
         {
             var i = StrategyID;
             // Setting this never overwrites a StrategyData already set by the other member,
             // whichever order the deserializer assigns them.
-            if (i is null || i is not StrategyData)
+            if (i is null || i is not global::GalrozaOne.Core.Objects.Strategy.StrategyData)
                 StrategyID = value;
         }
     }
@@ -42,7 +42,7 @@ public record StrategyAssignment
     [DataMember(Name = "StrategyData", EmitDefaultValue = false)]
     public StrategyData StrategyData
     {
-        get => StrategyID as StrategyData;
+        get => StrategyID as global::GalrozaOne.Core.Objects.Strategy.StrategyData;
         init => StrategyID = value;
     }
 

@@ -44,6 +44,13 @@ public partial class StrategyData : StrategyID
     }
 
     /// <summary>
+    /// Initializes a new instance of the <see cref="StrategyData"/> class for the strategy.
+    /// </summary>
+    private StrategyData(StrategyID strategyID, string rawText) : this(strategyID.ID, strategyID.Owner, rawText)
+    {
+    }
+
+    /// <summary>
     /// Constructor for serialization
     /// </summary>
     protected StrategyData()

@@ -49,6 +49,13 @@ public partial class StrategyID : ILiteralParameter, ILiteralParameterFactory
     /// </summary>
     /// <param name="literal">The literal.</param>
     /// <exception cref="FormatException"></exception>
+    /// <summary>
+    /// Constructor for serialization
+    /// </summary>
+    protected StrategyID()
+    {
+    }
+
     public StrategyID(string? literal)
     {
         // A null literal leaves ID and Owner unset, which makes IsUser false.

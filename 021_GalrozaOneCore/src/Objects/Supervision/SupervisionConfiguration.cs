@@ -55,7 +55,7 @@ public class SupervisionConfiguration :
 				Events.Clear();
 				if (value == null)
 					return;
-				value.Where(c => !c.Expiry.IsExpired(now)).ForEach(StoreEventConfiguration);
+				value.Where(c => DateTimeOffsetUtility.IsExpired(c.Expiry, now) != true).ForEach(StoreEventConfiguration);
 			}
 		}
 	}
@@ -68,7 +68,7 @@ public class SupervisionConfiguration :
 	{
 		var now = Time.Now.DateTimeOffset;
 		lock (Events)
-			return Events.Values.Where(c => !c.Expiry.IsExpired(now)).ToArray();
+			return Events.Values.Where(c => DateTimeOffsetUtility.IsExpired(c.Expiry, now) != true).ToArray();
 	}
 
 	/// <summary>
@@ -197,7 +197,7 @@ public class SupervisionConfiguration :
 			var now = Time.Now.DateTimeOffset;
 			// Expired entries are skipped rather than removed, so a more general live override can
 			// still apply when a specific one has lapsed.
-			return GetMatching(accountName, id).FirstOrDefault(a => !a.Expiry.IsExpired(now));
+			return GetMatching(accountName, id).FirstOrDefault(a => DateTimeOffsetUtility.IsExpired(a.Expiry, now) != true);
 		}
 	}
 

@@ -27,7 +27,7 @@ public class SupervisionParameters
     /// <param name="kernel"></param>
     /// <param name="distribution"></param>
     /// <returns></returns>
-    public delegate Version? LoadChannelVersion(ChannelProduct product, ChannelBuild channelBuild, OSKernelType kernel, OSDistributionType distribution);
+    public delegate Version? LoadChannelVersion(ChannelProduct product, ChannelBuild? channelBuild, OSKernelType kernel, OSDistributionType distribution);
 
     // in both directions
     private readonly ICache<(ChannelProduct, Version, OSKernelType, OSDistributionType), ChannelBuild?> _versionToChannel = new MemoryCache<(ChannelProduct, Version, OSKernelType, OSDistributionType), ChannelBuild?>(5.Minutes());
