@@ -43,7 +43,7 @@ namespace GalrozaOne.Core.Log
                 else
                     childrenCount[parent] = id = childrenCount.GetValueOrDefault(parent) + 1;
                 var friendlyName = GetFriendlyName(field.Name.Substring(parentName?.Length ?? 0));
-                var descriptor = (Log9Event)System.Activator.CreateInstance(field.FieldType, parent, id, friendlyName, null, null, null)!;
+                var descriptor = (Log9Event)global::System.Activator.CreateInstance(field.FieldType, parent, id, friendlyName, null, null, null)!;
                 field.SetValue(null, descriptor);
                 declared[field.Name] = descriptor;
                 branch ??= descriptor;

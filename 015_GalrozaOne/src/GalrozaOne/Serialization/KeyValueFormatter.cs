@@ -5,14 +5,14 @@ using System.IO;
 namespace GalrozaOne.Serialization
 {
     /// <summary>
-    /// Reads "key: value" text, as written by the configuration sources:
+    /// Reads "key: value" text, as written by the configuration sources, and "key=value" text, as written for strategies:
     /// <code>
     /// key: value1
     ///  : value2
-    /// other: value
+    /// other=value
     /// </code>
-    /// A line that starts with blanks and has no key before its ':' continues the key above it.
-    /// Empty lines, comments ('#' or ';') and lines without ':' have no key.
+    /// The key ends at the first ':' or '='. A line with no key before its separator, or with no separator, continues
+    /// the key above it (a value of several lines). Empty lines and comments ('#' or ';') have no key.
     /// </summary>
     public class KeyValueFormatter
     {
@@ -20,6 +20,11 @@ namespace GalrozaOne.Serialization
         /// The separator between key and value
         /// </summary>
         public const char Separator = ':';
+
+        /// <summary>
+        /// The separators that end a key
+        /// </summary>
+        private static readonly char[] Separators = [Separator, '='];
 
         /// <summary>
         /// Reads the lines, one by one: key (null for a line without key), value, the line as read, and its index.
@@ -76,15 +81,15 @@ namespace GalrozaOne.Serialization
             var trimmedLine = line.TrimStart();
             if (trimmedLine.Length == 0 || trimmedLine[0] == '#' || trimmedLine[0] == ';')
                 return (null!, null!);
-            var separatorIndex = trimmedLine.IndexOf(Separator);
+            var separatorIndex = trimmedLine.IndexOfAny(Separators);
             if (separatorIndex < 0)
-                return (null!, null!);
+                return previousKey == null ? (null!, null!) : (previousKey, trimmedLine.Trim());
             var key = trimmedLine.Substring(0, separatorIndex).Trim();
             var value = trimmedLine.Substring(separatorIndex + 1).Trim();
             if (key.Length == 0)
             {
                 // a continuation line belongs to the key above it; without one, it is a free line
-                if (previousKey == null || line.Length == trimmedLine.Length)
+                if (previousKey == null)
                     return (null!, null!);
                 key = previousKey;
             }

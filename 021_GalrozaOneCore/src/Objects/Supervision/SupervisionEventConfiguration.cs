@@ -39,7 +39,7 @@ namespace GalrozaOne.Core.Objects.Supervision
         /// A constructor with no arguments is kept for serialization and for derived types; it sets
         /// no account or ID.
         /// </summary>
-        protected SupervisionEventConfiguration()
+        protected SupervisionEventConfiguration() : base(null!, null!)
         {
         }
 
