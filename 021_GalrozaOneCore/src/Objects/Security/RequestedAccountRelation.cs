@@ -11,6 +11,7 @@ public enum RequestedAccountRelation
     /// <summary>
     /// Self
     /// </summary>
+    None = 0,
     Self = 1,
     /// <summary>
     /// Direct or indirect descendant

@@ -1,6 +1,4 @@
-using GalrozaOne.Backup.Storage.IO.FS9;
 using GalrozaOne.Core.Configuration;
-using GalrozaOne.Core.Exceptions;
 using GalrozaOne.Diagnostic;
 using GalrozaOne.Information;
 using GalrozaOne.Information.Platform;

@@ -19,7 +19,7 @@ namespace GalrozaOne.Core.Common.Exceptions
             AddData("Update file", updateFile);
         }
 
-        [AutoSerialize]
+        [Serialize]
         public string UpdateFile { get; set; }
     }
 }
