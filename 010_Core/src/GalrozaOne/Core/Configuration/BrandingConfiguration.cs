@@ -96,7 +96,7 @@ public class BrandingConfiguration : IBranding
     /// <summary>
     /// The folder of the brand's files in the keyrings file system.
     /// </summary>
-    public EntryPath BrandDirectory => "Branding".RP();
+    public EntryPath BrandDirectory => "Branding".ToRelativePath();
 
     /// <summary>
     /// The name of the report logo file, before its extension.

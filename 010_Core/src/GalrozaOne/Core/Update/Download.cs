@@ -103,18 +103,18 @@ namespace GalrozaOne.Core.Update
             switch (Product)
             {
                 case ChannelProduct.Backup:
-                case ChannelProduct.Windows:
-                case ChannelProduct.DEB:
-                case ChannelProduct.RPM:
-                case ChannelProduct.DSM:
-                case ChannelProduct.QTS:
-                case ChannelProduct.MacOS:
+                case ChannelProduct.BackupWindows:
+                case ChannelProduct.BackupDeb:
+                case ChannelProduct.BackupRpm:
+                case ChannelProduct.BackupDsm:
+                case ChannelProduct.BackupQts:
+                case ChannelProduct.BackupMacOS:
                     productName = "backup";
                     break;
                 case ChannelProduct.Prilanix:
                     productName = "prilanix";
                     break;
-                case ChannelProduct.BackupUI:
+                case ChannelProduct.NUI:
                     productName = "backup-ui";
                     break;
                 default:
@@ -263,6 +263,29 @@ namespace GalrozaOne.Core.Update
             return download;
         }
 
+        private Download(Uri server, SystemInformation systemInformation, ChannelProduct product, IProxyConfigurationProvider proxyConfigurationProvider,
+            string extensionName, bool? windowsManifest, bool relaunch)
+            : this(server, proxyConfigurationProvider, product, systemInformation.Kernel, systemInformation.Distribution, systemInformation.SystemVersion,
+                systemInformation.ProcessorArchitecture, extensionName, windowsManifest, relaunch)
+        {
+        }
+
+        private Download(Download other)
+        {
+            _server = other._server;
+            _proxyConfigurationProvider = other._proxyConfigurationProvider;
+            _product = other._product;
+            _systemKernel = other._systemKernel;
+            _systemDistribution = other._systemDistribution;
+            _systemVersion = other._systemVersion;
+            _systemArchitecture = other._systemArchitecture;
+            _productChannel = other._productChannel;
+            _productVersion = other._productVersion;
+            _extensionName = other._extensionName;
+            _windowsManifest = other._windowsManifest;
+            _relaunch = other._relaunch;
+        }
+
         private Download(Uri server, IProxyConfigurationProvider proxyConfigurationProvider, ChannelProduct product,
             OSKernelType systemKernel, OSDistributionType systemDistribution, Version systemVersion, ProcessorArchitecture systemArchitecture, string extensionName, bool? windowsManifest, bool relaunch)
         {
@@ -291,7 +314,7 @@ namespace GalrozaOne.Core.Update
             }
             catch (FileSystem9EntryNotFoundException)
             {
-                return ChannelBuild.Development;
+                return ChannelBuild.Unstable;
             }
         }
 
@@ -390,9 +413,9 @@ namespace GalrozaOne.Core.Update
         private static ChannelBuild GetChannel(string query)
         {
             if (query.HasUriQueryParameter("dev", true))
-                return ChannelBuild.Development;
+                return ChannelBuild.Unstable;
             if (query.HasUriQueryParameter("int", true))
-                return ChannelBuild.Integration;
+                return ChannelBuild.Testing;
             var productChannel = query.GetUriQueryParameter("c", false) ?? query.GetUriQueryParameter("channel", false) ?? query.GetUriQueryParameter("r", false) ?? query.GetUriQueryParameter("release", false);
             return ParseChannel(productChannel);
         }
@@ -404,14 +427,14 @@ namespace GalrozaOne.Core.Update
                 case "9":
                 case "dev":
                 case "unstable":
-                    return ChannelBuild.Development;
+                    return ChannelBuild.Unstable;
 
                 case "int":
                 case "testing":
-                    return ChannelBuild.Integration;
+                    return ChannelBuild.Testing;
 
                 default:
-                    return ChannelBuild.Production;
+                    return ChannelBuild.Stable;
             }
         }
 
@@ -423,25 +446,25 @@ namespace GalrozaOne.Core.Update
         {
             switch (Product)
             {
-                case ChannelProduct.BackupUI:
+                case ChannelProduct.NUI:
                     return GetIsManifest() ? "windows.manifest" : "win32";
 
-                case ChannelProduct.Windows:
+                case ChannelProduct.BackupWindows:
                     return GetIsManifest() ? "windows.manifest" : "win32";
 
-                case ChannelProduct.DEB:
+                case ChannelProduct.BackupDeb:
                     return "deb";
 
-                case ChannelProduct.RPM:
+                case ChannelProduct.BackupRpm:
                     return "rpm";
 
-                case ChannelProduct.DSM:
+                case ChannelProduct.BackupDsm:
                     return "dsm";
 
-                case ChannelProduct.QTS:
+                case ChannelProduct.BackupQts:
                     return "qts";
 
-                case ChannelProduct.MacOS:
+                case ChannelProduct.BackupMacOS:
                     return "macOS";
                 case ChannelProduct.Prilanix:
                     return "deb";
@@ -462,7 +485,7 @@ namespace GalrozaOne.Core.Update
         /// </returns>
         public static bool IsWindowsManifest()
         {
-            if (Platform.PlatformProvider.Kernel != OSKernelType.Windows)
+            if (PlatformProvider.Kernel != OSKernelType.Win32)
                 return false;
             return File.Exists(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "manifest.json"));
         }
@@ -475,7 +498,7 @@ namespace GalrozaOne.Core.Update
             var isManifest = GetIsManifest();
             switch (distribution)
             {
-                case OSDistributionType.DSM:
+                case OSDistributionType.Dsm:
                     if (majorVersion < 7)
                         return "dsm6";
                     return "dsm";
@@ -483,26 +506,26 @@ namespace GalrozaOne.Core.Update
                 case OSDistributionType.Debian:
                     return "deb";
 
-                case OSDistributionType.RedHat:
+                case OSDistributionType.Rpm:
                     return "rpm";
 
-                case OSDistributionType.QTS:
+                case OSDistributionType.Qts:
                     return "qts";
             }
             switch (kernel)
             {
-                case OSKernelType.Windows:
+                case OSKernelType.Win32:
                     if (isManifest)
                         return "windows.manifest";
                     return "win32";
-                case OSKernelType.Mac:
+                case OSKernelType.MacOS:
                     return "macOS";
             }
             return GetOSName();
         }
         private static string GetOSName()
         {
-            return Platform.PlatformProvider.GetImplementation<ISetupProvider>().UpdateOS;
+            return PlatformProvider.GetImplementation<ISetupProvider>().UpdateOS;
         }
 
         /// <summary>
@@ -520,7 +543,7 @@ namespace GalrozaOne.Core.Update
             var (setupPath, dependencies) = DownloadUpdate(fileSystem, directory);
 
 #pragma warning restore CA1416
-            var setupProvider = Platform.PlatformProvider.GetImplementation<ISetupProvider>();
+            var setupProvider = PlatformProvider.GetImplementation<ISetupProvider>();
             var setupOptions = GetSetupOptions(setupProvider);
             return setupProvider.StartUpdate(setupPath, Product, ProductVersion, setupOptions, dependencies);
         }
@@ -598,7 +621,7 @@ namespace GalrozaOne.Core.Update
                     if (required.StartsWith(dotnet))
                     {
                         var version = int.Parse(required.Substring(dotnet.Length));
-                        var runtimeInformationProvider = Platform.PlatformProvider.GetImplementation<IRuntimeInformationProvider>();
+                        var runtimeInformationProvider = PlatformProvider.GetImplementation<IRuntimeInformationProvider>();
                         if (runtimeInformationProvider.DotNetRuntimeVersion.Version.Major == version)
                         {
                             Log9.Write($"… version major {version} already running");
@@ -610,7 +633,7 @@ namespace GalrozaOne.Core.Update
                             return null;
                         }
                         Log9.Write($"Downloading dependency {required}");
-                        var download = WithManifest(false).ForChannel(ChannelBuild.Production).ForVersion((Version)null).ForExtension(null);
+                        var download = WithManifest(false).ForChannel(ChannelBuild.Stable).ForVersion((Version)null).ForExtension(null);
                         var uri = download.GetUri(required, "url", OSInformation.PlatformName ?? OSInformation.System.LocalProcessorArchitecture.ToString());
                         Log9.Write($"URI={uri}");
                         var remotePath = EntryPath.FromUri(new Uri(fileSystem.ReadText(uri)));
@@ -655,23 +678,23 @@ namespace GalrozaOne.Core.Update
         public static bool CanUpdate(Version productVersion)
         {
 #pragma warning disable CA1416
-            switch (Platform.PlatformProvider.Kernel)
+            switch (PlatformProvider.Kernel)
             {
-                case OSKernelType.Windows:
+                case OSKernelType.Win32:
                     return productVersion.Build >= 15519;
-                case OSKernelType.Mac:
+                case OSKernelType.MacOS:
                     return true;
             }
 
-            switch (Platform.PlatformProvider.Distribution.AsPackage())
+            switch (PlatformProvider.Distribution.AsPackage())
             {
                 case OSDistributionType.Debian:
                     return productVersion.Build >= 17007;
-                case OSDistributionType.RedHat:
+                case OSDistributionType.Rpm:
                     return productVersion.Build >= 18821;
-                case OSDistributionType.DSM:
+                case OSDistributionType.Dsm:
                     return productVersion.Build >= 16301;
-                case OSDistributionType.QTS:
+                case OSDistributionType.Qts:
                     return productVersion.Build >= 17007;
             }
             return false;

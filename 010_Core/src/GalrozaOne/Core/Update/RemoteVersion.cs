@@ -63,8 +63,8 @@ namespace GalrozaOne.Core.Update
             // hash, since EmitDefaultValue is false.
             return processorArchitecture switch
             {
-                ProcessorArchitecture.x86 => HashX86,
-                ProcessorArchitecture.x64 => HashX64,
+                ProcessorArchitecture.X86 => HashX86,
+                ProcessorArchitecture.X64 => HashX64,
                 _ => throw new System.NotSupportedException(),
             };
         }
@@ -80,8 +80,8 @@ namespace GalrozaOne.Core.Update
             // name means the server published no package for that architecture.
             return processorArchitecture switch
             {
-                ProcessorArchitecture.x86 => FileNameX86,
-                ProcessorArchitecture.x64 => FileNameX64,
+                ProcessorArchitecture.X86 => FileNameX86,
+                ProcessorArchitecture.X64 => FileNameX64,
                 _ => throw new System.NotSupportedException(),
             };
         }

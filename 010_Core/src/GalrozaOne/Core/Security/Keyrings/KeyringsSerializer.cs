@@ -147,7 +147,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         private void Save(IFileSystem9 fileSystem, PublicKeyring keyring,
             TransactionSource transactionSource = null, IdentitySource identitySource = null)
         {
-            using var publicKeyringStream = fileSystem.Create(PublicKeyringFileName.RP(), access: EntryAccess.Create,
+            using var publicKeyringStream = fileSystem.Create(PublicKeyringFileName.ToRelativePath(), access: EntryAccess.Create,
                 transactionSource: transactionSource, identitySource: identitySource);
             Serialize(publicKeyringStream, keyring);
         }
@@ -158,7 +158,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         private void Save(IFileSystem9 fileSystem, PrivateKeyring keyring,
             TransactionSource transactionSource = null, IdentitySource identitySource = null)
         {
-            using var privateKeyringStream = fileSystem.Create(PrivateKeyringFileName.RP(), access: EntryAccess.Create,
+            using var privateKeyringStream = fileSystem.Create(PrivateKeyringFileName.ToRelativePath(), access: EntryAccess.Create,
                 transactionSource: transactionSource, identitySource: identitySource);
             Serialize(privateKeyringStream, keyring);
         }
@@ -209,7 +209,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         {
             try
             {
-                using var stream = fileSystem.Open(PublicKeyringFileName.RP(), transactionSource: transactionSource,
+                using var stream = fileSystem.Open(PublicKeyringFileName.ToRelativePath(), transactionSource: transactionSource,
                     identitySource: identitySource);
                 return LoadPublicKeyring(stream);
             }
@@ -253,7 +253,7 @@ namespace GalrozaOne.Core.Security.Keyrings
                 // Only "not found" and InvalidOperationException are caught here. Any other
                 // exception from reading the file reaches the caller, unlike the public loader,
                 // which logs and returns null.
-                using var stream = fileSystem.Open(PrivateKeyringFileName.RP(), transactionSource: transactionSource,
+                using var stream = fileSystem.Open(PrivateKeyringFileName.ToRelativePath(), transactionSource: transactionSource,
                     identitySource: identitySource);
                 // This is set right after the open succeeds, so a file that fails to decrypt still
                 // counts as existing and blocks the legacy fallback.
@@ -551,17 +551,17 @@ namespace GalrozaOne.Core.Security.Keyrings
             // The legacy name comes from the old password. If that private file is absent, nothing
             // is removed, including the legacy public file.
             var legacyPrivateName = GetLegacyPrivateFileName(oldPassword);
-            if (!fileSystem.Exists(legacyPrivateName.RP(), EntryAccess.Read))
+            if (!fileSystem.Exists(legacyPrivateName.ToRelativePath(), EntryAccess.Read))
                 return;
 
             // remove public
             if (publicKeyring != null)
                 Save(fileSystem, publicKeyring, transactionSource, identitySource);
-            fileSystem.TryRemove(GetLegacyPublicFileName().RP(), strict: false,
+            fileSystem.TryRemove(GetLegacyPublicFileName().ToRelativePath(), strict: false,
                 transactionSource: transactionSource, identitySource: identitySource);
 
             // remove private
-            fileSystem.TryRemove(legacyPrivateName.RP(), strict: false,
+            fileSystem.TryRemove(legacyPrivateName.ToRelativePath(), strict: false,
                 transactionSource: transactionSource, identitySource: identitySource);
         }
 
@@ -580,7 +580,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         public void ClearDataKey(IFileSystem9 fileSystem)
         {
             const string dataKeyFileName = "keyring-data.json";
-            var dataKeyPath = dataKeyFileName.RP();
+            var dataKeyPath = dataKeyFileName.ToRelativePath();
             if (!fileSystem.Exists(dataKeyPath, EntryAccess.Read))
                 return;
             // The entry is overwritten with null rather than deleted. TryLoadDataKey treats null
@@ -594,7 +594,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         public EncryptionKeyspan TryLoadDataKey(IFileSystem9 fileSystem, X509Certificate2 serverCertificate)
         {
             const string dataKeyFileName = "keyring-data.json";
-            var dataKeyPath = dataKeyFileName.RP();
+            var dataKeyPath = dataKeyFileName.ToRelativePath();
             if (!fileSystem.Exists(dataKeyPath, EntryAccess.Read))
                 return null;
             var encryptedDataKey = fileSystem.Load<byte[]>(dataKeyPath);
@@ -651,7 +651,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         /// </summary>
         private void SaveLegacy(IFileSystem9 fileSystem, PublicKeyring keyring, TransactionSource transactionSource, IdentitySource identitySource)
         {
-            using var stream = fileSystem.Create(GetLegacyPublicFileName().RP(), access: EntryAccess.Write,
+            using var stream = fileSystem.Create(GetLegacyPublicFileName().ToRelativePath(), access: EntryAccess.Write,
                 transactionSource: transactionSource, identitySource: identitySource);
             var time = Time.Now.DateTimeUtc;
             keyring.SerializeLegacy(stream);
@@ -670,7 +670,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         {
             // The legacy private file name depends on the password, so a keyring saved under
             // another password goes to a different file.
-            using var stream = fileSystem.Create(GetLegacyPrivateFileName(keyring.Password).RP(), access: EntryAccess.Write,
+            using var stream = fileSystem.Create(GetLegacyPrivateFileName(keyring.Password).ToRelativePath(), access: EntryAccess.Write,
                 transactionSource: transactionSource, identitySource: identitySource);
             keyring.SerializeLegacy(stream);
         }
@@ -701,7 +701,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         {
             try
             {
-                using var stream = fileSystem.Open(GetLegacyPublicFileName().RP(), transactionSource: transactionSource,
+                using var stream = fileSystem.Open(GetLegacyPublicFileName().ToRelativePath(), transactionSource: transactionSource,
                     identitySource: identitySource);
                 return PublicKeyring.DeserializeLegacy(stream);
             }
@@ -727,7 +727,7 @@ namespace GalrozaOne.Core.Security.Keyrings
                 return null;
             try
             {
-                using var stream = fileSystem.Open(GetLegacyPrivateFileName(password).RP(), transactionSource: transactionSource,
+                using var stream = fileSystem.Open(GetLegacyPrivateFileName(password).ToRelativePath(), transactionSource: transactionSource,
                     identitySource: identitySource);
                 return PrivateKeyring.DeserializeLegacy(stream, password);
             }
