@@ -21,6 +21,14 @@ namespace GalrozaOne.Backup.Api.Data {
         /// <summary>
         /// Backup to a path
         /// </summary>
-        Path
+        Path,
+
+        Container,
+
+        Url,
+
+        VirtualMachine,
+
+        Computer
     }
 }

@@ -79,6 +79,11 @@ public record StorageUnit : File
     #endregion
 
     /// <summary>
+    /// Gets the path that identifies the unit (its full path), or null for a unit without one.
+    /// </summary>
+    public EntryPath? UniquePath => Path;
+
+    /// <summary>
     /// Gets the type of the target.
     /// </summary>
     /// <value>

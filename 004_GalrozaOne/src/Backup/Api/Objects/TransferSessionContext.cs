@@ -486,7 +486,7 @@ public record TransferSessionContext : TransferSessionInformation
         // The returned handle clears the entry for the fiber that disposes it, so it must be
         // disposed on the same fiber that created it, or the wrong slot is removed.
         SetProcessedEntry(entryPath, archiving);
-        return Disposable.Create(() => SetProcessedEntry(null, false));
+        return GalrozaOne.Utility.Disposable.Create(() => SetProcessedEntry(null, false));
     }
 
     /// <summary>

@@ -46,7 +46,7 @@ public record TransferSessionInformation : TransferSessionMetrics
     /// <value>
     ///   <c>true</c> if this instance is backup; otherwise, <c>false</c>.
     /// </value>
-    public bool IsBackup => Type is TransferSessionType.Backup or TransferSessionType.BackupSimulation;
+    public bool IsBackup => Type is TransferSessionType.ScheduledBackup or TransferSessionType.ManualBackup or TransferSessionType.ContinuousDataProtection;
 
     /// <summary>
     /// Gets a value indicating whether this instance is restore.
@@ -54,7 +54,7 @@ public record TransferSessionInformation : TransferSessionMetrics
     /// <value>
     ///   <c>true</c> if this instance is restore; otherwise, <c>false</c>.
     /// </value>
-    public bool IsRestore => Type is TransferSessionType.Restore or TransferSessionType.RestoreSimulation;
+    public bool IsRestore => Type is TransferSessionType.AgentRestore or TransferSessionType.ConsoleRestore;
 
     /// <summary>
     /// Kernel type of the system running the session

@@ -116,7 +116,7 @@ public class BrandingConfiguration : IBranding
             .FirstOrDefault(p => p.Name.StartsWith(ReportLogoBaseName, StringComparison.OrdinalIgnoreCase));
         if (logoPath == null)
             return (null, null);
-        return (Convert.ToBase64String(fileSystem.Read(logoPath)), Path.GetExtension(logoPath.Name));
+        return (System.Convert.ToBase64String(fileSystem.Read(logoPath)), Path.GetExtension(logoPath.Name));
     }
 
     /// <summary>
@@ -129,7 +129,7 @@ public class BrandingConfiguration : IBranding
             return (null, null);
         using var memoryStream = new MemoryStream();
         stream.CopyTo(memoryStream);
-        return (Convert.ToBase64String(memoryStream.ToArray()), ".svg");
+        return (System.Convert.ToBase64String(memoryStream.ToArray()), ".svg");
     }
 
     #endregion

@@ -230,7 +230,7 @@ namespace GalrozaOne.Core.Configuration.Stack
             if (directType == typeof(SecureBytes))
                 return literal.UnprotectBase32ToSecureBytes();
             if (directType.IsPrimitive || directType == typeof(decimal))
-                return Convert.ChangeType(literal, directType, CultureInfo.InvariantCulture);
+                return System.Convert.ChangeType(literal, directType, CultureInfo.InvariantCulture);
             return LiteralParameter.FromString(literal, type, null);
         }
 
