@@ -132,7 +132,7 @@ public partial class SupervisionEngine
             }
         }
 
-        return quotaByAccount.Select(e => new SupervisionQuota(e.Key, e.Value.AllowedSpace, e.Value.UsedSpace, e.Value.TotalUsed)).ToArray().ToImmutableArray();
+        return quotaByAccount.Select(e => new SupervisionQuota(e.Key, e.Value.AllowedSpace, e.Value.UsedSpace, e.Value.TotalUsed)).ToImmutableArray();
     }
 
     private static SupervisionEvents GetEvents(AccountName accountName, bool showNeedLogin, IReadOnlyCollection<Log9Entry> events, SupervisionQuota? quota,
@@ -202,7 +202,7 @@ public partial class SupervisionEngine
         {
             if (showNeedLogin)
                 yield break;
-            if (systemInformation is { Kernel: not OSKernelType.Unknown } && events.LatestOrDefault(ValueInstance.ClientVersion)?.Value is { } agentVersion)
+            if (systemInformation is { Kernel: not OSKernelType.Default } && events.LatestOrDefault(ValueInstance.ClientVersion)?.Value is { } agentVersion)
             {
                 // When the OS maps to no channel product, a newer version is reported
                 // unconditionally.
@@ -316,14 +316,14 @@ public partial class SupervisionEngine
             // support is expired
             if (supportInformation.LongTermSupport.HasValue)
             {
-                if (supportInformation.LongTermSupport.ToLocalTime().IsExpired(DateTime.Today))
+                if (supportInformation.LongTermSupport.Value.ToLocalTime().IsExpired(DateTime.Today))
                 {
                     yield return new SupervisionEvent(SupervisionEventType.LongTermSupportExpired)
                     {
                         ClientOS = systemInformation
                     };
                 }
-                else if (supportInformation.EndOfLife.ToLocalTime().IsExpired(DateTime.Today))
+                else if (supportInformation.EndOfLife?.ToLocalTime().IsExpired(DateTime.Today) == true)
                 {
                     yield return new SupervisionEvent(SupervisionEventType.EndOfLifeExpired)
                     {
@@ -333,7 +333,7 @@ public partial class SupervisionEngine
             }
             else
             {
-                if (supportInformation.EndOfLife.ToLocalTime().IsExpired(DateTime.Today))
+                if (supportInformation.EndOfLife?.ToLocalTime().IsExpired(DateTime.Today) == true)
                 {
                     yield return new SupervisionEvent(SupervisionEventType.SupportExpired)
                     {

@@ -56,7 +56,7 @@ public static partial class Log9EntryFormatter
     /// </summary>
     public static string GetDescription(this Log9Entry log9Entry, Log9EntryFormat format)
     {
-        var text = GetDescription(log9Entry, format.CultureInfo, format.Kind);
+        var text = log9Entry.GetDescription(format.CultureInfo, format.Kind);
         text = SimplifyText(text, log9Entry, format.CultureInfo, format.Kind);
         if (format.TargetUnit != null)
         {
@@ -85,7 +85,7 @@ public static partial class Log9EntryFormatter
         // With no joiner, the text is returned unchanged even when an error value exists.
         if (lines.Length == 1)
             return text;
-        var ReplacementText = GetDescription(error.Value, cultureInfo, kind);
+        var ReplacementText = error.Value.GetDescription(cultureInfo, kind);
         return string.Join("", lines.SelectIndex(SelectLine));
 
         string SelectLine(string l, int n) => n % 2 == 0 ? l : ReplacementText;
@@ -159,7 +159,7 @@ public static partial class Log9EntryFormatter
     {
         if (log9Entry == null)
             return null;
-        var log9EventDescriptor = Log9Event.TryGet(log9Entry.Event.ID) as Log9EventDescriptor;
+        var log9EventDescriptor = Log9Event.TryGet<Log9Event>(log9Entry.Event.ID) as Log9EventDescriptor;
 
         var level = log9Entry.Level;
         // This is a lifted comparison. When the event has no descriptor, it is false and the level

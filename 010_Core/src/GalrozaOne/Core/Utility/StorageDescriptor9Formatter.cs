@@ -29,7 +29,7 @@ public static class StorageDescriptor9Formatter
 
             // A volume with a physical path is labelled like a disk-first backup and shows the
             // path. Without a path, it shows the volume ID instead.
-            case StorageType.Volume:
+            case StorageType.LocalReplication:
                 if (storageDescriptor.PhysicalStoragePath == null)
                     return (LocalizedResource.GetLocalizedString(() => StorageTargetLocales.Volume, cultureInfo),
                         storageDescriptor.VolumeID);
@@ -37,7 +37,7 @@ public static class StorageDescriptor9Formatter
                     return (LocalizedResource.GetLocalizedString(() => StorageTargetLocales.DiskFirstBackup, cultureInfo),
                         storageDescriptor.PhysicalStoragePath?.ToPlatform(osKernelType));
 
-            case StorageType.DiskExtraction:
+            case StorageType.ServerExtraction:
                 return (LocalizedResource.GetLocalizedString(() => StorageTargetLocales.DiskExtraction, cultureInfo),
                     storageDescriptor.PhysicalStoragePath?.ToPlatform(osKernelType));
 
