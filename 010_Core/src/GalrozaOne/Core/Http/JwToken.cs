@@ -95,7 +95,7 @@ namespace GalrozaOne.Core.Http
                 // The exp claim may arrive as a JSON number, a double or a string, and it is
                 // truncated to whole Unix seconds.
                 var exp = (long)ParseNumber(claim);
-                ExpirationDateTime = DateTimeUtility.ToDateTimeFromUnixTimeStamp(exp);
+                ExpirationDateTime = DateTimeUtility.ToDateTime(exp);
             }
 
             if (claims.TryGetValue("sub", out claim))

@@ -1,6 +1,7 @@
 using GalrozaOne.Http;
 using GalrozaOne.Http.Security;
 using GalrozaOne.Log;
+using GalrozaOne.Security.Cryptography.Asymmetric;
 using GalrozaOne.Utility;
 using System;
 using System.Linq;

@@ -162,8 +162,8 @@ namespace GalrozaOne.Core.Http
             // The memory level holds at most 1000 sessions.
             ICache<string, HttpScramServerSession> memoryCache = new MemoryCache<string, HttpScramServerSession>(lifetime, slidingExpiration, 1000, true, null);
             ICache<string, HttpScramServerSession> fileCache = new StringKeyPersistentFileCache9<HttpScramServerSession>("scram", lifetime, slidingExpiration,
-                Serializer.CreateGalrozaOneJsonDataContractSerializer(JsonFormatterOptions.Compact, DataContractSerializationMapperOptions.Default),
-                null, null, CacheTargetDirectory.Temporary);
+                Serializer.CreateGalrozaOneJsonDataContractSerializer(JsonFormatterOptions.NoSpace | JsonFormatterOptions.NoNewLine, DataContractSerializationMapperOptions.Default),
+                null, null, CacheTargetDirectory.Temp);
             // Memory is the first level and the persistent file cache the second, so a session set
             // here remains in the file cache after the memory level has dropped it.
             return CacheFactory.AsLevel1To(memoryCache, fileCache, null);

@@ -1,3 +1,4 @@
+using GalrozaOne.Core.Common.Exceptions;
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Diagnostic;
 using GalrozaOne.Information;

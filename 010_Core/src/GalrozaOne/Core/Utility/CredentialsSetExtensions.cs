@@ -15,7 +15,7 @@ namespace GalrozaOne.Core.Utility
         /// <param name="protocol">The protocol.</param>
         /// <param name="host">The host.</param>
         /// <returns></returns>
-        public static ICredential GetClientCredential(this ICredentialsSet credentialsSet, string protocol, string host) => credentialsSet.GetCredential<CoreAuthenticationKey>(protocol, host) ??
+        public static ICredential GetClientCredential(this ICredentialsSet credentialsSet, string protocol, string host) => (ICredential?)credentialsSet.GetCredential<CoreAuthenticationKey>(protocol, host) ??
                 credentialsSet.GetCredential<PrivateKeyCredential>(protocol, host);
     }
 }

@@ -82,7 +82,7 @@ namespace GalrozaOne.Core.Utility
                     return;
                 }
                 // Polls once per second until the viewer exits.
-                while (!GalrozaOne.IO.Process.ProcessUtility.HasExited(process))
+                while (!GalrozaOne.Utility.ProcessUtility.HasExited(process))
                     FiberUtility.Sleep(UnitsUtility.s(1));
             }
             finally

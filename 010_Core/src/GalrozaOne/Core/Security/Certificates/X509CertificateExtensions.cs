@@ -1,6 +1,7 @@
 using System.Security.Cryptography.X509Certificates;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Security.Certificates;
+using GalrozaOne.Security.Cryptography.Certificate;
 
 namespace GalrozaOne.Core.Security.Certificates;
 
@@ -12,14 +13,14 @@ public static class X509CertificateExtensions
     public static string GetServerLiteralAccount(this X509Certificate2 certificate)
     {
         const string extensionOid = "1.3.6.1.4.1.46534.2";
-        var suffix = certificate.GetExtensionString(extensionOid, null);
+        var suffix = certificate.AsPublicKeyCertificate().TryGetStringExtension(extensionOid);
         return suffix != null ? "server-" + suffix : "server";
     }
 
     public static string GetServerDomain(this X509Certificate2 certificate)
     {
         const string extensionOid = "1.3.6.1.4.1.46534.3";
-        return certificate.GetExtensionString(extensionOid, "vendor.example");
+        return certificate.AsPublicKeyCertificate().TryGetStringExtension(extensionOid) ?? "vendor.example";
     }
 
     public static bool IsStandalone(this X509Certificate2 certificate)
