@@ -117,7 +117,7 @@ namespace GalrozaOne.Core.Supervision
         {
             if (e.EventID != null)
                 if (e.EventID.IsSameOrDescendantOf(CoreEvent9.TransferAssessmentEndBackupFinished) &&
-                    e.Severity >= Log9Event.Severity.Error)
+                    e.Severity >= Log9Level.Error)
                 {
                     yield return LocalizedResource.GetLocalizedString(
                         () => SupervisionEventLocale.BackupEndFailure,

@@ -130,6 +130,19 @@ public partial class PrivateKeyring
         GetScramKeys()?.Values ?? [];
 
     /// <summary>
+    /// Initializes a new instance of the <see cref="PrivateKeyring"/> class from its legacy form, opened with the password.
+    /// </summary>
+    private PrivateKeyring(LegacySerializablePrivateKeyring serialized, SecureString password)
+        : this(Deserialize(serialized, password), password)
+    {
+    }
+
+    private PrivateKeyring((RSA privateKey, byte[] dataKey, DateTime? passwordExpiry) deserialized, SecureString password)
+        : this(deserialized.privateKey, deserialized.dataKey, password, deserialized.passwordExpiry)
+    {
+    }
+
+    /// <summary>
     /// Deserializes a keyring using a password.
     /// </summary>
     /// <param name="serialized">The serialized private key.</param>
