@@ -321,7 +321,7 @@ namespace GalrozaOne.Core.Security.Keyrings
                 : new DateTimeOffset(passwordExpiry.GetValueOrDefault());
 
             // create a derivation
-            using var deriveBytes = legacySerializablePrivateKeyring.CreateDeriveBytes(privateKeyring.Password.AsSecureString).DeriveBytes;
+            using var deriveBytes = legacySerializablePrivateKeyring.CreateDeriveBytes(privateKeyring.Password.AsSecureString).Item1;
             var key = deriveBytes.GetBytes(32);
             var privateKey = _pemSerializer.GetPemData(privateKeyring.PrivateKey, PemPartType.PrivateKey);
             legacySerializablePrivateKeyring.PrivateKey = GalrozaOne.IO.Security.Cryptography.AutoEncrypt("AES-GCM", null, null,
@@ -557,11 +557,11 @@ namespace GalrozaOne.Core.Security.Keyrings
             // remove public
             if (publicKeyring != null)
                 Save(fileSystem, publicKeyring, transactionSource, identitySource);
-            fileSystem.TryRemove(GetLegacyPublicFileName().ToRelativePath(), strict: false,
+            fileSystem.TryRemove(GetLegacyPublicFileName().ToRelativePath(),
                 transactionSource: transactionSource, identitySource: identitySource);
 
             // remove private
-            fileSystem.TryRemove(legacyPrivateName.ToRelativePath(), strict: false,
+            fileSystem.TryRemove(legacyPrivateName.ToRelativePath(),
                 transactionSource: transactionSource, identitySource: identitySource);
         }
 
@@ -727,7 +727,7 @@ namespace GalrozaOne.Core.Security.Keyrings
                 return null;
             try
             {
-                using var stream = fileSystem.Open(GetLegacyPrivateFileName(password).ToRelativePath(), transactionSource: transactionSource,
+                using var stream = fileSystem.Open(GetLegacyPrivateFileName((AuthenticationKey)password).ToRelativePath(), transactionSource: transactionSource,
                     identitySource: identitySource);
                 return PrivateKeyring.DeserializeLegacy(stream, password);
             }
