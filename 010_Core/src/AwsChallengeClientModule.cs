@@ -162,7 +162,7 @@ internal sealed class AwsChallengeClientModule : IHttpRequestClientModule
         // The lookup, the challenge headers and the signature are all produced under one lock, so
         // two requests sharing a bag do not interleave a read and a reset of the same cached
         // credential.
-        using (GetAuthenticationLock(environment, request).Enter())
+        using (MonitorLock.Enter(GetAuthenticationLock(environment, request)))
         {
             AwsSessionCredential? authentication = GetAuthentication(environment, request);
             if (authentication == null)
@@ -187,7 +187,7 @@ internal sealed class AwsChallengeClientModule : IHttpRequestClientModule
             {
                 // The Date header is set before signing because the signature is computed from the
                 // request as it stands.
-                var today = Time.Now.DateTimeOffset + dateOffset;
+                var today = GalrozaOne.Time.Now.DateTimeOffset + dateOffset;
                 request.SetHeader("Date", HttpDate.ToString(today));
             }
             var authorization = request.GetAWSAuthorization(authentication.GetKeyId(), authentication.GetSecretKey());
@@ -208,7 +208,7 @@ internal sealed class AwsChallengeClientModule : IHttpRequestClientModule
     /// </returns>
     public bool ResendRequest(HttpRequest request, HttpResponse response, IHttpClient httpClient, HttpEnvironment environment)
     {
-        using (GetAuthenticationLock(environment, request).Enter())
+        using (MonitorLock.Enter(GetAuthenticationLock(environment, request)))
         {
             // the only time we "remember" authentication is after resend
             if (response.StatusCode != System.Net.HttpStatusCode.Unauthorized)
@@ -265,7 +265,7 @@ internal sealed class AwsChallengeClientModule : IHttpRequestClientModule
         // Positive when the server clock is ahead, for example a server at 12:01:30 against a
         // local 12:00:00 gives +90 seconds.
         if (serverTime != null)
-            return serverTime.Value - Time.Now.DateTimeUtc;
+            return serverTime.Value - GalrozaOne.Time.Now.DateTimeUtc;
         // An unparsable Date means no correction, the same as a missing header.
         return null;
     }

@@ -332,5 +332,5 @@ public abstract class DataCache<TData, TOwner> where TData : class
     /// directory filter.
     /// </summary>
     private (EntryPath, EntryVersionInformation?) GetEntryAndEntryVersion(EntryPath path)
-        => new(path, _fileSystem.GetLatestVersions(path).SingleOrDefault());
+        => new(path, _fileSystem.GetLatestVersions(path)?.SingleOrDefault());
 }

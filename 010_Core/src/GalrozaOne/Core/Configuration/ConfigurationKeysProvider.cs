@@ -32,12 +32,12 @@ public static class ConfigurationKeysProvider
 
     private static ConfigurationKey? ReadSingleConfigurationKey(XElement xElement)
     {
-        if (xElement.Name != NsXsd.Name("Property"))
+        if (xElement.Name != NsXsd.GetName("Property"))
             return null;
         var key = xElement.Attribute("Name")?.Value;
         // Type is required on every Property element; a missing attribute throws here.
         var typeName = xElement.Attribute("Type")!.Value;
-        var type = TypeUtility.FromLiteral(typeName);
+        var type = FromLiteral(typeName);
         // Lookup order matters: literals first, then the core assemblies, then every loadable
         // assembly. The first match wins when several assemblies define the same name.
         type ??= typeof(CoreApiAssembly).Assembly.GetType(typeName);
@@ -64,11 +64,33 @@ public static class ConfigurationKeysProvider
 
     private static (string? locale, string? description) ReadDescription(XElement xElement)
     {
-        if (xElement.Name != NsXsd.Name("Description"))
+        if (xElement.Name != NsXsd.GetName("Description"))
             return (null, null);
         var l = xElement.Attribute("Locale")?.Value;
         var d = xElement.Value;
         return (l, d);
+    }
+
+    /// <summary>
+    /// Gets the type that a C# literal type name names ("int", "string?", "long[]"…), or null for any other name.
+    /// </summary>
+    private static Type? FromLiteral(string typeName)
+    {
+        if (typeName.EndsWith("[]", StringComparison.Ordinal))
+            return FromLiteral(typeName[..^2])?.MakeArrayType();
+        if (typeName.EndsWith("?", StringComparison.Ordinal))
+        {
+            var type = FromLiteral(typeName[..^1]);
+            return type is { IsValueType: true } ? typeof(Nullable<>).MakeGenericType(type) : type;
+        }
+        return typeName switch
+        {
+            "bool" => typeof(bool), "byte" => typeof(byte), "sbyte" => typeof(sbyte), "char" => typeof(char),
+            "short" => typeof(short), "ushort" => typeof(ushort), "int" => typeof(int), "uint" => typeof(uint),
+            "long" => typeof(long), "ulong" => typeof(ulong), "float" => typeof(float), "double" => typeof(double),
+            "decimal" => typeof(decimal), "string" => typeof(string), "object" => typeof(object),
+            _ => null,
+        };
     }
 
     private static IEnumerable<XDocument> ReadConfigurationStreams()
