@@ -170,7 +170,7 @@ public abstract class DataCache<TData, TOwner> where TData : class
         {
             // Days without records get an empty array, which stores an empty file rather than
             // leaving a gap.
-            var entryData = dataByDay.TryGetOrNew(day, e => Array.Empty<TData>());
+            var entryData = dataByDay.GetValueOrDefault(day) ?? Array.Empty<TData>();
             try
             {
                 // A sharing violation means the same day file is being written elsewhere at the

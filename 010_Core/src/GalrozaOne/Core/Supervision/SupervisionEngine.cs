@@ -83,7 +83,7 @@ public partial class SupervisionEngine
 
         return
             accountsToKeep
-                .Select(e => GetEvents(e.Key, e.Value, eventsByAccount.TryGetOrCreate(e.Key, _ => Array.Empty<Log9Entry>()), quotaByAccount.TryGetOrDefault(e.Key),
+                .Select(e => GetEvents(e.Key, e.Value, eventsByAccount.GetValueOrDefault(e.Key) ?? Array.Empty<Log9Entry>(), quotaByAccount.TryGetOrDefault(e.Key),
                     supervisionParameters, supervisionConfiguration))
                 .ToArray().ToImmutableArray();
     }

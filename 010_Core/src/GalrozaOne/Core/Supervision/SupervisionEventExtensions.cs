@@ -183,46 +183,46 @@ namespace GalrozaOne.Core.Supervision
             cultureInfo ??= CultureInfo.CurrentUICulture;
             return type switch
             {
-                SupervisionEventType.NoApiUpdatedRecently =>
+                SupervisionEventType.OutdatedBackupAgent =>
                     LocalizedResource.GetLocalizedString(() => SupervisionEventLocale.OutdatedBackupAgent, cultureInfo),
-                SupervisionEventType.NoApiOutdatedAndDeadline =>
+                SupervisionEventType.OSEndOfLife =>
                     LocalizedResource.GetLocalizedString(() => SupervisionEventLocale.OSEndOfLife, cultureInfo),
-                SupervisionEventType.NoApiOutdatedAndStrongDeadline =>
+                SupervisionEventType.OSEndOfLongTimeSupport =>
                     LocalizedResource.GetLocalizedString(() => SupervisionEventLocale.OSEndOfLongTimeSupport,
                         cultureInfo),
-                SupervisionEventType.NoApiExtendedSupport =>
+                SupervisionEventType.OSExtendedSupport =>
                     LocalizedResource.GetLocalizedString(() => SupervisionEventLocale.OSExtendedSupport,
                         cultureInfo),
-                SupervisionEventType.NoApiDeadline =>
+                SupervisionEventType.OSEndOfSupport =>
                     LocalizedResource.GetLocalizedString(() => SupervisionEventLocale.OSEndOfSupport, cultureInfo),
-                SupervisionEventType.NoApiVeryStrongDeadline =>
+                SupervisionEventType.OSEndOfExtendedSupport =>
                     LocalizedResource.GetLocalizedString(() => SupervisionEventLocale.OSEndOfExtendedSupport, cultureInfo),
-                SupervisionEventType.NoApiDotNetDeadline =>
+                SupervisionEventType.NoDotNetSupport =>
                     LocalizedResource.GetLocalizedString(() => SupervisionEventLocale.NoNextDotNetSupport, cultureInfo),
-                SupervisionEventType.NoUpgrade => LocalizedResource.GetLocalizedString(
+                SupervisionEventType.PendingUpgrades => LocalizedResource.GetLocalizedString(
                     () => SupervisionEventLocale.PendingUpgrades, cultureInfo),
-                SupervisionEventType.NoUpgradeForSixMonths => LocalizedResource.GetLocalizedString(
+                SupervisionEventType.NoRecentUpgrade => LocalizedResource.GetLocalizedString(
                     () => SupervisionEventLocale.NoRecentUpgrade,
                     cultureInfo),
                 SupervisionEventType.AccountNotInstalled => LocalizedResource.GetLocalizedString(
                     () => SupervisionEventLocale.AccountNotInstalled, cultureInfo),
-                SupervisionEventType.AccountMultipleHosts => LocalizedResource.GetLocalizedString(
+                SupervisionEventType.AccountInstalledOnMultipleHosts => LocalizedResource.GetLocalizedString(
                     () => SupervisionEventLocale.AccountInstalledOnMultipleHosts, cultureInfo),
-                SupervisionEventType.AccountInactive7Days or SupervisionEventType.AccountInactive14Days => LocalizedResource.GetLocalizedString(
+                SupervisionEventType.InactiveAccountWarning or SupervisionEventType.InactiveAccountCritical => LocalizedResource.GetLocalizedString(
                     () => SupervisionEventLocale.InactiveAccount,
                     cultureInfo),
-                SupervisionEventType.ScheduleNotAvailable => LocalizedResource.GetLocalizedString(
+                SupervisionEventType.NoBackupSchedule => LocalizedResource.GetLocalizedString(
                     () => SupervisionEventLocale.NoBackupSchedule, cultureInfo),
-                SupervisionEventType.AgentDown => LocalizedResource.GetLocalizedString(
+                SupervisionEventType.NoBackupAgentDown => LocalizedResource.GetLocalizedString(
                     () => SupervisionEventLocale.NoBackupAgentDown, cultureInfo),
-                SupervisionEventType.NoRecentBackup => LocalizedResource.GetLocalizedString(
+                SupervisionEventType.NoBackup => LocalizedResource.GetLocalizedString(
                     () => SupervisionEventLocale.NoBackup, cultureInfo),
-                SupervisionEventType.NoRecentBackupAndKnownFailure => LocalizedResource.GetLocalizedString(
+                SupervisionEventType.NoBackupSince7Days => LocalizedResource.GetLocalizedString(
                     () => SupervisionEventLocale.NoBackupSince7Days, cultureInfo),
-                SupervisionEventType.NoRecentBackupAndUnknownFailure =>
+                SupervisionEventType.NoBackupSince7DaysAgentDown =>
                     LocalizedResource.GetLocalizedString(() => SupervisionEventLocale.NoBackupSince7DaysAgentDown,
                         cultureInfo),
-                SupervisionEventType.NoBackupDate =>
+                SupervisionEventType.NoBackupEndDate =>
                     LocalizedResource.GetLocalizedString(() => SupervisionEventLocale.NoBackupEndDate, cultureInfo),
                 SupervisionEventType.ShutdownDuringBackup => LocalizedResource.GetLocalizedString(
                     () => SupervisionEventLocale.ShutdownDuringBackup, cultureInfo),

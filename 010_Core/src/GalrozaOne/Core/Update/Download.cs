@@ -1,3 +1,4 @@
+using GalrozaOne.Backup.Storage.IO.FS9;
 using GalrozaOne.Core.Common.Exceptions;
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Diagnostic;
