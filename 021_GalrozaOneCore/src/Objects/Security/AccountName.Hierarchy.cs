@@ -57,6 +57,11 @@ public partial class AccountName
     }
 
     /// <summary>
+    /// Determines whether this account is an ancestor of the other.
+    /// </summary>
+    public bool IsAncestor(AccountName other) => IsRawAncestor(other);
+
+    /// <summary>
     /// Determines whether this account is the specified account or one of its descendants.
     /// </summary>
     /// <param name="ancestor">The account.</param>

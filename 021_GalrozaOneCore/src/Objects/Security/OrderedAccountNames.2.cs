@@ -14,7 +14,7 @@ namespace GalrozaOne.Core.Objects.Security
         /// last.
         /// </summary>
         public OrderedAccountNames(IEnumerable<(AccountName AccountName, TUserData UserData)> accountNames)
-            : base(new UserDataNode(AccountName.Anonymous(), default!, null, false))
+            : base(new UserDataNode(AccountName.Anonymous(), default!, null, true))
         {
             AddRange(accountNames);
         }

@@ -35,7 +35,7 @@ namespace GalrozaOne.Core.Objects.Security
         /// Initializes a new instance of the <see cref="OrderedAccountNames"/> class, under the anonymous root.
         /// </summary>
         protected OrderedAccountNames()
-            : this(new Node(AccountName.Anonymous(), null!, false))
+            : this(new Node(AccountName.Anonymous(), null!, true))
         {
         }
 

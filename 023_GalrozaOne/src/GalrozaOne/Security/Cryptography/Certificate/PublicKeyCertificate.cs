@@ -8,6 +8,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using GalrozaOne.Security.Certificates;
 using GalrozaOne.Security.Cryptography.Asymmetric;
+using GalrozaOne.Security.Cryptography.Signature;
 using GalrozaOne.Serialization.Pem;
 
 namespace GalrozaOne.Security.Cryptography.Certificate;
@@ -89,6 +90,16 @@ public sealed class PublicKeyCertificate : IEquatable<PublicKeyCertificate>
     /// </summary>
     public bool IsIssuedFrom(PublicKeyCertificate rootCertificate, params PublicKeyCertificate[] intermediateCertificates)
         => Certificate.IsIssuedFrom(rootCertificate.Certificate, intermediateCertificates.Select(c => (X509Certificate)c.Certificate).ToArray());
+
+    /// <summary>
+    /// Gets the signature algorithm of the certificate's key (signs when the certificate holds its private key).
+    /// </summary>
+    public SignatureAlgorithm Signature => SignatureAlgorithm.Create(Certificate);
+
+    /// <summary>
+    /// Gets the certificate (public part) in DER form.
+    /// </summary>
+    public byte[] GetCert() => Certificate.RawData;
 
     /// <summary>
     /// Gets the public key algorithm of the certificate (with its private key when it has one).
