@@ -170,7 +170,7 @@ public abstract class DataCache<TData, TOwner> where TData : class
         {
             // Days without records get an empty array, which stores an empty file rather than
             // leaving a gap.
-            var entryData = dataByDay.TryGetOrNew(day, e => Array.Empty<TData>());
+            var entryData = dataByDay.GetValueOrDefault(day) ?? Array.Empty<TData>();
             try
             {
                 // A sharing violation means the same day file is being written elsewhere at the
@@ -332,5 +332,5 @@ public abstract class DataCache<TData, TOwner> where TData : class
     /// directory filter.
     /// </summary>
     private (EntryPath, EntryVersionInformation?) GetEntryAndEntryVersion(EntryPath path)
-        => new(path, _fileSystem.GetLatestVersions(path).SingleOrDefault());
+        => new(path, _fileSystem.GetLatestVersions(path)?.SingleOrDefault());
 }
