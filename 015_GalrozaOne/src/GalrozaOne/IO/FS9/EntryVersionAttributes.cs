@@ -51,4 +51,8 @@ public enum EntryVersionAttributes
     /// All known attributes, except the content indexing one
     /// </summary>
     All = ReadOnly | Hidden | System | Archive | Sparse | Compressed | Encrypted,
+    /// <summary>
+    /// Hint that the content does not change once written; no file attribute, never stored with the version
+    /// </summary>
+    Invariant = 0x40000000,
 }

@@ -36,5 +36,10 @@ public enum TransactionSourceState
     /// <summary>
     ///     Transaction will be committed with next actions
     /// </summary>
-    CommitAtOnce
+    CommitAtOnce,
+
+    /// <summary>
+    ///     Transaction is being committed.
+    /// </summary>
+    Commiting
 }

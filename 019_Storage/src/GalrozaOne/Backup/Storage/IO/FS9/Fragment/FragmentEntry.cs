@@ -61,6 +61,12 @@ public class FragmentEntry : ParentedEntryPath
     internal bool HasVersions() => VersionsByDate != null;
 
     /// <summary>
+    /// Attaches the versions that were loaded without a file system (from a cache) to this one.
+    /// </summary>
+    internal void RefreshIfNeeded(FragmentFileSystem9 fragmentFileSystem9, TransactionSource? source, IdentitySource? identitySource)
+        => ApplyVersions(fragmentFileSystem9, source, identitySource);
+
+    /// <summary>
     /// Tells whether this entry is the root of the fragment file system.
     /// </summary>
     internal bool IsFragmentRoot() => Length == 0;

@@ -94,4 +94,10 @@ public class FragmentEntryFork : EntryForkInformation
 
     [DataMember(Name = "Version")]
     public DateTime Version { get; set; }
+
+    /// <summary>
+    /// Set when the fork was removed from its version.
+    /// </summary>
+    [DataMember(Name = "IsDeleted", EmitDefaultValue = false)]
+    public bool IsDeleted { [Serialize(Name = "IsDeleted")] get; [Serialize(Name = "IsDeleted")] set; }
 }

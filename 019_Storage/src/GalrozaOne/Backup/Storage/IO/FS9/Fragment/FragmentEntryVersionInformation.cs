@@ -100,6 +100,12 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
             forks ??= fragmentFileSystem.EnumerateForks(this, false, transactionSource, identitySource).ToArray();
 
         /// <summary>
+        /// Gets the fragments that the forks of this version refer to, each once.
+        /// </summary>
+        internal IEnumerable<FragmentReference> Link =>
+            GetForks().Where(f => f?.FragmentReferences != null).SelectMany(f => f.FragmentReferences!).Where(r => r != null).Distinct();
+
+        /// <summary>
         /// The metadata resolved
         /// </summary>
         private bool metadataResolved;
@@ -228,9 +234,9 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
             // corrupted flag map to the single potentially corrupted state.
             var state = EntryState.None;
             if (flags.HasAny(FragmentEntryVersionFlags.IsDeleted))
-                state |= EntryState.IsDeleted;
+                state |= EntryState.Deleted;
             if (flags.HasAny(FragmentEntryVersionFlags.IsPotentiallyCorruptedLegacy | FragmentEntryVersionFlags.IsCorrupted))
-                state |= EntryState.IsPotentiallyCorrupted;
+                state |= EntryState.Corrupted;
             return state;
         }
 

@@ -61,8 +61,8 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
             // Grouping by parent means each folder is listed once, however many of its children
             // were requested.
             var versionsByEntry = from v in result
-                                  let entryPath = GetKey(v.Path)
-                                  let parentPath = entryPath.Parent
+                                  let entryPath = GetEntryPath(v.Path)
+                                  let parentPath = entryPath.GetParent()
                                   let key = new { Path = entryPath, Parent = parentPath, Version = v.Version }
                                   group key by parentPath;
             foreach (var g in versionsByEntry)
@@ -108,7 +108,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
             // that fails to deserialize counts as unencrypted.
             if (encryptionInformation?.Algorithm != null)
                 yield break;
-            var runTime = Platform.PlatformProvider.GetImplementation<IRuntimeInformationProvider>();
+            var runTime = PlatformProvider.GetImplementation<IRuntimeInformationProvider>();
             // An unsupported runtime aborts the whole check instead of reporting the fragment.
             if (runTime.IsDotNetRunTimeVersionSupported)
                 Log9.WriteError($"Fragment {path} was corrupted");
@@ -116,7 +116,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                 throw new InvalidOperationException("dotnet runtime has changed");
             // The message includes the fragment's creation time from its latest version, or
             // nothing if none is returned.
-            var fileSystemCheck = options.Check(this, $"{options.Directory.LiteralUri}: fragment {path} (created on {GetInnerFileSystem().GetLatestVersions(path, EntryAccess.Read, null, null)?.First().CreationTimeUtc?.ToIsoString()}) was corrupted", Log9Level.Error, FileSystemCheckFlags.CheckContent);
+            var fileSystemCheck = options.Check(this, $"{options.Directory.LiteralUri}: fragment {path} (created on {GetInnerFileSystem().GetLatestVersions(path, EntryAccess.Read, null, null)?.First().CreationTimeUtc?.ToIsoString()}) was corrupted", Log9Level.Error, FileSystemCheckFlags.Corrupted);
             if (fileSystemCheck.Fixed)
             {
                 // Removal happens only when the check was accepted as fixed, and the path then

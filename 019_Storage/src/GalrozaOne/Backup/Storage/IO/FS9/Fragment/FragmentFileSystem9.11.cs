@@ -21,7 +21,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
             // it was created long ago.
             if (now - GetLatestWriteTime(path) > maxAge)
             {
-                var check = checkOptions.Check(this, $"Orphan fragment {path} is too old, removing it", Log9Level.Information, FileSystemCheckFlags.DataLoss);
+                var check = checkOptions.Check(this, $"Orphan fragment {path} is too old, removing it", Log9Level.Information, FileSystemCheckFlags.Old);
                 // The fragment is only removed when the check options report the check as fixed.
                 // The check is still yielded either way.
                 if (check.Fixed)
@@ -61,7 +61,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
             if (GetInnerFileSystem().Exists(corruptedPath, EntryAccess.Read, null, null))
                 yield break;
 
-            var check = checkOptions.Check(this, FormattableStringUtility.Concat(message, $", adding corrupted version to {path}"), Log9Level.Error, FileSystemCheckFlags.CanBeFixed);
+            var check = checkOptions.Check(this, FormattableStringUtility.Concat(message, $", adding corrupted version to {path}"), Log9Level.Error, FileSystemCheckFlags.Corrupted);
             if (check.Fixed)
             {
                 GetInnerFileSystem().Write(corruptedPath, copyBuffer, EntryAccess.Write | EntryAccess.Create, null, null, null);

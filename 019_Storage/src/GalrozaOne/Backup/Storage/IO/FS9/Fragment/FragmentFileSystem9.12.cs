@@ -41,7 +41,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 					// skipped.
 					if (fragmentReference.FragmentSignature is null)
 						continue;
-					var fragmentEntry = GetFragmentEntryPath(fragmentReference);
+					var fragmentEntry = FragmentDirectoryName(fragmentReference);
 					yield return fragmentEntry / path;
 				}
 			}
@@ -62,7 +62,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 					continue;
 				foreach (var fragmentReference in fragmentReferences)
 				{
-					var path = GetFragmentPath(fragmentReference);
+					var path = DataPath(fragmentReference);
 					// References with no fragment path are skipped, as are fragments that can be
 					// read under the checked directory. Only fragments that are absent or
 					// unreadable are reported.
@@ -151,7 +151,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 				{
 					// The fork archive is rewritten only when every fork was readable, so it never
 					// records a partial set of forks.
-					if (forks.All(IsNotNullFork))
+					if (forks.All(f => f is not null))
 					{
 						if (forks.Any(HasEncryptedFragments) && EncryptionKey is not null)
 							WriteForkArchive(childPath, forks, null, null);
@@ -162,7 +162,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 				// A version whose fragments are all present produces no check.
 				if (!missingPaths.Any())
 					continue;
-				foreach (var check in EnumerateChecks($"Fragments {string.Join(',', missingPaths.Select(GetLiteralUri2))} are missing", childPath, options))
+				foreach (var check in CheckCorruptedVersion(childPath, options, $"Fragments {string.Join(',', missingPaths.Select(p => p.LiteralUri))} are missing"))
 					yield return check;
 			}
 		}

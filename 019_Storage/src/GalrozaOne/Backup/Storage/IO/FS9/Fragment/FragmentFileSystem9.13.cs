@@ -28,7 +28,7 @@ partial class FragmentFileSystem9
 
     private int CountEntries(EntryPath s, HashSet<string> visitedNames, EntryAccess entryAccess, PathMarkTracker tracker,
         AbortDelegate abortCheck, TransactionSource? transactionSource, IdentitySource? identitySource) =>
-        CountEntryTree(s, visitedNames, entryAccess, tracker, abortCheck, transactionSource, identitySource);
+        ProcessPurgeFile(s, visitedNames, entryAccess, tracker, abortCheck, transactionSource, identitySource);
 
     private IEnumerable<FileSystemCheck> CheckMissingDataFiles(ICollection<EntryPath> entries, EntryPath folderPath,
         FileSystemCheckOptions options)
@@ -38,7 +38,7 @@ partial class FragmentFileSystem9
             var entryPath = ReadEntryPathFromStream(entry, options);
             if (entryPath is null)
                 continue;
-            foreach (var check in EnumerateChecks($"No {folderPath}/{FragmentDataFileName} file in this fragment folder", entryPath, options))
+            foreach (var check in CheckCorruptedVersion(entryPath, options, $"No {folderPath}/{FragmentDataFileName} file in this fragment folder"))
                 yield return check;
         }
     }

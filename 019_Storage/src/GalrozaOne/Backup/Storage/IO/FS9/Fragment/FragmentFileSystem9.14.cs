@@ -71,7 +71,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
             if (reference.FragmentSignature == null)
                 continue;
 
-            var path = GetFragmentDirectoryPath(reference) / fileName;
+            var path = FragmentDirectoryName(reference) / fileName;
             yield return (path, bytes);
         }
     }
@@ -94,7 +94,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
 
         foreach (var link in brokenLinks)
         {
-            var check = context.checkOptions.Check(this, $"Link {link} points to non-existing version, removing it", Log9Level.Warning, FileSystemCheckFlags.Fixable);
+            var check = context.checkOptions.Check(this, $"Link {link} points to non-existing version, removing it", Log9Level.Warning, FileSystemCheckFlags.Versions);
             // The link is dropped from the collection and from storage only when the check options
             // report it as fixed; otherwise the check is just reported.
             if (check.Fixed)

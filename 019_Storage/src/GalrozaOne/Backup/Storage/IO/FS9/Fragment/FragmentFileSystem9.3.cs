@@ -34,7 +34,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
             // comparison. For example, on a case-insensitive system "Sys" and "sys" would both
             // match. A missing root is treated the same as not found.
             var found = ((IComponentSystem9)GetInnerFileSystem()).GetChildren(EntryPath.Relative(), EntryAccess.Read)
-                .SingleOrDefault(e => string.Equals(path.Name, e.Name, SystemEnvironment.FileSystemNameComparison));
+                .SingleOrDefault(e => string.Equals(path.Name, e.Name, GalrozaOne.SystemEnvironment.FileSystemNameComparison));
             // The entry found in the inner file system is returned instead of the requested path,
             // so its stored name casing is kept.
             if (found != null)

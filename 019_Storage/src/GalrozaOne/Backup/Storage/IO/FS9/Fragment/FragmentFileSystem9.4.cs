@@ -169,7 +169,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         // The source must exist and the target parent must have a backing folder; otherwise
         // nothing is moved and false is returned.
         if (entry == null) return false;
-        var targetParent = TryParse(targetPath.GetParent(), true, transactionSource, identitySource) as FragmentEntry;
+        var targetParent = TryParse(GetEntryPath(targetPath).GetParent(), true, transactionSource, identitySource) as FragmentEntry;
         if (targetParent?.FullBackingDirectoryPath == null) return false;
         // The logical move happens first; backing folders and version files follow afterwards, and
         // a failure part-way returns false without undoing the moves already done.
@@ -177,16 +177,17 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
 
         // Materialized before moving anything, so the enumeration does not read backing paths that
         // the moves below are changing.
-        var source2TargetEntries = EnumerateVersionPaths(entry, targetPath, transactionSource, identitySource).List();
+        var source2TargetEntries = GetVersionBackings(entry, GetEntryPath(targetPath), transactionSource, identitySource).List();
         foreach (var source2Target in source2TargetEntries)
         {
             var (source, target) = source2Target;
-            if (!GetInnerFileSystem().TryMove(entry?.FullBackingDirectoryPath / source.Name, targetParent.FullBackingDirectoryPath / target.Name))
+            if (GalrozaOne.Reflection.ServiceProviderUtility.AsService<ICopyFileSystem9>(GetInnerFileSystem())?.TryMove(entry?.FullBackingDirectoryPath / source.Name, targetParent.FullBackingDirectoryPath / target.Name) != true)
                 return false;
         }
         return true;
     }
 
+#if false // an older form of GetVersionBackings (FragmentFileSystem9.13.cs), which its callers use
     private IEnumerable<(EntryPath source, EntryPath target)> EnumerateVersionPaths(FragmentEntry entry, EntryPath targetPath, TransactionSource transactionSource, IdentitySource identitySource)
     {
         // The folder pair comes first, so a directory's backing folder moves before its version
@@ -207,6 +208,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
             yield return (source, target.Entry);
         }
     }
+
+#endif
 
     public object GetService(Type serviceType)
     {

@@ -219,7 +219,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
         {
             try
             {
-                using var dataStream = GetInnerFileSystem().Open(EntryPathExtensions.RP("parameters"), access: EntryAccess.Read);
+                using var dataStream = GetInnerFileSystem().Open("parameters".ToRelativePath(), access: EntryAccess.Read);
                 // An existing parameter file marks the store as initialized even if it cannot be
                 // deserialized. Because of this, EnsureFragmentParameters never overwrites it.
                 isInitialized = true;
@@ -275,7 +275,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                     SignatureAlgorithm = GetSignatureAlgorithm(),
                     FragmentSize = WriteFragmentSize,
                 };
-                using (var dataStream = GetInnerFileSystem().Create(EntryPathExtensions.RP("parameters"), access: EntryAccess.Write))
+                using (var dataStream = GetInnerFileSystem().Create("parameters".ToRelativePath(), access: EntryAccess.Write))
                     serializer2.Serialize(dataStream, data);
                 transaction.Commit();
             }
@@ -369,7 +369,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                 {
                     // Versions that cannot be opened are recorded in the exceptions and skipped,
                     // so one bad version does not stop the whole batch.
-                    information = (FragmentEntryVersionInformation)Open(version, transactionSource: transactionSource, identitySource: identitySource).VersionInformation;
+                    information = GetVersionOrThrow(version.Path, version.Version, transactionSource, identitySource);
                 }
                 catch (Exception exception)
                 {
@@ -390,7 +390,8 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
         {
             foreach (var versionLink in outerInformation.Link)
             {
-                yield return DataPath(versionLink);
+                if (versionLink.FragmentSignature != null)
+                    yield return DataPath(versionLink);
             }
         }
 
@@ -401,10 +402,8 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
         /// <returns></returns>
         private static IEnumerable<EntryPath> VersionLinksOf(FragmentEntryVersionInformation outerInformation)
         {
-            foreach (var versionLink in outerInformation.VersionLink)
-            {
-                yield return versionLink.Value.LinkedVersion.EntryPath;
-            }
+            // the version file that holds the version
+            return GetBackingPaths(outerInformation);
         }
 
         /// <summary>
@@ -441,9 +440,8 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
 
             foreach (var folder in VersionLinksOf(version))
             {
-                // The first path part is dropped, so the script holds a path relative to the root
-                // that follows.
-                entryPath = folder[1..];
+                // The script holds the backing path of the version, relative to the inner root.
+                entryPath = folder;
                 sb.AppendLine(Invocate(passiveScripts, "purgeVersion", "", '"' + string.Join('/', entryPath.Parts) + '"'));
             }
 
@@ -506,11 +504,11 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
             IEnumerable<EntryPath> directoryFiles;
             try
             {
-                directoryFiles = GetInnerFileSystem().List(EntryPathExtensions.RP(PurgeDirectoryName));
+                directoryFiles = GetInnerFileSystem().GetChildren(PurgeDirectoryName.ToRelativePath(), EntryAccess.Read).Read();
             }
             catch (FileSystem9EntryNotFoundException exception)
             {
-                Log9.WriteInformation(() => $"{PurgeDirectoryName} entry not found: no pending purge directory found", exception: exception);
+                Log9.Write($"{PurgeDirectoryName} entry not found: no pending purge directory found ({exception.Message})");
                 yield break;
             }
 
@@ -529,9 +527,9 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                 DateTime fileDate;
                 if (string.IsNullOrEmpty(jsonDate))
                     fileDate = default;
-                else if (!DateTime2.TryParseExact(jsonDate, "yyyyMMddhhmmss", null, System.Globalization.DateTimeStyles.None, out fileDate))
+                else if (!DateTime.TryParseExact(jsonDate, "yyyyMMddhhmmss", null, System.Globalization.DateTimeStyles.None, out fileDate))
                 {
-                    Log9.WriteError(() => $"Unable to parse date '{jsonDate}' in file {filteredFile}");
+                    Log9.WriteError($"Unable to parse date '{jsonDate}' in file {filteredFile}");
                     continue;
                 }
 
@@ -539,7 +537,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                 // With no purge date, every script is processed.
                 if (purgeDate.HasValue && fileDate > purgeDate.Value)
                 {
-                    Log9.WriteDebug(() => $"File {filteredFile} skipped due to future date");
+                    Log9.WriteDebug($"File {filteredFile} skipped due to future date");
                     continue;
                 }
 

@@ -282,7 +282,7 @@ public partial class FragmentFileSystem9: FileSystem9<FragmentEntry>,
         };
         // Entries are counted with a parallelism of 16, and all workers share one context,
         // including its tracker and its set of visited names.
-        return FiberUtility.ParallelSum<EntryPath>(GetEntries(end, context.abortCheck, context.transactionSource, context.identitySource), context.CountEntries, 16);
+        return FiberUtility.ParallelSum<EntryPath>(EnumeratePendingPurgeFiles(end, context.abortCheck, context.transactionSource, context.identitySource), context.CountEntries, 16);
     }
     private static object? InvokeSumEntriesParallel(object? s, object?[] p)
     {
@@ -330,15 +330,15 @@ public partial class FragmentFileSystem9: FileSystem9<FragmentEntry>,
         var exceptions = new List<Exception>();
         var sw = Stopwatch.StartNew();
         // Lookup failures are collected in exceptions, so the other versions are still read.
-        var versionInformations = VersionInformations(versions, exceptions, transactionSource, identitySource)
+        var versionInformations = GetVersionInformations(versions, exceptions, transactionSource, identitySource)
             .Read();
         Log9Utility.WriteDebugPerformance(sw.NewLap(), $"Getting version informations for {versionInformations.Count} entries");
         // With an end date only a purge is written; without one the full version information is
         // written.
         if (end != null)
-            WritePurgeVersions(versionInformations, end, transactionSource, identitySource, access);
+            WriteVersionsPurger(versionInformations, end, transactionSource, identitySource, access);
         else
-            WriteFullVersions(versionInformations, transactionSource, identitySource, access);
+            WriteVersionsPurger(versionInformations, transactionSource, identitySource, access);
         Log9Utility.WriteDebugPerformance(sw, $"Wrote versions purge informations for {versionInformations.Count} entries");
         // The write has already happened when this throws, so the entries that were found have
         // been processed even though the call reports failure.

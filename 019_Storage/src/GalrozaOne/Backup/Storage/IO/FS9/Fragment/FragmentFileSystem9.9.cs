@@ -23,6 +23,7 @@ partial class FragmentFileSystem9
         return false;
     }
 
+#if false // an older form of EnumerateDirectoriesChildren (FragmentFileSystem9.14.cs), which TryLoadDirectoriesChildren uses
     /// <summary>
     /// Groups the given entry paths.
     /// </summary>
@@ -35,6 +36,8 @@ partial class FragmentFileSystem9
                where entry != null
                group entryPath by entry.Version;
     }
+
+#endif
 
     /// <summary>
     /// Moves an entry to a new path.
@@ -49,7 +52,7 @@ partial class FragmentFileSystem9
         // get source now, as the target _may_ be the same as origin (case changes)
         var fragmentEntry = GetExistingEntry(origin, source, identitySource);
         // analyses path move
-        foreach (var (sourcePath, versionTargetPath) in EnumerateVersionPaths(fragmentEntry, targetPath, source, identitySource))
+        foreach (var (sourcePath, versionTargetPath) in GetVersionBackings(fragmentEntry, targetPath, source, identitySource))
         {
             // Each pair maps a version's source path to its target: a missing target means that
             // version is deleted, a missing source means only a name record is written under the

@@ -121,6 +121,9 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         rootEntry = new(EntryPath.Relative(), null);
         checkCache = new MemoryCache<(FragmentReference, TransactionSource, IdentitySource), byte[]>(16);
         serializer2 = new DataContractJsonSerializer();
+        // the lines that PurgeVersionScript writes through the FunctionCall resources of PassiveScripts
+        folderNameRegex = new Regex(@"^purgeVersion\(, (?<version>.*)\)$", RegexOptions.Compiled);
+        hashLineRegex = new Regex(@"^purgeFragment\(, (?<h1>[^,]*), (?<h2>[^,]*), (?<hash>[^,]*), (?<versionLink>[^,)]*)\)$", RegexOptions.Compiled);
     }
 
     /// <summary>
@@ -163,14 +166,14 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
     /// <inheritdoc />
     public IEnumerable<IGrouping<EntryPath, EntryPath>> TryLoadDirectoriesChildren(IEnumerable<EntryPath> directories, int recursionDepth, TransactionSource? transactionSource = default, IdentitySource? identitySource = default)
     {
-        return GroupEntryPaths(directories, recursionDepth, transactionSource, identitySource);
+        return EnumerateDirectoriesChildren(directories, recursionDepth, transactionSource, identitySource);
     }
 
     /// <inheritdoc />
     public FileSystemCheckReport Check(FileSystemCheckOptions options)
     {
         // With no directory in the options, the check starts from the root of this file system.
-        var entry = options.Directory is { } directory ? FileSystem.GetFromPath<FragmentEntry>(directory, _ => _, FileSystem9EntriesDirection.Root).Resolve() : rootEntry;
+        var entry = options.Directory is { Length: > 0 } directory ? GetEntry(directory, null, null) : rootEntry;
         // Data count checks come first in the report, followed by the directory checks.
         var checks = CheckFilesDirectory(options).ToList();
         checks.AddRange(CheckDirectory(entry, options));
@@ -181,7 +184,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
     {
         // Without the DataCount flag, and also when the files directory is absent, no data count
         // checks are produced.
-        if (!o.Flags.HasAny(FileSystemCheckFlags.DataCount))
+        if (!o.Flags.HasAny(FileSystemCheckFlags.Missing))
             return Array.Empty<FileSystemCheck>();
         EntryPath filesDirectory = o.Directory / FilesDirectoryName;
         if (!GetInnerFileSystem().Exists(filesDirectory, EntryAccess.Read))
@@ -230,8 +233,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         // is none.
         var links = children.SingleOrDefault(c => c.Name == "@");
         var checks = new List<FileSystemCheck>();
-        if (options.Flags.HasAny(FileSystemCheckFlags.MissingVersion))
-            checks.AddRange(EnumerateCacheChecks(validFragments, versions, to, options, missingVersions));
+        if (options.Flags.HasAny(FileSystemCheckFlags.Missing))
+            checks.AddRange(CheckLinks(validFragments, versions, to, options, missingVersions));
         foreach (var missingVersion in missingVersions)
             Log9.WriteError($"Missing version {missingVersion} (referenced from links)");
         // The linked-version and orphan-file checks are mutually exclusive on the same CanWrap
@@ -264,8 +267,9 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         var incompleteNames = versions.Where(nv => nv.Name.StartsWith(IncompleteNameMarker, false, CultureInfo.InvariantCulture)).ToList();
         if (!incompleteNames.Any())
             yield break;
-        Log9.WriteError($"Some partial children: {string.Join(", ", incompleteNames.Select(n => n.Name))} @ {version} at {options.Directory}");
-        yield return FileSystemCheck.Error;
+        FormattableString message = $"Some partial children: {string.Join(", ", incompleteNames.Select(n => n.Name))} @ {version} at {options.Directory}";
+        Log9.WriteError(message);
+        yield return new FileSystemCheck { Level = Log9Level.Error, Legend = message, Reason = FileSystemCheckFlags.Versions };
     }
 
     private IEnumerable<FileSystemCheck> CheckExpiredVersions(EntryPath path, DateTime from, TimeSpan acceptableRange, FileSystemCheckOptions options)
@@ -283,7 +287,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         // error, while one exactly seven days before does not.
         if (from - latestLastWriteTimeUtc <= acceptableRange)
             yield break;
-        Log9.WriteError($"{path} has a missing version (latest in {latestLastWriteTimeUtc:yyyyMMdd})");
-        yield return FileSystemCheck.Error;
+        FormattableString message = $"{path} has a missing version (latest in {latestLastWriteTimeUtc:yyyyMMdd})";
+        Log9.WriteError(message);
+        yield return new FileSystemCheck { Level = Log9Level.Error, Legend = message, Reason = FileSystemCheckFlags.Missing };
     }
 }
