@@ -39,7 +39,8 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
     }
 
 
-    private readonly char _directorySeparator = Path.DirectorySeparatorChar;
+    // DiscUtils paths use '\\' on every platform
+    private readonly char _directorySeparator = '\\';
     private readonly Dictionary<(string, string), DiscFileSystem> _diskFileSystems;
 
     // LOCK
@@ -69,13 +70,13 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
 
     private static ImmutableDictionary<string, PhysicalVolumeInfo> GetPartitionsFromManager(VolumeManager volManager)
     {
-        // Numbering counts only volumes that have a partition, so names are "Partition1",
-        // "Partition2"... with no gaps even when partition-less volumes are skipped.
+        // Names are "Partition1", "Partition2"... A disk with no partition table (such as an ISO
+        // image) is one whole-disk volume, named "Partition1".
         var partitionNumber = 1;
         // NOTE : If we use an ImmutableDictionary, we will never update the partition list with newcomers!
         return
             volManager.GetPhysicalVolumes()
-                .Where(volume => volume.Partition != null)
+                .Where(volume => volume.Partition != null || volume.VolumeType == PhysicalVolumeType.EntireDisk)
                 .ToImmutableDictionary(
                     _ => $"Partition{partitionNumber++}",
                     y => y);
@@ -119,6 +120,10 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
     public string ParseToLocalPath(EntryPath path) => string.Join(_directorySeparator, path[2..]);
 
     public EntryPath ExtendEntryPath(EntryPath basePath, string extension) => basePath / extension.Split(_directorySeparator).Last();
+
+    // DiscUtils gives a file or directory info (DiscFileInfo, DiscDirectoryInfo) only from GetFileInfo / GetDirectoryInfo
+    private static DiscFileSystemInfo GetFileSystemInfo(DiscFileSystem fileSystem, string path) =>
+        fileSystem.FileExists(path) ? fileSystem.GetFileInfo(path) : fileSystem.DirectoryExists(path) ? fileSystem.GetDirectoryInfo(path) : fileSystem.GetFileSystemInfo(path);
 
     private static bool IsDirectory(DiscFileSystemInfo discFileSystemInfo)
     {
@@ -177,7 +182,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         var (diskName, partitionName) = (path[0], path[1]);
         // Only the first detected file system is used when detection reports several.
         var fileSystemInfo = FileSystemManager.DetectFileSystems(partitionToExtractFrom.Open());
-        if (fileSystemInfo.Count <= 0) return (null, "");
+        if (fileSystemInfo.Length <= 0) return (null, "");
 
         var fileSystem = fileSystemInfo.First().Open(partitionToExtractFrom);
         // The cache holds the file system returned by AdjustOptions, while the return value is the
@@ -230,12 +235,12 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         try
         {
             // An empty local path is the partition root, which is always treated as a directory.
-            var discFileSystemInfo = fileSystem.GetFileSystemInfo(localPath);
+            var discFileSystemInfo = GetFileSystemInfo(fileSystem, localPath);
             // files have no child
             if (localPath.Length > 0 && !IsDirectory(discFileSystemInfo)) return new List<EntryPath>();
 
             return fileSystem.GetFileSystemEntries(localPath)
-                .Where(e => fileSystem.GetFileSystemInfo(e).Exists)
+                .Where(e => GetFileSystemInfo(fileSystem, e).Exists)
                 .Select(p => ExtendEntryPath(path, p))
                 .ToList();
         }
@@ -244,7 +249,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         {
             // After a failure while listing, a path that is a file yields no children; anything
             // else is reported as an entry error with the original exception kept.
-            var info = fileSystem.GetFileSystemInfo(localPath);
+            var info = GetFileSystemInfo(fileSystem, localPath);
             if (info.Exists && info is DiscFileInfo)
                 return new List<EntryPath>();
             throw new FileSystem9EntryException("Cannot get children of file", path, ex);
@@ -260,7 +265,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         using var _ = Lock();
         var (fileSystem, localPath) = GetDiskFileSystem(parsedPath);
         // file must exist
-        if (!fileSystem.GetFileSystemInfo(localPath).Exists)
+        if (!GetFileSystemInfo(fileSystem, localPath).Exists)
             throw new FileSystem9EntryNotFoundException("File not found.", parsedPath);
         Stream stream;
         try
@@ -325,16 +330,16 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         // throwNotFound false lets missing entries return null instead of an exception.
         var (fileSystem, localPath) = GetDiskFileSystem(parsedPath, false);
         if (fileSystem == null) return null;
-        var info = fileSystem.GetFileSystemInfo(localPath);
+        var info = GetFileSystemInfo(fileSystem, localPath);
         if (!info.Exists) return null;
         var entrySize = info is DiscFileInfo fileInfo ? new EntrySize(null, fileInfo.Length, null) : null;
-        // A partition root gets the Container attribute; everything below it is reported without
-        // one.
-        var fileAttributes = localPath == "" ? EntryVersionInformationAttributes.Container : EntryVersionInformationAttributes.None;
-        return new[]
+        // A partition root gets the NestedContainer attribute; everything below it is reported
+        // without one.
+        var fileAttributes = localPath == "" ? EntryVersionInformationAttributes.NestedContainer : EntryVersionInformationAttributes.None;
+        return ImmutableArray.Create(new[]
         {
-            new EntryVersionInformation(info.LastWriteTimeUtc, entrySize, info.CreationTimeUtc, info.LastWriteTimeUtc, info.Attributes.ToEntryVersionType(), info.Attributes.ToEntryVersionAttributes(), attributes: fileAttributes )
-        }.ToImmutableArray();
+            new EntryVersionInformation(info.LastWriteTimeUtc, entrySize, info.CreationTimeUtc, info.LastWriteTimeUtc, info.Attributes.ToEntryVersionType(), info.Attributes.ToEntryVersionAttributes(), extendedAttributes: fileAttributes )
+        });
     }
 
     public IEnumerable<EntryForkInformation> GetForks(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
@@ -348,7 +353,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         using (Lock())
         {
             (fileSystem, localPath) = GetDiskFileSystem(parsedPath);
-            info = fileSystem.GetFileSystemInfo(localPath);
+            info = GetFileSystemInfo(fileSystem, localPath);
             if (!info.Exists)
                 throw new FileSystem9EntryNotFoundException("Cannot get forks : file does not exist.", parsedPath);
             // A directory has no fork; a file has exactly one main data fork with its length,
@@ -364,7 +369,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         var (fileSystem, localPath) = GetDiskFileSystem(parsedPath);
         // Only the main data fork of a non-directory can be opened; Open takes the same lock
         // again, which assumes the monitor is re-entrant.
-        if (!IsDirectory(fileSystem.GetFileSystemInfo(localPath)) && Equals(entryFork, EntryForkID.MainData))
+        if (!IsDirectory(GetFileSystemInfo(fileSystem, localPath)) && Equals(entryFork, EntryForkID.MainData))
             return Open(path, version, access, transactionSource, identitySource);
         throw new FileSystem9EntryNotFoundException("Entry fork not found.", parsedPath);
     }
@@ -391,7 +396,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
 
     public bool CanCreate(AnyPath path) => false;
     
-    public EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, EntryVersionType type = EntryVersionType.Regular, EntryVersionAttributes attributes = EntryVersionAttributes.None, TransactionSource? transactionSource = null, IdentitySource? identitySource = null, ulong? length = null, EntryVersionInformation? previousVersion = null)
+    public EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, EntryVersionType type = EntryVersionType.File, EntryVersionAttributes attributes = EntryVersionAttributes.None, TransactionSource? transactionSource = null, IdentitySource? identitySource = null, ulong? length = null, EntryVersionInformation? previousVersion = null)
     {
         throw new NotSupportedException();
     }
