@@ -1,10 +1,12 @@
 using GalrozaOne.Aspect;
+using GalrozaOne;
 using GalrozaOne.Backup.Storage.IO.FS9.Fragment;
+using GalrozaOne.Backup.Storage.IO.FS9.NameCache;
 using GalrozaOne.Cache;
 using GalrozaOne.IO.FS9;
 
 [LightDispose]
-internal sealed class FragmentNameCache : INameCache, IDirectoryNameCache
+internal sealed class FragmentNameCache : INameCache, IDirectoryNameCache, IAutoDisposable
 {
     /// <summary>
     /// A single flat map keyed by short name, capped at 100000 entries, so the same name in two
@@ -15,8 +17,9 @@ internal sealed class FragmentNameCache : INameCache, IDirectoryNameCache
     /// <inheritdoc />
     IDirectoryNameCache INameCache.PrepareDirectory(EntryPath directoryPath)
     {
-        // All folders share this one cache, so the directory path is ignored.
-        return this;
+        // All folders share this one cache, so the directory path is ignored; the directory's
+        // dispose leaves the shared cache usable.
+        return new RetainingDirectoryNameCache(this);
     }
 
     /// <inheritdoc />
@@ -46,4 +49,11 @@ internal sealed class FragmentNameCache : INameCache, IDirectoryNameCache
     }
 
     public void Dispose() => GalrozaOne.Aspect.LightDispose.DisposeSurrogate(this);
+
+    /// <inheritdoc />
+    public void LightDispose(bool disposing)
+    {
+        if (disposing)
+            _map.Dispose();
+    }
 }

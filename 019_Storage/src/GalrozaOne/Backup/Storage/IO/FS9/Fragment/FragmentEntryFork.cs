@@ -11,6 +11,13 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment;
 public class FragmentEntryFork : EntryForkInformation
 {
     /// <summary>
+    /// For the serializers, which set the members read.
+    /// </summary>
+    public FragmentEntryFork()
+    {
+    }
+
+    /// <summary>
     /// Version is assigned first because the fragment serializers pass it to HasMoreInfo to choose
     /// the written form.
     /// </summary>

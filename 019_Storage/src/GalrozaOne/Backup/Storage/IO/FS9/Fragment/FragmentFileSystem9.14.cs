@@ -117,6 +117,10 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
                 continue;
 
             var (directoryName, signature, format) = SplitBackingFileName(dataPath.Name);
+            // a name without specifier is none of an entry's files (the store's "parameters" and
+            // "fragments" stand beside the root entries)
+            if (signature == null)
+                continue;
             if (filter != null && !filter(directoryName))
                 continue;
             yield return (directoryName, signature, format, dataPath);

@@ -101,17 +101,17 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
         /// <summary>
         /// Gets the encryption algorithm.
         /// </summary>
-        protected string NameEncryptionAlgorithm => GetEncryptionAlgorithm();
+        protected string NameEncryptionAlgorithm => GetNameEncryptionAlgorithm();
 
         /// <summary>
         /// Gets the name encryption cipher mode.
         /// </summary>
-        protected string NameEncryptionCipherMode => GetEncryptionCipherMode();
+        protected string NameEncryptionCipherMode => GetNameEncryptionCipherMode();
 
         /// <summary>
         /// Gets the name encryption padding mode.
         /// </summary>
-        protected string NameEncryptionPaddingMode => GetEncryptionPaddingMode();
+        protected string NameEncryptionPaddingMode => GetNameEncryptionPaddingMode();
 
         /// <summary>
         /// Gets the encryption algorithm.

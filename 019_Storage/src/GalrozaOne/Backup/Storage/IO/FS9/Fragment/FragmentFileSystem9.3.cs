@@ -346,10 +346,13 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         if (forkID is FragmentEntryFork candidate)
             return candidate;
         // The first fork whose path equals the identifier is used. A missing version or a missing
-        // fork each throw not found, with their own messages.
-        return GetVersionOrThrow(path, version, transactionSource, identitySource).GetForks()
-                   .FirstOrDefault(fork => forkID.Matches(fork))
-               ?? throw new FileSystem9EntryNotFoundException("Fork not found", GetEntryPath(path));
+        // fork each throw not found, with their own messages; an empty main fork is not stored
+        // (WriteVersionForks), so a missing one reads as empty data.
+        var versionInformation = GetVersionOrThrow(path, version, transactionSource, identitySource);
+        return versionInformation.GetForks().FirstOrDefault(fork => forkID.Matches(fork))
+               ?? (forkID.IsMainData() && !versionInformation.IsDirectory
+                   ? new FragmentEntryFork(versionInformation.Version, EntryForkID.MainData) { Data = Array.Empty<byte>() }
+                   : throw new FileSystem9EntryNotFoundException("Fork not found", GetEntryPath(path)));
     }
 
     /// <inheritdoc />
