@@ -58,7 +58,7 @@ namespace GalrozaOne.Backup.Storage.Engine
             var utcNow = now ?? Time.Now.DateTimeUtc;
             var minCheckDate = since ?? DateTimeUtility.UtcMinValue;
             // fragments root
-            var fragmentRoot = "fragments".RP();
+            var fragmentRoot = "fragments".ToRelativePath();
             // With no fragments root there is nothing to check, and the caller gets null rather
             // than empty metrics.
             if (!storageFileSystem.Exists(fragmentRoot))
@@ -143,7 +143,7 @@ namespace GalrozaOne.Backup.Storage.Engine
             if (versions == null)
                 return null;
             // More than one latest version makes SingleOrDefault throw. No versions gives null.
-            return versions.SingleOrDefault()?.LastWriteTimeUtc;
+            return versions.Value.SingleOrDefault()?.LastWriteTimeUtc;
         }
 
         private bool CheckCorruptedData(AccountName accountName, IFileSystem9 storageFileSystem, EntryPath dataPath, ICollection<EntryPath> folderItems, DateTime minDate, bool fix, CheckSessionMetrics checkSessionMetrics)
@@ -168,7 +168,7 @@ namespace GalrozaOne.Backup.Storage.Engine
             Log9.WriteError($"Fragment {dataPath} was corrupted");
             // Metrics fields are updated atomically.
             Interlocked.Increment(ref checkSessionMetrics.CorruptedData);
-            reportLog(arg1: true, $"Account {accountName}: fragment {dataPath} (created on {(storageFileSystem.GetLatestVersions(dataPath).First().CreationTimeUtc)?.ToIsoString(9)}) was corrupted");
+            reportLog(arg1: true, $"Account {accountName}: fragment {dataPath} (created on {(storageFileSystem.GetLatestVersions(dataPath)?.First().CreationTimeUtc)?.ToIsoString(9)}) was corrupted");
             if (fix)
             {
                 storageFileSystem.Remove(dataPath);
