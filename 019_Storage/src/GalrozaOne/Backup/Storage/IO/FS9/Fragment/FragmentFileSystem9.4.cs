@@ -213,7 +213,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
 
     public object GetService(Type serviceType)
     {
-        return null;
+        return ResolveService(serviceType);
     }
 
     #region Events
