@@ -11,6 +11,13 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment;
 public class FragmentEntryFork : EntryForkInformation
 {
     /// <summary>
+    /// For the serializers, which set the members read.
+    /// </summary>
+    public FragmentEntryFork()
+    {
+    }
+
+    /// <summary>
     /// Version is assigned first because the fragment serializers pass it to HasMoreInfo to choose
     /// the written form.
     /// </summary>
@@ -94,4 +101,10 @@ public class FragmentEntryFork : EntryForkInformation
 
     [DataMember(Name = "Version")]
     public DateTime Version { get; set; }
+
+    /// <summary>
+    /// Set when the fork was removed from its version.
+    /// </summary>
+    [DataMember(Name = "IsDeleted", EmitDefaultValue = false)]
+    public bool IsDeleted { [Serialize(Name = "IsDeleted")] get; [Serialize(Name = "IsDeleted")] set; }
 }
