@@ -307,11 +307,12 @@ internal sealed class AwsChallengeClientModule : IHttpRequestClientModule
         var sessionKeyXKpubInline = sessionKeyXKpub.SplitHalf('-').Item1;
         var sessionKeyXKpubBytes = sessionKeyXKpubInline.Base64ToBytes()!;
         // This credential name never decrypts; it only accepts the one fixed challenge and returns
-        // the matching fixed secret.
+        // the matching fixed secret (none when the fixed values are not known: then it fails closed).
         if (_privateKeyCredential.Name == "-firewol-mofo")
         {
-            if (sessionKeyXKpubBytes.SequenceEqual(AWSAuthenticationChallenge.NoSecretChallenge))
-                return AWSAuthenticationChallenge.NoSecret.ToArray();
+            if (AWSAuthenticationChallenge.NoSecretChallenge is { } noSecretChallenge && AWSAuthenticationChallenge.NoSecret is { } noSecret
+                && sessionKeyXKpubBytes.SequenceEqual(noSecretChallenge))
+                return noSecret.ToArray();
             return null;
         }
         // A decryption failure yields null instead of an exception, so a bad challenge ends in no

@@ -40,6 +40,6 @@ internal sealed class HttpEntryStream : EntryStream
     private static DateTime ResponseDate(HttpResponse response)
     {
         // Falls back to the current UTC time when the Date header is absent or cannot be parsed.
-        return HttpDate.TryParse(response["Date"]) ?? Time.Now.DateTimeUtc;
+        return HttpDate.TryParse(response["Date"]) ?? GalrozaOne.Time.Now.DateTimeUtc;
     }
 }

@@ -327,7 +327,7 @@ public class PrilanixApiClient : IPrilanixServiceProvider, IServiceProvider, IDi
         return balancingType switch
         {
             BalancingType.None => serverNodes,
-            BalancingType.Any => RandomBalance(serverNodes.Reverse()),
+            BalancingType.Any => RandomBalance(serverNodes.AsEnumerable().Reverse()),
             BalancingType.Storage => serverNodes.Where(QualifiesForStorage).Reverse(),
             _ => throw new ArgumentOutOfRangeException(nameof(balancingType), balancingType, null),
         };
@@ -794,7 +794,7 @@ public class PrilanixApiClient : IPrilanixServiceProvider, IServiceProvider, IDi
     /// </summary>
     public void Dispose()
     {
-        this.DisposeSurrogate();
+        LightDispose.DisposeSurrogate(this);
     }
     #endregion
 

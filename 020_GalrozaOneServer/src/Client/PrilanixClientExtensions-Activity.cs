@@ -20,7 +20,7 @@ public static partial class PrilanixClientExtensions
     public static IEnumerable<AccountName> GetActiveAccounts(this PrilanixApi9Client client, AccountName accountName, bool includeDescendants = false, DateTimeOffset? now = null, TimeSpan? duration = null)
     {
         // Strict comparison below: an entry exactly at the cutoff does not count as active.
-        var since = (now ?? Time.Now.DateTimeOffset) - (duration ?? days(7));
+        var since = (now ?? Time.Now.DateTimeOffset) - (duration ?? 7.days());
         return GetAccountsActivity(client, accountName, includeDescendants).Where(_ => _.Value > since).Select(_ => _.Key);
     }
 
@@ -34,7 +34,7 @@ public static partial class PrilanixClientExtensions
         var log = logService.GetLatestData(CoreEvent9.Service, 0, null, accountName, includeDescendants, false);
         // Sorting newest first before grouping makes First() in each group the latest time for
         // that account.
-        return log.Select(_ => new { Entry = _, Account = ValueInstance.Account.TryGet(_) })
+        return log.Select(_ => new { Entry = _, Account = Core.ValueInstance.Account.TryGet(_) })
             .Where(_ => _.Account != null)
             .Select(_ => new { EntryAccount = _, _.Entry.Time })
             .OrderByDescending(_ => _.Time)

@@ -60,7 +60,7 @@ public static partial class PrilanixClientExtensions
             if (fileSystem9 == null)
                 throw new FileSystem9ConnectionException("Can’t connect");
 
-            var privateKeyring = fileSystem9.TryLoadPrivateKeyring(password, transactionSource, identitySource);
+            var privateKeyring = KeyringsPair.TryLoadPrivateKeyring(fileSystem9, password, transactionSource, identitySource);
             if (privateKeyring == null)
             {
                 Log9.WriteWarning($"Private keyring not found for {accountName}");

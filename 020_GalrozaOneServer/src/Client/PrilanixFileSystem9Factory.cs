@@ -51,8 +51,9 @@ public static class PrilanixFileSystem9Factory
         IFileSystem9 fileSystem9;
         switch (storageDescriptor.Type)
         {
-            case StorageType.FragmentReference:
-            case StorageType.Fragment:
+            // a first backup to disk or a server extraction: fragments in split tar files in a folder
+            case StorageType.DiskFirstBackup:
+            case StorageType.ServerExtraction:
                 if (access.HasAny(PrilanixFileSystem9FactoryAccess.Write))
                     fileSystem9 = OpenPhysicalFragmentStorage(coreAccount, VolumeID.FromFullVolumeID(storageDescriptor.VolumeID),
                         storageDescriptor.PhysicalStoragePath, fragmentFileSystemParameters);
@@ -61,13 +62,13 @@ public static class PrilanixFileSystem9Factory
                         fragmentFileSystemParameters);
 
                 break;
-            case StorageType.Gate:
+            case StorageType.Online:
                 // gate traffic is quite small, we use small fragments (good for update/edit)
                 fileSystem9 = OpenRemote(coreAccount, serverNodes, string.Empty, parameters, access, fileSystemParameters,
                     onNewCache, out selectedServers,
                     fragmentFileSystemParameters with { FragmentSize = Prilanix.OnlineFragmentSize });
                 break;
-            case StorageType.Open:
+            case StorageType.OnBox:
                 // default MTU is typically 1464
                 // ServerDrive implementations can add ~30 bytes (header, etc.) that will make payload being fragmented into 2x 1500-byte packets
                 // 1450 is then set to be safe
@@ -81,7 +82,7 @@ public static class PrilanixFileSystem9Factory
                     access, fileSystemParameters, onNewCache,
                     out selectedServers, fragmentFileSystemParameters with { FragmentSize = Prilanix.OnBoxFragmentSize });
                 break;
-            case StorageType.Disk:
+            case StorageType.LocalReplication:
                 fileSystem9 = OpenPhysicalFileSystem(coreAccount, storageDescriptor, credentialsSet, ejectDisk, relockVolume,
                     brandingConfiguration,
                     presentationConfiguration, out rootPath).SwitchWithFlush(access);
@@ -169,8 +170,8 @@ public static class PrilanixFileSystem9Factory
 
         // create account (if either a) account is specified, b) do not want account folder wherever)
         if (coreAccount is not null && presentationConfiguration is not null)
-            fileSystem = fileSystem.Chroot(fileSystem.GetCreatableEntryName(EntryPath.Relative(),
-                presentationConfiguration.AccountNameFormatter.ToDisplay(coreAccount.AccountName)).RP());
+            fileSystem = fileSystem.Chroot(EntryPath.Relative(fileSystem.GetCreatableEntryName(EntryPath.Relative(),
+                presentationConfiguration.AccountNameFormatter.ToDisplay(coreAccount.AccountName))));
 
         rootPath = volumePath;
         return fileSystem;
@@ -246,13 +247,13 @@ public static class PrilanixFileSystem9Factory
     private static IFileSystem9 OpenDirectoryContentCacheFileSystem(AccountName accountName, IFileSystem9 fileSystem, PrilanixFileSystem9FactoryAccess access, FileSystemParameters parameters, OnDirectoryContentCacheNew? onNewCache,
         string? primaryFileSystemID, IFileSystem9 remoteFilesystem)
     {
-        if (parameters.Cache == FileSystemParametersCache.File && primaryFileSystemID is null)
+        if (parameters.Cache == FileSystemParametersCache.Persistent && primaryFileSystemID is null)
             throw new ArgumentException("A valid target ID must be specified");
 
         var catalogID = $"{accountName}.8";
         DirectoryContentCacheFileSystemParameters? parameters1 = parameters.Cache switch
         {
-            FileSystemParametersCache.File => new DirectoryContentCacheFileSystemParameters
+            FileSystemParametersCache.Persistent => new DirectoryContentCacheFileSystemParameters
             {
                 InnerFileSystem = fileSystem,
                 CatalogID = catalogID,
@@ -261,7 +262,7 @@ public static class PrilanixFileSystem9Factory
                 RemoteIDFileSystem = remoteFilesystem,
                 PreloadDepth = parameters.CachePreloadDepth,
             },
-            FileSystemParametersCache.Memory => new DirectoryContentCacheFileSystemParameters
+            FileSystemParametersCache.Volatile => new DirectoryContentCacheFileSystemParameters
             {
                 InnerFileSystem = fileSystem,
                 EntryCatalog = new MemoryEntryCatalog<DirectoryContentCacheFileSystem9CatalogEntry>(),
@@ -273,7 +274,7 @@ public static class PrilanixFileSystem9Factory
         if (parameters1 is not null)
             // cache file (typically for remote)
             fileSystem = OpenCachedFileSystem(new DirectoryContentCacheFileSystem9(parameters1));
-        if (parameters.Cache != FileSystemParametersCache.File
+        if (parameters.Cache != FileSystemParametersCache.Persistent
             && access.HasAny(PrilanixFileSystem9FactoryAccess.Write))
         {
             Log9Utility.WriteFormat(Event9.PersistentLog, Log9Level.Warning, $"Cache was not persistent {parameters.Cache}, clearing it");

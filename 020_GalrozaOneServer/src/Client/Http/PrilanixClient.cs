@@ -8,6 +8,7 @@ using GalrozaOne.Http;
 using GalrozaOne.Http.Exceptions;
 using GalrozaOne.IO;
 using GalrozaOne.IO.FS9;
+using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.Log;
 using GalrozaOne.MrAdvice.Advice;
 using GalrozaOne.Net.Http.Rest;

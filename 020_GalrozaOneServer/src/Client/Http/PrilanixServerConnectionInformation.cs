@@ -72,6 +72,6 @@ public class PrilanixServerConnectionInformation
         get => AuthenticationCertificate?.ToBase64Line();
         // A null literal is passed to the conversion as is, so the outcome for a missing
         // certificate depends on that extension.
-        set => SetServerCertificate(value.FromBase64Line());
+        set => SetServerCertificate(X509CertificateUtility.FromBase64Line(value));
     }
 }

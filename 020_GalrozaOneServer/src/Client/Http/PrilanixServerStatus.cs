@@ -41,7 +41,7 @@ public record PrilanixServerStatus : IExpiringCacheEntry
     /// Null means the entry never expires by time, which is the case for Valid and unknown
     /// statuses.
     /// </summary>
-    bool? IExpiringCacheEntry.HasExpired => _expirationTime?.IsExpired();
+    bool? IExpiringCacheEntry.HasExpired => DateTimeOffsetUtility.IsExpired(_expirationTime, GalrozaOne.Time.Now.DateTimeOffset);
 
     [DataMember(Name = "AuthenticationCertificate")]
     public string? LiteralAuthenticationCertificate { get; init; }
@@ -52,7 +52,7 @@ public record PrilanixServerStatus : IExpiringCacheEntry
     /// </summary>
     public X509Certificate2? AuthenticationCertificate
     {
-        get => LiteralAuthenticationCertificate.FromBase64Line();
+        get => X509CertificateUtility.FromBase64Line(LiteralAuthenticationCertificate);
         init => LiteralAuthenticationCertificate = value?.ToBase64Line();
     }
 
