@@ -311,7 +311,7 @@ internal sealed class AwsChallengeClientModule : IHttpRequestClientModule
         if (_privateKeyCredential.Name == "-firewol-mofo")
         {
             if (AWSAuthenticationChallenge.NoSecretChallenge is { } noSecretChallenge && AWSAuthenticationChallenge.NoSecret is { } noSecret
-                && sessionKeyXKpubBytes.SequenceEqual(noSecretChallenge))
+                && Enumerable.SequenceEqual(sessionKeyXKpubBytes, noSecretChallenge))
                 return noSecret.ToArray();
             return null;
         }

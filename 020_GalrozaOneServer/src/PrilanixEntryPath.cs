@@ -16,6 +16,11 @@ internal sealed class PrilanixEntryPath : EntryPath
     // inner path, from the 6th segment on
     private EntryPath _innerPath;
 
+    public PrilanixEntryPath(EntryPath entryPath)
+        : base(entryPath)
+    {
+    }
+
     /// <summary>
     /// Account name is extracted from path (4th segment)
     /// </summary>

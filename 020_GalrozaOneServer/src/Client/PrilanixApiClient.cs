@@ -794,7 +794,7 @@ public class PrilanixApiClient : IPrilanixServiceProvider, IServiceProvider, IDi
     /// </summary>
     public void Dispose()
     {
-        LightDispose.DisposeSurrogate(this);
+        GalrozaOne.Aspect.LightDispose.DisposeSurrogate(this);
     }
     #endregion
 

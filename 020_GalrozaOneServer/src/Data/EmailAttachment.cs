@@ -50,15 +50,15 @@ namespace GalrozaOne.Server.Data
         /// </value>
         public byte[] Data
         {
-            // ByteData takes priority over Base64Data. If both are null, Convert.FromBase64String
+            // ByteData takes priority over Base64Data. If both are null, System.Convert.FromBase64String
             // throws ArgumentNullException.
-            get { return ByteData ?? Convert.FromBase64String(Base64Data); }
+            get { return ByteData ?? System.Convert.FromBase64String(Base64Data); }
             set
             {
                 // The setter always stores the data as Base64 and clears ByteData, so only one
                 // form is ever kept. Setting the value to null throws ArgumentNullException.
                 ByteData = null;
-                Base64Data = Convert.ToBase64String(value);
+                Base64Data = System.Convert.ToBase64String(value);
             }
         }
     }

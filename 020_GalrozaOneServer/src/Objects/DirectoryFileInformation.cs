@@ -32,6 +32,13 @@ namespace GalrozaOne.Server.Objects
         /// Copy constructor for with-expressions; the base part is copied by the base constructor
         /// first.
         /// </summary>
+        /// <summary>
+        /// A directory entry built from the file information of its entry.
+        /// </summary>
+        public DirectoryFileInformation(FileInformation fileInformation) : base(fileInformation)
+        {
+        }
+
         protected DirectoryFileInformation(DirectoryFileInformation original) : base(original)
         {
             this.parent = original.parent;

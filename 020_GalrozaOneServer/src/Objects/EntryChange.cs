@@ -21,6 +21,34 @@ namespace GalrozaOne.Server.Objects
         private readonly string _namespace;
         private readonly long _quotaDelta;
 
+        protected EntryChange()
+        {
+        }
+
+        public EntryChange(DateTime date, EntryChangeOperation operation, EntryPath entryPath, EntryPath newEntryPath, string ns, long quotaDelta)
+        {
+            _date = date;
+            _operation = operation;
+            _entryPath = entryPath;
+            _newEntryPath = newEntryPath;
+            _namespace = ns;
+            _quotaDelta = quotaDelta;
+        }
+
+        /// <summary>
+        /// Parses a change from its literal (see <see cref="ToLiteral"/>).
+        /// </summary>
+        /// <exception cref="FormatException">The literal is no change</exception>
+        public EntryChange(string literal)
+            : this(ParseEntryChange(literal) ?? throw new FormatException($"Not an entry change: “{literal}”"))
+        {
+        }
+
+        private EntryChange(EntryChange original)
+            : this(original._date, original._operation, original._entryPath, original._newEntryPath, original._namespace, original._quotaDelta)
+        {
+        }
+
         [DataMember(Name = "Date")]
         public virtual DateTime Date { get => _date; init => _date = value; }
         [DataMember(Name = "Operation")]

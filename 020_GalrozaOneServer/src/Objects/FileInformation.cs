@@ -98,7 +98,7 @@ public record FileInformation : ICloneable, ILiteralParameter, ILiteralParameter
     /// FromIsoOrNull maps "-" back to null.
     /// </summary>
     private static string ToIso(DateTime? d) => d.HasValue ? d.Value.ToIsoString(9) : "-";
-    private static DateTime? FromIsoOrNull(string o) => o == "-" ? null : o.TryParseIso();
+    private static DateTime? FromIsoOrNull(string o) => o == "-" ? null : DateTimeUtility.TryParseIso(o);
 
     static ILiteralParameter? ILiteralParameterFactory.FromLiteral(string literal)
     {

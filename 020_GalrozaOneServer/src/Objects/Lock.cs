@@ -71,7 +71,7 @@ public record Lock
         // A null ExpiryDate is passed through to the extension, so its null handling decides
         // whether a lock without expiry ever expires; a missing now falls back to the current
         // time.
-        return DateTimeOffsetUtility.IsExpired(ExpiryDate, now ?? GalrozaOne.Time.Now.DateTimeOffset);
+        return DateTimeOffsetUtility.IsExpired(ExpiryDate, now ?? GalrozaOne.Time.Now.DateTimeOffset) == true;
     }
 
     /// <summary>

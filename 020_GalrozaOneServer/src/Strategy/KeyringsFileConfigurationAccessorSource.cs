@@ -140,7 +140,7 @@ public class KeyringsFileConfigurationAccessorSource : TextConfigurationAccessor
                 // InheritWithSelf asks for the nodes of this account as well as the ones it
                 // inherits.
                 return client.AsService<IAdministrationPrilanixApi9>()
-                    .GetServers(accountName, RequestedAccountRelation.InheritWithSelf);
+                    .GetServers(accountName, RequestedAccountRelation.SelfAndAncestors);
             },
             accountNode => accountNode.AccountName);
 

@@ -67,6 +67,17 @@ public static class ReflectionExtensions
     public static IEnumerable<Type> SafeGetTypes(this Assembly assembly) => assembly.GetSafeTypes();
 
     /// <summary>
+    /// Gets the attributes of a type; when inherited ones are asked for, also those of its base types and of the
+    /// interfaces it extends (which <see cref="MemberInfo.GetCustomAttributes(bool)"/> leaves out).
+    /// </summary>
+    public static IEnumerable<TAttribute> GetCustomAttributes<TAttribute>(Type type, bool inherit)
+        where TAttribute : Attribute
+    {
+        var attributes = type.GetCustomAttributes<TAttribute>(inherit);
+        return inherit ? attributes.Concat(type.GetInterfaces().SelectMany(i => i.GetCustomAttributes<TAttribute>(false))) : attributes;
+    }
+
+    /// <summary>
     /// Gets the title of the entry assembly (its name when it has no title).
     /// </summary>
     public static string? GetEntryAssemblyTitle()

@@ -147,7 +147,6 @@ namespace GalrozaOne.Server.Client.Unified
 					return fileSystemAttempt.GetValue();
 				if (fileSystemAttempt.IsFatal())
 					return null;
-				retry.AddRetry();
 			}
 		}
 
@@ -950,6 +949,11 @@ namespace GalrozaOne.Server.Client.Unified
 		{
 			private readonly T value;
 			private readonly bool fatal;
+
+			public FileSystemResult(T value)
+				: this(value, false)
+			{
+			}
 
 			private FileSystemResult(T value, bool fatal)
 			{

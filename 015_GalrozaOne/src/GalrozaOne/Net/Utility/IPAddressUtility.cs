@@ -60,4 +60,24 @@ public static class IPAddressUtility
     /// </summary>
     public static string ToDisplayString(this IPAddress address)
         => (address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address).ToString();
+
+    /// <summary>
+    /// Gets the address in its own family: an IPv4-mapped IPv6 address as IPv4, any other as is.
+    /// </summary>
+    public static IPAddress AsIPv4v6(this IPAddress address)
+        => address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address;
+
+    /// <summary>
+    /// Gets how far apart two addresses of one family are: their bits XORed, read from the first byte on (at most
+    /// 7 bytes, so the distance stays below 2^56); addresses of one network are nearer than those of two.
+    /// </summary>
+    public static long GetRawDistance(IPAddress address1, IPAddress address2)
+    {
+        var bytes1 = address1.GetAddressBytes();
+        var bytes2 = address2.GetAddressBytes();
+        long distance = 0;
+        for (var index = 0; index < Math.Min(7, Math.Min(bytes1.Length, bytes2.Length)); index++)
+            distance = (distance << 8) | (byte)(bytes1[index] ^ bytes2[index]);
+        return distance;
+    }
 }
