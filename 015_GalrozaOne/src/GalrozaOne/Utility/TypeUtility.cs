@@ -12,6 +12,27 @@ namespace GalrozaOne.Utility;
 public static class TypeUtility
 {
     /// <summary>
+    /// Types registered under a short name (see <see cref="RegisterWellKnownType{T}"/>).
+    /// </summary>
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, Type> WellKnownTypes = new();
+
+    /// <summary>
+    /// Registers a type under a short name, by which <see cref="FromLiteral"/> finds it.
+    /// </summary>
+    public static void RegisterWellKnownType<T>(string literal) => WellKnownTypes[literal] = typeof(T);
+
+    /// <summary>
+    /// Gets the type that a literal names: a registered short name, else a type name that <see cref="Type.GetType(string, bool)"/>
+    /// resolves; null when there is no literal or no such type.
+    /// </summary>
+    public static Type? FromLiteral(string? literal)
+    {
+        if (string.IsNullOrEmpty(literal))
+            return null;
+        return WellKnownTypes.TryGetValue(literal, out var type) ? type : Type.GetType(literal, false);
+    }
+
+    /// <summary>
     /// Gets the type and the types it is nested in, innermost first.
     /// </summary>
     public static IEnumerable<Type> GetSelfAndDeclaringTypes(Type? type)
