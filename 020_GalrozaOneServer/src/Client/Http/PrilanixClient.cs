@@ -80,6 +80,16 @@ public class PrilanixClient : IDisposable
     public event EventHandler<PrilanixQualityEventArgs>? Connecting;
 
     /// <summary>
+    /// Occurs when a request body was sent (its raw length).
+    /// </summary>
+    public event EventHandler<IOEventArgs>? DataWritten;
+
+    /// <summary>
+    /// Occurs when a response body is received (its length).
+    /// </summary>
+    public event EventHandler<IOEventArgs>? DataRead;
+
+    /// <summary>
     /// Gets the requests sent and retried.
     /// </summary>
     public ConnectionAudit ConnectionAudit => new(Interlocked.Read(ref _operations), Interlocked.Read(ref _retries));
@@ -245,7 +255,12 @@ public class PrilanixClient : IDisposable
         Interlocked.Increment(ref _operations);
         try
         {
-            return GetHttpClient(credential).SendRequest(httpRequest, retryParameters ?? (HttpConnectionRetryParameters)Parameters.RetryTimeout, 3);
+            var response = GetHttpClient(credential).SendRequest(httpRequest, retryParameters ?? (HttpConnectionRetryParameters)Parameters.RetryTimeout, 3);
+            if (long.TryParse(httpRequest[RawLengthHeader], System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out var written) && written > 0)
+                DataWritten?.Invoke(this, IOEventArgs.From(IOEvent.From(written)));
+            if (response.ContentLength is > 0 and var read)
+                DataRead?.Invoke(this, IOEventArgs.From(IOEvent.From(read)));
+            return response;
         }
         catch (HttpTransportException)
         {

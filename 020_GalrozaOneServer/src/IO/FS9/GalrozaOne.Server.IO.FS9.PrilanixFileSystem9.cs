@@ -42,8 +42,10 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
                 {
                     source["PrilanixFS9.Transaction"] = t = new RequestPool(GetSchemeName() + source.ID);
                     // Hooks are registered only when the pool is created, so later calls find the
-                    // stored pool and register nothing again.
-                    source.Register(new AggregateAction(PostCreateTransaction), new AggregateAction(CheckNotSuspended));
+                    // stored pool and register nothing again: the source's commit and rollback
+                    // commit and roll back this pool.
+                    var registeredSource = source;
+                    source.Register(new AggregateAction(() => CommitTransaction(registeredSource)), new AggregateAction(() => RollbackTransaction(registeredSource)));
                 }
 
                 inRegistration = false;

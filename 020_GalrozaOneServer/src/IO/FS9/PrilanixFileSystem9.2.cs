@@ -7,10 +7,12 @@ using System.Linq;
 using System.Net;
 using System.Net.Mime;
 using System.Security.Principal;
+using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Http;
 using GalrozaOne.IO;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Aspect;
+using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
 using GalrozaOne.Log;
@@ -135,7 +137,7 @@ namespace GalrozaOne.Server.IO.FS9
         public override EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, EntryVersionType type = EntryVersionType.File, EntryVersionAttributes attributes = EntryVersionAttributes.None, TransactionSource transactionSource = null, IdentitySource identitySource = null, ulong? length = null, EntryVersionInformation previousVersion = null)
         {
             // A missing version defaults to local time, not UTC.
-            var entryStream = CreateAzure(path, version ?? DateTime.Now, access, type, attributes, transactionSource, identitySource, length, previousVersion: previousVersion);
+            var entryStream = OpenEntryStream(path, version ?? DateTime.Now, access, type, attributes, transactionSource, identitySource, length, previousVersion);
             return entryStream;
         }
 
@@ -196,7 +198,8 @@ namespace GalrozaOne.Server.IO.FS9
         /// <returns></returns>
         public override EntryStream Open(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Read, TransactionSource transactionSource = null, IdentitySource identitySource = null)
         {
-            var entryStream = OpenAzure(path, access, transactionSource, identitySource);
+            var entryStream = OpenReadCore(path, version, access, transactionSource, identitySource)
+                              ?? throw new FileSystem9EntryNotFoundException("Not found", GetEntryPath(path), null);
             return entryStream;
         }
 
@@ -211,10 +214,9 @@ namespace GalrozaOne.Server.IO.FS9
         /// <returns></returns>
         public override IEnumerable<EntryPath> GetChildren(AnyPath path, EntryAccess access = EntryAccess.Read, TransactionSource transactionSource = default, IdentitySource identitySource = default)
         {
-            var fileInformations = SendRequestForFileInformation(path, access, transactionSource, identitySource);
             // Each name is joined to the requested path, so the results are full paths and not
             // bare names.
-            return fileInformations.Select(f => GetEntryPath(path) / f.Name);
+            return Enumerator(GetEntryPath(path), transactionSource, identitySource);
         }
 
         /// <summary>
@@ -228,9 +230,7 @@ namespace GalrozaOne.Server.IO.FS9
         {
             // The listing is fetched when enumeration starts, and one entry is built per file
             // information item.
-            var fileInformations = SendRequestForFileInformation(path, EntryAccess.Metadata, transactionSource, identitySource);
-            foreach (var fileInformation in fileInformations)
-                yield return CreateEntry(path, fileInformation);
+            return Enumerator(path, transactionSource, identitySource);
         }
 
         /// <summary>
@@ -243,7 +243,7 @@ namespace GalrozaOne.Server.IO.FS9
             // An empty body or a 204 response yields an empty list, not a parse error.
             if (response.StatusCode == HttpStatusCode.NoContent || response.ContentLength == 0)
                 return ImmutableArray<FileInformation>.Empty;
-            var contentType = response[HttpHeaders.ContentType];
+            var contentType = response["Content-Type"];
             // special case those have values without properly doing it
             if (contentType.NoCaseEquals("text/plain"))
                 using (var reader = new StreamReader(response.ContentStream))
@@ -333,16 +333,8 @@ namespace GalrozaOne.Server.IO.FS9
         /// <returns></returns>
         public override ImmutableArray<EntryVersionInformation>? GetVersions(AnyPath path, EntryAccess access = EntryAccess.Read, TransactionSource transactionSource = default, IdentitySource identitySource = default)
         {
-            if (path is not EntryPath entryPath)
-                entryPath = ParsePath(path);
-
-            // Not found, bad request and locked are treated as "no entry", so null is returned for
-            // them instead of an exception.
-            var entry = TryLoadEntry(entryPath, transactionSource, identitySource, HttpStatusCode.NotFound, HttpStatusCode.BadRequest, HttpStatusCode.Locked);
-            if (entry == null)
-                return null;
-            // An existing entry reports an empty version list, while a missing one reports null.
-            return ImmutableArray<EntryVersionInformation>.Empty;
+            // A missing entry reports null; an existing one its current version.
+            return GetVersionsCore(path, access, transactionSource, identitySource);
         }
 
         /// <summary>
@@ -356,14 +348,13 @@ namespace GalrozaOne.Server.IO.FS9
         /// <returns></returns>
         public override IEnumerable<EntryForkInformation> GetForks(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Read, TransactionSource transactionSource = null, IdentitySource identitySource = null)
         {
-            if (path is not EntryPath entryPath)
-                entryPath = ParsePath(path);
+            var entryPath = GetEntryPath(path);
 
             var entry = TryLoadEntry(entryPath, transactionSource, identitySource, HttpStatusCode.NotFound, HttpStatusCode.BadRequest, HttpStatusCode.Locked);
             if (entry == null)
                 yield break;
-            // There is only ever one fork: the default one at the entry path.
-            yield return new EntryForkInformation(entry.Path, default, default);
+            // There is only ever one fork: the main data.
+            yield return new EntryForkInformation(EntryForkID.MainData, (ulong?)(entry.Size.MainDataForkLength ?? entry.Size.PhysicalLength), entry.Size.MainDataForkLength == null);
         }
 
         /// <summary>
@@ -378,31 +369,8 @@ namespace GalrozaOne.Server.IO.FS9
         /// <returns></returns>
         public override void Delete(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, bool recurse = false, TransactionSource transactionSource = null, IdentitySource identitySource = null)
         {
-            if (path is not EntryPath entryPath)
-                entryPath = ParsePath(path);
-
-            // FS9 does not delete folders, so we let server do it, BELOW
-            if (!recurse)
-            {
-                // Without recursion, the base implementation deletes the single entry.
-                base.Delete(path, version, access, false, transactionSource, identitySource);
-                return;
-            }
-
-            // we must check for folder, where applicable
-            var prilanixEntry = TryLoadEntry(entryPath, transactionSource, identitySource);
-
-            // Anything that is not a known folder, including an entry that could not be loaded, is
-            // first deleted through the base implementation. The server-side DELETE below is sent
-            // in every recursive case.
-            if (prilanixEntry?.IsFolder != true)
-                base.Delete(path, version, access, false, transactionSource, identitySource);
-
-            var pathParts = ResolveEntryParts(entryPath);
-            // The request goes to the parent path, with the resolved parts as arguments.
-            var httpRequest = new HttpRequest(HttpMethods.Delete, GetEntryPathLiteral(entryPath.Parent), pathParts.ToArray());
-            ConfigureIdentityTransactionSymbolsHeader(httpRequest, identitySource, transactionSource);
-            SendRequestEx(httpRequest, null, identitySource, null);
+            // the server deletes no folder recursively: children are deleted one by one first
+            DeleteCore(path, version, access, recurse, transactionSource, identitySource);
         }
 
         /// <summary>
@@ -412,8 +380,8 @@ namespace GalrozaOne.Server.IO.FS9
         /// <returns></returns>
         protected override EntryPath TryParsePath(string literal)
         {
-            // Paths are always parsed as remote, never local.
-            return EntryPath.Parse(literal, isLocal: false);
+            // Paths are always parsed as remote (URIs), never local.
+            return ParseEntryPath(literal);
         }
 
         /// <summary>
@@ -426,13 +394,8 @@ namespace GalrozaOne.Server.IO.FS9
         /// <returns></returns>
         protected PrilanixEntry TryLoadEntry(EntryPath path, TransactionSource transactionSource, IdentitySource identitySource, params HttpStatusCode[] ignoreErrors)
         {
-            // Requests metadata only, so the entry body is not downloaded.
-            var httpRequest = PrepareRequest(path, HttpHeaders.ContentTypes.Application.OctetStream, EntryAccess.Metadata, "GET", null, transactionSource, identitySource);
-            var response = SendRequestWithRetry(httpRequest, null, identitySource, ignoreErrors);
-            // Any status other than OK, including ignored errors, means no entry.
-            if (response.StatusCode != HttpStatusCode.OK)
-                return null;
-            return CreateEntryFromResponse(path, response);
+            // Requests metadata only (HEAD), so the entry body is not downloaded.
+            return TryLoadEntryCore(path, transactionSource, identitySource, ignoreErrors);
         }
     }
 }

@@ -84,9 +84,9 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <returns></returns>
     public ImmutableArray<EntryPath> TryPreload(IEnumerable<AnyPath> paths, TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
     {
-        var scheme = new EntryPath([ServerDefinitions.Scheme]);
+        var scheme = EntryPath.Absolute(ServerDefinitions.Scheme);
         // The root, the scheme node itself and its direct children are dropped before loading.
-        var files = paths.Select(p => ResolveEntry(p, transactionSource, identitySource)).Where(p => !p.IsRoot)
+        var files = paths.Select(p => ResolveEntry(GetEntryPath(p), transactionSource, identitySource)).Where(p => p.Length > 0)
             .Where(p => p != scheme && p.Parent != scheme)
             .ToArray();
         // the files are read by the batch API when they are resolved
@@ -100,7 +100,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
         // Child paths are taken as positioned: segment 3 names the account, segment 4 the API
         // folder, and segments from 5 onward form the path sent to the server. For example, a path
         // of eight segments sends its last three.
-        var filesToLoad = remote.Where(to => to[4] == "keyrings").Select(p => new EntryPath([.. p.Skip(5)])).ToArray();
+        var filesToLoad = remote.Where(to => to[4] == "keyrings").Select(p => EntryPath.Relative(p.Skip(5))).ToArray();
         if (!filesToLoad.Any()) return;
         var (keyringsFolder, accountName, hostname) = SplitGroupKey(remote);
         // A client that does not expose the keyrings API leaves this group unloaded, and so does a
@@ -126,7 +126,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     private void ProcessStorageGroup(IGrouping<EntryPath, EntryPath> remote, Dictionary<AnyPath, EntryPath> results)
     {
         // Same segment layout as the keyrings group, selecting the "storage" folder instead.
-        var filesToLoad = remote.Where(to => to[4] == "storage").Select(p => new EntryPath([.. p.Skip(5)])).ToArray();
+        var filesToLoad = remote.Where(to => to[4] == "storage").Select(p => EntryPath.Relative(p.Skip(5))).ToArray();
         if (!filesToLoad.Any()) return;
         var (storageFolder, accountName, hostname) = SplitGroupKey(remote);
         // A client without the storage API is skipped silently, as is a NotSupportedException from

@@ -82,7 +82,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <returns></returns>
     private IEnumerable<RequestPool> EnumerateTransactions(TransactionSource transactionSource, bool includeSelf)
     {
-        return new SourceEnumerator(-2) { FileSystem = this, Source = transactionSource, IncludeSelf = includeSelf };
+        return ReadTransactions(transactionSource, includeSelf);
     }
 
     /// <summary>
@@ -379,7 +379,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// </summary>
     private static object? InvokeWithFlag(object target, object[] arguments)
     {
-        ((PrilanixFileSystem9)target).aax((bool)arguments[0]);
+        ((PrilanixFileSystem9)target).NotifyCore((bool)arguments[0]);
         return null;
     }
 
@@ -432,9 +432,9 @@ partial class PrilanixFileSystem9
         context.Transaction = context.Transaction.NonNull();
 
         var entryPath = GetEntryPath(path);
-        // An exact version is written straight through to the server; every other version type is
-        // buffered locally first and only handed over when the stream is disposed.
-        if (entryVersionType == EntryVersionType.Exact)
+        // A directory is created on the server straight away; a file is buffered locally first and
+        // only handed over when the stream is disposed.
+        if (entryVersionType == EntryVersionType.Directory)
         {
             return CreateWriteStream(entryPath, EntryForkID.MainData, context.Access, context.Transaction, context.Identity);
         }

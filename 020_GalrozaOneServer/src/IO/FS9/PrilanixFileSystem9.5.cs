@@ -66,13 +66,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     [ExecutionPoint]
     private IEnumerable<EntryForkInformation> EnumerateForksCore(AnyPath e, DateTime? h, EntryAccess s, TransactionSource @as, IdentitySource by)
     {
-        return new ForkEnumerator(-2)
-        {
-            FileSystem = this,
-            Path = e,
-            Transaction = @as,
-            Identity = by
-        };
+        return EnumerateDataForkInformation(e, @as, by);
     }
 
     [ExecutionPoint]
@@ -95,7 +89,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
             if (@do == null)
                 return null;
             // Only one version is ever reported: the current entry's information.
-            return new[] { @do.Information }.ToImmutableArray();
+            return ImmutableArray.Create(@do.Information);
         }
         catch (FileSystem9EntryNotFoundException)
         {
@@ -202,7 +196,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
             else
                 try
                 {
-                    @if.DeleteFiles(@do.Select(e => e.Path).ToArray(), h.HasAny(EntryAccess.DoNotTrack), id.GetAccountName());
+                    @if.DeleteFiles(@do.Select(e => e.GetSubPath()).ToArray(), h.HasAny(EntryAccess.DoNotTrack), id.GetAccountName());
                 }
                 catch (NotSupportedException)
                 {

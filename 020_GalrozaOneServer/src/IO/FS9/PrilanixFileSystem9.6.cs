@@ -47,7 +47,7 @@ namespace GalrozaOne.Server.IO.FS9
             var paths = destinationPaths.ToArray();
             // The dictionary maps each source path to its parsed entry path. The group processors
             // below update it in place, which is why the final order is re-read from paths.
-            var batchItems = paths.Select(p => (SourcePath: p, EntryPath: ParseEntryPath(p)!))
+            var batchItems = paths.Select(p => (SourcePath: p, EntryPath: GetEntryPath(p)))
                 .ToDictionary(t => t.SourcePath, t => t.EntryPath);
             // Paths are grouped by their first five parts, so each group can be processed with one
             // storage and one keyring pass.
@@ -116,6 +116,29 @@ namespace GalrozaOne.Server.IO.FS9
             }
 
             return success;
+        }
+
+        /// <summary>
+        /// Builds the tar archive of the files' contents that the batch upload sends (uncompressed, which any
+        /// server reads, whether it accepts zstd or not).
+        /// </summary>
+        private static Stream CreateContentStream(IEnumerable<(EntryPath Path, byte[] Data)> files, bool acceptZstd)
+        {
+            var tarStream = new MemoryStream();
+            using (var tarWriter = new System.Formats.Tar.TarWriter(tarStream, System.Formats.Tar.TarEntryFormat.Pax, true))
+            {
+                foreach (var (path, data) in files)
+                {
+                    var entry = new System.Formats.Tar.PaxTarEntry(System.Formats.Tar.TarEntryType.RegularFile, string.Join("/", path.Parts))
+                    {
+                        DataStream = new MemoryStream(data, false),
+                        ModificationTime = GalrozaOne.Time.Now.DateTimeOffset,
+                    };
+                    tarWriter.WriteEntry(entry);
+                }
+            }
+            tarStream.Position = 0;
+            return tarStream;
         }
 
         [ExecutionPoint]

@@ -97,7 +97,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// Gets the scheme.
     /// </summary>
     /// <value>The scheme.</value>
-    public static string Scheme => Protocol.Prilanix;
+    public static string Scheme => GetProtocolName();
 
     /// <summary>
     /// Gets the serializer.
@@ -157,7 +157,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// Gets the audit.
     /// </summary>
     /// <value>The audit.</value>
-    public ConnectionAudit ConnectionAudit => api9Client?.ConnectionAudit;
+    public ConnectionAudit ConnectionAudit => GetConnectionAudit();
 
     // --------- HTTP PART -------
 
@@ -296,7 +296,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <param name="transactionSource">The transaction stuff</param>
     /// <param name="allowedStatusCode">Error code that are allowed</param>
     /// <returns></returns>
-    private HttpResponse SendTransaction(ClientRequest request, TransactionSource transactionSource, HttpStatusCode[] allowedStatusCode)
+    private HttpResponse SendTransaction(ClientRequest request, TransactionSource transactionSource, params HttpStatusCode[] allowedStatusCode)
     {
         // Pending transaction begin requests for this host must reach it before the actual
         // request, otherwise the node would receive work for a transaction it has not opened.
