@@ -364,6 +364,12 @@ public abstract class SerializationMapper
         }
         if (targetType.IsAssignableFrom(list.GetType()))
             return list;
+        // an immutable array is built from the items (its Add gives a new array)
+        if (targetType.IsGenericType && targetType.GetGenericTypeDefinition() == typeof(System.Collections.Immutable.ImmutableArray<>))
+            return typeof(System.Collections.Immutable.ImmutableArray).GetMethods()
+                .First(m => m.Name == nameof(System.Collections.Immutable.ImmutableArray.CreateRange) && m.GetParameters() is [{ ParameterType: { IsGenericType: true } parameterType }]
+                            && parameterType.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                .MakeGenericMethod(elementType).Invoke(null, [list])!;
         // another collection: filled through its Add method, or built from an enumerable
         var collection = CreateInstance(targetType);
         var add = targetType.GetMethod("Add", [elementType]);

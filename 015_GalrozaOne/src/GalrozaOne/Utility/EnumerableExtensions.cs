@@ -378,6 +378,20 @@ public static class EnumerableExtensions
         => enumerable.ToList().EnumerateAt(startIndex);
 
     /// <summary>
+    /// Enumerates all items of the list once, from the item at <paramref name="startIndex"/> (modulo the count) on,
+    /// going on from the first item after the last.
+    /// </summary>
+    public static IEnumerable<TItem> EnumerateAt<TItem>(this IList<TItem> list, int startIndex)
+    {
+        var count = list.Count;
+        if (count == 0)
+            yield break;
+        var start = (int)((uint)startIndex % (uint)count);
+        for (var index = 0; index < count; index++)
+            yield return list[(start + index) % count];
+    }
+
+    /// <summary>
     /// Concats with single item enumeration.
     /// </summary>
     /// <typeparam name="TItem">The type of the item.</typeparam>

@@ -315,18 +315,18 @@ public class PrilanixClient : IDisposable
     }
 
     /// <summary>
-    /// Gets the HTTP modules authenticating a credential: SCRAM for an authentication key, the challenge for a private
-    /// key, the token for a JWT.
+    /// Gets the HTTP modules: the default content processors (length, hashes, compressions, chunks), and the one
+    /// authenticating a credential: SCRAM for an authentication key, the challenge for a private key, the token for a JWT.
     /// </summary>
     private IHttpModule[] GetAuthenticationModules(ICredential? credential)
     {
-        return credential switch
+        return HttpModule.DefaultAnd(credential switch
         {
             CoreAuthenticationKey authenticationKey => [new ScramClientAuthenticationModule(authenticationKey)],
             PrivateKeyCredential privateKeyCredential => [new AwsChallengeClientModule(privateKeyCredential, u => GetStatus(u).CanConnect())],
             JwtCredential jwtCredential => [new XAuthTokenClientAuthenticationModule(jwtCredential.Literal)],
             _ => [],
-        };
+        });
     }
 
     #endregion

@@ -87,7 +87,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
         var scheme = EntryPath.Absolute(ServerDefinitions.Scheme);
         // The root, the scheme node itself and its direct children are dropped before loading.
         var files = paths.Select(p => ResolveEntry(GetEntryPath(p), transactionSource, identitySource)).Where(p => p.Length > 0)
-            .Where(p => p != scheme && p.Parent != scheme)
+            .Where(p => p != scheme && p.GetParent() != scheme)
             .ToArray();
         // the files are read by the batch API when they are resolved
         ResolveEntryPaths(files.Select(f => (AnyPath)f), transactionSource, identitySource);

@@ -535,7 +535,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <returns></returns>
     protected virtual HttpRequest CreateRequest(Uri uri, string method = "GET")
     {
-        var request = new HttpRequest(uri, GetUserAgent(), method);
+        var request = new HttpRequest(uri, method, GetUserAgent());
         return request;
     }
 

@@ -42,7 +42,7 @@ public static class LiteralParameter
         type = Nullable.GetUnderlyingType(type) ?? type;
         return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
                || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan) || type == typeof(Guid)
-               || type == typeof(Uri) || typeof(ILiteralParameter).IsAssignableFrom(type);
+               || type == typeof(Uri) || type == typeof(Version) || typeof(ILiteralParameter).IsAssignableFrom(type);
     }
 
     /// <summary>
@@ -56,6 +56,9 @@ public static class LiteralParameter
             return literalParameter.ToLiteralParameter();
         if (value is string s)
             return s;
+        // a version is written as its dotted numbers (1.2.3.4)
+        if (value is Version version)
+            return version.ToString();
         type ??= value.GetType();
         if (converter != null && converter.TryConvertToString(value, type, out var literal) && literal != null)
             return literal;
@@ -72,6 +75,8 @@ public static class LiteralParameter
             return null;
         if (directType == typeof(string) || directType == typeof(object))
             return literal;
+        if (directType == typeof(Version))
+            return Version.Parse(literal);
         if (GetFromLiteral(directType) is { } fromLiteral)
             return fromLiteral.Invoke(null, [literal]);
         if (converter != null && converter.TryConvertFromString(literal, type, out var value))
