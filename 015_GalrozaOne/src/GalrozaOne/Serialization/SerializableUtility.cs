@@ -15,6 +15,9 @@ public static class SerializableUtility
     {
         FieldInfo fieldInfo => fieldInfo.FieldType,
         PropertyInfo propertyInfo => propertyInfo.PropertyType,
+        // a getter gives its value, a setter takes it
+        MethodInfo { ReturnType: var returnType } methodInfo when methodInfo.GetParameters().Length == 0 => returnType,
+        MethodInfo methodInfo when methodInfo.GetParameters().Length == 1 => methodInfo.GetParameters()[0].ParameterType,
         _ => throw new ArgumentException($"Member {member.Name} holds no value", nameof(member)),
     };
 }
