@@ -5,7 +5,7 @@ using GalrozaOne.IO;
 using GalrozaOne.MetaAssembly;
 using GalrozaOne.MetaAssembly.One;
 using GalrozaOne.Agent.Configuration;
-using GalrozaOne.Agent.Update;
+using GalrozaOne.Updater;
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Core.Configuration.Stack;
 using GalrozaOne.Core.Scheduler;

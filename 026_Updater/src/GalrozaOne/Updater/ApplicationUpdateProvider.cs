@@ -103,7 +103,7 @@ namespace GalrozaOne.Updater
                     var updateStartInfo = upgradeDownload.StartUpdate();
                     // A successful run returns without starting the service; a false result or an
                     // exception falls through to the restart.
-                    if (updateStartInfo.Run(logOutput: true))
+                    if (updateStartInfo.Run(waitForExit: true))
                         return;
                 }
                 catch (Exception exception)

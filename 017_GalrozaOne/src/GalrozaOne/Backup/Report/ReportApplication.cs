@@ -7,7 +7,6 @@ using GalrozaOne.Core.Backup9.Session;
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Utility;
-using GalrozaOne.Core.Version;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Log;
 using GalrozaOne.MetaAssembly;
@@ -77,7 +76,7 @@ public static class ReportApplication
         // once.
         foreach (var transferSessionsLog in prilanix.AsService<IDataPrilanixApi9>()
             .GetData(CoreEvent9.TransferAssessmentStartBackupContinuous,
-                from: now.UtcDateTime - 1.days(), to: now.UtcDateTime)
+                minimumTime: now.UtcDateTime - 1.days(), maximumTime: now.UtcDateTime)
                 .Select(l => l.Group).Distinct().Where(l => l != null))
         {
             Report9.SendEmail(backupTask.AccountName, prilanix, presentation, branding,
