@@ -64,7 +64,7 @@ namespace GalrozaOne.Updater
                 var version = ProductInformation.Get(assembly).Version;
                 Log9.Write($"Running version is {version}");
 
-                var download = Download.Create(networkConfiguration: networkConfiguration, brandingConfiguration: brandingConfiguration)
+                var download = Download.Create(ChannelProduct.Backup, networkConfiguration, brandingConfiguration)
                     .WithManifest(IsWindowsManifest());
                 Log9.WriteDebug($"Update server is {download.Server}");
 

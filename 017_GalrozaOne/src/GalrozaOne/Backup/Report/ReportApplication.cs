@@ -6,6 +6,7 @@ using GalrozaOne.Core;
 using GalrozaOne.Core.Backup9.Session;
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Core.Log;
+using GalrozaOne.Core.Objects.Report;
 using GalrozaOne.Core.Utility;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Log;
@@ -17,6 +18,7 @@ using GalrozaOne.Security;
 using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Server;
 using GalrozaOne.Server.Client.Unified;
+using GalrozaOne.Server.Objects;
 using GalrozaOne.Time;
 using GalrozaOne.Utility;
 using System;
@@ -82,8 +84,8 @@ public static class ReportApplication
             Report9.SendEmail(backupTask.AccountName, prilanix, presentation, branding,
                 reportConfiguration.EmailTransferReportsTo.ToArray(),
                 reportConfiguration.JoinBackupDetailsReport
-                ? SessionReportKind.JoinedBackupAndTransfer
-                : SessionReportKind.Transfer,
+                ? SessionReportKind.AttachmentTransferReport
+                : SessionReportKind.DefaultTransferReport,
                 presentation.CultureInfo,
                 new ReportReference(backupTask.AccountName, transferSessionsLog),
                 reportConfiguration.GetAttachmentsPassword(backupTask)?.Value?.ToInsecureString());
