@@ -34,19 +34,19 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Gets the storage units (online devices and restore physical sources).
     /// </summary>
-    private StorageUnit[] GetStorageUnits()
+    public StorageUnit[] GetRestoreStorageUnits()
         => [..GetOnlineDevices(), ..GetRestorePhysicalSources()];
 
     /// <summary>
     /// Gets the session certificate as a base64 line.
     /// </summary>
-    private string GetSessionCertificateLine()
+    public string GetSessionCertificate()
         => SessionCertificate.ToBase64Line();
 
     /// <summary>
     /// Gets the transfer sessions.
     /// </summary>
-    private ImmutableArray<TransferSessionInformation> GetTransferSessions()
+    public ImmutableArray<TransferSessionInformation> GetSessionInformations()
         => TransferSessionsProvider.AllInformations;
 
     #region File system
@@ -54,20 +54,20 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Gets a file.
     /// </summary>
-    private File? GetFile(EntryPath path, GetFileFlags flags, EntryPath? userIdPath)
+    public File? GetStorageFile(EntryPath path, GetFileFlags flags, EntryPath? userIdPath)
     {
         var fileSystem = GetRemoteFileSystem(userIdPath);
         // A null file system yields null rather than an exception.
         if (fileSystem == null)
             return null;
         // Flags control what LoadFile fills in for the single entry.
-        return LoadFile(path, flags, fileSystem);
+        return GetFile(path, flags, fileSystem);
     }
 
     /// <summary>
     /// Gets the files below a path.
     /// </summary>
-    private File[]? GetFiles(EntryPath path, GetFileFlags flags, EntryPath? userIdPath)
+    public File[]? GetStorageFileChildren(EntryPath path, GetFileFlags flags, EntryPath? userIdPath)
     {
         var fileSystem = GetRemoteFileSystem(userIdPath);
         try
@@ -75,7 +75,7 @@ public abstract partial class CoreApi9
             var children = fileSystem?.GetChildren(path);
             // Virtual files are appended after the real children; when the remote file system is
             // null, the null-conditional chain returns null instead of only the virtual files.
-            return children?.Select(child => LoadFile(child, flags, fileSystem)).Concat(GetVirtualFiles(path)).ToArray();
+            return children?.Select(child => GetFile(child, flags, fileSystem)).Concat(GetVirtualFiles(path)).ToArray();
         }
         catch (FileSystem9EntryNotFoundException)
         {
@@ -106,18 +106,18 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Opens a file version as a stream.
     /// </summary>
-    private Stream OpenFileStream(EntryPath path, DateTime dateTime, out long? length, out string? contentDisposition, out string? connection, EntryPath? userIdPath)
+    public Stream GetStorageFileVersion(EntryPath path, DateTime dateTime, out long? length, out string? contentDisposition, out string? connection, EntryPath? userIdPath)
     {
         var fileSystem = GetRemoteFileSystem(userIdPath);
         ImmutableArray<EntryVersionInformation>? versionsInformation = fileSystem.GetVersions(path);
         // Single throws unless exactly one version matches the requested point in time, so the
         // date must equal a stored version exactly.
-        var versionInformation = versionsInformation.Value.Single(v => v.PointInTime == dateTime);
+        var versionInformation = versionsInformation.Value.Single(v => v.Version == dateTime);
         connection = "close";
         // The stored main data fork length is preferred; the stream length is only read when the
         // version does not record one.
         length = versionInformation.Size.MainDataForkLength;
-        var stream = fileSystem.Open(path, pointInTime: dateTime);
+        var stream = fileSystem.Open(path, version: dateTime);
         length ??= stream.Length;
         var unifiedFileSystem = GetUnifiedFileSystem();
         // The download name is made creatable in the temp directory, so the suggested file name
@@ -131,7 +131,7 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Gets the versions of an entry.
     /// </summary>
-    private EntryVersionInformation[]? GetEntryVersions(EntryPath path, EntryPath? userIdPath)
+    public EntryVersionInformation[]? GetStorageFileVersions(EntryPath path, EntryPath? userIdPath)
     {
         // Each version is shallow cloned before being returned.
         var versions = GetRemoteFileSystem(userIdPath).GetVersions(path);
@@ -147,7 +147,7 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Saves account data.
     /// </summary>
-    private void SaveAccountData(string name, byte[] bytes)
+    public void SetAccountData(string name, byte[] bytes)
     {
         var dataName = GetDataName(name);
         WriteAccountData(CoreAccount, CoreAccountServerNodes, dataName, bytes, false);
@@ -156,7 +156,7 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Sets the allowed space of an account.
     /// </summary>
-    private void SetAllowedSpace(AccountName account, long size)
+    public void SetAllowedSpace(AccountName account, long size)
     {
         // The allowed space is stored in the account configuration first; the quota event is
         // written afterwards with the same size.
@@ -173,7 +173,7 @@ public abstract partial class CoreApi9
     /// <summary>
     /// Starts a restore from a selection.
     /// </summary>
-    private string RestoreSelection(Selection selection, DateTime? pointInTime, EntryPath? sourcePath, EntryPath? destinationPath, DateTime? modificationDate, bool includeTarget)
+    public string StartRestore(Selection selection, DateTime? pointInTime, EntryPath? sourcePath, EntryPath? destinationPath, DateTime? modificationDate, bool includeTarget)
     {
         // The configuration built from the selection is marked as uninitialized.
         var ec = EntryConfiguration.From(selection, ConfigurationSource.Uninitialized);
