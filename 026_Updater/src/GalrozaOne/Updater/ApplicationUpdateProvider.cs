@@ -64,7 +64,7 @@ namespace GalrozaOne.Updater
                 var version = ProductInformation.Get(assembly).Version;
                 Log9.Write($"Running version is {version}");
 
-                var download = Download.Create(networkConfiguration: networkConfiguration, brandingConfiguration: brandingConfiguration)
+                var download = Download.Create(ChannelProduct.Backup, networkConfiguration, brandingConfiguration)
                     .WithManifest(IsWindowsManifest());
                 Log9.WriteDebug($"Update server is {download.Server}");
 
@@ -103,7 +103,7 @@ namespace GalrozaOne.Updater
                     var updateStartInfo = upgradeDownload.StartUpdate();
                     // A successful run returns without starting the service; a false result or an
                     // exception falls through to the restart.
-                    if (updateStartInfo.Run(logOutput: true))
+                    if (updateStartInfo.Run(waitForExit: true))
                         return;
                 }
                 catch (Exception exception)

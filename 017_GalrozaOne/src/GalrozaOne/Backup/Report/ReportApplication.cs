@@ -6,8 +6,8 @@ using GalrozaOne.Core;
 using GalrozaOne.Core.Backup9.Session;
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Core.Log;
+using GalrozaOne.Core.Objects.Report;
 using GalrozaOne.Core.Utility;
-using GalrozaOne.Core.Version;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Log;
 using GalrozaOne.MetaAssembly;
@@ -18,6 +18,7 @@ using GalrozaOne.Security;
 using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Server;
 using GalrozaOne.Server.Client.Unified;
+using GalrozaOne.Server.Objects;
 using GalrozaOne.Time;
 using GalrozaOne.Utility;
 using System;
@@ -77,14 +78,14 @@ public static class ReportApplication
         // once.
         foreach (var transferSessionsLog in prilanix.AsService<IDataPrilanixApi9>()
             .GetData(CoreEvent9.TransferAssessmentStartBackupContinuous,
-                from: now.UtcDateTime - 1.days(), to: now.UtcDateTime)
+                minimumTime: now.UtcDateTime - 1.days(), maximumTime: now.UtcDateTime)
                 .Select(l => l.Group).Distinct().Where(l => l != null))
         {
             Report9.SendEmail(backupTask.AccountName, prilanix, presentation, branding,
                 reportConfiguration.EmailTransferReportsTo.ToArray(),
                 reportConfiguration.JoinBackupDetailsReport
-                ? SessionReportKind.JoinedBackupAndTransfer
-                : SessionReportKind.Transfer,
+                ? SessionReportKind.AttachmentTransferReport
+                : SessionReportKind.DefaultTransferReport,
                 presentation.CultureInfo,
                 new ReportReference(backupTask.AccountName, transferSessionsLog),
                 reportConfiguration.GetAttachmentsPassword(backupTask)?.Value?.ToInsecureString());
