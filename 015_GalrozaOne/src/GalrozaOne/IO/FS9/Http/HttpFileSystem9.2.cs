@@ -33,9 +33,9 @@ public class HttpFileSystem9 : FileSystem9<EntryPath>, INetworkingFileSystem9, I
     private HttpClient _httpClient;
     private ProxyConfiguration _proxyConfiguration;
     private readonly Dictionary<UriKey, Dictionary<string, HttpEnvironmentBag>> _httpEnvironments = new();
-    private TimeSpan _connectTimeout;
-    private TimeSpan _receiveTimeout;
-    private TimeSpan _sendTimeout;
+    private TimeSpan _connectTimeout = HttpClientParameters.Default.ConnectTimeout;
+    private TimeSpan _receiveTimeout = HttpClientParameters.Default.ReceiveTimeout;
+    private TimeSpan _sendTimeout = HttpClientParameters.Default.SendTimeout;
     private TimeSpan _retryTimeout;
     private int? _mtu;
 
