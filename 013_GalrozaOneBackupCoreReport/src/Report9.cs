@@ -372,13 +372,13 @@ namespace GalrozaOne.Backup.Core.Report
         {
             switch (kind)
             {
-                case SessionReportKind.RestoreAttachment:
+                case SessionReportKind.AttachmentRestoreReport:
                     return AttachmentRestoreReport;
-                case SessionReportKind.RestoreData:
+                case SessionReportKind.DefaultRestoreReport:
                     return DefaultRestoreReport;
-                case SessionReportKind.TransferAttachment:
+                case SessionReportKind.AttachmentTransferReport:
                     return AttachmentTransferReport;
-                case SessionReportKind.TransferData:
+                case SessionReportKind.DefaultTransferReport:
                     return DefaultTransferReport;
                 default:
                     // Only the four session kinds map to part lists; any other kind throws.

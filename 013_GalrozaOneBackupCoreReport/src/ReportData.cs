@@ -100,7 +100,7 @@ public class ReportData
     {
         var accountNames = AccountNames.ToSet();
         // Entries with no account value are dropped before the name check.
-        return _log9Entries.Select(a => new { log = a, account = ValueInstance.Account.TryGet(a)?.Value })
+        return _log9Entries.Select(a => new { log = a, account = GalrozaOne.Core.ValueInstance.Account.TryGet(a)?.Value })
             .Where(a => a.account != null)
             .Where(a => accountNames.Contains(a.account!))
             .Select(a => a.log);

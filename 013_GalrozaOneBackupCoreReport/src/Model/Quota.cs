@@ -80,7 +80,7 @@ public class Quota : IAccountModel
         if (sizeValue is null) return null;
         // There is no percentage without a positive allowance, which also avoids dividing by zero.
         if (AllowedSpace is not { Value: > 0 }) return null;
-        return (sizeValue / AllowedSpace * 100).Value;
+        return (sizeValue * 100 / AllowedSpace).Value;
     }
 
     /// <summary>
@@ -117,7 +117,7 @@ public class Quota : IAccountModel
         foreach (var log9Entry in log9Entries)
         {
             // Entries without an account are skipped because quotas are grouped per account.
-            if (ValueInstance.Account.TryGet(log9Entry) is not { } account)
+            if (GalrozaOne.Core.ValueInstance.Account.TryGet(log9Entry) is not { } account)
                 continue;
             if (log9Entry.IsSameOrDescendantOf(CoreEvent9.QuotaMeasured))
             {

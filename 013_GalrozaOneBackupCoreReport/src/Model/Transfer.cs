@@ -66,7 +66,7 @@ public class Transfer : IAccountModel
     {
         // Entries without a group share this one placeholder so they still group together by
         // account.
-        var noGroup = new Log9Group();
+        var noGroup = new Log9Group(Log9Group.None);
         if (log9Entries is null)
             yield break;
         // Determine sessions, using group+account

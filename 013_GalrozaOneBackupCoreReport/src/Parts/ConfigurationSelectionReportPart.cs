@@ -29,7 +29,7 @@ public class ConfigurationSelectionReportPart : ReportPart
     {
         // When the caller supplies no kernel type, the running platform's kernel is used and
         // stored back into the parameters.
-        var kernelType = (OSKernelType)namedParameters.TryGetOrCreate("kernelType", _ => PlatformProvider.Kernel);
+        var kernelType = (OSKernelType)namedParameters.TryGetOrAddNew("kernelType", () => PlatformProvider.Kernel);
         var selectionSets = (IDictionary<string, IDictionary<string, object>>)namedParameters["selectionSets"];
         var selections = (IDictionary<string, object>[])namedParameters["selection"];
         foreach (var selection in selections)

@@ -47,7 +47,7 @@ public class SessionConsoleLinkReportPart : ReportPart
         var references = data.Log9Entries.OfType(CoreEvent9.TransferAssessment)
             .Select(la => new { Log9Entry = la, la.Group })
 		    .Where(ah => ah.Group != null)
-            .Select(a => new { item = a, Host = ValueInstance.Account.TryGet(a.Log9Entry) })
+            .Select(a => new { item = a, Host = GalrozaOne.Core.ValueInstance.Account.TryGet(a.Log9Entry) })
 		    .Where(a => a.Host != null)
             .Select(a => new ReportReference(a.Host.Value, a.item.Group))
             .Distinct()

@@ -45,9 +45,9 @@ public class SessionHeaderReportPart : ReportPart
         {
             // Source, target and client OS may each be absent; missing values reach the formatter
             // as null.
-            var source = ValueInstance.StorageSource.TryGet(startEntry);
-            var target = ValueInstance.StorageTarget.TryGet(startEntry);
-            var os = ValueInstance.ClientOS.TryGet(startEntry);
+            var source = GalrozaOne.Core.ValueInstance.StorageSource.TryGet(startEntry);
+            var target = GalrozaOne.Core.ValueInstance.StorageTarget.TryGet(startEntry);
+            var os = GalrozaOne.Core.ValueInstance.ClientOS.TryGet(startEntry);
             namedParameters["transferType"] = Log9EntryFormatter.GetDescription(startEntry,
                     source?.Value, target?.Value,
                     os?.Value.Kernel, cultureInfo)

@@ -43,16 +43,16 @@ public class SessionMetricsReportPart : ReportPart
             // Up-to-date entries are those analyzed but neither processed nor failed; a missing
             // error count is taken as zero, e.g. 100 analyzed, 30 processed, 5 failed gives 65.
             namedParameters["upToDateEntries"] =  sessionMetrics.AnalyzedEntriesCount - sessionMetrics.ProcessedEntriesCount - (sessionMetrics.ErroneousProcessedEntriesCount ?? zeroEntries);
-            // Added entries combine the Left and NotPresent transfer kinds; a kind absent from the
+            // Added entries combine the New and ReCreated transfer kinds; a kind absent from the
             // dictionary counts as zero, so the sum is always defined.
-            namedParameters["addedEntries"] = sessionMetrics.ProcessedEntriesCounts.TryGetOrNew(Event9Transfer.Left, _ => zeroEntries) + sessionMetrics.ProcessedEntriesCounts.TryGetOrNew(Event9Transfer.NotPresent, _ => zeroEntries);
-            namedParameters["addedProcessedSize"] = sessionMetrics.ProcessedSizes.TryGetOrNew(Event9Transfer.Left, _ => zeroSize) + sessionMetrics.ProcessedSizes.TryGetOrNew(Event9Transfer.NotPresent, _ => zeroSize);
-            namedParameters["addedTransferredSize"] = sessionMetrics.TransferredSizes.TryGetOrNew(Event9Transfer.Left, _ => zeroSize) + sessionMetrics.TransferredSizes.TryGetOrNew(Event9Transfer.NotPresent, _ => zeroSize);
-            // Updated entries combine both override kinds, LeftOverride and RightOverride, with
+            namedParameters["addedEntries"] = sessionMetrics.ProcessedEntriesCounts.TryGetOrNew(Event9Transfer.New, _ => zeroEntries) + sessionMetrics.ProcessedEntriesCounts.TryGetOrNew(Event9Transfer.ReCreated, _ => zeroEntries);
+            namedParameters["addedProcessedSize"] = sessionMetrics.ProcessedSizes.TryGetOrNew(Event9Transfer.New, _ => zeroSize) + sessionMetrics.ProcessedSizes.TryGetOrNew(Event9Transfer.ReCreated, _ => zeroSize);
+            namedParameters["addedTransferredSize"] = sessionMetrics.TransferredSizes.TryGetOrNew(Event9Transfer.New, _ => zeroSize) + sessionMetrics.TransferredSizes.TryGetOrNew(Event9Transfer.ReCreated, _ => zeroSize);
+            // Updated entries combine the Changed and Corrupted kinds, with
             // the same zero default.
-            namedParameters["updatedEntries"] = sessionMetrics.ProcessedEntriesCounts.TryGetOrNew(Event9Transfer.LeftOverride, _ => zeroEntries) + sessionMetrics.ProcessedEntriesCounts.TryGetOrNew(Event9Transfer.RightOverride, _ => zeroEntries);
-            namedParameters["updatedProcessedSize"] = sessionMetrics.ProcessedSizes.TryGetOrNew(Event9Transfer.LeftOverride, _ => zeroSize) + sessionMetrics.ProcessedSizes.TryGetOrNew(Event9Transfer.RightOverride, _ => zeroSize);
-            namedParameters["updatedTransferredSize"] = sessionMetrics.TransferredSizes.TryGetOrNew(Event9Transfer.LeftOverride, _ => zeroSize) + sessionMetrics.TransferredSizes.TryGetOrNew(Event9Transfer.RightOverride, _ => zeroSize);
+            namedParameters["updatedEntries"] = sessionMetrics.ProcessedEntriesCounts.TryGetOrNew(Event9Transfer.Changed, _ => zeroEntries) + sessionMetrics.ProcessedEntriesCounts.TryGetOrNew(Event9Transfer.Corrupted, _ => zeroEntries);
+            namedParameters["updatedProcessedSize"] = sessionMetrics.ProcessedSizes.TryGetOrNew(Event9Transfer.Changed, _ => zeroSize) + sessionMetrics.ProcessedSizes.TryGetOrNew(Event9Transfer.Corrupted, _ => zeroSize);
+            namedParameters["updatedTransferredSize"] = sessionMetrics.TransferredSizes.TryGetOrNew(Event9Transfer.Changed, _ => zeroSize) + sessionMetrics.TransferredSizes.TryGetOrNew(Event9Transfer.Corrupted, _ => zeroSize);
             namedParameters["archivedEntries"] = sessionMetrics.ArchivedEntriesCount;
             namedParameters["erroneousEntries"] = sessionMetrics.ErroneousProcessedEntriesCount;
             namedParameters["warningEntries"] = sessionMetrics.WarningProcessedEntriesCount;

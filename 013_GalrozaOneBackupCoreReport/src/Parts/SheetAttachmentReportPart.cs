@@ -154,7 +154,7 @@ namespace GalrozaOne.Backup.Core.Report.Parts
             var globalNamedParameters = GetGlobalNamedParameters(maximumLines, assessmentLogEntries, cultureInfo);
             // Set again after the shared parameters are built; both writes use the same value.
             globalNamedParameters["maximumLines"] = maximumLines;
-            var kernel = assessmentLogEntries.LatestOrDefault(ValueInstance.ClientOS)?.Value.Kernel ?? PlatformProvider.Kernel;
+            var kernel = assessmentLogEntries.LatestOrDefault(GalrozaOne.Core.ValueInstance.ClientOS)?.Value.Kernel ?? PlatformProvider.Kernel;
             foreach (var worksheet in excelPackage.Workbook.Worksheets)
             {
                 worksheet.PrepareGlobal(globalNamedParameters, cultureInfo);
@@ -196,7 +196,7 @@ namespace GalrozaOne.Backup.Core.Report.Parts
             var endLogEntry = assessmentLogEntries.FirstOrDefault(CoreEvent9.TransferAssessmentEnds);
             var metricsLogEntry = assessmentLogEntries.FirstOrDefault(CoreEvent9.TransferAssessmentMetrics);
             var metrics = TransferSessionMetrics.TryCreate(metricsLogEntry);
-            var account = assessmentLogEntries.LatestOrDefault(ValueInstance.Account)?.Value;
+            var account = assessmentLogEntries.LatestOrDefault(GalrozaOne.Core.ValueInstance.Account)?.Value;
             return new()
             {
                 ["account"] = account,
