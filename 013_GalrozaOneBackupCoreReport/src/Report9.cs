@@ -258,7 +258,7 @@ namespace GalrozaOne.Backup.Core.Report
             if (parts.All(p => p.Requirements.All(r => r.Type != ReportPartRequirementType.SupervisionEvents)))
                 return new ReportData(null, null, null, null, null, null, null, null, null, null);
 
-            var supervisionEvents = accountApi9Client.AsService<ISupervisionPrilanixApi9>().GetEvents(RequestedAccountRelation.AccountAndDescendants, accountName, null);
+            var supervisionEvents = accountApi9Client.AsService<ISupervisionPrilanixApi9>().GetEvents(RequestedAccountRelation.SelfAndDescendants, accountName, null);
             return new ReportData(null, null, null, null, null, null, null, null, null, supervisionEvents);
         }
 
@@ -273,7 +273,7 @@ namespace GalrozaOne.Backup.Core.Report
 
         private static ImmutableArray<AccountState> GetAccountStatus(IServiceProvider accountApi9Client, AccountName accountName, IEnumerable<ReportPart> parts)
         {
-            var relation = GetRelation(parts) ? RequestedAccountRelation.AccountAndDescendants : RequestedAccountRelation.Account;
+            var relation = GetRelation(parts) ? RequestedAccountRelation.SelfAndDescendants : RequestedAccountRelation.Self;
             return accountApi9Client.GetService<IAdministrationPrilanixApi9>().GetStatus(relation, accountName, false);
         }
 
@@ -446,7 +446,7 @@ namespace GalrozaOne.Backup.Core.Report
             // if no current culture is set, the API must localize
             if (CultureInfo.CurrentCulture.Name.IsNullOrEmpty())
                 return true;
-            return PlatformProvider.Distribution == OSDistributionType.Docker;
+            return PlatformProvider.ContainerType == ContainerType.Docker;
         }
 
         /// <summary>
@@ -723,9 +723,9 @@ namespace GalrozaOne.Backup.Core.Report
         private string GetSubject(string title, Log9Level level, PresentationConfiguration presentationConfiguration, BrandingConfiguration brandingConfiguration, CultureInfo cultureInfo)
         {
             IDictionary<string, object> variables = new Dictionary<string, object>();
-            // The title is shaped into a standalone sentence (the flags allow an ellipsis) before
+            // The title is shaped into a standalone sentence before
             // it goes into the localized subject.
-            variables["title"] = title.ToStandaloneSentence(SentenceFlags.Default | SentenceFlags.SentenceRequiresEllipsis);
+            variables["title"] = title.ToStandaloneSentence(SentenceFlags.Default);
             variables["levelIcon"] = GetLevelIcon(level);
             // GetBrandPlaceholders is called with no API client here, so a custom brand yields no
             // logo in the subject variables. Only text variables matter for the subject.

@@ -54,7 +54,7 @@ namespace GalrozaOne.Backup.Core.Report.Parts
             }
             catch (Exception ex)
             {
-                var message = $"An exception occurred while generating report. Please forward this attachment to technical support.\r\n--------------------------------------------------------------\r\n{ex.ToDisplayString(config: ExceptionDisplayFormat.Default)}";
+                var message = $"An exception occurred while generating report. Please forward this attachment to technical support.\r\n--------------------------------------------------------------\r\n{ex.ToDisplayString()}";
                 return new(Encoding.UTF8.GetBytes(message), "error.txt", "text/plain", null);
             }
         }

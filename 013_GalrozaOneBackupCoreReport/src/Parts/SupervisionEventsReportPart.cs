@@ -61,9 +61,9 @@ public class SupervisionEventsReportPart : ReportPart
         // the vigilance count, then the account name.
         return candidate
             // Account order
-            .OrderByDescending(se => se.Events.Count(e => e.Priority == PriorityLevel.Urgent))
-            .ThenByDescending(se => se.Events.Count(e => e.Priority == PriorityLevel.Important))
-            .ThenByDescending(se => se.Events.Count(e => e.Priority == PriorityLevel.Vigilance))
+            .OrderByDescending(se => se.Events.Count(e => e.Priority == PriorityLevel.Critical))
+            .ThenByDescending(se => se.Events.Count(e => e.Priority == PriorityLevel.Major))
+            .ThenByDescending(se => se.Events.Count(e => e.Priority == PriorityLevel.Minor))
             .ThenBy(se => se.AccountName);
     }
 
@@ -109,9 +109,9 @@ public class SupervisionEventsReportPart : ReportPart
         return priority switch
         {
             PriorityLevel.None => "none",
-            PriorityLevel.Vigilance => "vigilance",
-            PriorityLevel.Important => "important",
-            PriorityLevel.Urgent => "urgent",
+            PriorityLevel.Minor => "vigilance",
+            PriorityLevel.Major => "important",
+            PriorityLevel.Critical => "urgent",
             _ => "none"
         };
     }
@@ -121,9 +121,9 @@ public class SupervisionEventsReportPart : ReportPart
         return priority switch
         {
             PriorityLevel.None => LocalizedResource.GetLocalizedString(() => SupervisionEventsLocales.NoProblem, cultureInfo),
-            PriorityLevel.Vigilance => LocalizedResource.GetLocalizedString(() => SupervisionEventsLocales.MinorProblem, cultureInfo),
-            PriorityLevel.Important => LocalizedResource.GetLocalizedString(() => SupervisionEventsLocales.MajorProblem, cultureInfo),
-            PriorityLevel.Urgent => LocalizedResource.GetLocalizedString(() => SupervisionEventsLocales.CriticalProblem, cultureInfo),
+            PriorityLevel.Minor => LocalizedResource.GetLocalizedString(() => SupervisionEventsLocales.MinorProblem, cultureInfo),
+            PriorityLevel.Major => LocalizedResource.GetLocalizedString(() => SupervisionEventsLocales.MajorProblem, cultureInfo),
+            PriorityLevel.Critical => LocalizedResource.GetLocalizedString(() => SupervisionEventsLocales.CriticalProblem, cultureInfo),
             _ => throw new ArgumentOutOfRangeException(nameof(priority), priority, null)
         };
     }

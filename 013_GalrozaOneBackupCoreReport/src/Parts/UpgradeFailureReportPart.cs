@@ -18,7 +18,7 @@ public class UpgradeFailureReportPart : ReportPart
     {
         // Only the branding configuration is passed; the product, channel and other arguments are
         // defaults, giving the permanent product link for this branding.
-        var downloadUrl = Download.Create(default(ChannelProduct), null, data.BrandingConfiguration, null)
+        var downloadUrl = Download.Create(default(ChannelProduct), (GalrozaOne.Net.Proxy.IProxyConfigurationProvider)null, data.BrandingConfiguration, null)
             .PermanentProductUri;
         namedParameters["downloadUrl"] = downloadUrl;
     }

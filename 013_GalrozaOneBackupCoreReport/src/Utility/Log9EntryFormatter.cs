@@ -124,8 +124,8 @@ public static class Log9EntryFormatter
     /// </summary>
     private static IEnumerable<string> GetTransferSessionMetricsDescription(Log9Entry log9Entry, TransferSessionMetrics transferSessionMetrics, bool includeSourceSize, CultureInfo cultureInfo)
     {
-        var errorsCount = transferSessionMetrics?.ErroneousProcessedEntries?.Value;
-        var warningsCount = transferSessionMetrics?.WarningProcessedEntries?.Value;
+        var errorsCount = transferSessionMetrics?.ErroneousProcessedEntriesCount?.Value;
+        var warningsCount = transferSessionMetrics?.WarningProcessedEntriesCount?.Value;
         var analyzedSize = transferSessionMetrics?.AnalyzedSize;
         var parameters = new Dictionary<string, object>
         {
@@ -165,7 +165,7 @@ public static class Log9EntryFormatter
             return null;
         // If an event descriptor is known and the entry's level is below the descriptor's level,
         // no label is shown.
-        if (Log9Event.TryGet(log9Entry.Event.ID) is Log9EventDescriptor eventDescriptor && log9Entry.Level < eventDescriptor.Level)
+        if (Log9Event.TryGet<Log9Event>(log9Entry.Event.ID) is Log9EventDescriptor eventDescriptor && log9Entry.Level < eventDescriptor.Level)
             return null;
         if (log9Entry.Kind == Log9Kind.Debug)
             return null;

@@ -28,20 +28,20 @@ public static class StorageDescriptor9Formatter
             // storage details.
             case null:
                 return (null, null);
-            // StorageType.Min is the online target, which has no path or volume value.
-            case StorageType.Min:
+            // StorageType.Online is the online target, which has no path or volume value.
+            case StorageType.Online:
                 return (LocalizedResource.GetLocalizedString(() => StorageTargetLocales.Online, cultureInfo), null);
             case StorageType.DiskFirstBackup:
                 return (LocalizedResource.GetLocalizedString(() => StorageTargetLocales.DiskFirstBackup, cultureInfo),
                     storageDescriptor.PhysicalStoragePath?.ToPlatform(osKernelType));
-            case StorageType.Volume:
+            case StorageType.LocalReplication:
                 // A volume that has a physical path is reported as a first-backup disk with that
                 // path. A volume without a path is reported by its VolumeID.
                 return storageDescriptor.PhysicalStoragePath == null
                     ? (LocalizedResource.GetLocalizedString(() => StorageTargetLocales.Volume, cultureInfo), storageDescriptor.VolumeID)
                     : (LocalizedResource.GetLocalizedString(() => StorageTargetLocales.DiskFirstBackup, cultureInfo),
                         storageDescriptor.PhysicalStoragePath?.ToPlatform(osKernelType));
-            case StorageType.DiskExtraction:
+            case StorageType.ServerExtraction:
                 return (LocalizedResource.GetLocalizedString(() => StorageTargetLocales.DiskExtraction, cultureInfo),
                     storageDescriptor.PhysicalStoragePath?.ToPlatform(osKernelType));
         }
