@@ -434,10 +434,10 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
         DateTime cdpTimeUtc;
         switch (cdpType)
         {
-            case ContinuousDataProtectionType.TimeBased when delayBeforeSave is not null:
+            case ContinuousDataProtectionType.DelayBeforeSave when delayBeforeSave is not null:
                 cdpTimeUtc = GalrozaOne.Time.Now.DateTimeUtc + delayBeforeSave.Value;
                 break;
-            case ContinuousDataProtectionType.IntervalBased when saveInterval is not null:
+            case ContinuousDataProtectionType.SaveInterval when saveInterval is not null:
                 cdpTimeUtc = GetNextIntervalDateTimeUtc(saveInterval.Value);
                 break;
             default:
@@ -532,7 +532,7 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
             using (BackupEngine9.LockSession(client, LockOrigin.ContinuousDataProtection, session, job, false))
             using (Log9Group.Scope(session.ID))
             using (var targetFileSystem = PrilanixFileSystem9Factory.OpenStorage(coreAccount, job.GetServerNodes(), session.StorageDescriptor, clientParameters, ref serverNodes,
-                       null, null, ref rootPath, PrilanixFileSystem9FactoryAccess.Write, new FileSystemParameters { Cache = FileSystemParametersCache.Memory },
+                       null, null, ref rootPath, PrilanixFileSystem9FactoryAccess.Write, new FileSystemParameters { Cache = FileSystemParametersCache.Volatile },
                        null, false, false, null, null))
             {
                 var retentionPlan = new RetentionPlan();

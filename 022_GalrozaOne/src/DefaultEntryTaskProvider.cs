@@ -272,11 +272,11 @@ internal sealed partial class DefaultEntryTaskProvider : GalrozaOne.Core.Backup9
             if (ShouldForecastPath(path))
             {
                 if (isSource)
-                    Log9.WritePersistentDebugFormat("Children for {0}", path);
+                    Log9.WriteDebug("Children for {0}", path);
                 else
-                    Log9.WritePersistentDebugFormat("No children for {0} (does not exist)", path);
+                    Log9.WriteDebug("No children for {0} (does not exist)", path);
                 foreach (var availableChild in children)
-                    Log9.WritePersistentDebugFormat("found: {0}", availableChild.Value);
+                    Log9.WriteDebug("found: {0}", availableChild.Value);
             }
         }
         catch (FileSystem9AccessException _)
@@ -297,7 +297,7 @@ internal sealed partial class DefaultEntryTaskProvider : GalrozaOne.Core.Backup9
         else
         {
             if (ShouldForecastPath(path))
-                Log9.WritePersistentDebugFormat("No known children");
+                Log9.WriteDebug("No known children");
             // The access failure is rethrown only when the state has nothing to add. If remembered
             // children exist, they are still explored from an empty listing and the failure is
             // swallowed, so that a partly readable folder still yields work.
@@ -313,7 +313,7 @@ internal sealed partial class DefaultEntryTaskProvider : GalrozaOne.Core.Backup9
         {
             var child = entryPath / unknownChild;
             if (ShouldForecastPath(entryPath))
-                Log9.WritePersistentDebugFormat("added: {0} ; IsAbsolute = {1}", child, child.IsAbsolute);
+                Log9.WriteDebug("added: {0} ; IsAbsolute = {1}", child, child.IsAbsolute);
             // A remembered child that exists on disk is merged into the listing under its name and
             // overwrites nothing. An existing key cannot occur, because GetRemainingChildren
             // excludes listed names.
@@ -331,7 +331,7 @@ internal sealed partial class DefaultEntryTaskProvider : GalrozaOne.Core.Backup9
                     context.Record(log9Entry);
                 }
                 else if (ShouldForecastPath(entryPath))
-                    Log9.WritePersistentDebugFormat("Mute : {0} because Is CreatedDuringBackup", child);
+                    Log9.WriteDebug("Mute : {0} because Is CreatedDuringBackup", child);
             }
         }
     }
@@ -355,7 +355,7 @@ internal sealed partial class DefaultEntryTaskProvider : GalrozaOne.Core.Backup9
 
             if (!exists)
                 if (ShouldForecastPath(child))
-                    Log9.WritePersistentDebugFormat("{0} not found", child);
+                    Log9.WriteDebug("{0} not found", child);
             return exists;
         }
         catch (FileSystem9SecurityException)

@@ -485,7 +485,7 @@ private (Event9TransferMode? TransferMode, Log9Level? LogLevel, IOEvent IOEvent,
     {
         switch (status.Operation)
         {
-            case FileSystem9CopyOperation.Progress:
+            case FileSystem9CopyOperation.Copy:
                 context.AddProcessedTotalSizes(mode, status.BytesCopied);
                 // The callback's return value tells the copy whether to go on. It is evaluated
                 // against the controller on every progress step.

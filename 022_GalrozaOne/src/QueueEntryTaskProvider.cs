@@ -147,7 +147,7 @@ internal sealed class QueueEntryTaskProvider : IEntryTaskProvider, IDisposable, 
         // The queue is persisted under a unique folder name per run, so concurrent analyses never
         // share a queue.
         using (var queue = new BatchQueue9<EntryTask>(EntryPath.Relative(EntryPath.GetNice("EntryTask", false), Guid.NewGuid().ToString("N")), _maxEntriesInAQueue,
-            serializer, PersistentFileQueuePackType.Brotli | PersistentFileQueuePackType.Deflate, UnitsUtility.days(7),
+            serializer, PersistentFileQueuePackType.Brotli | PersistentFileQueuePackType.GZip, UnitsUtility.days(7),
             UnifiedFileSystem9.CreateLocal()))
         {
             // These two locals are written by the worker and read by the consumer loop. The worker

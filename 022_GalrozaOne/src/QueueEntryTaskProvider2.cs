@@ -143,7 +143,7 @@ internal sealed class QueueEntryTaskProvider2 : IEntryTaskProvider, IAutoDisposa
             // with a capture count of 5 the hash is taken modulo 4 and shifted by one, giving
             // indices 1 to 4. A capture count of 1 makes the modulus zero and throws, so Add needs
             // at least 2 queues.
-            return (uint)(1 + batchId.Aggregate(0U, (hash, c) => hash.RotateLeft(1) ^ c) % (Count() - 1));
+            return (uint)(1 + batchId.Aggregate(0U, (hash, c) => uint.RotateLeft(hash, 1) ^ c) % (Count() - 1));
         }
 
         /// <summary>
@@ -248,7 +248,7 @@ internal sealed class QueueEntryTaskProvider2 : IEntryTaskProvider, IAutoDisposa
         transferSessionContext!.SetBackgroundAnalysis(true);
         var serializer = Serializer.CreateMessagePackSerializer();
         fileSystem9.AsService<ICacheFileSystem9>()?.SetCacheContext("Background analysis");
-        var index = new BatchQueueSet(fileSystem9, serializer, captureCount, taskPerFile, PersistentFileQueuePackType.MessagePack);
+        var index = new BatchQueueSet(fileSystem9, serializer, captureCount, taskPerFile, PersistentFileQueuePackType.None);
         try
         {
             var exited = false;

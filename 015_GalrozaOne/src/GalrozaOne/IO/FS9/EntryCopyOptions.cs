@@ -58,4 +58,12 @@ public enum EntryCopyOptions
     NoOverwrite = 0x2000,
     ContinueOnException = 0x4000,
     UseChangeTracking = 0x10000,
+    /// <summary>
+    /// Creates the missing parent directories of the target
+    /// </summary>
+    CreateMissingDirectories = 0x20000,
+    /// <summary>
+    /// Creates a new version of the target instead of replacing it
+    /// </summary>
+    CreateVersions = 0x40000,
 }

@@ -13,4 +13,12 @@ public enum EntryState
     Standard = None,
     Deleted = 1,
     Corrupted = 2,
+    /// <summary>
+    /// Entry does not match the selection
+    /// </summary>
+    NoMatch = 4,
+    /// <summary>
+    /// Access to the entry was denied
+    /// </summary>
+    Denied = 8,
 }

@@ -14,4 +14,12 @@ public enum EntryVersionInformationAttributes
     /// Version represents a file which can have forks
     /// </summary>
     NestedContainer = 1,
+    /// <summary>
+    /// Version was not read from the storage but inferred (from its neighbours)
+    /// </summary>
+    Inferred = 2,
+    /// <summary>
+    /// Version holds a virtual hard disk image
+    /// </summary>
+    VirtualHardDisk = 4,
 }

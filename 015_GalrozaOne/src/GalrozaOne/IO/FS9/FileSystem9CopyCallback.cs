@@ -18,4 +18,8 @@ public enum FileSystem9CopyOperation
     /// Could not copy a fork for a reason
     /// </summary>
     FailedCreateFork,
+    /// <summary>
+    /// A fork (alternative data) was copied
+    /// </summary>
+    Fork,
 }

@@ -254,7 +254,7 @@ internal class TransferSession : IBackupController, IEquatable<TransferSession>
     {
         using var client = CreatePrilanixClient();
         var lockApi = client.GetService<ILockPrilanixApi9>();
-        context.SetStatus(TransferSessionStatus.Waiting);
+        context.SetStatus(TransferSessionStatus.WaitLock);
         // A failure to take the lock is only logged, so the session still goes on to wait for
         // conflicting locks to clear.
         try

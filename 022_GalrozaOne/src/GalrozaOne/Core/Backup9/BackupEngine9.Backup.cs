@@ -42,7 +42,7 @@ namespace GalrozaOne.Core.Backup9
             using (PlatformProvider.GetImplementation<ISystemProvider>().PreventHibernation())
             {
                 CoreEvent9.ServiceKeepaliveBackup.GetLog9Entry().WithGroup(null).Write();
-                transferSessionContext.SetStatus(TransferSessionStatus.DispatchWaitingLog);
+                transferSessionContext.SetStatus(TransferSessionStatus.Initialize);
                 using (Log9Group.Scope(transferSessionContext.ID))
                 {
                     if (transferSessionContext.EncryptionKey == null)
@@ -51,10 +51,10 @@ namespace GalrozaOne.Core.Backup9
                     Exception exception = null;
                     try
                     {
-                        transferSessionContext.SetStatus(TransferSessionStatus.Connecting);
+                        transferSessionContext.SetStatus(TransferSessionStatus.GetTopology);
                         using var prilanixApi9Client = PrilanixApi9Client.Create(coreAccount, backupSession.GetServerNodes(), parameters, null, false);
                         var clientIPAddress = prilanixApi9Client.AsService<ISecurityPrilanixApi9>().GetClientIPAddress();
-                        transferSessionContext.SetStatus(TransferSessionStatus.BeginSession);
+                        transferSessionContext.SetStatus(TransferSessionStatus.WriteStart);
                         LogSessionStart(transferSessionContext.StorageDescriptor, backupSession.GetSelectionSetsSequence(), transferSessionContext,
                             false, clientIPAddress, backupSession.GetTarget());
                         using var targetFileSystem = PrilanixFileSystem9Factory.OpenStorage(coreAccount, backupSession.GetServerNodes(),
@@ -65,7 +65,7 @@ namespace GalrozaOne.Core.Backup9
                         using var quotaLogger = new QuotaLogger(_ => null,
                             (_, quota) => CoreEvent9.QuotaMeasured.GetLog9Entry((SizeValue)quota).Write(),
                             coreAccount.AccountName, QuotaClusterSize);
-                        transferSessionContext.SetStatus(TransferSessionStatus.Scanning);
+                        transferSessionContext.SetStatus(TransferSessionStatus.Backup);
                         // Sources and storage mirror each other from the root: an entry is stored at its own path.
                         Transfer(backupSession, criteria, targetFileSystem, quotaLogger, serverNodes, GetClientApi9(prilanixApi9Client),
                             unifiedFileSystem9, EntryPath.Absolute(), EntryPath.Absolute(), new RetentionPlan());

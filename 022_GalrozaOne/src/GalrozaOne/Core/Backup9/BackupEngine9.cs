@@ -234,7 +234,7 @@ namespace GalrozaOne.Core.Backup9
             {
                 Log9Utility.WriteFormat(Event9.LogRootPersistent, Log9Level.Debug, $"Starting new set");
                 CoreEvent9.TransferAssessmentSelectionSetsProcessed.Write(selectionSets);
-                transferSessionContext.SetStatus(TransferSessionStatus.ScriptStart);
+                transferSessionContext.SetStatus(TransferSessionStatus.RunScripts);
                 // The start scripts must all succeed for this set to be transferred. On failure
                 // the set is skipped, and so are its end scripts.
                 if (DoScript(backupSession.GetStartScripts(), selectionSets, coreAccount.AccountName, null, transferSessionContext, CoreEvent9.TransferAssessmentScriptStart))
@@ -258,7 +258,7 @@ namespace GalrozaOne.Core.Backup9
                         // snapshot creation, this one covers the transfer itself.
                         using (AgentStatus.Instance.SetOnReload(CoreEvent9.TransferAssessmentEndBackupFailureAgentCrashBackupProcess.GetLog9Entry()))
                         {
-                            transferSessionContext.SetStatus(TransferSessionStatus.Transferring);
+                            transferSessionContext.SetStatus(TransferSessionStatus.Transfer);
                             using (var entryTaskProcessor = GetEntryTaskProcessor(transferSessionContext.StorageDescriptor, backupSession.GetMaximumThreadsCount(), backupSession.GetParallelize(), backupSession.GetIgnoreSecurity()))
                             using (var entryTaskProvider = GetEntryTaskProvider(criteria, transferSessionContext.StorageDescriptor, snapshot, backupSession.GetParallelize(), backupSession.GetMuteSelectionNodeNotFound(), backupSession.GetQueuesCount(), backupSession.GetQueueBatchSize()))
                             {
@@ -273,7 +273,7 @@ namespace GalrozaOne.Core.Backup9
                                 Log9Utility.WriteFormat(Event9.LogRootPersistent, Log9Level.Debug, $"Disposing entry task provider + processor");
                             }
 
-                            transferSessionContext.SetStatus(TransferSessionStatus.Closing);
+                            transferSessionContext.SetStatus(TransferSessionStatus.End);
                             // End scripts run after the task provider and processor have been
                             // disposed, but while the snapshot is still open.
                             DoScript(backupSession.GetEndScripts(), selectionSets, coreAccount.AccountName, null, transferSessionContext, CoreEvent9.TransferAssessmentScriptEnd);
@@ -298,7 +298,7 @@ namespace GalrozaOne.Core.Backup9
             Log9Utility.WriteFormat(Event9.LogRootPersistent, Log9Level.Debug, $"Set integration lock (or maybe not)");
             // The integration lock is set only for ArchiveBase targets, once after all sets.
             // Failures to set it are swallowed in LockIntegration.
-            if (transferSessionContext.StorageDescriptor.Type == StorageType.ArchiveBase)
+            if (transferSessionContext.StorageDescriptor.Type == StorageType.DiskFirstBackup)
                 LockIntegration(lockPrilanixApi9);
             // send network metrics
             LogNetworkStatus(transferSessionContext, targetFileSystem);
@@ -403,11 +403,11 @@ namespace GalrozaOne.Core.Backup9
             switch (storageDescriptor9.Type)
             {
                 case StorageType.Online:
-                case StorageType.Manual:
+                case StorageType.OnBox:
                     foreach (var serverNode in serverNodes)
                         CoreEvent9.TransferAssessmentTargetOnlineServer.Write(serverNode.Host);
                     break;
-                case StorageType.Disk:
+                case StorageType.LocalReplication:
                     // A volume ID takes precedence over a physical path.
                     if (storageDescriptor9.VolumeID != null)
                         CoreEvent9.TransferAssessmentTargetLocalVolume.Write(storageDescriptor9.VolumeID);
@@ -416,10 +416,10 @@ namespace GalrozaOne.Core.Backup9
                     else
                         CoreEvent9.TransferAssessmentTargetNoLocal.Write();
                     break;
-                case StorageType.ArchiveBase:
+                case StorageType.DiskFirstBackup:
                     CoreEvent9.TransferAssessmentTargetDiskFirstBackup.Write(storageDescriptor9.PhysicalStoragePath);
                     break;
-                case StorageType.ArchiveRestore:
+                case StorageType.ServerExtraction:
                     CoreEvent9.TransferAssessmentTargetDiskRestore.Write(storageDescriptor9.PhysicalStoragePath);
                     break;
                 // A new storage type must be added here, or session start throws.
@@ -484,7 +484,7 @@ namespace GalrozaOne.Core.Backup9
             transferSessionContext = EnrollContext(transferSessionContext);
             // The status is set to Closing before anything is logged, because no transfer happens
             // in this session.
-            transferSessionContext.SetStatus(TransferSessionStatus.Closing);
+            transferSessionContext.SetStatus(TransferSessionStatus.End);
             using (Log9Group.Scope(transferSessionContext.ID))
             {
                 LogSessionStart(storageDescriptor9, selectionSetsSequence, transferSessionContext, true, clientAddress, null);
@@ -502,7 +502,7 @@ namespace GalrozaOne.Core.Backup9
             // ignored.
             try
             {
-                lockPrilanixApi9.SetLock(LockOrigin.IntegrationIsRunning, null, null, false, null);
+                lockPrilanixApi9.SetLock(LockOrigin.Integration, null, null, false, null);
             }
             catch (FileSystem9EntryAlreadyExistsException)
             { }
@@ -543,9 +543,9 @@ namespace GalrozaOne.Core.Backup9
         {
             // An integration lock takes precedence over any priority-one lock. Anything else,
             // including an empty collection, gives the generic locked event.
-            if (locks.Any(l => l.Origin == LockOrigin.IntegrationIsRunning))
+            if (locks.Any(l => l.Origin == LockOrigin.Integration))
                 return CoreEvent9.TransferAssessmentEndBackupFailureLockedIntegration.GetLog9Entry();
-            if (locks.Any(l => l.Origin.GetPriority() == LockOriginPriority.One))
+            if (locks.Any(l => l.Origin.GetPriority() == LockPriority.Maintenance))
                 return CoreEvent9.TransferAssessmentEndBackupFailureLockedMaintenance.GetLog9Entry();
             return CoreEvent9.TransferAssessmentEndBackupFailureLocked.GetLog9Entry();
         }
@@ -706,7 +706,7 @@ namespace GalrozaOne.Core.Backup9
             var storageType = storageDescriptor9.Type;
             // Queueing applies only when parallelize is set and the storage is Online or
             // ArchiveBase. Every other case gets the plain provider.
-            if (storageType == StorageType.Online || storageType == StorageType.ArchiveBase)
+            if (storageType == StorageType.Online || storageType == StorageType.DiskFirstBackup)
                 return new QueueEntryTaskProvider2(defaultEntryTaskProvider, queuesCount, queueBatchSize);
             return defaultEntryTaskProvider;
         }
@@ -751,7 +751,7 @@ namespace GalrozaOne.Core.Backup9
             if (ignoreSecurity)
                 entryTaskProcessor.SetCopyOptions(entryTaskProcessor.GetCopyOptions() | EntryCopyOptions.IgnoreSecurity);
             // Missing target directories are created only for Disk storage.
-            if (storageDescriptor9.Type == StorageType.Disk)
+            if (storageDescriptor9.Type == StorageType.LocalReplication)
                 entryTaskProcessor.SetCopyOptions(entryTaskProcessor.GetCopyOptions() | EntryCopyOptions.CreateMissingDirectories);
             return entryTaskProcessor;
         }
@@ -966,13 +966,13 @@ namespace GalrozaOne.Core.Backup9
                 // An unhandled session type throws before any start event is written.
                 case TransferSessionType.Foreground:
                     return CoreEvent9.TransferAssessmentStartBackup.GetLog9Entry();
-                case TransferSessionType.Background:
+                case TransferSessionType.ScheduledBackup:
                     return CoreEvent9.TransferAssessmentStartBackupScheduled.GetLog9Entry();
-                case TransferSessionType.Manual:
+                case TransferSessionType.ManualBackup:
                     return CoreEvent9.TransferAssessmentStartBackupManual.GetLog9Entry();
-                case TransferSessionType.RestoreAgent:
+                case TransferSessionType.AgentRestore:
                     return CoreEvent9.TransferAssessmentStartRestoreAgent.GetLog9Entry();
-                case TransferSessionType.RestoreConsole:
+                case TransferSessionType.ConsoleRestore:
                     return CoreEvent9.TransferAssessmentStartRestoreConsole.GetLog9Entry();
                 default:
                     throw new ArgumentOutOfRangeException(nameof(sessionType), sessionType, null);
@@ -1181,7 +1181,7 @@ namespace GalrozaOne.Core.Backup9
                 // The keepalive is written outside the session group.
                 CoreEvent9.ServiceKeepaliveRestore.GetLog9Entry().WithGroup(null).Write();
                 Log9.WriteDebug($" Version Datetime  = {restoreSession.GetVersion()?.ToShortDateString()} - {restoreSession.GetVersion()?.ToShortTimeString()}");
-                transferSessionContext.SetStatus(TransferSessionStatus.DispatchWaitingLog);
+                transferSessionContext.SetStatus(TransferSessionStatus.Initialize);
                 using (Log9Group.Scope(transferSessionContext.ID))
                 {
                     // write session/encryption key
@@ -1193,11 +1193,11 @@ namespace GalrozaOne.Core.Backup9
                     Exception exception = null;
                     try
                     {
-                        transferSessionContext.SetStatus(TransferSessionStatus.Connecting);
+                        transferSessionContext.SetStatus(TransferSessionStatus.GetTopology);
                         using var prilanixApi9Client = PrilanixApi9Client.Create(coreAccount, restoreSession.GetServerNodes(), parameters, null, false);
                         // get client IP address (or null)
                         var clientIPAddress = prilanixApi9Client.AsService<ISecurityPrilanixApi9>().GetClientIPAddress();
-                        transferSessionContext.SetStatus(TransferSessionStatus.BeginSession);
+                        transferSessionContext.SetStatus(TransferSessionStatus.WriteStart);
                         LogSessionStart(transferSessionContext.StorageDescriptor, null, transferSessionContext,
                             restoreSession.GetRegisterCurrentHost(), clientIPAddress, transferSessionContext.Target);
                         var serverNodes = default(ImmutableArray<ServerNode>);
@@ -1210,10 +1210,10 @@ namespace GalrozaOne.Core.Backup9
                             ref serverNodes,
                             brandingConfiguration, presentationConfiguration,
                             ref rootStateSourcePath, PrilanixFileSystem9FactoryAccess.ReadWrite,
-                            new() { Cache = FileSystemParametersCache.Disabled },
+                            new() { Cache = FileSystemParametersCache.None },
                             null, false, false, null, null);
                         using var unifiedFileSystem9 = UnifiedFileSystem9.CreateUnified(null, null, null, null);
-                        transferSessionContext.SetStatus(TransferSessionStatus.Scanning);
+                        transferSessionContext.SetStatus(TransferSessionStatus.Restore);
                         unifiedFileSystem9.AsService<ICredentialFileSystem9>()?.SetCredentials(restoreSession.GetCredentialsSet());
                         var apiKeysProvider = new ApiKeysProvider(coreAccount, restoreSession.GetServerNodes(), parameters);
                         unifiedFileSystem9.AsService<IApiKeysFileSystem>()?.SetApiKeys(apiKeysProvider.GetApiKey);
@@ -1246,7 +1246,7 @@ namespace GalrozaOne.Core.Backup9
                                         null,
                                         true,
                                         null);
-                                transferSessionContext.SetStatus(TransferSessionStatus.Closing);
+                                transferSessionContext.SetStatus(TransferSessionStatus.End);
                             }
                             // The end script runs after the processor and provider have been
                             // disposed.

@@ -233,7 +233,7 @@ public class EntryConfiguration: IEntryConfiguration
     /// <summary>
     /// Creates a new configuration
     /// </summary>
-    public static EntryConfiguration New(ConfigurationSource source = ConfigurationSource.User)
+    public static EntryConfiguration New(ConfigurationSource source = ConfigurationSource.Local)
     {
         // The root node uses an absolute entry path, so descendant paths are built from it with
         // "/".
@@ -245,7 +245,7 @@ public class EntryConfiguration: IEntryConfiguration
     /// </summary>
     /// <param name="selection">The selection.</param>
     /// <returns>Config that matches </returns>
-    public static EntryConfiguration From(Selection selection, ConfigurationSource source = ConfigurationSource.User)
+    public static EntryConfiguration From(Selection selection, ConfigurationSource source = ConfigurationSource.Local)
     {
         // Selection may look like:
         // Include: [root], [home/folder1]
@@ -301,7 +301,7 @@ public class EntryConfiguration: IEntryConfiguration
     {
         // Lists are copied with ToList, so editing the clone never changes this node's lists. The
         // Credential object itself is shared, not copied.
-        var clone = new EntryConfiguration(ConfigurationSource.User, _nodePath)
+        var clone = new EntryConfiguration(ConfigurationSource.Local, _nodePath)
         {
             AddSelection = new(cloneContent ? AddSelection.Value.ToList() : [], AddSelection.Source),
             RemoveSelection = new(cloneContent ? RemoveSelection.Value.ToList() : [], RemoveSelection.Source),

@@ -92,7 +92,7 @@ public partial class BackupScheduleProvider : IBackupScheduleProvider
             commandParameters.Bandwidth,
             commandParameters.LocalReplicationVolume,
             commandParameters.LocalReplicationPath,
-            commandParameters.Targets ?? BackupTargetsLegacy.Local,
+            commandParameters.Targets ?? BackupTargetsLegacy.LocalCopyAndOnline,
             commandParameters.RandomDelayMn ?? 15,
             commandParameters.UnmountVolume,
             commandParameters.RelockVolume);

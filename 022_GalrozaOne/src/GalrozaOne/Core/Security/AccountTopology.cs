@@ -77,7 +77,7 @@ public static class AccountTopology
         if (api == null)
             return null;
         // Only the first returned entry is used; an empty result gives null.
-        var accountNodes = api.GetServers(accountName, RequestedAccountRelation.Parent).FirstOrDefault();
+        var accountNodes = api.GetServers(accountName, RequestedAccountRelation.Ancestors).FirstOrDefault();
         if (accountNodes == null)
             return null;
         return accountNodes.ServerNodes;

@@ -22,7 +22,7 @@ namespace GalrozaOne.Core.Backup9.Criteria
 			if (fromEntryInformation.State.HasAny(EntryState.Denied))
 				return (TaskCode)Event9Archive.Denied;
 			// Any other flag combined with Ok fails this test and falls through to TaskCode.None.
-			if (fromEntryInformation.State == EntryState.Ok)
+			if (fromEntryInformation.State == EntryState.Standard)
 				return (TaskCode)Event9Transfer.Backup;
 
 			return TaskCode.None;

@@ -179,7 +179,7 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
             var clientIPAddress = client.GetService<ISecurityPrilanixApi9>().GetClientIPAddress();
             CoreEvent9.TransferAssessmentStartBackupContinuous.GetLog9Entry()
                 .WithValues(BackupEngine9.GetSessionStartValues(StorageDescriptor9.Online(), true, clientIPAddress, TargetUnit.Create(new StorageUnit { Path = EntryPathBuilder.Create() }, false)))
-                .WithTime(DateTimeOffsetUtility.GetDate(now))
+                .WithTime(now.GetDate())
                 .Write();
             var sharedTargets = ServiceProviderUtility.AsService<ISharePrilanixApi9>(client).GetSharedDataTargets("authkey", null);
             BackupEngine9.WriteEncryptionKey(settings.GetEncryptionKey(), coreAccount, serverNodes, parameters, sharedTargets);
@@ -215,11 +215,11 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
             var entries = dataService.GetData(CoreEvent9.TransferAssessment, now.UtcDateTime - UnitsUtility.days(10), null, default(Log9Kind), null, 0, null, null, false);
             foreach (var sessionEntries in entries.OfType(CoreEvent9.TransferAssessmentStartBackupContinuous).GroupBy(e => e.Group))
             {
-                var day = DateTimeOffsetUtility.GetDate(sessionEntries.First().Time);
+                var day = sessionEntries.First().Time.GetDate();
                 var sessionGroup = sessionEntries.Key;
                 // Today's session is still live and is skipped. Only sessions from earlier days
                 // are closed.
-                if (sessionGroup == null || day >= DateTimeOffsetUtility.GetDate(now))
+                if (sessionGroup == null || day >= now.GetDate())
                     continue;
                 // The end event is dated at midnight following the session's start day, that is
                 // day + 1. Both the legacy end event and the current end event count as already
@@ -527,7 +527,7 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
     {
         Log9.WriteDebug("Queuing restore");
         var threadContext = new RestoreSession(coreAccount, serverNodes,
-            isAgent ? TransferSessionType.RestoreViaAgent : TransferSessionType.RestoreViaClient, null, entryConfiguration, StorageDescriptor9.From(physicalRestorePath), prilanixClientParameters)
+            isAgent ? TransferSessionType.AgentRestore : TransferSessionType.ConsoleRestore, null, entryConfiguration, StorageDescriptor9.From(physicalRestorePath), prilanixClientParameters)
         {
             SharedLogKeyAccountNames = sharedLogEncryptionKeyAccountNames != null? sharedLogEncryptionKeyAccountNames.Read(): default,
         };
@@ -581,10 +581,10 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
     {
         var informations = Enumerable.Concat<TransferSession>(GetQueuedContexts(), GetRunningContexts())
             .Select(r => TransferSessionInformation.From((TransferSessionInformation)r.GetTransferContext()));
-        // Sessions whose status is None are treated as terminated and are hidden unless
+        // Ended sessions are treated as terminated and are hidden unless
         // includeTerminated is set.
         if (!includeTerminated)
-            informations = informations.Where(t => t.Status != TransferSessionStatus.None);
+            informations = informations.Where(t => t.Status != TransferSessionStatus.End);
         return [.. informations];
     }
 
@@ -760,7 +760,7 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
                 }
                 Log9Utility.WriteFormat(Event9.LogRootPersistent, Log9Level.Debug, $"Getting status");
                 var accountStatus = ServiceProviderUtility.AsService<IAdministrationPrilanixApi9>(server)
-                    .GetStatus(RequestedAccountRelation.Current).SingleOrDefault();
+                    .GetStatus(RequestedAccountRelation.Self).SingleOrDefault();
                 if (accountStatus?.IsDisabled == true)
                 {
                     Log9Utility.WriteFormat(Event9.LogRootPersistent, Log9Level.Debug, $"Disabled, exiting");
@@ -787,7 +787,7 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
                 // refused, and the lock is still released when the using block ends.
                 using (GetRunningLock(threadContext, out var locks))
                 {
-                    if (locks.Any(l => l.Origin == LockOrigin.IntegrationBackup))
+                    if (locks.Any(l => l.Origin == LockOrigin.Integration))
                     {
                         backupEngine.LogNoBackup(threadContext.GetStorageDescriptor(), threadContext.GetSelectionSetsSequence(), threadContext.GetTransferContext(), null, CoreEvent9.TransferAssessmentEndBackupFailureLockedIntegration);
                         level = Log9Level.Critical;
@@ -839,7 +839,7 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
     private static void NotifyUserOfAccountSupervision(BackupSession transferContext, PrilanixApi9Client client)
     {
         var log9Group = new Log9Group(((TransferSessionInformation)transferContext.GetTransferContext())?.ID);
-        var accountEvents = ServiceProviderUtility.AsService<ISupervisionPrilanixApi9>(client).GetEvents(RequestedAccountRelation.Current, null, log9Group);
+        var accountEvents = ServiceProviderUtility.AsService<ISupervisionPrilanixApi9>(client).GetEvents(RequestedAccountRelation.Self, null, log9Group);
         foreach (var accountEvent in accountEvents)
             foreach (var supervisionEvent in accountEvent.Events)
                 PlatformProvider.GetImplementation<GalrozaOne.Log.ISystemLogger>().Write((supervisionEvent.EventID?.LiteralID ?? supervisionEvent.Type.ToString()) + " : " + supervisionEvent.GetDescription(true), supervisionEvent.Severity);
@@ -881,15 +881,13 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
         {
             Log9.WriteDebug("Sending email");
             Log9.Flush();
-            // The report kinds are inverted: attaching a detailed report selects the Primary kind,
-            // and not attaching one selects Detailed.
             var detailedReport = ((TransferSessionInformation)runContext.GetTransferContext()).IsRestore
-                ? !restoreEmail.AttachDetailedReport
-                    ? SessionReportKind.HtmlRestoreDetailed
-                    : SessionReportKind.HtmlRestorePrimary
-                : !restoreEmail.AttachDetailedReport
-                    ? SessionReportKind.HtmlBackupDetailed
-                    : SessionReportKind.HtmlBackupPrimary;
+                ? restoreEmail.AttachDetailedReport
+                    ? SessionReportKind.AttachmentRestoreReport
+                    : SessionReportKind.DefaultRestoreReport
+                : restoreEmail.AttachDetailedReport
+                    ? SessionReportKind.AttachmentTransferReport
+                    : SessionReportKind.DefaultTransferReport;
             using var client = PrilanixApi9Client.Create(runContext.GetCoreAccount(), runContext.GetServerNodes(), runContext.GetPrilanixClientParameters());
             global::GalrozaOne.Backup.Core.Report.Report9.SendEmail(runContext.GetCoreAccount().AccountName, client,
                 presentationConfiguration, brandingConfiguration,
@@ -935,11 +933,11 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
     private static IEnumerable<StorageDescriptor9> QueueTargetsFromBackupTarget(BackupTargetsLegacy targets, EntryPath physicalBackupPath, string physicalBackupVolume, CoreAccount coreAccount)
         => targets switch
         {
-            BackupTargetsLegacy.FirstBackup => [StorageDescriptor9.ForDiskFirstBackup(physicalBackupPath, coreAccount.AccountName.UserName)],
+            BackupTargetsLegacy.FirstDiskBackup => [StorageDescriptor9.ForDiskFirstBackup(physicalBackupPath, coreAccount.AccountName.UserName)],
             BackupTargetsLegacy.Online => [StorageDescriptor9.Online()],
-            BackupTargetsLegacy.LocalDrive => [StorageDescriptor9.FromVolume(physicalBackupVolume, physicalBackupPath)],
-            BackupTargetsLegacy.Local => [StorageDescriptor9.FromVolume(physicalBackupVolume, physicalBackupPath), StorageDescriptor9.Online()],
-            BackupTargetsLegacy.LocalFirst => [StorageDescriptor9.Online(), StorageDescriptor9.FromVolume(physicalBackupVolume, physicalBackupPath)],
+            BackupTargetsLegacy.LocalCopy => [StorageDescriptor9.FromVolume(physicalBackupVolume, physicalBackupPath)],
+            BackupTargetsLegacy.LocalCopyAndOnline => [StorageDescriptor9.FromVolume(physicalBackupVolume, physicalBackupPath), StorageDescriptor9.Online()],
+            BackupTargetsLegacy.OnlineAndLocalCopy => [StorageDescriptor9.Online(), StorageDescriptor9.FromVolume(physicalBackupVolume, physicalBackupPath)],
             _ => throw new ArgumentOutOfRangeException(nameof(targets), targets, null)
         };
 

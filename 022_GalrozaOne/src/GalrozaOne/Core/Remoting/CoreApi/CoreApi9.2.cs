@@ -95,7 +95,7 @@ public abstract partial class CoreApi9
             [
                 new File
                 {
-                    Type = FileType.Error, 
+                    Type = FileType.UnexpectedError, 
                     IsOnError = true,
                     ErrorMessage = ex.Message
                 }
@@ -176,7 +176,7 @@ public abstract partial class CoreApi9
     public string StartRestore(Selection selection, DateTime? pointInTime, EntryPath? sourcePath, EntryPath? destinationPath, DateTime? modificationDate, bool includeTarget)
     {
         // The configuration built from the selection is marked as uninitialized.
-        var ec = EntryConfiguration.From(selection, ConfigurationSource.Uninitialized);
+        var ec = EntryConfiguration.From(selection, ConfigurationSource.None);
         return this.StartRestore(ec, pointInTime, sourcePath, destinationPath, modificationDate, includeTarget);
     }
 

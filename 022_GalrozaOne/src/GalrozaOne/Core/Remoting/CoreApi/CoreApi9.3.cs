@@ -108,7 +108,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
             {
                 return new FileVersion
                 {
-                    Type = EnumUtility.HasAny<EntryState>(((EntryVersionEvent)version).State, EntryState.Deleted) ? FileVersionType.Deleted : FileVersionType.None,
+                    Type = EnumUtility.HasAny<EntryState>(((EntryVersionEvent)version).State, EntryState.Deleted) ? FileVersionType.Deleted : FileVersionType.Standard,
                     Version = ((EntryVersionEvent)version).Version,
                 };
             }
@@ -146,7 +146,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
             internal AccountDetails CreatePathHolder()
             {
                 // The holder carries only a path; Content stays null until something fills it.
-                return new AccountDetails { Path = EntryPathExtensions.RP(PathText) };
+                return new AccountDetails { Path = PathText.ToRelativePath() };
             }
         }
 

@@ -51,7 +51,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
             {
                 // An account is expected to have at most one server entry. SingleOrDefault throws
                 // if several come back.
-                var accountNodes = client.GetService<IAdministrationPrilanixApi9>().GetServers(accountName, RequestedAccountRelation.To)
+                var accountNodes = client.GetService<IAdministrationPrilanixApi9>().GetServers(accountName, RequestedAccountRelation.Self)
                     .SingleOrDefault();
                 // An unknown account falls back to the core account's server nodes.
                 var serverNodes = accountNodes?.ServerNodes ?? CoreAccountServerNodes;
@@ -128,11 +128,11 @@ namespace GalrozaOne.Core.Remoting.CoreApi
                 // The password is used only to load the keyrings; a null private keyring means the
                 // password could not open it.
                 var (_, privateKeyring) = KeyringsPair.Load(fileSystem, password.GetData(SessionCertificate).ToSecureString());
-                return privateKeyring == null ? AccountCheckResult.IncorrectPassword : AccountCheckResult.Success;
+                return privateKeyring == null ? AccountCheckResult.AccountNotFoundOrWrongPassword : AccountCheckResult.OK;
             }
             catch (FileSystem9ConnectionException)
             {
-                return AccountCheckResult.Unavailable;
+                return AccountCheckResult.ConnectionError;
             }
         }
 
@@ -307,13 +307,13 @@ namespace GalrozaOne.Core.Remoting.CoreApi
             }
             catch (FileSystem9SecurityException ex)
             {
-                if (!flags.HasAny(GetFileFlags.HandleErrors))
+                if (!flags.HasAny(GetFileFlags.ErrorsAsFile))
                     throw;
                 return new[]
                 {
                     new File
                     {
-                        Type = FileType.AccessDenied,
+                        Type = FileType.AuthenticationError,
                         IsOnError = true,
                         ErrorMessage = ex.Message
                     }
