@@ -531,8 +531,8 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
             // changes and the retention flush share one session.
             using (BackupEngine9.LockSession(client, LockOrigin.ContinuousDataProtection, session, job, false))
             using (Log9Group.Scope(session.ID))
-            using (var targetFileSystem = PrilanixFileSystem9Factory.OpenStorage(coreAccount, job.GetServerNodes(), session.StorageDescriptor, clientParameters, ref serverNodes,
-                       null, null, ref rootPath, PrilanixFileSystem9FactoryAccess.Write, new FileSystemParameters { Cache = FileSystemParametersCache.Volatile },
+            using (var targetFileSystem = PrilanixFileSystem9Factory.OpenStorage(coreAccount, job.GetServerNodes(), session.StorageDescriptor, clientParameters, out serverNodes,
+                       null, null, out rootPath, PrilanixFileSystem9FactoryAccess.Write, new FileSystemParameters { Cache = FileSystemParametersCache.Volatile },
                        null, false, false, null, null))
             {
                 var retentionPlan = new RetentionPlan();

@@ -1,3 +1,4 @@
+using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.Reflection;
 
 namespace GalrozaOne.IO.FS9;

@@ -20,7 +20,6 @@ using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Core.Objects.Storage;
 using GalrozaOne.Diagnostic;
 using GalrozaOne.IO.FS9.Exceptions;
-using GalrozaOne.MetaAssembly.Threading;
 using GalrozaOne.Reflection;
 using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Server.Client.Http;
@@ -241,7 +240,7 @@ internal class TransferSession : IBackupController, IEquatable<TransferSession>
         using var client = CreatePrilanixClient();
         // Pushes the expiry of this origin's lock two hours past now, using a fresh client that is
         // disposed right after.
-        client.GetService<ILockPrilanixApi9>().UpdateLock(new Lock { Origin = origin, ExpiryDate = Now.DateTimeOffset + UnitsUtility.h(2) }, null, null);
+        client.GetService<ILockPrilanixApi9>().UpdateLock(new Lock { AccountName = GetCoreAccount().AccountName, Origin = origin, CreationDate = Now.DateTimeOffset, ExpiryDate = Now.DateTimeOffset + UnitsUtility.h(2) }, null, null);
     }
 
     protected static void WriteLogEntry(IDataPrilanixApi9 dataApi, Log9Entry entry)
@@ -261,7 +260,7 @@ internal class TransferSession : IBackupController, IEquatable<TransferSession>
         {
             // The lock expires two hours after this call; a long session must call RefreshLock
             // before then or the server may drop it.
-            lockApi.UpdateLock(new Lock { Origin = origin, ExpiryDate = Now.DateTimeOffset + UnitsUtility.h(2) }, null, null);
+            lockApi.UpdateLock(new Lock { AccountName = GetCoreAccount().AccountName, Origin = origin, CreationDate = Now.DateTimeOffset, ExpiryDate = Now.DateTimeOffset + UnitsUtility.h(2) }, null, null);
         }
         catch (InvalidOperationException e)
         {

@@ -22,7 +22,6 @@ using GalrozaOne.Dimensional;
 using GalrozaOne.Information.Platform;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Log;
-using GalrozaOne.MetaAssembly.Threading;
 using GalrozaOne.Reflection;
 using GalrozaOne.Security;
 using GalrozaOne.Security.Credentials.Universal;
@@ -178,7 +177,7 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
         {
             var clientIPAddress = client.GetService<ISecurityPrilanixApi9>().GetClientIPAddress();
             CoreEvent9.TransferAssessmentStartBackupContinuous.GetLog9Entry()
-                .WithValues(BackupEngine9.GetSessionStartValues(StorageDescriptor9.Online(), true, clientIPAddress, TargetUnit.Create(new StorageUnit { Path = EntryPathBuilder.Create() }, false)))
+                .WithValues(BackupEngine9.GetSessionStartValues(StorageDescriptor9.Online(), true, clientIPAddress, TargetUnit.Create(new StorageUnit { Path = EntryPathBuilder.Create([]) }, false)))
                 .WithTime(now.GetDate())
                 .Write();
             var sharedTargets = ServiceProviderUtility.AsService<ISharePrilanixApi9>(client).GetSharedDataTargets("authkey", null);
