@@ -71,7 +71,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
             if (reference.FragmentSignature == null)
                 continue;
 
-            var path = GetFragmentDirectoryPath(reference) / fileName;
+            var path = FragmentDirectoryName(reference) / fileName;
             yield return (path, bytes);
         }
     }
@@ -94,7 +94,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
 
         foreach (var link in brokenLinks)
         {
-            var check = context.checkOptions.Check(this, $"Link {link} points to non-existing version, removing it", Log9Level.Warning, FileSystemCheckFlags.Fixable);
+            var check = context.checkOptions.Check(this, $"Link {link} points to non-existing version, removing it", Log9Level.Warning, FileSystemCheckFlags.Versions);
             // The link is dropped from the collection and from storage only when the check options
             // report it as fixed; otherwise the check is just reported.
             if (check.Fixed)
@@ -117,6 +117,10 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
                 continue;
 
             var (directoryName, signature, format) = SplitBackingFileName(dataPath.Name);
+            // a name without specifier is none of an entry's files (the store's "parameters" and
+            // "fragments" stand beside the root entries)
+            if (signature == null)
+                continue;
             if (filter != null && !filter(directoryName))
                 continue;
             yield return (directoryName, signature, format, dataPath);
