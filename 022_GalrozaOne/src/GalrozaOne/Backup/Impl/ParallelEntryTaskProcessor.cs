@@ -29,7 +29,7 @@ internal sealed class ParallelEntryTaskProcessor : EntryTaskProcessorBase
         }, 10);
         // Workers start at construction, so items pushed from this point on may run straight away,
         // up to parallelism at a time.
-        runHandle = parallelContext.Run(async: false, parallelism);
+        runHandle = parallelContext.Run(false, parallelism);
     }
 
     protected override void LightDispose(bool disposing)

@@ -149,7 +149,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
             {
                 // CheckConnection reports failure by throwing, so reaching the next line means the
                 // path is reachable.
-                GetUnifiedFileSystem().CheckConnection(path);
+                GetUnifiedFileSystem().CheckConnection(path, ConnectionCheckType.Application);
                 return true;
             }
             catch (IOException)
