@@ -194,7 +194,7 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
         // Only sets whose enabled flag is true are kept; a set missing from the configured
         // summaries still gets a summary using its key as both values.
         var sets = new SelectionSets(jobConfiguration.ContinuousDataProtectionEnabled.Where(kv => kv.Value.Value).Select(kv => kv.Key).Select(a =>
-            jobConfiguration.SelectionSets.TryGetOrDefault(a) ?? new SelectionSetSummary(a, a)));
+            jobConfiguration.SelectionSets.TryGetOrDefault(a) ?? new SelectionSetSummary(a, a, null)));
 
         Configure(jobConfiguration.CoreAccount, () => jobConfiguration.CoreAccountServerNodes, clientParameters, jobConfiguration.GetRootNode(),
             sets, jobConfiguration.ContinuousDataProtectionType, jobConfiguration.ContinuousDataProtectionDelayBeforeSave,

@@ -1207,9 +1207,9 @@ namespace GalrozaOne.Core.Backup9
                             restoreSession.GetServerNodes(),
                             transferSessionContext.StorageDescriptor,
                             parameters,
-                            ref serverNodes,
+                            out serverNodes,
                             brandingConfiguration, presentationConfiguration,
-                            ref rootStateSourcePath, PrilanixFileSystem9FactoryAccess.ReadWrite,
+                            out rootStateSourcePath, PrilanixFileSystem9FactoryAccess.ReadWrite,
                             new() { Cache = FileSystemParametersCache.None },
                             null, false, false, null, null);
                         using var unifiedFileSystem9 = UnifiedFileSystem9.CreateUnified(null, null, null, null);

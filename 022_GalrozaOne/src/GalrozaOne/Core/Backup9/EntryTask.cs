@@ -70,7 +70,7 @@ public class EntryTask
     {
         // The error-log constructor never sets this, so it can be null despite its type; a copy is
         // serialised rather than the instance itself.
-        get => SourceEntryVersion == null ? null : new EntryVersionEvent(SourceEntryVersion);
+        get => SourceEntryVersion == null ? null : new EntryVersionEvent(SourceEntryVersion.Version, SourceEntryVersion.State);
         init => SourceEntryVersion = value;
     }
 

@@ -50,6 +50,21 @@ namespace GalrozaOne.Core.Configuration
         /// </summary>
         /// <param name="literal">The literal.</param>
         /// <returns></returns>
+        public ConfigurationSelectionSetDefinition(string id, string label, RgbColor? color)
+            : base(id, label, color)
+        {
+        }
+
+        protected ConfigurationSelectionSetDefinition(string literal, StreamingContext streamingContext)
+            : this(ToParameters(literal))
+        {
+        }
+
+        private ConfigurationSelectionSetDefinition((string id, string label, RgbColor? color) parameters)
+            : this(parameters.id, parameters.label, parameters.color)
+        {
+        }
+
         // set «id» «label» [with color «color»]
         private static (string id, string label, RgbColor? color) ToParameters(string literal)
         {

@@ -21,7 +21,7 @@ namespace GalrozaOne.Core.Configuration
         /// trying the next choice.
         /// </summary>
         private static readonly Parser<(string, BackupTarget)> TargetIDParser =
-            from id in Parse.Char(' ').ValueParser().Token()
+            from id in CommonParsers.ValueParser(Parse.Char(' ')).Token()
             from target in Parse.String("volume").Then(_ => VolumeBackupTarget.Parser)
                 .XOr(Parse.String("server").Then(_ => ServerBackupTarget.Parser))
                 .XOr(Parse.String("path").Then(_ => PathBackupTarget.Parser)).Token()

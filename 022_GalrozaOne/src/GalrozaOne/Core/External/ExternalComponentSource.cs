@@ -97,11 +97,11 @@ namespace GalrozaOne.Core.External
                     continue;
                 Log9Utility.WriteFormat(Event9.LogRootPersistent, Log9Level.Debug, $"ExternalComponentType found {componentType.Name}");
                 var prepareTuple = componentType.Snapshot(componentPair);
-                if (prepareTuple.PrepareStatement != null)
-                    prepareStatements.Add(prepareTuple.PrepareStatement);
+                if (prepareTuple.snapshotPath != null)
+                    prepareStatements.Add(prepareTuple.snapshotPath);
                 // Keys must be unique across component types. A duplicate ComponentKey from two
                 // types would collide when added to the dictionary.
-                componentFiles.AddRange(prepareTuple.SnapshotFiles);
+                componentFiles.AddRange(prepareTuple.snapshot);
             }
 
             // Removal is best-effort and recursive. It runs only when the snapshot's cleanup

@@ -271,7 +271,7 @@ namespace GalrozaOne.Core.External
             return components.ToDictionary(t => t.ToComponentKey(), Snapshot);
 
             ImmutableArray<SnapshotFile> Snapshot(GalrozaOne.IO.FS9.Component.Component component)
-                => ExternalComponentSource.Snapshot(component.Name, _componentName).GetFiles(GetLocalFileSystem()).Select(s => new SnapshotFile(s)).ToImmutableArray();
+                => ExternalComponentSource.Snapshot(component.Name, _componentName).GetFiles(GetLocalFileSystem()).Select(s => new SnapshotFile(s, s)).ToImmutableArray();
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace GalrozaOne.Core.Log
 			Load(coreAccountConfiguration, parameters);
 			// Every later change to the account configuration rebuilds the client and service from
 			// the same parameters; this instance is passed as the subscription state.
-			coreAccountConfiguration.ChangeNotification.Add((sender, args) => Load(coreAccountConfiguration, parameters), state: this);
+			coreAccountConfiguration.ChangeNotification.Add((sender, args) => Load(coreAccountConfiguration, parameters), referenceOverride: this);
 		}
 
 		/// <summary>
@@ -123,7 +123,7 @@ namespace GalrozaOne.Core.Log
 		/// </summary>
 		public void Dispose()
 		{
-			((object)this).DisposeSurrogate();
+			this.DisposeSurrogate();
 		}
 	}
 }

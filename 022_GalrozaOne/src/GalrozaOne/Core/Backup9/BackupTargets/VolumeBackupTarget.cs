@@ -102,7 +102,7 @@ namespace GalrozaOne.Core.Backup9.BackupTargets
             {
                 // Built afresh on each read from the volume id's path, so later changes to the
                 // target are always reflected.
-                var target = TargetUnit.Create(StorageDescriptor9.FromVolume(Id).Path) with
+                var target = TargetUnit.Create(StorageDescriptor9.FromVolume(Id, null!).Path) with
                 {
                     Label = Label,
                     Key = Key,
@@ -134,7 +134,7 @@ namespace GalrozaOne.Core.Backup9.BackupTargets
         {
             // Ordinary backups address the volume by id alone, so no mount point lookup is needed.
             if (!integrationBackup)
-                return StorageDescriptor9.FromVolume(Id);
+                return StorageDescriptor9.FromVolume(Id, null!);
             // find volume mount
             var volumes = UnifiedFileSystem9.Local.AsService<IDriveFileSystem9>().GetVolumes(null, null);
             // SingleOrDefault throws if more than one volume matches the id; no match raises

@@ -127,7 +127,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
                 using var fileSystem = client.TryOpenFileSystem<IKeyringsPrilanixApi9>(accountName);
                 // The password is used only to load the keyrings; a null private keyring means the
                 // password could not open it.
-                var (_, privateKeyring) = KeyringsPair.Load(fileSystem, password.GetData(SessionCertificate).ToSecureString());
+                var (_, privateKeyring) = KeyringsPair.Load(fileSystem, (AuthenticationKey)password.GetData(SessionCertificate).ToSecureString());
                 return privateKeyring == null ? AccountCheckResult.AccountNotFoundOrWrongPassword : AccountCheckResult.OK;
             }
             catch (FileSystem9ConnectionException)
