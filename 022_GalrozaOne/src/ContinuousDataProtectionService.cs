@@ -519,7 +519,7 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
         var clientParameters = job.GetPrilanixClientParameters();
         var start = GalrozaOne.Time.Now.DateTimeOffset;
         var logEncryptionSettings = GetLogEncryptionSettings();
-        var changes = job.GetChanges();
+        var changes = job.GetProcessEntries();
         var session = new TransferSessionContext(logEncryptionSettings.GetLogPath(), TransferSessionType.ContinuousDataProtection, StorageDescriptor9.Online(null),
             PlatformProvider.Kernel, start)
         { EncryptionKey = logEncryptionSettings.GetEncryptionKey() };

@@ -36,7 +36,7 @@ internal sealed class ProtectionJob : TransferSession, IEquatable<ProtectionJob>
     /// <param name="clientParameters">The client parameters.</param>
     /// <param name="processEntries">The process entries.</param>
     public ProtectionJob(CoreAccount? user, ServerNodes? target, DateTimeOffset? matchDate, IEntryConfiguration sessionConfiguration, StorageDescriptor9 repositoryDescriptor, PrilanixClientParameters clientParameters, IEnumerable<EntryCheckpoint> processEntries)
-        : base(user, target, TransferSessionType.Backup, matchDate, sessionConfiguration, repositoryDescriptor, clientParameters)
+        : base(user, target, TransferSessionType.ContinuousDataProtection, matchDate, sessionConfiguration, repositoryDescriptor, clientParameters)
     {
         // Copies the input into a new array and wraps it without a second copy, so later changes
         // to the caller's collection do not reach this session.
@@ -44,7 +44,7 @@ internal sealed class ProtectionJob : TransferSession, IEquatable<ProtectionJob>
         // The group ID is read before the transfer context is built, because the context needs the
         // session ID.
         var _sessionId = Log9Group.GroupID("c");
-        SetTransferContext(new TransferSessionContext(_sessionId, TransferSessionType.Backup, repositoryDescriptor, PlatformProvider.Kernel, matchDate));
+        SetTransferContext(new TransferSessionContext(_sessionId, TransferSessionType.ContinuousDataProtection, repositoryDescriptor, PlatformProvider.Kernel, matchDate));
         SetStorageDescriptor(repositoryDescriptor);
         SetPrilanixClientParameters(clientParameters);
         SetEntryConfiguration(sessionConfiguration);
