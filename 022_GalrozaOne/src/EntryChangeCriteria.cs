@@ -46,23 +46,23 @@ internal sealed class EntryChangeCriteria : IEntryTaskCriteria
         if (sourceInformation == null)
             return latestVersion == null || latestVersion.State.HasAny(EntryState.Deleted) ? Event9Transfer.TransferRemove : TaskCode.None;
         if (targetPath is null || latestVersion == null) // we can ignore targetCandidates if we have a latestVersion
-            return Event9Transfer.TransferMissing;
+            return Event9Transfer.New;
         if (latestVersion.State.HasAny(EntryState.Deleted))
-            return Event9Transfer.TransferSource;
+            return Event9Transfer.ReCreated;
         if (entryCriteria.HasAny(TaskCodeCriteria.CheckArchiveBit) && sourceInformation.Attributes.HasAny(EntryVersionAttributes.Archive))
         {
             Log9.WriteDebug($"Changed (archive): {entryPath.ToPlatformOrUri()}");
-            return Event9Transfer.TransferChanged;
+            return Event9Transfer.Changed;
         }
         if (entryCriteria.HasAny(TaskCodeCriteria.CheckLastWriteTime) && sourceInformation.Version > latestVersion.Version)
         {
             Log9.WriteDebug($"Changed (date): {entryPath.ToPlatformOrUri()}");
-            return Event9Transfer.TransferChanged;
+            return Event9Transfer.Changed;
         }
         if (latestVersion.State.HasAny(EntryState.Corrupted))
-            return Event9Transfer.TransferIntegrityCheck;
+            return Event9Transfer.Corrupted;
         if (IsDigestTime(targetVersions, latestVersion))
-            return Event9Transfer.TransferIntegrityCheck;
+            return Event9Transfer.Corrupted;
         return TaskCode.None;
     }
 

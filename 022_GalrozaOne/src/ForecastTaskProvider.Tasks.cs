@@ -42,7 +42,7 @@ internal sealed partial class ForecastTaskProvider
                 var destinationVersions = destinationFileSystem.Exists(destinationChild, EntryAccess.Exists)
                     ? destinationFileSystem.GetLatestVersionEvent(destinationChild, EntryAccess.ReadData, null, null)?.ToArray()
                     : null;
-                TaskCode code = destinationVersions is { Length: > 0 } ? Event9Transfer.TransferChanged : Event9Transfer.TransferMissing;
+                TaskCode code = destinationVersions is { Length: > 0 } ? Event9Transfer.Changed : Event9Transfer.New;
                 if (wantFullUpload || destinationVersions is not { Length: > 0 })
                     yield return new EntryTask(code, sourceChild, version, destinationChild, destinationVersions, version.Version,
                         null, context.Start, EntryTaskOptions.None, TaskCodeCriteria.Default);

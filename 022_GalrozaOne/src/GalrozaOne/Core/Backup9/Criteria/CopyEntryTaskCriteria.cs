@@ -18,7 +18,7 @@ namespace GalrozaOne.Core.Backup9.Criteria
 			// NoMatch is checked before Denied, so a state carrying both flags records NoMatch.
 			// HasAny matches any set flag, while the Ok check needs an exact value.
 			if (fromEntryInformation.State.HasAny(EntryState.NoMatch))
-				return (TaskCode)Event9Archive.NoMatch;
+				return (TaskCode)Event9Archive.OutOfSelection;
 			if (fromEntryInformation.State.HasAny(EntryState.Denied))
 				return (TaskCode)Event9Archive.Denied;
 			// Any other flag combined with Ok fails this test and falls through to TaskCode.None.
