@@ -422,9 +422,9 @@ private (Event9TransferMode? TransferMode, Log9Level? LogLevel, IOEvent IOEvent,
         // the entry is locked, so try to read it through the component system
         if (componentSystem is null)
             return (null, null, default(IOEvent), false);
-        // This is set before the unsafe path is requested, so the hot-backup mode applies to this
+        // This is set before the unsafe path is requested, so the open-file mode applies to this
         // fallback attempt.
-        transferMode = Event9TransferMode.HotBackup;
+        transferMode = Event9TransferMode.Open;
         var unsafePath = componentSystem.GetUnSafePath(sourcePath);
         // When no unsafe path is available, the original sharing violation is rethrown to
         // ProcessCopy2, which records it as an error.
@@ -447,7 +447,7 @@ private (Event9TransferMode? TransferMode, Log9Level? LogLevel, IOEvent IOEvent,
         // case where UseChangeTracking had been added.
         return CopyVersion(mode, sourceFileSystem, copyPath, sourceEvent, targetFileSystem, targetPath, targetVersion, backupController, context, auditScope, Log9Level.Information, transferMode.Value, GetCopyOptions());
     }
-    catch (FileSystem9EntryNotFoundException) when (transferMode == Event9TransferMode.HotBackup && sourceFileSystem.Exists(sourcePath))
+    catch (FileSystem9EntryNotFoundException) when (transferMode == Event9TransferMode.Open && sourceFileSystem.Exists(sourcePath))
     {
         context.Record(CoreEvent9.TransferEntryNotProcessedErrorNoHotbackup.GetLog9Entry(new ProtectedPathValue(sourcePath, context.EncryptionKey)));
         return (null, null, default(IOEvent), false);
@@ -465,7 +465,7 @@ private static Event9TransferMode GetTransferMode(EntryPath sourcePath, ICompone
         return Event9TransferMode.Snapshot;
     }
     copyPath = sourcePath;
-    return Event9TransferMode.Direct;
+    return Event9TransferMode.Closed;
 }
 
 /// <summary>

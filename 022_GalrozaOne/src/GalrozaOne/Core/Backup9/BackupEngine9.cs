@@ -918,7 +918,7 @@ namespace GalrozaOne.Core.Backup9
 
                 // get mode
                 Event9TransferMode? mode = componentFiles is { } && componentFiles.Contains(entryTask.SourceEntry)
-                    ? Event9TransferMode.Synchronized
+                    ? Event9TransferMode.Component
                     : null;
                 // get post copy action
                 var postCopyAction = postProcess ? entryTaskProvider.PostCopy : default(PostCopy);
