@@ -9,6 +9,7 @@ namespace GalrozaOne.Utility;
 /// </summary>
 public static class SpanExtensions
 {
+#if !NET8_0_OR_GREATER
     /// <summary>
     /// Converts span to an immutable array.
     /// </summary>
@@ -26,6 +27,7 @@ public static class SpanExtensions
         // non-default array.
         return builder.MoveToImmutable();
     }
+#endif
 
     /// <summary>
     /// Determines whether the specified span is a span of zeroes.

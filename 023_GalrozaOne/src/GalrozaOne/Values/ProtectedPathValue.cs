@@ -33,6 +33,11 @@ public class ProtectedPathValue : AnyValue<EntryPath>
     /// The base value is the anonymized path when there is one, so the readable path never holds
     /// the clear form of a protected path.
     /// </summary>
+    public ProtectedPathValue(EntryPath path, LogEncryptionKey? encryptionKey, OSKernelType? kernelType = null)
+        : this(EncryptAndEncode(path, encryptionKey, kernelType))
+    {
+    }
+
     private ProtectedPathValue(PathPayload data)
         : base("path", data.AnonymizedPath ?? data.ClearOrAnonymizedPath)
     {
