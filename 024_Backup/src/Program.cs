@@ -42,7 +42,7 @@ internal sealed partial class AgentProgram
 			return;
 
 		// the new domain will be saved if a crash occurs
-		AgentStatus.Instance.SetStep(AgentStatusStep.LaunchingProgram);
+		AgentStatus.Instance.SetStep(AgentStatusStep.Loading);
 
 		// Installs a crash save folder for unhandled crashes
 		AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
@@ -72,18 +72,18 @@ internal sealed partial class AgentProgram
 			// Memory watching starts before configuration is loaded, so the load itself is already
 			// under watch.
 			MemoryWatcher.Start(new MemoryWatcherParameters(null, UnitsUtility.MiB(5), 0.2, UnitsUtility.MiB(20), UnitsUtility.mn(5)));
-			AgentStatus.Instance.SetStep(AgentStatusStep.MemoryWatcher);
+			AgentStatus.Instance.SetStep(AgentStatusStep.Loaded);
 			AgentStatus.Instance.SetStep(AgentStatusStep.LoadingConfiguration);
 			var bootConfiguration = factory.Get<AgentConfiguration>();
 			var account = bootConfiguration.CoreAccount;
 			Log9.WriteDebug($"Loaded account: {account}");
-			AgentStatus.Instance.SetStep(AgentStatusStep.DataKey);
+			AgentStatus.Instance.SetStep(AgentStatusStep.CheckingDataKey);
 			bootConfiguration.CheckDataKey();
-			AgentStatus.Instance.SetStep(AgentStatusStep.Log);
+			AgentStatus.Instance.SetStep(AgentStatusStep.CreatingLogWriter);
 			using var log = CreateLogWriter(factory);
 
 			Log9.WriteDebug("Creating backup request handler...");
-			AgentStatus.Instance.SetStep(AgentStatusStep.RequestHandler);
+			AgentStatus.Instance.SetStep(AgentStatusStep.CreatingRequestHandler);
 			var requestHandler = factory.Get<BackupRequestHandler>();
 			// When the parent asks for console sharing, the agent attaches to that process's
 			// terminal.
@@ -94,28 +94,28 @@ internal sealed partial class AgentProgram
 				terminal.Control += HandleTerminalEvent;
 			};
 
-			AgentStatus.Instance.SetStep(AgentStatusStep.TerminalSetup);
+			AgentStatus.Instance.SetStep(AgentStatusStep.CheckingObfuscation);
 			AppDomainUtility.CheckObfuscation(AppDomain.CurrentDomain);
 
 			Log9.WriteDebug("Getting TransferSessionsProvider...");
 			var sessionProvider = factory.Get<TransferSessionsProvider>();
 			sessionProvider.SendIdleKeepAlive = true;
-			AgentStatus.Instance.SetStep(AgentStatusStep.AgentConfiguration);
+			AgentStatus.Instance.SetStep(AgentStatusStep.LoadingAccount);
 			var agentConfiguration = factory.Get<AgentConfiguration>();
 			// This call returns at once and the upload runs in the background, so a slow server
 			// does not delay startup.
 			RunDumpUploader(agentConfiguration);
-			AgentStatus.Instance.SetStep(AgentStatusStep.ContinuousCheck);
+			AgentStatus.Instance.SetStep(AgentStatusStep.CheckingCDPSessions);
 			// The continuous sessions left unended by a previous run are resolved before a new
 			// continuous session is opened, so the two never overlap.
 			TransferSessionsProvider.CheckUnendedContinuousSessions(agentConfiguration.CoreAccount!, agentConfiguration.CoreAccountServerNodes, agentConfiguration.PrilanixClientParameters);
 			using var continuous = sessionProvider.Continuous(agentConfiguration, agentConfiguration.PrilanixClientParameters);
 			Log9.WriteDebug("Creating messaging server...");
-			AgentStatus.Instance.SetStep(AgentStatusStep.MessagingServer);
+			AgentStatus.Instance.SetStep(AgentStatusStep.CreatingMessagingServer);
 			using var server = CreateMessagingServer();
 
 			Log9.WriteDebug("Running request handler");
-			AgentStatus.Instance.SetStep(AgentStatusStep.RequestHandlerRunning);
+			AgentStatus.Instance.SetStep(AgentStatusStep.Running);
 			// A missing parent PID is passed as zero; a larger value is truncated by the cast to
 			// int.
 			requestHandler.Run(server, (int)ppid.Value.GetValueOrDefault());

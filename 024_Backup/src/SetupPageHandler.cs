@@ -2,7 +2,7 @@
 
 using System.Diagnostics;
 using System.Net;
-using System.Web;
+using HttpUtility = System.Web.HttpUtility;
 using GalrozaOne.Agent.Configuration;
 using GalrozaOne.Aspect;
 using GalrozaOne.Backup.Api.Objects;

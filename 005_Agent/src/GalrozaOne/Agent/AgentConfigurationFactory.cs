@@ -112,7 +112,7 @@ public class AgentConfigurationFactory : SingletonsSubFactory
 
         // can't use proper logging mechanism because here, configuration is still not loaded, etc...
         var log9Entry = (fromLocal ? CoreEvent9.AdministrationConfigurationAgentLocal : CoreEvent9.AdministrationConfigurationAgentServer).GetLog9Entry()
-            .WithValue(ValueInstance.Account, coreAccount.AccountName)
+            .WithValue(GalrozaOne.Core.ValueInstance.Account, coreAccount.AccountName)
             .WithValue("old", oldContent==null?null:AnyValue.FromString(oldContent))
             .WithValue("new", newContent==null?null:AnyValue.FromString(newContent));
         // A fresh client is created and disposed per change, since the regular logging pipeline

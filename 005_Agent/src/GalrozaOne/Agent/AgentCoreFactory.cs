@@ -1,6 +1,6 @@
 using GalrozaOne.Agent.Configuration;
 using GalrozaOne.Agent.Log;
-using GalrozaOne.Agent.Update;
+using GalrozaOne.Updater;
 using GalrozaOne.Backup.Api;
 using GalrozaOne.Backup.Core;
 using GalrozaOne.Backup.Core.Report.Configuration;
@@ -128,7 +128,7 @@ public static class AgentCoreFactory
             // server.
             var evt = fromLocal ? CoreEvent9.AdministrationConfigurationAgentLocal : CoreEvent9.AdministrationConfigurationAgentServer;
             var log = evt.GetLog9Entry()
-                .WithValue(ValueInstance.Account, (AccountNameValue)coreAccount.AccountName)
+                .WithValue(GalrozaOne.Core.ValueInstance.Account, (AccountNameValue)coreAccount.AccountName)
                 .WithValue("old", oldContent == null ? null : Dimensional.Value.FromString(oldContent))
                 .WithValue("new", newContent == null ? null : Dimensional.Value.FromString(newContent));
             // The single log entry is written to the server under the core account.

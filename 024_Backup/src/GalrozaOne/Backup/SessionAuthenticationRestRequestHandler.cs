@@ -103,11 +103,11 @@ namespace GalrozaOne.Backup
             HttpIdentityProvider.Localhost = isLocalhost;
             HttpIdentityProvider.SessionData = new ConcurrentDictionary<string, object>();
             // Local callers skip session and account checks entirely for methods that allow it.
-            if (method.AuthenticationType == RestMethodAuthenticationType.UseAuthenticationConfigurationOrUserIfLocalhost && isLocalhost)
+            if (method.AuthenticationType == RestMethodAuthenticationType.AnonymousLocalOrWwwAuthenticate && isLocalhost)
                 return true;
             // A session found in the cache authorizes the request without an authenticated account
             // name, and its stored data becomes the request's session data.
-            if (method.AuthenticationType == RestMethodAuthenticationType.UseAuthenticationConfiguration &&
+            if (method.AuthenticationType == RestMethodAuthenticationType.Session &&
                 !sessionId.IsNullOrEmpty() && _cache.TryGet(sessionId, out var dictionary))
             {
                 HttpIdentityProvider.SessionData = dictionary;
@@ -120,7 +120,7 @@ namespace GalrozaOne.Backup
             var accountName = AccountName.FromLocalFullName(context.AuthenticatedUserName);
             if (accountName == null)
                 // if anonymous is allowed, redirect elsewhere will be done afterwards
-                return method.AuthenticationType == RestMethodAuthenticationType.Anonymous;
+                return method.AuthenticationType == RestMethodAuthenticationType.None;
 
             // The provider gets the core account only when the caller is that account; anyone else
             // gets null so a previous value is not reused.

@@ -13,7 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Web;
+using HttpUtility = System.Web.HttpUtility;
 using GalrozaOne.Backup.Logic.Login;
 using GalrozaOne.Core.Objects.Security;
 using System;

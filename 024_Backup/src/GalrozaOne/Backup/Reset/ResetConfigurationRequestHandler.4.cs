@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Net;
 using System.Text;
-using System.Web;
+using HttpUtility = System.Web.HttpUtility;
 using GalrozaOne.Agent.Configuration;
 using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Backup.Setup;

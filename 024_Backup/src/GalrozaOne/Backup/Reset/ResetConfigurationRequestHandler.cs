@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Web;
+using HttpUtility = System.Web.HttpUtility;
 using GalrozaOne.Http;
 using GalrozaOne.Http.IO.ContentStream;
 using GalrozaOne.IO.FS9;

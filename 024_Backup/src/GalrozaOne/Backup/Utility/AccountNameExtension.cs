@@ -33,12 +33,12 @@ namespace GalrozaOne.Backup.Utility
 
                 ((AgentBootConfiguration)agentConfiguration).Reload(true);
                 // A null core account means the credentials were refused; only a connection
-                // failure maps to CantConnect, other exceptions propagate.
-                return coreAccount == null ? AccountCheckResult.IncorrectPassword : AccountCheckResult.OK;
+                // failure maps to ConnectionError, other exceptions propagate.
+                return coreAccount == null ? AccountCheckResult.AccountNotFoundOrWrongPassword : AccountCheckResult.OK;
             }
             catch (FileSystem9ConnectionException)
             {
-                return AccountCheckResult.CantConnect;
+                return AccountCheckResult.ConnectionError;
             }
         }
     }
