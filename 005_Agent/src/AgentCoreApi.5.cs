@@ -541,4 +541,44 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
         ((AgentCoreApi)target).ApplyContinuousDataProtectionSettings((CDPSettings)arguments[0]);
         return null;
     }
+
+    /// <summary>
+    /// Deconfigures the account: clears the unconfirmed account and the authentication key.
+    /// </summary>
+    public void DeconfigureAccount() =>
+        ProceedExecutionPoint([], nameof(DeconfigureAccount), nameof(ClearAuthentication), nameof(InvokeClearAuthentication));
+
+    /// <summary>
+    /// Deletes a selection set.
+    /// </summary>
+    public void DeleteSelectionSet(string selectionSetID) =>
+        ProceedExecutionPoint([selectionSetID], nameof(DeleteSelectionSet), nameof(RemoveSelectionSet), nameof(InvokeRemoveSelectionSet), typeof(string));
+
+    /// <summary>
+    /// Saves an edition session into the configuration.
+    /// </summary>
+    public void SaveEdit(string editSet) =>
+        ProceedExecutionPoint([editSet], nameof(SaveEdit), nameof(ApplyMemoryConfiguration), nameof(InvokeApplyMemoryConfiguration), typeof(string));
+
+    /// <summary>
+    /// Sets the continuous data protection per selection set.
+    /// </summary>
+    public void SetContinuousSchedules(CDPSelectionSet[] selectionSets) =>
+        ProceedExecutionPoint([selectionSets], nameof(SetContinuousSchedules), nameof(SetContinuousDataProtection), nameof(InvokeSetContinuousDataProtection), typeof(CDPSelectionSet[]));
+
+    /// <summary>
+    /// Sets the continuous data protection settings.
+    /// </summary>
+    public void SetContinuousSchedulesSettings(CDPSettings? settings) =>
+        ProceedExecutionPoint([settings], nameof(SetContinuousSchedulesSettings), nameof(ApplyContinuousDataProtectionSettings), nameof(InvokeApplyContinuousDataProtectionSettings), typeof(CDPSettings));
+
+    /// <summary>
+    /// Calls an execution point through its advices, as the public methods above do: the public entry point, the
+    /// instance method that does the work (same parameter types) and the static invoker that calls it.
+    /// </summary>
+    private object ProceedExecutionPoint(object[] arguments, string publicName, string innerName, string invokerName, params Type[] parameterTypes) =>
+        AdviceInvoker.Proceed(this, arguments,
+            typeof(AgentCoreApi).GetMethod(publicName, parameterTypes).MethodHandle,
+            typeof(AgentCoreApi).GetMethod(innerName, BindingFlags.NonPublic | BindingFlags.Instance, null, parameterTypes, null).MethodHandle,
+            typeof(AgentCoreApi).GetMethod(invokerName, BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(object), typeof(object[]) }, null).MethodHandle);
 }

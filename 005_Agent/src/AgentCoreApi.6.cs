@@ -136,7 +136,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     }
 
     [ExecutionPoint]
-    private void SetSupervisionReportConfiguration(PermissionedSupervisionReportConfiguration reportConfiguration)
+    public void SetSupervisionReportConfiguration(PermissionedSupervisionReportConfiguration reportConfiguration)
     {
         if (GetReportConfiguration().GetEmailSupervisionReports().Source.IsWritable)
             GetReportConfiguration().EmailSupervisionReports = reportConfiguration.Send;
@@ -283,4 +283,13 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         else
             agentConfiguration.FollowSymlinks.Remove(path);
     }
+
+    // The API members whose work the execution points above do
+    void IAgentCoreApi9.SetPresentationConfiguration(PresentationPreferences presentationPreferences) => SetPresentationPreferences(presentationPreferences);
+    void IAgentCoreApi9.SetTransferReportConfiguration(ConfigurationEmail configurationEmail) => SetEmailConfiguration(configurationEmail);
+    void IAgentCoreApi9.SetSmartRestoreCheckSettings(SRCSettings srcSettings) => SetSmartRestoreCheck(srcSettings);
+    void IAgentCoreApi9.SetSelectionSetOptions(string selectionSetID, SelectionSetOptions selectionSetOptions) => SetSelectionSetCommands(selectionSetID, selectionSetOptions);
+    void IAgentCoreApi9.SetSelection(EntryPath path, string[]? includeSelectionSets, string[]? excludeSelectionSets, string? editSet) => ApplyEntryBackupStates(path, includeSelectionSets, excludeSelectionSets, editSet);
+    void IAgentCoreApi9.SetFilters(EntryPath path, Filters filters, string? editSet) => SetPathFilters(path, filters, editSet);
+    void IAgentCoreApi9.SetRetention(EntryPath path, RetentionStep[] retentionSteps, string? editSet) => SetRetentionSteps(path, retentionSteps, editSet);
 }

@@ -79,13 +79,13 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     #region Script set
 
     public void SetSelectionSetBackupStartScript(string name, CustomEvent value)
-        => SetSelectionSetBackupScript(name, set => set.BackupStartScript, value);
+        => SetBackupStartCommand(name, value);
 
     public void SetSelectionSetBackupEndScript(string name, CustomEvent value)
-        => SetSelectionSetBackupScript(name, set => set.BackupEndScript, value);
+        => SetBackupEndCommand(name, value);
 
     public void SetSelectionSetBackupFileErrorScript(string name, CustomEvent value)
-        => SetSelectionSetBackupScript(name, set => set.BackupFileErrorScript, value);
+        => SetBackupFileErrorCommand(name, value);
 
     #endregion Script set
     // end-snippet

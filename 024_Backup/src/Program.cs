@@ -26,6 +26,7 @@ using GalrozaOne.MetaAssembly;
 using GalrozaOne.MetaAssembly.One;
 using GalrozaOne.Memory;
 using GalrozaOne.Reflection;
+using GalrozaOne.Remoting;
 using GalrozaOne.Server;
 using GalrozaOne.Server.Client.Unified;
 using GalrozaOne.Threading;
@@ -183,9 +184,15 @@ internal sealed partial class AgentProgram
 		});
 	}
 
+	/// <summary>
+	/// Creates the server the engine sends its requests through (local sockets, on the port its client connects to).
+	/// </summary>
+	internal static IMessagingServer CreateMessagingServer() => Messaging.CreateSocketServer();
+
 	internal static void CheckServerConnection()
 	{
-		const string host = "key.vendor.example";
+		// the host probed is a setting, so that a run can point it at this machine
+		var host = Environment.GetEnvironmentVariable("GALROZAONE_DIAGNOSE_HOST") ?? "key.vendor.example";
 		var parameters = HttpClientParameters.Default with
 		{
 			CertificateValidation = (_, xs, ssl) =>
