@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalrozaOne;
-using GalrozaOne.Backup.Api.BackupObjects;
 using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core.Backup9;
 using GalrozaOne.Core.Backup9.Criteria;
@@ -17,7 +16,6 @@ using GalrozaOne.Log;
 using GalrozaOne.Utility;
 using GalrozaOne.Values;
 using Log9 = GalrozaOne.Log.Log9;
-using static GalrozaOne.IO.FS9.Security.Constants;
 
 /// <summary>
 /// Determines the transfer task of an entry from its source information and its target versions
@@ -36,7 +34,7 @@ internal sealed class EntryChangeCriteria : IEntryTaskCriteria
     {
         _integrityCheckLevel = integrityCheckLevel;
         _rehashWeeks = rehashWeeks ?? 13;
-        _rehashWeekBucket = (int)((Time.Now.DateTimeOffset - DateTimeOffset.MinValue).TotalDays % _rehashWeeks);
+        _rehashWeekBucket = (int)((GalrozaOne.Time.Now.DateTimeOffset - DateTimeOffset.MinValue).TotalDays % _rehashWeeks);
     }
 
     TaskCode IEntryTaskCriteria.GetTaskCode(EntryPath entryPath, EntryVersionInformation? sourceInformation,

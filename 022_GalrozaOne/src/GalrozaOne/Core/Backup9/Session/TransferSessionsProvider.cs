@@ -1,3 +1,4 @@
+using GalrozaOne.Backup.Core;
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
@@ -32,6 +33,7 @@ using GalrozaOne.SystemService;
 using GalrozaOne.Threading;
 using GalrozaOne.Utility;
 using GalrozaOne.Values;
+using Event9 = GalrozaOne.Log.Event9;
 using JetBrains.Annotations;
 using GalrozaOne.Server.Client.Http;
 
@@ -560,7 +562,7 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
             // lock and registers as running on its own fiber.
             using (GetRunningLock(threadContext, out _))
             {
-                var level = backupEngine.Restore(threadContext, BrandingConfiguration, PresentationConfiguration);
+                var level = backupEngine.RunBackupSession(threadContext, BrandingConfiguration, PresentationConfiguration);
                 Log9.WriteDebug("Restore ended");
                 NotifyUser(threadContext, level, PresentationConfiguration, BrandingConfiguration);
             }
