@@ -17,7 +17,7 @@ using GalrozaOne.Utility;
 #endregion
 
 [LightDispose]
-internal sealed class SetupPageHandler : IHttpRequestHandler
+internal sealed class SetupPageHandler : IHttpRequestHandler, GalrozaOne.IAutoDisposable
 {
     private AgentConfiguration _configuration;
 
@@ -26,7 +26,7 @@ internal sealed class SetupPageHandler : IHttpRequestHandler
         _configuration = configuration;
     }
 
-    void IAutoDisposable.LightDispose(bool disposing)
+    void GalrozaOne.IAutoDisposable.LightDispose(bool disposing)
     {
     }
 

@@ -21,7 +21,7 @@ using GalrozaOne.Utility;
 using GalrozaOne.Agent.Configuration;
 using GalrozaOne.Agent.Configuration.Reflection;
 
-namespace GalrozaOne.Agent;
+using GalrozaOne.Agent;
 
 /// <summary>
 /// Core API

@@ -11,7 +11,6 @@ using GalrozaOne.Activity;
 using GalrozaOne.Backup.Api;
 using GalrozaOne.Backup.Reset;
 using GalrozaOne.Core.Backup9.Session;
-using GalrozaOne.Core.Cryptography;
 using GalrozaOne.Core.Exceptions;
 using GalrozaOne.Core.Http;
 using GalrozaOne.Core.Objects.Security;
@@ -487,7 +486,7 @@ namespace GalrozaOne.Backup
             return result;
         }
 
-        private void UpdateProductIdentity(object sender, Core.Configuration.Stack.ConfigurationStackChangeEventArgs e)
+        private void UpdateProductIdentity(object sender, GalrozaOne.Core.Configuration.Stack.ConfigurationStackChangeEventArgs e)
         {
             UpdateProductIdentity();
         }

@@ -17,7 +17,6 @@ using System;
 using System.Linq.Expressions;
 using GalrozaOne.Agent.Configuration;
 using GalrozaOne.Backup.Api.Objects;
-using GalrozaOne.Backup.Api.Server;
 using GalrozaOne.Backup.Setup;
 using GalrozaOne.Backup.Utility;
 using GalrozaOne.Core.Objects.Security;

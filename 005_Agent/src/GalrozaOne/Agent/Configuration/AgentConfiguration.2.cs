@@ -19,7 +19,7 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     /// <summary>
     /// Defines whether or not user-configured filters are merged with global configuration
     /// </summary>
-    public ConfigurationSourcedValue<bool> GetMergeUserFilters(ConfigurationGetFlags flags = ConfigurationGetFlags.Default) => ConfigurationStack.Get("Configuration.Node.Filters.MergeUser", false, flags);
+    public ConfigurationSourcedValue<bool> GetMergeUserFilters(ConfigurationGetFlags flags = ConfigurationGetFlags.None) => ConfigurationStack.Get("Configuration.Node.Filters.MergeUser", false, flags);
 
     /// <summary>
     /// Gets a value indicating whether this instance has the user-defined configuration filters merged with global configuration.
@@ -37,7 +37,7 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     /// <summary>
     /// Defines whether or not user-configured security level is merged with global configuration
     /// </summary>
-    public ConfigurationSourcedValue<bool> GetMergeUserSecurity(ConfigurationGetFlags flags = ConfigurationGetFlags.Default) => ConfigurationStack.Get("Configuration.Node.Security.MergeUser", false, flags);
+    public ConfigurationSourcedValue<bool> GetMergeUserSecurity(ConfigurationGetFlags flags = ConfigurationGetFlags.None) => ConfigurationStack.Get("Configuration.Node.Security.MergeUser", false, flags);
 
     /// <summary>
     /// Gets a value indicating whether this instance has the user-defined security level merged with global one.
@@ -54,7 +54,7 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     /// <summary>
     /// Defines whether or not user-configured retention is merged with global configuration
     /// </summary>
-    public ConfigurationSourcedValue<bool> GetMergeUserRetention(ConfigurationGetFlags flags = ConfigurationGetFlags.Default) => ConfigurationStack.Get<bool>((IEnumerable<string>)mergeUserRetentionKeys, false, flags);
+    public ConfigurationSourcedValue<bool> GetMergeUserRetention(ConfigurationGetFlags flags = ConfigurationGetFlags.None) => ConfigurationStack.Get<bool>((IEnumerable<string>)mergeUserRetentionKeys, false, flags);
 
     /// <summary>
     /// Gets a value indicating whether this instance has the user-defined retention level merged with global one.
@@ -75,7 +75,7 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     /// Gets the favorites.
     /// </summary>
     /// <returns></returns>
-    public ConfigurationSourcedValue<ISet<EntryPath>> GetFavorites(ConfigurationGetFlags flags = ConfigurationGetFlags.Default) => ConfigurationStack.Get<ISet<EntryPath>>("Configuration.Node.Favorites", null, flags);
+    public ConfigurationSourcedValue<ISet<EntryPath>> GetFavorites(ConfigurationGetFlags flags = ConfigurationGetFlags.None) => ConfigurationStack.Get<ISet<EntryPath>>("Configuration.Node.Favorites", null, flags);
 
     /// <summary>
     /// Favorite entries (purely informational, not used in backup)
@@ -103,7 +103,7 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     /// Reads the local replication targets.
     /// </summary>
     /// <returns></returns>
-    private ISet<EntryPath> ReadLocalReplicationTargets() => GetLocalReplicationTargetsInternal(ConfigurationGetFlags.Default).Value;
+    private ISet<EntryPath> ReadLocalReplicationTargets() => GetLocalReplicationTargetsInternal(ConfigurationGetFlags.None).Value;
 
     /// <summary>
     /// Sets the local replication targets.
@@ -115,7 +115,7 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     /// Gets the selection.
     /// </summary>
     /// <returns></returns>
-    public ConfigurationSourcedValue<ISet<ConfigurationNodeSelection>> GetSelection(ConfigurationGetFlags flags = ConfigurationGetFlags.Default) => ConfigurationStack.Get<ISet<ConfigurationNodeSelection>>("Configuration.Node.Selection", null, flags);
+    public ConfigurationSourcedValue<ISet<ConfigurationNodeSelection>> GetSelection(ConfigurationGetFlags flags = ConfigurationGetFlags.None) => ConfigurationStack.Get<ISet<ConfigurationNodeSelection>>("Configuration.Node.Selection", null, flags);
 
     /// <summary>
     /// Gets or sets the selection (for backup).
@@ -135,7 +135,7 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     /// Gets the mute selection not found.
     /// </summary>
     /// <returns></returns>
-    public ConfigurationSourcedValue<bool> GetMuteSelectionNotFound(ConfigurationGetFlags flags = ConfigurationGetFlags.Default) => ConfigurationStack.Get("Configuration.Node.Selection.MuteNotFound", false, flags);
+    public ConfigurationSourcedValue<bool> GetMuteSelectionNotFound(ConfigurationGetFlags flags = ConfigurationGetFlags.None) => ConfigurationStack.Get("Configuration.Node.Selection.MuteNotFound", false, flags);
 
     /// <summary>
     /// Gets or sets whether or not a warning will be produced when a selection path is not found
@@ -152,7 +152,7 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     /// Gets the filters.
     /// </summary>
     /// <returns></returns>
-    public ConfigurationSourcedValue<ISet<ConfigurationNodeFilter>> GetFilters(ConfigurationGetFlags flags = ConfigurationGetFlags.Default) => ConfigurationStack.Get<ISet<ConfigurationNodeFilter>>("Configuration.Node.Filters", null, flags);
+    public ConfigurationSourcedValue<ISet<ConfigurationNodeFilter>> GetFilters(ConfigurationGetFlags flags = ConfigurationGetFlags.None) => ConfigurationStack.Get<ISet<ConfigurationNodeFilter>>("Configuration.Node.Filters", null, flags);
 
     /// <summary>
     /// Gets or sets the filters (for backup).
@@ -174,7 +174,7 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     /// </summary>
     /// <param name="flags">The flags.</param>
     /// <returns></returns>
-    public ConfigurationSourcedValue<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>> GetUseRct(ConfigurationGetFlags flags = ConfigurationGetFlags.Default) => ConfigurationStack.Get<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>>("Configuration.Node.UseRct", null, flags);
+    public ConfigurationSourcedValue<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>> GetUseRct(ConfigurationGetFlags flags = ConfigurationGetFlags.None) => ConfigurationStack.Get<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>>("Configuration.Node.UseRct", null, flags);
 
     /// <summary>
     /// Gets or sets the value indicating of the node use RCT
@@ -196,7 +196,7 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     /// </summary>
     /// <param name="flags">The flags.</param>
     /// <returns></returns>
-    public ConfigurationSourcedValue<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>> GetUseArchiveBit(ConfigurationGetFlags flags = ConfigurationGetFlags.Default) => ConfigurationStack.Get<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>>("Configuration.Node.UseArchiveBit", null, flags);
+    public ConfigurationSourcedValue<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>> GetUseArchiveBit(ConfigurationGetFlags flags = ConfigurationGetFlags.None) => ConfigurationStack.Get<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>>("Configuration.Node.UseArchiveBit", null, flags);
 
     /// <summary>
     /// Gets or sets the value indicating of the node use archive bit
@@ -216,7 +216,7 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     /// Gets the value indicating whether or not to follow symbolic links.
     /// </summary>
     /// <returns></returns>
-    public ConfigurationSourcedValue<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>> GetFollowSymlinks(ConfigurationGetFlags flags = ConfigurationGetFlags.Default) => ConfigurationStack.Get<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>>("Configuration.Node.FollowSymlinks", null, flags);
+    public ConfigurationSourcedValue<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>> GetFollowSymlinks(ConfigurationGetFlags flags = ConfigurationGetFlags.None) => ConfigurationStack.Get<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>>("Configuration.Node.FollowSymlinks", null, flags);
 
     /// <summary>
     /// Whether or not to follow symbolic links
@@ -236,7 +236,7 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     /// </summary>
     /// <param name="flags">The flags.</param>
     /// <returns></returns>
-    public ConfigurationSourcedValue<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>> GetOpenSymlinks(ConfigurationGetFlags flags = ConfigurationGetFlags.Default) => ConfigurationStack.Get<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>>("Configuration.Node.OpenSymlinks", null, flags);
+    public ConfigurationSourcedValue<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>> GetOpenSymlinks(ConfigurationGetFlags flags = ConfigurationGetFlags.None) => ConfigurationStack.Get<IDictionary<ConfigurationNodePath, ConfigurationNodeBool>>("Configuration.Node.OpenSymlinks", null, flags);
 
     /// <summary>
     /// Gets or sets the value whether or not the agent can open junctions (symlinks) using CreateFile.

@@ -26,7 +26,7 @@ namespace GalrozaOne.Backup.Reset
     /// <summary>
     /// Handles web interface (rest method).
     /// </summary>
-    public class ResetConfigurationRequestHandler : IHttpRequestHandler
+    public class ResetConfigurationRequestHandler : IHttpRequestHandler, IAutoDisposable
     {
         /// <summary>
         /// constructor.

@@ -1,4 +1,3 @@
-using GalrozaOne.Core.Api.Objects;
 using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Http.Utility;
