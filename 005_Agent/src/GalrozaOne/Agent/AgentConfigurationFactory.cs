@@ -12,7 +12,6 @@ using GalrozaOne.MetaAssembly.One;
 using GalrozaOne.Reflection;
 using GalrozaOne.Server;
 using GalrozaOne.Server.Strategy;
-using GalrozaOne.Server.Strategy.Api;
 using GalrozaOne.Utility;
 using JetBrains.Annotations;
 using System.Diagnostics;

@@ -19,7 +19,6 @@ using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Security.Secret;
 using GalrozaOne.Utility;
 using GalrozaOne.Agent.Configuration;
-using GalrozaOne.Agent.Configuration.Reflection;
 
 using GalrozaOne.Agent;
 

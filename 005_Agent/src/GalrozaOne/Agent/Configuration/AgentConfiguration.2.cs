@@ -1,6 +1,5 @@
 using GalrozaOne.Core.Backup9.Session;
 using GalrozaOne.Core.Configuration;
-using GalrozaOne.Core.Configuration.Ini;
 using GalrozaOne.Core.Configuration.Stack;
 using GalrozaOne.Core.Scheduler;
 using GalrozaOne.IO.FS9;

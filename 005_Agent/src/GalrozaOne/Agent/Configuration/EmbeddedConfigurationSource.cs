@@ -5,7 +5,6 @@ using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
 using GalrozaOne.Core.Configuration;
-using GalrozaOne.Core.Configuration.Default;
 using GalrozaOne.Core.Configuration.Stack;
 using GalrozaOne.Information;
 using GalrozaOne.Information.Platform;
