@@ -1,3 +1,4 @@
+using File = GalrozaOne.Backup.Api.Data.File;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

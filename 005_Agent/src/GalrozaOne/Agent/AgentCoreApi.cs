@@ -1,3 +1,4 @@
+using FileOptions = GalrozaOne.Backup.Api.Data.FileOptions;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;

@@ -117,7 +117,7 @@ namespace GalrozaOne.Backup
         public DateTime? GetNextUpdateSchedule(DateTime? from = null)
         {
             var start = from ?? Time.Now.DateTime;
-            return _configuration.UpdateSchedules.Select(s => (DateTime?)s.GetNext(start)).Min();
+            return _configuration.UpdateSchedules.SelectMany(s => s.Schedules).Select(s => (DateTime?)s.GetNext(start)).Min();
         }
 
         public void CheckUpdateSchedule() => ActivityRegistry.Touch();
