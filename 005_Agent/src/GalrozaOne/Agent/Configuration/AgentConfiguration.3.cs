@@ -133,6 +133,15 @@ public partial class AgentConfiguration : AgentBootConfiguration,
 		=> ConfigurationStack.Set("Configuration.BackupSchedules", schedules);
 
 	/// <summary>
+	/// The backup schedules (Configuration.BackupSchedules)
+	/// </summary>
+	public IList<ConfigurationSchedule> Schedules
+	{
+		get => LoadBackupSchedules();
+		set => SaveBackupSchedules(value);
+	}
+
+	/// <summary>
 	/// Configuration.BackupTargets property
 	/// </summary>
 	private ConfigurationSourcedValue<IDictionary<string, ConfigurationTarget>> GetBackupTargets(ConfigurationGetFlags flags)

@@ -90,6 +90,10 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     private void SetSelectionSetDefinitions(IDictionary<string, ConfigurationSelectionSetDefinition>? value)
         => ConfigurationStack.Set("Configuration.Selection.Set", value);
     /// <summary>
+    /// Gets or sets the selection sets, by identifier.
+    /// </summary>
+    public IDictionary<string, ConfigurationSelectionSetDefinition>? SelectionSets { get => GetSelectionSetDefinitions(); set => SetSelectionSetDefinitions(value); }
+    /// <summary>
     /// Gets whether or not Smart Restore Check is enabled.
     /// </summary>
     public ConfigurationSourcedValue<IDictionary<string, ConfigurationSelectionSetBool>?> GetSmartRestoreCheckEnabled(ConfigurationGetFlags flags = default)
