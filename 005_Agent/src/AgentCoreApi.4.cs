@@ -133,9 +133,9 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // not a merge. Empty arrays therefore reset the path to inherit from its parent.
         selection.Remove(nodeSelection => nodeSelection.Node == path);
         foreach (var addSelectionSet in addSelectionSets)
-            selection.Add(new ConfigurationNodeSelection(path, addSelectionSet, ConfigurationNodeSelectionType.Include));
+            selection.Add(new ConfigurationNodeSelection(path, addSelectionSet, ConfigurationNodeSelectionType.IncludeNode));
         foreach (var removeSelectionSet in removeSelectionSets)
-            selection.Add(new ConfigurationNodeSelection(path, removeSelectionSet, ConfigurationNodeSelectionType.Exclude));
+            selection.Add(new ConfigurationNodeSelection(path, removeSelectionSet, ConfigurationNodeSelectionType.ExcludeNode));
         return false;
     }
 
@@ -169,7 +169,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             filter.Update(new(
                 entryPath,
                 null,
-                [ConfigurationNodeSelection.FromSelectionSet(".", "has-configuration", ConfigurationNodeSelectionType.Include)],
+                [ConfigurationNodeSelection.FromSelectionSet(".", "has-configuration", ConfigurationNodeSelectionType.IncludeNode)],
                 CurrentState: null
             )));
 

@@ -87,7 +87,7 @@ internal sealed class SetupPageHandler : IHttpRequestHandler, GalrozaOne.IAutoDi
             // The account is saved only after the check returns OK. The loop stops at the first
             // account that is saved.
             if (accountName.CheckAccount(password, _configuration) == AccountCheckResult.OK &&
-                AgentConfiguration.TrySetupAccountWithPassword(accountName, password))
+                _configuration.TrySetupAccountWithPassword(accountName, password))
             {
                 Log9.WriteDebugPerformance(stopwatch, $"Account OK");
                 resultMessage = LocalizedResource.GetLocalizedString(() => SetupPageLocales.AgentConfigure);

@@ -409,6 +409,19 @@ namespace GalrozaOne.Agent.Configuration
         }
 
         /// <summary>
+        /// Sets the agent up with an account and its password (the setup page, once the account checked): both are
+        /// saved as the agent's account, which is then loaded again.
+        /// </summary>
+        /// <returns><c>true</c> when the agent now has its account.</returns>
+        public bool TrySetupAccountWithPassword(AccountName accountName, string password)
+        {
+            UnconfirmedAccount = accountName;
+            AuthenticationKey = (AuthenticationKey)password.ToSecureString();
+            Reload(true);
+            return IsAccountConfigured;
+        }
+
+        /// <summary>
         /// Internal method to load the core account (server topology) that is needed for identification (given a certain account name and authkey).
         /// </summary>
         private CoreAccount? LoadCoreAccount(AccountName accountName, Func<AuthenticationKey> authenticationKeyGetter)

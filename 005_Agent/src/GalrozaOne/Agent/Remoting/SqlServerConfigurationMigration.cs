@@ -62,7 +62,7 @@ public static class SqlServerConfigurationMigration
                     var lastPathPart = legacyServer.Key.Parts.Last().Name;
                     // Duplicate selection sets are removed so each include is added only once per
                     // entry.
-                    var selectionSets = legacyServer.Select(cns => cns.SelectionSet).Distinct().ToArray();
+                    var selectionSets = legacyServer.Select(cns => cns.SelectionSetName).Distinct().ToArray();
                     // The fourth part is split on '>'. For "X>Y" the last piece "Y" must equal the
                     // selected node's last name.
                     foreach (var source in servers.Where(cns => lastPathPart == cns.Parts.ElementAt(3).Split('>').Last()))
@@ -120,6 +120,6 @@ public static class SqlServerConfigurationMigration
         // enumerated. With no selection sets, this call only removes.
         selection.Where(cns => cns.Node == source).ToImmutableArray().ForEach(h => selection.Remove(h));
         foreach (var selectionSet in selectionSets)
-            selection.Add(new ConfigurationNodeSelection(source, selectionSet, ConfigurationNodeSelectionType.Include));
+            selection.Add(new ConfigurationNodeSelection(source, selectionSet, ConfigurationNodeSelectionType.IncludeNode));
     }
 }

@@ -28,7 +28,7 @@ namespace GalrozaOne.Backup.Utility
             {
                 // The configuration must be an AgentBootConfiguration; any other type throws an
                 // invalid cast here.
-                var coreAccount = ((AgentBootConfiguration)agentConfiguration).GetCoreAccount(accountName, securePassword);
+                var coreAccount = ((AgentBootConfiguration)agentConfiguration).GetCoreAccount(accountName, (AuthenticationKey)securePassword);
 
                 ((AgentBootConfiguration)agentConfiguration).Reload(true);
                 // A null core account means the credentials were refused; only a connection
