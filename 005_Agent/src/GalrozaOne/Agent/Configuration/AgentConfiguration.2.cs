@@ -111,6 +111,11 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     private void SetLocalReplicationTargets(ISet<EntryPath> targets) => ConfigurationStack.Set("Configuration.Node.LocalReplicationTargetsInternal", targets);
 
     /// <summary>
+    /// Gets or sets the local replication targets.
+    /// </summary>
+    public ISet<EntryPath> LocalReplicationTargets { get => ReadLocalReplicationTargets(); set => SetLocalReplicationTargets(value); }
+
+    /// <summary>
     /// Gets the selection.
     /// </summary>
     /// <returns></returns>

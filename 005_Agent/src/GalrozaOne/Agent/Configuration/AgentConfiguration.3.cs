@@ -135,6 +135,12 @@ public partial class AgentConfiguration : AgentBootConfiguration,
 	/// <summary>
 	/// The backup schedules (Configuration.BackupSchedules)
 	/// </summary>
+	/// <summary>
+	/// The backup schedules, with the source they come from
+	/// </summary>
+	public ConfigurationSourcedValue<IList<ConfigurationSchedule>> GetSchedules(ConfigurationGetFlags flags = default)
+		=> GetBackupSchedules(flags);
+
 	public IList<ConfigurationSchedule> Schedules
 	{
 		get => LoadBackupSchedules();
@@ -155,6 +161,15 @@ public partial class AgentConfiguration : AgentBootConfiguration,
 
 	private void SaveBackupTargets(IDictionary<string, ConfigurationTarget> targets)
 		=> ConfigurationStack.Set("Configuration.BackupTargets", targets);
+
+	/// <summary>
+	/// The backup targets, by key (Configuration.BackupTargets)
+	/// </summary>
+	public IDictionary<string, ConfigurationTarget> BackupTargets
+	{
+		get => LoadBackupTargets();
+		set => SaveBackupTargets(value);
+	}
 
 	/// <summary>
 	/// Gets the scheduler version
