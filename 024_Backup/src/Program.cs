@@ -156,7 +156,7 @@ internal sealed partial class AgentProgram
 	{
 		// Interrupts from the attached parent terminal are ignored so the agent keeps running
 		// until its parent ends it.
-		if (e.Type == TerminalEventType.Interrupt)
+		if (e.Type == TerminalEventType.ControlC)
 			e.IgnoreEvent = true;
 	}
 

@@ -89,7 +89,7 @@ internal sealed class SetupPageHandler : IHttpRequestHandler, GalrozaOne.IAutoDi
             if (accountName.CheckAccount(password, _configuration) == AccountCheckResult.OK &&
                 _configuration.TrySetupAccountWithPassword(accountName, password))
             {
-                Log9.WriteDebugPerformance(stopwatch, $"Account OK");
+                stopwatch.WriteDebugPerformance($"Account OK");
                 resultMessage = LocalizedResource.GetLocalizedString(() => SetupPageLocales.AgentConfigure);
                 haveToSubmitAccount = false;
                 break;

@@ -7,6 +7,7 @@ using GalrozaOne.Backup.Api;
 using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core.Backup9.Session;
 using GalrozaOne.Core.Objects;
+using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Scheduler;
 using GalrozaOne.Information;
 using GalrozaOne.Log;

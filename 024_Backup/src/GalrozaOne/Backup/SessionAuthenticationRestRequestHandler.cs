@@ -44,7 +44,7 @@ namespace GalrozaOne.Backup
         /// The cache
         /// </summary>
         private readonly ICache<string, IDictionary<string, object>> _cache =
-            new MemoryCache<string, IDictionary<string, object>>(10.Minute());
+            new MemoryCache<string, IDictionary<string, object>>(10.Minutes());
         /// <summary>
         /// The cookie parser
         /// </summary>

@@ -10,6 +10,7 @@ using GalrozaOne.Http;
 using GalrozaOne.Http.IO.ContentStream;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Backup.Setup;
+using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Agent.Configuration;
 using GalrozaOne.Backup.Utility;
