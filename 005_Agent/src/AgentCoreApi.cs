@@ -2,13 +2,11 @@ using System.Collections.Immutable;
 using System.Runtime.Versioning;
 using GalrozaOne;
 using GalrozaOne.Agent.Configuration;
-using GalrozaOne.Assembly;
 using GalrozaOne.Backup.Api;
 using GalrozaOne.Backup.Api.Data;
 using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core.Aspect;
 using GalrozaOne.Core.Configuration;
-using GalrozaOne.Core.Configuration.Blocks;
 using GalrozaOne.Core.Configuration.Stack;
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects.Security;
@@ -79,13 +77,13 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     #region Script set
 
     public void SetSelectionSetBackupStartScript(string name, CustomEvent value)
-        => SetSelectionSetBackupScript(name, set => set.BackupStartScript, value);
+        => SetBackupStartCommand(name, value);
 
     public void SetSelectionSetBackupEndScript(string name, CustomEvent value)
-        => SetSelectionSetBackupScript(name, set => set.BackupEndScript, value);
+        => SetBackupEndCommand(name, value);
 
     public void SetSelectionSetBackupFileErrorScript(string name, CustomEvent value)
-        => SetSelectionSetBackupScript(name, set => set.BackupFileErrorScript, value);
+        => SetBackupFileErrorCommand(name, value);
 
     #endregion Script set
     // end-snippet

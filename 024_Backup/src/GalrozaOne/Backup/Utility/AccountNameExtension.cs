@@ -1,4 +1,3 @@
-using GalrozaOne.Core.Api.Objects;
 using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Http.Utility;
@@ -29,16 +28,16 @@ namespace GalrozaOne.Backup.Utility
             {
                 // The configuration must be an AgentBootConfiguration; any other type throws an
                 // invalid cast here.
-                var coreAccount = ((AgentBootConfiguration)agentConfiguration).GetCoreAccount(accountName, securePassword);
+                var coreAccount = ((AgentBootConfiguration)agentConfiguration).GetCoreAccount(accountName, (AuthenticationKey)securePassword);
 
                 ((AgentBootConfiguration)agentConfiguration).Reload(true);
                 // A null core account means the credentials were refused; only a connection
-                // failure maps to CantConnect, other exceptions propagate.
-                return coreAccount == null ? AccountCheckResult.IncorrectPassword : AccountCheckResult.OK;
+                // failure maps to ConnectionError, other exceptions propagate.
+                return coreAccount == null ? AccountCheckResult.AccountNotFoundOrWrongPassword : AccountCheckResult.OK;
             }
             catch (FileSystem9ConnectionException)
             {
-                return AccountCheckResult.CantConnect;
+                return AccountCheckResult.ConnectionError;
             }
         }
     }
