@@ -2,7 +2,7 @@
 
 using System.Diagnostics;
 using System.Net;
-using System.Web;
+using HttpUtility = System.Web.HttpUtility;
 using GalrozaOne.Agent.Configuration;
 using GalrozaOne.Aspect;
 using GalrozaOne.Backup.Api.Objects;
@@ -17,7 +17,7 @@ using GalrozaOne.Utility;
 #endregion
 
 [LightDispose]
-internal sealed class SetupPageHandler : IHttpRequestHandler
+internal sealed class SetupPageHandler : IHttpRequestHandler, GalrozaOne.IAutoDisposable
 {
     private AgentConfiguration _configuration;
 
@@ -26,7 +26,7 @@ internal sealed class SetupPageHandler : IHttpRequestHandler
         _configuration = configuration;
     }
 
-    void IAutoDisposable.LightDispose(bool disposing)
+    void GalrozaOne.IAutoDisposable.LightDispose(bool disposing)
     {
     }
 
@@ -87,9 +87,9 @@ internal sealed class SetupPageHandler : IHttpRequestHandler
             // The account is saved only after the check returns OK. The loop stops at the first
             // account that is saved.
             if (accountName.CheckAccount(password, _configuration) == AccountCheckResult.OK &&
-                AgentConfiguration.TrySetupAccountWithPassword(accountName, password))
+                _configuration.TrySetupAccountWithPassword(accountName, password))
             {
-                Log9.WriteDebugPerformance(stopwatch, $"Account OK");
+                stopwatch.WriteDebugPerformance($"Account OK");
                 resultMessage = LocalizedResource.GetLocalizedString(() => SetupPageLocales.AgentConfigure);
                 haveToSubmitAccount = false;
                 break;

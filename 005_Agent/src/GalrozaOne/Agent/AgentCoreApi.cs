@@ -1,3 +1,4 @@
+using FileOptions = GalrozaOne.Backup.Api.Data.FileOptions;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -19,9 +20,8 @@ using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Security.Secret;
 using GalrozaOne.Utility;
 using GalrozaOne.Agent.Configuration;
-using GalrozaOne.Agent.Configuration.Reflection;
 
-namespace GalrozaOne.Agent;
+using GalrozaOne.Agent;
 
 /// <summary>
 /// Core API

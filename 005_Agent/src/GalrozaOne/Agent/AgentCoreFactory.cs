@@ -1,21 +1,15 @@
 using GalrozaOne.Agent.Configuration;
-using GalrozaOne.Agent.Log;
-using GalrozaOne.Agent.Update;
+using GalrozaOne.Updater;
 using GalrozaOne.Backup.Api;
 using GalrozaOne.Backup.Core;
-using GalrozaOne.Backup.Core.Report.Configuration;
 using GalrozaOne.Core;
-using GalrozaOne.Core.Api;
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Core.Configuration.Stack;
-using GalrozaOne.Core.Extensions;
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Scheduler;
 using GalrozaOne.Core.Strategy;
 using GalrozaOne.Core.Values;
-using GalrozaOne.IO.FS;
 using GalrozaOne.Log;
-using GalrozaOne.Log.Extensions;
 using GalrozaOne.MetaAssembly;
 using GalrozaOne.Net;
 using GalrozaOne.Server;
@@ -128,7 +122,7 @@ public static class AgentCoreFactory
             // server.
             var evt = fromLocal ? CoreEvent9.AdministrationConfigurationAgentLocal : CoreEvent9.AdministrationConfigurationAgentServer;
             var log = evt.GetLog9Entry()
-                .WithValue(ValueInstance.Account, (AccountNameValue)coreAccount.AccountName)
+                .WithValue(GalrozaOne.Core.ValueInstance.Account, (AccountNameValue)coreAccount.AccountName)
                 .WithValue("old", oldContent == null ? null : Dimensional.Value.FromString(oldContent))
                 .WithValue("new", newContent == null ? null : Dimensional.Value.FromString(newContent));
             // The single log entry is written to the server under the core account.
