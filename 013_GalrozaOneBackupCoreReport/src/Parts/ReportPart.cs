@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Text;
 using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.Markdown;
 using GalrozaOne.Server.Client.Unified;
 using GalrozaOne.Utility;
 
@@ -8,7 +9,8 @@ namespace GalrozaOne.Backup.Core.Report.Parts;
 
 /// <summary>
 /// A part of a report: the data it needs, the named parameters it prepares from the report data and the markdown
-/// template (embedded resource "&lt;part type name&gt;.md" beside the part) it fills with them.
+/// template (embedded resource "&lt;part type name&gt;.md" beside the part) it fills with them, through the markdown
+/// pre-processor ("{{name:format}}" values, "#@ list > item … @#" repeated blocks).
 /// A template line starting with "# " is the report title: it is given apart and left out of the body.
 /// </summary>
 public abstract class ReportPart
@@ -34,7 +36,7 @@ public abstract class ReportPart
     public virtual ReportAttachment GetReportAttachment(PrilanixApi9Client prilanixApiClient, ReportData data, CultureInfo cultureInfo, int maximumSize, string attachmentPassword) => null;
 
     /// <summary>
-    /// Gives the markdown of this part (null when it shows nothing) and its title line (null when it has none).
+    /// Gives the markdown of this part (null when it shows nothing), ending with a line break, and its title line (null when it has none).
     /// </summary>
     /// <param name="data">The report data.</param>
     /// <param name="percent">The share of the content to show (1.0: all), lowered when the report is too large.</param>
@@ -47,7 +49,7 @@ public abstract class ReportPart
         var template = LoadMarkdown(data, namedParameters, cultureInfo);
         if (template == null)
             return (null, null);
-        var markdown = template.Format(namedParameters, cultureInfo);
+        var markdown = MarkdownPreProcessor.Evaluate(template, namedParameters, cultureInfo);
         string title = null;
         var body = new StringBuilder();
         foreach (var line in markdown.Replace("\r\n", "\n").Split('\n'))
@@ -58,7 +60,8 @@ public abstract class ReportPart
                 body.AppendLine(line);
         }
         var bodyText = body.ToString().Trim();
-        return (bodyText.Length == 0 ? null : bodyText, title);
+        // a blank line after the part, so that its last paragraph doesn't run into the next part
+        return (bodyText.Length == 0 ? null : bodyText + Environment.NewLine, title);
     }
 
     /// <summary>
