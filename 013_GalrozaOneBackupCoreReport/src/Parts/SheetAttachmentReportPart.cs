@@ -44,8 +44,8 @@ namespace GalrozaOne.Backup.Core.Report.Parts
                 // A key already on the report data is preferred; otherwise it is recovered from
                 // the entries with the client's private key credential.
                 var encryptionKey = data.LogEncryptionKey ?? ProtectedEncryptionKey.GetKey(data.Log9Entries, prilanixApiClient.CredentialsSet.GetPrivateKeyCredential());
-                var assessmentLogEntries = data.Log9Entries.Where(e => e.Kind == Log9Kind.History).ToArray();
-                var sessionLogEntries = data.Log9Entries.Where(e => e.Kind == Log9Kind.Trace).ToArray();
+                var assessmentLogEntries = data.Log9Entries.Where(e => e.Kind == Log9Kind.Information).ToArray();
+                var sessionLogEntries = data.Log9Entries.Where(e => e.Kind == Log9Kind.Details).ToArray();
                 var (excel, buttonNames) = CreateExcel(assessmentLogEntries, sessionLogEntries, encryptionKey, maximumSize, cultureInfo, attachmentPassword, data.BrandingConfiguration);
                 // The first title cell found in the template names the file, with "Report" used
                 // when the template has none.
