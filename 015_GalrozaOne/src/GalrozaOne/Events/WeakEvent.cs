@@ -37,6 +37,15 @@ namespace GalrozaOne.Events
             Add((Delegate)eventHandler, select, referenceOverride);
 
         /// <summary>
+        /// Adds a specified event, kept as long as <paramref name="owner"/> lives (instead of the handler's target).
+        /// </summary>
+        /// <param name="eventHandler">The event handler.</param>
+        /// <param name="owner">The object the subscription lives with.</param>
+        /// <param name="select">The select function; comparator if there is need to suppress</param>
+        public void Add(Action<object, TEventArgs>? eventHandler, object owner, Func<TEventArgs, bool>? select = null) =>
+            Add((Delegate)eventHandler, select, owner);
+
+        /// <summary>
         /// Adds a specified event
         /// </summary>
         /// <param name="eventHandler">The event handler.</param>

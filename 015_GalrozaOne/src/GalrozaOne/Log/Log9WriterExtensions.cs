@@ -34,4 +34,13 @@ public static class Log9WriterExtensions
         fileSystem ??= UnifiedFileSystem9.Local;
         return new DiskQueueLog9Writer(fileSystem, writer, subDirectory, sendSliceSize);
     }
+
+    /// <summary>
+    /// With a queue on the local disk, holding up to <paramref name="diskQueueSize"/> entries per send.
+    /// </summary>
+    /// <param name="writer">The writer.</param>
+    /// <param name="diskQueueSize">The number of queued entries sent at once (the agent's disk queue size setting).</param>
+    /// <returns></returns>
+    public static ILog9Writer WithQueue(this ILog9Writer writer, int diskQueueSize)
+        => writer.WithQueue(sendSliceSize: diskQueueSize);
 }

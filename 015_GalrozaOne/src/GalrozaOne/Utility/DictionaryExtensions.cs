@@ -22,4 +22,15 @@ public static class DictionaryExtensions
     /// </summary>
     public static TValue? TryGetOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
         => dictionary.TryGetValue(key, out var value) ? value : default;
+
+    /// <summary>
+    /// Stores <paramref name="value"/> under <paramref name="key"/>, or removes the key when the value is null.
+    /// </summary>
+    public static void SetOrRemove<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue? value)
+    {
+        if (value is null)
+            dictionary.Remove(key);
+        else
+            dictionary[key] = value;
+    }
 }

@@ -37,6 +37,18 @@ public static class ObjectExtensions
         => disposable?.Dispose();
 
     /// <summary>
+    /// Disposes each object of the list that is not null (the list may be null).
+    /// </summary>
+    public static void SafeDispose<TDisposable>(this IEnumerable<TDisposable>? disposables)
+        where TDisposable : IDisposable
+    {
+        if (disposables is null)
+            return;
+        foreach (var disposable in disposables)
+            disposable?.Dispose();
+    }
+
+    /// <summary>
     /// Makes an array of one item.
     /// </summary>
     public static T[] ToSingleton<T>(this T item) => [item];

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using GalrozaOne.Diagnostic;
 using GalrozaOne.Diagnostic.Arguments;
 using GalrozaOne.Diagnostic.Invocation;
+using GalrozaOne.Exceptions;
 using GalrozaOne.Http;
 using HttpClient = GalrozaOne.Http.HttpClient;
 using GalrozaOne.Information.Platform;
@@ -15,6 +16,7 @@ using GalrozaOne.IO.Process;
 using GalrozaOne.Log;
 using GalrozaOne.Net.Name;
 using GalrozaOne.Net.Proxy;
+using GalrozaOne.Text;
 using GalrozaOne.Threading;
 using JetBrains.Annotations;
 
@@ -292,6 +294,64 @@ public static class ProcessUtility
         return processes.ToArray();
     }
 
+
+    /// <summary>
+    ///   The folder where crash dumps wait for <see cref="PullDumps" />; in the temporary folder, like the last resort
+    ///   <see cref="LocalLog" />, and shared by the programs of the product.
+    /// </summary>
+    private static string DumpsPath => PathEx.Combine(PathEx.GetTempPath(), "galroza-dumps");
+
+    /// <summary>
+    ///   Writes a crash dump of an exception that ended a program (or its main loop), to be sent later by
+    ///   <see cref="PullDumps" />. It never throws: it runs where the program is already failing.
+    /// </summary>
+    /// <param name="exception">The exception.</param>
+    /// <param name="name">The name of the crashed part ("agent", "service" …).</param>
+    public static void Dump(Exception exception, string name)
+    {
+        try
+        {
+            Log9.WriteError($"Unexpected error in {name}: {exception}");
+        }
+        catch
+        {
+        }
+        try
+        {
+            Directory.CreateDirectory(DumpsPath);
+            var path = PathEx.Combine(DumpsPath, $"{name}.{Time.Now.DateTimeUtc:yyyyMMddHHmmssfff}.{Environment.ProcessId}.dump");
+            File.WriteAllText(path, exception.ToObfuscatedString(), Encodings.UTF8NoBom);
+        }
+        catch
+        {
+            new LocalLog(name + "-crash").Write(exception.ToString());
+        }
+    }
+
+    /// <summary>
+    ///   Hands each pending crash dump, oldest first, to <paramref name="send" /> (the crashed part's name and the dump),
+    ///   and removes it once sent; a dump whose sending fails stays for a later pull.
+    /// </summary>
+    /// <param name="send">Sends one dump: the crashed part's name, and the dump.</param>
+    public static void PullDumps(Action<string, string> send)
+    {
+        if (!Directory.Exists(DumpsPath))
+            return;
+        foreach (var path in Directory.GetFiles(DumpsPath, "*.dump").OrderBy(p => p, StringComparer.Ordinal))
+        {
+            try
+            {
+                var fileName = Path.GetFileName(path);
+                var name = fileName.Substring(0, fileName.IndexOf('.'));
+                send(name, File.ReadAllText(path, Encodings.UTF8NoBom));
+                File.Delete(path);
+            }
+            catch (Exception e)
+            {
+                Log9.WriteWarning($"Could not send crash dump {path}: {e.Message}");
+            }
+        }
+    }
 
     /// <summary>
     ///   Kills the other processes

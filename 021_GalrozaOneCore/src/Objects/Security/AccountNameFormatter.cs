@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace GalrozaOne.Core.Objects.Security
 {
@@ -14,6 +15,23 @@ namespace GalrozaOne.Core.Objects.Security
         /// The formatters tried, in order, on a name typed by a user.
         /// </summary>
         public static IReadOnlyList<AccountNameFormatter> AllFormatters { get; } = new AccountNameFormatter[] { new SlashAccountNameFormatter() };
+
+        /// <summary>
+        /// The formatter account names are shown with where no setting chooses one: the first of <see cref="AllFormatters"/>.
+        /// </summary>
+        public static AccountNameFormatter Default => AllFormatters[0];
+
+        /// <summary>
+        /// The formatters able to read a typed name: those whose allowed characters hold each of its characters, in
+        /// the order of <see cref="AllFormatters"/>.
+        /// </summary>
+        public static IEnumerable<AccountNameFormatter> FindParsers(string? value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return Array.Empty<AccountNameFormatter>();
+            var prepared = AccountName.Prepare(value)!;
+            return AllFormatters.Where(f => prepared.All(f.AllowedCharacters.Contains));
+        }
 
         public abstract string ID { get; }
 

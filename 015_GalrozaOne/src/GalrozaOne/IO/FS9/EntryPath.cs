@@ -398,6 +398,12 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
     public string LiteralUri => ToLiteralUri(false);
 
     /// <summary>
+    /// Gets the path as its string value: the current platform's form, else the literal URI (what
+    /// <see cref="FromUriOrCurrentPlatform"/> reads back).
+    /// </summary>
+    public string StringValue => ToPlatformOrUri()!;
+
+    /// <summary>
     /// Relative paths get a leading "." so they are not read as absolute, e.g. relative ["a", "b"]
     /// gives ".→a→b".
     /// </summary>

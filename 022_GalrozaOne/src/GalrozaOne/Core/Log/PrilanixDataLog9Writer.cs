@@ -4,6 +4,7 @@ using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Log;
 using GalrozaOne.Reflection;
+using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Server;
 using GalrozaOne.Server.Client.Http;
 using GalrozaOne.Server.Client.Unified;
@@ -39,6 +40,19 @@ namespace GalrozaOne.Core.Log
 			// Every later change to the account configuration rebuilds the client and service from
 			// the same parameters; this instance is passed as the subscription state.
 			coreAccountConfiguration.ChangeNotification.Add((sender, args) => Load(coreAccountConfiguration, parameters), referenceOverride: this);
+		}
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="PrilanixDataLog9Writer"/> class that writes with a credential
+		/// (the agent's, as the engine gets it) to the given servers.
+		/// </summary>
+		/// <param name="credential">The credential.</param>
+		/// <param name="serverNodes">The server nodes.</param>
+		/// <param name="parameters">The parameters.</param>
+		public PrilanixDataLog9Writer(ICredential credential, IEnumerable<ServerNode> serverNodes, PrilanixClientParameters parameters)
+		{
+			_client = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters((ICredentialsSet)credential, serverNodes), parameters);
+			_service = _client.AsService<IDataPrilanixApi9>();
 		}
 
 		/// <summary>
