@@ -62,20 +62,22 @@ internal sealed partial class BackupRequestHandler : IHttpRequestHandler, IAutoD
     public IAgentApi GetAgentApi() => _agentApi;
 
     /// <summary>
-    /// Answers a request of the local HTTP server: from this machine as local console, otherwise as public.
+    /// Answers a request of the local HTTP server: from this machine as local console (the agent sees a loopback client),
+    /// otherwise as shell (the agent gives it no identity: its authentication modules read the request's own credentials).
     /// </summary>
     public HttpResponse ProcessRequest(HttpRequest request, HttpRequestContext context)
     {
-        var origin = context?.ClientAddress is { } address && IPAddress.IsLoopback(address) ? BackupRequestOrigin.LocalConsole : BackupRequestOrigin.Public;
+        var origin = context?.ClientAddress is { } address && IPAddress.IsLoopback(address) ? BackupRequestOrigin.LocalConsole : BackupRequestOrigin.Shell;
         return FailSafe(() => ProcessPlus(request, origin), null);
     }
 
     /// <summary>
-    /// Answers a request relayed by the remote server.
+    /// Answers a request relayed by the remote server, with no identity (as shell: the agent answers only the attach,
+    /// local console, shell and SSH shadow origins).
     /// </summary>
     public HttpResponse Serve(HttpRequest request)
     {
-        return FailSafe(() => ProcessPlus(request, BackupRequestOrigin.ReverseProxy), null);
+        return FailSafe(() => ProcessPlus(request, BackupRequestOrigin.Shell), null);
     }
 
     public void AddChangedHandler(EventHandler eventHandler)
