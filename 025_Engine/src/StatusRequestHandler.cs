@@ -74,8 +74,10 @@ internal sealed class StatusRequestHandler : IHttpRequestHandler, IDisposable, I
         // request.
         if (!request.AbsolutePath.StartsWith("/s/"))
             return null;
-        // Drops the "/s/" prefix, so "/s/app.js" serves the "app.js" resource.
-        return RespondPage(request, request.AbsolutePath.Substring(3));
+        // Drops the "/s/" prefix, so "/s/app.js" serves the "app.js" resource; one the engine doesn't hold (the
+        // agent's setup page assets) is left to the next handler.
+        var pageName = request.AbsolutePath.Substring(3);
+        return ReadPageBytes(pageName) == null ? null : RespondPage(request, pageName);
     }
 
     private HttpResponse GetJsonStatus(HttpRequest request)
