@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using GalrozaOne.Dimensional;
+using GalrozaOne.Drawing;
 
 namespace GalrozaOne.Log.Descriptors
 {
@@ -13,6 +14,11 @@ namespace GalrozaOne.Log.Descriptors
         where TSubEventID1 : struct, IConvertible
         where TSubEventID2 : struct, IConvertible
     {
+        public DynamicValueLog9EventDescriptor(Log9Event parent, int id, string friendlyName = null, RgbColor? color = null, Log9Level? level = null, Log9Kind? kind = null)
+            : base(parent, id, friendlyName, color, level, kind)
+        {
+        }
+
         /// <summary>
         /// The registered sub-event for <paramref name="id"/>; throws InvalidOperationException when there is none.
         /// </summary>
@@ -49,6 +55,11 @@ namespace GalrozaOne.Log.Descriptors
         where TSubEventID2 : struct, IConvertible
         where TSubEventID3 : struct, IConvertible
     {
+        public DynamicValueLog9EventDescriptor(Log9Event parent, int id, string friendlyName = null, RgbColor? color = null, Log9Level? level = null, Log9Kind? kind = null)
+            : base(parent, id, friendlyName, color, level, kind)
+        {
+        }
+
         /// <summary>
         /// The registered sub-event for <paramref name="id"/>; throws InvalidOperationException when there is none.
         /// </summary>

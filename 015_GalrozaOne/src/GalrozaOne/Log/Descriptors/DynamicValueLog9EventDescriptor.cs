@@ -14,6 +14,11 @@ namespace GalrozaOne.Log.Descriptors
         where TValue : AnyValue
         where TSubEventID : struct, IConvertible
     {
+        public DynamicValueLog9EventDescriptor(Log9Event parent, int id, string friendlyName = null, RgbColor? color = null, Log9Level? level = null, Log9Kind? kind = null)
+            : base(parent, id, friendlyName, color, level, kind)
+        {
+        }
+
         /// <summary>
         /// The sub-event ID is the id converted to Int32, so enum values must fit in Int32.
         /// </summary>
