@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -20,6 +21,10 @@ namespace GalrozaOne.Core.Log
         /// TransferAssessmentStart), and each child is numbered after its elder siblings, in the order of declaration.
         /// The first declared event (Root) is the core branch; events whose names start with no other event's name are its
         /// children. The friendly name of an event is the part of its name that its parent's name doesn't hold.
+        /// A sub-event of a dynamic event is the member of the parent's sub-event enum that its name ends with: it is
+        /// numbered and named by that member, as the parent's Get and RawSubEvent look it up. The assessment of a
+        /// transfer is of the Information kind and its entries of the Details kind, the kinds the reports load them by;
+        /// the other events take their parent's. Every event is registered, so that it is found by its ID.
         /// </summary>
         static CoreEvent9()
         {
@@ -37,19 +42,41 @@ namespace GalrozaOne.Core.Log
                 var isBranch = branch == null;
                 Log9Event parent = isBranch ? VoidLog9EventDescriptor.Root
                     : parentName == null ? branch! : declared[parentName];
+                var namePart = field.Name.Substring(parentName?.Length ?? 0);
+                var friendlyName = GetFriendlyName(namePart);
+                var subEventIDs = parent.GetType().GenericTypeArguments;
+                var subEventID = subEventIDs.Length > 1 ? subEventIDs[1].GetField(namePart, BindingFlags.Public | BindingFlags.Static) : null;
                 int id;
                 if (isBranch)
                     id = CoreBranchID;
+                else if (subEventID != null)
+                {
+                    id = global::System.Convert.ToInt32(subEventID.GetValue(null));
+                    friendlyName = subEventID.GetCustomAttribute<DescriptionAttribute>()?.Description ?? friendlyName;
+                }
                 else
                     childrenCount[parent] = id = childrenCount.GetValueOrDefault(parent) + 1;
-                var friendlyName = GetFriendlyName(field.Name.Substring(parentName?.Length ?? 0));
-                var descriptor = (Log9Event)global::System.Activator.CreateInstance(field.FieldType, parent, id, friendlyName, null, null, null)!;
-                field.SetValue(null, descriptor);
+                Log9Kind? kind = field.Name switch
+                {
+                    nameof(TransferAssessment) => Log9Kind.Information,
+                    nameof(TransferEntry) => Log9Kind.Details,
+                    _ => null
+                };
+                var descriptor = (Log9Event)global::System.Activator.CreateInstance(field.FieldType, parent, id, friendlyName, null, null, kind)!;
+                field.SetValue(null, EventRegistry.Add(descriptor));
                 declared[field.Name] = descriptor;
                 branch ??= descriptor;
             }
             RegisterEventDescriptions();
             RegisterFrenchDescriptions();
+        }
+
+        /// <summary>
+        /// Registers the core events, which only an event class may do.
+        /// </summary>
+        private sealed class EventRegistry : Log9Event
+        {
+            public static Log9Event Add(Log9Event log9Event) => Register(log9Event);
         }
 
         private static string GetFriendlyName(string namePart)
