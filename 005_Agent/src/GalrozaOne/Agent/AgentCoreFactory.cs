@@ -64,7 +64,7 @@ public static class AgentCoreFactory
         var agentBootConfiguration = new AgentBootConfiguration(configurationStack);
 
         var agentStrategiesConfigurationSource = new AgentStrategiesConfigurationSource(agentBootConfiguration, agentBootConfiguration.PrilanixClientParameters);
-        var accountKeyringsFileConfigurationAccessorSource = new AccountKeyringsFileConfigurationAccessorSource((ICoreAccountConfiguration)agentBootConfiguration, prilanixClientParameters: agentBootConfiguration.PrilanixClientParameters);
+        var accountKeyringsFileConfigurationAccessorSource = new AccountKeyringsFileConfigurationAccessorSource(agentBootConfiguration, null, agentBootConfiguration.PrilanixClientParameters);
         // Mirrors the local agent file with the account keyrings file, backing up and copying on
         // write; each file write raises FileWritten with old and new content.
         var mirrorFileConfigurationAccessorSource = new MirrorFileConfigurationAccessorSource(agentFileConfigurationAccessorSource, accountKeyringsFileConfigurationAccessorSource, createBackup: true, copyOnWrite: true);

@@ -253,7 +253,6 @@ public partial class AgentConfiguration : AgentBootConfiguration,
 				AddIncludeExclude(root);
 				AddTrash(root);
 				AddTrashExclude(root);
-				AddChangeNotification(root);
 				if (!ShowLocalhost)
 					root = root.RemoveChild(EntryPath.Absolute("localhost"));
 			}
