@@ -279,7 +279,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         if (path.Length == 0)
             return FileType.Virtual;
         if (path.Length == 1)
-            return path.LocalHost ? FileType.Volume : FileType.Remote;
+            return path.LocalHost ? FileType.Volume : FileType.Server;
         if (path.Length == 2)
             return FileType.Path;
         if (path.IsComponent())
@@ -292,10 +292,10 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             return FileType.File;
         switch (lastVersion.Type)
         {
-            case EntryVersionType.Data:
+            case EntryVersionType.File:
                 return FileType.File;
             case EntryVersionType.Directory:
-                return FileType.Directory;
+                return FileType.Folder;
             // Any version type other than data or directory counts as deleted.
             default:
                 return FileType.Deleted;

@@ -95,7 +95,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
         var networkStatus = new NetworkStatus();
         // Only Available or Unknown is ever reported: a failed internet check is not turned into
         // an "unavailable" status.
-        networkStatus.InternetConnectionStatus = GetAgentConfiguration().ProxyConfiguration.HasInternet() ? ConnectionStatus.Available : ConnectionStatus.Unknown;
+        networkStatus.InternetConnectionStatus = GetAgentConfiguration().ProxyConfiguration.HasInternet() ? ConnectionStatus.IsUp : ConnectionStatus.Unknown;
         return networkStatus;
     }
 
@@ -298,7 +298,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
 
         // An unknown target is reported through SendTargetNotFound under the scheduled or manual
         // session type and then skipped, so the remaining targets are still queued.
-        TransferSessionsProvider.SendTargetNotFound(backupTargetUnitName, selectionSetsSequence, targetSetIsScheduled ? TransferSessionType.Scheduled : TransferSessionType.Manual);
+        TransferSessionsProvider.SendTargetNotFound(backupTargetUnitName, selectionSetsSequence, targetSetIsScheduled ? TransferSessionType.ScheduledBackup : TransferSessionType.ManualBackup);
         return null;
     }
 
@@ -357,7 +357,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
         if (GetReportConfiguration().EmailTransferReports)
         {
             if (GetReportConfiguration().EmailOnlyOnError)
-                criterion = TransferSessionEndEmailCriterion.OnlyOnError;
+                criterion = TransferSessionEndEmailCriterion.OnError;
             else
                 criterion = TransferSessionEndEmailCriterion.Always;
         }
@@ -434,15 +434,12 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
         // set to null.
         GetAgentConfiguration().Selection.Where(sel => sel.SelectionSetName == backupSelectionSetName)
             .Read().ForEach(sel => sel.SelectionSetName = null);
-        // Every schedule is rebuilt from its own fields and the list is reassigned, so the
+        // Every schedule is rebuilt without the removed set and the list is reassigned, so the
         // configuration setter runs.
         GetAgentConfiguration()
             .Schedules = GetAgentConfiguration()
                 .Schedules.Read()
-                .Select(s => new ConfigurationSchedule(s.InitialScheduleISO6801, s.ScheduleRepeat, s.ScheduleExceptionsGitToBranch,
-                    s.ScheduleExceptions, s.ScheduleEnabled,
-                    s.RandomDelay, s.NumberOfTries, s.TryingIntervalMinutes,
-                    s.IgnoreBackupAnalysisQueueEnhancers)).ToList();
+                .Select(s => RemoveSelectionSetFromSchedule(s, backupSelectionSetName)).ToList();
     }
 
     private static object InvokeRemoveSelectionSet(object target, object[] arguments)

@@ -40,7 +40,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         InSecret<string> inPassword,
         string? accessKeyOnServer,
         string? serverNodes)
-        => ConfigureAccountWithKey(name, ((string)inPassword.GetData(SessionCertificate)).ToSecureString(), accessKeyOnServer,
+        => ConfigureAccountWithKey(name, (AuthenticationKey)((string)inPassword.GetData(SessionCertificate)).ToSecureString(), accessKeyOnServer,
             serverNodes);
 
     void IAgentCoreApi9.ConfigureAccountAuth(
@@ -56,14 +56,15 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // The access key is cleared before the new account and key are written; the aggregate
         // commit applies all five settings together.
         GetAgentConfiguration().AccessKey = null;
-        GetAgentConfiguration().AccountName = name;
+        GetAgentConfiguration().UnconfirmedAccount = name;
         GetAgentConfiguration().CreateInternalAccountAuthenticationKey(authKey);
         GetAgentConfiguration().CoreAccountOnServer = accessKeyOnServer;
-        GetAgentConfiguration().CoreAccountServerNodes = serverNodes;
+        if (serverNodes != null)
+            GetAgentConfiguration().ServersOverride = serverNodes.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).ToHashSet();
     }
 
     void IAgentCoreApi9.ChangePassword(InSecret<string> inNewPassword)
-        => ApplyAuthKey(((string)inNewPassword.GetData(SessionCertificate)).ToSecureString());
+        => ApplyAuthKey((AuthenticationKey)((string)inNewPassword.GetData(SessionCertificate)).ToSecureString());
 
     void IAgentCoreApi9.ChangeAccountAuthKey(InSecret<AuthenticationKey> inNewAuthKey)
         => ApplyAuthKey(inNewAuthKey.GetData(SessionCertificate));
@@ -154,7 +155,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             return CoreStateOperation.Backup;
         if (transferSessionInformations.Any(i => i.Session.Kind.IsMaintenance))
             return CoreStateOperation.Maintenance;
-        return CoreStateOperation.None;
+        return CoreStateOperation.Idle;
     }
 
     private static int ComputeSessionsHash(IEnumerable<TransferSessionInformation> transferSessionInformation)
@@ -204,7 +205,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             // A placeholder Scanning state is set first when nothing is cached yet, before the
             // server round trip below.
             if (GetCachedOverview() == null)
-                SetCachedOverview(new CoreStateOverview() { Operation = CoreStateOperation.Scanning });
+                SetCachedOverview(new CoreStateOverview() { Operation = CoreStateOperation.Loading });
             SetCachedOverview(BuildCoreStateOverview(transferSessionInformation));
         }
 
@@ -273,7 +274,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
 
     private IEnumerable<RemoteVersion> EnumerateRemoteVersions()
     {
-        var download = Download.Create(ChannelProduct.Agent, NetworkConfiguration, BrandingConfiguration);
+        var download = Download.Create(ChannelProduct.Backup, NetworkConfiguration, BrandingConfiguration);
         var versions = new List<RemoteVersion>();
         // Every channel is probed. A channel with no published version throws not-found and is
         // skipped, so one missing channel does not stop the list.
@@ -298,7 +299,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
 
     void IAgentCoreApi9.StartInstallVersion(System.Version version)
     {
-        var updateStartInfo = Download.Create(ChannelProduct.Agent, NetworkConfiguration, BrandingConfiguration)
+        var updateStartInfo = Download.Create(ChannelProduct.Backup, NetworkConfiguration, BrandingConfiguration)
             .ForVersion(version).StartUpdate();
         // StartUpdate may return null, in which case nothing is run.
         updateStartInfo?.Run(updateStartInfo.MustWait);

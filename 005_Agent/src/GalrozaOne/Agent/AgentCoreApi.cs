@@ -134,12 +134,12 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
     private static void ApplyVersionInformation(EntryVersionInformation fileVersion, FileVersion agentVersion)
     {
         agentVersion.Version = fileVersion.Version;
-        // Absent is tested first because it is an exact match; any other state must carry the
+        // Deleted is tested first because it is an exact match; any other state must carry the
         // Clear flag or the version is rejected with an exception, which fails the whole listing.
-        if (fileVersion.State == EntryState.Absent)
-            agentVersion.Type = FileVersionType.Removed;
+        if (fileVersion.State == EntryState.Deleted)
+            agentVersion.Type = FileVersionType.Deleted;
         else if (fileVersion.State.HasAny(EntryState.Clear))
-            agentVersion.Type = FileVersionType.File;
+            agentVersion.Type = FileVersionType.Standard;
         else
             throw new ArgumentOutOfRangeException($"Unknown value {fileVersion.State}");
     }
@@ -148,8 +148,8 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
     {
         var agentVersion = new FileVersionDetails();
         ApplyVersionInformation(fileVersion, agentVersion);
-        // Only absent versions get fork sizes; clear versions keep their default lengths.
-        if (fileVersion.State == EntryState.Absent)
+        // Only deleted versions get fork sizes; clear versions keep their default lengths.
+        if (fileVersion.State == EntryState.Deleted)
         {
             // Starts empty so that a security or sharing failure while reading forks still yields
             // a version, with a zero length and no main fork.
