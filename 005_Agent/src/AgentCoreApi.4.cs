@@ -183,7 +183,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         => GetAgentConfigurationFor(editionSessionID).UseArchiveBit.EditSync(value.GetSynchronizedTransaction(entryPath));
 
     public RetentionStep[] GetDefaultRetention()
-        => GetAgentConfiguration().DefaultRetention.Select(ConfigurationRetentionStepToRetentionStep).ToArray();
+        => GetAgentConfiguration().DefaultRetention.Select(ToRetentionStep).ToArray();
 
     private static RetentionRule ToRetentionRule(RetentionStep retentionStep)
     {
@@ -245,21 +245,10 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     }
 
     /// <summary>
-    /// Returns an empty array while nothing has been loaded yet. Missing entries report zero counts
-    /// and are marked as not valid.
+    /// Returns an empty array while nothing has been loaded yet.
     /// </summary>
     SelectionSize[] IAgentCoreApi9.GetSelectionSize(string? editionSessionID)
-        => GetSelectionSizeLoader(editionSessionID).Value?.GetAll().Select(s =>
-                new SelectionSize
-                {
-                    Length = s?.Length ?? 0,
-                    Files = (int)(s?.Files ?? 0),
-                    Folders = (int)(s?.Folders ?? 0),
-                    Links = (int)(s?.Links ?? 0),
-                    FileSystems = (int)(s?.FileSystems ?? 0),
-                    AverageVolume = s?.AverageVolume ?? 0,
-                    IsValid = s?.IsValid ?? false
-                }).ToArray() ?? Array.Empty<SelectionSize>();
+        => GetSelectionSizeLoader(editionSessionID).Value?.GetAll() ?? Array.Empty<SelectionSize>();
 
     public IReadOnlyList<StorageUnit> GetBackupStorageUnits(bool? isRestoreSource)
     => GetStorageUnitsList(isRestoreSource ?? false).ToArray();
@@ -282,6 +271,6 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         var nextServers = default(ImmutableArray<ServerNode>);
         // These values are filled in by OpenStorage but are not used here.
         EntryPath nextStoragePath = default!;
-        return PrilanixFileSystem9Factory.OpenStorage(remoteLocation.CoreAccount, remoteLocation.Servers, StorageDescriptor9.FromPath(remoteLocation.StoragePath!), PrilanixClientParameters, ref nextServers, BrandingConfiguration, PresentationConfiguration, ref nextStoragePath);
+        return PrilanixFileSystem9Factory.OpenStorage(remoteLocation.CoreAccount, remoteLocation.Servers, StorageDescriptor9.FromPath(remoteLocation.StoragePath!), PrilanixClientParameters, out nextServers, BrandingConfiguration, PresentationConfiguration, out nextStoragePath);
     }
 }

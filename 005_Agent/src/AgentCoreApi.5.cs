@@ -164,7 +164,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
             endCommand: configuration.BackupEndCommand,
             fileErrorCommand: configuration.BackupFileErrorCommand,
             nextScheduledSession: queueScheduled
-                ? GetBackupScheduleProvider().GetNextSchedule(ref schedule, sessionTime?.DateTime)
+                ? GetBackupScheduleProvider().GetNextSchedule(out schedule, sessionTime?.DateTime)
                 : null,
             selectionSetsSequenceIsManual: false,
             doNotComputeDigitalSignature: doNotComputeDigitalSignature,
@@ -243,7 +243,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
             configuration.BackupEndCommand,
             configuration.BackupFileErrorCommand,
             queueSetIsScheduled
-                ? GetBackupScheduleProvider().GetNextSchedule(ref schedule, sessionTime)
+                ? GetBackupScheduleProvider().GetNextSchedule(out schedule, sessionTime)
                 : null,
             queueScheduled,
             consoleConfigurationErrors,

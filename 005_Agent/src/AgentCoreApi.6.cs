@@ -243,7 +243,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // here come only from what AgentConfiguration provides with no source behind it.
         var agentConfiguration = new AgentConfiguration(ConfigurationStack.FromSources(Array.Empty<IConfigurationSource>()));
 
-        return agentConfiguration.Retention.Values.Select(r => RetentionStepFromCore(r.Value!)).ToArray();
+        return agentConfiguration.Retention.Values.Select(r => ToRetentionStep(r.Value!)).ToArray();
     }
 
     [ExecutionPoint]

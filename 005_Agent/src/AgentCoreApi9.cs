@@ -124,11 +124,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // Hours are truncated toward zero, so an interval under one hour, such as 30 minutes,
         // becomes 0 and is reported as no keep-every value at all.
         var everyHours = (int)retentionRule.Every.TotalHours;
-        return new RetentionStep
-        {
-            AfterHours = (int)retentionRule.After.TotalHours,
-            KeepEveryHours = everyHours == 0 ? (int?)null : everyHours
-        };
+        return new RetentionStep((int)retentionRule.After.TotalHours, everyHours == 0 ? (int?)null : everyHours);
     }
 
     ProductInformation IAgentCoreApi9.GetProductInformation()

@@ -5,6 +5,7 @@ using GalrozaOne.Core.Objects.Configuration;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Core.Scheduler;
 using GalrozaOne.IO.FS9;
+using GalrozaOne.Reflection;
 using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Time;
 using GalrozaOne.Utility;
@@ -57,6 +58,13 @@ public partial class AgentConfiguration
     /// ancestor or itself
     /// </summary>
     public ICredentialsSet GetCredentialsSet() => new NodeCredentialsSet(Security);
+
+    /// <summary>
+    /// Hands the credentials configured at nodes to a file system that uses credentials
+    /// </summary>
+    /// <param name="unifiedFileSystem">The file system.</param>
+    public void RefreshCredentials(IFileSystem9 unifiedFileSystem)
+        => unifiedFileSystem.AsService<ICredentialFileSystem9>()?.SetCredentials(GetCredentialsSet());
 
     /// <summary>
     /// The selection sets to transfer, one pass per set, in the order given; with no set given, one pass of all sets
