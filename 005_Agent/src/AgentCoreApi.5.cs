@@ -77,7 +77,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
     {
         try
         {
-            return !GetRemoteFileSystem()
+            return !GetRemoteFileSystem(null)!
                 .GetChildren(EntryPath.Absolute(), EntryAccess.Traverse)
                 .Any();
         }

@@ -85,7 +85,7 @@ internal sealed partial class AgentCoreApi : GalrozaOne.Core.Remoting.CoreApi.Co
 		DateTimeOffset? scheduleTime;
 		// Only scheduled runs carry a schedule time; a manual run leaves it null.
 		if (isSchedule)
-			scheduleTime = Time.Now.DateTimeOffset;
+			scheduleTime = GalrozaOne.Time.Now.DateTimeOffset;
 		else
 			scheduleTime = null;
 

@@ -180,7 +180,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         {
             var now = GalrozaOne.Time.Now.DateTimeUtc;
             // Adds the client to the merge list, with a timeout
-            expiryByKey[me] = now + 10.ToSeconds();
+            expiryByKey[me] = now + 10.Seconds();
             // Removes timed-out clients
             foreach (var item in expiryByKey.Where(c => c.Value <= now).Read())
                 expiryByKey.Remove(item.Key);
@@ -320,7 +320,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     void IAgentCoreApi9.ReloadConfiguration()
         => GetAgentConfiguration().Reload(false);
 
-    DateTimeOffset IAgentCoreApi9.GetLocalTime() => Time.Now.DateTimeOffset;
+    DateTimeOffset IAgentCoreApi9.GetLocalTime() => GalrozaOne.Time.Now.DateTimeOffset;
 
     // begin-snippet: AgentCoreApi9_GetTargets
     /// <summary>

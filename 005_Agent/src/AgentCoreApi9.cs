@@ -86,7 +86,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         try
         {
             // Just force loading into cache
-            var _ = GetStorageUnits().ToImmutableArray();
+            var _ = GetStorageUnits(null).ToImmutableArray();
         }
         catch
         {

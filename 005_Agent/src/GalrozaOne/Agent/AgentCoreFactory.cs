@@ -99,7 +99,7 @@ public static class AgentCoreFactory
         // all of them see the same values.
         abstractFactory.Register<INetworkConfiguration>(agentConfiguration);
         abstractFactory.Register<ICoreAccountConfiguration>(agentConfiguration);
-        abstractFactory.Register<IBackupScheduleConfiguration>(agentConfiguration);
+        abstractFactory.Register<GalrozaOne.Core.Scheduler.IBackupScheduleConfiguration>(agentConfiguration);
         abstractFactory.Register(accountConfiguration);
         abstractFactory.Register(reportConfiguration);
         abstractFactory.Register(accessControlConfiguration);

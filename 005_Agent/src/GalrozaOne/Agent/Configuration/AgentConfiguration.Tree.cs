@@ -19,7 +19,7 @@ namespace GalrozaOne.Agent.Configuration;
 /// Agent configuration: the entry tree a backup reads (<see cref="GetRootNode()"/>), and the sets, credentials and
 /// defaults the core API hands to the sessions
 /// </summary>
-public partial class AgentConfiguration
+public partial class AgentConfiguration : GalrozaOne.Core.Scheduler.IBackupScheduleConfiguration
 {
     /// <summary>
     /// The flags <see cref="GetSelection"/> reads the selection with by default
