@@ -123,8 +123,8 @@ public static class AgentCoreFactory
             var evt = fromLocal ? CoreEvent9.AdministrationConfigurationAgentLocal : CoreEvent9.AdministrationConfigurationAgentServer;
             var log = evt.GetLog9Entry()
                 .WithValue(GalrozaOne.Core.ValueInstance.Account, (AccountNameValue)coreAccount.AccountName)
-                .WithValue("old", oldContent == null ? null : Dimensional.Value.FromString(oldContent))
-                .WithValue("new", newContent == null ? null : Dimensional.Value.FromString(newContent));
+                .WithValue("old", oldContent == null ? null : Dimensional.AnyValue.FromString(oldContent))
+                .WithValue("new", newContent == null ? null : Dimensional.AnyValue.FromString(newContent));
             // The single log entry is written to the server under the core account.
             PrilanixApiClient.Get<IDataPrilanixApi9>(coreAccount, agentBootConfiguration.PrilanixClientParameters)
                 .WriteData(log.ToSingleton());
