@@ -285,14 +285,14 @@ public partial class AgentConfiguration : AgentBootConfiguration,
 	}
 
 	/// <summary>
-	/// Paths are matched by exact string, so rules stored under a child or parent path are kept.
+	/// Paths are matched exactly, so rules stored under a child or parent path are kept.
 	/// </summary>
 	private void RemoveSecurityForPath(EntryPath path)
-		=> GetSecurity().Value!.Remove(i => i.Key == path.StringValue);
+		=> GetSecurity().Value!.Remove(i => i.Key == path);
 
 	private void RemoveRetentionForPath(EntryPath path)
 		=> GetRetention().Value.ToList().RemoveAll(i => i.Path == path.StringValue);
 
 	private void RemoveFollowSymlinksForPath(EntryPath path)
-		=> GetFollowSymlinks().Value.Remove(i => i.Key == path.StringValue);
+		=> GetFollowSymlinks().Value.Remove(i => i.Key == path);
 }

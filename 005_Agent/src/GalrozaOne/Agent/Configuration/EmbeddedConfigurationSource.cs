@@ -55,7 +55,7 @@ public class EmbeddedConfigurationSource : IConfigurationSource
         // first, then kernel only, then the generic file.
         return contentStreams
             .Select(r => new KeyValueConfigurationReader(r.Item1, r.Item2!))
-            .ToArray().ToImmutableArray<IConfigurationReader>();
+            .ToImmutableArray<IConfigurationReader>();
     }
 
     /// <summary>

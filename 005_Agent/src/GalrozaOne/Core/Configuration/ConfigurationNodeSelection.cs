@@ -18,7 +18,7 @@ public class ConfigurationNodeSelection : ConfigurationNode, ILiteralParameter, 
     private static readonly Token AtPathInclude = CacheQueryGrammar.PathDirective > _include | _include;
     private static readonly Token AtPathExclude = CacheQueryGrammar.PathDirective > _exclude | _exclude;
 
-    public ConfigurationNodeSelection(EntryPath node, string selectionSetName, ConfigurationNodeSelectionType type) : base(node)
+    public ConfigurationNodeSelection(ConfigurationNodePath node, string selectionSetName, ConfigurationNodeSelectionType type) : base(node)
     {
         SelectionSetName = selectionSetName;
         Type = type;
