@@ -529,7 +529,7 @@ namespace GalrozaOne.Backup
                 if (!IsAuthenticationKeyUpgradeRequired())
                     return;
                 using (var coreClient = AgentConfiguration.CreatePrilanixApi9Client(null))
-                using (var keyringsCollection = coreClient.WithReplication(PrilanixApi9ClientReplication.First)
+                using (var keyringsCollection = coreClient.WithReplication(PrilanixApi9ClientReplication.Optimistic)
                     .TryOpenFileSystem<IKeyringsPrilanixApi9>())
                 {
                     var authenticationKey = AgentConfiguration.AuthenticationKey;
