@@ -263,7 +263,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
 
     [ExecutionPoint]
     private PrilanixServerConnectionStatus GetOnlineStorageStatus(string publicKey)
-        => GetOnlineStorageConnectionStatus(publicKey, true);
+        => StorageUnitProvider.GetOnlineStorageConnectionStatus(publicKey, true);
 
     [ExecutionPoint]
     private bool IsUserElevated()
