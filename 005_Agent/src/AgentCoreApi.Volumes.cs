@@ -18,6 +18,13 @@ internal sealed partial class AgentCoreApi
     private static bool IsDiskLocked(VolumeID volumeID, IFileSystem9 fileSystem)
         => fileSystem.AsService<IDriveFileSystem9>()?.IsVolumeLocked(volumeID) ?? false;
 
+    /// <summary>
+    /// The volume a schedule replicates to locally (null when it replicates nowhere)
+    /// </summary>
+    private static string? GetLocalReplicationVolume(GalrozaOne.Backup.Api.Data.Schedule schedule) => schedule.LocalReplicationVolume;
+
+    private static bool IsNotNull(string? volume) => volume != null;
+
     private static object? InvokeGetDiskEncryptionKey(object target, object[] arguments)
         => ((AgentCoreApi)target).GetDiskEncryptionKey2((string)arguments[0]);
 

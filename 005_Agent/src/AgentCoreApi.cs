@@ -150,17 +150,17 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
 
     private static CoreStateOperation GetOperationState(IReadOnlyList<TransferSessionInformation> transferSessionInformations)
     {
-        // Backup takes precedence over maintenance when both kinds of session run at once.
-        if (transferSessionInformations.Any(i => i.Session.Kind.IsBackup))
+        // Backup takes precedence over restore when both kinds of session run at once.
+        if (transferSessionInformations.Any(i => i.Type is TransferSessionType.ScheduledBackup or TransferSessionType.ManualBackup or TransferSessionType.ContinuousDataProtection))
             return CoreStateOperation.Backup;
-        if (transferSessionInformations.Any(i => i.Session.Kind.IsMaintenance))
-            return CoreStateOperation.Maintenance;
+        if (transferSessionInformations.Any(i => i.Type is TransferSessionType.AgentRestore or TransferSessionType.ConsoleRestore))
+            return CoreStateOperation.Restore;
         return CoreStateOperation.Idle;
     }
 
     private static int ComputeSessionsHash(IEnumerable<TransferSessionInformation> transferSessionInformation)
-        => transferSessionInformation.OrderBy(i => i.Session.Id.ToString()).Aggregate(1,
-            (i, ti) => unchecked((i * 31) ^ ti.Session.Kind.GetHashCode()));
+        => transferSessionInformation.OrderBy(i => i.ID).Aggregate(1,
+            (i, ti) => unchecked((i * 31) ^ ti.Type.GetHashCode()));
 
     private static int GetLastOverviewHash() => instanceCounter;
     private static void SetLastOverviewHash(int value) => instanceCounter = value;
@@ -232,7 +232,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         return new CoreStateOverview
         {
             Operation = GetOperationState(sessionsInformation),
-            Scheduled = sessionsInformation.Any(i => i.Session.Kind.IsScheduled),
+            Scheduled = sessionsInformation.Any(i => i.Type == TransferSessionType.ScheduledBackup),
             Warnings = events.Events.Any(i => i.Priority >= LogPriority.Warning || i.OperationSummary?.Account.IsPartiallyOK == true),
             Errors = events.Events.Any(i => i.Priority >= LogPriority.Error),
             LastBackupStartTime = events.LastBackupStartTime,
