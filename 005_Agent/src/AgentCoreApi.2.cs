@@ -185,7 +185,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     /// </summary>
     /// <param name="configuration">The configuration.</param>
     private IFileSystem9 CreateUnifiedFileSystem(AgentConfiguration configuration)
-        => GetUnifiedFileSystem(configuration.GetCredentialsSet(), configuration.ProxyConfiguration);
+        => UnifiedFileSystem9.CreateUnified(configuration.GetCredentialsSet(), configuration.ProxyConfiguration);
 
     private File BuildFileEntry(EntryPath path,
         IReadOnlyList<EntryVersionInformation>? versions,
@@ -240,7 +240,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         }
         // The file type comes from the newest version by date, and null versions give a null last
         // version.
-        var fileType = GetFileType(path, versions?.MaxBy(v => v.Date));
+        var fileType = GetFileType(path, versions?.MaxBy(v => v.Version));
         // This is null when no version list was given, so options can tell "unknown" apart from
         // "not protected"; otherwise only a deleted latest version counts as unprotected.
         var protectedVersions = versions is { }

@@ -141,7 +141,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // Names come from the configuration, so comparison uses the local path comparer for
         // localPath; names the disk already reported are removed next, so no entry is listed
         // twice.
-        HashSet<string> tryChildrenNames = new HashSet<string>(configuration.RawChildrenNames.Select(n => n.Value), EntryPathComparer.Local.GetEqualityComparer(localPath));
+        HashSet<string> tryChildrenNames = new HashSet<string>(configuration.RawChildrenNames.Select(n => n.Name), EntryPathComparer.Local.GetEqualityComparer(localPath));
         foreach (var cc in children)
             tryChildrenNames.Remove(cc.Name);
 
@@ -212,7 +212,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     {
         if (configuration.AddSelection.Value.Count <= 0)
             if (configuration.RemoveSelection.Value.Count <= 0)
-                return configuration.RawChildrenNames.Select(name => configuration.GetRawChild(name)).Any(ShouldIncludeNode);
+                return configuration.RawChildrenNames.Select(name => configuration.TryGetChild(name)).Any(ShouldIncludeNode);
         return true;
     }
 

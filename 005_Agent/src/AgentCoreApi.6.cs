@@ -30,7 +30,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // dropped first, so a call with no rules and no Clear leaves the path with no filter of
         // its own.
         var agentConfiguration = GetAgentConfigurationFor(backupSetName);
-        agentConfiguration.Filters.Remove(f => f.Path == path);
+        agentConfiguration.Filters.Remove(f => f.Node == path);
         // Set by both exclusion and inclusion rules, so it records whether any rule at all was
         // added for the path, not only inclusions.
         var anyInclusion = false;
@@ -53,12 +53,12 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         }
 
         // Clear is added after the rules it sits beside. When the call brings no rules and
-        // HasMatchingFilter(path) holds, a SkipChildNodes marker is added instead, so the emptied
+        // HasMatchingFilter(path) holds, a None marker is added instead, so the emptied
         // path still has an entry of its own.
         if (filters.Clear)
             agentConfiguration.Filters.Add(new(path, null, ConfigurationNodeFilterType.Clear));
         else if (!anyInclusion && HasMatchingFilter(path))
-            agentConfiguration.Filters.Add(new(path, null, ConfigurationNodeFilterType.SkipChildNodes));
+            agentConfiguration.Filters.Add(new(path, null, ConfigurationNodeFilterType.None));
         // The loader for this backup set is dropped after the filters change, so the next load is
         // built from the updated filters.
         RemoveLoader(backupSetName);

@@ -1,0 +1,14 @@
+namespace GalrozaOne.Core.Configuration;
+
+/// <summary>
+/// The agent's reading of the entry configuration tree
+/// </summary>
+internal static class AgentEntryConfigurationExtensions
+{
+    /// <summary>
+    /// Whether the node itself holds a selection (sets included or excluded there), rather than being only on the way
+    /// to its descendants'
+    /// </summary>
+    public static bool HasValue(this IEntryConfiguration entryConfiguration)
+        => entryConfiguration.AddSelection.Value.Count > 0 || entryConfiguration.RemoveSelection.Value.Count > 0;
+}
