@@ -5,10 +5,12 @@ namespace GalrozaOne.Core.Configuration;
 /// </summary>
 internal static class AgentEntryConfigurationExtensions
 {
-    /// <summary>
-    /// Whether the node itself holds a selection (sets included or excluded there), rather than being only on the way
-    /// to its descendants'
-    /// </summary>
-    public static bool HasValue(this IEntryConfiguration entryConfiguration)
-        => entryConfiguration.AddSelection.Value.Count > 0 || entryConfiguration.RemoveSelection.Value.Count > 0;
+    extension(IEntryConfiguration entryConfiguration)
+    {
+        /// <summary>
+        /// Whether the node itself holds a selection (sets included or excluded there), rather than being only on the
+        /// way to its descendants'
+        /// </summary>
+        public bool HasValue => entryConfiguration.AddSelection.Value.Count > 0 || entryConfiguration.RemoveSelection.Value.Count > 0;
+    }
 }
