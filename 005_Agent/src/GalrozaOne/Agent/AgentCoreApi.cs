@@ -81,7 +81,7 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
             options.UserAccount = nodeConfiguration.Credential.Value.Name;
             // The password is wrapped for the account public key rather than sent as plain text;
             // the cast requires the stored credential to be a PasswordCredential.
-            options.InUserPassword = new InSecret<string>(((PasswordCredential)(object)nodeConfiguration.Credential.Value).Password, AccountPublicKey);
+            options.InUserPassword = new InSecret<string>(((PasswordCredential)(object)nodeConfiguration.Credential.Value).Password, GetAgentConfiguration().AccountPublicKey);
             // HideSecurity is only set when the node has its own credential; otherwise it keeps
             // its default.
             options.HideSecurity = hideSecurity;
@@ -219,8 +219,10 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
         var credential = GetAgentConfiguration().GetCredentialsSet().GetCredential(serverPath, null) ??
                          throw new KeyNotFoundException($"No credentials found for server path '{serverPath}'.");
         var passwordCredential = ((ICredentialsSet)credential).GetPasswordCredential(serverPath);
+        var networkCredential = (NetworkCredential)passwordCredential;
         return new InSecret<SerializableNetworkCredential>(
-            new SerializableNetworkCredential((NetworkCredential)passwordCredential, null), AccountPublicKey);
+            new SerializableNetworkCredential(networkCredential.UserName, networkCredential.Password, networkCredential.Domain, null),
+            GetAgentConfiguration().AccountPublicKey);
     }
 
     /// <inheritdoc />
@@ -257,9 +259,7 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
         GetAgentConfiguration().Remove(serverPath);
     }
     
-    public EntryPath[] GetComponentFiles(EntryPath serverPath) => 
-        _agent.GetEntriesToProcess(serverPath, null, GetEntryInformation)
-            .Select(gei => gei.Path).ToArray();
+    public EntryPath[] GetComponentFiles(EntryPath serverPath) => GetComponentFiles2(serverPath);
 
     ImmutableArray<UsedSelectionSet> IAgentCoreApi9.GetSelectionSets()
     {
