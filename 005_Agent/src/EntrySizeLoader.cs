@@ -46,12 +46,12 @@ internal sealed class EntrySizeLoader : GalrozaOne.Partial.ILoader<EntryPath, Se
         var versions = _fileSystem9.GetLatestVersions(entryPath);
         if (versions == null) return false;
         // Only directories are descended into; files and entries with no versions never become
-        // subkeys.
+        // subkeys. A directory is descended into when any selection set selects it or a descendant.
         if (!_entrySelector.IsDirectory(versions)) return false;
         return _entrySelector.IsSelfOrDescendantsSelected(entryPath, versions,
             parentState.GetChild(entryPath.Name),
             _filterEngine,
-            parentState).Item1;
+            parentState, new SelectionSets(null)).Item1;
     }
 
     public SelectionSizeTable GetValue(EntryPath key)
