@@ -210,20 +210,20 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         var hourOfDay = GetReportConfiguration().GetSupervisionReportsHourOfDay();
         var timeZoneInfo = PresentationConfiguration.TimeZoneInfo;
         var brandName = AccountConfiguration.GetAgentBrandName();
-        var supervisionReportConfiguration = new PermissionedSupervisionReportConfiguration();
+        var supervisionReportConfiguration = new PermissionedSupervisionReportConfiguration
         {
-            supervisionReportConfiguration.Send = sendReport.Value;
-            supervisionReportConfiguration.IsSendReadonly = !sendReport.Source.IsWritable;
-            supervisionReportConfiguration.EmailTo = emailTo.Value.ToArray();
-            supervisionReportConfiguration.IsEmailToReadonly = !emailTo.Source.IsWritable;
-            supervisionReportConfiguration.DaysOfWeek = daysOfWeek.Value.ToArray();
-            supervisionReportConfiguration.IsDaysOfWeekReadonly = !daysOfWeek.Source.IsWritable;
-            supervisionReportConfiguration.HourOfDay = hourOfDay.Value;
-            supervisionReportConfiguration.IsHourOfDayReadonly = !hourOfDay.Source.IsWritable;
-            supervisionReportConfiguration.TimeZoneInfo = timeZoneInfo;
-            supervisionReportConfiguration.BrandName = brandName.Value;
-            supervisionReportConfiguration.IsBrandNameReadonly = !brandName.Source.IsWritable;
-        }
+            Send = sendReport.Value,
+            IsSendReadonly = !sendReport.Source.IsWritable,
+            EmailTo = emailTo.Value.ToArray(),
+            IsEmailToReadonly = !emailTo.Source.IsWritable,
+            DaysOfWeek = daysOfWeek.Value.ToArray(),
+            IsDaysOfWeekReadonly = !daysOfWeek.Source.IsWritable,
+            HourOfDay = hourOfDay.Value,
+            IsHourOfDayReadonly = !hourOfDay.Source.IsWritable,
+            TimeZoneInfo = timeZoneInfo,
+            BrandName = brandName.Value,
+            IsBrandNameReadonly = !brandName.Source.IsWritable,
+        };
         return supervisionReportConfiguration;
     }
 
