@@ -174,13 +174,13 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             )));
 
     public void SetFollowSymlinks(EntryPath entryPath, bool? value, string? editionSessionID = null)
-        => GetAgentConfigurationFor(editionSessionID).FollowSymlinks.EditSync(value.GetSynchronizedTransaction(entryPath));
+        => GetAgentConfigurationFor(editionSessionID).FollowSymlinks.SetOrRemove(entryPath, value is { } set ? new ConfigurationNodeBool(entryPath, set) : null);
 
     public void SetUseRct(EntryPath entryPath, bool? value, string? editionSessionID = null)
-        => GetAgentConfigurationFor(editionSessionID).UseRct.EditSync(value.GetSynchronizedTransaction(entryPath));
+        => GetAgentConfigurationFor(editionSessionID).UseRct.SetOrRemove(entryPath, value is { } set ? new ConfigurationNodeBool(entryPath, set) : null);
 
     public void SetUseArchiveBit(EntryPath entryPath, bool? value, string? editionSessionID = null)
-        => GetAgentConfigurationFor(editionSessionID).UseArchiveBit.EditSync(value.GetSynchronizedTransaction(entryPath));
+        => GetAgentConfigurationFor(editionSessionID).UseArchiveBit.SetOrRemove(entryPath, value is { } set ? new ConfigurationNodeBool(entryPath, set) : null);
 
     public RetentionStep[] GetDefaultRetention()
         => GetAgentConfiguration().DefaultRetention.Select(ToRetentionStep).ToArray();
