@@ -14,6 +14,7 @@ using GalrozaOne.Security;
 using GalrozaOne.Security.Credentials;
 using GalrozaOne.Security.Cryptography.Asymmetric;
 using GalrozaOne.Server;
+using GalrozaOne.Server.Client;
 using GalrozaOne.Server.Client.Http;
 using GalrozaOne.Server.Client.Unified;
 using GalrozaOne.Utility;
@@ -353,7 +354,7 @@ namespace GalrozaOne.Agent.Configuration
         {
             // Reading the account entry forces the stack to load its sources now, so propagation
             // errors surface here rather than on a later access.
-            ConfigurationStack.Get<string?>(ConfigurationSection.Account, null);
+            ConfigurationStack.Get<string?>("Account", null);
         }
 
         /// <summary>
@@ -450,7 +451,9 @@ namespace GalrozaOne.Agent.Configuration
             // Resolves the account's own servers from the given nodes before loading the account
             // from them.
             var serverNodes = AccountTopology.GetServers(accountName, credentialsSet, coreNodes, PrilanixClientParameters, brandNodes);
-            var coreAccount = CoreAccountFactory.TryLoad(new() { AccountName = accountName, AccountPassword = authenticationKey, AccountNodes = serverNodes, BrandNodes = coreNodes, PrilanixClientParameters = PrilanixClientParameters });
+            using var client = PrilanixApi9Client.Create(null!, serverNodes, PrilanixClientParameters);
+            using var accountClient = client.WithCredentialsSet(credentialsSet);
+            var coreAccount = accountClient.TryLoadCoreAccount(accountName, authenticationKey);
             return coreAccount;
         }
 
