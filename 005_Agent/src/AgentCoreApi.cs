@@ -226,7 +226,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // FirstOrDefault gives the default when the server returns no event set, and the Events
         // lookups below rely on that value.
         events = serverApi.AsService<ISupervisionPrilanixApi9>()
-            .GetEvents(RequestedAccountRelation.Owner, null)
+            .GetEvents(RequestedAccountRelation.Self, null)
             .FirstOrDefault();
 
         return new CoreStateOverview
