@@ -44,8 +44,8 @@ namespace GalrozaOne.Backup.Core.Report.Parts
                 // A key already on the report data is preferred; otherwise it is recovered from
                 // the entries with the client's private key credential.
                 var encryptionKey = data.LogEncryptionKey ?? ProtectedEncryptionKey.GetKey(data.Log9Entries, prilanixApiClient.CredentialsSet.GetPrivateKeyCredential());
-                var assessmentLogEntries = data.Log9Entries.Where(e => e.Kind == Log9Kind.History).ToArray();
-                var sessionLogEntries = data.Log9Entries.Where(e => e.Kind == Log9Kind.Trace).ToArray();
+                var assessmentLogEntries = data.Log9Entries.Where(e => e.Kind == Log9Kind.Information).ToArray();
+                var sessionLogEntries = data.Log9Entries.Where(e => e.Kind == Log9Kind.Details).ToArray();
                 var (excel, buttonNames) = CreateExcel(assessmentLogEntries, sessionLogEntries, encryptionKey, maximumSize, cultureInfo, attachmentPassword, data.BrandingConfiguration);
                 // The first title cell found in the template names the file, with "Report" used
                 // when the template has none.
@@ -54,7 +54,7 @@ namespace GalrozaOne.Backup.Core.Report.Parts
             }
             catch (Exception ex)
             {
-                var message = $"An exception occurred while generating report. Please forward this attachment to technical support.\r\n--------------------------------------------------------------\r\n{ex.ToDisplayString(config: ExceptionDisplayFormat.Default)}";
+                var message = $"An exception occurred while generating report. Please forward this attachment to technical support.\r\n--------------------------------------------------------------\r\n{ex.ToDisplayString()}";
                 return new(Encoding.UTF8.GetBytes(message), "error.txt", "text/plain", null);
             }
         }
@@ -154,7 +154,7 @@ namespace GalrozaOne.Backup.Core.Report.Parts
             var globalNamedParameters = GetGlobalNamedParameters(maximumLines, assessmentLogEntries, cultureInfo);
             // Set again after the shared parameters are built; both writes use the same value.
             globalNamedParameters["maximumLines"] = maximumLines;
-            var kernel = assessmentLogEntries.LatestOrDefault(ValueInstance.ClientOS)?.Value.Kernel ?? PlatformProvider.Kernel;
+            var kernel = assessmentLogEntries.LatestOrDefault(GalrozaOne.Core.ValueInstance.ClientOS)?.Value.Kernel ?? PlatformProvider.Kernel;
             foreach (var worksheet in excelPackage.Workbook.Worksheets)
             {
                 worksheet.PrepareGlobal(globalNamedParameters, cultureInfo);
@@ -196,7 +196,7 @@ namespace GalrozaOne.Backup.Core.Report.Parts
             var endLogEntry = assessmentLogEntries.FirstOrDefault(CoreEvent9.TransferAssessmentEnds);
             var metricsLogEntry = assessmentLogEntries.FirstOrDefault(CoreEvent9.TransferAssessmentMetrics);
             var metrics = TransferSessionMetrics.TryCreate(metricsLogEntry);
-            var account = assessmentLogEntries.LatestOrDefault(ValueInstance.Account)?.Value;
+            var account = assessmentLogEntries.LatestOrDefault(GalrozaOne.Core.ValueInstance.Account)?.Value;
             return new()
             {
                 ["account"] = account,
