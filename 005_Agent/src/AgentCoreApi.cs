@@ -107,7 +107,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         var rootConfiguration = GetRootConfiguration(selection);
 
         return entryPaths
-            .Select(i => i.GetEntryPath(unifiedFileSystem))
+            .Select(i => i.Item2.GetCorrectCaseEntryPath(unifiedFileSystem))
             .Distinct().Select(entryPath => GetFile(entryPath))
             .ToArray();
 
