@@ -40,7 +40,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         InSecret<string> inPassword,
         string? accessKeyOnServer,
         string? serverNodes)
-        => ConfigureAccountWithKey(name, ((string)inPassword.GetData(SessionCertificate)).ToSecureString(), accessKeyOnServer,
+        => ConfigureAccountWithKey(name, (AuthenticationKey)((string)inPassword.GetData(SessionCertificate)).ToSecureString(), accessKeyOnServer,
             serverNodes);
 
     void IAgentCoreApi9.ConfigureAccountAuth(
@@ -56,14 +56,15 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // The access key is cleared before the new account and key are written; the aggregate
         // commit applies all five settings together.
         GetAgentConfiguration().AccessKey = null;
-        GetAgentConfiguration().AccountName = name;
+        GetAgentConfiguration().UnconfirmedAccount = name;
         GetAgentConfiguration().CreateInternalAccountAuthenticationKey(authKey);
         GetAgentConfiguration().CoreAccountOnServer = accessKeyOnServer;
-        GetAgentConfiguration().CoreAccountServerNodes = serverNodes;
+        if (serverNodes != null)
+            GetAgentConfiguration().ServersOverride = serverNodes.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).ToHashSet();
     }
 
     void IAgentCoreApi9.ChangePassword(InSecret<string> inNewPassword)
-        => ApplyAuthKey(((string)inNewPassword.GetData(SessionCertificate)).ToSecureString());
+        => ApplyAuthKey((AuthenticationKey)((string)inNewPassword.GetData(SessionCertificate)).ToSecureString());
 
     void IAgentCoreApi9.ChangeAccountAuthKey(InSecret<AuthenticationKey> inNewAuthKey)
         => ApplyAuthKey(inNewAuthKey.GetData(SessionCertificate));
@@ -106,7 +107,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         var rootConfiguration = GetRootConfiguration(selection);
 
         return entryPaths
-            .Select(i => i.GetEntryPath(unifiedFileSystem))
+            .Select(i => i.Item2.GetCorrectCaseEntryPath(unifiedFileSystem))
             .Distinct().Select(entryPath => GetFile(entryPath))
             .ToArray();
 
@@ -149,17 +150,17 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
 
     private static CoreStateOperation GetOperationState(IReadOnlyList<TransferSessionInformation> transferSessionInformations)
     {
-        // Backup takes precedence over maintenance when both kinds of session run at once.
-        if (transferSessionInformations.Any(i => i.Session.Kind.IsBackup))
+        // Backup takes precedence over restore when both kinds of session run at once.
+        if (transferSessionInformations.Any(i => i.Type is TransferSessionType.ScheduledBackup or TransferSessionType.ManualBackup or TransferSessionType.ContinuousDataProtection))
             return CoreStateOperation.Backup;
-        if (transferSessionInformations.Any(i => i.Session.Kind.IsMaintenance))
-            return CoreStateOperation.Maintenance;
-        return CoreStateOperation.None;
+        if (transferSessionInformations.Any(i => i.Type is TransferSessionType.AgentRestore or TransferSessionType.ConsoleRestore))
+            return CoreStateOperation.Restore;
+        return CoreStateOperation.Idle;
     }
 
     private static int ComputeSessionsHash(IEnumerable<TransferSessionInformation> transferSessionInformation)
-        => transferSessionInformation.OrderBy(i => i.Session.Id.ToString()).Aggregate(1,
-            (i, ti) => unchecked((i * 31) ^ ti.Session.Kind.GetHashCode()));
+        => transferSessionInformation.OrderBy(i => i.ID).Aggregate(1,
+            (i, ti) => unchecked((i * 31) ^ ti.Type.GetHashCode()));
 
     private static int GetLastOverviewHash() => instanceCounter;
     private static void SetLastOverviewHash(int value) => instanceCounter = value;
@@ -179,7 +180,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         {
             var now = GalrozaOne.Time.Now.DateTimeUtc;
             // Adds the client to the merge list, with a timeout
-            expiryByKey[me] = now + 10.ToSeconds();
+            expiryByKey[me] = now + 10.Seconds();
             // Removes timed-out clients
             foreach (var item in expiryByKey.Where(c => c.Value <= now).Read())
                 expiryByKey.Remove(item.Key);
@@ -204,7 +205,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             // A placeholder Scanning state is set first when nothing is cached yet, before the
             // server round trip below.
             if (GetCachedOverview() == null)
-                SetCachedOverview(new CoreStateOverview() { Operation = CoreStateOperation.Scanning });
+                SetCachedOverview(new CoreStateOverview() { Operation = CoreStateOperation.Loading });
             SetCachedOverview(BuildCoreStateOverview(transferSessionInformation));
         }
 
@@ -225,13 +226,13 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // FirstOrDefault gives the default when the server returns no event set, and the Events
         // lookups below rely on that value.
         events = serverApi.AsService<ISupervisionPrilanixApi9>()
-            .GetEvents(RequestedAccountRelation.Owner, null)
+            .GetEvents(RequestedAccountRelation.Self, null)
             .FirstOrDefault();
 
         return new CoreStateOverview
         {
             Operation = GetOperationState(sessionsInformation),
-            Scheduled = sessionsInformation.Any(i => i.Session.Kind.IsScheduled),
+            Scheduled = sessionsInformation.Any(i => i.Type == TransferSessionType.ScheduledBackup),
             Warnings = events.Events.Any(i => i.Priority >= LogPriority.Warning || i.OperationSummary?.Account.IsPartiallyOK == true),
             Errors = events.Events.Any(i => i.Priority >= LogPriority.Error),
             LastBackupStartTime = events.LastBackupStartTime,
@@ -273,7 +274,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
 
     private IEnumerable<RemoteVersion> EnumerateRemoteVersions()
     {
-        var download = Download.Create(ChannelProduct.Agent, NetworkConfiguration, BrandingConfiguration);
+        var download = Download.Create(ChannelProduct.Backup, NetworkConfiguration, BrandingConfiguration);
         var versions = new List<RemoteVersion>();
         // Every channel is probed. A channel with no published version throws not-found and is
         // skipped, so one missing channel does not stop the list.
@@ -298,7 +299,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
 
     void IAgentCoreApi9.StartInstallVersion(System.Version version)
     {
-        var updateStartInfo = Download.Create(ChannelProduct.Agent, NetworkConfiguration, BrandingConfiguration)
+        var updateStartInfo = Download.Create(ChannelProduct.Backup, NetworkConfiguration, BrandingConfiguration)
             .ForVersion(version).StartUpdate();
         // StartUpdate may return null, in which case nothing is run.
         updateStartInfo?.Run(updateStartInfo.MustWait);
@@ -319,7 +320,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     void IAgentCoreApi9.ReloadConfiguration()
         => GetAgentConfiguration().Reload(false);
 
-    DateTimeOffset IAgentCoreApi9.GetLocalTime() => Time.Now.DateTimeOffset;
+    DateTimeOffset IAgentCoreApi9.GetLocalTime() => GalrozaOne.Time.Now.DateTimeOffset;
 
     // begin-snippet: AgentCoreApi9_GetTargets
     /// <summary>

@@ -64,7 +64,7 @@ public static class AgentCoreFactory
         var agentBootConfiguration = new AgentBootConfiguration(configurationStack);
 
         var agentStrategiesConfigurationSource = new AgentStrategiesConfigurationSource(agentBootConfiguration, agentBootConfiguration.PrilanixClientParameters);
-        var accountKeyringsFileConfigurationAccessorSource = new AccountKeyringsFileConfigurationAccessorSource((ICoreAccountConfiguration)agentBootConfiguration, prilanixClientParameters: agentBootConfiguration.PrilanixClientParameters);
+        var accountKeyringsFileConfigurationAccessorSource = new AccountKeyringsFileConfigurationAccessorSource(agentBootConfiguration, null, agentBootConfiguration.PrilanixClientParameters);
         // Mirrors the local agent file with the account keyrings file, backing up and copying on
         // write; each file write raises FileWritten with old and new content.
         var mirrorFileConfigurationAccessorSource = new MirrorFileConfigurationAccessorSource(agentFileConfigurationAccessorSource, accountKeyringsFileConfigurationAccessorSource, createBackup: true, copyOnWrite: true);
@@ -99,7 +99,7 @@ public static class AgentCoreFactory
         // all of them see the same values.
         abstractFactory.Register<INetworkConfiguration>(agentConfiguration);
         abstractFactory.Register<ICoreAccountConfiguration>(agentConfiguration);
-        abstractFactory.Register<IBackupScheduleConfiguration>(agentConfiguration);
+        abstractFactory.Register<GalrozaOne.Core.Scheduler.IBackupScheduleConfiguration>(agentConfiguration);
         abstractFactory.Register(accountConfiguration);
         abstractFactory.Register(reportConfiguration);
         abstractFactory.Register(accessControlConfiguration);
@@ -123,8 +123,8 @@ public static class AgentCoreFactory
             var evt = fromLocal ? CoreEvent9.AdministrationConfigurationAgentLocal : CoreEvent9.AdministrationConfigurationAgentServer;
             var log = evt.GetLog9Entry()
                 .WithValue(GalrozaOne.Core.ValueInstance.Account, (AccountNameValue)coreAccount.AccountName)
-                .WithValue("old", oldContent == null ? null : Dimensional.Value.FromString(oldContent))
-                .WithValue("new", newContent == null ? null : Dimensional.Value.FromString(newContent));
+                .WithValue("old", oldContent == null ? null : Dimensional.AnyValue.FromString(oldContent))
+                .WithValue("new", newContent == null ? null : Dimensional.AnyValue.FromString(newContent));
             // The single log entry is written to the server under the core account.
             PrilanixApiClient.Get<IDataPrilanixApi9>(coreAccount, agentBootConfiguration.PrilanixClientParameters)
                 .WriteData(log.ToSingleton());
