@@ -1,3 +1,4 @@
+using File = GalrozaOne.Backup.Api.Data.File;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -184,7 +185,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     /// </summary>
     /// <param name="configuration">The configuration.</param>
     private IFileSystem9 CreateUnifiedFileSystem(AgentConfiguration configuration)
-        => GetUnifiedFileSystem(configuration.GetCredentialsSet(), configuration.ProxyConfiguration);
+        => UnifiedFileSystem9.CreateUnified(configuration.GetCredentialsSet(), configuration.ProxyConfiguration);
 
     private File BuildFileEntry(EntryPath path,
         IReadOnlyList<EntryVersionInformation>? versions,
@@ -239,7 +240,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         }
         // The file type comes from the newest version by date, and null versions give a null last
         // version.
-        var fileType = GetFileType(path, versions?.MaxBy(v => v.Date));
+        var fileType = GetFileType(path, versions?.MaxBy(v => v.Version));
         // This is null when no version list was given, so options can tell "unknown" apart from
         // "not protected"; otherwise only a deleted latest version counts as unprotected.
         var protectedVersions = versions is { }
@@ -278,7 +279,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         if (path.Length == 0)
             return FileType.Virtual;
         if (path.Length == 1)
-            return path.LocalHost ? FileType.Volume : FileType.Remote;
+            return path.LocalHost ? FileType.Volume : FileType.Server;
         if (path.Length == 2)
             return FileType.Path;
         if (path.IsComponent())
@@ -291,10 +292,10 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             return FileType.File;
         switch (lastVersion.Type)
         {
-            case EntryVersionType.Data:
+            case EntryVersionType.File:
                 return FileType.File;
             case EntryVersionType.Directory:
-                return FileType.Directory;
+                return FileType.Folder;
             // Any version type other than data or directory counts as deleted.
             default:
                 return FileType.Deleted;

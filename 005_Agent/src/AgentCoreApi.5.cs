@@ -77,7 +77,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
     {
         try
         {
-            return !GetRemoteFileSystem()
+            return !GetRemoteFileSystem(null)!
                 .GetChildren(EntryPath.Absolute(), EntryAccess.Traverse)
                 .Any();
         }
@@ -95,7 +95,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
         var networkStatus = new NetworkStatus();
         // Only Available or Unknown is ever reported: a failed internet check is not turned into
         // an "unavailable" status.
-        networkStatus.InternetConnectionStatus = GetAgentConfiguration().ProxyConfiguration.HasInternet() ? ConnectionStatus.Available : ConnectionStatus.Unknown;
+        networkStatus.InternetConnectionStatus = GetAgentConfiguration().ProxyConfiguration.HasInternet() ? ConnectionStatus.IsUp : ConnectionStatus.Unknown;
         return networkStatus;
     }
 
@@ -164,7 +164,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
             endCommand: configuration.BackupEndCommand,
             fileErrorCommand: configuration.BackupFileErrorCommand,
             nextScheduledSession: queueScheduled
-                ? GetBackupScheduleProvider().GetNextSchedule(ref schedule, sessionTime?.DateTime)
+                ? GetBackupScheduleProvider().GetNextSchedule(out schedule, sessionTime?.DateTime)
                 : null,
             selectionSetsSequenceIsManual: false,
             doNotComputeDigitalSignature: doNotComputeDigitalSignature,
@@ -243,7 +243,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
             configuration.BackupEndCommand,
             configuration.BackupFileErrorCommand,
             queueSetIsScheduled
-                ? GetBackupScheduleProvider().GetNextSchedule(ref schedule, sessionTime)
+                ? GetBackupScheduleProvider().GetNextSchedule(out schedule, sessionTime)
                 : null,
             queueScheduled,
             consoleConfigurationErrors,
@@ -298,7 +298,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
 
         // An unknown target is reported through SendTargetNotFound under the scheduled or manual
         // session type and then skipped, so the remaining targets are still queued.
-        TransferSessionsProvider.SendTargetNotFound(backupTargetUnitName, selectionSetsSequence, targetSetIsScheduled ? TransferSessionType.Scheduled : TransferSessionType.Manual);
+        TransferSessionsProvider.SendTargetNotFound(backupTargetUnitName, selectionSetsSequence, targetSetIsScheduled ? TransferSessionType.ScheduledBackup : TransferSessionType.ManualBackup);
         return null;
     }
 
@@ -357,7 +357,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
         if (GetReportConfiguration().EmailTransferReports)
         {
             if (GetReportConfiguration().EmailOnlyOnError)
-                criterion = TransferSessionEndEmailCriterion.OnlyOnError;
+                criterion = TransferSessionEndEmailCriterion.OnError;
             else
                 criterion = TransferSessionEndEmailCriterion.Always;
         }
@@ -434,15 +434,12 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
         // set to null.
         GetAgentConfiguration().Selection.Where(sel => sel.SelectionSetName == backupSelectionSetName)
             .Read().ForEach(sel => sel.SelectionSetName = null);
-        // Every schedule is rebuilt from its own fields and the list is reassigned, so the
+        // Every schedule is rebuilt without the removed set and the list is reassigned, so the
         // configuration setter runs.
         GetAgentConfiguration()
             .Schedules = GetAgentConfiguration()
                 .Schedules.Read()
-                .Select(s => new ConfigurationSchedule(s.InitialScheduleISO6801, s.ScheduleRepeat, s.ScheduleExceptionsGitToBranch,
-                    s.ScheduleExceptions, s.ScheduleEnabled,
-                    s.RandomDelay, s.NumberOfTries, s.TryingIntervalMinutes,
-                    s.IgnoreBackupAnalysisQueueEnhancers)).ToList();
+                .Select(s => RemoveSelectionSetFromSchedule(s, backupSelectionSetName)).ToList();
     }
 
     private static object InvokeRemoveSelectionSet(object target, object[] arguments)
@@ -541,4 +538,44 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
         ((AgentCoreApi)target).ApplyContinuousDataProtectionSettings((CDPSettings)arguments[0]);
         return null;
     }
+
+    /// <summary>
+    /// Deconfigures the account: clears the unconfirmed account and the authentication key.
+    /// </summary>
+    public void DeconfigureAccount() =>
+        ProceedExecutionPoint([], nameof(DeconfigureAccount), nameof(ClearAuthentication), nameof(InvokeClearAuthentication));
+
+    /// <summary>
+    /// Deletes a selection set.
+    /// </summary>
+    public void DeleteSelectionSet(string selectionSetID) =>
+        ProceedExecutionPoint([selectionSetID], nameof(DeleteSelectionSet), nameof(RemoveSelectionSet), nameof(InvokeRemoveSelectionSet), typeof(string));
+
+    /// <summary>
+    /// Saves an edition session into the configuration.
+    /// </summary>
+    public void SaveEdit(string editSet) =>
+        ProceedExecutionPoint([editSet], nameof(SaveEdit), nameof(ApplyMemoryConfiguration), nameof(InvokeApplyMemoryConfiguration), typeof(string));
+
+    /// <summary>
+    /// Sets the continuous data protection per selection set.
+    /// </summary>
+    public void SetContinuousSchedules(CDPSelectionSet[] selectionSets) =>
+        ProceedExecutionPoint([selectionSets], nameof(SetContinuousSchedules), nameof(SetContinuousDataProtection), nameof(InvokeSetContinuousDataProtection), typeof(CDPSelectionSet[]));
+
+    /// <summary>
+    /// Sets the continuous data protection settings.
+    /// </summary>
+    public void SetContinuousSchedulesSettings(CDPSettings? settings) =>
+        ProceedExecutionPoint([settings], nameof(SetContinuousSchedulesSettings), nameof(ApplyContinuousDataProtectionSettings), nameof(InvokeApplyContinuousDataProtectionSettings), typeof(CDPSettings));
+
+    /// <summary>
+    /// Calls an execution point through its advices, as the public methods above do: the public entry point, the
+    /// instance method that does the work (same parameter types) and the static invoker that calls it.
+    /// </summary>
+    private object ProceedExecutionPoint(object[] arguments, string publicName, string innerName, string invokerName, params Type[] parameterTypes) =>
+        AdviceInvoker.Proceed(this, arguments,
+            typeof(AgentCoreApi).GetMethod(publicName, parameterTypes).MethodHandle,
+            typeof(AgentCoreApi).GetMethod(innerName, BindingFlags.NonPublic | BindingFlags.Instance, null, parameterTypes, null).MethodHandle,
+            typeof(AgentCoreApi).GetMethod(invokerName, BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(object), typeof(object[]) }, null).MethodHandle);
 }

@@ -1,3 +1,4 @@
+using File = GalrozaOne.Backup.Api.Data.File;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,7 +30,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // dropped first, so a call with no rules and no Clear leaves the path with no filter of
         // its own.
         var agentConfiguration = GetAgentConfigurationFor(backupSetName);
-        agentConfiguration.Filters.Remove(f => f.Path == path);
+        agentConfiguration.Filters.Remove(f => f.Node == path);
         // Set by both exclusion and inclusion rules, so it records whether any rule at all was
         // added for the path, not only inclusions.
         var anyInclusion = false;
@@ -52,12 +53,12 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         }
 
         // Clear is added after the rules it sits beside. When the call brings no rules and
-        // HasMatchingFilter(path) holds, a SkipChildNodes marker is added instead, so the emptied
+        // HasMatchingFilter(path) holds, a None marker is added instead, so the emptied
         // path still has an entry of its own.
         if (filters.Clear)
             agentConfiguration.Filters.Add(new(path, null, ConfigurationNodeFilterType.Clear));
         else if (!anyInclusion && HasMatchingFilter(path))
-            agentConfiguration.Filters.Add(new(path, null, ConfigurationNodeFilterType.SkipChildNodes));
+            agentConfiguration.Filters.Add(new(path, null, ConfigurationNodeFilterType.None));
         // The loader for this backup set is dropped after the filters change, so the next load is
         // built from the updated filters.
         RemoveLoader(backupSetName);
@@ -136,7 +137,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     }
 
     [ExecutionPoint]
-    private void SetSupervisionReportConfiguration(PermissionedSupervisionReportConfiguration reportConfiguration)
+    public void SetSupervisionReportConfiguration(PermissionedSupervisionReportConfiguration reportConfiguration)
     {
         if (GetReportConfiguration().GetEmailSupervisionReports().Source.IsWritable)
             GetReportConfiguration().EmailSupervisionReports = reportConfiguration.Send;
@@ -242,7 +243,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // here come only from what AgentConfiguration provides with no source behind it.
         var agentConfiguration = new AgentConfiguration(ConfigurationStack.FromSources(Array.Empty<IConfigurationSource>()));
 
-        return agentConfiguration.Retention.Values.Select(r => RetentionStepFromCore(r.Value!)).ToArray();
+        return agentConfiguration.Retention.Values.Select(r => ToRetentionStep(r.Value!)).ToArray();
     }
 
     [ExecutionPoint]
@@ -262,7 +263,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
 
     [ExecutionPoint]
     private PrilanixServerConnectionStatus GetOnlineStorageStatus(string publicKey)
-        => GetOnlineStorageConnectionStatus(publicKey, true);
+        => StorageUnitProvider.GetOnlineStorageConnectionStatus(publicKey, true);
 
     [ExecutionPoint]
     private bool IsUserElevated()
@@ -283,4 +284,13 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         else
             agentConfiguration.FollowSymlinks.Remove(path);
     }
+
+    // The API members whose work the execution points above do
+    void IAgentCoreApi9.SetPresentationConfiguration(PresentationPreferences presentationPreferences) => SetPresentationPreferences(presentationPreferences);
+    void IAgentCoreApi9.SetTransferReportConfiguration(ConfigurationEmail configurationEmail) => SetEmailConfiguration(configurationEmail);
+    void IAgentCoreApi9.SetSmartRestoreCheckSettings(SRCSettings srcSettings) => SetSmartRestoreCheck(srcSettings);
+    void IAgentCoreApi9.SetSelectionSetOptions(string selectionSetID, SelectionSetOptions selectionSetOptions) => SetSelectionSetCommands(selectionSetID, selectionSetOptions);
+    void IAgentCoreApi9.SetSelection(EntryPath path, string[]? includeSelectionSets, string[]? excludeSelectionSets, string? editSet) => ApplyEntryBackupStates(path, includeSelectionSets, excludeSelectionSets, editSet);
+    void IAgentCoreApi9.SetFilters(EntryPath path, Filters filters, string? editSet) => SetPathFilters(path, filters, editSet);
+    void IAgentCoreApi9.SetRetention(EntryPath path, RetentionStep[] retentionSteps, string? editSet) => SetRetentionSteps(path, retentionSteps, editSet);
 }

@@ -85,7 +85,7 @@ internal sealed partial class AgentCoreApi : GalrozaOne.Core.Remoting.CoreApi.Co
 		DateTimeOffset? scheduleTime;
 		// Only scheduled runs carry a schedule time; a manual run leaves it null.
 		if (isSchedule)
-			scheduleTime = Time.Now.DateTimeOffset;
+			scheduleTime = GalrozaOne.Time.Now.DateTimeOffset;
 		else
 			scheduleTime = null;
 
@@ -97,7 +97,7 @@ internal sealed partial class AgentCoreApi : GalrozaOne.Core.Remoting.CoreApi.Co
 		BackupSchedule schedule = default;
 		// The next schedule is computed only for scheduled runs, starting from the time captured
 		// above; manual runs pass null for both.
-		return TransferSessionsProvider.QueueBackups([.. targets], user, CoreAccountServerNodes, rootNode, sequence, BuildEndEmail(), PrilanixClientParameters, scheduleTime, null, parallelThreads, GetAgentConfiguration().GetCredentialsSet(), GetAgentConfiguration().MaximumParallelThreads, GetAgentConfiguration().ParallelizeTransfers, GetAgentConfiguration().MuteSelectionNotFound, GetAgentConfiguration().BackupStartCommand, GetAgentConfiguration().BackupEndCommand, GetAgentConfiguration().BackupFileErrorCommand, isSchedule ? GetBackupScheduleProvider().GetNextSchedule(ref schedule, scheduleTime?.DateTime) : null, false, configurationEvents, ((ICoreApi9)this).GetAuthKeyShares(), isSilent, false, GetAgentConfiguration().AnalysisQueues, GetAgentConfiguration().AnalysisQueuesBatchSize, GetAgentConfiguration().CachePreloadDepth).AsSpan().ToArray();
+		return TransferSessionsProvider.QueueBackups([.. targets], user, CoreAccountServerNodes, rootNode, sequence, BuildEndEmail(), PrilanixClientParameters, scheduleTime, null, parallelThreads, GetAgentConfiguration().GetCredentialsSet(), GetAgentConfiguration().MaximumParallelThreads, GetAgentConfiguration().ParallelizeTransfers, GetAgentConfiguration().MuteSelectionNotFound, GetAgentConfiguration().BackupStartCommand, GetAgentConfiguration().BackupEndCommand, GetAgentConfiguration().BackupFileErrorCommand, isSchedule ? GetBackupScheduleProvider().GetNextSchedule(out schedule, scheduleTime?.DateTime) : null, false, configurationEvents, ((ICoreApi9)this).GetAuthKeyShares(), isSilent, false, GetAgentConfiguration().AnalysisQueues, GetAgentConfiguration().AnalysisQueuesBatchSize, GetAgentConfiguration().CachePreloadDepth).AsSpan().ToArray();
 	}
 
 	/// <summary>

@@ -194,7 +194,7 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
         // Only sets whose enabled flag is true are kept; a set missing from the configured
         // summaries still gets a summary using its key as both values.
         var sets = new SelectionSets(jobConfiguration.ContinuousDataProtectionEnabled.Where(kv => kv.Value.Value).Select(kv => kv.Key).Select(a =>
-            jobConfiguration.SelectionSets.TryGetOrDefault(a) ?? new SelectionSetSummary(a, a)));
+            jobConfiguration.SelectionSets.TryGetOrDefault(a) ?? new SelectionSetSummary(a, a, null)));
 
         Configure(jobConfiguration.CoreAccount, () => jobConfiguration.CoreAccountServerNodes, clientParameters, jobConfiguration.GetRootNode(),
             sets, jobConfiguration.ContinuousDataProtectionType, jobConfiguration.ContinuousDataProtectionDelayBeforeSave,
@@ -434,10 +434,10 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
         DateTime cdpTimeUtc;
         switch (cdpType)
         {
-            case ContinuousDataProtectionType.TimeBased when delayBeforeSave is not null:
+            case ContinuousDataProtectionType.DelayBeforeSave when delayBeforeSave is not null:
                 cdpTimeUtc = GalrozaOne.Time.Now.DateTimeUtc + delayBeforeSave.Value;
                 break;
-            case ContinuousDataProtectionType.IntervalBased when saveInterval is not null:
+            case ContinuousDataProtectionType.SaveInterval when saveInterval is not null:
                 cdpTimeUtc = GetNextIntervalDateTimeUtc(saveInterval.Value);
                 break;
             default:
@@ -519,7 +519,7 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
         var clientParameters = job.GetPrilanixClientParameters();
         var start = GalrozaOne.Time.Now.DateTimeOffset;
         var logEncryptionSettings = GetLogEncryptionSettings();
-        var changes = job.GetChanges();
+        var changes = job.GetProcessEntries();
         var session = new TransferSessionContext(logEncryptionSettings.GetLogPath(), TransferSessionType.ContinuousDataProtection, StorageDescriptor9.Online(null),
             PlatformProvider.Kernel, start)
         { EncryptionKey = logEncryptionSettings.GetEncryptionKey() };
@@ -531,8 +531,8 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
             // changes and the retention flush share one session.
             using (BackupEngine9.LockSession(client, LockOrigin.ContinuousDataProtection, session, job, false))
             using (Log9Group.Scope(session.ID))
-            using (var targetFileSystem = PrilanixFileSystem9Factory.OpenStorage(coreAccount, job.GetServerNodes(), session.StorageDescriptor, clientParameters, ref serverNodes,
-                       null, null, ref rootPath, PrilanixFileSystem9FactoryAccess.Write, new FileSystemParameters { Cache = FileSystemParametersCache.Memory },
+            using (var targetFileSystem = PrilanixFileSystem9Factory.OpenStorage(coreAccount, job.GetServerNodes(), session.StorageDescriptor, clientParameters, out serverNodes,
+                       null, null, out rootPath, PrilanixFileSystem9FactoryAccess.Write, new FileSystemParameters { Cache = FileSystemParametersCache.Volatile },
                        null, false, false, null, null))
             {
                 var retentionPlan = new RetentionPlan();

@@ -1,3 +1,4 @@
+using FileOptions = GalrozaOne.Backup.Api.Data.FileOptions;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -19,9 +20,8 @@ using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Security.Secret;
 using GalrozaOne.Utility;
 using GalrozaOne.Agent.Configuration;
-using GalrozaOne.Agent.Configuration.Reflection;
 
-namespace GalrozaOne.Agent;
+using GalrozaOne.Agent;
 
 /// <summary>
 /// Core API
@@ -81,7 +81,7 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
             options.UserAccount = nodeConfiguration.Credential.Value.Name;
             // The password is wrapped for the account public key rather than sent as plain text;
             // the cast requires the stored credential to be a PasswordCredential.
-            options.InUserPassword = new InSecret<string>(((PasswordCredential)(object)nodeConfiguration.Credential.Value).Password, AccountPublicKey);
+            options.InUserPassword = new InSecret<string>(((PasswordCredential)(object)nodeConfiguration.Credential.Value).Password, GetAgentConfiguration().AccountPublicKey);
             // HideSecurity is only set when the node has its own credential; otherwise it keeps
             // its default.
             options.HideSecurity = hideSecurity;
@@ -134,12 +134,12 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
     private static void ApplyVersionInformation(EntryVersionInformation fileVersion, FileVersion agentVersion)
     {
         agentVersion.Version = fileVersion.Version;
-        // Absent is tested first because it is an exact match; any other state must carry the
+        // Deleted is tested first because it is an exact match; any other state must carry the
         // Clear flag or the version is rejected with an exception, which fails the whole listing.
-        if (fileVersion.State == EntryState.Absent)
-            agentVersion.Type = FileVersionType.Removed;
+        if (fileVersion.State == EntryState.Deleted)
+            agentVersion.Type = FileVersionType.Deleted;
         else if (fileVersion.State.HasAny(EntryState.Clear))
-            agentVersion.Type = FileVersionType.File;
+            agentVersion.Type = FileVersionType.Standard;
         else
             throw new ArgumentOutOfRangeException($"Unknown value {fileVersion.State}");
     }
@@ -148,8 +148,8 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
     {
         var agentVersion = new FileVersionDetails();
         ApplyVersionInformation(fileVersion, agentVersion);
-        // Only absent versions get fork sizes; clear versions keep their default lengths.
-        if (fileVersion.State == EntryState.Absent)
+        // Only deleted versions get fork sizes; clear versions keep their default lengths.
+        if (fileVersion.State == EntryState.Deleted)
         {
             // Starts empty so that a security or sharing failure while reading forks still yields
             // a version, with a zero length and no main fork.
@@ -219,8 +219,10 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
         var credential = GetAgentConfiguration().GetCredentialsSet().GetCredential(serverPath, null) ??
                          throw new KeyNotFoundException($"No credentials found for server path '{serverPath}'.");
         var passwordCredential = ((ICredentialsSet)credential).GetPasswordCredential(serverPath);
+        var networkCredential = (NetworkCredential)passwordCredential;
         return new InSecret<SerializableNetworkCredential>(
-            new SerializableNetworkCredential((NetworkCredential)passwordCredential, null), AccountPublicKey);
+            new SerializableNetworkCredential(networkCredential.UserName, networkCredential.Password, networkCredential.Domain, null),
+            GetAgentConfiguration().AccountPublicKey);
     }
 
     /// <inheritdoc />
@@ -257,9 +259,7 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
         GetAgentConfiguration().Remove(serverPath);
     }
     
-    public EntryPath[] GetComponentFiles(EntryPath serverPath) => 
-        _agent.GetEntriesToProcess(serverPath, null, GetEntryInformation)
-            .Select(gei => gei.Path).ToArray();
+    public EntryPath[] GetComponentFiles(EntryPath serverPath) => GetComponentFiles2(serverPath);
 
     ImmutableArray<UsedSelectionSet> IAgentCoreApi9.GetSelectionSets()
     {

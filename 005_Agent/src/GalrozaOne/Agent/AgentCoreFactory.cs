@@ -1,21 +1,15 @@
 using GalrozaOne.Agent.Configuration;
-using GalrozaOne.Agent.Log;
-using GalrozaOne.Agent.Update;
+using GalrozaOne.Updater;
 using GalrozaOne.Backup.Api;
 using GalrozaOne.Backup.Core;
-using GalrozaOne.Backup.Core.Report.Configuration;
 using GalrozaOne.Core;
-using GalrozaOne.Core.Api;
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Core.Configuration.Stack;
-using GalrozaOne.Core.Extensions;
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Scheduler;
 using GalrozaOne.Core.Strategy;
 using GalrozaOne.Core.Values;
-using GalrozaOne.IO.FS;
 using GalrozaOne.Log;
-using GalrozaOne.Log.Extensions;
 using GalrozaOne.MetaAssembly;
 using GalrozaOne.Net;
 using GalrozaOne.Server;
@@ -70,7 +64,7 @@ public static class AgentCoreFactory
         var agentBootConfiguration = new AgentBootConfiguration(configurationStack);
 
         var agentStrategiesConfigurationSource = new AgentStrategiesConfigurationSource(agentBootConfiguration, agentBootConfiguration.PrilanixClientParameters);
-        var accountKeyringsFileConfigurationAccessorSource = new AccountKeyringsFileConfigurationAccessorSource((ICoreAccountConfiguration)agentBootConfiguration, prilanixClientParameters: agentBootConfiguration.PrilanixClientParameters);
+        var accountKeyringsFileConfigurationAccessorSource = new AccountKeyringsFileConfigurationAccessorSource(agentBootConfiguration, null, agentBootConfiguration.PrilanixClientParameters);
         // Mirrors the local agent file with the account keyrings file, backing up and copying on
         // write; each file write raises FileWritten with old and new content.
         var mirrorFileConfigurationAccessorSource = new MirrorFileConfigurationAccessorSource(agentFileConfigurationAccessorSource, accountKeyringsFileConfigurationAccessorSource, createBackup: true, copyOnWrite: true);
@@ -105,7 +99,7 @@ public static class AgentCoreFactory
         // all of them see the same values.
         abstractFactory.Register<INetworkConfiguration>(agentConfiguration);
         abstractFactory.Register<ICoreAccountConfiguration>(agentConfiguration);
-        abstractFactory.Register<IBackupScheduleConfiguration>(agentConfiguration);
+        abstractFactory.Register<GalrozaOne.Core.Scheduler.IBackupScheduleConfiguration>(agentConfiguration);
         abstractFactory.Register(accountConfiguration);
         abstractFactory.Register(reportConfiguration);
         abstractFactory.Register(accessControlConfiguration);
@@ -128,9 +122,9 @@ public static class AgentCoreFactory
             // server.
             var evt = fromLocal ? CoreEvent9.AdministrationConfigurationAgentLocal : CoreEvent9.AdministrationConfigurationAgentServer;
             var log = evt.GetLog9Entry()
-                .WithValue(ValueInstance.Account, (AccountNameValue)coreAccount.AccountName)
-                .WithValue("old", oldContent == null ? null : Dimensional.Value.FromString(oldContent))
-                .WithValue("new", newContent == null ? null : Dimensional.Value.FromString(newContent));
+                .WithValue(GalrozaOne.Core.ValueInstance.Account, (AccountNameValue)coreAccount.AccountName)
+                .WithValue("old", oldContent == null ? null : Dimensional.AnyValue.FromString(oldContent))
+                .WithValue("new", newContent == null ? null : Dimensional.AnyValue.FromString(newContent));
             // The single log entry is written to the server under the core account.
             PrilanixApiClient.Get<IDataPrilanixApi9>(coreAccount, agentBootConfiguration.PrilanixClientParameters)
                 .WriteData(log.ToSingleton());

@@ -14,6 +14,7 @@ using GalrozaOne.Security;
 using GalrozaOne.Security.Credentials;
 using GalrozaOne.Security.Cryptography.Asymmetric;
 using GalrozaOne.Server;
+using GalrozaOne.Server.Client;
 using GalrozaOne.Server.Client.Http;
 using GalrozaOne.Server.Client.Unified;
 using GalrozaOne.Utility;
@@ -353,7 +354,7 @@ namespace GalrozaOne.Agent.Configuration
         {
             // Reading the account entry forces the stack to load its sources now, so propagation
             // errors surface here rather than on a later access.
-            ConfigurationStack.Get<string?>(ConfigurationSection.Account, null);
+            ConfigurationStack.Get<string?>("Account", null);
         }
 
         /// <summary>
@@ -409,6 +410,19 @@ namespace GalrozaOne.Agent.Configuration
         }
 
         /// <summary>
+        /// Sets the agent up with an account and its password (the setup page, once the account checked): both are
+        /// saved as the agent's account, which is then loaded again.
+        /// </summary>
+        /// <returns><c>true</c> when the agent now has its account.</returns>
+        public bool TrySetupAccountWithPassword(AccountName accountName, string password)
+        {
+            UnconfirmedAccount = accountName;
+            AuthenticationKey = (AuthenticationKey)password.ToSecureString();
+            Reload(true);
+            return IsAccountConfigured;
+        }
+
+        /// <summary>
         /// Internal method to load the core account (server topology) that is needed for identification (given a certain account name and authkey).
         /// </summary>
         private CoreAccount? LoadCoreAccount(AccountName accountName, Func<AuthenticationKey> authenticationKeyGetter)
@@ -437,7 +451,9 @@ namespace GalrozaOne.Agent.Configuration
             // Resolves the account's own servers from the given nodes before loading the account
             // from them.
             var serverNodes = AccountTopology.GetServers(accountName, credentialsSet, coreNodes, PrilanixClientParameters, brandNodes);
-            var coreAccount = CoreAccountFactory.TryLoad(new() { AccountName = accountName, AccountPassword = authenticationKey, AccountNodes = serverNodes, BrandNodes = coreNodes, PrilanixClientParameters = PrilanixClientParameters });
+            using var client = PrilanixApi9Client.Create(null!, serverNodes, PrilanixClientParameters);
+            using var accountClient = client.WithCredentialsSet(credentialsSet);
+            var coreAccount = accountClient.TryLoadCoreAccount(accountName, authenticationKey);
             return coreAccount;
         }
 

@@ -133,6 +133,21 @@ public partial class AgentConfiguration : AgentBootConfiguration,
 		=> ConfigurationStack.Set("Configuration.BackupSchedules", schedules);
 
 	/// <summary>
+	/// The backup schedules (Configuration.BackupSchedules)
+	/// </summary>
+	/// <summary>
+	/// The backup schedules, with the source they come from
+	/// </summary>
+	public ConfigurationSourcedValue<IList<ConfigurationSchedule>> GetSchedules(ConfigurationGetFlags flags = default)
+		=> GetBackupSchedules(flags);
+
+	public IList<ConfigurationSchedule> Schedules
+	{
+		get => LoadBackupSchedules();
+		set => SaveBackupSchedules(value);
+	}
+
+	/// <summary>
 	/// Configuration.BackupTargets property
 	/// </summary>
 	private ConfigurationSourcedValue<IDictionary<string, ConfigurationTarget>> GetBackupTargets(ConfigurationGetFlags flags)
@@ -146,6 +161,15 @@ public partial class AgentConfiguration : AgentBootConfiguration,
 
 	private void SaveBackupTargets(IDictionary<string, ConfigurationTarget> targets)
 		=> ConfigurationStack.Set("Configuration.BackupTargets", targets);
+
+	/// <summary>
+	/// The backup targets, by key (Configuration.BackupTargets)
+	/// </summary>
+	public IDictionary<string, ConfigurationTarget> BackupTargets
+	{
+		get => LoadBackupTargets();
+		set => SaveBackupTargets(value);
+	}
 
 	/// <summary>
 	/// Gets the scheduler version
@@ -229,7 +253,6 @@ public partial class AgentConfiguration : AgentBootConfiguration,
 				AddIncludeExclude(root);
 				AddTrash(root);
 				AddTrashExclude(root);
-				AddChangeNotification(root);
 				if (!ShowLocalhost)
 					root = root.RemoveChild(EntryPath.Absolute("localhost"));
 			}
@@ -262,14 +285,14 @@ public partial class AgentConfiguration : AgentBootConfiguration,
 	}
 
 	/// <summary>
-	/// Paths are matched by exact string, so rules stored under a child or parent path are kept.
+	/// Paths are matched exactly, so rules stored under a child or parent path are kept.
 	/// </summary>
 	private void RemoveSecurityForPath(EntryPath path)
-		=> GetSecurity().Value!.Remove(i => i.Key == path.StringValue);
+		=> GetSecurity().Value!.Remove(i => i.Key == path);
 
 	private void RemoveRetentionForPath(EntryPath path)
 		=> GetRetention().Value.ToList().RemoveAll(i => i.Path == path.StringValue);
 
 	private void RemoveFollowSymlinksForPath(EntryPath path)
-		=> GetFollowSymlinks().Value.Remove(i => i.Key == path.StringValue);
+		=> GetFollowSymlinks().Value.Remove(i => i.Key == path);
 }

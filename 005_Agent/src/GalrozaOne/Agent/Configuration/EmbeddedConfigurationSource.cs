@@ -5,7 +5,6 @@ using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
 using GalrozaOne.Core.Configuration;
-using GalrozaOne.Core.Configuration.Default;
 using GalrozaOne.Core.Configuration.Stack;
 using GalrozaOne.Information;
 using GalrozaOne.Information.Platform;
@@ -56,7 +55,7 @@ public class EmbeddedConfigurationSource : IConfigurationSource
         // first, then kernel only, then the generic file.
         return contentStreams
             .Select(r => new KeyValueConfigurationReader(r.Item1, r.Item2!))
-            .ToArray().ToImmutableArray<IConfigurationReader>();
+            .ToImmutableArray<IConfigurationReader>();
     }
 
     /// <summary>

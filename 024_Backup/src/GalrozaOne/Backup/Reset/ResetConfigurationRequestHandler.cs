@@ -5,11 +5,12 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Web;
+using HttpUtility = System.Web.HttpUtility;
 using GalrozaOne.Http;
 using GalrozaOne.Http.IO.ContentStream;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Backup.Setup;
+using GalrozaOne.Backup.Api.Objects;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Agent.Configuration;
 using GalrozaOne.Backup.Utility;
@@ -26,7 +27,7 @@ namespace GalrozaOne.Backup.Reset
     /// <summary>
     /// Handles web interface (rest method).
     /// </summary>
-    public class ResetConfigurationRequestHandler : IHttpRequestHandler
+    public class ResetConfigurationRequestHandler : IHttpRequestHandler, IAutoDisposable
     {
         /// <summary>
         /// constructor.

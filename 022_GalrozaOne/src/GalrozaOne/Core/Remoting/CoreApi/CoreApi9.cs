@@ -51,7 +51,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
             {
                 // An account is expected to have at most one server entry. SingleOrDefault throws
                 // if several come back.
-                var accountNodes = client.GetService<IAdministrationPrilanixApi9>().GetServers(accountName, RequestedAccountRelation.To)
+                var accountNodes = client.GetService<IAdministrationPrilanixApi9>().GetServers(accountName, RequestedAccountRelation.Self)
                     .SingleOrDefault();
                 // An unknown account falls back to the core account's server nodes.
                 var serverNodes = accountNodes?.ServerNodes ?? CoreAccountServerNodes;
@@ -127,12 +127,12 @@ namespace GalrozaOne.Core.Remoting.CoreApi
                 using var fileSystem = client.TryOpenFileSystem<IKeyringsPrilanixApi9>(accountName);
                 // The password is used only to load the keyrings; a null private keyring means the
                 // password could not open it.
-                var (_, privateKeyring) = KeyringsPair.Load(fileSystem, password.GetData(SessionCertificate).ToSecureString());
-                return privateKeyring == null ? AccountCheckResult.IncorrectPassword : AccountCheckResult.Success;
+                var (_, privateKeyring) = KeyringsPair.Load(fileSystem, (AuthenticationKey)password.GetData(SessionCertificate).ToSecureString());
+                return privateKeyring == null ? AccountCheckResult.AccountNotFoundOrWrongPassword : AccountCheckResult.OK;
             }
             catch (FileSystem9ConnectionException)
             {
-                return AccountCheckResult.Unavailable;
+                return AccountCheckResult.ConnectionError;
             }
         }
 
@@ -149,7 +149,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
             {
                 // CheckConnection reports failure by throwing, so reaching the next line means the
                 // path is reachable.
-                GetUnifiedFileSystem().CheckConnection(path);
+                GetUnifiedFileSystem().CheckConnection(path, ConnectionCheckType.Application);
                 return true;
             }
             catch (IOException)
@@ -307,13 +307,13 @@ namespace GalrozaOne.Core.Remoting.CoreApi
             }
             catch (FileSystem9SecurityException ex)
             {
-                if (!flags.HasAny(GetFileFlags.HandleErrors))
+                if (!flags.HasAny(GetFileFlags.ErrorsAsFile))
                     throw;
                 return new[]
                 {
                     new File
                     {
-                        Type = FileType.AccessDenied,
+                        Type = FileType.AuthenticationError,
                         IsOnError = true,
                         ErrorMessage = ex.Message
                     }
