@@ -13,6 +13,13 @@ namespace GalrozaOne.Core.Objects
         [DataMember(Name = "CorruptedData")] public long CorruptedData;
 
         /// <summary>
+        /// Zero counters, which a check adds to as it finds missing or corrupted data.
+        /// </summary>
+        public CheckSessionMetrics()
+        {
+        }
+
+        /// <summary>
         /// Counters absent from the entry default to zero, so a partial entry still yields a usable
         /// instance.
         /// </summary>

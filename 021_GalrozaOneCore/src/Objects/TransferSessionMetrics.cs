@@ -335,6 +335,32 @@ public record TransferSessionMetrics
 	#region Addition
 
 	/// <summary>
+	/// The sum of two sessions' metrics, counter by counter (see <see cref="Add(long?, long?)"/> for unmeasured ones).
+	/// </summary>
+	public static TransferSessionMetrics operator +(TransferSessionMetrics a, TransferSessionMetrics b)
+	{
+		return new()
+		{
+			AnalyzedEntriesCountValue = Add(a.AnalyzedEntriesCountValue, b.AnalyzedEntriesCountValue),
+			ProcessedEntriesCountsValue = Add(a.ProcessedEntriesCountsValue, b.ProcessedEntriesCountsValue),
+			NotProcessedEntriesCountsValue = Add(a.NotProcessedEntriesCountsValue, b.NotProcessedEntriesCountsValue),
+			WarningProcessedEntriesCountValue = Add(a.WarningProcessedEntriesCountValue, b.WarningProcessedEntriesCountValue),
+			ErroneousProcessedEntriesCountValue = Add(a.ErroneousProcessedEntriesCountValue, b.ErroneousProcessedEntriesCountValue),
+			ArchivedEntriesCountsValue = Add(a.ArchivedEntriesCountsValue, b.ArchivedEntriesCountsValue),
+			NotArchivedEntriesCountsValue = Add(a.NotArchivedEntriesCountsValue, b.NotArchivedEntriesCountsValue),
+			AnalyzedSizeValue = Add(a.AnalyzedSizeValue, b.AnalyzedSizeValue),
+			ProcessedSizesValue = Add(a.ProcessedSizesValue, b.ProcessedSizesValue),
+			TransferredSizesValue = Add(a.TransferredSizesValue, b.TransferredSizesValue),
+			NetworkOperationsCount = Add(a.NetworkOperationsCount, b.NetworkOperationsCount),
+			NetworkRetriesCount = Add(a.NetworkRetriesCount, b.NetworkRetriesCount),
+			NonOKEventsCounts = a.NonOKEventsCounts.Keys.Union(b.NonOKEventsCounts.Keys)
+				.ToImmutableDictionary(key => key, key => a.NonOKEventsCounts.GetValueOrDefault(key) + b.NonOKEventsCounts.GetValueOrDefault(key)),
+			SessionWarningsCount = a.SessionWarningsCount + b.SessionWarningsCount,
+			SessionErrorsCount = a.SessionErrorsCount + b.SessionErrorsCount,
+		};
+	}
+
+	/// <summary>
 	/// A null operand means "not measured", so it yields the other operand instead of turning the
 	/// sum into null; only two nulls give null.
 	/// </summary>

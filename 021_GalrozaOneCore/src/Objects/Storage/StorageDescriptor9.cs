@@ -69,6 +69,18 @@ public partial class StorageDescriptor9 : ILiteralParameter, ILiteralParameterFa
     public DateTime? CreationDate { get; init; }
 
     /// <summary>
+    /// The path that names this storage, as <see cref="From"/> reads it back: a box by its server's URI, the online
+    /// storage by a path named "storage", a volume by its ID under the volumes protocol, other storages by their physical path.
+    /// </summary>
+    public EntryPath Path => Type switch
+    {
+        StorageType.OnBox when Server != null => EntryPath.FromUri(Server),
+        StorageType.Online or StorageType.OnBox => (Server != null ? EntryPath.FromUri(Server) : EntryPath.Absolute(EntryPath.LocalHostName, OnlineScheme)) / "storage",
+        StorageType.LocalReplication when PhysicalStoragePath is null => EntryPath.Absolute(EntryPath.LocalHostName, EntryPath.VolumeProtocol, VolumeID),
+        _ => PhysicalStoragePath
+    };
+
+    /// <summary>
     /// Creates the descriptor from a path (or returns an online descriptor if there is no path, and may throw exceptions if the path is invalid).
     /// </summary>
     /// <param name="filePath">The file path.</param>

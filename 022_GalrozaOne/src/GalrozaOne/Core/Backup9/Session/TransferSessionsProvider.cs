@@ -211,7 +211,7 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
             var now = Time.Now.DateTimeOffset;
             // Only the last 10 days are scanned, so sessions left open longer ago are never closed
             // here.
-            var entries = dataService.GetData(CoreEvent9.TransferAssessment, now.UtcDateTime - UnitsUtility.days(10), null, default(Log9Kind), null, 0, null, null, false);
+            var entries = dataService.GetData(CoreEvent9.TransferAssessment, now.UtcDateTime - UnitsUtility.days(10), null, Log9Kind.Information, null, 0, null, null, false);
             foreach (var sessionEntries in entries.OfType(CoreEvent9.TransferAssessmentStartBackupContinuous).GroupBy(e => e.Group))
             {
                 var day = sessionEntries.First().Time.GetDate();
@@ -246,7 +246,7 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
 
     private static void WriteMissingMetrics(IDataPrilanixApi9 dataService, Log9Group group, DateTimeOffset time)
     {
-        var metricsEntries = dataService.GetData(CoreEvent9.TransferAssessmentMetrics, null, null, default(Log9Kind), group, 0, null, null, false);
+        var metricsEntries = dataService.GetData(CoreEvent9.TransferAssessmentMetrics, null, null, Log9Kind.Information, group, 0, null, null, false);
         if (metricsEntries.Length > 0)
             return;
         WriteContinuousSessionMetrics(dataService, group, time);
@@ -261,14 +261,14 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
             emptyCounts, emptyCounts, 0, 0, null, null, null, null, null);
         // At most 10000 transfer entries are read in one page, so metrics for larger sessions
         // cover only that page.
-        var entries = dataService.GetPagedData(null, null, null, Log9Kind.Transfer, group, 0, null, null, false, 10000, null, false);
+        var entries = dataService.GetPagedData(null, null, null, Log9Kind.Details, group, 0, null, null, false, 10000, null, false);
         var metrics = TransferSessionMetrics.FromContinuousSessionEntries([.. entries]);
         (emptyMetrics + metrics).ToLog9Entry(CoreEvent9.TransferAssessmentMetricsBackup.GetLog9Entry()).WithTime(time + UnitsUtility.days(1)).WithGroup(group).Write();
     }
 
     private static void WriteMissingCycleEnd(IDataPrilanixApi9 dataService, Log9Group group, DateTimeOffset time)
     {
-        var endEntries = dataService.GetData(CoreEvent9.TransferAssessmentEndBackupCycleFinished, null, null, default(Log9Kind), group, 0, null, null, false);
+        var endEntries = dataService.GetData(CoreEvent9.TransferAssessmentEndBackupCycleFinished, null, null, Log9Kind.Information, group, 0, null, null, false);
         if (endEntries.Length == 0)
             CoreEvent9.TransferAssessmentEndBackupCycleFinished.GetLog9Entry().WithTime(time + UnitsUtility.days(1)).WithGroup(group).Write();
     }
