@@ -45,6 +45,12 @@ public class ConfigurationNodeSelection : ConfigurationNode, ILiteralParameter, 
 
     public ConfigurationNodeSelectionType Type { get; }
 
+    /// <summary>
+    /// Whether the selection takes the folders of its kind under every user (all desktops, documents or pictures) rather
+    /// than the node it stands at, which the entry tree then holds no settings for.
+    /// </summary>
+    public bool IncludeSubordinates => Type is ConfigurationNodeSelectionType.IncludeAllDesktops or ConfigurationNodeSelectionType.IncludeAllDocuments or ConfigurationNodeSelectionType.IncludeAllPictures;
+
     private (ConfigurationNodePath node, string selectionSetName, ConfigurationNodeSelectionType type) FromLiteral(string literal)
     {
         var captures = AtPathExclude.Parse(literal);

@@ -50,6 +50,13 @@ public class ConfigurationNodeFilter : ConfigurationNode, ILiteralParameter, ICo
     /// </value>
     public ConfigurationNodeFilterType Type => _action;
 
+    /// <summary>
+    /// Whether this filter acts on the entry: it holds a rule (include, exclude or clear; none holds nothing) and stands
+    /// at the entry's path or above it, as filters reach down the tree.
+    /// </summary>
+    public bool Update(ConfigurationNodeFilterUpdate update)
+        => Type != ConfigurationNodeFilterType.None && Node.IsSameOrAncestorOf(update.Path);
+
     private (ConfigurationNodePath node, string filter, ConfigurationNodeFilterType action) FromLiteral(string literal)
     {
         // Exclude is tried before include, then clear, then none; the first grammar that matches

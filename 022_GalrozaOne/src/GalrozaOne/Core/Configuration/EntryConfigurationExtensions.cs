@@ -1,3 +1,4 @@
+using FileOptions = GalrozaOne.Backup.Api.Data.FileOptions;
 using GalrozaOne.Utility;
 
 namespace GalrozaOne.Core.Configuration;
@@ -31,6 +32,35 @@ public static class EntryConfigurationExtensions
     /// <returns>All the descendants (raw, includes those that do not exit)</returns>
     public static IEnumerable<(IEntryConfiguration, ConfigurationNodePath)> GetSelfAndRawDescendantsWithPath(this IEntryConfiguration entryConfiguration, ConfigurationNodePath entryPath) =>
         ((entryConfiguration, entryPath)).ConcatSingle(entryConfiguration.GetRawDescendantsWithPath(entryPath).SelectMany(t => t.Item1.GetSelfAndRawDescendantsWithPath(t.Item2)));
+
+    /// <summary>
+    /// This node and its raw descendants by their path from this node (see <see cref="GetSelfAndRawDescendantsWithPath"/>).
+    /// </summary>
+    public static IReadOnlyDictionary<ConfigurationNodePath, IEntryConfiguration> GetSubNodeDictionary(this IEntryConfiguration entryConfiguration)
+        => entryConfiguration.GetSelfAndRawDescendantsWithPath(ConfigurationNodePath.Root).ToDictionary(t => t.Item2, t => t.Item1);
+
+    /// <summary>
+    /// The node at which a node setting stands, null where the tree holds none.
+    /// </summary>
+    public static IEntryConfiguration? GetNode(this IReadOnlyDictionary<ConfigurationNodePath, IEntryConfiguration> subNodes, ConfigurationNode node)
+        => subNodes.GetValueOrDefault(node.Node);
+
+    /// <summary>
+    /// The options that the node itself holds: its selection sets, filters and switches.
+    /// </summary>
+    public static FileOptions GetFileOptions(this IEntryConfiguration entryConfiguration) => new()
+    {
+        IncludedSelectionSets = entryConfiguration.AddSelection.Value?.ToArray(),
+        ExcludedSelectionSets = entryConfiguration.RemoveSelection.Value?.ToArray(),
+        ClearFilters = entryConfiguration.ClearFilters.Value,
+        InclusionFilters = entryConfiguration.InclusionFilters.Value?.ToArray(),
+        ExclusionFilters = entryConfiguration.ExclusionFilters.Value?.ToArray(),
+        FollowSymlinks = entryConfiguration.FollowSymlinks?.Value,
+        OpenSymlinks = entryConfiguration.OpenSymlinks?.Value,
+        UseRct = entryConfiguration.UseRct?.Value,
+        UseArchiveBit = entryConfiguration.UseArchiveBit?.Value,
+        HasSubOptions = entryConfiguration.RawChildrenNames.Any(),
+    };
 
     /// <summary>
     /// Gets the self and raw descendants.
