@@ -17,4 +17,19 @@ public enum AccountType
     /// Server
     /// </summary>
     Server,
+
+    /// <summary>
+    /// An application account (acts on behalf of other accounts).
+    /// </summary>
+    Application,
+
+    /// <summary>
+    /// A core account (the root of an account tree).
+    /// </summary>
+    Core,
+
+    /// <summary>
+    /// A roaming user account.
+    /// </summary>
+    RoamingUser,
 }
