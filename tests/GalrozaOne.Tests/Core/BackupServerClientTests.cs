@@ -1,0 +1,85 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using GalrozaOne.Core.Objects.Network;
+using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.Core.Security.Keyrings;
+using GalrozaOne.IO.FS9;
+using GalrozaOne.Reflection;
+using GalrozaOne.Security.Certificates;
+using GalrozaOne.Security.Secret;
+using GalrozaOne.Server;
+using GalrozaOne.Server.Client;
+using GalrozaOne.Server.Client.Http;
+using GalrozaOne.Server.Client.Unified;
+using GalrozaOne.Server.Objects;
+using GalrozaOne.Utility;
+using Xunit;
+
+namespace GalrozaOne.Tests.Core;
+
+public class BackupServerClientTests : IDisposable
+{
+    private readonly string data = Directory.CreateTempSubdirectory("galroza-server-").FullName;
+    private readonly Process server;
+    private readonly int port;
+
+    public BackupServerClientTests()
+    {
+        // the backup-server stand-in, built beside this assembly, on a free loopback port, holding a reseller account
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var program = Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Stubs.BackupServer.dll");
+        server = new Process { StartInfo = new ProcessStartInfo("dotnet") { ArgumentList = { program, "--port", port.ToString(), "--data", data, "--account", "reseller:secret" }, RedirectStandardOutput = true, UseShellExecute = false } };
+        var listening = new TaskCompletionSource();
+        server.OutputDataReceived += (_, e) => { if (e.Data is null || e.Data.StartsWith("Backup server stand-in listening")) listening.TrySetResult(); };
+        server.Start();
+        server.BeginOutputReadLine();
+        if (!listening.Task.Wait(TimeSpan.FromSeconds(30)) || server.HasExited)
+        {
+            Dispose();
+            throw new InvalidOperationException("Backup-server stand-in did not start");
+        }
+    }
+
+    public void Dispose()
+    {
+        server.Kill(true);
+        server.WaitForExit();
+        server.Dispose();
+        Directory.Delete(data, true);
+    }
+
+    [Fact]
+    public void TheClientCreatesAnAccountLogsInAndReadsBackADataBlockAndAWrongPasswordIsRefused()
+    {
+        var parameters = new PrilanixClientParameters { AllowInvalidCertificate = true, RetryTimeout = 30.Seconds() };
+        var nodes = new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + port) });
+        var key = new AuthenticationKey(Encoding.UTF8.GetBytes("pw"), "Password");
+        var name = AccountName.FromLocalFullName("reseller-customer");
+        using (var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")), nodes), parameters))
+        {
+            var certificate = X509CertificateSerializer.FromCert(reseller.AsService<ISecurityPrilanixApi9>().GetCertificate());
+            reseller.AsService<IAdministrationPrilanixApi9>().CreateDescendant3(new AccountCreation(new KeyringsPair(key, null, true, true), false, nodes, null, null, new InSecret<AuthenticationKey>(key, certificate)), name);
+        }
+
+        var account = PrilanixApi9Client.TryLoadCoreAccount(nodes.ToArray(), name, key, parameters);
+        Assert.NotNull(account);
+        var block = Enumerable.Range(0, 10_000).Select(i => (byte)i).ToArray();
+        using (var client = PrilanixApi9Client.Create(account, nodes, parameters))
+        using (var fileSystem = client.TryOpenFileSystem("/s9/{account}/storage", name))
+        {
+            fileSystem.Write(EntryPath.Relative("blocks", "block-1"), block);
+            Assert.Equal(block, fileSystem.Read(EntryPath.Relative("blocks", "block-1")));
+        }
+
+        Assert.Null(PrilanixApi9Client.TryLoadCoreAccount(nodes.ToArray(), name, new AuthenticationKey(Encoding.UTF8.GetBytes("nope"), "Password"), parameters));
+    }
+}
