@@ -21,4 +21,10 @@ public enum LockOrigin : int
     Restore = (int)LockPriority.Session + 102,
     Extraction = (int)LockPriority.Session + 103,
     Integration = (int)LockPriority.Session + 104,
+    /// <summary>Application support lock of a backup session.</summary>
+    ApplicationSupport = (int)LockPriority.Session + 105,
+    /// <summary>Client object lock, taken after application support for file-system storage.</summary>
+    ClientObject = (int)LockPriority.Session + 106,
+    /// <summary>Continuous data protection session lock.</summary>
+    ContinuousDataProtection = (int)LockPriority.Session + 107,
 }

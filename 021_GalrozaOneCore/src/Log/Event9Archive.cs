@@ -13,4 +13,7 @@ public enum Event9Archive
     OutOfSelection = 2,
     [Description("filtered-out")]
     FilteredOut = 3,
+    /// <summary>Access to the entry was denied.</summary>
+    [Description("denied")]
+    Denied = 4,
 }

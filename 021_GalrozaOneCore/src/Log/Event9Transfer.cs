@@ -25,4 +25,16 @@ public enum Event9Transfer
     /// </summary>
     [Description("associated")]
     Associated = 5,
+    /// <summary>Removed: no source and no live target version.</summary>
+    [Description("removed")]
+    TransferRemove = 6,
+    /// <summary>Copy without the post-copy purge.</summary>
+    [Description("copy-purge")]
+    CopyPurge = 7,
+    /// <summary>Test read only: nothing is copied.</summary>
+    [Description("test-read")]
+    TestRead = 8,
+    /// <summary>Backup of a standard entry.</summary>
+    [Description("backup")]
+    Backup = 9,
 }

@@ -11,4 +11,10 @@ public enum Event9TransferForks
     All = 0,
     [Description("partial")]
     Partial = 1,
+    /// <summary>Data fork only.</summary>
+    [Description("with-data")]
+    WithData = 2,
+    /// <summary>Data and alternative data forks.</summary>
+    [Description("with-alternative-data")]
+    WithAlternativeData = 3,
 }

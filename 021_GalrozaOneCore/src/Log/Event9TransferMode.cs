@@ -13,4 +13,7 @@ public enum Event9TransferMode
     Component = 2,
     [Description("open")]
     Open = 3,
+    /// <summary>Copied from the component system's snapshot.</summary>
+    [Description("snapshot")]
+    Snapshot = 4,
 }

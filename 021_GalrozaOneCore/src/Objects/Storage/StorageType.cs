@@ -10,4 +10,12 @@ public enum StorageType
     LocalReplication,
     DiskFirstBackup,
     ServerExtraction,
+    /// <summary>Storage in a file system, locked by application support and client object.</summary>
+    Filesystem,
+    /// <summary>Incremental journal storage, locked by application support.</summary>
+    IncrementalJournal,
+    /// <summary>Remote storage: keep-alive only, no lock refresh.</summary>
+    Remote,
+    /// <summary>Storage on its own server (StorageDescriptor9.Server).</summary>
+    Server,
 }

@@ -54,5 +54,14 @@ namespace GalrozaOne.Backup.Api.Data {
         /// Flags that are allowed when restoring
         /// </summary>
         CanCreate = (1 << 12) | (1 << 14),
+
+        /// <summary>Children are requested.</summary>
+        Children = 1 << 16,
+
+        /// <summary>Only access information is returned, no display information (with Children).</summary>
+        AccessOnly = 1 << 17,
+
+        /// <summary>Children are requested together with their parent.</summary>
+        ChildrenWithParent = 1 << 18,
     }
 }

@@ -32,5 +32,18 @@ public enum TransferSessionType {
     /// <summary>
     /// Console restore
     /// </summary>
-    ConsoleRestore
+    ConsoleRestore,
+
+    /// <summary>Backup session of the backup engine (analysis when not a backup)</summary>
+    Backup,
+    /// <summary>Analysis session, the backup engine's dry run</summary>
+    Analysis,
+    /// <summary>Maintenance session</summary>
+    Maintenance,
+    /// <summary>Restore session</summary>
+    Restore,
+    /// <summary>Other session</summary>
+    Other,
+    /// <summary>Foreground session, started without a context</summary>
+    Foreground
 }

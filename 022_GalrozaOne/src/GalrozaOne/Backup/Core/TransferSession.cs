@@ -249,7 +249,7 @@ internal class TransferSession : IBackupController, IEquatable<TransferSession>
         dataApi.WriteData(new SingleItemReadOnlyList<Log9Entry>(entry), null);
     }
 
-    protected IDisposable AcquireLock(LockOrigin origin, out ImmutableArray<Lock> locks, TransferSessionContext context, LockOrigin[] compatibleOrigins)
+    protected IDisposable AcquireLock(LockOrigin origin, out ImmutableArray<Lock> locks, TransferSessionContext context, params LockOrigin[] compatibleOrigins)
     {
         using var client = CreatePrilanixClient();
         var lockApi = client.GetService<ILockPrilanixApi9>();

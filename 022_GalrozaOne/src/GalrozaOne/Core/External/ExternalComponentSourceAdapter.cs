@@ -86,7 +86,7 @@ namespace GalrozaOne.Core.External
             // The whole command line is built as one string: the command tag comes first, then
             // authentication options (empty when not requested), then tagged parameters. The tool
             // gets ten units of TimeSpanUnit to run.
-            var json = ProcessUtility.Run(Executable().ToPlatform(), (string)$"--{externalInvoke.Command} {options} {parameters}", null, ProcessRunOptions.WaitForExit, null, _codePage, 10.Unit<TimeSpanUnit>()).Output;
+            var json = ProcessUtility.Run(Executable().ToPlatform(), (string)$"--{externalInvoke.Command} {options} {parameters}", null, ProcessRunOptions.WaitForExit, null, _codePage, 10.Unit<TimeSpanUnit>()).output;
             // A null output ends the call without setting a return value, so the intercepted
             // method returns whatever default the advice context already holds.
             if (json == null)
