@@ -21,7 +21,7 @@ namespace GalrozaOne.Server.Strategy
     /// Strategies configuration
     /// </summary>
     /// <seealso cref="GalrozaOne.Core.Configuration.Stack.IConfigurationSource" />
-    public abstract partial class StrategiesConfigurationSource:IConfigurationSource
+    public abstract partial class StrategiesConfigurationSource:IConfigurationSource, IAutoDisposable
     {
         private static readonly StrategyAssignment[] EmptyAssignments=Array.Empty<StrategyAssignment>();
         /// <summary>
@@ -57,6 +57,12 @@ namespace GalrozaOne.Server.Strategy
         protected PrilanixClientParameters PrilanixClientParameters { get; }
 
         protected virtual IServiceProvider ServiceProvider => null;
+
+        /// <summary>
+        /// Gets the strategy assignments this source is given, if any; when null they are read from the account
+        /// state or from the server.
+        /// </summary>
+        protected virtual IEnumerable<StrategyAssignment> StrategyAssignments => null;
 
         /// <summary>
         /// Gets the readers.
@@ -152,7 +158,7 @@ namespace GalrozaOne.Server.Strategy
         }
 
         protected virtual IConfigurationReader CreateReader(AccountName accountName, StrategyAssignment strategyAssignment)
-            => new StrategyConfigurationReader((StrategyData)strategyAssignment.StrategyID, strategyAssignment.Assignee != accountName);
+            => new StrategyDataConfigurationReader((StrategyData)strategyAssignment.StrategyID, strategyAssignment.Assignee != accountName);
 
         private IEnumerable<StrategyAssignment> GetAccountStrategyAssignments(CoreAccount account, AccountName accountName, AccountState accountState)
             => AggregateAccountStrategyAssignments(account, accountName, accountState);
@@ -175,21 +181,21 @@ namespace GalrozaOne.Server.Strategy
             // Assignments are taken, in order, from the StrategyAssignments member, then from the
             // given account state, and only then from the server status of the account itself; the
             // server is contacted only when both earlier sources are null.
-            var strategyAssignments = StrategyAssignments ?? accountState?.StrategyAssignments ?? GetApi(ref api, account).GetStatus(RequestedAccountRelation.Self, accountName, false, false)?.SingleOrDefault()?.StrategyAssignments;
+            var strategyAssignments = StrategyAssignments ?? accountState?.StrategyAssignments ?? GetApi(ref api, account).GetStatus(RequestedAccountRelation.Self, accountName, false).SingleOrDefault()?.StrategyAssignments;
             // A null result here means no source could provide assignments, which is treated as an
             // error rather than as an empty list.
             if (strategyAssignments == null)
                 throw new InvalidOperationException();
             // Definitions are indexed by ID so that each assignment can be resolved; a duplicate
             // ID in the definitions makes ToDictionary throw.
-            return EnsureLoaded(strategyAssignments, GetStrategyDictionary(account, accountName).ToDictionary(d => d.ID));
+            return EnsureLoaded(strategyAssignments, GetStrategyDictionary(account, accountName).ToDictionary(d => (StrategyID)d));
         }
 
         /// <summary>
         /// The api is created on first use and reused through the ref parameter for later calls
         /// within the same aggregation.
         /// </summary>
-        private IAdministrationPrilanixApi9 GetApi(ref IAdministrationPrilanixApi9 api, CoreAccount account) => api = api ?? account.Get<IAdministrationPrilanixApi9>(PrilanixClientParameters, ServiceProvider);
+        private IAdministrationPrilanixApi9 GetApi(ref IAdministrationPrilanixApi9 api, CoreAccount account) => api = api ?? PrilanixApiClient.Get<IAdministrationPrilanixApi9>(account, PrilanixClientParameters, ServiceProvider);
 
         private static IEnumerable<StrategyAssignment> EnsureLoaded(IEnumerable<StrategyAssignment> strategyAssignments, IDictionary<StrategyID, StrategyData> strategyDictionary)
             => strategyAssignments.EnsureLoaded(sID =>
@@ -199,7 +205,7 @@ namespace GalrozaOne.Server.Strategy
                 // A missing definition is logged and replaced by an empty literal strategy so that
                 // one unknown strategy does not stop the other assignments from loading.
                 Log9.WriteError($"Strategy {sID.Owner:q}/{sID.ID} not found");
-                return new StrategyData(sID, StrategyDefinitionSource.Literal, "");
+                return StrategyData.FromValues(sID, Array.Empty<KeyValuePair<string, string>>());
             });
 
         /// <summary>
@@ -219,7 +225,7 @@ namespace GalrozaOne.Server.Strategy
         }
 
         private IReadOnlyCollection<StrategyData> GetStrategyDictionaryData(CoreAccount account, AccountName accountName)
-            => _externalLoad?.Invoke(account, accountName) ?? account.Get<IAdministrationPrilanixApi9>(PrilanixClientParameters,ServiceProvider).GetStrategyDefinitions(RequestedAccountRelation.SelfAndDescendant, accountName, false);
+            => _externalLoad?.Invoke(account, accountName) ?? (IReadOnlyCollection<StrategyData>)PrilanixApiClient.Get<IAdministrationPrilanixApi9>(account, PrilanixClientParameters, ServiceProvider).GetStrategyDefinitions(RequestedAccountRelation.SelfAndDescendants, accountName);
 
         private IReadOnlyCollection<StrategyData> StrategyDataCacheLoader((CoreAccount,AccountName) args)
         {
