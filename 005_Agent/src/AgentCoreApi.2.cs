@@ -253,7 +253,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             EntryName = path.Name,
             Type = fileType,
             Versions = currentOnly
-                ? new[] { new FileVersion { Type = FileVersionType.Current } }
+                ? new[] { new FileVersion { Type = FileVersionType.Standard } }
                 : flags.HasAny(GetFileFlags.Versions) && versions is { }
                     ? versions.Select(ToFileVersion).ToArray()
                     : null,
@@ -279,7 +279,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         if (path.Length == 0)
             return FileType.Virtual;
         if (path.Length == 1)
-            return path.LocalHost ? FileType.Volume : FileType.Server;
+            return path.LocalHost ? FileType.Drive : FileType.Server;
         if (path.Length == 2)
             return FileType.Path;
         if (path.IsComponent())
@@ -309,5 +309,5 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     /// Any state other than Committed is reported as Current.
     /// </summary>
     private static FileVersionType GetFileVersionType(EntryVersionEvent version) =>
-        version.State == EntryState.Committed ? FileVersionType.Committed : FileVersionType.Current;
+        version.State == EntryState.Committed ? FileVersionType.Committed : FileVersionType.Standard;
 }

@@ -18,4 +18,5 @@ public enum StorageType
     Remote,
     /// <summary>Storage on its own server (StorageDescriptor9.Server).</summary>
     Server,
+    Url,
 }

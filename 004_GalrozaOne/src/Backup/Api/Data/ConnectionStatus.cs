@@ -17,5 +17,6 @@ namespace GalrozaOne.Backup.Api.Data {
         /// The target is up
         /// </summary>
         IsUp,
+        Unknown,
     }
 }

@@ -15,6 +15,7 @@ namespace GalrozaOne.Backup.Api.Data {
         /// <summary>
         /// Saves a file at regular intervals
         /// </summary>
-        SaveInterval = 1
+        SaveInterval = 1,
+        Disabled = 2,
     }
 }

@@ -76,6 +76,10 @@ namespace GalrozaOne.Backup.Api.Data {
         /// <summary>
         /// Unexpected error (never used, but maintained to mirror declaration from 8.6)
         /// </summary>
-        UnexpectedError
+        UnexpectedError,
+        Deleted,
+        Virtual,
+        Path,
+        ProductionCheckpoint,
     }
 }

@@ -12,5 +12,6 @@ namespace GalrozaOne.Backup.Api.Data {
         /// Deleted file.
         /// </summary>
         Deleted,
+        Committed,
     }
 }

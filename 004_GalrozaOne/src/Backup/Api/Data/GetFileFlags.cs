@@ -63,5 +63,11 @@ namespace GalrozaOne.Backup.Api.Data {
 
         /// <summary>Children are requested together with their parent.</summary>
         ChildrenWithParent = 1 << 18,
+        ShowHidden = 1 << 19,
+        ShowDirectories = 1 << 20,
+        ProbeChildren = 1 << 21,
+        ShowMissing = 1 << 22,
+        AggregateTargets = 1 << 23,
+        Info = 1 << 24,
     }
 }

@@ -17,5 +17,8 @@ public enum TargetUnitPurpose {
     /// <summary>
     /// The unit is a restore source
     /// </summary>
-    Restore
+    Restore,
+    None,
+    BackupDestination,
+    Write,
 }

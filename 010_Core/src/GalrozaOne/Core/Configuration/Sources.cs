@@ -17,6 +17,7 @@ namespace GalrozaOne.Core.Configuration
 		Remote = Local,
 		Strategy = 1 << 1,
 		Account = 1 << 4,
+		User = 1 << 2,
 	}
 
 	public interface IConfigurationValue

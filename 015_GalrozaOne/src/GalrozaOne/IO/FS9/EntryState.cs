@@ -21,4 +21,6 @@ public enum EntryState
     /// Access to the entry was denied
     /// </summary>
     Denied = 8,
+    Clear = 16,
+    Committed = 32,
 }

@@ -14,5 +14,7 @@ namespace GalrozaOne.Core.Configuration.Stack
 		NoWriter = 1 << 4,
 		NoReadOnly = 1 << 5,
 		Reference = 1 << 8,
+		Initialize = 1 << 9,
+		Default = None,
 	}
 }
