@@ -26,4 +26,12 @@ public static class ConfigurationSourceExtensions
         // True when the Local bit is set, even if Strategy is set as well.
         return (source & ConfigurationSource.Local) != 0;
     }
+
+    extension(ConfigurationSource source)
+    {
+        /// <summary>
+        /// Whether a value from this source may be changed here: a value a strategy imposes may not.
+        /// </summary>
+        public bool IsWritable => !source.HasStrategy();
+    }
 }
