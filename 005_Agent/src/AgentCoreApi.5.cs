@@ -289,7 +289,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
         // parameter, so one enumeration builds it at most once. ToImmutableDictionary throws if
         // two target units share a name.
         byName ??= BuildTargetUnits(true, TargetUnitPurpose.None)
-           .ToImmutableDictionary(t => t.Name);
+           .ToImmutableDictionary(t => t.Identifier);
         // A null or empty name falls back to the "online" target unit. The null test that follows
         // can never fail, because the fallback is a literal.
         var targetUnitName = !backupTargetUnitName.IsNullOrEmpty() ? backupTargetUnitName : "online";
