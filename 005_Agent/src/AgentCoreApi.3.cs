@@ -155,7 +155,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             // A favourite name is only added when the configuration node has a selection and the
             // entry actually exists with the access these flags imply; every other name is
             // dropped.
-            var oportunity = fileSystem.GetVersions(path.Append(c), GetEntryAccess(flags));
+            var oportunity = fileSystem.GetVersions(path / c, GetEntryAccess(flags));
             return oportunity is not null;
         }).Read();
 
@@ -163,7 +163,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         {
             foreach (var config in favorites)
                 Log9.WriteDebug($"Adding favorite {config} to {path} children");
-            var addedChildren = favorites.Select(name => CreateFileEntry(path.Append(name), fileSystem, flags, configuration, isNew, agentConfiguration, cultures, false));
+            var addedChildren = favorites.Select(name => CreateFileEntry(path / name, fileSystem, flags, configuration, isNew, agentConfiguration, cultures, false));
             
             // Entries marked BackupIgnore are removed unless ShowHidden or ShowDirectories is set.
             if (!flags.HasAny(GetFileFlags.ShowHidden | GetFileFlags.ShowDirectories))

@@ -1,4 +1,7 @@
 using GalrozaOne.Core.Configuration.Stack;
+using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.MetaAssembly.One;
+using GalrozaOne.Transactions;
 
 namespace GalrozaOne.Agent.Configuration;
 
@@ -23,5 +26,34 @@ public partial class AgentConfiguration
     {
         get => ConfigurationStack.Get<string?>("CoreAccountOnServer", null).Value;
         set => ConfigurationStack.Set("CoreAccountOnServer", value);
+    }
+
+    /// <summary>
+    /// Whether the agent's configuration already names an account (the command line setup keeps it unless overridden).
+    /// </summary>
+    public static bool HasAccount()
+    {
+        using var factory = new OneFactory();
+        return factory.Get<AgentConfiguration>().UnconfirmedAccount != null;
+    }
+
+    /// <summary>
+    /// Sets the agent up with an account and its password, as <see cref="AgentBootConfiguration.TrySetupAccountWithPassword"/>
+    /// does; a host given with the account becomes the servers override first, so the account is loaded from it.
+    /// </summary>
+    /// <returns><c>true</c> when the agent now has its account.</returns>
+    public static bool SetupAccountWithPassword(string userName, string password, string? host)
+    {
+        // Only the first parser that yields a name is used.
+        var accountName = AccountNameFormatter.FindParsers(userName).Select(p => p.TryParse(userName)).FirstOrDefault(n => n != null)
+            ?? throw new ArgumentException($"Can’t parse {userName}", nameof(userName));
+        using var factory = new OneFactory();
+        using var aggregate = Aggregate.New();
+        var agent = factory.Get<AgentConfiguration>();
+        if (!string.IsNullOrEmpty(host))
+            agent.ServersOverride = new HashSet<string>(agent.ServersOverride ?? Enumerable.Empty<string>()) { host };
+        var configured = agent.TrySetupAccountWithPassword(accountName, password);
+        aggregate.Commit();
+        return configured;
     }
 }
