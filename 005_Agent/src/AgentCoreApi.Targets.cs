@@ -63,4 +63,14 @@ internal sealed partial class AgentCoreApi
     private static EntryAccess GetEntryAccess(GetFileFlags flags)
         => (flags & (GetFileFlags.ShowHidden | GetFileFlags.ShowDirectories)) == (GetFileFlags.ShowHidden | GetFileFlags.ShowDirectories)
             ? EntryAccess.Configuration : EntryAccess.Configuration | EntryAccess.SkipHidden;
+
+    /// <summary>
+    /// The storage units there are: the online ones (when remote units are enabled), then the local volumes that hold a
+    /// storage. The purpose does not narrow the list: every unit found may serve it.
+    /// </summary>
+    private IEnumerable<StorageUnit> GetStorageUnits(bool enableRemote, TargetUnitPurpose targetUnitPurpose)
+    {
+        var online = enableRemote ? StorageUnitProvider.GetOnlineDevices() : Enumerable.Empty<StorageUnit>();
+        return online.Concat(StorageUnitProvider.GetRestorePhysicalSources());
+    }
 }
