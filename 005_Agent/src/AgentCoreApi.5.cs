@@ -154,24 +154,19 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
             targetBaseDirectory, encryptionKey, sessionTime, null,
             doNotAnalyze, compressionLevel,
             configuration.GetCredentialsSet(),
-            doNotComputeHash: doNotComputeHash,
-            keepDeletedEntries: keepDeletedEntries,
-            maximumParallelThreads: configuration.MaximumParallelThreads,
-            parallelizeTransfers: configuration.ParallelizeTransfers,
-            muteSelectionNotFound: configuration.MuteSelectionNotFound,
-            maximumNumberOfFilesPerVolume: maximumNumberOfFilesPerVolume,
-            startCommand: configuration.BackupStartCommand,
-            endCommand: configuration.BackupEndCommand,
-            fileErrorCommand: configuration.BackupFileErrorCommand,
-            nextScheduledSession: queueScheduled
+            maximumThreadsCount: configuration.MaximumParallelThreads,
+            parallelize: configuration.ParallelizeTransfers,
+            muteSelectionNodeNotFound: configuration.MuteSelectionNotFound,
+            startScripts: configuration.BackupStartCommand,
+            endScripts: configuration.BackupEndCommand,
+            fileErrorScripts: configuration.BackupFileErrorCommand,
+            nextSchedule: queueScheduled
                 ? GetBackupScheduleProvider().GetNextSchedule(out schedule, sessionTime?.DateTime)
                 : null,
-            selectionSetsSequenceIsManual: false,
-            doNotComputeDigitalSignature: doNotComputeDigitalSignature,
-            consoleConfigurationErrors: consoleConfigurationErrors,
-            authenticationKeyShares: backupAgentCoreVersionApi.GetAuthKeyShares(),
-            analysisQueuesOrder: configuration.AnalysisQueues,
-            analysisQueuesBatchSize: configuration.AnalysisQueuesBatchSize,
+            configurationErrors: consoleConfigurationErrors,
+            sharedLogEncryptionKeyAccountNames: backupAgentCoreVersionApi.GetAuthKeyShares(),
+            queuesCount: configuration.AnalysisQueues,
+            queuesBatchSize: configuration.AnalysisQueuesBatchSize,
             cachePreloadDepth: configuration.CachePreloadDepth);
     }
 
