@@ -9,6 +9,7 @@ using GalrozaOne.Core.Aspect;
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Core.Configuration.Stack;
 using GalrozaOne.Core.Log;
+using GalrozaOne.Core.Objects;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Core.Objects.Supervision;
 using GalrozaOne.Core.Remoting.CoreApi;
@@ -233,8 +234,8 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         {
             Operation = GetOperationState(sessionsInformation),
             Scheduled = sessionsInformation.Any(i => i.Type == TransferSessionType.ScheduledBackup),
-            Warnings = events.Events.Any(i => i.Priority >= LogPriority.Warning || i.OperationSummary?.Account.IsPartiallyOK == true),
-            Errors = events.Events.Any(i => i.Priority >= LogPriority.Error),
+            Warnings = events.Events.Any(i => i.Priority >= PriorityLevel.Minor || i.OperationSummary?.Account.IsPartiallyOK == true),
+            Errors = events.Events.Any(i => i.Priority >= PriorityLevel.Major),
             LastBackupStartTime = events.LastBackupStartTime,
             CanOpenConsole = AccessControlConfiguration.CanAccessUI,
             CanBackupNow = AccessControlConfiguration.CanAccessBackupNow,
