@@ -134,11 +134,11 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
     private static void ApplyVersionInformation(EntryVersionInformation fileVersion, FileVersion agentVersion)
     {
         agentVersion.Version = fileVersion.Version;
-        // Deleted is tested first because it is an exact match; any other state must carry the
-        // Clear flag or the version is rejected with an exception, which fails the whole listing.
+        // Deleted is tested first because it is an exact match; any other state than the standard
+        // (clear) one is rejected with an exception, which fails the whole listing.
         if (fileVersion.State == EntryState.Deleted)
             agentVersion.Type = FileVersionType.Deleted;
-        else if (fileVersion.State.HasAny(EntryState.Clear))
+        else if (fileVersion.State == EntryState.Standard)
             agentVersion.Type = FileVersionType.Standard;
         else
             throw new ArgumentOutOfRangeException($"Unknown value {fileVersion.State}");

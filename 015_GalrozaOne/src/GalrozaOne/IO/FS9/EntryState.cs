@@ -21,6 +21,5 @@ public enum EntryState
     /// Access to the entry was denied
     /// </summary>
     Denied = 8,
-    Clear = 16,
     Committed = 32,
 }
