@@ -1,11 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Core.Security.Keyrings;
@@ -26,33 +22,18 @@ namespace GalrozaOne.Tests.Core;
 public class BackupServerClientTests : IDisposable
 {
     private readonly string data = Directory.CreateTempSubdirectory("galroza-server-").FullName;
-    private readonly Process server;
+    private readonly StandInProcess server;
     private readonly int port;
 
     public BackupServerClientTests()
     {
-        // the backup-server stand-in, built beside this assembly, on a free loopback port, holding a reseller account
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        var program = Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Stubs.BackupServer.dll");
-        server = new Process { StartInfo = new ProcessStartInfo("dotnet") { ArgumentList = { program, "--port", port.ToString(), "--data", data, "--account", "reseller:secret" }, RedirectStandardOutput = true, UseShellExecute = false } };
-        var listening = new TaskCompletionSource();
-        server.OutputDataReceived += (_, e) => { if (e.Data is null || e.Data.StartsWith("Backup server stand-in listening")) listening.TrySetResult(); };
-        server.Start();
-        server.BeginOutputReadLine();
-        if (!listening.Task.Wait(TimeSpan.FromSeconds(30)) || server.HasExited)
-        {
-            Dispose();
-            throw new InvalidOperationException("Backup-server stand-in did not start");
-        }
+        // the backup-server stand-in, holding a reseller account
+        server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", data, "--account", "reseller:secret");
+        port = server.Port;
     }
 
     public void Dispose()
     {
-        server.Kill(true);
-        server.WaitForExit();
         server.Dispose();
         Directory.Delete(data, true);
     }

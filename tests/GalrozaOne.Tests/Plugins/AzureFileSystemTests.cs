@@ -1,11 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security;
-using System.Threading.Tasks;
 using GalrozaOne.AzureFileSystem.Helper;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Security.Credentials.Universal;
@@ -16,33 +12,17 @@ namespace GalrozaOne.Tests.Plugins;
 public class AzureFileSystemTests : IDisposable
 {
     private readonly string data = Directory.CreateTempSubdirectory("galroza-graph-").FullName;
-    private readonly Process graph;
+    private readonly StandInProcess graph;
     private readonly int port;
 
     public AzureFileSystemTests()
     {
-        // the Graph stand-in, built beside this assembly, on a free loopback port
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        var server = Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Stubs.GraphServer.dll");
-        graph = new Process { StartInfo = new ProcessStartInfo("dotnet") { ArgumentList = { server, "--port", port.ToString(), "--data", data }, RedirectStandardOutput = true, UseShellExecute = false } };
-        var listening = new TaskCompletionSource();
-        graph.OutputDataReceived += (_, e) => { if (e.Data is null || e.Data.StartsWith("Graph stand-in on")) listening.TrySetResult(); };
-        graph.Start();
-        graph.BeginOutputReadLine();
-        if (!listening.Task.Wait(TimeSpan.FromSeconds(30)) || graph.HasExited)
-        {
-            Dispose();
-            throw new InvalidOperationException("Graph stand-in did not start");
-        }
+        graph = new StandInProcess("GalrozaOne.Stubs.GraphServer", "Graph stand-in on", "--data", data);
+        port = graph.Port;
     }
 
     public void Dispose()
     {
-        graph.Kill(true);
-        graph.WaitForExit();
         graph.Dispose();
         Directory.Delete(data, true);
     }
