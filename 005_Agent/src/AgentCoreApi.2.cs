@@ -240,7 +240,8 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         }
         // The file type comes from the newest version by date, and null versions give a null last
         // version.
-        var fileType = GetFileType(path, versions?.MaxBy(v => v.Version));
+        var lastVersion = versions?.MaxBy(v => v.Version);
+        var fileType = GetFileType(path, lastVersion);
         // This is null when no version list was given, so options can tell "unknown" apart from
         // "not protected"; otherwise only a deleted latest version counts as unprotected.
         var protectedVersions = versions is { }
@@ -260,6 +261,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             Options = BuildFileOptions(path, protectedVersions, dependsOnCredential,
                 entryConfiguration, isFilter, rootConfiguration, configuration,
                 isReplicationOnly, hasProductionCheckpoint),
+            BackupIgnore = lastVersion != null && lastVersion.Attributes.HasAny(EntryVersionAttributes.Hidden),
         };
         // The icon is left unset when no display information was found, including when a
         // FileSystem9Exception was caught.

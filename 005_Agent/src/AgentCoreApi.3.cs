@@ -165,7 +165,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
                 Log9.WriteDebug($"Adding favorite {config} to {path} children");
             var addedChildren = favorites.Select(name => CreateFileEntry(path / name, fileSystem, flags, configuration, isNew, agentConfiguration, cultures, false));
             
-            // Entries marked BackupIgnore are removed unless ShowHidden or ShowDirectories is set.
+            // Hidden entries (BackupIgnore) are removed unless ShowHidden or ShowDirectories is set.
             if (!flags.HasAny(GetFileFlags.ShowHidden | GetFileFlags.ShowDirectories))
                 addedChildren = addedChildren.Where(c => !c.BackupIgnore);
             children = children.Concat(addedChildren).Read();

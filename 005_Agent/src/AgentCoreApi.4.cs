@@ -257,9 +257,13 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     {
         var storageUnits = GetStorageUnits(false, TargetUnitPurpose.BackupDestination);
 
-        // As a restore source, only units with at least one target unit are useful.
+        // As a restore source, only units with at least one configured target unit are useful.
         if (isRestoreSource)
-            storageUnits = storageUnits.Where(unit => unit.TargetUnits.Any());
+        {
+            var resolver = new TargetUnitResolver { Owner = this, StorageUnits = storageUnits.ToDictionary(u => u.Path) };
+            resolver.TargetUnits = GetAgentConfiguration().BackupTargets.Values.Select(resolver.FindTargetUnit).ToList();
+            storageUnits = storageUnits.Where(unit => resolver.TargetUnits.Any(t => t?.StorageUnit == unit));
+        }
 
         var result = new List<StorageUnit>();
         result.AddRange(storageUnits);

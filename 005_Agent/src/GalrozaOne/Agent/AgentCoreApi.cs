@@ -167,13 +167,13 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
                 // don't care
             }
 
-            // A fork whose target root is none is taken as the clear main data; only if none
-            // exists does any default-data fork count, and then IsMainForkClear stays false.
-            var mainFork = forksInformation.FirstOrDefault(fi => fi.TargetKind == EntryForkTargetKind.DefaultData && fi.TargetPath.Root.IsNone());
+            // The unnamed data fork is taken as the clear main data; only if none exists does any
+            // other data fork (no type) count, and then IsMainForkClear stays false.
+            var mainFork = forksInformation.FirstOrDefault(fi => fi.IsMainData());
             if (mainFork != null)
                 agentVersion.IsMainForkClear = true;
             else
-                mainFork = forksInformation.FirstOrDefault(fi => fi.TargetKind == EntryForkTargetKind.DefaultData);
+                mainFork = forksInformation.FirstOrDefault(fi => fi.Type == null);
             if (mainFork != null)
             {
                 agentVersion.MainForkLength = (long?)mainFork.Length;

@@ -256,5 +256,11 @@ namespace GalrozaOne.Core.Objects.Supervision
             get => _multipleHosts;
             init => _multipleHosts = value;
         }
+
+        /// <summary>
+        /// Summary of the operation the event reports, as the server sends it; null when it has none.
+        /// </summary>
+        [DataMember(Name = "OperationSummary", EmitDefaultValue = false)]
+        public OperationSummary OperationSummary { get; init; }
     }
 }

@@ -117,4 +117,11 @@ public record File
     [DataMember(Name = nameof(ErrorMessage), EmitDefaultValue = false)]
     [CanBeNull] 
     public string? ErrorMessage { get; set; }
+
+    /// <summary>
+    /// Gets or sets whether this entry is left out of listings that do not show hidden entries.
+    /// </summary>
+    [Description("When the entry is hidden from listings")]
+    [DataMember(Name = nameof(BackupIgnore), EmitDefaultValue = false)]
+    public bool BackupIgnore { get; set; }
 }
