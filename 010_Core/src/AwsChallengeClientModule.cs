@@ -15,7 +15,7 @@ using System.Security.Cryptography;
 /// AWS authentication module
 /// </summary>
 /// <seealso cref="IHttpRequestClientModule" />
-internal sealed class AwsChallengeClientModule : IHttpRequestClientModule
+public sealed class AwsChallengeClientModule : IHttpRequestClientModule
 {
     /// <summary>
     /// The private key credential
