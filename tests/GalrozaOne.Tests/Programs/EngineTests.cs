@@ -33,6 +33,25 @@ public class EngineTests
     }
 
     [Fact]
+    public void InstallThenUninstallRegistersAndRemovesTheService()
+    {
+        const string name = "galroza-ci-engine";
+        using (var install = StartEngine(null, "--install", "--service-name=" + name))
+        {
+            install.StandardOutput.ReadToEnd();
+            Assert.True(install.WaitForExit(60_000));
+        }
+        var installed = File.Exists("/etc/init.d/" + name);
+        using (var uninstall = StartEngine(null, "--uninstall", "--service-name=" + name))
+        {
+            uninstall.StandardOutput.ReadToEnd();
+            Assert.True(uninstall.WaitForExit(60_000));
+        }
+        Assert.True(installed);
+        Assert.False(File.Exists("/etc/init.d/" + name));
+    }
+
+    [Fact]
     public void TheServiceAnswersStatusOnTheConfiguredPort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
