@@ -25,11 +25,6 @@ public class AWSChallengeHttpServerAuthenticationModule : ChallengeHttpServerAut
     public const string AWS = "AWS";
 
     /// <summary>
-    /// The largest accepted difference between the signed request Date and the server clock.
-    /// </summary>
-    private static readonly TimeSpan MaximumDateSkew = TimeSpan.FromMinutes(15);
-
-    /// <summary>
     /// The per-process key the session secrets are derived from; sessions issued before a restart no longer verify
     /// and their clients get a new challenge.
     /// </summary>
@@ -85,13 +80,6 @@ public class AWSChallengeHttpServerAuthenticationModule : ChallengeHttpServerAut
         if (!CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(signature), Encoding.ASCII.GetBytes(expectedSignature)))
         {
             Log9.WriteLowDebug($"Invalid AWS signature for session {sessionID}");
-            return;
-        }
-        // The client sets its Date on the server clock, so a signed request out of the window is a replay
-        var date = HttpDate.TryParse(httpRequest.GetHeader("Date"));
-        if (date != null && (date.Value.ToUniversalTime() - DateTime.UtcNow).Duration() > MaximumDateSkew)
-        {
-            Log9.WriteLowDebug($"AWS signed request Date {date} out of the accepted window");
             return;
         }
         var (account, domain) = GetAuthenticatedSessionAccountAndDomain(session);
