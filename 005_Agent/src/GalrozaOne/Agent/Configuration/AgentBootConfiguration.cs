@@ -173,7 +173,7 @@ namespace GalrozaOne.Agent.Configuration
             {
                 // Returns null when no override is configured or it yields no nodes, so callers
                 // fall back to the brand nodes.
-                return ServersOverride.Select(ServerNode.FromServerName).ToImmutableArray() is not { Length: > 0 } overrideArray ? null : new ServerNodes(overrideArray);
+                return ServersOverride?.Select(ServerNode.FromServerName).ToImmutableArray() is not { Length: > 0 } overrideArray ? null : new ServerNodes(overrideArray);
             }
         }
 
