@@ -39,6 +39,8 @@ public static class AgentCoreFactory
             Log9.WriteDebug("Registering core API");
             abstractFactory.RegisterDefaultImplementation<IAgentCoreApi9, AgentCoreApi>();
             abstractFactory.RegisterDefaultImplementation<ApplicationUpdateProvider, ApplicationUpdateProvider>();
+            abstractFactory.RegisterDefaultImplementation<IBackupScheduleProvider, BackupScheduleProvider>();
+            abstractFactory.RegisterDefaultImplementation<GalrozaOne.Core.Net.Http.Security.IHttpIdentityProvider, FiberHttpIdentityProvider>();
         }
         catch (Exception ex)
         {
