@@ -79,7 +79,7 @@ public class HttpFileSystem9 : FileSystem9<EntryPath>, INetworkingFileSystem9, I
     }
 
     public override IEnumerable<string> SupportedProtocols => _supportedProtocols;
-    private readonly IEnumerable<string> _supportedProtocols;
+    private readonly IEnumerable<string> _supportedProtocols = new[] { "http", "https" };
 
     private static string? LocalVersion()
     {
