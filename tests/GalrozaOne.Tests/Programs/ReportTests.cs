@@ -1,0 +1,121 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using GalrozaOne.Agent.Configuration;
+using GalrozaOne.Core.Log;
+using GalrozaOne.Core.Objects;
+using GalrozaOne.Core.Objects.Network;
+using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.Core.Security.Keyrings;
+using GalrozaOne.Log;
+using GalrozaOne.Log.Descriptors;
+using GalrozaOne.Reflection;
+using GalrozaOne.Security.Certificates;
+using GalrozaOne.Security.Secret;
+using GalrozaOne.Server;
+using GalrozaOne.Server.Client;
+using GalrozaOne.Server.Client.Http;
+using GalrozaOne.Server.Client.Unified;
+using GalrozaOne.Server.Objects;
+using GalrozaOne.Utility;
+using Xunit;
+
+namespace GalrozaOne.Tests.Programs;
+
+// The report reads the agent's configuration file (as root: under /etc) for its account and server, and keeps its task
+// in cron.d; each test puts back what it changed there. Sessions are written to the backup-server stand-in by the
+// server client, as the agent writes them.
+public class ReportTests : IDisposable
+{
+    private static readonly string Report = Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Backup.Report.dll");
+    private readonly string data = Directory.CreateTempSubdirectory("galroza-report-server-").FullName;
+    private readonly StandInProcess server;
+    private readonly ServerNodes nodes;
+    private readonly PrilanixClientParameters parameters = new() { AllowInvalidCertificate = true, RetryTimeout = 30.Seconds() };
+    private readonly AccountName name = AccountName.FromLocalFullName("reseller-customer");
+    private readonly CoreAccount account;
+
+    public ReportTests()
+    {
+        server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", data, "--account", "reseller:secret");
+        nodes = new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + server.Port) });
+        var key = new AuthenticationKey(Encoding.UTF8.GetBytes("pw"), "Password");
+        using (var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")), nodes), parameters))
+        {
+            var certificate = X509CertificateSerializer.FromCert(reseller.AsService<ISecurityPrilanixApi9>().GetCertificate());
+            reseller.AsService<IAdministrationPrilanixApi9>().CreateDescendant3(new AccountCreation(new KeyringsPair(key, null, true, true), false, nodes, null, null, new InSecret<AuthenticationKey>(key, certificate)), name);
+        }
+        account = PrilanixApi9Client.TryLoadCoreAccount(nodes.ToArray(), name, key, parameters)!;
+    }
+
+    public void Dispose()
+    {
+        server.Dispose();
+        Directory.Delete(data, true);
+    }
+
+    /// <summary>A session as the agent logs it: its start, its log key (for the account's private key), its end.</summary>
+    private void WriteSession(string session, VoidLog9EventDescriptor start, DateTimeOffset time, VoidLog9EventDescriptor end)
+    {
+        var logKey = new ProtectedEncryptionKey(new LogEncryptionKey().Key, name, account.PrivateKeyCredential.PublicKeyAlgorithm);
+        using var client = PrilanixApi9Client.Create(account, nodes, parameters);
+        client.AsService<IDataPrilanixApi9>().WriteData(new[]
+        {
+            start.GetLog9Entry().WithTime(time).WithGroup(new Log9Group(session)),
+            CoreEvent9.TransferAssessmentEncryptionKey.GetLog9Entry(logKey).WithTime(time).WithGroup(new Log9Group(session)),
+            end.GetLog9Entry().WithTime(time + 1.Hours()).WithGroup(new Log9Group(session)),
+        });
+    }
+
+    /// <summary>What the server was sent to report or mail.</summary>
+    private string Sent() => string.Join("\n", new[] { Path.Combine(data, "accounts", name.ToString(), "reports"), Path.Combine(data, "mail") }
+        .Where(Directory.Exists).SelectMany(Directory.EnumerateFiles).Select(File.ReadAllText));
+
+    private static void RunReport(params string[] arguments)
+    {
+        var startInfo = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+        startInfo.ArgumentList.Add(Report);
+        foreach (var argument in arguments)
+            startInfo.ArgumentList.Add(argument);
+        startInfo.Environment["NTP_SERVER"] = "127.0.0.1";
+        using var process = Process.Start(startInfo)!;
+        var output = process.StandardOutput.ReadToEnd();
+        Assert.True(process.WaitForExit(120_000));
+        Assert.True(process.ExitCode == 0, output);
+    }
+
+    [Fact]
+    public void TheDailyReportCoversEachSessionOfTheDayBefore()
+    {
+        var today = new DateTimeOffset(DateTime.Today);
+        WriteSession("session-early", CoreEvent9.TransferAssessmentStartBackupContinuous, today - 22.Hours(), CoreEvent9.TransferAssessmentEndBackupCycleFinished);
+        WriteSession("session-late", CoreEvent9.TransferAssessmentStartBackupContinuous, today - 4.Hours(), CoreEvent9.TransferAssessmentEndBackupCycleFinished);
+        WriteSession("session-older", CoreEvent9.TransferAssessmentStartBackupContinuous, today - 46.Hours(), CoreEvent9.TransferAssessmentEndBackupCycleFinished);
+        WriteSession("session-today", CoreEvent9.TransferAssessmentStartBackupContinuous, DateTimeOffset.Now, CoreEvent9.TransferAssessmentEndBackupCycleFinished);
+        var configuration = AgentFileConfigurationAccessorSource.GetConfigurationPath().ToPlatform();
+        var savedConfiguration = File.Exists(configuration) ? File.ReadAllText(configuration) : null;
+        try
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(configuration)!);
+            File.WriteAllText(configuration, $"Account = {name}\nPassword = pw\nConfiguration.Servers = 127.0.0.1:{server.Port}\n"
+                + "Network.AllowInvalidCertificate = true\nReport.EmailTransferReportsTo = it@customer.example\n");
+
+            RunReport();
+        }
+        finally
+        {
+            if (savedConfiguration == null)
+                File.Delete(configuration);
+            else
+                File.WriteAllText(configuration, savedConfiguration);
+        }
+
+        var sent = Sent();
+        Assert.Contains("session-early", sent);
+        Assert.Contains("session-late", sent);
+        Assert.DoesNotContain("session-older", sent);
+        Assert.DoesNotContain("session-today", sent);
+    }
+}
