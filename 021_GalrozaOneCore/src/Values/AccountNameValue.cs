@@ -13,6 +13,11 @@ public partial class AccountNameValue : AnyValue<AccountName>
     /// <inheritdoc/>
     public override string StringValue => Value.QualifiedName;
 
+    /// <summary>
+    /// Reads the value back from its string (<see cref="StringValue"/>), as a log entry holds it.
+    /// </summary>
+    public AccountNameValue(string qualifiedName) : this(AccountName.FromQualified(qualifiedName)!) { }
+
     /// <inheritdoc/>
     public override string ToString(string format, IFormatProvider formatProvider, Func<string, string> unitLocalizer) =>
         Value.ToString(null, formatProvider) + GetLiteralUnitSuffix(formatProvider, null, null, unitLocalizer);

@@ -3,7 +3,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Globalization;
 using GalrozaOne.Agent.Configuration;
+using GalrozaOne.Backup.Core.Report;
+using GalrozaOne.Core.Configuration;
+using GalrozaOne.Core.Configuration.Stack;
+using GalrozaOne.Core.Objects.Report;
+using GalrozaOne.Linux.Scheduler;
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects;
 using GalrozaOne.Core.Objects.Network;
@@ -117,5 +123,41 @@ public class ReportTests : IDisposable
         Assert.Contains("session-late", sent);
         Assert.DoesNotContain("session-older", sent);
         Assert.DoesNotContain("session-today", sent);
+    }
+
+    [Fact]
+    public void InstallWritesTheDailyTaskAndUninstallRemovesIt()
+    {
+        static string[] TaskLines() => Directory.EnumerateFiles(new LinuxCrondirScheduledTaskProvider().Crondir)
+            .SelectMany(File.ReadAllLines).Where(l => l.Contains(Report)).ToArray();
+        try
+        {
+            RunReport("--install");
+            Assert.Single(TaskLines());
+            RunReport("--uninstall");
+            Assert.Empty(TaskLines());
+        }
+        finally
+        {
+            if (TaskLines().Length > 0)
+                RunReport("--uninstall");
+        }
+    }
+
+    [Fact]
+    public void ASessionThatFailedIsMailedAsFailedWithItsDetailsSheet()
+    {
+        WriteSession("session-failed", CoreEvent9.TransferAssessmentStartBackup, DateTimeOffset.Now - 2.Hours(), CoreEvent9.TransferAssessmentEndBackupFailureLocked);
+        var configuration = ConfigurationStack.FromSources();
+        using var client = PrilanixApi9Client.Create(account, nodes, parameters);
+
+        Assert.True(Report9.SendDirectEmail(name, client, new PresentationConfiguration(configuration), new BrandingConfiguration(configuration), new[] { "it@customer.example" },
+            SessionReportKind.AttachmentTransferReport, CultureInfo.GetCultureInfo("en-US"), new ReportReference(name, new Log9Group("session-failed"))));
+
+        // the HTML body (Report9.html, the parts' Markdown) tells how the session ended, and the sheet is attached
+        var mail = Sent();
+        Assert.Contains("account was locked", mail);
+        Assert.Contains("sessionId=session-failed", mail);
+        Assert.Contains("\"Name\": \"Session report.xlsx\"", mail);
     }
 }
