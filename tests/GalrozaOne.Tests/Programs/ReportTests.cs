@@ -32,7 +32,8 @@ namespace GalrozaOne.Tests.Programs;
 
 // The report reads the agent's configuration file (as root: under /etc) for its account and server, and keeps its task
 // in cron.d; each test puts back what it changed there. Sessions are written to the backup-server stand-in by the
-// server client, as the agent writes them.
+// server client, as the agent writes them. Other tests that change the agent's configuration file join the collection.
+[Collection("Agent configuration file")]
 public class ReportTests : IDisposable
 {
     private static readonly string Report = Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Backup.Report.dll");
