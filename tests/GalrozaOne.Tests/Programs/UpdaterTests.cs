@@ -12,6 +12,7 @@ namespace GalrozaOne.Tests.Programs;
 
 // The updater reads its settings from the agent's configuration file and keeps its task and downloads where the code
 // puts them for this user (as root: /etc, /etc/cron.d, /var/lib); each test puts back what it changed there.
+[Collection("Agent configuration file")]
 public class UpdaterTests
 {
     private static readonly string Updater = Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Updater.dll");
