@@ -39,7 +39,8 @@ public static class AgentCoreFactory
             Log9.WriteDebug("Registering core API");
             abstractFactory.RegisterDefaultImplementation<IAgentCoreApi9, AgentCoreApi>();
             abstractFactory.RegisterDefaultImplementation<ApplicationUpdateProvider, ApplicationUpdateProvider>();
-            abstractFactory.RegisterDefaultImplementation<IBackupScheduleProvider, BackupScheduleProvider>();
+            // the engine is the scheduler: it asks the agent for the schedules that the configuration holds
+            abstractFactory.RegisterDefaultImplementation<IBackupScheduleProvider, ScheduleProvider>();
             abstractFactory.RegisterDefaultImplementation<GalrozaOne.Core.Net.Http.Security.IHttpIdentityProvider, FiberHttpIdentityProvider>();
         }
         catch (Exception ex)

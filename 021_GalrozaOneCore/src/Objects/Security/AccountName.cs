@@ -17,7 +17,7 @@ namespace GalrozaOne.Core.Objects.Security;
 /// <seealso cref="Credential" />
 [DataContract(Name = "AccountName")]
 [DebuggerDisplay("Account {QualifiedName}")]
-public partial class AccountName : Credential, IFormattable, IComparable, IComparable<AccountName>, ILiteralParameter, ILogStyle
+public partial class AccountName : Credential, IFormattable, IComparable, IComparable<AccountName>, ILiteralParameter, ILiteralParameterFactory, ILogStyle
 {
     #region Constants
     /// <summary>
@@ -251,6 +251,11 @@ public partial class AccountName : Credential, IFormattable, IComparable, ICompa
     /// </summary>
     /// <returns></returns>
     public string ToLiteralParameter() => NetworkCredentialExtensions.GetLogin(FullName, Domain);
+
+    /// <summary>
+    /// Reads the name back from its <see cref="ToLiteralParameter"/> form (as the configuration stores it)
+    /// </summary>
+    static ILiteralParameter ILiteralParameterFactory.FromLiteral(string literal) => FromQualified(literal)!;
 
     #endregion
 

@@ -502,7 +502,8 @@ namespace GalrozaOne.Backup
             {
                 if (!IsAuthenticationKeyUpgradeRequired())
                     return;
-                UpgradeAuthenticationKey();
+                // [Fork]: the upgrade runs in a fiber of its own, so a server that refuses it doesn't fail the caller
+                Fiber.Start(nameof(UpgradeAuthenticationKey), UpgradeAuthenticationKey);
             }
         }
 

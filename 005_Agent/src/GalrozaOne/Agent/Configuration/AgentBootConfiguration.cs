@@ -416,8 +416,9 @@ namespace GalrozaOne.Agent.Configuration
         /// <returns><c>true</c> when the agent now has its account.</returns>
         public bool TrySetupAccountWithPassword(AccountName accountName, string password)
         {
-            UnconfirmedAccount = accountName;
+            // the key first: the account is loaded as soon as it is named
             AuthenticationKey = (AuthenticationKey)password.ToSecureString();
+            UnconfirmedAccount = accountName;
             Reload(true);
             return IsAccountConfigured;
         }

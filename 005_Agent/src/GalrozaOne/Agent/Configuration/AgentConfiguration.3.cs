@@ -143,7 +143,8 @@ public partial class AgentConfiguration : AgentBootConfiguration,
 
 	public IList<ConfigurationSchedule> Schedules
 	{
-		get => LoadBackupSchedules();
+		// none configured reads as an empty list (the schedule provider enumerates it)
+		get => LoadBackupSchedules() ?? new List<ConfigurationSchedule>();
 		set => SaveBackupSchedules(value);
 	}
 

@@ -25,10 +25,10 @@ public class AgentFileConfigurationAccessorSource : TextConfigurationAccessorSou
     }
 
     /// <summary>
-    /// The path of the agent's configuration file
+    /// The path of the agent's configuration file, in the product's configuration directory
     /// </summary>
     public static EntryPath GetConfigurationPath()
-        => UnifiedFileSystem9.Local.AsService<ISpecialDirectoriesFileSystem9>()!.GetConfigurationDirectory(EntryPath.Relative(FileName));
+        => UnifiedFileSystem9.Local.AsService<ISpecialDirectoriesFileSystem9>()!.GetConfigurationDirectory() / FileName;
 
     /// <inheritdoc />
     public override string ID => ConfigurationPath.ToPlatformOrUri();
