@@ -221,8 +221,9 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     void IAgentCoreApi9.RevertEdit(string? editionSessionID)
         => RemoveEditedConfiguration(editionSessionID);
 
+    // the agent's own configuration (no edit session) is cached under "", as the cache takes no null key
     private PartialLoader<EntryPath, SelectionSizeTable> GetSelectionSizeLoader(string? editionSessionID)
-        => loaderCache.Get(editionSessionID, CreateSelectionSizeLoader);
+        => loaderCache.Get(editionSessionID ?? "", _ => CreateSelectionSizeLoader(editionSessionID!));
 
     private PartialLoader<EntryPath, SelectionSizeTable> CreateSelectionSizeLoader(string sessionID)
     {

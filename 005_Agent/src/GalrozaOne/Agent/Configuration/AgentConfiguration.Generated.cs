@@ -26,9 +26,9 @@ public partial class AgentConfiguration : AgentBootConfiguration, IContinuousDat
     public ConfigurationSourcedValue<IDictionary<string, ConfigurationSelectionSetBool>?> GetContinuousDataProtectionEnabled(ConfigurationGetFlags flags = default)
         => ConfigurationStack.Get("Configuration.Selection.ContinuousDataProtectionEnabled", (IDictionary<string, ConfigurationSelectionSetBool>?)null, flags);
     /// <summary>
-    /// Gets or sets whether or not Continuous Data Protection is enabled (by selection set; empty when none is set).
+    /// Gets or sets whether or not Continuous Data Protection is enabled.
     /// </summary>
-    public IDictionary<string, ConfigurationSelectionSetBool>? ContinuousDataProtectionEnabled { get => GetContinuousDataProtectionEnabled().Value ?? new Dictionary<string, ConfigurationSelectionSetBool>(); set => ConfigurationStack.Set("Configuration.Selection.ContinuousDataProtectionEnabled", value); }
+    public IDictionary<string, ConfigurationSelectionSetBool>? ContinuousDataProtectionEnabled { get => GetContinuousDataProtectionEnabled().Value; set => ConfigurationStack.Set("Configuration.Selection.ContinuousDataProtectionEnabled", value); }
     /// <summary>
     /// Gets whether to force write on shares, when Continuous Data Protection is enabled.
     /// </summary>

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Security;
 using GalrozaOne.Net.Http;
 using GalrozaOne.Security;
@@ -65,6 +67,18 @@ namespace GalrozaOne.Core.Configuration.Stack
         public ConfigurationSourcedValue<TValue> Get<TValue>(IEnumerable<string> keys, TValue defaultValue, ConfigurationGetFlags flags = ConfigurationGetFlags.None)
         {
             var keyList = keys.ToList();
+            var (value, source) = GetStored(keyList, defaultValue, flags);
+            // a dictionary or a set is read live (empty when none is stored): what is set in it or removed from it is written back
+            var liveType = !typeof(TValue).IsInterface || !typeof(TValue).IsGenericType ? null
+                : typeof(TValue).GetGenericTypeDefinition() == typeof(IDictionary<,>) ? typeof(ConfigurationDictionary<,>)
+                : typeof(TValue).GetGenericTypeDefinition() == typeof(ISet<>) ? typeof(ConfigurationSet<>) : null;
+            if (liveType != null)
+                value = (TValue)Activator.CreateInstance(liveType.MakeGenericType(typeof(TValue).GetGenericArguments()), this, keyList, value)!;
+            return new(value, source);
+        }
+
+        private ConfigurationSourcedValue<TValue> GetStored<TValue>(List<string> keyList, TValue defaultValue, ConfigurationGetFlags flags)
+        {
             var writerSource = WriterSource;
             IEnumerable<IConfigurationSource> sources = _sources;
             if (flags.HasFlag(ConfigurationGetFlags.BottomUp))
@@ -156,7 +170,7 @@ namespace GalrozaOne.Core.Configuration.Stack
                 return true;
             }
             catch (Exception e) when (e is FormatException or ArgumentException or InvalidCastException or OverflowException
-                                          or Newtonsoft.Json.JsonException or InvalidOperationException)
+                                          or Newtonsoft.Json.JsonException or InvalidOperationException or TargetInvocationException)
             {
                 value = null;
                 return false;
@@ -231,6 +245,9 @@ namespace GalrozaOne.Core.Configuration.Stack
                 return literal.UnprotectBase32ToSecureBytes();
             if (directType.IsPrimitive || directType == typeof(decimal))
                 return System.Convert.ChangeType(literal, directType, CultureInfo.InvariantCulture);
+            // the configuration's literal types (node rules, selection sets, targets...) read themselves from their literal
+            if (directType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, [typeof(string), typeof(StreamingContext)]) is { } literalConstructor)
+                return literalConstructor.Invoke([literal, new StreamingContext()]);
             return LiteralParameter.FromString(literal, type, null);
         }
 

@@ -1,0 +1,135 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using GalrozaOne.Core.Objects.Network;
+using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.Core.Security.Keyrings;
+using GalrozaOne.Reflection;
+using GalrozaOne.Security.Certificates;
+using GalrozaOne.Security.Secret;
+using GalrozaOne.Server;
+using GalrozaOne.Server.Client;
+using GalrozaOne.Server.Client.Http;
+using GalrozaOne.Server.Client.Unified;
+using GalrozaOne.Server.Objects;
+using Xunit;
+
+namespace GalrozaOne.Tests.Programs;
+
+/// <summary>The agent listens on the engine's fixed messaging port (6318): these tests run alone.</summary>
+[CollectionDefinition(nameof(AgentTests), DisableParallelization = true)]
+public class AgentCollection;
+
+[Collection(nameof(AgentTests))]
+public class AgentTests : IDisposable
+{
+    private readonly string home = Directory.CreateTempSubdirectory("galroza-agent-").FullName;
+    private StandInProcess? server;
+    private Process? agent;
+
+    public void Dispose()
+    {
+        agent?.Kill(true);
+        agent?.WaitForExit();
+        server?.Dispose();
+        Directory.Delete(home, true);
+    }
+
+    /// <summary>
+    /// Starts the agent as the engine does (dotnet GalrozaOne.Agent.dll --parent-pid=N). Its configuration and data
+    /// folders come from HOME, XDG_CONFIG_HOME and TMPDIR, which the code reads for a user other than root: as root,
+    /// the test runs it as nobody, with a /dev/shm of its own.
+    /// </summary>
+    private void StartAgent(string agentConf = "")
+    {
+        Directory.CreateDirectory(Path.Combine(home, "config", "galroza.one"));
+        Directory.CreateDirectory(Path.Combine(home, "tmp"));
+        File.WriteAllText(Path.Combine(home, "config", "galroza.one", "Agent.conf"), agentConf);
+        foreach (var path in Directory.GetFileSystemEntries(home, "*", SearchOption.AllDirectories))
+            File.SetUnixFileMode(path, (UnixFileMode)0x1FF);
+        File.SetUnixFileMode(home, (UnixFileMode)0x1FF);
+        var command = $"exec dotnet '{Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Agent.dll")}' --parent-pid={Environment.ProcessId}";
+        var root = Environment.UserName == "root";
+        var startInfo = new ProcessStartInfo(root ? "unshare" : "sh") { RedirectStandardOutput = true, UseShellExecute = false };
+        foreach (var argument in root ? new[] { "-m", "sh", "-c", "mount -t tmpfs none /dev/shm && exec setpriv --reuid=65534 --regid=65534 --clear-groups sh -c \"$0\"", command } : new[] { "-c", command })
+            startInfo.ArgumentList.Add(argument);
+        startInfo.Environment["HOME"] = home;
+        startInfo.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, "config");
+        startInfo.Environment["TMPDIR"] = Path.Combine(home, "tmp");
+        startInfo.Environment["NTP_SERVER"] = "127.0.0.1";
+        agent = Process.Start(startInfo)!;
+        agent.BeginOutputReadLine();
+        for (var attempt = 0; attempt < 120 && Send(11, "GET", "/a9/status") == null; attempt++)
+            Thread.Sleep(500);
+    }
+
+    /// <summary>A request as the engine sends it: the origin byte, then the HTTP request; null while nothing listens.</summary>
+    private static string? Send(byte origin, string method, string path, string? form = null)
+    {
+        try
+        {
+            using var client = new TcpClient("127.0.0.1", 6318);
+            using var stream = client.GetStream();
+            stream.WriteByte(origin);
+            var body = Encoding.UTF8.GetBytes(form ?? "");
+            var headers = $"{method} {path} HTTP/1.1\r\nHost: 127.0.0.1\r\n" +
+                          (form == null ? "" : $"Content-Type: application/x-www-form-urlencoded\r\nContent-Length: {body.Length}\r\n") + "\r\n";
+            stream.Write(Encoding.ASCII.GetBytes(headers));
+            stream.Write(body);
+            return new StreamReader(stream).ReadToEnd();
+        }
+        catch (SocketException)
+        {
+            return null;
+        }
+    }
+
+    /// <summary>The backup-server stand-in, with a customer account that its reseller created (keyrings included).</summary>
+    private string StartServerWithCustomer()
+    {
+        server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller:secret");
+        var nodes = new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + server.Port) });
+        var key = new AuthenticationKey(Encoding.UTF8.GetBytes("pw"), "Password");
+        using var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")), nodes),
+            new PrilanixClientParameters { AllowInvalidCertificate = true });
+        var certificate = X509CertificateSerializer.FromCert(reseller.AsService<ISecurityPrilanixApi9>().GetCertificate());
+        reseller.AsService<IAdministrationPrilanixApi9>().CreateDescendant3(
+            new AccountCreation(new KeyringsPair(key, null, true, true), false, nodes, null, null, new InSecret<AuthenticationKey>(key, certificate)),
+            AccountName.FromLocalFullName("reseller-customer")!);
+        return $"Configuration.Servers=127.0.0.1:{server.Port}\nNetwork.AllowInvalidCertificate=true\n";
+    }
+
+    [Fact]
+    public void TheAgentStartedAsTheEngineStartsItAnswersItsStatusWithNoAccount()
+    {
+        StartAgent();
+        var status = Send(11, "GET", "/a9/status");
+        Assert.StartsWith("HTTP/1.1 200", status);
+        Assert.Contains("\"AgentStatusStep\":\"Running\"", status);
+        Assert.Contains("\"AccountAuthenticated\":false", status);
+    }
+
+    [Fact]
+    public void SetupWithANewAccountOnTheBackupServerConfiguresTheAgent()
+    {
+        StartAgent(StartServerWithCustomer());
+        var page = Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
+        Assert.Contains("class=\"success-msg\"", page);
+        Assert.Contains("\"AccountAuthenticated\":true", Send(11, "GET", "/a9/status"));
+        Assert.Contains("Account: reseller-customer", File.ReadAllText(Path.Combine(home, "config", "galroza.one", "Agent.conf")));
+    }
+
+    [Fact]
+    public void SetupWithAnEmptyAccountNameIsRefused()
+    {
+        StartAgent(StartServerWithCustomer());
+        var page = Send(20, "POST", "/setup", "username=&password=pw");
+        Assert.Contains("class=\"error-msg\"", page);
+        Assert.Contains("<form method=\"post\" class=\"\">", page);
+        Assert.Contains("\"AccountAuthenticated\":false", Send(11, "GET", "/a9/status"));
+    }
+}
