@@ -156,14 +156,14 @@ public sealed class S9Handler
             await TextAsync(context, 404, "no such account");
             return;
         }
-        if (area == "data" && parts.Length == 3 && !endsWithSlash)
+        if (area == "data" && parts.Length == 3 && !endsWithSlash && method == "POST")
         {
-            await LinesAsync(context, method, Path.Combine(_accounts.GetDirectory(account), "data.log"), request.Query["skip"], request.Query["limit"]);
+            await LinesAsync(context, method, Path.Combine(_accounts.GetDirectory(account), "data.log"), null, null);
             return;
         }
-        if (area == "data" && parts.Length == 4 && parts[3] == "latest" && method == "GET")
+        if (area == "data" && ((parts.Length == 3 && !endsWithSlash) || (parts.Length == 4 && parts[3] == "latest")) && method == "GET")
         {
-            await LinesAsync(context, method, Path.Combine(_accounts.GetDirectory(account), "data.log"), request.Query["skip"], request.Query["limit"], true);
+            await DataAsync(context, account, request.Query, parts.Length == 4);
             return;
         }
         if (area == "session-data")
@@ -173,6 +173,12 @@ public sealed class S9Handler
                 await TextAsync(context, 200, ReadLines(file).Length.ToString(CultureInfo.InvariantCulture));
             else
                 await LinesAsync(context, method, file, pathParameters.GetValueOrDefault("skip"), pathParameters.GetValueOrDefault("limit"));
+            return;
+        }
+        if (area == "strategy" && parts.Length == 4 && parts[3] == "definitions" && method == "GET")
+        {
+            // this server holds no strategies (configuration assigned from the server)
+            await JsonAsync(context, new JArray(), "application/json");
             return;
         }
         if (area == "report" && parts.Length == 4 && parts[3] == "configuration")
@@ -383,13 +389,16 @@ public sealed class S9Handler
                 var hierarchy = query["hierarchy"].FirstOrDefault() ?? "Descendants";
                 var names = _accounts.GetNames().Where(n => n == account
                     || (hierarchy.Contains("Descendant", StringComparison.OrdinalIgnoreCase) && AccountStore.IsSelfOrAncestor(account, n)));
+                // the product's JSON reads an account name as its members (user, delegate), and no strategy is assigned
                 var states = new JArray(names.Select(n => _accounts.TryGet(n)!).Select(a => new JObject
                 {
-                    ["AccountName"] = a.Name,
+                    ["AccountName"] = a.Name.Split(',', 2) is [var userName, var delegateName]
+                        ? new JObject { ["UserName"] = userName, ["DelegateName"] = delegateName }
+                        : new JObject { ["UserName"] = a.Name },
                     ["Enabled"] = a.Enabled,
                     ["CreationTime"] = a.CreationTimeUtc,
+                    ["StrategyAssignments"] = new JArray(),
                 }));
-                // account names are literals: the product's own JSON reads them from strings
                 await JsonAsync(context, states, "application/json");
                 return;
             }
@@ -538,9 +547,9 @@ public sealed class S9Handler
     #region Lines and documents
 
     /// <summary>
-    /// POST appends the lines sent; GET gives them back (oldest first, or newest first for "latest").
+    /// POST appends the lines sent; GET gives them back (oldest first).
     /// </summary>
-    private async Task LinesAsync(HttpContext context, string method, string file, string? skipLiteral, string? limitLiteral, bool latest = false)
+    private async Task LinesAsync(HttpContext context, string method, string file, string? skipLiteral, string? limitLiteral)
     {
         if (method == "POST")
         {
@@ -553,14 +562,73 @@ public sealed class S9Handler
             context.Response.StatusCode = 204;
             return;
         }
-        IEnumerable<string> lines = ReadLines(file);
-        if (latest)
-            lines = lines.Reverse();
-        lines = lines.Skip(int.TryParse(skipLiteral, out var skip) ? skip : 0);
+        var lines = ReadLines(file).Skip(int.TryParse(skipLiteral, out var skip) ? skip : 0);
         if (int.TryParse(limitLiteral, out var limit))
             lines = lines.Take(limit);
         await TextAsync(context, 200, string.Join("\n", lines));
     }
+
+    /// <summary>
+    /// Answers the data lines of an account (and of its descendants when asked), each carrying the account it belongs
+    /// to (".account"), filtered by event (the event or one of its sub-events), kind, group and time, oldest first
+    /// (newest first for "latest"), then paged by skip and limit.
+    /// </summary>
+    private async Task DataAsync(HttpContext context, string account, IQueryCollection query, bool latest)
+    {
+        var accounts = bool.TryParse(query["includeDescendants"], out var descendants) && descendants
+            ? _accounts.GetNames().Where(n => AccountStore.IsSelfOrAncestor(account, n))
+            : [account];
+        // the client writes a missing value as "null"
+        string? Value(string name) => query[name].FirstOrDefault() is { Length: > 0 } value && value != "null" ? value : null;
+        var eventID = Value("eventID");
+        var kind = Value("kind") is { } k ? NormalizeKind(k) : null;
+        var group = Value("group");
+        // the '+' of a time zone reaches the query unescaped, read as a space
+        var minimumTime = ParseTime(Value("minimumTime")?.Replace(' ', '+'));
+        var maximumTime = ParseTime(Value("maximumTime")?.Replace(' ', '+'));
+        var entries = accounts.SelectMany(a => ReadLines(Path.Combine(_accounts.GetDirectory(a), "data.log")).Select(l => (Account: a, Tokens: l.Split(' '))))
+            .Where(e => e.Tokens.Length >= 4 && e.Tokens[0].StartsWith('@'))
+            .Select(e => (e.Account, e.Tokens, Time: ParseTime(UnescapeToken(e.Tokens[0][1..]))))
+            .Where(e => eventID == null || e.Tokens[1] == eventID || e.Tokens[1].StartsWith(eventID + "."))
+            .Where(e => kind == null || NormalizeKind(UnescapeToken(e.Tokens[3])) == kind)
+            .Where(e => group == null || (e.Tokens.Length > 4 && UnescapeToken(e.Tokens[4]) == group))
+            .Where(e => (minimumTime == null || e.Time >= minimumTime) && (maximumTime == null || e.Time <= maximumTime))
+            .OrderBy(e => e.Time)
+            .Select(e => WithAccount(e.Tokens, e.Account))
+            .ToList();
+        if (latest)
+            entries.Reverse();
+        var skipped = entries.Skip(int.TryParse(query["skip"], out var skip) ? skip : 0).ToList();
+        var limited = int.TryParse(query["limit"], out var limit) ? skipped.Take(limit).ToList() : skipped;
+        context.Response.Headers["X-GalrozaOne-MoreData"] = (limited.Count < skipped.Count).ToString().ToLowerInvariant();
+        await TextAsync(context, 200, string.Join("\n", limited));
+    }
+
+    /// <summary>
+    /// The line with the account's value (".account", an account literal) when it has none: the group slot is filled
+    /// ("-") so that values start where the client's parser reads them.
+    /// </summary>
+    private static string WithAccount(string[] tokens, string account)
+    {
+        for (var index = 5; index < tokens.Length; index += 3)
+            if (tokens[index] == ".account")
+                return string.Join(' ', tokens);
+        var withGroup = tokens.Length > 4 ? tokens : [.. tokens, "-"];
+        return string.Join(' ', [.. withGroup, ".account", "`" + account.Replace("|", "||").Replace(" ", "|_"), "account"]);
+    }
+
+    private static string UnescapeToken(string token) => token.Replace("|_", " ").Replace("||", "|");
+
+    private static string NormalizeKind(string kind) => kind switch
+    {
+        "-" or "0" => "Default",
+        "+" or "10" => "Details",
+        "Info" or "20" => "Information",
+        _ => kind,
+    };
+
+    private static DateTimeOffset? ParseTime(string? literal)
+        => DateTimeOffset.TryParse(literal, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var time) ? time : null;
 
     private string[] ReadLines(string file)
     {

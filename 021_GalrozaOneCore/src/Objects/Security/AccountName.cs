@@ -253,7 +253,7 @@ public partial class AccountName : Credential, IFormattable, IComparable, ICompa
     public string ToLiteralParameter() => NetworkCredentialExtensions.GetLogin(FullName, Domain);
 
     /// <summary>
-    /// Reads the name back from its <see cref="ToLiteralParameter"/> form (as the configuration stores it)
+    /// Reads an account name back from its literal (<see cref="ToLiteralParameter"/>)
     /// </summary>
     static ILiteralParameter ILiteralParameterFactory.FromLiteral(string literal) => FromQualified(literal)!;
 

@@ -455,7 +455,7 @@ namespace GalrozaOne.Agent.Configuration
             using var client = PrilanixApi9Client.Create(null!, serverNodes, PrilanixClientParameters);
             using var accountClient = client.WithCredentialsSet(credentialsSet);
             var coreAccount = accountClient.TryLoadCoreAccount(accountName, authenticationKey);
-            return coreAccount;
+            return coreAccount?.WithServerNodes(serverNodes);
         }
 
         /// <summary>

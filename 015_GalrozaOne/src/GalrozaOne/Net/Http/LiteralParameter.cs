@@ -42,7 +42,20 @@ public static class LiteralParameter
         type = Nullable.GetUnderlyingType(type) ?? type;
         return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
                || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan) || type == typeof(Guid)
-               || type == typeof(Uri) || type == typeof(Version) || typeof(ILiteralParameter).IsAssignableFrom(type);
+               || type == typeof(Uri) || type == typeof(Version) || typeof(ILiteralParameter).IsAssignableFrom(type)
+               || GetLiteralItemType(type) != null;
+    }
+
+    /// <summary>
+    ///     The item type of a collection of literal items (ILiteralParameter), written one literal a line; null for
+    ///     any other type.
+    /// </summary>
+    private static Type? GetLiteralItemType(Type type)
+    {
+        var itemType = type.IsArray ? type.GetElementType()
+            : type.IsGenericType && type.GetGenericArguments() is [var argument] && typeof(IEnumerable<>).MakeGenericType(argument).IsAssignableFrom(type) ? argument
+            : null;
+        return itemType != null && typeof(ILiteralParameter).IsAssignableFrom(itemType) ? itemType : null;
     }
 
     /// <summary>
@@ -60,6 +73,8 @@ public static class LiteralParameter
         if (value is Version version)
             return version.ToString();
         type ??= value.GetType();
+        if (GetLiteralItemType(type) != null)
+            return string.Join("\n", ((System.Collections.IEnumerable)value).Cast<ILiteralParameter>().Select(i => i.ToLiteralParameter()));
         if (converter != null && converter.TryConvertToString(value, type, out var literal) && literal != null)
             return literal;
         return JsonConvert.SerializeObject(value, type, null)!;
@@ -77,6 +92,19 @@ public static class LiteralParameter
             return literal;
         if (directType == typeof(Version))
             return Version.Parse(literal);
+        if (GetLiteralItemType(directType) is { } itemType)
+        {
+            // one item a line; an empty body is an empty collection
+            var items = literal.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(l => FromString(l, itemType, converter)).ToArray();
+            var array = Array.CreateInstance(itemType, items.Length);
+            Array.Copy(items, array, items.Length);
+            if (directType.IsAssignableFrom(array.GetType()))
+                return array;
+            if (directType.GetGenericTypeDefinition() == typeof(System.Collections.Immutable.ImmutableArray<>))
+                return typeof(System.Collections.Immutable.ImmutableArray).GetMethods().Single(m => m.Name == "Create" && m.GetParameters() is [{ ParameterType.IsArray: true }])
+                    .MakeGenericMethod(itemType).Invoke(null, [array]);
+            return Activator.CreateInstance(directType, array);
+        }
         if (GetFromLiteral(directType) is { } fromLiteral)
             return fromLiteral.Invoke(null, [literal]);
         if (converter != null && converter.TryConvertFromString(literal, type, out var value))

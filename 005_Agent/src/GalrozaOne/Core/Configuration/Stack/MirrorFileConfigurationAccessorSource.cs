@@ -6,8 +6,7 @@ namespace GalrozaOne.Core.Configuration.Stack;
 
 /// <summary>
 /// A local configuration file mirrored with a remote one (the account's file on the backup server): the remote
-/// file's values are read first, then the local file's; writes go to the local file and, when asked, are copied to
-/// the remote one. Every write
+/// file's values are read, writes go to the local file and, when asked, are copied to the remote one. Every write
 /// of the local file raises <see cref="FileWritten"/> with its old and new content.
 /// </summary>
 public class MirrorFileConfigurationAccessorSource : IConfigurationSource, IConfigurationWriter
@@ -32,7 +31,7 @@ public class MirrorFileConfigurationAccessorSource : IConfigurationSource, IConf
         _remote = remote;
         _createBackup = createBackup;
         _copyOnWrite = copyOnWrite;
-        Readers = [new RemoteReader(remote), local];
+        Readers = [new RemoteReader(remote)];
         _local.ExternalChange += (_, _) => ExternalChange?.Invoke(this, EventArgs.Empty);
         _remote.ExternalChange += (_, _) => ExternalChange?.Invoke(this, EventArgs.Empty);
     }
@@ -52,11 +51,7 @@ public class MirrorFileConfigurationAccessorSource : IConfigurationSource, IConf
     public IConfigurationWriter Writer => this;
 
     /// <inheritdoc />
-    public void Reload()
-    {
-        _local.Reload();
-        _remote.Reload();
-    }
+    public void Reload() => _remote.Reload();
 
     /// <inheritdoc />
     public void Set(string key, IEnumerable<string> value)

@@ -47,9 +47,9 @@ namespace GalrozaOne.Core.Configuration.Stack
         public static ConfigurationStack FromSources(params IConfigurationSource[] sources) => new(sources);
 
         /// <summary>
-        /// A stack over the given sources, in their priority order.
+        /// A stack over the given sources, in their priority order, above this stack's own sources.
         /// </summary>
-        public ConfigurationStack WithNewSources(params IConfigurationSource[] sources) => new(sources);
+        public ConfigurationStack WithNewSources(params IConfigurationSource[] sources) => new(sources.Concat(_sources));
 
         /// <summary>
         /// This stack with a source in front of all others: it is read first and takes every write.

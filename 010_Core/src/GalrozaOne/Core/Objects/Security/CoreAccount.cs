@@ -61,6 +61,12 @@ namespace GalrozaOne.Core.Objects.Security
         /// </summary>
         public IReadOnlyList<ServerNode> ServerNodes { get; init; } = Array.Empty<ServerNode>();
 
+        /// <summary>
+        /// This account, held by the given server nodes (where it was loaded from).
+        /// </summary>
+        public CoreAccount WithServerNodes(IEnumerable<ServerNode> serverNodes)
+            => new(AccountName, AuthenticationKey, DataKey, PrivateKeyCredential, ScramKeys) { ServerNodes = serverNodes.ToArray() };
+
         public ICredential? GetCredential(EntryPath path, Type? typePreselect = null)
         {
             if (typePreselect == null)
