@@ -333,11 +333,11 @@ internal sealed class BackupSession : TransferSession, IEquatable<BackupSession>
     /// <param name="storageDescriptor9">The storage descriptor9.</param>
     /// <param name="endTime">The end time.</param>
     /// <param name="entryConfiguration"></param>
-    /// <param name="isBackup">Whether this is the backup session, or an analysis.</param>
+    /// <param name="isBackup">Whether this is a scheduled backup (given its schedule's start), or a manual one.</param>
     /// <param name="prilanixParameters">The prilanix parameters.</param>
     public BackupSession(CoreAccount coreAccount, ServerNodes serverNodes, StorageDescriptor9 storageDescriptor9,
         DateTimeOffset? endTime, IEntryConfiguration entryConfiguration, bool isBackup, PrilanixClientParameters prilanixParameters)
-        : base(coreAccount, serverNodes, isBackup ? TransferSessionType.Backup : TransferSessionType.Analysis, endTime, entryConfiguration, storageDescriptor9,
+        : base(coreAccount, serverNodes, isBackup ? TransferSessionType.ScheduledBackup : TransferSessionType.ManualBackup, endTime, entryConfiguration, storageDescriptor9,
             prilanixParameters)
     {
     }

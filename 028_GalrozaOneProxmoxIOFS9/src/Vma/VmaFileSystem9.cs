@@ -91,6 +91,9 @@ public class VmaFileSystem9 : FileSystem9<EntryPath>
 
     public override IEnumerable<EntryPath> GetChildren(AnyPath path, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
     {
+        // the unified file system asks every component for children: another protocol's folder has none here
+        if (TryParse(path) is { } other && other.Protocol != VmaProtocol)
+            throw new NotSupportedException();
         var entryPath = ParseVmaPath(path);
         var (archive, entryName, localPath) = Resolve(entryPath);
         if (archive == null)

@@ -39,7 +39,7 @@ namespace GalrozaOne.IO.FS9
         /// <param name="fileSystem">The fileSystem.</param>
         /// <param name="path">The path.</param>
         /// <returns></returns>
-        public static EntryPath? GetSafePath(this IComponentSystem9 fileSystem, EntryPath path) => fileSystem.AsService<ISnapshotComponentSystem9>().GetSafePath(path);
+        public static EntryPath? GetSafePath(this IComponentSystem9 fileSystem, EntryPath path) => fileSystem.AsService<ISnapshotComponentSystem9>()?.GetSafePath(path);
 
         /// <summary>
         /// Gets the unsafe path, if any

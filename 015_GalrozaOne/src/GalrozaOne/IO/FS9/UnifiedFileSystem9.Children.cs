@@ -14,15 +14,15 @@ namespace GalrozaOne.IO.FS9;
 public partial class UnifiedFileSystem9
 {
     /// <summary>
-    /// Lists the children: at the root, what every component lists there; below, what every component
-    /// storing the path lists (duplicates removed).
+    /// Lists the children: at the root or at a host (no protocol yet), what every component lists there; below, what
+    /// every component storing the path lists (duplicates removed).
     /// </summary>
     /// <exception cref="Exceptions.FileSystem9EntryNotFoundException">When no component handles the path</exception>
     public IEnumerable<EntryPath> GetChildren(AnyPath path, EntryAccess access = EntryAccess.Read,
         TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
     {
         var entryPath = ParseEntryPath(path);
-        if (entryPath is { IsAbsolute: true, Length: 0 })
+        if (entryPath is { IsAbsolute: true, Length: <= 1 })
             return EnumerateEntryPaths(entryPath, transactionSource, identitySource, access).Distinct();
         var holders = ResolveTargets(entryPath, access, LookupMode.Component);
         return SelectFromComponents(holders, cs => cs.GetChildren(entryPath, access, transactionSource, identitySource))

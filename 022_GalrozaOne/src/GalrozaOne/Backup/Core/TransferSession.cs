@@ -199,6 +199,8 @@ internal class TransferSession : IBackupController, IEquatable<TransferSession>
         switch (type)
         {
             case TransferSessionType.Backup:
+            case TransferSessionType.ScheduledBackup:
+            case TransferSessionType.ManualBackup:
                 return "b";
             case TransferSessionType.Maintenance:
                 return "m";
