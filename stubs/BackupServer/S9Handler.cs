@@ -1,6 +1,6 @@
 // Stand-in for the backup server's S9 API routes that the client calls: API level and features, security
 // (certificate, client address, identity, login check), nop, account creation, status and servers (administration),
-// per-account files (keyrings, storage, data), data log lines, session data, session reports and e-mail.
+// per-account files (keyrings, storage, data), locks, data log lines, session data, session reports and e-mail.
 // Everything sent is kept under the data folder, and answers are read from there.
 using System.Globalization;
 using System.Security.Cryptography;
@@ -184,6 +184,11 @@ public sealed class S9Handler
         if (area == "report" && parts.Length == 4 && parts[3] == "configuration")
         {
             await DocumentAsync(context, method, Path.Combine(_accounts.GetDirectory(account), "report-configuration.json"));
+            return;
+        }
+        if (area == "lock" && parts.Length == 3)
+        {
+            await LockAsync(context, method, Path.Combine(_accounts.GetDirectory(account), "locks.json"), request.Query);
             return;
         }
         if (FileNamespaces.Contains(area))
@@ -655,6 +660,36 @@ public sealed class S9Handler
         }
         context.Response.ContentType = "application/json";
         await WriteAsync(context, await File.ReadAllTextAsync(file));
+    }
+
+    /// <summary>
+    /// The account's locks (sessions that must not run together): set (PUT a lock, POST its origin), listed, removed
+    /// by origin; a lock set again under its origin replaces the one before.
+    /// </summary>
+    private async Task LockAsync(HttpContext context, string method, string file, IQueryCollection query)
+    {
+        JArray locks;
+        lock (_writeLock)
+            locks = File.Exists(file) ? JArray.Parse(File.ReadAllText(file)) : new JArray();
+        if (method == "GET")
+        {
+            await JsonAsync(context, new JArray(locks.Where(l => l["ExpiryDate"] is not { Type: JTokenType.Date or JTokenType.String } expiry
+                || expiry.Value<DateTime>() > DateTime.UtcNow)), "application/json");
+            return;
+        }
+        var body = method is "PUT" or "POST" ? JToken.Parse(await ReadTextAsync(context)) : null;
+        var origin = method == "PUT" ? body!["Origin"]?.ToString() : method == "POST" ? body!.ToString() : query["lock"].FirstOrDefault();
+        lock (_writeLock)
+        {
+            foreach (var existing in locks.Where(l => l["Origin"]?.ToString() == origin).ToArray())
+                existing.Remove();
+            if (method == "PUT")
+                locks.Add(body!);
+            else if (method == "POST")
+                locks.Add(new JObject { ["Origin"] = body, ["CreationDate"] = DateTime.UtcNow, ["ExpiryDate"] = query["expiry"].FirstOrDefault() });
+            File.WriteAllText(file, locks.ToString(Formatting.None));
+        }
+        context.Response.StatusCode = 204;
     }
 
     /// <summary>

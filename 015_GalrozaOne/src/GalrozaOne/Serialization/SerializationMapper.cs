@@ -370,6 +370,11 @@ public abstract class SerializationMapper
                 .First(m => m.Name == nameof(System.Collections.Immutable.ImmutableArray.CreateRange) && m.GetParameters() is [{ ParameterType: { IsGenericType: true } parameterType }]
                             && parameterType.GetGenericTypeDefinition() == typeof(IEnumerable<>))
                 .MakeGenericMethod(elementType).Invoke(null, [list])!;
+        // a collection with a builder (such as EntryPath) is built by it from the items
+        if (targetType.GetCustomAttribute<System.Runtime.CompilerServices.CollectionBuilderAttribute>() is { } collectionBuilder
+            && collectionBuilder.BuilderType.GetMethod(collectionBuilder.MethodName, BindingFlags.Public | BindingFlags.Static) is { } buildMethod)
+            return typeof(SerializationMapper).GetMethod(nameof(BuildCollection), BindingFlags.NonPublic | BindingFlags.Static)!.MakeGenericMethod(elementType, targetType)
+                .Invoke(null, [Delegate.CreateDelegate(typeof(SpanBuilder<,>).MakeGenericType(elementType, targetType), buildMethod), list])!;
         // another collection: filled through its Add method, or built from an enumerable
         var collection = CreateInstance(targetType);
         var add = targetType.GetMethod("Add", [elementType]);
@@ -379,6 +384,11 @@ public abstract class SerializationMapper
             add.Invoke(collection, [item]);
         return collection;
     }
+
+    private delegate TCollection SpanBuilder<TItem, out TCollection>(ReadOnlySpan<TItem> items);
+
+    private static TCollection BuildCollection<TItem, TCollection>(SpanBuilder<TItem, TCollection> builder, IList items)
+        => builder(items.Cast<TItem>().ToArray());
 
     private static Type? GetElementType(Type collectionType)
     {

@@ -25,7 +25,8 @@ public partial class UnifiedFileSystem9
         if (entryPath is { IsAbsolute: true, Length: <= 1 })
             return EnumerateEntryPaths(entryPath, transactionSource, identitySource, access).Distinct();
         var holders = ResolveTargets(entryPath, access, LookupMode.Component);
-        return SelectFromComponents(holders, cs => cs.GetChildren(entryPath, access, transactionSource, identitySource))
+        // the components are asked now, so that a path they don't hold throws here, not while the caller enumerates
+        return SelectFromComponents(holders, cs => cs.GetChildren(entryPath, access, transactionSource, identitySource)).ToList()
             .SelectMany(children => children)
             .Distinct();
     }
