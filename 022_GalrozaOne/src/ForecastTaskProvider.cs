@@ -17,7 +17,7 @@ using System.IO;
 /// Entry task provider based on archives already present at destination.
 /// </summary>
 [LightDispose]
-internal sealed partial class ForecastTaskProvider : IEntryTaskProvider
+internal sealed partial class ForecastTaskProvider : IEntryTaskProvider, GalrozaOne.IAutoDisposable
 {
     private readonly bool wantFullUpload;
     private readonly bool wantFullArchive;

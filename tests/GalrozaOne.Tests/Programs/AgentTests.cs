@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using GalrozaOne.Core.Objects.Network;
@@ -68,7 +69,7 @@ public class AgentTests : IDisposable
     }
 
     /// <summary>A request as the engine sends it: the origin byte, then the HTTP request; null while nothing listens.</summary>
-    private static string? Send(byte origin, string method, string path, string? form = null)
+    private static string? Send(byte origin, string method, string path, string? form = null, string contentType = "application/x-www-form-urlencoded", string headers = "")
     {
         try
         {
@@ -76,9 +77,8 @@ public class AgentTests : IDisposable
             using var stream = client.GetStream();
             stream.WriteByte(origin);
             var body = Encoding.UTF8.GetBytes(form ?? "");
-            var headers = $"{method} {path} HTTP/1.1\r\nHost: 127.0.0.1\r\n" +
-                          (form == null ? "" : $"Content-Type: application/x-www-form-urlencoded\r\nContent-Length: {body.Length}\r\n") + "\r\n";
-            stream.Write(Encoding.ASCII.GetBytes(headers));
+            stream.Write(Encoding.ASCII.GetBytes($"{method} {path} HTTP/1.1\r\nHost: 127.0.0.1\r\n{headers}" +
+                                                 (form == null ? "" : $"Content-Type: {contentType}\r\nContent-Length: {body.Length}\r\n") + "\r\n"));
             stream.Write(body);
             return new StreamReader(stream).ReadToEnd();
         }
@@ -131,5 +131,38 @@ public class AgentTests : IDisposable
         Assert.Contains("class=\"error-msg\"", page);
         Assert.Contains("<form method=\"post\" class=\"\">", page);
         Assert.Contains("\"AccountAuthenticated\":false", Send(11, "GET", "/a9/status"));
+    }
+
+    [Fact]
+    public void ABackupOfASmallFolderThroughTheCoreApiIsRestored()
+    {
+        StartAgent(StartServerWithCustomer());
+        Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
+        var source = Directory.CreateDirectory(Path.Combine(home, "src", "sub")).Parent!.FullName;
+        File.WriteAllText(Path.Combine(source, "a.txt"), "hello galroza");
+        File.WriteAllBytes(Path.Combine(source, "sub", "b.bin"), RandomNumberGenerator.GetBytes(200_000));
+        Directory.CreateDirectory(Path.Combine(home, "restored"));
+        foreach (var path in Directory.GetFileSystemEntries(home, "*", SearchOption.AllDirectories))
+            File.SetUnixFileMode(path, (UnixFileMode)0x1FF);
+        // the console's requests: local paths as the parts of their entry path, the account's password in Basic
+        var authorization = $"Authorization: Basic {System.Convert.ToBase64String(Encoding.UTF8.GetBytes("reseller-customer:pw"))}\r\n";
+        var parts = "localhost/file" + source;
+        Assert.StartsWith("HTTP/1.1 201", Send(20, "PUT", $"/c9/file/selection/{parts}?include=%5B%22%22%5D&exclude=%5B%5D", headers: authorization));
+        WaitForSession(Send(20, "POST", "/c9/session/backups?selection-sets=%5B%22%22%5D", headers: authorization)!, authorization);
+        var selection = $"{{\"Include\":[[\"{parts.Replace("/", "\",\"")}\"]],\"Exclude\":[]}}";
+        WaitForSession(Send(20, "POST", $"/c9/session/restore?location={Uri.EscapeDataString(Path.Combine(home, "restored"))}", selection, "application/json", authorization)!, authorization);
+        Assert.Equal("hello galroza", File.ReadAllText(Path.Combine(home, "restored", "src", "a.txt")));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(source, "sub", "b.bin")), File.ReadAllBytes(Path.Combine(home, "restored", "src", "sub", "b.bin")));
+    }
+
+    /// <summary>Waits until the session that a response names has run: listed in the agent's sessions, then no longer.</summary>
+    private static void WaitForSession(string response, string authorization)
+    {
+        var session = response[(response.LastIndexOf("\r\n\r\n", StringComparison.Ordinal) + 4)..].Trim().Trim('[', ']').Trim().Trim('"');
+        Assert.NotEmpty(session);
+        for (var attempt = 0; attempt < 150 && !Send(20, "GET", "/c9/session", headers: authorization)!.Contains(session); attempt++)
+            Thread.Sleep(200);
+        for (var attempt = 0; attempt < 240 && Send(20, "GET", "/c9/session", headers: authorization)!.Contains(session); attempt++)
+            Thread.Sleep(500);
     }
 }
