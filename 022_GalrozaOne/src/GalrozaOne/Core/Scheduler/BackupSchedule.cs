@@ -44,6 +44,14 @@ public sealed record BackupSchedule
         Shutdown = shutdown;
     }
 
+    /// <summary>
+    /// Read back from the configuration (the JSON of its members)
+    /// </summary>
+    [Newtonsoft.Json.JsonConstructor]
+    private BackupSchedule()
+    {
+    }
+
     public HourOfWeek HourOfWeek { get; init; }
     public TimeSpan Duration { get; init; }
     public ImmutableArray<string>? SelectionSets { get; init; }
