@@ -155,6 +155,20 @@ public class AgentTests : IDisposable
         Assert.Equal(File.ReadAllBytes(Path.Combine(source, "sub", "b.bin")), File.ReadAllBytes(Path.Combine(home, "restored", "src", "sub", "b.bin")));
     }
 
+    [Fact]
+    public void TheScheduleSetThroughTheCoreApiIsTheOneTheEngineReads()
+    {
+        StartAgent(StartServerWithCustomer());
+        Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
+        var now = DateTime.Now;
+        var schedule = $"[{{\"SelectionSets\":[\"\"],\"StartDay\":\"{now.DayOfWeek}\",\"StartHour\":{now.Hour},\"DurationHours\":2,\"TargetsSet\":[\"online\"]}}]";
+        var authorization = $"Authorization: Basic {System.Convert.ToBase64String(Encoding.UTF8.GetBytes("reseller-customer:pw"))}\r\n";
+        Assert.StartsWith("HTTP/1.1 201", Send(20, "PUT", "/c9/configuration/schedules", schedule, "application/json", authorization));
+        // the engine asks for the schedule window it is in, and for the next one (a week later)
+        Assert.Contains($"{now:yyyy-MM-dd}T{now:HH}:00:00", Send(11, "GET", "/a9/schedule/current"));
+        Assert.Contains($"{now.AddDays(7):yyyy-MM-dd}T{now:HH}:00:00", Send(11, "GET", "/a9/schedule/next"));
+    }
+
     /// <summary>Waits until the session that a response names has run: listed in the agent's sessions, then no longer.</summary>
     private static void WaitForSession(string response, string authorization)
     {
