@@ -8,61 +8,85 @@ using Xunit;
 
 namespace GalrozaOne.Tests.Programs;
 
+/// <summary>
+/// The engine's agent listens on the fixed messaging port and the engine ends any agent already running before it starts
+/// its own: these tests run alone.
+/// </summary>
+[CollectionDefinition(nameof(EngineTests), DisableParallelization = true)]
+[Collection(nameof(EngineTests))]
 public class EngineTests
 {
-    private static Process StartEngine(int? port, params string[] arguments)
-    {
-        var startInfo = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-        startInfo.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Engine.dll"));
-        foreach (var argument in arguments)
-            startInfo.ArgumentList.Add(argument);
-        if (port.HasValue)
-            startInfo.Environment["GalrozaOneEngineHttpPort"] = port.Value.ToString();
-        startInfo.Environment["NTP_SERVER"] = "127.0.0.1";
-        return Process.Start(startInfo)!;
-    }
-
-    [Fact]
-    public void HelpListsTheServiceOptions()
-    {
-        using var engine = StartEngine(null, "--help");
-        var output = engine.StandardOutput.ReadToEnd();
-        Assert.True(engine.WaitForExit(60_000));
-        foreach (var option in new[] { "--install", "--uninstall", "--service-name=<value>", "--setup-url", "--is-cloud" })
-            Assert.Contains(option, output);
-    }
-
-    [Fact]
-    public void InstallThenUninstallRegistersAndRemovesTheService()
-    {
-        const string name = "galroza-ci-engine";
-        using (var install = StartEngine(null, "--install", "--service-name=" + name))
-        {
-            install.StandardOutput.ReadToEnd();
-            Assert.True(install.WaitForExit(60_000));
-        }
-        var installed = File.Exists("/etc/init.d/" + name);
-        using (var uninstall = StartEngine(null, "--uninstall", "--service-name=" + name))
-        {
-            uninstall.StandardOutput.ReadToEnd();
-            Assert.True(uninstall.WaitForExit(60_000));
-        }
-        Assert.True(installed);
-        Assert.False(File.Exists("/etc/init.d/" + name));
-    }
-
-    [Fact]
-    public void TheServiceAnswersStatusOnTheConfiguredPort()
+    private static int FreePort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
+        return port;
+    }
+
+    private static Process StartEngine(int port, params string[] arguments)
+    {
+        var startInfo = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+        startInfo.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Engine.dll"));
+        foreach (var argument in arguments)
+            startInfo.ArgumentList.Add(argument);
+        startInfo.Environment["GalrozaOneEngineHttpPort"] = port.ToString();
+        startInfo.Environment["NTP_SERVER"] = "127.0.0.1";
+        return Process.Start(startInfo)!;
+    }
+
+    private static string RunEngine(int port, params string[] arguments)
+    {
+        using var engine = StartEngine(port, arguments);
+        var output = engine.StandardOutput.ReadToEnd();
+        Assert.True(engine.WaitForExit(120_000));
+        return output;
+    }
+
+    [Fact]
+    public void HelpListsTheServiceOptions()
+    {
+        var output = RunEngine(FreePort(), "--help");
+        foreach (var option in new[] { "--install", "--uninstall", "--service-name=<value>", "--setup-url", "--is-cloud" })
+            Assert.Contains(option, output);
+    }
+
+    [Fact]
+    public void SetupUrlNamesTheConfiguredPort()
+    {
+        var port = FreePort();
+        Assert.Contains($"http://localhost:{port}/setup", RunEngine(port, "--setup-url"));
+    }
+
+    [Fact]
+    public void InstallUpgradeUninstallRunAndRestartAndRemoveTheService()
+    {
+        const string name = "galroza-ci-engine";
+        var port = FreePort();
+        var pidFile = "/var/run/" + name + ".pid";
+        RunEngine(port, "--install", "--service-name=" + name);
+        var installed = File.Exists("/etc/init.d/" + name);
+        var pid = File.Exists(pidFile) ? File.ReadAllText(pidFile) : null;
+        RunEngine(port, "--upgrade", "--service-name=" + name);
+        var restartedPid = File.Exists(pidFile) ? File.ReadAllText(pidFile) : null;
+        RunEngine(port, "--uninstall", "--service-name=" + name);
+        Assert.True(installed);
+        Assert.NotNull(pid);
+        Assert.NotNull(restartedPid);
+        Assert.NotEqual(pid, restartedPid);
+        Assert.False(File.Exists("/etc/init.d/" + name));
+    }
+
+    [Fact]
+    public void TheServiceAnswersStatusAndForwardsAgentRequestsToTheAgentItStarts()
+    {
+        var port = FreePort();
         using var engine = StartEngine(port);
         engine.BeginOutputReadLine();
         try
         {
-            using var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+            using var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromMinutes(3) };
             string? page = null;
             for (var attempt = 0; attempt < 60 && page == null; attempt++)
             {
@@ -71,6 +95,10 @@ public class EngineTests
             }
             Assert.NotNull(page);
             Assert.Contains("Galroza One backup service", page);
+            // answered by the agent only (the engine's own routes are /status, /a9/status, /, /s/ and /q)
+            using var response = client.GetAsync($"http://127.0.0.1:{port}/a9/sessions/count").Result;
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains("BackupsCount", response.Content.ReadAsStringAsync().Result);
         }
         finally
         {

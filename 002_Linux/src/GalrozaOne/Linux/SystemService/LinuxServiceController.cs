@@ -133,8 +133,9 @@ public partial class LinuxServiceController : IServiceController
     {
         var (path, args, withRoot) = this.Instance.PrepareServiceCommand(serviceName, action);
         var commandLineArguments = CommandLineArguments.FromArguments(args);
-        // Any output on standard error is treated as failure, not only a nonzero exit code.
-        var processRunOptions = ProcessRunOptions.ThrowOnStandardError;
+        // Waits for the command's exit code; any output on standard error is treated as failure, not only a nonzero
+        // exit code.
+        var processRunOptions = ProcessRunOptions.WaitForExit | ProcessRunOptions.ThrowOnStandardError;
         if (withRoot)
             processRunOptions |= ProcessRunOptions.WithRoot;
         return ProcessUtility.Run(path, commandLineArguments, null, processRunOptions).exitCode == 0;
