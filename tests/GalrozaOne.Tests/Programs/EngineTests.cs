@@ -95,10 +95,10 @@ public class EngineTests
             }
             Assert.NotNull(page);
             Assert.Contains("Galroza One backup service", page);
-            // answered by the agent only (the engine's own routes are /status, /a9/status, /, /s/ and /q)
-            using var response = client.GetAsync($"http://127.0.0.1:{port}/a9/sessions/count").Result;
+            // the setup page is the agent's (the engine's own routes are /status, /a9/status, /, /s/ and /q)
+            using var response = client.GetAsync($"http://127.0.0.1:{port}/setup").Result;
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            Assert.Contains("BackupsCount", response.Content.ReadAsStringAsync().Result);
+            Assert.Contains("name=\"password\"", response.Content.ReadAsStringAsync().Result);
         }
         finally
         {

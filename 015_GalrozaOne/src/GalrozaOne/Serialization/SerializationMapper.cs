@@ -262,7 +262,8 @@ public abstract class SerializationMapper
                 continue;
             if (!classMapping.TryGetValue(name, out var mapping))
                 continue;
-            var current = _mergeValues && !mapping.Type.IsValueType ? mapping.GetValue(instance) : null;
+            // only an object is merged into the current value (a computed getter of a plain value is not read)
+            var current = _mergeValues && !mapping.Type.IsValueType && value is IDictionary<string, object?> ? mapping.GetValue(instance) : null;
             mapping.SetValue(instance, Inject(value, mapping.Type, current));
         }
         return instance;

@@ -85,7 +85,10 @@ namespace GalrozaOne.Net.Http.Rest
                                     // For a task return type, deserialization targets the task's
                                     // result type, and the value is wrapped in a completed task.
                                     var isTask = RestType.IsTask(taskType, out var returnType);
-                                    var value = Serializer.Deserialize(httpResponse.ContentStream, returnType, httpResponse["Content-Type"]);
+                                    // a literal comes as text/plain (as the REST server sends it), as RestClient reads it
+                                    var value = returnType.IsLiteralizable() && new System.Net.Mime.ContentType(httpResponse["Content-Type"] ?? "application/octet-stream").MediaType == "text/plain"
+                                        ? RestMethod.FromLiteral(new StreamReader(httpResponse.ContentStream).ReadToEnd(), returnType)
+                                        : Serializer.Deserialize(httpResponse.ContentStream, returnType, httpResponse["Content-Type"]);
 
                                     ctx.ReturnValue = isTask ? value.AsCompletedTask(returnType) : value;
                                 }
