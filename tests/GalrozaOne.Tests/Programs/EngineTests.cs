@@ -31,6 +31,11 @@ public class EngineTests
         startInfo.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Engine.dll"));
         foreach (var argument in arguments)
             startInfo.ArgumentList.Add(argument);
+        return Start(startInfo, port);
+    }
+
+    private static Process Start(ProcessStartInfo startInfo, int port)
+    {
         startInfo.Environment["GalrozaOneEngineHttpPort"] = port.ToString();
         startInfo.Environment["NTP_SERVER"] = "127.0.0.1";
         return Process.Start(startInfo)!;
@@ -81,8 +86,22 @@ public class EngineTests
     [Fact]
     public void TheServiceAnswersStatusAndForwardsAgentRequestsToTheAgentItStarts()
     {
+        // the service and its agent keep their configuration and data under HOME, XDG_CONFIG_HOME and TMPDIR, which
+        // the code reads for a user other than root: as root, they run as nobody, with a /dev/shm of their own
+        var home = Directory.CreateTempSubdirectory("galroza-engine-").FullName;
+        Directory.CreateDirectory(Path.Combine(home, "tmp"));
+        File.SetUnixFileMode(home, (UnixFileMode)0x1FF);
+        File.SetUnixFileMode(Path.Combine(home, "tmp"), (UnixFileMode)0x1FF);
+        var command = $"exec dotnet '{Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Engine.dll")}'";
+        var root = Environment.UserName == "root";
+        var startInfo = new ProcessStartInfo(root ? "unshare" : "sh") { RedirectStandardOutput = true, UseShellExecute = false };
+        foreach (var argument in root ? new[] { "-m", "sh", "-c", "mount -t tmpfs none /dev/shm && exec setpriv --reuid=65534 --regid=65534 --clear-groups sh -c \"$0\"", command } : new[] { "-c", command })
+            startInfo.ArgumentList.Add(argument);
+        startInfo.Environment["HOME"] = home;
+        startInfo.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, "config");
+        startInfo.Environment["TMPDIR"] = Path.Combine(home, "tmp");
         var port = FreePort();
-        using var engine = StartEngine(port);
+        using var engine = Start(startInfo, port);
         engine.BeginOutputReadLine();
         try
         {
@@ -104,6 +123,7 @@ public class EngineTests
         {
             engine.Kill(true);
             engine.WaitForExit();
+            Directory.Delete(home, true);
         }
     }
 }
