@@ -188,6 +188,10 @@ internal sealed partial class EngineServer
             return;
         }
         Log9.WriteDebug($"{gray}Got private key for {prilanixClientInformation.Credential.Name}");
+        // The writer is rebuilt only when the credential changes; the same credential arriving again keeps it.
+        if (log.HasInnerWriter() && startState.CredentialName == prilanixClientInformation.Credential.Name)
+            return;
+        startState.CredentialName = prilanixClientInformation.Credential.Name;
         var proxyConfiguration = ProxyProvider.GetProxyConfiguration(prilanixClientInformation.Proxy);
         var agentWriter = new PrilanixDataLog9Writer(prilanixClientInformation.Credential, prilanixClientInformation.ServerNodes, new PrilanixClientParameters { ProxyConfiguration = proxyConfiguration, AllowInvalidCertificate = prilanixClientInformation.AllowInvalidCertificate });
         log.SetInnerWriter(agentWriter);
@@ -706,5 +710,9 @@ internal sealed partial class EngineServer
         /// Guarded by locking on the instance itself.
         /// </summary>
         public bool Started;
+        /// <summary>
+        /// The name of the credential the log writer was built for.
+        /// </summary>
+        public string? CredentialName;
     }
 }
