@@ -3,7 +3,20 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Linq;
+using System.Text;
 using System.Threading;
+using GalrozaOne.Core.Objects.Network;
+using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.Core.Security.Keyrings;
+using GalrozaOne.Reflection;
+using GalrozaOne.Security.Certificates;
+using GalrozaOne.Security.Secret;
+using GalrozaOne.Server;
+using GalrozaOne.Server.Client;
+using GalrozaOne.Server.Client.Http;
+using GalrozaOne.Server.Client.Unified;
+using GalrozaOne.Server.Objects;
 using Xunit;
 
 namespace GalrozaOne.Tests.Programs;
@@ -83,16 +96,17 @@ public class EngineTests
         Assert.False(File.Exists("/etc/init.d/" + name));
     }
 
-    [Fact]
-    public void TheServiceAnswersStatusAndForwardsAgentRequestsToTheAgentItStarts()
+    /// <summary>
+    /// Starts the engine with its configuration and data under <paramref name="home"/> (HOME, XDG_CONFIG_HOME and TMPDIR,
+    /// which the code reads for a user other than root): as root, it runs as nobody, with a /dev/shm of its own.
+    /// </summary>
+    private static Process StartEngineIn(string home, int port, string arguments = "")
     {
-        // the service and its agent keep their configuration and data under HOME, XDG_CONFIG_HOME and TMPDIR, which
-        // the code reads for a user other than root: as root, they run as nobody, with a /dev/shm of their own
-        var home = Directory.CreateTempSubdirectory("galroza-engine-").FullName;
+        Directory.CreateDirectory(Path.Combine(home, "config", "galroza.one"));
         Directory.CreateDirectory(Path.Combine(home, "tmp"));
-        File.SetUnixFileMode(home, (UnixFileMode)0x1FF);
-        File.SetUnixFileMode(Path.Combine(home, "tmp"), (UnixFileMode)0x1FF);
-        var command = $"exec dotnet '{Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Engine.dll")}'";
+        foreach (var path in Directory.GetFileSystemEntries(home, "*", SearchOption.AllDirectories).Append(home))
+            File.SetUnixFileMode(path, (UnixFileMode)0x1FF);
+        var command = $"exec dotnet '{Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Engine.dll")}' {arguments}";
         var root = Environment.UserName == "root";
         var startInfo = new ProcessStartInfo(root ? "unshare" : "sh") { RedirectStandardOutput = true, UseShellExecute = false };
         foreach (var argument in root ? new[] { "-m", "sh", "-c", "mount -t tmpfs none /dev/shm && exec setpriv --reuid=65534 --regid=65534 --clear-groups sh -c \"$0\"", command } : new[] { "-c", command })
@@ -100,8 +114,15 @@ public class EngineTests
         startInfo.Environment["HOME"] = home;
         startInfo.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, "config");
         startInfo.Environment["TMPDIR"] = Path.Combine(home, "tmp");
+        return Start(startInfo, port);
+    }
+
+    [Fact]
+    public void TheServiceAnswersStatusAndForwardsAgentRequestsToTheAgentItStarts()
+    {
+        var home = Directory.CreateTempSubdirectory("galroza-engine-").FullName;
         var port = FreePort();
-        using var engine = Start(startInfo, port);
+        using var engine = StartEngineIn(home, port);
         engine.BeginOutputReadLine();
         try
         {
@@ -123,6 +144,40 @@ public class EngineTests
         {
             engine.Kill(true);
             engine.WaitForExit();
+            Directory.Delete(home, true);
+        }
+    }
+
+    [Fact]
+    public void AccountAndPasswordConfigureTheAgentWithAnAccountOfTheBackupServer()
+    {
+        var home = Directory.CreateTempSubdirectory("galroza-engine-").FullName;
+        try
+        {
+            using var server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller:secret");
+            var nodes = new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + server.Port) });
+            var key = new AuthenticationKey(Encoding.UTF8.GetBytes("pw"), "Password");
+            using (var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")), nodes),
+                       new PrilanixClientParameters { AllowInvalidCertificate = true }))
+            {
+                var certificate = X509CertificateSerializer.FromCert(reseller.AsService<ISecurityPrilanixApi9>().GetCertificate());
+                reseller.AsService<IAdministrationPrilanixApi9>().CreateDescendant3(
+                    new AccountCreation(new KeyringsPair(key, null, true, true), false, nodes, null, null, new InSecret<AuthenticationKey>(key, certificate)),
+                    AccountName.FromLocalFullName("reseller-customer")!);
+            }
+            var configuration = Path.Combine(home, "config", "galroza.one", "Agent.conf");
+            Directory.CreateDirectory(Path.GetDirectoryName(configuration)!);
+            File.WriteAllText(configuration, "Network.AllowInvalidCertificate=true\n");
+            // the host given with the account becomes the servers override
+            using var engine = StartEngineIn(home, FreePort(), $"'--account=reseller>customer@127.0.0.1:{server.Port}' --password=pw");
+            engine.StandardOutput.ReadToEnd();
+            Assert.True(engine.WaitForExit(120_000));
+            var written = File.ReadAllText(configuration);
+            Assert.Contains("Account: reseller-customer", written);
+            Assert.Contains($"Configuration.Servers: 127.0.0.1:{server.Port}", written);
+        }
+        finally
+        {
             Directory.Delete(home, true);
         }
     }
