@@ -416,8 +416,9 @@ namespace GalrozaOne.Agent.Configuration
         /// <returns><c>true</c> when the agent now has its account.</returns>
         public bool TrySetupAccountWithPassword(AccountName accountName, string password)
         {
-            UnconfirmedAccount = accountName;
+            // the key first: the account is loaded as soon as it is named
             AuthenticationKey = (AuthenticationKey)password.ToSecureString();
+            UnconfirmedAccount = accountName;
             Reload(true);
             return IsAccountConfigured;
         }
@@ -454,7 +455,7 @@ namespace GalrozaOne.Agent.Configuration
             using var client = PrilanixApi9Client.Create(null!, serverNodes, PrilanixClientParameters);
             using var accountClient = client.WithCredentialsSet(credentialsSet);
             var coreAccount = accountClient.TryLoadCoreAccount(accountName, authenticationKey);
-            return coreAccount;
+            return coreAccount?.WithServerNodes(serverNodes);
         }
 
         /// <summary>
