@@ -3,66 +3,130 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Linq;
+using System.Text;
 using System.Threading;
+using GalrozaOne.Core.Objects.Network;
+using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.Core.Security.Keyrings;
+using GalrozaOne.Reflection;
+using GalrozaOne.Security.Certificates;
+using GalrozaOne.Security.Secret;
+using GalrozaOne.Server;
+using GalrozaOne.Server.Client;
+using GalrozaOne.Server.Client.Http;
+using GalrozaOne.Server.Client.Unified;
+using GalrozaOne.Server.Objects;
 using Xunit;
 
 namespace GalrozaOne.Tests.Programs;
 
+/// <summary>
+/// The engine's agent listens on the fixed messaging port and the engine ends any agent already running before it starts
+/// its own: these tests run alone.
+/// </summary>
+[CollectionDefinition(nameof(EngineTests), DisableParallelization = true)]
+[Collection(nameof(EngineTests))]
 public class EngineTests
 {
-    private static Process StartEngine(int? port, params string[] arguments)
-    {
-        var startInfo = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-        startInfo.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Engine.dll"));
-        foreach (var argument in arguments)
-            startInfo.ArgumentList.Add(argument);
-        if (port.HasValue)
-            startInfo.Environment["GalrozaOneEngineHttpPort"] = port.Value.ToString();
-        startInfo.Environment["NTP_SERVER"] = "127.0.0.1";
-        return Process.Start(startInfo)!;
-    }
-
-    [Fact]
-    public void HelpListsTheServiceOptions()
-    {
-        using var engine = StartEngine(null, "--help");
-        var output = engine.StandardOutput.ReadToEnd();
-        Assert.True(engine.WaitForExit(60_000));
-        foreach (var option in new[] { "--install", "--uninstall", "--service-name=<value>", "--setup-url", "--is-cloud" })
-            Assert.Contains(option, output);
-    }
-
-    [Fact]
-    public void InstallThenUninstallRegistersAndRemovesTheService()
-    {
-        const string name = "galroza-ci-engine";
-        using (var install = StartEngine(null, "--install", "--service-name=" + name))
-        {
-            install.StandardOutput.ReadToEnd();
-            Assert.True(install.WaitForExit(60_000));
-        }
-        var installed = File.Exists("/etc/init.d/" + name);
-        using (var uninstall = StartEngine(null, "--uninstall", "--service-name=" + name))
-        {
-            uninstall.StandardOutput.ReadToEnd();
-            Assert.True(uninstall.WaitForExit(60_000));
-        }
-        Assert.True(installed);
-        Assert.False(File.Exists("/etc/init.d/" + name));
-    }
-
-    [Fact]
-    public void TheServiceAnswersStatusOnTheConfiguredPort()
+    private static int FreePort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         var port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        using var engine = StartEngine(port);
+        return port;
+    }
+
+    private static Process StartEngine(int port, params string[] arguments)
+    {
+        var startInfo = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+        startInfo.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Engine.dll"));
+        foreach (var argument in arguments)
+            startInfo.ArgumentList.Add(argument);
+        return Start(startInfo, port);
+    }
+
+    private static Process Start(ProcessStartInfo startInfo, int port)
+    {
+        startInfo.Environment["GalrozaOneEngineHttpPort"] = port.ToString();
+        startInfo.Environment["NTP_SERVER"] = "127.0.0.1";
+        return Process.Start(startInfo)!;
+    }
+
+    private static string RunEngine(int port, params string[] arguments)
+    {
+        using var engine = StartEngine(port, arguments);
+        var output = engine.StandardOutput.ReadToEnd();
+        Assert.True(engine.WaitForExit(120_000));
+        return output;
+    }
+
+    [Fact]
+    public void HelpListsTheServiceOptions()
+    {
+        var output = RunEngine(FreePort(), "--help");
+        foreach (var option in new[] { "--install", "--uninstall", "--service-name=<value>", "--setup-url", "--is-cloud" })
+            Assert.Contains(option, output);
+    }
+
+    [Fact]
+    public void SetupUrlNamesTheConfiguredPort()
+    {
+        var port = FreePort();
+        Assert.Contains($"http://localhost:{port}/setup", RunEngine(port, "--setup-url"));
+    }
+
+    [Fact]
+    public void InstallUpgradeUninstallRunAndRestartAndRemoveTheService()
+    {
+        const string name = "galroza-ci-engine";
+        var port = FreePort();
+        var pidFile = "/var/run/" + name + ".pid";
+        RunEngine(port, "--install", "--service-name=" + name);
+        var installed = File.Exists("/etc/init.d/" + name);
+        var pid = File.Exists(pidFile) ? File.ReadAllText(pidFile) : null;
+        RunEngine(port, "--upgrade", "--service-name=" + name);
+        var restartedPid = File.Exists(pidFile) ? File.ReadAllText(pidFile) : null;
+        RunEngine(port, "--uninstall", "--service-name=" + name);
+        Assert.True(installed);
+        Assert.NotNull(pid);
+        Assert.NotNull(restartedPid);
+        Assert.NotEqual(pid, restartedPid);
+        Assert.False(File.Exists("/etc/init.d/" + name));
+    }
+
+    /// <summary>
+    /// Starts the engine with its configuration and data under <paramref name="home"/> (HOME, XDG_CONFIG_HOME and TMPDIR,
+    /// which the code reads for a user other than root): as root, it runs as nobody, with a /dev/shm of its own.
+    /// </summary>
+    private static Process StartEngineIn(string home, int port, string arguments = "")
+    {
+        Directory.CreateDirectory(Path.Combine(home, "config", "galroza.one"));
+        Directory.CreateDirectory(Path.Combine(home, "tmp"));
+        foreach (var path in Directory.GetFileSystemEntries(home, "*", SearchOption.AllDirectories).Append(home))
+            File.SetUnixFileMode(path, (UnixFileMode)0x1FF);
+        var command = $"exec dotnet '{Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Engine.dll")}' {arguments}";
+        var root = Environment.UserName == "root";
+        var startInfo = new ProcessStartInfo(root ? "unshare" : "sh") { RedirectStandardOutput = true, UseShellExecute = false };
+        foreach (var argument in root ? new[] { "-m", "sh", "-c", "mount -t tmpfs none /dev/shm && exec setpriv --reuid=65534 --regid=65534 --clear-groups sh -c \"$0\"", command } : new[] { "-c", command })
+            startInfo.ArgumentList.Add(argument);
+        startInfo.Environment["HOME"] = home;
+        startInfo.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, "config");
+        startInfo.Environment["TMPDIR"] = Path.Combine(home, "tmp");
+        return Start(startInfo, port);
+    }
+
+    [Fact]
+    public void TheServiceAnswersStatusAndForwardsAgentRequestsToTheAgentItStarts()
+    {
+        var home = Directory.CreateTempSubdirectory("galroza-engine-").FullName;
+        var port = FreePort();
+        using var engine = StartEngineIn(home, port);
         engine.BeginOutputReadLine();
         try
         {
-            using var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+            using var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromMinutes(3) };
             string? page = null;
             for (var attempt = 0; attempt < 60 && page == null; attempt++)
             {
@@ -71,11 +135,50 @@ public class EngineTests
             }
             Assert.NotNull(page);
             Assert.Contains("Galroza One backup service", page);
+            // the setup page is the agent's (the engine's own routes are /status, /a9/status, /, /s/ and /q)
+            using var response = client.GetAsync($"http://127.0.0.1:{port}/setup").Result;
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains("name=\"password\"", response.Content.ReadAsStringAsync().Result);
         }
         finally
         {
             engine.Kill(true);
             engine.WaitForExit();
+            Directory.Delete(home, true);
+        }
+    }
+
+    [Fact]
+    public void AccountAndPasswordConfigureTheAgentWithAnAccountOfTheBackupServer()
+    {
+        var home = Directory.CreateTempSubdirectory("galroza-engine-").FullName;
+        try
+        {
+            using var server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller:secret");
+            var nodes = new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + server.Port) });
+            var key = new AuthenticationKey(Encoding.UTF8.GetBytes("pw"), "Password");
+            using (var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")), nodes),
+                       new PrilanixClientParameters { AllowInvalidCertificate = true }))
+            {
+                var certificate = X509CertificateSerializer.FromCert(reseller.AsService<ISecurityPrilanixApi9>().GetCertificate());
+                reseller.AsService<IAdministrationPrilanixApi9>().CreateDescendant3(
+                    new AccountCreation(new KeyringsPair(key, null, true, true), false, nodes, null, null, new InSecret<AuthenticationKey>(key, certificate)),
+                    AccountName.FromLocalFullName("reseller-customer")!);
+            }
+            var configuration = Path.Combine(home, "config", "galroza.one", "Agent.conf");
+            Directory.CreateDirectory(Path.GetDirectoryName(configuration)!);
+            File.WriteAllText(configuration, "Network.AllowInvalidCertificate=true\n");
+            // the host given with the account becomes the servers override
+            using var engine = StartEngineIn(home, FreePort(), $"'--account=reseller>customer@127.0.0.1:{server.Port}' --password=pw");
+            engine.StandardOutput.ReadToEnd();
+            Assert.True(engine.WaitForExit(120_000));
+            var written = File.ReadAllText(configuration);
+            Assert.Contains("Account: reseller-customer", written);
+            Assert.Contains($"Configuration.Servers: 127.0.0.1:{server.Port}", written);
+        }
+        finally
+        {
+            Directory.Delete(home, true);
         }
     }
 }
