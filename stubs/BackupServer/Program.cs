@@ -50,6 +50,8 @@ foreach (var (name, password) in accounts)
         Console.WriteLine($"Account {name} already exists");
 
 var certificate = LoadOrCreateCertificate(Path.Combine(dataDirectory, "server.pfx"));
+// for clients that check the certificate (the engine's relay poll): SSL_CERT_FILE=<data>/server.pem trusts it
+File.WriteAllText(Path.Combine(dataDirectory, "server.pem"), certificate.ExportCertificatePem());
 var handler = new S9Handler(dataDirectory, accountStore, certificate);
 
 var builder = WebApplication.CreateSlimBuilder();

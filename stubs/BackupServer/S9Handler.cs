@@ -1,13 +1,16 @@
 // Stand-in for the backup server's S9 API routes that the client calls: API level and features, security
 // (certificate, client address, identity, login check), nop, account creation, status and servers (administration),
-// per-account files (keyrings, storage, data), locks, data log lines, session data, session reports and e-mail.
+// per-account files (keyrings, storage, data), locks, data log lines, session data, session reports and e-mail, and
+// the remote relay: an account's engine polls /s9/remote, remote users reach its agent at /remote/{account}/….
 // Everything sent is kept under the data folder, and answers are read from there.
+using System.Collections.Concurrent;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using GalrozaOne.Scram.Http;
 using GalrozaOne.Scram.Log;
+using GalrozaOne.Stubs.RemoteRelay;
 using Microsoft.AspNetCore.Http.Features;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -30,6 +33,7 @@ public sealed class S9Handler
     private readonly HttpServerScramAuthenticator _scram;
     private readonly string _identity;
     private readonly object _writeLock = new();
+    private readonly ConcurrentDictionary<string, RelayQueue> _relays = new();
 
     public S9Handler(string dataDirectory, AccountStore accounts, X509Certificate2 certificate)
     {
@@ -67,6 +71,14 @@ public sealed class S9Handler
         var pathParameters = ParsePathParameters(ref rawPath);
         var parts = rawPath.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
         var endsWithSlash = rawPath.EndsWith('/') && parts.Length > 0;
+        // a remote user's request to an account's agent, relayed to the engine that polls /s9/remote as that account
+        if (parts.Length >= 2 && parts[0] == "remote" && IsEnabled(parts[1]))
+        {
+            var path = request.Path.ToString();
+            var rest = path.IndexOf('/', "/remote/".Length);
+            await GetRelay(parts[1]).RelayAsync(context, rest < 0 ? "/" : path[rest..]);
+            return;
+        }
         if (parts.Length == 0 || parts[0] != "s9")
         {
             await TextAsync(context, 404, "not a S9 route");
@@ -118,6 +130,11 @@ public sealed class S9Handler
         if (user == null)
             return;
 
+        if (parts.Length == 2 && parts[1] == "remote")
+        {
+            await GetRelay(user).ServeEngineAsync(context);
+            return;
+        }
         if (parts.Length == 2 && parts[1] == "nop" && method == "POST")
         {
             context.Response.StatusCode = 204;
@@ -227,6 +244,8 @@ public sealed class S9Handler
         }
         return await RefuseAsync(context, result);
     }
+
+    private RelayQueue GetRelay(string account) => _relays.GetOrAdd(account, _ => new RelayQueue(TimeSpan.FromSeconds(20)));
 
     private bool IsEnabled(string account) => _accounts.TryGet(account) is { Enabled: true };
 

@@ -114,6 +114,8 @@ public class EngineTests
         startInfo.Environment["HOME"] = home;
         startInfo.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, "config");
         startInfo.Environment["TMPDIR"] = Path.Combine(home, "tmp");
+        // the certificate of a backup-server stand-in started with its data in home/server is the one trusted
+        startInfo.Environment["SSL_CERT_FILE"] = Path.Combine(home, "server", "server.pem");
         return Start(startInfo, port);
     }
 
@@ -148,6 +150,32 @@ public class EngineTests
         }
     }
 
+    /// <summary>
+    /// Creates the customer reseller-customer (password pw) on the backup-server stand-in and sets the agent of
+    /// <paramref name="home"/> up with it through the engine's --account/--password; gives the agent's Agent.conf.
+    /// </summary>
+    private static string ConfigureCustomer(string home, StandInProcess server)
+    {
+        var nodes = new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + server.Port) });
+        var key = new AuthenticationKey(Encoding.UTF8.GetBytes("pw"), "Password");
+        using (var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")), nodes),
+                   new PrilanixClientParameters { AllowInvalidCertificate = true }))
+        {
+            var certificate = X509CertificateSerializer.FromCert(reseller.AsService<ISecurityPrilanixApi9>().GetCertificate());
+            reseller.AsService<IAdministrationPrilanixApi9>().CreateDescendant3(
+                new AccountCreation(new KeyringsPair(key, null, true, true), false, nodes, null, null, new InSecret<AuthenticationKey>(key, certificate)),
+                AccountName.FromLocalFullName("reseller-customer")!);
+        }
+        var configuration = Path.Combine(home, "config", "galroza.one", "Agent.conf");
+        Directory.CreateDirectory(Path.GetDirectoryName(configuration)!);
+        File.WriteAllText(configuration, "Network.AllowInvalidCertificate=true\n");
+        // the host given with the account becomes the servers override
+        using var engine = StartEngineIn(home, FreePort(), $"'--account=reseller>customer@127.0.0.1:{server.Port}' --password=pw");
+        engine.StandardOutput.ReadToEnd();
+        Assert.True(engine.WaitForExit(120_000));
+        return configuration;
+    }
+
     [Fact]
     public void AccountAndPasswordConfigureTheAgentWithAnAccountOfTheBackupServer()
     {
@@ -155,26 +183,39 @@ public class EngineTests
         try
         {
             using var server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller:secret");
-            var nodes = new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + server.Port) });
-            var key = new AuthenticationKey(Encoding.UTF8.GetBytes("pw"), "Password");
-            using (var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")), nodes),
-                       new PrilanixClientParameters { AllowInvalidCertificate = true }))
-            {
-                var certificate = X509CertificateSerializer.FromCert(reseller.AsService<ISecurityPrilanixApi9>().GetCertificate());
-                reseller.AsService<IAdministrationPrilanixApi9>().CreateDescendant3(
-                    new AccountCreation(new KeyringsPair(key, null, true, true), false, nodes, null, null, new InSecret<AuthenticationKey>(key, certificate)),
-                    AccountName.FromLocalFullName("reseller-customer")!);
-            }
-            var configuration = Path.Combine(home, "config", "galroza.one", "Agent.conf");
-            Directory.CreateDirectory(Path.GetDirectoryName(configuration)!);
-            File.WriteAllText(configuration, "Network.AllowInvalidCertificate=true\n");
-            // the host given with the account becomes the servers override
-            using var engine = StartEngineIn(home, FreePort(), $"'--account=reseller>customer@127.0.0.1:{server.Port}' --password=pw");
-            engine.StandardOutput.ReadToEnd();
-            Assert.True(engine.WaitForExit(120_000));
-            var written = File.ReadAllText(configuration);
+            var written = File.ReadAllText(ConfigureCustomer(home, server));
             Assert.Contains("Account: reseller-customer", written);
             Assert.Contains($"Configuration.Servers: 127.0.0.1:{server.Port}", written);
+        }
+        finally
+        {
+            Directory.Delete(home, true);
+        }
+    }
+
+    [Fact]
+    public void RemoteUsersReachTheEngineThroughTheRelayOfTheAccountsBackupServer()
+    {
+        var home = Directory.CreateTempSubdirectory("galroza-engine-").FullName;
+        try
+        {
+            using var server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller:secret");
+            ConfigureCustomer(home, server);
+            using var engine = StartEngineIn(home, FreePort());
+            engine.BeginOutputReadLine();
+            try
+            {
+                // the engine polls the relay once its agent names it (within a minute of its start)
+                using var client = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true })
+                    { Timeout = TimeSpan.FromMinutes(4) };
+                var answer = client.GetStringAsync($"https://127.0.0.1:{server.Port}/remote/reseller-customer/q?load").Result;
+                Assert.Contains("\"loaded\": true", answer);
+            }
+            finally
+            {
+                engine.Kill(true);
+                engine.WaitForExit();
+            }
         }
         finally
         {

@@ -11,8 +11,11 @@ using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Scheduler;
 using GalrozaOne.Information;
 using GalrozaOne.Log;
+using GalrozaOne.Serialization;
+using GalrozaOne.Server;
 using GalrozaOne.Server.Client.Http;
 using GalrozaOne.Server.Objects;
+using GalrozaOne.Utility;
 using JetBrains.Annotations;
 
 namespace GalrozaOne.Backup
@@ -57,14 +60,23 @@ namespace GalrozaOne.Backup
 
         public bool AllowFirewall() => _configuration.AllowFirewall;
 
+        /// <summary>
+        /// The relay that remote users reach the agent through is the account's backup server (its first node, over
+        /// HTTPS), polled by the engine at its /s9/remote namespace with the account's authentication key (SCRAM).
+        /// </summary>
         public ReverseProxyInformation GetReverseProxy()
         {
             var coreAccount = _configuration.CoreAccount;
+            var allow = _configuration.ReverseProxy;
+            var serverNode = allow && coreAccount?.AuthenticationKey != null ? _configuration.CoreAccountServerNodes?.FirstOrDefault() : null;
             return new ReverseProxyInformation
             {
-                Allow = _configuration.ReverseProxy,
+                Allow = allow,
+                Host = serverNode == null ? null : PrilanixClient.GetTransportUri(new Uri($"{ServerDefinitions.Scheme}://{UriExtensions.JoinHostPort(serverNode.Host, serverNode.Port)}/")),
                 Proxy = _configuration.LiteralProxy == null ? null : ImmutableArray.Create(_configuration.LiteralProxy),
                 AccountName = coreAccount?.AccountName.FullName,
+                LiteralCoreAuthenticationKey = serverNode == null ? null : coreAccount.AuthenticationKey.ToJsonString(),
+                Namespace = serverNode == null ? null : "/s9/remote",
             };
         }
 
