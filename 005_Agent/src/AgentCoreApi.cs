@@ -136,8 +136,9 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     private File BuildFileEntry(EntryPath entryPath, IFileSystem9 fileSystem, AgentConfiguration agent,
         IEntryConfiguration environment)
     {
-        // Info flags only, enough to describe the entry without reading its content.
-        var fileFlags = GetFileFlags.Info;
+        // Info flags, enough to describe the entry without reading its content; a selected or excluded entry that
+        // is missing (such as a default exclusion) is listed too.
+        var fileFlags = GetFileFlags.Info | GetFileFlags.ShowMissing;
         var file = ResolveLocalFile(entryPath, fileSystem, fileFlags, agent, null, environment);
         file.Path = entryPath;
         file.EntryName = null;

@@ -11,10 +11,8 @@ public enum Event9TransferForks
     All = 0,
     [Description("partial")]
     Partial = 1,
-    /// <summary>Data fork only.</summary>
-    [Description("with-data")]
-    WithData = 2,
-    /// <summary>Data and alternative data forks.</summary>
-    [Description("with-alternative-data")]
-    WithAlternativeData = 3,
+    /// <summary>The data fork, all that the entry holds: nothing is left out.</summary>
+    WithData = All,
+    /// <summary>The data and the alternative data forks: all of them.</summary>
+    WithAlternativeData = All,
 }

@@ -144,39 +144,53 @@ public class AgentTests : IDisposable
         Directory.CreateDirectory(Path.Combine(home, "restored"));
         foreach (var path in Directory.GetFileSystemEntries(home, "*", SearchOption.AllDirectories))
             File.SetUnixFileMode(path, (UnixFileMode)0x1FF);
-        // the console's requests: local paths as the parts of their entry path, the account's password in Basic
-        var authorization = $"Authorization: Basic {System.Convert.ToBase64String(Encoding.UTF8.GetBytes("reseller-customer:pw"))}\r\n";
+        // an SSH shadow session's requests (the engine names the account): local paths as the parts of their entry path
+        var authorization = "X-GalrozaOne-Authorized-Account: reseller-customer\r\n";
         var parts = "localhost/file" + source;
-        Assert.StartsWith("HTTP/1.1 201", Send(20, "PUT", $"/c9/file/selection/{parts}?include=%5B%22%22%5D&exclude=%5B%5D", headers: authorization));
-        WaitForSession(Send(20, "POST", "/c9/session/backups?selection-sets=%5B%22%22%5D", headers: authorization)!, authorization);
+        Assert.StartsWith("HTTP/1.1 201", Send(41, "PUT", $"/c9/file/selection/{parts}?include=%5B%22%22%5D&exclude=%5B%5D", headers: authorization));
+        WaitForSession(Send(41, "POST", "/c9/session/backups?selection-sets=%5B%22%22%5D", headers: authorization)!, authorization);
         var selection = $"{{\"Include\":[[\"{parts.Replace("/", "\",\"")}\"]],\"Exclude\":[]}}";
-        WaitForSession(Send(20, "POST", $"/c9/session/restore?location={Uri.EscapeDataString(Path.Combine(home, "restored"))}", selection, "application/json", authorization)!, authorization);
+        WaitForSession(Send(41, "POST", $"/c9/session/restore?location={Uri.EscapeDataString(Path.Combine(home, "restored"))}", selection, "application/json", authorization)!, authorization);
         Assert.Equal("hello galroza", File.ReadAllText(Path.Combine(home, "restored", "src", "a.txt")));
         Assert.Equal(File.ReadAllBytes(Path.Combine(source, "sub", "b.bin")), File.ReadAllBytes(Path.Combine(home, "restored", "src", "sub", "b.bin")));
     }
 
     [Fact]
-    public void TheScheduleSetThroughTheCoreApiIsTheOneTheEngineReads()
+    public void AScheduleDueNowMakesTheAgentBackUpToItsOnlineTarget()
     {
         StartAgent(StartServerWithCustomer());
         Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
+        var source = Directory.CreateDirectory(Path.Combine(home, "src")).FullName;
+        File.WriteAllBytes(Path.Combine(source, "c.bin"), RandomNumberGenerator.GetBytes(300_000));
+        File.SetUnixFileMode(source, (UnixFileMode)0x1FF);
+        var authorization = "X-GalrozaOne-Authorized-Account: reseller-customer\r\n";
+        Assert.StartsWith("HTTP/1.1 201", Send(41, "PUT", $"/c9/file/selection/localhost/file{source}?include=%5B%22%22%5D&exclude=%5B%5D", headers: authorization));
+        // the selection lists its entries, a default exclusion that is missing (the trash folder) too
+        Assert.Contains("\"Trash\"", Send(41, "GET", "/c9/selection", headers: authorization));
+        // a schedule names the online storage unit by its path; saving the unit as a target (no random delay) renames it
         var now = DateTime.Now;
-        var schedule = $"[{{\"SelectionSets\":[\"\"],\"StartDay\":\"{now.DayOfWeek}\",\"StartHour\":{now.Hour},\"DurationHours\":2,\"TargetsSet\":[\"online\"]}}]";
-        var authorization = $"Authorization: Basic {System.Convert.ToBase64String(Encoding.UTF8.GetBytes("reseller-customer:pw"))}\r\n";
-        Assert.StartsWith("HTTP/1.1 201", Send(20, "PUT", "/c9/configuration/schedules", schedule, "application/json", authorization));
-        // the engine asks for the schedule window it is in, and for the next one (a week later)
-        Assert.Contains($"{now:yyyy-MM-dd}T{now:HH}:00:00", Send(11, "GET", "/a9/schedule/current"));
+        var schedule = $"[{{\"SelectionSets\":[\"\"],\"StartDay\":\"{now.DayOfWeek}\",\"StartHour\":{now.Hour},\"DurationHours\":2,\"TargetsSet\":[\"prilanix://localhost:{server!.Port}/storage\"]}}]";
+        Assert.StartsWith("HTTP/1.1 201", Send(41, "PUT", "/c9/configuration/schedules", schedule, "application/json", authorization));
+        var target = $"{{\"StorageUnit\":{{\"Path\":[\"localhost:{server.Port}\",\"prilanix\",\"storage\"]}},\"RandomDelay\":0}}";
+        Assert.StartsWith("HTTP/1.1 201", Send(41, "PUT", "/c9/configuration/target", target, "application/json", authorization));
         Assert.Contains($"{now.AddDays(7):yyyy-MM-dd}T{now:HH}:00:00", Send(11, "GET", "/a9/schedule/next"));
+        // the engine has the agent check the schedule window it reached
+        Assert.StartsWith("HTTP/1.1 201", Send(11, "PUT", "/a9/schedule/check?no-wait=true", $"\"{now:yyyy-MM-ddTHH}:00:00\"", "application/json"));
+        WaitForSession("", authorization, "\"ScheduledBackup\"");
+        var fragments = Path.Combine(home, "server", "accounts", "reseller-customer", "storage", "fragments");
+        Assert.Contains(Directory.GetFiles(fragments, "*", SearchOption.AllDirectories), f => new FileInfo(f).Length >= 300_000);
+        // each transferred entry is logged as such, with no exception
+        Assert.DoesNotContain("exception", File.ReadAllText(Path.Combine(fragments, "..", "..", "data.log")));
     }
 
     /// <summary>Waits until the session that a response names has run: listed in the agent's sessions, then no longer.</summary>
-    private static void WaitForSession(string response, string authorization)
+    private static void WaitForSession(string response, string authorization, string? session = null)
     {
-        var session = response[(response.LastIndexOf("\r\n\r\n", StringComparison.Ordinal) + 4)..].Trim().Trim('[', ']').Trim().Trim('"');
+        session ??= response[(response.LastIndexOf("\r\n\r\n", StringComparison.Ordinal) + 4)..].Trim().Trim('[', ']').Trim().Trim('"');
         Assert.NotEmpty(session);
-        for (var attempt = 0; attempt < 150 && !Send(20, "GET", "/c9/session", headers: authorization)!.Contains(session); attempt++)
+        for (var attempt = 0; attempt < 150 && !Send(41, "GET", "/c9/session", headers: authorization)!.Contains(session); attempt++)
             Thread.Sleep(200);
-        for (var attempt = 0; attempt < 240 && Send(20, "GET", "/c9/session", headers: authorization)!.Contains(session); attempt++)
+        for (var attempt = 0; attempt < 240 && Send(41, "GET", "/c9/session", headers: authorization)!.Contains(session); attempt++)
             Thread.Sleep(500);
     }
 }

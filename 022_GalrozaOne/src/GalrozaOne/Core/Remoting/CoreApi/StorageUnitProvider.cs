@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GalrozaOne.Backup.Api.Data;
 using GalrozaOne.Backup.Storage;
+using GalrozaOne.Core.Objects.Storage;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.Reflection;
@@ -57,7 +58,7 @@ public sealed class StorageUnitProvider
         {
             yield return new StorageUnit
             {
-                Path = EntryPath.Absolute(serverNode.HostName),
+                Path = StorageDescriptor9.Online(new Uri($"{StorageDescriptor9.OnlineScheme}://{serverNode.HostName}")).Path,
                 EntryName = serverNode.HostName,
                 DisplayName = serverNode.NiceHost,
                 Type = FileType.Server,
