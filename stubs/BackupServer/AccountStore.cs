@@ -97,6 +97,24 @@ public sealed class AccountStore
         }
     }
 
+    /// <summary>
+    /// Takes the SCRAM keys that an account's private keyring holds as its keys of their realms: a client that
+    /// upgrades its key to a new realm then logs in with it.
+    /// </summary>
+    public void SetScramKeys(string account, Newtonsoft.Json.Linq.JArray keyringKeys)
+    {
+        static byte[] Bytes(Newtonsoft.Json.Linq.JToken? bytes) => bytes!.Select(b => (byte)b).ToArray();
+        lock (_lock)
+        {
+            var storedAccount = TryGet(account) ?? throw new KeyNotFoundException(account);
+            var keys = keyringKeys.Select(k => new StoredScramKey((string)k["Realm"]!, ScramFactory.Default.GetAlgorithmName((string)k["Algorithm"]!), Bytes(k["Salt"]), (int)k["Iterations"]!,
+                Bytes(k["StoredKey"]), Bytes(k["ServerKey"]))).ToList();
+            storedAccount.Keys.RemoveAll(k => keys.Any(key => key.Realm == k.Realm));
+            storedAccount.Keys.AddRange(keys);
+            Save(storedAccount);
+        }
+    }
+
     public void SetEnabled(string account, bool enabled)
     {
         lock (_lock)

@@ -438,8 +438,9 @@ public sealed class S9Handler
     #region Files
 
     /// <summary>
-    /// Serves the files of an account's namespace: GET (file or directory listing), HEAD, POST (create), PUT
-    /// (create or replace), DELETE. A path ending with '/' is a directory.
+    /// Serves the files of an account's namespace: GET (file or directory listing), HEAD, POST (create; a keyring
+    /// file's content is set anew, and a private keyring's SCRAM keys become the account's), PUT (create or replace),
+    /// DELETE. A path ending with '/' is a directory.
     /// </summary>
     private async Task FileAsync(HttpContext context, string method, string account, string area, string[] path, bool isDirectoryPath, IQueryCollection? query)
     {
@@ -492,7 +493,7 @@ public sealed class S9Handler
                 }
                 lock (_writeLock)
                 {
-                    if (method == "POST" && (File.Exists(fullPath) || Directory.Exists(fullPath)))
+                    if (method == "POST" && area != "keyrings" && (File.Exists(fullPath) || Directory.Exists(fullPath)))
                     {
                         context.Response.StatusCode = 409;
                         return;
@@ -508,6 +509,8 @@ public sealed class S9Handler
                     await using (var file = File.Create(temporary))
                         await context.Request.Body.CopyToAsync(file);
                     File.Move(temporary, fullPath, true);
+                    if (area == "keyrings" && path[^1].StartsWith("keyring-private") && JObject.Parse(await File.ReadAllTextAsync(fullPath))["SCRAM"] is JArray keys)
+                        _accounts.SetScramKeys(account, keys);
                     if (DateTime.TryParse(context.Request.Headers["X-GalrozaOne-LastWriteDate"], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var lastWrite))
                         File.SetLastWriteTimeUtc(fullPath, lastWrite);
                 }

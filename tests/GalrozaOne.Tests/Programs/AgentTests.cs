@@ -120,7 +120,12 @@ public class AgentTests : IDisposable
         var page = Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
         Assert.Contains("class=\"success-msg\"", page);
         Assert.Contains("\"AccountAuthenticated\":true", Send(11, "GET", "/a9/status"));
-        Assert.Contains("Account: reseller-customer", File.ReadAllText(Path.Combine(home, "config", "galroza.one", "Agent.conf")));
+        var conf = Path.Combine(home, "config", "galroza.one", "Agent.conf");
+        Assert.Contains("Account: reseller-customer", File.ReadAllText(conf));
+        // then the agent upgrades the account's password to a key of its own, saved in the account's keyrings
+        for (var attempt = 0; attempt < 60 && !File.ReadAllText(conf).Contains("ProtectedAuthKey"); attempt++)
+            Thread.Sleep(500);
+        Assert.Contains("\"AuthKey\"", File.ReadAllText(Path.Combine(home, "server", "accounts", "reseller-customer", "keyrings", "keyring-private[PSco].json")));
     }
 
     [Fact]
