@@ -1,7 +1,8 @@
 // Stand-in for the backup server's S9 API routes that the client calls: API level and features, security
 // (certificate, client address, identity, login check), nop, account creation, status and servers (administration),
-// per-account files (keyrings, storage, data), locks, data log lines, session data, session reports and e-mail, and
-// the remote relay: an account's engine polls /s9/remote, remote users reach its agent at /remote/{account}/….
+// per-account files (keyrings, storage, data), locks, shared data (per name, the accounts it is shared with), data
+// log lines, session data, session reports and e-mail, and the remote relay: an account's engine polls /s9/remote,
+// remote users reach its agent at /remote/{account}/….
 // Everything sent is kept under the data folder, and answers are read from there.
 using System.Collections.Concurrent;
 using System.Globalization;
@@ -25,7 +26,7 @@ public sealed class S9Handler
     private static readonly string[] FileNamespaces = ["keyrings", "storage", "data"];
     private static readonly string[] PublicNamespaces =
         ["/s9", "/s9/security", "/s9/{account}/security", "/s9/{account}/keyrings", "/s9/{account}/storage", "/s9/{account}/data", "/s9/{account}/session-data",
-         "/s9/{account}/administration", "/s9/report", "/s9/mail", "keyrings", "storage", "data"];
+         "/s9/{account}/administration", "/s9/share", "/s9/report", "/s9/mail", "keyrings", "storage", "data"];
 
     private readonly string _dataDirectory;
     private readonly AccountStore _accounts;
@@ -206,6 +207,11 @@ public sealed class S9Handler
         if (area == "lock" && parts.Length == 3)
         {
             await LockAsync(context, method, Path.Combine(_accounts.GetDirectory(account), "locks.json"), request.Query);
+            return;
+        }
+        if (area == "share" && parts.Length == 5)
+        {
+            await ShareAsync(context, method, Path.Combine(_accounts.GetDirectory(account), "share", EscapeName(parts[3])), parts[4]);
             return;
         }
         if (FileNamespaces.Contains(area))
@@ -416,9 +422,7 @@ public sealed class S9Handler
                 // the product's JSON reads an account name as its members (user, delegate), and no strategy is assigned
                 var states = new JArray(names.Select(n => _accounts.TryGet(n)!).Select(a => new JObject
                 {
-                    ["AccountName"] = a.Name.Split(',', 2) is [var userName, var delegateName]
-                        ? new JObject { ["UserName"] = userName, ["DelegateName"] = delegateName }
-                        : new JObject { ["UserName"] = a.Name },
+                    ["AccountName"] = ToAccountName(a.Name),
                     ["Enabled"] = a.Enabled,
                     ["CreationTime"] = a.CreationTimeUtc,
                     ["StrategyAssignments"] = new JArray(),
@@ -450,6 +454,45 @@ public sealed class S9Handler
             }
         }
         await TextAsync(context, 404, "unknown administration route");
+    }
+
+    /// <summary>
+    /// The product's JSON form of an account name: its members (user, delegate).
+    /// </summary>
+    private static JObject ToAccountName(string name) => name.Split(',', 2) is [var userName, var delegateName]
+        ? new JObject { ["UserName"] = userName, ["DelegateName"] = delegateName }
+        : new JObject { ["UserName"] = name };
+
+    #endregion
+
+    #region Sharing
+
+    /// <summary>
+    /// The data an account shares, one file per name and target account (share/{name}/{target}): PUT keeps the data
+    /// sent to a target, GET …/targets lists the accounts that the name is shared with.
+    /// </summary>
+    private async Task ShareAsync(HttpContext context, string method, string directory, string target)
+    {
+        if (method == "GET" && target == "targets")
+        {
+            var targets = Directory.Exists(directory) ? Directory.GetFiles(directory).Select(f => Uri.UnescapeDataString(Path.GetFileName(f))).Order(StringComparer.Ordinal) : Enumerable.Empty<string>();
+            await JsonAsync(context, new JArray(targets.Select(ToAccountName)), "application/json");
+            return;
+        }
+        if (method != "PUT")
+        {
+            await TextAsync(context, 405, "method not allowed");
+            return;
+        }
+        if (!IsEnabled(target))
+        {
+            await TextAsync(context, 404, "no such target account");
+            return;
+        }
+        Directory.CreateDirectory(directory);
+        await using (var file = File.Create(Path.Combine(directory, EscapeName(target))))
+            await context.Request.Body.CopyToAsync(file);
+        context.Response.StatusCode = 204;
     }
 
     #endregion
