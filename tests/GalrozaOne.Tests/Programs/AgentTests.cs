@@ -40,28 +40,12 @@ public class AgentTests : IDisposable
         Directory.Delete(home, true);
     }
 
-    /// <summary>
-    /// Starts the agent as the engine does (dotnet GalrozaOne.Agent.dll --parent-pid=N). Its configuration and data
-    /// folders come from HOME, XDG_CONFIG_HOME and TMPDIR, which the code reads for a user other than root: as root,
-    /// the test runs it as nobody, with a /dev/shm of its own.
-    /// </summary>
+    /// <summary>Starts the agent as the engine does (dotnet GalrozaOne.Agent.dll --parent-pid=N), apart.</summary>
     private void StartAgent(string agentConf = "")
     {
         Directory.CreateDirectory(Path.Combine(home, "config", "galroza.one"));
-        Directory.CreateDirectory(Path.Combine(home, "tmp"));
         File.WriteAllText(Path.Combine(home, "config", "galroza.one", "Agent.conf"), agentConf);
-        foreach (var path in Directory.GetFileSystemEntries(home, "*", SearchOption.AllDirectories))
-            File.SetUnixFileMode(path, (UnixFileMode)0x1FF);
-        File.SetUnixFileMode(home, (UnixFileMode)0x1FF);
-        var command = $"exec dotnet '{Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Agent.dll")}' --parent-pid={Environment.ProcessId}";
-        var root = Environment.UserName == "root";
-        var startInfo = new ProcessStartInfo(root ? "unshare" : "sh") { RedirectStandardOutput = true, UseShellExecute = false };
-        foreach (var argument in root ? new[] { "-m", "sh", "-c", "mount -t tmpfs none /dev/shm && exec setpriv --reuid=65534 --regid=65534 --clear-groups sh -c \"$0\"", command } : new[] { "-c", command })
-            startInfo.ArgumentList.Add(argument);
-        startInfo.Environment["HOME"] = home;
-        startInfo.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, "config");
-        startInfo.Environment["TMPDIR"] = Path.Combine(home, "tmp");
-        startInfo.Environment["NTP_SERVER"] = "127.0.0.1";
+        var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Agent", home, $"--parent-pid={Environment.ProcessId}");
         agent = Process.Start(startInfo)!;
         agent.BeginOutputReadLine();
         for (var attempt = 0; attempt < 120 && Send(11, "GET", "/a9/status") == null; attempt++)
@@ -92,14 +76,7 @@ public class AgentTests : IDisposable
     private string StartServerWithCustomer()
     {
         server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller:secret");
-        var nodes = new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + server.Port) });
-        var key = new AuthenticationKey(Encoding.UTF8.GetBytes("pw"), "Password");
-        using var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")), nodes),
-            new PrilanixClientParameters { AllowInvalidCertificate = true });
-        var certificate = X509CertificateSerializer.FromCert(reseller.AsService<ISecurityPrilanixApi9>().GetCertificate());
-        reseller.AsService<IAdministrationPrilanixApi9>().CreateDescendant3(
-            new AccountCreation(new KeyringsPair(key, null, true, true), false, nodes, null, null, new InSecret<AuthenticationKey>(key, certificate)),
-            AccountName.FromLocalFullName("reseller-customer")!);
+        ProgramTestHelpers.CreateCustomer(server.Port, new PrilanixClientParameters { AllowInvalidCertificate = true });
         return $"Configuration.Servers=127.0.0.1:{server.Port}\nNetwork.AllowInvalidCertificate=true\n";
     }
 

@@ -96,24 +96,10 @@ public class EngineTests
         Assert.False(File.Exists("/etc/init.d/" + name));
     }
 
-    /// <summary>
-    /// Starts the engine with its configuration and data under <paramref name="home"/> (HOME, XDG_CONFIG_HOME and TMPDIR,
-    /// which the code reads for a user other than root): as root, it runs as nobody, with a /dev/shm of its own.
-    /// </summary>
+    /// <summary>Starts the engine with its configuration and data under <paramref name="home"/>, apart.</summary>
     private static Process StartEngineIn(string home, int port, string arguments = "")
     {
-        Directory.CreateDirectory(Path.Combine(home, "config", "galroza.one"));
-        Directory.CreateDirectory(Path.Combine(home, "tmp"));
-        foreach (var path in Directory.GetFileSystemEntries(home, "*", SearchOption.AllDirectories).Append(home))
-            File.SetUnixFileMode(path, (UnixFileMode)0x1FF);
-        var command = $"exec dotnet '{Path.Combine(AppContext.BaseDirectory, "GalrozaOne.Engine.dll")}' {arguments}";
-        var root = Environment.UserName == "root";
-        var startInfo = new ProcessStartInfo(root ? "unshare" : "sh") { RedirectStandardOutput = true, UseShellExecute = false };
-        foreach (var argument in root ? new[] { "-m", "sh", "-c", "mount -t tmpfs none /dev/shm && exec setpriv --reuid=65534 --regid=65534 --clear-groups sh -c \"$0\"", command } : new[] { "-c", command })
-            startInfo.ArgumentList.Add(argument);
-        startInfo.Environment["HOME"] = home;
-        startInfo.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, "config");
-        startInfo.Environment["TMPDIR"] = Path.Combine(home, "tmp");
+        var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Engine", home, arguments);
         // the certificate of a backup-server stand-in started with its data in home/server is the one trusted
         startInfo.Environment["SSL_CERT_FILE"] = Path.Combine(home, "server", "server.pem");
         return Start(startInfo, port);
@@ -156,16 +142,7 @@ public class EngineTests
     /// </summary>
     private static string ConfigureCustomer(string home, StandInProcess server)
     {
-        var nodes = new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + server.Port) });
-        var key = new AuthenticationKey(Encoding.UTF8.GetBytes("pw"), "Password");
-        using (var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")), nodes),
-                   new PrilanixClientParameters { AllowInvalidCertificate = true }))
-        {
-            var certificate = X509CertificateSerializer.FromCert(reseller.AsService<ISecurityPrilanixApi9>().GetCertificate());
-            reseller.AsService<IAdministrationPrilanixApi9>().CreateDescendant3(
-                new AccountCreation(new KeyringsPair(key, null, true, true), false, nodes, null, null, new InSecret<AuthenticationKey>(key, certificate)),
-                AccountName.FromLocalFullName("reseller-customer")!);
-        }
+        ProgramTestHelpers.CreateCustomer(server.Port, new PrilanixClientParameters { AllowInvalidCertificate = true });
         var configuration = Path.Combine(home, "config", "galroza.one", "Agent.conf");
         Directory.CreateDirectory(Path.GetDirectoryName(configuration)!);
         File.WriteAllText(configuration, "Network.AllowInvalidCertificate=true\n");

@@ -47,14 +47,8 @@ public class ReportTests : IDisposable
     public ReportTests()
     {
         server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", data, "--account", "reseller:secret");
-        nodes = new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + server.Port) });
-        var key = new AuthenticationKey(Encoding.UTF8.GetBytes("pw"), "Password");
-        using (var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")), nodes), parameters))
-        {
-            var certificate = X509CertificateSerializer.FromCert(reseller.AsService<ISecurityPrilanixApi9>().GetCertificate());
-            reseller.AsService<IAdministrationPrilanixApi9>().CreateDescendant3(new AccountCreation(new KeyringsPair(key, null, true, true), false, nodes, null, null, new InSecret<AuthenticationKey>(key, certificate)), name);
-        }
-        account = PrilanixApi9Client.TryLoadCoreAccount(nodes.ToArray(), name, key, parameters)!;
+        nodes = ProgramTestHelpers.CreateCustomer(server.Port, parameters);
+        account = PrilanixApi9Client.TryLoadCoreAccount(nodes.ToArray(), name, ProgramTestHelpers.CustomerKey, parameters)!;
     }
 
     public void Dispose()

@@ -1,0 +1,64 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using GalrozaOne.Core.Objects.Network;
+using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.Core.Security.Keyrings;
+using GalrozaOne.Reflection;
+using GalrozaOne.Security.Certificates;
+using GalrozaOne.Security.Secret;
+using GalrozaOne.Server;
+using GalrozaOne.Server.Client;
+using GalrozaOne.Server.Client.Http;
+using GalrozaOne.Server.Client.Unified;
+using GalrozaOne.Server.Objects;
+
+namespace GalrozaOne.Tests;
+
+/// <summary>What the program tests share: a customer account on the backup-server stand-in, and a program run apart.</summary>
+internal static class ProgramTestHelpers
+{
+    public static readonly AccountName Customer = AccountName.FromLocalFullName("reseller-customer")!;
+
+    public static readonly AuthenticationKey CustomerKey = new(Encoding.UTF8.GetBytes("pw"), "Password");
+
+    /// <summary>
+    /// Has the reseller (reseller:secret) of the backup-server stand-in on <paramref name="port"/> create the customer
+    /// reseller-customer (password pw, keyrings included); gives the server's nodes.
+    /// </summary>
+    public static ServerNodes CreateCustomer(int port, PrilanixClientParameters parameters)
+    {
+        var nodes = new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + port) });
+        using var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")), nodes), parameters);
+        var certificate = X509CertificateSerializer.FromCert(reseller.AsService<ISecurityPrilanixApi9>().GetCertificate());
+        reseller.AsService<IAdministrationPrilanixApi9>().CreateDescendant3(
+            new AccountCreation(new KeyringsPair(CustomerKey, null, true, true), false, nodes, null, null, new InSecret<AuthenticationKey>(CustomerKey, certificate)),
+            Customer);
+        return nodes;
+    }
+
+    /// <summary>
+    /// How to start `dotnet <paramref name="assemblyName"/>.dll` with its configuration and data folders under
+    /// <paramref name="home"/> (HOME, XDG_CONFIG_HOME and TMPDIR, which the code reads for a user other than root): as
+    /// root, it runs as nobody, with a /dev/shm of its own.
+    /// </summary>
+    public static ProcessStartInfo IsolatedStartInfo(string assemblyName, string home, string arguments)
+    {
+        Directory.CreateDirectory(Path.Combine(home, "config", "galroza.one"));
+        Directory.CreateDirectory(Path.Combine(home, "tmp"));
+        foreach (var path in Directory.GetFileSystemEntries(home, "*", SearchOption.AllDirectories).Append(home))
+            File.SetUnixFileMode(path, (UnixFileMode)0x1FF);
+        var command = $"exec dotnet '{Path.Combine(AppContext.BaseDirectory, assemblyName + ".dll")}' {arguments}";
+        var root = Environment.UserName == "root";
+        var startInfo = new ProcessStartInfo(root ? "unshare" : "sh") { RedirectStandardOutput = true, UseShellExecute = false };
+        foreach (var argument in root ? new[] { "-m", "sh", "-c", "mount -t tmpfs none /dev/shm && exec setpriv --reuid=65534 --regid=65534 --clear-groups sh -c \"$0\"", command } : new[] { "-c", command })
+            startInfo.ArgumentList.Add(argument);
+        startInfo.Environment["HOME"] = home;
+        startInfo.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, "config");
+        startInfo.Environment["TMPDIR"] = Path.Combine(home, "tmp");
+        startInfo.Environment["NTP_SERVER"] = "127.0.0.1";
+        return startInfo;
+    }
+}
