@@ -42,18 +42,22 @@ internal static class ProgramTestHelpers
     /// <summary>
     /// How to start `dotnet <paramref name="assemblyName"/>.dll` with its configuration and data folders under
     /// <paramref name="home"/> (HOME, XDG_CONFIG_HOME and TMPDIR, which the code reads for a user other than root): as
-    /// root, it runs as nobody, with a /dev/shm of its own.
+    /// root, it runs as nobody, with a /dev/shm of its own and the test's bin folder seen at home/bin (whatever rights
+    /// the folders above it give).
     /// </summary>
     public static ProcessStartInfo IsolatedStartInfo(string assemblyName, string home, string arguments)
     {
+        var root = Environment.UserName == "root";
+        var bin = root ? Path.Combine(home, "bin") : AppContext.BaseDirectory;
         Directory.CreateDirectory(Path.Combine(home, "config", "galroza.one"));
         Directory.CreateDirectory(Path.Combine(home, "tmp"));
+        Directory.CreateDirectory(bin);
         foreach (var path in Directory.GetFileSystemEntries(home, "*", SearchOption.AllDirectories).Append(home))
             File.SetUnixFileMode(path, (UnixFileMode)0x1FF);
-        var command = $"exec dotnet '{Path.Combine(AppContext.BaseDirectory, assemblyName + ".dll")}' {arguments}";
-        var root = Environment.UserName == "root";
+        var command = $"exec dotnet '{Path.Combine(bin, assemblyName + ".dll")}' {arguments}";
         var startInfo = new ProcessStartInfo(root ? "unshare" : "sh") { RedirectStandardOutput = true, UseShellExecute = false };
-        foreach (var argument in root ? new[] { "-m", "sh", "-c", "mount -t tmpfs none /dev/shm && exec setpriv --reuid=65534 --regid=65534 --clear-groups sh -c \"$0\"", command } : new[] { "-c", command })
+        var apart = $"mount -t tmpfs none /dev/shm && mount --bind '{AppContext.BaseDirectory}' '{bin}' && exec setpriv --reuid=65534 --regid=65534 --clear-groups sh -c \"$0\"";
+        foreach (var argument in root ? new[] { "-m", "sh", "-c", apart, command } : new[] { "-c", command })
             startInfo.ArgumentList.Add(argument);
         startInfo.Environment["HOME"] = home;
         startInfo.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, "config");
