@@ -116,9 +116,8 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
 
         // Copied into a local because out parameters cannot be captured by the lambda below.
         var currentAgentConfiguration = agentConfiguration;
-        // Disk children are read only for recursive calls with a resolved path; the public listing
-        // passes false and relies on configured favourites alone.
-        if (!recursive || localPath == null)
+        // Disk children are read wherever the path resolves to a local entry.
+        if (localPath == null)
             localChildren = [];
         else
             localChildren = GetChildPaths(fileSystem9, path, agentConfiguration, flags).Select(childPath => CreateFileEntry(
