@@ -242,7 +242,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
 
     private void RemoveLoader(string editionSessionID)
     {
-        loaderCache.Remove(editionSessionID);
+        loaderCache.Remove(editionSessionID ?? "");
     }
 
     /// <summary>

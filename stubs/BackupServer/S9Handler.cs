@@ -199,6 +199,29 @@ public sealed class S9Handler
             await JsonAsync(context, new JArray(), "application/json");
             return;
         }
+        if (area == "strategy" && parts.Length >= 4 && parts[3] == "space")
+        {
+            // the allowed space set for the account (a parameter: no strategy gives one here), kept in its folder
+            var file = Path.Combine(_accounts.GetDirectory(account), "allowed-space");
+            if (parts.Length == 5 && parts[4] == "allowed" && method == "PUT")
+            {
+                var value = (await new StreamReader(request.Body).ReadToEndAsync()).Trim();
+                if (value is "" or "null")
+                    File.Delete(file);
+                else
+                    await File.WriteAllTextAsync(file, long.Parse(value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture));
+                context.Response.StatusCode = 204;
+                return;
+            }
+            if (parts.Length == 4 && method == "GET")
+            {
+                var space = new JObject { ["Account"] = ToAccountName(account), ["AllowedOrigin"] = "Parameter" };
+                if (File.Exists(file))
+                    space["Allowed"] = new JObject { ["Value"] = long.Parse(await File.ReadAllTextAsync(file), CultureInfo.InvariantCulture) };
+                await JsonAsync(context, new JArray(space), "application/json");
+                return;
+            }
+        }
         if (area == "report" && parts.Length == 4 && parts[3] == "configuration")
         {
             await DocumentAsync(context, method, Path.Combine(_accounts.GetDirectory(account), "report-configuration.json"));

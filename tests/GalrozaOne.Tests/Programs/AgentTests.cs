@@ -130,6 +130,10 @@ public class AgentTests : IDisposable
         var authorization = "X-GalrozaOne-Authorized-Account: reseller-customer\r\n";
         var parts = "localhost/file" + source;
         Assert.StartsWith("HTTP/1.1 201", Send(41, "PUT", $"/c9/file/selection/{parts}?include=%5B%22%22%5D&exclude=%5B%5D", headers: authorization));
+        // a selected path that does not exist does not stop the backup of the folder beside it
+        Send(41, "PUT", $"/c9/file/selection/localhost/file{home}/no-such-folder?include=%5B%22%22%5D&exclude=%5B%5D", headers: authorization);
+        // a local folder lists its children
+        Assert.Contains("\"a.txt\"", Send(41, "GET", $"/c9/file/local/{parts}/children", headers: authorization));
         WaitForSession(Send(41, "POST", "/c9/session/backups?selection-sets=%5B%22%22%5D", headers: authorization)!, authorization);
         var selection = $"{{\"Include\":[[\"{parts.Replace("/", "\",\"")}\"]],\"Exclude\":[]}}";
         WaitForSession(Send(41, "POST", $"/c9/session/restore?location={Uri.EscapeDataString(Path.Combine(home, "restored"))}", selection, "application/json", authorization)!, authorization);
@@ -161,11 +165,40 @@ public class AgentTests : IDisposable
         WaitForSession("", authorization, "\"ScheduledBackup\"");
         var fragments = Path.Combine(home, "server", "accounts", "reseller-customer", "storage", "fragments");
         Assert.Contains(Directory.GetFiles(fragments, "*", SearchOption.AllDirectories), f => new FileInfo(f).Length >= 300_000);
-        // each transferred entry is logged as such, with no exception
-        Assert.DoesNotContain("exception", File.ReadAllText(Path.Combine(fragments, "..", "..", "data.log")));
+        // each transferred entry is logged as such, with no exception (the agent sends its data lines every 10 s)
+        var dataLog = Path.Combine(fragments, "..", "..", "data.log");
+        for (var attempt = 0; attempt < 60 && !File.Exists(dataLog); attempt++)
+            Thread.Sleep(500);
+        Assert.DoesNotContain("exception", File.ReadAllText(dataLog));
     }
 
-    /// <summary>Waits until the session that a response names has run: listed in the agent's sessions, then no longer.</summary>
+    [Fact]
+    public void TheCoreApiAnswersItsInformationAndSettingsCalls()
+    {
+        using var updates = new StandInProcess("GalrozaOne.Stubs.UpdateServer", "Update server on", "--root", Directory.CreateDirectory(Path.Combine(home, "updates", "backup")).Parent!.FullName);
+        File.WriteAllText(Path.Combine(home, "updates", "backup", "version"), "99.1.17500.3\n");
+        StartAgent(StartServerWithCustomer() + $"Branding.DownloadServerRoot=http://127.0.0.1:{updates.Port}/\n");
+        Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
+        var authorization = "X-GalrozaOne-Authorized-Account: reseller-customer\r\n";
+        // the certificate that credentials are encrypted with
+        Assert.Contains("MII", Send(41, "GET", "/c9/information/session/certificate", headers: authorization));
+        // no internet here: the status is computed, not dropped
+        Assert.StartsWith("HTTP/1.1 200", Send(41, "GET", "/c9/information/network", headers: authorization));
+        // path filters of the agent's own configuration (no edit set)
+        Assert.StartsWith("HTTP/1.1 20", Send(41, "PUT", $"/c9/configuration/filters/localhost/file{home}", "{\"Exclusion\":[\"*.tmp\"]}", "application/json", authorization));
+        // the account's allowed space, stored by the backup server
+        Assert.StartsWith("HTTP/1.1 20", Send(41, "PUT", "/c9/strategy/reseller-customer/allowed-space", "5000000", "application/json", authorization));
+        using (var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")),
+                   new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + server!.Port) })), new PrilanixClientParameters { AllowInvalidCertificate = true }))
+            reseller.AsService<IAdministrationPrilanixApi9>().SetAllowedSpace(7000000, ProgramTestHelpers.Customer);
+        Assert.Contains("7000000", Send(41, "GET", "/c9/strategy/reseller-customer/allowed-space", headers: authorization));
+        // the versions that the download server offers
+        Assert.Contains("99.1.17500.3", Send(41, "GET", "/c9/information/online/version", headers: authorization));
+        Assert.Contains("99.1.17500.3", Send(41, "GET", "/c9/agent/versions", headers: authorization));
+        Assert.StartsWith("HTTP/1.1 200", Send(41, "GET", "/c9/information/product", headers: authorization));
+    }
+
+        /// <summary>Waits until the session that a response names has run: listed in the agent's sessions, then no longer.</summary>
     private static void WaitForSession(string response, string authorization, string? session = null)
     {
         session ??= response[(response.LastIndexOf("\r\n\r\n", StringComparison.Ordinal) + 4)..].Trim().Trim('[', ']').Trim().Trim('"');

@@ -212,8 +212,10 @@ public class HttpClient : IHttpClient
             {
                 return ConnectOnce(uri);
             }
-            catch (Exception exception) when (exception is IOException or SocketException or AuthenticationException or Exceptions.HttpProtocolException)
+            catch (Exception exception) when (exception is IOException or SocketException { SocketErrorCode: not (SocketError.HostNotFound or SocketError.TryAgain or SocketError.NoData) }
+                                                   or AuthenticationException or Exceptions.HttpProtocolException)
             {
+                // a name that does not resolve is no connection that failed: it is not tried again
                 lastException = exception;
                 Log(HttpLogLevel.Debug, $"H0102 connection to {uri} failed: {exception.Message}");
             }

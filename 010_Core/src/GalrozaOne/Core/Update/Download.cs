@@ -505,7 +505,7 @@ namespace GalrozaOne.Core.Update
                         return "dsm6";
                     return "dsm";
 
-                case OSDistributionType.Debian:
+                case OSDistributionType.Deb:
                     return "deb";
 
                 case OSDistributionType.Rpm:
@@ -690,7 +690,7 @@ namespace GalrozaOne.Core.Update
 
             switch (PlatformProvider.Distribution.AsPackage())
             {
-                case OSDistributionType.Debian:
+                case OSDistributionType.Deb:
                     return productVersion.Build >= 17007;
                 case OSDistributionType.Rpm:
                     return productVersion.Build >= 18821;

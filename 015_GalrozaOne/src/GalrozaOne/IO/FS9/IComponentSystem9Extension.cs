@@ -57,7 +57,7 @@ namespace GalrozaOne.IO.FS9
         /// <returns>
         ///   <c>true</c> if is new file, it has been touched
         /// </returns>
-        public static bool IsCreatedDuringBackup(this IComponentSystem9 fileSystem, EntryPath path) => fileSystem.AsService<ISnapshotComponentSystem9>().IsCreatedDuringBackup(path);
+        public static bool IsCreatedDuringBackup(this IComponentSystem9 fileSystem, EntryPath path) => fileSystem.AsService<ISnapshotComponentSystem9>()?.IsCreatedDuringBackup(path) == true;
 
         /// <summary>
         /// Gets the child paths representation from snapshot; may not be existing as files in the underlying system,
