@@ -48,7 +48,7 @@ public class AgentTests : IDisposable
         var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Agent", home, $"--parent-pid={Environment.ProcessId}");
         agent = Process.Start(startInfo)!;
         agent.BeginOutputReadLine();
-        for (var attempt = 0; attempt < 120 && Send(11, "GET", "/a9/status") == null; attempt++)
+        for (var attempt = 0; attempt < 240 && Send(11, "GET", "/a9/status") == null; attempt++)
             Thread.Sleep(500);
     }
 

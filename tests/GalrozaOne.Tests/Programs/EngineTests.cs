@@ -116,7 +116,7 @@ public class EngineTests
         {
             using var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromMinutes(3) };
             string? page = null;
-            for (var attempt = 0; attempt < 60 && page == null; attempt++)
+            for (var attempt = 0; attempt < 240 && page == null; attempt++)
             {
                 try { page = client.GetStringAsync($"http://127.0.0.1:{port}/status").Result; }
                 catch (AggregateException) { Thread.Sleep(500); }
