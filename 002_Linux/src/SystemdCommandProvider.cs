@@ -31,7 +31,8 @@ sealed class SystemdCommandProvider : IServiceBackend
         if (!File.Exists(systemCtl))
             systemCtl = "systemctl";
 
-        // Arguments are ordered service then command, and output is not passed through.
-        return (systemCtl, new[] { service, command }, false);
+        // Called as (service name, action): the action comes first on the command line, and the name is lower-cased as
+        // the unit is installed (LinuxServiceController.Install). Output is not passed through.
+        return (systemCtl, new[] { service, command.ToLower() }, false);
     }
 }
