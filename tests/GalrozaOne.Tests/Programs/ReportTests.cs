@@ -121,12 +121,14 @@ public class ReportTests : IDisposable
     }
 
     [Fact]
-    public void InstallWritesTheDailyTaskAndUninstallRemovesIt()
+    public void InstallWritesTheDailyTaskOnceAndUninstallRemovesIt()
     {
         static string[] TaskLines() => Directory.EnumerateFiles(new LinuxCrondirScheduledTaskProvider().Crondir)
             .SelectMany(File.ReadAllLines).Where(l => l.Contains(Report)).ToArray();
         try
         {
+            RunReport("--install");
+            // installed again, at another random minute, the task replaces the one that is there
             RunReport("--install");
             Assert.Single(TaskLines());
             RunReport("--uninstall");
