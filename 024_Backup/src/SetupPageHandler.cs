@@ -63,13 +63,16 @@ internal sealed class SetupPageHandler : IHttpRequestHandler, GalrozaOne.IAutoDi
                 : LocalizedResource.GetLocalizedString(() => SetupPageLocales.IncorrectLogin);
         }
 
-        // The result dictionary is always empty, so the returned values are only the three keys
+        // The result dictionary is always empty, so the returned values are only the keys
         // set here.
         return new Dictionary<string, object?>(result)
         {
             ["ResultMessage"] = resultMessage ?? string.Empty,
             ["ResultClass"] = resultMessage.IsNullOrEmpty() ? null : haveToSubmitAccount ? "error-msg" : "success-msg",
             ["HideForm"] = _configuration.IsAccountConfigured ? "hidden" : "",
+            // the reset page's button to this page (the page is shared)
+            ["ResultMessageButton"] = "",
+            ["HideConfigureButton"] = "hidden",
         };
     }
 
