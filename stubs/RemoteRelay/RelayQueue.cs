@@ -1,5 +1,5 @@
-// Stand-in for the remote relay's queue (the relay protocol of /s9/remote), shared by the RemoteRelay stand-in and the
-// backup-server stand-in (which relays for each account's engine). The engine GETs /s9/remote (header
+// Stand-in for the remote relay's queue (the relay protocol of /s9/remote), built by the backup-server stand-in (which
+// relays for each account's engine). The engine GETs /s9/remote (header
 // X-GalrozaOne-Except-Remote-ID: the IDs it is still serving) and gets either 204 (nothing pending, after a long poll)
 // or a raw HTTP request as body, with its ID in X-GalrozaOne-Remote-ID; it then POSTs the raw HTTP response to
 // /s9/remote with the same ID header. A remote user's request is queued for the engine and answered with the
