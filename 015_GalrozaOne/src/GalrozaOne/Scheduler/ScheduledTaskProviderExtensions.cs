@@ -12,12 +12,14 @@ namespace GalrozaOne.Scheduler;
 public static class ScheduledTaskProviderExtensions
 {
     /// <summary>
-    /// Creates one task a day of <paramref name="days"/>, running <paramref name="assembly"/> with <paramref name="arguments"/>.
+    /// Creates one task a day of <paramref name="days"/>, running <paramref name="assembly"/> with <paramref name="arguments"/>;
+    /// they replace the tasks that ran it before.
     /// </summary>
     public static void Register(this IScheduledTaskProvider scheduledTaskProvider, string? displayName, string? author,
         Assembly assembly, CommandLineArguments? arguments, TimeSpan startHourOfDay, TimeSpan? duration, bool startWhenAvailable,
         params DayOfWeek[] days)
     {
+        scheduledTaskProvider.Unregister(assembly);
         var invocation = DotNetProcessInvocation.Create(assembly.Location, arguments);
         var tasks = days.Select(day => new ScheduledTask(invocation.ProcessPath, invocation.ProcessArgumentsLine, day, startHourOfDay,
             duration, startWhenAvailable)).ToArray();

@@ -64,13 +64,14 @@ public abstract class CrondirScheduledTaskProvider : ILocalScheduledTaskProvider
 
     public void Create(string? optionalDisplayName, string? optionalAuthor, string? optionalComment, Func<CrontabScheduledTask, string> getLogFileName, params ScheduledTask[] scheduledTasks)
     {
-        // tasks registered again under their display name replace the ones its file holds
-        var file = CrontabFile.Create(Path.Combine(Crondir, GetFileName(optionalDisplayName)), optionalAuthor,
-            optionalComment ?? optionalDisplayName, true, getLogFileName);
+        var path = Path.Combine(Crondir, GetFileName(optionalDisplayName));
+        var file = File.Exists(path)
+            ? CrontabFile.Load(path, true, getLogFileName)
+            : CrontabFile.Create(path, optionalAuthor, optionalComment ?? optionalDisplayName, true, getLogFileName);
         foreach (var scheduledTask in scheduledTasks)
         {
-            // a task given twice is written once
-            if (file.MutableTaskCrontabLine.Tasks.Any(t => ((ScheduledTask)t).Equals(scheduledTask)))
+            // a task already in the file is not written twice
+            if (file.Tasks.Concat(file.MutableTaskCrontabLine.Tasks).Any(t => ((ScheduledTask)t).Equals(scheduledTask)))
                 continue;
             file.MutableTaskCrontabLine.Add(new CrontabScheduledTask(scheduledTask.ApplicationPath, scheduledTask.Parameters,
                 scheduledTask.DayOfWeek, scheduledTask.StartHourOfDay, User, file.MutableTaskCrontabLine));
