@@ -39,8 +39,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
     }
 
 
-    // DiscUtils paths use '\\' on every platform
-    private readonly char _directorySeparator = '\\';
+    private readonly char _directorySeparator = Path.DirectorySeparatorChar;
     private readonly Dictionary<(string, string), DiscFileSystem> _diskFileSystems;
 
     // LOCK
@@ -182,7 +181,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         var (diskName, partitionName) = (path[0], path[1]);
         // Only the first detected file system is used when detection reports several.
         var fileSystemInfo = FileSystemManager.DetectFileSystems(partitionToExtractFrom.Open());
-        if (fileSystemInfo.Length <= 0) return (null, "");
+        if (fileSystemInfo.Count <= 0) return (null, "");
 
         var fileSystem = fileSystemInfo.First().Open(partitionToExtractFrom);
         // The cache holds the file system returned by AdjustOptions, while the return value is the

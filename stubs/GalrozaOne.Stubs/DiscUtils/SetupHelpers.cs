@@ -1,7 +1,8 @@
 // Stand-in for the SetupHelper classes of the DiscUtils.Containers and DiscUtils.FileSystems packages
-// (not served by a package registry; DiscUtils.Core, .Streams, .Iso9660 and .Udf are): they register
-// with DiscUtils.Core the disk formats and file systems that this build has, so that VolumeManager and
-// FileSystemManager.DetectFileSystems find them.
+// (not served by a package registry; LTRData.DiscUtils.Core, .Streams, .Iso9660, .Fat and .Ntfs are): they
+// register with DiscUtils.Core the disk formats and file systems that this build has, so that VolumeManager
+// and FileSystemManager.DetectFileSystems find them. UDF is not among them: the one served UDF reader
+// (LTRData.DiscUtils.Udf 1.0.89) needs a newer Core, on which the served FAT and NTFS readers do not load.
 using System.Reflection;
 
 namespace DiscUtils.Containers
@@ -23,14 +24,14 @@ namespace DiscUtils.FileSystems
     {
         private static bool _registered;
 
-        /// <summary>Registers the file systems that can be detected: ISO 9660 and UDF (served packages).</summary>
+        /// <summary>Registers the file systems that can be detected: FAT, NTFS and ISO 9660 (served packages).</summary>
         public static void SetupFileSystems()
         {
             lock (typeof(SetupHelper))
             {
                 if (_registered)
                     return;
-                foreach (var assembly in new[] { typeof(DiscUtils.Iso9660.CDReader).Assembly, typeof(DiscUtils.Udf.UdfReader).Assembly })
+                foreach (var assembly in new[] { typeof(DiscUtils.Fat.FatFileSystem).Assembly, typeof(DiscUtils.Ntfs.NtfsFileSystem).Assembly })
                     DiscUtils.Setup.SetupHelper.RegisterAssembly(assembly);
                 FileSystemManager.RegisterFileSystems(new OpticalFileSystemFactory());
                 _registered = true;
@@ -39,16 +40,15 @@ namespace DiscUtils.FileSystems
     }
 
     /// <summary>
-    /// Detects UDF and ISO 9660 volumes (UDF first: a UDF disc usually carries an ISO 9660 bridge too).
+    /// Detects ISO 9660 volumes (the ISO 9660 package has no detector of its own); file names come without their
+    /// version suffix (";1").
     /// </summary>
     internal sealed class OpticalFileSystemFactory : DiscUtils.Vfs.VfsFileSystemFactory
     {
         public override DiscUtils.FileSystemInfo[] Detect(Stream stream, VolumeInfo volumeInfo)
         {
-            if (DiscUtils.Udf.UdfReader.Detect(stream))
-                return new DiscUtils.FileSystemInfo[] { new OpticalFileSystemInfo("UDF", "OSTA Universal Disk Format", s => new DiscUtils.Udf.UdfReader(s)) };
             if (DiscUtils.Iso9660.CDReader.Detect(stream))
-                return new DiscUtils.FileSystemInfo[] { new OpticalFileSystemInfo("ISO9660", "ISO 9660 (CD-ROM)", s => new DiscUtils.Iso9660.CDReader(s, true)) };
+                return new DiscUtils.FileSystemInfo[] { new OpticalFileSystemInfo("ISO9660", "ISO 9660 (CD-ROM)", s => new DiscUtils.Iso9660.CDReader(s, true, hideVersions: true)) };
             return Array.Empty<DiscUtils.FileSystemInfo>();
         }
     }
