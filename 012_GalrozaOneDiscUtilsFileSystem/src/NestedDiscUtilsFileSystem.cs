@@ -51,6 +51,7 @@ public class NestedDiscUtilsFileSystem : INestedFileSystem, IDisposable
     private static DiskType? GetDiskType(string name) => Path.GetExtension(name).ToLowerInvariant() switch
     {
         ".iso" => DiskType.Raw,
+        ".img" => DiskType.Raw,
         ".vhdx" => DiskType.Vhdx,
         _ => null,
     };
