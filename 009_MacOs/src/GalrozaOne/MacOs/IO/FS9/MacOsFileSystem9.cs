@@ -1,0 +1,93 @@
+using System;
+using System.Linq;
+using GalrozaOne.Information.CodeName;
+using GalrozaOne.IO.FS9;
+using GalrozaOne.IO.FS9.Aspect;
+using GalrozaOne.Unix.IO.FS9;
+
+namespace GalrozaOne.MacOs.IO.FS9;
+
+/// <summary>
+/// The local file system of macOS: the POSIX file system, with the special directories of the macOS layout.
+/// <c>UnifiedFileSystem9.LoadLocal</c> finds it in this platform module.
+/// </summary>
+[FileSystem9ExceptionWrapper]
+public class MacOsFileSystem9 : PosixFileSystem9, ISpecialDirectoriesFileSystem9
+{
+    /// <summary>The temp directory (TMPDIR, the per-user folder that macOS gives)</summary>
+    private readonly EntryPath tempDirectory = EntryPath.FromUnix(System.IO.Path.GetTempPath());
+
+    /// <summary>The library directory: /Library for root, ~/Library for a user</summary>
+    private readonly EntryPath libraryDirectory;
+
+    /// <summary>The variable data directory: /var for root, ~/.var for a user (as on Linux)</summary>
+    private readonly EntryPath variableDirectory;
+
+    private EntryPath editorDirectory;
+    private EntryPath productDirectory;
+    private EntryPath toolDirectory;
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="MacOsFileSystem9"/> class.
+    /// </summary>
+    public MacOsFileSystem9()
+    {
+        var isRoot = Mono.Unix.Native.Syscall.geteuid() == 0;
+        var home = EntryPath.FromUnix(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
+        libraryDirectory = isRoot ? EntryPath.FromUnix("/Library") : home / "Library";
+        variableDirectory = isRoot ? EntryPath.FromUnix("/var") : home / ".var";
+    }
+
+    /// <inheritdoc />
+    public virtual EntryPath EditorRelativePath
+        => editorDirectory ??= EntryPath.Relative(EntryPath.GetNiceUnix(CodeNameAttribute.EditorName));
+
+    /// <inheritdoc />
+    public virtual EntryPath ProductRelativePath
+        => productDirectory ??= EntryPath.Relative(CodeNameAttribute.ProductParts.Select(p => EntryPath.GetNiceUnix(p)));
+
+    /// <inheritdoc />
+    public virtual EntryPath ToolRelativePath
+        => toolDirectory ??= EntryPath.Relative(CodeNameAttribute.ToolParts.Select(p => EntryPath.GetNiceUnix(p)));
+
+    /// <summary>
+    /// The folder of the tool (<see cref="ToolRelativePath" /> if not specified) in <paramref name="directory"/>.
+    /// </summary>
+    private EntryPath Concat(EntryPath directory, EntryPath toolRelativePath) => directory / (toolRelativePath ?? ToolRelativePath);
+
+    /// <inheritdoc />
+    public virtual EntryPath GetTempDirectory(EntryPath toolRelativePath = null) => Concat(tempDirectory, toolRelativePath);
+
+    /// <inheritdoc />
+    /// <remarks>macOS has no RAM disk of its own: the fast temp directory is the temp directory.</remarks>
+    public virtual EntryPath GetFastTempDirectory(EntryPath toolRelativePath = null) => Concat(tempDirectory, toolRelativePath);
+
+    /// <inheritdoc />
+    public virtual EntryPath GetConfigurationDirectory(EntryPath toolRelativePath = null) => Concat(libraryDirectory / "Preferences", toolRelativePath);
+
+    /// <inheritdoc />
+    public virtual EntryPath GetLogDirectory(EntryPath toolRelativePath = null) => Concat(libraryDirectory / "Logs", toolRelativePath);
+
+    /// <inheritdoc />
+    public virtual EntryPath GetCacheDirectory(EntryPath toolRelativePath = null) => Concat(libraryDirectory / "Caches", toolRelativePath);
+
+    /// <inheritdoc />
+    public virtual EntryPath GetLocalStorageDirectory(EntryPath toolRelativePath = null) => Concat(libraryDirectory / "Application Support", toolRelativePath);
+
+    /// <inheritdoc />
+    public virtual EntryPath GetSpoolDirectory(EntryPath toolRelativePath = null) => Concat(variableDirectory / "spool", toolRelativePath);
+
+    /// <inheritdoc />
+    public virtual EntryPath GetLockDirectory(EntryPath toolRelativePath = null) => Concat(variableDirectory / "lock", toolRelativePath);
+
+    /// <inheritdoc />
+    public virtual EntryPath GetRunDirectory(EntryPath toolRelativePath = null) => Concat(variableDirectory / "run", toolRelativePath);
+
+    /// <inheritdoc />
+    public virtual EntryPath GetLegacyCommonApplicationDirectory(string productName = "GalrozaOne")
+        => EntryPath.FromUnix(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)) / EntryPath.GetNiceUnix(productName);
+
+    /// <inheritdoc />
+    public virtual EntryPath GetExtensionsDirectory(EntryPath toolRelativePath = null)
+        => EntryPath.FromUnix(AppDomain.CurrentDomain.BaseDirectory).GetParent() / "extension";
+}

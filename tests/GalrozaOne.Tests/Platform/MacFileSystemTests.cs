@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using GalrozaOne.Information.Platform;
+using GalrozaOne.IO.FS9;
+using GalrozaOne.MacOs.IO.FS9;
+using GalrozaOne.Reflection;
+using Xunit;
+
+namespace GalrozaOne.Tests.Platform;
+
+public class MacFileSystemTests
+{
+    /// <summary>
+    /// Runs <see cref="LocalFileSystemOfMacOs"/> apart (as nobody, HOME and TMPDIR in a temp folder): its platform
+    /// module must not be loaded into the test run.
+    /// </summary>
+    [Fact]
+    public void TheMacOsModuleServesTheLocalFileSystemAndItsSpecialFolders()
+    {
+        var home = Directory.CreateTempSubdirectory("galroza-macos-").FullName;
+        try
+        {
+            var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Tests", home, $"{typeof(MacFileSystemTests).FullName}.{nameof(LocalFileSystemOfMacOs)}");
+            startInfo.RedirectStandardError = true;
+            using var process = System.Diagnostics.Process.Start(startInfo)!;
+            var error = process.StandardError.ReadToEndAsync();
+            var output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(120_000));
+            Assert.True(process.ExitCode == 0, error.Result);
+            Assert.EndsWith("\na.txt|sub:hello", output);
+        }
+        finally
+        {
+            Directory.Delete(home, true);
+        }
+    }
+
+    /// <summary>
+    /// On macOS, PlatformProvider holds GalrozaOne.Common.MacOS and GalrozaOne.Common: the local file system comes from them.
+    /// </summary>
+    private static void LocalFileSystemOfMacOs()
+    {
+        typeof(PlatformProvider).GetField("_platformAssemblyList", BindingFlags.Static | BindingFlags.NonPublic)!
+            .SetValue(null, ImmutableArray.Create(typeof(MacOsFileSystem9).Assembly, typeof(PlatformProvider).Assembly));
+        var fs = UnifiedFileSystem9.Local;
+        var special = fs.AsService<ISpecialDirectoriesFileSystem9>()!;
+        var home = EntryPath.FromUnix(Environment.GetEnvironmentVariable("HOME"));
+        var tool = special.ToolRelativePath;
+        Assert.Equal(EntryPath.FromUnix(Path.GetTempPath()) / tool, special.GetTempDirectory());
+        Assert.Equal(EntryPath.FromUnix(Path.GetTempPath()) / tool, special.GetFastTempDirectory());
+        Assert.Equal(home / "Library" / "Preferences" / tool, special.GetConfigurationDirectory());
+        Assert.Equal(home / "Library" / "Logs" / tool, special.GetLogDirectory());
+        Assert.Equal(home / "Library" / "Caches" / tool, special.GetCacheDirectory());
+        Assert.Equal(home / ".var" / "spool" / tool, special.GetSpoolDirectory());
+
+        var folder = special.GetTempDirectory();
+        fs.Write(folder / "a.txt", "hello");
+        fs.Write(folder / "sub" / "b.txt", "b");
+        using var reader = new StreamReader(fs.Open(folder / "a.txt"));
+        Console.Write("\n" + string.Join("|", fs.GetChildren(folder).Select(p => p.Name).Order()) + ":" + reader.ReadToEnd());
+    }
+}
