@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using GalrozaOne.Information.CodeName;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Aspect;
+using GalrozaOne.IO.FS9.Security;
+using GalrozaOne.IO.FS9.Transactions;
 using GalrozaOne.Unix.IO.FS9;
 
 namespace GalrozaOne.MacOs.IO.FS9;
@@ -36,6 +39,23 @@ public class MacOsFileSystem9 : PosixFileSystem9, ISpecialDirectoriesFileSystem9
         var home = EntryPath.FromUnix(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
         libraryDirectory = isRoot ? EntryPath.FromUnix("/Library") : home / "Library";
         variableDirectory = isRoot ? EntryPath.FromUnix("/var") : home / ".var";
+    }
+
+    /// <summary>The flags of renameatx_np (sys/stdio.h) that are renameat2's RENAME_EXCHANGE and RENAME_NOREPLACE</summary>
+    private const uint RENAME_SWAP = 0x2, RENAME_EXCL = 0x4;
+
+    [DllImport("libc", SetLastError = true)]
+    private static extern int renameatx_np(int fromfd, string from, int tofd, string to, uint flags);
+
+    /// <inheritdoc />
+    /// <remarks>macOS has no renameat2, which the POSIX file system renames with: renameatx_np has the same two modes.</remarks>
+    public override bool TryMove(AnyPath sourcePath, AnyPath targetPath, EntryMoveOptions options = EntryMoveOptions.None, TransactionSource transactionSource = null, IdentitySource identitySource = null)
+    {
+        var overWrite = options.HasFlag(EntryMoveOptions.Overwrite);
+        var source = GetPosixEntry(sourcePath, EntryAccess.Delete, transactionSource, identitySource);
+        var target = GetPosixEntry(targetPath, overWrite ? EntryAccess.Delete : EntryAccess.None, transactionSource, identitySource);
+        // The paths are absolute, so the directory descriptors (AT_FDCWD, -2 on macOS) are not read.
+        return renameatx_np(-2, source.LiteralPath, -2, target.LiteralPath, overWrite ? RENAME_SWAP : RENAME_EXCL) == 0;
     }
 
     /// <inheritdoc />
