@@ -124,7 +124,10 @@ public class EngineTests
             Assert.NotNull(page);
             Assert.Contains("Galroza One backup service", page);
             // the setup page is the agent's (the engine's own routes are /status, /a9/status, /, /s/ and /q)
-            using var response = client.GetAsync($"http://127.0.0.1:{port}/setup").Result;
+            // (until the agent it starts listens, the engine has nothing to forward to)
+            var response = client.GetAsync($"http://127.0.0.1:{port}/setup").Result;
+            for (var attempt = 0; attempt < 240 && response.StatusCode != HttpStatusCode.OK; attempt++, Thread.Sleep(500))
+                response = client.GetAsync($"http://127.0.0.1:{port}/setup").Result;
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.Contains("name=\"password\"", response.Content.ReadAsStringAsync().Result);
         }
