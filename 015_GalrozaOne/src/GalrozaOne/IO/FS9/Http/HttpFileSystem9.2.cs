@@ -78,8 +78,10 @@ public class HttpFileSystem9 : FileSystem9<EntryPath>, INetworkingFileSystem9, I
         return response;
     }
 
+    // http and https are the WebDAV file system's, which reads with the same GET (and lists, writes, authenticates):
+    // the unified file system takes one system a protocol, the first of two unrelated ones, so this one names none
     public override IEnumerable<string> SupportedProtocols => _supportedProtocols;
-    private readonly IEnumerable<string> _supportedProtocols = new[] { "http", "https" };
+    private readonly IEnumerable<string> _supportedProtocols;
 
     private static string? LocalVersion()
     {

@@ -32,9 +32,9 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// share the same environment dictionary.
     /// </summary>
     private readonly Dictionary<UriKey, Dictionary<string, HttpEnvironmentBag>> _httpEnvironment = [];
-    private TimeSpan _sendTimeout;
-    private TimeSpan _receiveTimeout;
-    private TimeSpan _connectTimeout;
+    private TimeSpan _sendTimeout = HttpClientParameters.Default.SendTimeout;
+    private TimeSpan _receiveTimeout = HttpClientParameters.Default.ReceiveTimeout;
+    private TimeSpan _connectTimeout = HttpClientParameters.Default.ConnectTimeout;
     private TimeSpan _connectionRetryTimeout;
     private int? _mtu;
     /// <summary>
@@ -98,7 +98,7 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// <param name="path">The path.</param>
     /// <exception cref="GalrozaOne.IO.FS9.Exceptions.FileSystem9StateException"></exception>
     [ExecutionPoint]
-    private void CheckStatusCode(HttpResponse response, EntryPath path)
+    protected void CheckStatusCode(HttpResponse response, EntryPath path)
     {
         // Discards keep unused parameters referenced so the signature stays intact for the aspect
         // layer.
@@ -124,9 +124,9 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// <returns></returns>
     /// <exception cref="System.NotSupportedException"></exception>
     [ExecutionPoint]
-    private EntryStream OpenStream(AnyPath path, DateTime? lastWriteTimeUtc, EntryAccess access, EntryVersionType versionType,
-        EntryVersionAttributes entryVersionAttributes, TransactionSource transactionSource,
-        IdentitySource identitySource, ulong? size = null,
+    public override EntryStream? Create(AnyPath path, DateTime? lastWriteTimeUtc = null, EntryAccess access = EntryAccess.Write, EntryVersionType versionType = EntryVersionType.File,
+        EntryVersionAttributes entryVersionAttributes = EntryVersionAttributes.None, TransactionSource? transactionSource = null,
+        IdentitySource? identitySource = null, ulong? size = null,
         EntryVersionInformation? entryVersionInformation = null)
     {
         _ = path;
@@ -147,7 +147,7 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// </summary>
     /// <returns></returns>
     [ExecutionPoint]
-    private HttpClient CreateHttpClient() => new HttpClient(GetHttpClientParameters());
+    protected virtual HttpClient CreateHttpClient() => new HttpClient(GetHttpClientParameters());
 
     /// <summary>
     /// Creates the request.
@@ -156,7 +156,7 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// <param name="method">The method.</param>
     /// <returns></returns>
     [ExecutionPoint]
-    private HttpRequest CreateRequest(Uri uri, string method) => new(uri, method, UserAgent());
+    protected HttpRequest CreateRequest(Uri uri, string method) => new(uri, method, UserAgent());
 
     /// <summary>
     /// Creates a write-only file stream.
@@ -189,7 +189,7 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// DisposeClient can be called later by configuration methods.
     /// </remarks>
     [ExecutionPoint]
-    private void DisposeClient()
+    protected void DisposeClient()
     {
         // Setting the field to null after disposing lets GetHttpClient build a fresh client with
         // the current settings on its next call.
@@ -207,8 +207,8 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// <returns></returns>
     /// <exception cref="NotSupportedException"></exception>
     [ExecutionPoint]
-    private IEnumerable<EntryPath> EnumerateEntries(AnyPath path, EntryAccess access, TransactionSource transactionSource,
-        IdentitySource identitySource)
+    public override IEnumerable<EntryPath> GetChildren(AnyPath path, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null,
+        IdentitySource? identitySource = null)
     {
         _ = path;
         _ = access;
@@ -228,8 +228,8 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// <param name="identitySource">The identity source.</param>
     /// <returns></returns>
     [ExecutionPoint]
-    private IEnumerable<EntryForkInformation> EnumerateForks(AnyPath path, DateTime? lastWriteTimeUtc, EntryAccess access,
-        TransactionSource transactionSource, IdentitySource identitySource)
+    public override IEnumerable<EntryForkInformation> GetForks(AnyPath path, DateTime? lastWriteTimeUtc = null, EntryAccess access = EntryAccess.Read,
+        TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
     {
         _ = lastWriteTimeUtc;
         // A HEAD request confirms that the entry exists. A missing entry raises not-found instead
@@ -246,14 +246,14 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// </summary>
     /// <returns></returns>
     [ExecutionPoint]
-    private IHttpClient GetHttpClient() => _httpClient ??= CreateHttpClient();
+    protected IHttpClient GetHttpClient() => _httpClient ??= CreateHttpClient();
 
     /// <summary>
     /// Gets the HTTP client arguments.
     /// </summary>
     /// <returns></returns>
     [ExecutionPoint]
-    private HttpClientParameters GetHttpClientParameters() => new()
+    protected HttpClientParameters GetHttpClientParameters() => new()
     {
         ConnectProxy = _proxyConfiguration?.ConnectProxy,
         HttpProxy = _proxyConfiguration?.HttpProxy,
@@ -276,8 +276,8 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// <param name="identitySource">The identity source.</param>
     /// <returns></returns>
     [ExecutionPoint]
-    private ImmutableArray<EntryVersionInformation>? GetVersions(AnyPath path, EntryAccess access,
-        TransactionSource transactionSource, IdentitySource identitySource)
+    public override ImmutableArray<EntryVersionInformation>? GetVersions(AnyPath path, EntryAccess access = EntryAccess.Read,
+        TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
     {
         _ = access;
         _ = transactionSource;
@@ -306,7 +306,7 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// </summary>
     /// <param name="disposing">Whether disposing or re-initializing.</param>
     [ExecutionPoint]
-    private void System(bool disposing)
+    protected override void LightDispose(bool disposing)
     {
         _ = disposing;
         // Disposing and re-initializing both drop the client; a later request creates a new one.
@@ -323,8 +323,8 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// <param name="identitySource">The identity source.</param>
     /// <returns></returns>
     [ExecutionPoint]
-    private EntryStream CreateStream(AnyPath path, DateTime? lastWriteTimeUtc, EntryAccess access, TransactionSource transactionSource,
-        IdentitySource identitySource)
+    public override EntryStream? Open(AnyPath path, DateTime? lastWriteTimeUtc = null, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null,
+        IdentitySource? identitySource = null)
     {
         _ = transactionSource;
         _ = identitySource;
@@ -386,7 +386,7 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// Internal server error
     /// </exception>
     [ExecutionPoint]
-    private HttpResponse SendRequest(IHttpClient client, HttpRequest request)
+    protected HttpResponse SendRequest(IHttpClient client, HttpRequest request)
     {
         // The retry timeout sets how long reconnection is attempted. The value 10 is passed as-is
         // to the client.
@@ -403,14 +403,14 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// </summary>
     /// <param name="mtu">The MTU.</param>
     [ExecutionPoint]
-    private void SetMtu(int mtu) => _mtu = mtu;
+    public void SetMtu(int mtu) => _mtu = mtu;
 
     /// <summary>
     /// Sets the proxy.
     /// </summary>
     /// <param name="proxyConfiguration">The proxy configuration.</param>
     [ExecutionPoint]
-    private void SetProxy(ProxyConfiguration proxyConfiguration)
+    public void SetProxy(ProxyConfiguration proxyConfiguration)
     {
         // The client is dropped first so that the next request builds a client that uses the new
         // proxy.
@@ -426,8 +426,8 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// <param name="receiveTimeout">Receive timeout.</param>
     /// <param name="sendTimeout">Send timeout.</param>
     [ExecutionPoint]
-    private void SetTimeout(TimeSpan? connectionRetryTimeout, TimeSpan? connectTimeout, TimeSpan? receiveTimeout,
-        TimeSpan? sendTimeout)
+    public void SetTimeout(TimeSpan? connectionRetryTimeout = null, TimeSpan? connectTimeout = null, TimeSpan? receiveTimeout = null,
+        TimeSpan? sendTimeout = null)
     {
         // Null arguments leave their current values unchanged. The client is still rebuilt on the
         // next request.
@@ -449,7 +449,7 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// <param name="path">The path.</param>
     /// <returns></returns>
     [ExecutionPoint]
-    private Exception? ToException(HttpResponse response, EntryPath path) => response.ToException(path);
+    protected virtual Exception? ToException(HttpResponse response, EntryPath? path) => response.ToException(path);
 
     /// <summary>
     /// Tries to create a path from string.
@@ -457,7 +457,7 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     /// <param name="s">String path.</param>
     /// <returns></returns>
     [ExecutionPoint]
-    private EntryPath? TryParse(string s) =>
+    protected override EntryPath? TryParsePath(string? s) =>
         Uri.TryCreate(s, UriKind.RelativeOrAbsolute, out var uri) ?
         EntryPath.FromUri(uri) :
         default;
@@ -492,16 +492,20 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
     [ExecutionPoint]
     private ConnectionAudit GetConnectionAudit() => ConnectionAudit.Zero;
 
+    public long? BytesPerSecond { get => GetBufferSize(); set => SetBufferSize(value); }
+
+    public ConnectionAudit ConnectionAudit => GetConnectionAudit();
+
 
     /// <summary>
     /// Names of the HTTP methods.
     /// </summary>
-    private readonly IEnumerable<string> _httpMethodNames;
+    private readonly IEnumerable<string> _httpMethodNames = ["http", "https"];
 
     /// <summary>
     /// Gets the network file system HTTP methods.
     /// </summary>
     /// <returns></returns>
     [ExecutionPoint]
-    IEnumerable<string> GetNetworkFileSystem9HttpMethods() => _httpMethodNames;
+    public override IEnumerable<string> SupportedProtocols => _httpMethodNames;
 }

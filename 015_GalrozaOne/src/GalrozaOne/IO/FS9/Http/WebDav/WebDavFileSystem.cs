@@ -137,6 +137,8 @@ public partial class WebDavFileSystem : HttpFileSystem9<DavEntry>, ICredentialFi
         };
     }
 
+    private void OnThisOrParentNotExists(EntryPath entryPath, Func<HttpResponse> func) => OnThisOrParentNotExists(entryPath, () => (true, func()));
+
     private TResult OnThisOrParentNotExists<TResult>(EntryPath entryPath, Func<(TResult, HttpResponse)> func)
     {
         HttpResponse? httpResponse = null;
@@ -266,6 +268,8 @@ public partial class WebDavFileSystem : HttpFileSystem9<DavEntry>, ICredentialFi
     public override EntryStream CreateFork(EntryStream entryStream, EntryForkID entryFork, EntryAccess access = EntryAccess.Write,
         TransactionSource? transactionSource = null, IdentitySource? identitySource = null, UInt64? length = null, EntryVersionInformation? previousVersion = null)
     {
+        // the main data is the container's own buffer (a file's content, nothing for a directory)
+        if (entryFork.IsMainData()) return base.CreateFork(entryStream, entryFork, access, transactionSource, identitySource, length, previousVersion);
         var davEntryStream = (EntryContainer)entryStream;
         // A fork is stored as a dead property whose local name is the fork name and whose
         // namespace is the fork type; the same mapping is read back in GetEntryForkInformation.
