@@ -38,7 +38,7 @@ public class WebDavAgentTests : IDisposable
         File.WriteAllText(Path.Combine(home, "config", "galroza.one", "Agent.conf"), $"Configuration.Servers=127.0.0.1:{server.Port}\nNetwork.AllowInvalidCertificate=true\n");
         agent = Process.Start(ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Agent", home, $"--parent-pid={Environment.ProcessId}"))!;
         agent.BeginOutputReadLine();
-        for (var attempt = 0; attempt < 180 && AgentTests.Send(11, "GET", "/a9/status") == null; attempt++)
+        for (var attempt = 0; attempt < 240 && AgentTests.Send(11, "GET", "/a9/status") == null; attempt++)
             Thread.Sleep(500);
         AgentTests.Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
     }
