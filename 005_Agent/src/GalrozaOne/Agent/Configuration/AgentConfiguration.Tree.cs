@@ -6,6 +6,7 @@ using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Core.Scheduler;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.Reflection;
+using GalrozaOne.Security.Credentials;
 using GalrozaOne.Security.Credentials.Universal;
 using GalrozaOne.Time;
 using GalrozaOne.Utility;
@@ -57,7 +58,7 @@ public partial class AgentConfiguration : GalrozaOne.Core.Scheduler.IBackupSched
     /// The credentials configured at nodes (<see cref="Security"/>): an entry takes those of its nearest configured
     /// ancestor or itself
     /// </summary>
-    public ICredentialsSet GetCredentialsSet() => new NodeCredentialsSet(Security);
+    public ICredentialsSet GetCredentialsSet() => new NodeCredentialsSet(Security, Unprotect);
 
     /// <summary>
     /// Hands the credentials configured at nodes to a file system that uses credentials
@@ -179,9 +180,11 @@ public partial class AgentConfiguration : GalrozaOne.Core.Scheduler.IBackupSched
     }
 
     /// <summary>
-    /// Credentials set at nodes, looked up from an entry towards the root
+    /// Credentials set at nodes, looked up from an entry towards the root, given as password credentials (the
+    /// password unprotected with the account's key)
     /// </summary>
-    private sealed class NodeCredentialsSet(IDictionary<ConfigurationNodePath, ConfigurationNodeSecurity>? security) : ICredentialsSet
+    private sealed class NodeCredentialsSet(IDictionary<ConfigurationNodePath, ConfigurationNodeSecurity>? security,
+        Func<ProtectedNetworkCredential, System.Net.NetworkCredential> unprotect) : ICredentialsSet
     {
         public ICredential? GetCredential(EntryPath path, Type? typePreselect = null)
         {
@@ -189,7 +192,7 @@ public partial class AgentConfiguration : GalrozaOne.Core.Scheduler.IBackupSched
                 return null;
             for (ConfigurationNodePath? node = path; node != null; node = node.GetParent())
                 if (security.TryGetValue(node, out var credential))
-                    return credential.GetCredential(path, typePreselect);
+                    return new PasswordCredential(unprotect(credential.Credential), credential.ExpiresOn);
             return null;
         }
     }

@@ -186,6 +186,13 @@ namespace GalrozaOne.Core.Configuration.Stack
                 var dictionary = (IDictionary)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(keyType, valueType))!;
                 foreach (var literal in literals)
                 {
+                    // a value that carries its own key (node rules, credentials, targets) is written alone
+                    if (typeof(IConfigurationKey).IsAssignableFrom(valueType))
+                    {
+                        var item = (IConfigurationKey)FromLiteral(literal, valueType)!;
+                        dictionary[item.ObjectConfigurationKey] = item;
+                        continue;
+                    }
                     var separator = literal.IndexOf('=');
                     if (separator < 0)
                         throw new FormatException($"'{literal}' is no key=value pair");
@@ -257,7 +264,9 @@ namespace GalrozaOne.Core.Configuration.Stack
             if (value is string s)
                 return new[] { s };
             if (GetDictionaryTypes(directType) is { } dictionaryTypes && value is IDictionary dictionary)
-                return dictionary.Keys.Cast<object>()
+                return typeof(IConfigurationKey).IsAssignableFrom(dictionaryTypes.Value)
+                    ? dictionary.Values.Cast<object>().Select(v => ToLiteral(v, dictionaryTypes.Value)).ToList()
+                    : dictionary.Keys.Cast<object>()
                     .Select(k => ToLiteral(k, dictionaryTypes.Key) + "=" + ToLiteral(dictionary[k], dictionaryTypes.Value)).ToList();
             if (GetItemType(directType) is { } itemType && value is IEnumerable items)
                 return items.Cast<object>().Select(i => ToLiteral(i, itemType)).ToList();

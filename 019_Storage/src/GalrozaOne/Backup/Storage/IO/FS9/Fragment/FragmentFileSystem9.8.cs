@@ -84,7 +84,8 @@ public partial class FragmentFileSystem9: FileSystem9<FragmentEntry>,
         TransactionSource transactionSource, IdentitySource identitySource)
     {
         var forks = GetVersionOrThrow(path, version, transactionSource, identitySource).GetForks();
-        return forks.Where(_ => !_.IsDeleted);
+        // the version's own metadata (its attributes, read through the version information) is no fork of the entry
+        return forks.Where(_ => !_.IsDeleted && _.Type != FragmentEntryForkType.MetaFile);
     }
     private static object? InvokeGetForkInformation(object? s, object?[] p) => ((FragmentFileSystem9)s!).GetForkInformation((AnyPath)p[0]!, (DateTime?)p[1], (EntryAccess)p[2]!, (TransactionSource)p[3]!, (IdentitySource)p[4]!);
     #region Services
