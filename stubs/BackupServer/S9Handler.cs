@@ -1,4 +1,4 @@
-// Stand-in for the backup server's S9 API routes that the client calls: API level and features, security
+// Stand-in for the backup server's S9 API routes that the client calls: API level and features, global values, security
 // (certificate, client address, identity, login check), nop, account creation, status and servers (administration),
 // per-account files (keyrings, storage, data), locks, shared data (per name, the accounts it is shared with), data
 // log lines, session data, session reports and e-mail, and the remote relay: an account's engine polls /s9/remote,
