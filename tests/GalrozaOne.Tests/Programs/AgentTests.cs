@@ -198,7 +198,7 @@ public class AgentTests : IDisposable
         Assert.StartsWith("HTTP/1.1 200", Send(41, "GET", "/c9/information/product", headers: authorization));
     }
 
-        /// <summary>Waits until the session that a response names has run: listed in the agent's sessions, then no longer.</summary>
+    /// <summary>Waits until the session that a response names has run: listed in the agent's sessions, then no longer.</summary>
     internal static void WaitForSession(string response, string authorization, string? session = null)
     {
         session ??= response[(response.LastIndexOf("\r\n\r\n", StringComparison.Ordinal) + 4)..].Trim().Trim('[', ']').Trim().Trim('"');
