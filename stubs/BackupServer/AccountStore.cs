@@ -3,6 +3,8 @@
 // from it.
 using System.Collections.Immutable;
 using System.Security.Cryptography;
+using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.Core.Security.Keyrings;
 using GalrozaOne.Scram.Authentication;
 using Newtonsoft.Json;
 
@@ -81,6 +83,34 @@ public sealed class AccountStore
             Save(new StoredAccount { Name = account, CreationTimeUtc = DateTime.UtcNow, Keys = [CreateKey(realm, password)] });
             return true;
         }
+    }
+
+    /// <summary>
+    /// Keeps an account's keyrings (serialized by the client, or by this server for an account made with a password)
+    /// as its first keyring files.
+    /// </summary>
+    public void SetKeyrings(string account, string? publicKeyring, string? privateKeyring)
+    {
+        var keyrings = Path.Combine(GetDirectory(account), "keyrings");
+        Directory.CreateDirectory(keyrings);
+        if (publicKeyring != null)
+            File.WriteAllText(Path.Combine(keyrings, KeyringsSerializer.PublicKeyringFileName), publicKeyring);
+        if (privateKeyring != null)
+            File.WriteAllText(Path.Combine(keyrings, KeyringsSerializer.PrivateKeyringFileName), privateKeyring);
+    }
+
+    /// <summary>
+    /// Creates an account with a password as the server does: its SCRAM key, and keyrings (an RSA key and a data key)
+    /// whose private one the password opens; false when it exists.
+    /// </summary>
+    public bool TryCreateWithPassword(string account, string password)
+    {
+        var key = new AuthenticationKey(password);
+        if (!TryCreate(account, key.Realm, key.Password.ToArray()))
+            return false;
+        var keyrings = new KeyringsPair(key, null);
+        SetKeyrings(account, KeyringsSerializer.Default.Serialize(keyrings.PublicKeyring), KeyringsSerializer.Default.Serialize(keyrings.PrivateKeyring));
+        return true;
     }
 
     /// <summary>

@@ -44,9 +44,9 @@ if (dataDirectory == null)
 Directory.CreateDirectory(dataDirectory);
 
 var accountStore = new AccountStore(dataDirectory);
-// accounts the server is set up with (a reseller's top account, for instance); an existing one keeps its key
+// accounts the server is set up with (a reseller's top account, its customer…), keyrings included; an existing one keeps its keys
 foreach (var (name, password) in accounts)
-    if (!accountStore.TryCreate(name, "Password", System.Text.Encoding.UTF8.GetBytes(password)))
+    if (!accountStore.TryCreateWithPassword(name, password))
         Console.WriteLine($"Account {name} already exists");
 
 var certificate = LoadOrCreateCertificate(Path.Combine(dataDirectory, "server.pfx"));

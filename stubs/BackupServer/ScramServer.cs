@@ -35,7 +35,7 @@ public sealed class ScramSessions : IHttpScramSessionProvider
 {
     private readonly ConcurrentDictionary<string, HttpScramServerSession> _sessions = new();
 
-    public string NewID(string? user) => Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+    public string NewID(string? user) => System.Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
 
     public HttpScramServerSession? TryGet(string id) => _sessions.TryGetValue(id, out var session) ? session : null;
 

@@ -152,7 +152,7 @@ public sealed class RelayQueue(TimeSpan poll)
                 var lineEnd = IndexOf(raw, "\r\n"u8.ToArray(), offset);
                 if (lineEnd < 0)
                     break;
-                var size = Convert.ToInt32(Encoding.ASCII.GetString(raw, offset, lineEnd - offset).Split(';')[0].Trim(), 16);
+                var size = System.Convert.ToInt32(Encoding.ASCII.GetString(raw, offset, lineEnd - offset).Split(';')[0].Trim(), 16);
                 if (size == 0)
                     break;
                 content.Write(raw, lineEnd + 2, size);

@@ -33,7 +33,7 @@ internal sealed class StandInProcess : IDisposable
         process.OutputDataReceived += (_, e) => { if (e.Data is null || e.Data.StartsWith(readyLinePrefix)) ready.TrySetResult(); };
         process.Start();
         process.BeginOutputReadLine();
-        if (!ready.Task.Wait(TimeSpan.FromSeconds(30)) || process.HasExited)
+        if (!ready.Task.Wait(TimeSpan.FromSeconds(120)) || process.HasExited)
         {
             Dispose();
             throw new InvalidOperationException(assemblyName + " did not start");
