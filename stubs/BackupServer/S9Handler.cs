@@ -315,7 +315,7 @@ public sealed class S9Handler
                 case JValue { Type: JTokenType.String } text:
                     var literal = text.Value<string>()!;
                     var bytes = new byte[literal.Length];
-                    return (realm, Convert.TryFromBase64String(literal, bytes, out var length) ? bytes[..length] : Encoding.UTF8.GetBytes(literal));
+                    return (realm, System.Convert.TryFromBase64String(literal, bytes, out var length) ? bytes[..length] : Encoding.UTF8.GetBytes(literal));
                 case JArray array:
                     return (realm, array.Select(b => (byte)b.Value<int>()).ToArray());
             }
@@ -329,8 +329,8 @@ public sealed class S9Handler
     /// </summary>
     private byte[] Decrypt(JObject inSecret)
     {
-        var encryptedKey = Convert.FromBase64String(inSecret["Key"]!.Value<string>()!);
-        var data = Convert.FromBase64String(inSecret["Data"]!.Value<string>()!);
+        var encryptedKey = System.Convert.FromBase64String(inSecret["Key"]!.Value<string>()!);
+        var data = System.Convert.FromBase64String(inSecret["Data"]!.Value<string>()!);
         using var rsa = _certificate.GetRSAPrivateKey()!;
         byte[]? key = null;
         foreach (var padding in new[] { RSAEncryptionPadding.OaepSHA256, RSAEncryptionPadding.OaepSHA1, RSAEncryptionPadding.Pkcs1 })
@@ -386,12 +386,7 @@ public sealed class S9Handler
                     return;
                 }
                 // the keyrings sent with the account are its first keyring files
-                var keyrings = Path.Combine(_accounts.GetDirectory(account), "keyrings");
-                Directory.CreateDirectory(keyrings);
-                if (creation["SerializedPublicKeyring"]?.Value<string>() is { } publicKeyring)
-                    await File.WriteAllTextAsync(Path.Combine(keyrings, "keyring-public[PSco].json"), publicKeyring);
-                if (creation["SerializedPrivateKeyring"]?.Value<string>() is { } privateKeyring)
-                    await File.WriteAllTextAsync(Path.Combine(keyrings, "keyring-private[PSco].json"), privateKeyring);
+                _accounts.SetKeyrings(account, creation["SerializedPublicKeyring"]?.Value<string>(), creation["SerializedPrivateKeyring"]?.Value<string>());
                 context.Response.StatusCode = 204;
                 return;
             }
@@ -444,7 +439,7 @@ public sealed class S9Handler
                     if (IsEnabled(current))
                         accountNodes.Add(new JObject
                         {
-                            ["AccountName"] = current,
+                            ["AccountName"] = ToAccountName(current),
                             ["ServerNodes"] = nodes,
                             ["ServerNodesInherited"] = current != account,
                             ["SingleCluster"] = true,

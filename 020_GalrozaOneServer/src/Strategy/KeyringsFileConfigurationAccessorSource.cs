@@ -177,12 +177,13 @@ public class KeyringsFileConfigurationAccessorSource : TextConfigurationAccessor
     {
         var accountNodes = _coreAccountConfiguration.CoreAccountServerNodes;
         // Null when the cache has no entry for this account; like a single cluster that includes a
-        // local node, that case reads from localhost.
-        var accountNodesSource = GetAccountNodesCache()[_accountName];
-        // already local, just keep it that way
+        // local node, that case reads from localhost. No account name is the client's own account.
+        var accountNodesSource = GetAccountNodesCache()[_accountName ?? _coreAccountConfiguration.CoreAccount.AccountName];
+        var localNodes = accountNodesSource?.ServerNodes.Where(e => e.IsLocal()).ToArray();
+        // already local, just keep it that way (the local nodes, on their own port)
         if (accountNodesSource == null
-            || accountNodesSource.SingleCluster && accountNodesSource.ServerNodes.Any(e => e.IsLocal()))
-            accountNodes = new ServerNodes([ServerNode.FromServerName("localhost")]);
+            || accountNodesSource.SingleCluster && localNodes!.Length > 0)
+            accountNodes = new ServerNodes(localNodes is { Length: > 0 } ? localNodes : [ServerNode.FromServerName("localhost")]);
 
         // A new client per read, so a change of nodes between reads takes effect without any
         // reset.

@@ -376,7 +376,9 @@ public abstract class SerializationMapper
             && collectionBuilder.BuilderType.GetMethod(collectionBuilder.MethodName, BindingFlags.Public | BindingFlags.Static) is { } buildMethod)
             return typeof(SerializationMapper).GetMethod(nameof(BuildCollection), BindingFlags.NonPublic | BindingFlags.Static)!.MakeGenericMethod(elementType, targetType)
                 .Invoke(null, [Delegate.CreateDelegate(typeof(SpanBuilder<,>).MakeGenericType(elementType, targetType), buildMethod), list])!;
-        // another collection: filled through its Add method, or built from an enumerable
+        // another collection: built from an enumerable (such as ServerNodes), or filled through its Add method
+        if (targetType.GetConstructor([typeof(IEnumerable<>).MakeGenericType(elementType)]) is { } fromItems)
+            return fromItems.Invoke([list]);
         var collection = CreateInstance(targetType);
         var add = targetType.GetMethod("Add", [elementType]);
         if (add == null)

@@ -47,9 +47,15 @@ namespace GalrozaOne.Core.Configuration.Stack
         public static ConfigurationStack FromSources(params IConfigurationSource[] sources) => new(sources);
 
         /// <summary>
-        /// A stack over the given sources, in their priority order, above this stack's own sources.
+        /// A stack over the given sources, in their priority order, above this stack's own sources. Its changes are
+        /// this stack's changes too: a value it writes lands in a source below, that both read.
         /// </summary>
-        public ConfigurationStack WithNewSources(params IConfigurationSource[] sources) => new(sources.Concat(_sources));
+        public ConfigurationStack WithNewSources(params IConfigurationSource[] sources)
+        {
+            var stack = new ConfigurationStack(sources.Concat(_sources));
+            stack.ChangedNotification += (_, e) => OnChanged(e);
+            return stack;
+        }
 
         /// <summary>
         /// This stack with a source in front of all others: it is read first and takes every write.
