@@ -4,7 +4,10 @@
 // the data folder and answers from there. Accounts log in with SCRAM; an account reaches its own data and its
 // descendants' (parent-child) and delegates' (user,delegate), nothing else.
 //
-//   dotnet out/GalrozaOne.Stubs.BackupServer.dll --port 18443 --data /tmp/backup-server [--account name:password]…
+// Account creation tokens (the engine's --create-with-token) are JWTs that it signs with a key in its data folder
+// (token-key.pem); --create-token account prints one for an account it holds.
+//
+//   dotnet out/GalrozaOne.Stubs.BackupServer.dll --port 18443 --data /tmp/backup-server [--account name:password]… [--create-token account]…
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -13,6 +16,7 @@ using GalrozaOne.Stubs.BackupServer;
 var port = 18443;
 string? dataDirectory = null;
 var accounts = new List<(string Name, string Password)>();
+var tokenAccounts = new List<string>();
 for (var index = 0; index < args.Length; index++)
 {
     string Next() => index + 1 < args.Length ? args[++index] : throw new ArgumentException($"{args[index]} needs a value");
@@ -31,8 +35,11 @@ for (var index = 0; index < args.Length; index++)
                 throw new ArgumentException("--account takes name:password");
             accounts.Add((literal[..colon], literal[(colon + 1)..]));
             break;
+        case "--create-token":
+            tokenAccounts.Add(Next());
+            break;
         default:
-            Console.Error.WriteLine("usage: GalrozaOne.Stubs.BackupServer --port <port> --data <folder> [--account name:password]…");
+            Console.Error.WriteLine("usage: GalrozaOne.Stubs.BackupServer --port <port> --data <folder> [--account name:password]… [--create-token account]…");
             return 2;
     }
 }
@@ -52,7 +59,10 @@ foreach (var (name, password) in accounts)
 var certificate = LoadOrCreateCertificate(Path.Combine(dataDirectory, "server.pfx"));
 // for clients that check the certificate (the engine's relay poll): SSL_CERT_FILE=<data>/server.pem trusts it
 File.WriteAllText(Path.Combine(dataDirectory, "server.pem"), certificate.ExportCertificatePem());
-var handler = new S9Handler(dataDirectory, accountStore, certificate);
+var tokens = new CreationTokens(Path.Combine(dataDirectory, "token-key.pem"), accountStore);
+foreach (var account in tokenAccounts)
+    Console.WriteLine($"Creation token for {account}: {tokens.Create(account)}");
+var handler = new S9Handler(dataDirectory, accountStore, certificate, tokens);
 
 var builder = WebApplication.CreateSlimBuilder();
 builder.Logging.ClearProviders();

@@ -35,10 +35,12 @@ public sealed class S9Handler
     private readonly string _identity;
     private readonly object _writeLock = new();
     private readonly ConcurrentDictionary<string, RelayQueue> _relays = new();
+    private readonly CreationTokens _tokens;
 
-    public S9Handler(string dataDirectory, AccountStore accounts, X509Certificate2 certificate)
+    public S9Handler(string dataDirectory, AccountStore accounts, X509Certificate2 certificate, CreationTokens tokens)
     {
         _dataDirectory = dataDirectory;
+        _tokens = tokens;
         _accounts = accounts;
         _certificate = certificate;
         _scram = new HttpServerScramAuthenticator(new AccountScramInformations(accounts), new ScramSessions(), null, new Logger(_ => { }, _ => { }, Console.Error.WriteLine));
@@ -225,10 +227,13 @@ public sealed class S9Handler
     #region Authentication
 
     /// <summary>
-    /// Gives the account authenticated by SCRAM, or answers 401 (with the challenge to go on) and gives null.
+    /// Gives the account authenticated by SCRAM (or by a creation token), or answers 401 (with the challenge to go on) and gives null.
     /// </summary>
     private async Task<string?> AuthenticateAsync(HttpContext context)
     {
+        // a creation token (X-Auth-Token) stands for the account it names
+        if (context.Request.Headers["X-Auth-Token"].FirstOrDefault() is { Length: > 0 } token)
+            return _tokens.TryGetAccount(token) ?? await RefuseAsync(context, null);
         var authorization = context.Request.Headers.Authorization.Select(v => v ?? "").Where(v => v.Length > 0).ToArray();
         var user = _scram.GetAuthenticatedUser(authorization).User;
         if (user != null)
