@@ -16,6 +16,9 @@ internal sealed class StandInProcess : IDisposable
 
     public int Port { get; }
 
+    /// <summary>What it printed before it was ready.</summary>
+    public System.Collections.Generic.List<string> Output { get; } = [];
+
     public StandInProcess(string assemblyName, string readyLinePrefix, params string[] arguments)
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -30,7 +33,7 @@ internal sealed class StandInProcess : IDisposable
             startInfo.ArgumentList.Add(argument);
         process = new Process { StartInfo = startInfo };
         var ready = new TaskCompletionSource();
-        process.OutputDataReceived += (_, e) => { if (e.Data is null || e.Data.StartsWith(readyLinePrefix)) ready.TrySetResult(); };
+        process.OutputDataReceived += (_, e) => { if (e.Data is null || e.Data.StartsWith(readyLinePrefix)) ready.TrySetResult(); else if (!ready.Task.IsCompleted) Output.Add(e.Data); };
         process.Start();
         process.BeginOutputReadLine();
         if (!ready.Task.Wait(TimeSpan.FromSeconds(120)) || process.HasExited)

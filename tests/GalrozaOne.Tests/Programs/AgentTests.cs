@@ -165,6 +165,24 @@ public class AgentTests : IDisposable
         Assert.DoesNotContain("exception", File.ReadAllText(Path.Combine(fragments, "..", "..", "data.log")));
     }
 
+    [Fact]
+    public void TheAgentsConfigurationIsMirroredWithItsFileInTheAccountsKeyrings()
+    {
+        // the stand-in holds the customer as the server holds an account made with a password (keyrings included)
+        server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller-customer:pw");
+        StartAgent($"Configuration.Servers=127.0.0.1:{server.Port}\nNetwork.AllowInvalidCertificate=true\n");
+        Assert.Contains("class=\"success-msg\"", Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw"));
+        var authorization = "X-GalrozaOne-Authorized-Account: reseller-customer\r\n";
+        var report = "{\"EmailTo\":[\"local@example.org\"],\"SendSessionReport\":true}";
+        Assert.StartsWith("HTTP/1.1 201", Send(41, "PUT", "/c9/configuration/report/transfer", report, "application/json", authorization));
+        var remote = Path.Combine(home, "server", "accounts", "reseller-customer", "keyrings", "BackupAgent[PS].conf");
+        Assert.Contains("Report.EmailTransferReportsTo: local@example.org", File.ReadAllText(remote));
+        // a change made there reaches the agent when it reloads its configuration
+        File.WriteAllText(remote, File.ReadAllText(remote).Replace("local@", "server@"));
+        Assert.StartsWith("HTTP/1.1 201", Send(41, "PUT", "/c9/configuration/reload", headers: authorization));
+        Assert.Contains("server@example.org", Send(41, "GET", "/c9/configuration/report/transfer", headers: authorization));
+    }
+
     /// <summary>Waits until the session that a response names has run: listed in the agent's sessions, then no longer.</summary>
     private static void WaitForSession(string response, string authorization, string? session = null)
     {

@@ -4,13 +4,16 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using GalrozaOne.Core.Http;
 using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Core.Security.Keyrings;
 using GalrozaOne.Reflection;
 using GalrozaOne.Security.Certificates;
+using GalrozaOne.Security.Cryptography.Signature;
 using GalrozaOne.Security.Secret;
 using GalrozaOne.Server;
 using GalrozaOne.Server.Client;
@@ -147,10 +150,47 @@ public class EngineTests
         Directory.CreateDirectory(Path.GetDirectoryName(configuration)!);
         File.WriteAllText(configuration, "Network.AllowInvalidCertificate=true\n");
         // the host given with the account becomes the servers override
-        using var engine = StartEngineIn(home, FreePort(), $"'--account=reseller>customer@127.0.0.1:{server.Port}' --password=pw");
-        engine.StandardOutput.ReadToEnd();
-        Assert.True(engine.WaitForExit(120_000));
+        // and the configuration is copied to the account's file on the server, with no error
+        Assert.DoesNotContain("Can’t create account", RunEngineIn(home, $"'--account=reseller>customer@127.0.0.1:{server.Port}' --password=pw"));
         return configuration;
+    }
+
+    private static string RunEngineIn(string home, string arguments)
+    {
+        using var engine = StartEngineIn(home, FreePort(), arguments);
+        var output = engine.StandardOutput.ReadToEnd();
+        Assert.True(engine.WaitForExit(120_000));
+        return output;
+    }
+
+    [Fact]
+    public void ACreationTokenOfTheBackupServerCreatesTheAccountThatTheAgentIsConfiguredWith()
+    {
+        var home = Directory.CreateTempSubdirectory("galroza-engine-").FullName;
+        try
+        {
+            using var server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller:secret", "--create-token", "reseller");
+            const string printed = "Creation token for reseller: ";
+            var token = server.Output.Single(l => l.StartsWith(printed))[printed.Length..];
+            var configuration = Path.Combine(home, "config", "galroza.one", "Agent.conf");
+            Directory.CreateDirectory(Path.GetDirectoryName(configuration)!);
+            File.WriteAllText(configuration, $"Configuration.Servers=127.0.0.1:{server.Port}\nNetwork.AllowInvalidCertificate=true\n");
+            // a token signed with another key is refused
+            using (var otherKey = RSA.Create(2048))
+            {
+                var forged = JwToken.Create(AccountName.FromLocalFullName("reseller")!, DateTime.UtcNow.AddDays(1), "account creation", new()).ToJwt(SignatureAlgorithm.Create(otherKey));
+                Assert.Contains("Can’t create account", RunEngineIn(home, $"--create-with-token={forged} '--account=reseller>other@127.0.0.1:{server.Port}' --password=pw2"));
+            }
+            Assert.False(Directory.Exists(Path.Combine(home, "server", "accounts", "reseller-other")));
+            Assert.Contains("created successfully", RunEngineIn(home, $"--create-with-token={token} '--account=reseller>newcustomer@127.0.0.1:{server.Port}' --password=pw2"));
+            Assert.Contains("Account: reseller-newcustomer", File.ReadAllText(configuration));
+            // the new account shares its key with the reseller whose token made it
+            Assert.True(File.Exists(Path.Combine(home, "server", "accounts", "reseller-newcustomer", "share", "authkey", "reseller")));
+        }
+        finally
+        {
+            Directory.Delete(home, true);
+        }
     }
 
     [Fact]
