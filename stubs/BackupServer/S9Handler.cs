@@ -35,10 +35,12 @@ public sealed class S9Handler
     private readonly string _identity;
     private readonly object _writeLock = new();
     private readonly ConcurrentDictionary<string, RelayQueue> _relays = new();
+    private readonly CreationTokens _tokens;
 
-    public S9Handler(string dataDirectory, AccountStore accounts, X509Certificate2 certificate)
+    public S9Handler(string dataDirectory, AccountStore accounts, X509Certificate2 certificate, CreationTokens tokens)
     {
         _dataDirectory = dataDirectory;
+        _tokens = tokens;
         _accounts = accounts;
         _certificate = certificate;
         _scram = new HttpServerScramAuthenticator(new AccountScramInformations(accounts), new ScramSessions(), null, new Logger(_ => { }, _ => { }, Console.Error.WriteLine));
@@ -258,10 +260,13 @@ public sealed class S9Handler
     #region Authentication
 
     /// <summary>
-    /// Gives the account authenticated by SCRAM, or answers 401 (with the challenge to go on) and gives null.
+    /// Gives the account authenticated by SCRAM (or by a creation token), or answers 401 (with the challenge to go on) and gives null.
     /// </summary>
     private async Task<string?> AuthenticateAsync(HttpContext context)
     {
+        // a creation token (X-Auth-Token) stands for the account it names
+        if (context.Request.Headers["X-Auth-Token"].FirstOrDefault() is { Length: > 0 } token)
+            return _tokens.TryGetAccount(token) ?? await RefuseAsync(context, null);
         var authorization = context.Request.Headers.Authorization.Select(v => v ?? "").Where(v => v.Length > 0).ToArray();
         var user = _scram.GetAuthenticatedUser(authorization).User;
         if (user != null)
@@ -348,7 +353,7 @@ public sealed class S9Handler
                 case JValue { Type: JTokenType.String } text:
                     var literal = text.Value<string>()!;
                     var bytes = new byte[literal.Length];
-                    return (realm, Convert.TryFromBase64String(literal, bytes, out var length) ? bytes[..length] : Encoding.UTF8.GetBytes(literal));
+                    return (realm, System.Convert.TryFromBase64String(literal, bytes, out var length) ? bytes[..length] : Encoding.UTF8.GetBytes(literal));
                 case JArray array:
                     return (realm, array.Select(b => (byte)b.Value<int>()).ToArray());
             }
@@ -362,8 +367,8 @@ public sealed class S9Handler
     /// </summary>
     private byte[] Decrypt(JObject inSecret)
     {
-        var encryptedKey = Convert.FromBase64String(inSecret["Key"]!.Value<string>()!);
-        var data = Convert.FromBase64String(inSecret["Data"]!.Value<string>()!);
+        var encryptedKey = System.Convert.FromBase64String(inSecret["Key"]!.Value<string>()!);
+        var data = System.Convert.FromBase64String(inSecret["Data"]!.Value<string>()!);
         using var rsa = _certificate.GetRSAPrivateKey()!;
         byte[]? key = null;
         foreach (var padding in new[] { RSAEncryptionPadding.OaepSHA256, RSAEncryptionPadding.OaepSHA1, RSAEncryptionPadding.Pkcs1 })
@@ -419,12 +424,7 @@ public sealed class S9Handler
                     return;
                 }
                 // the keyrings sent with the account are its first keyring files
-                var keyrings = Path.Combine(_accounts.GetDirectory(account), "keyrings");
-                Directory.CreateDirectory(keyrings);
-                if (creation["SerializedPublicKeyring"]?.Value<string>() is { } publicKeyring)
-                    await File.WriteAllTextAsync(Path.Combine(keyrings, "keyring-public[PSco].json"), publicKeyring);
-                if (creation["SerializedPrivateKeyring"]?.Value<string>() is { } privateKeyring)
-                    await File.WriteAllTextAsync(Path.Combine(keyrings, "keyring-private[PSco].json"), privateKeyring);
+                _accounts.SetKeyrings(account, creation["SerializedPublicKeyring"]?.Value<string>(), creation["SerializedPrivateKeyring"]?.Value<string>());
                 context.Response.StatusCode = 204;
                 return;
             }
@@ -477,7 +477,7 @@ public sealed class S9Handler
                     if (IsEnabled(current))
                         accountNodes.Add(new JObject
                         {
-                            ["AccountName"] = current,
+                            ["AccountName"] = ToAccountName(current),
                             ["ServerNodes"] = nodes,
                             ["ServerNodesInherited"] = current != account,
                             ["SingleCluster"] = true,
