@@ -40,16 +40,17 @@ internal static class JTokenExtensions
         if (typeof(MappedObject).IsAssignableFrom(objectType) && token is JObject jObject)
             return MappedObject.Create(jObject, objectType);
 
-        // For collection types, the token must be a JArray; each element is converted recursively
-        // to the element type.
-        if (objectType.IsCollection(out Type typedType))
+        // A JSON array read as a collection type has each element converted recursively to the
+        // element type (a byte array sent as a base64 string is left to the deserializer).
+        if (objectType.IsCollection(out Type typedType) && token is JArray jArray)
         {
-            var enumeration = ((JArray)token).Select(jValue => jValue.ToObjectOfType(typedType));
+            var enumeration = jArray.Select(jValue => jValue.ToObjectOfType(typedType));
             // Interfaces and arrays cannot be constructed directly, so the sequence is converted;
             // any other collection type must have a constructor taking the enumeration.
+            var typedEnumeration = ((IEnumerable)enumeration).ToTypedEnumeration(typedType);
             if (objectType.IsInterface || objectType.IsArray)
-                return ((IEnumerable)enumeration).ToTypedEnumeration(typedType).ConvertCollection(objectType);
-            return Activator.CreateInstance(objectType, enumeration);
+                return typedEnumeration.ConvertCollection(objectType);
+            return Activator.CreateInstance(objectType, typedEnumeration);
         }
 
         // Everything else falls back to the Newtonsoft.Json deserializer.

@@ -17,6 +17,15 @@ namespace GalrozaOne.AzureFileSystem.Services;
 public class MessageGraphService : GraphService, IMessageService
 {
     /// <summary>
+    /// Initializes a new instance of the <see cref="MessageGraphService"/> class.
+    /// </summary>
+    /// <param name="client">The client.</param>
+    public MessageGraphService(AzureHttpClient client)
+        : base(client)
+    {
+    }
+
+    /// <summary>
     /// Gets JSON message.
     /// </summary>
     /// <param name="entry">The entry.</param>
@@ -27,7 +36,7 @@ public class MessageGraphService : GraphService, IMessageService
         if (entry.MessageID == null)
             throw new ArgumentException("Not a message");
         string query = $"users/{entry.UserID}/messages/{entry.MessageID}";
-        return (client ?? Client).Invoke<Message>(query);
+        return (client ?? Client).Invoke<Message>(query, "GET");
     }
 
     /// <summary>
@@ -41,7 +50,7 @@ public class MessageGraphService : GraphService, IMessageService
         if (entry.MessageID == null)
             throw new ArgumentException("Not a message");
         string query = $"users/{entry.UserID}/messages/{entry.MessageID}/$value";
-        return (client ?? Client).Invoke<Stream>(query);
+        return (client ?? Client).Invoke<Stream>(query, "GET");
     }
 
     /// <summary>

@@ -6,8 +6,9 @@ namespace GalrozaOne.IO.FS9;
 public class DriveInformation
 {
     public DriveInformation(DriveAttributes attributes, long? totalSpace, long? usedSpace, long? availableSpace, string? label,
-        VolumeID? volumeID = null, object? tag = null)
+        VolumeID? volumeID = null, object? tag = null, EntryPath? mountPoint = null)
     {
+        MountPoint = mountPoint;
         Attributes = attributes;
         TotalSpace = totalSpace;
         UsedSpace = usedSpace;

@@ -16,6 +16,10 @@ public enum EntryVersionAttributes
     /// </summary>
     None = 0,
     /// <summary>
+    /// No attribute set
+    /// </summary>
+    Normal = None,
+    /// <summary>
     /// Read-only attribute
     /// </summary>
     ReadOnly = global::System.IO.FileAttributes.ReadOnly,

@@ -19,4 +19,8 @@ public enum EntryVersionType
     CharacterDevice,
     Volume,
     Drive,
+    /// <summary>
+    /// An entry with no folder or file of its own that holds others (a cloud mailbox's root): a drive by another name
+    /// </summary>
+    Placeholder = Drive,
 }

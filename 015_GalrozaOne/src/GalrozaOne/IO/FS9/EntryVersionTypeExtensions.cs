@@ -28,6 +28,7 @@ public static class EntryVersionTypeExtensions
     /// <returns>
     ///   <c>true</c> if the specified type is container; otherwise, <c>false</c>.</returns>
     public static bool IsContainer(this EntryVersionType type)
-        => type == EntryVersionType.Directory || type == EntryVersionType.DirectorySymlink || type == EntryVersionType.MountPoint;
+        => type == EntryVersionType.Directory || type == EntryVersionType.DirectorySymlink || type == EntryVersionType.MountPoint
+           || type == EntryVersionType.Drive;
 
 }

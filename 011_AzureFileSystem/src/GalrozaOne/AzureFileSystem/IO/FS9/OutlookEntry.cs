@@ -19,7 +19,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
         private readonly DateTime _version;
         private readonly long? _size;
 
-        public OutlookEntry(EntryPath parent, string name, DateTime version, long? size, string folderID, string messageID) : base(parent, name)
+        public OutlookEntry(EntryPath parent, string name, DateTime version, long? size = null, string folderID = null, string messageID = null) : base(parent, name)
         {
             Version = version;
             Size = size;

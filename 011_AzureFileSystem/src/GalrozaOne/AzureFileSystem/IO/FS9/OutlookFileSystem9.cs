@@ -120,7 +120,7 @@ public partial class OutlookFileSystem9 : AzureFileSystem9<OutlookEntry>, ICopyF
         BatchingHttpClient? batchingHttpClient = null;
         AzureHttpClient? httpClient = null;
         var pendingActions = new List<Action>();
-        // This is passed by ref to TryGet and reused across iterations. Its value only counts
+        // This is passed as out to TryGet and reused across iterations. Its value only counts
         // right after a successful TryGet.
         ForkStreamSet? cachedForks = default;
         foreach (var outlookEntry in outlookEntries)
@@ -128,7 +128,7 @@ public partial class OutlookFileSystem9 : AzureFileSystem9<OutlookEntry>, ICopyF
             // Directories have no message content. They get an empty fork set without any request.
             if (outlookEntry.IsDirectory)
                 pendingMessageForks[outlookEntry] = new ForkStreamSet(Array.Empty<(EntryForkID ID, Stream Stream)>());
-            else if (_messageForkCache.TryGet(outlookEntry, ref cachedForks))
+            else if (_messageForkCache.TryGet(outlookEntry, out cachedForks))
                 pendingMessageForks[outlookEntry] = cachedForks;
             else
             {
