@@ -26,7 +26,7 @@ public sealed class S9Handler
     private static readonly string[] FileNamespaces = ["keyrings", "storage", "data"];
     private static readonly string[] PublicNamespaces =
         ["/s9", "/s9/security", "/s9/{account}/security", "/s9/{account}/keyrings", "/s9/{account}/storage", "/s9/{account}/data", "/s9/{account}/session-data",
-         "/s9/{account}/administration", "/s9/share", "/s9/report", "/s9/mail", "keyrings", "storage", "data"];
+         "/s9/{account}/administration", "/s9/share", "/s9/configuration", "/s9/report", "/s9/mail", "keyrings", "storage", "data"];
 
     private readonly string _dataDirectory;
     private readonly AccountStore _accounts;
@@ -157,6 +157,13 @@ public sealed class S9Handler
             return;
         }
 
+        if (parts.Length == 3 && parts[1] == "configuration" && method == "GET")
+        {
+            // the server's global values (the API keys of plug-ins), one file each under <data>/configuration
+            var value = Path.Combine(_dataDirectory, "configuration", EscapeName(parts[2]));
+            await TextAsync(context, File.Exists(value) ? 200 : 404, File.Exists(value) ? File.ReadAllText(value).Trim() : "no such value");
+            return;
+        }
         var account = parts[1];
         if (!AccountStore.IsSelfOrAncestor(user, account))
         {

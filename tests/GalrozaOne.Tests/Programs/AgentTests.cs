@@ -53,7 +53,7 @@ public class AgentTests : IDisposable
     }
 
     /// <summary>A request as the engine sends it: the origin byte, then the HTTP request; null while nothing listens.</summary>
-    private static string? Send(byte origin, string method, string path, string? form = null, string contentType = "application/x-www-form-urlencoded", string headers = "")
+    internal static string? Send(byte origin, string method, string path, string? form = null, string contentType = "application/x-www-form-urlencoded", string headers = "")
     {
         try
         {
@@ -166,7 +166,7 @@ public class AgentTests : IDisposable
     }
 
     /// <summary>Waits until the session that a response names has run: listed in the agent's sessions, then no longer.</summary>
-    private static void WaitForSession(string response, string authorization, string? session = null)
+    internal static void WaitForSession(string response, string authorization, string? session = null)
     {
         session ??= response[(response.LastIndexOf("\r\n\r\n", StringComparison.Ordinal) + 4)..].Trim().Trim('[', ']').Trim().Trim('"');
         Assert.NotEmpty(session);

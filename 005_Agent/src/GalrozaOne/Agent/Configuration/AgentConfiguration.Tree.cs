@@ -57,7 +57,7 @@ public partial class AgentConfiguration : GalrozaOne.Core.Scheduler.IBackupSched
     /// The credentials configured at nodes (<see cref="Security"/>): an entry takes those of its nearest configured
     /// ancestor or itself
     /// </summary>
-    public ICredentialsSet GetCredentialsSet() => new NodeCredentialsSet(Security);
+    public ICredentialsSet GetCredentialsSet() => new NodeCredentialsSet(Security, Unprotect);
 
     /// <summary>
     /// Hands the credentials configured at nodes to a file system that uses credentials
@@ -179,9 +179,11 @@ public partial class AgentConfiguration : GalrozaOne.Core.Scheduler.IBackupSched
     }
 
     /// <summary>
-    /// Credentials set at nodes, looked up from an entry towards the root
+    /// Credentials set at nodes, looked up from an entry towards the root; asked for a password credential, the node's
+    /// credential is given unprotected
     /// </summary>
-    private sealed class NodeCredentialsSet(IDictionary<ConfigurationNodePath, ConfigurationNodeSecurity>? security) : ICredentialsSet
+    private sealed class NodeCredentialsSet(IDictionary<ConfigurationNodePath, ConfigurationNodeSecurity>? security,
+        Func<GalrozaOne.Security.Credentials.ProtectedNetworkCredential, System.Net.NetworkCredential> unprotect) : ICredentialsSet
     {
         public ICredential? GetCredential(EntryPath path, Type? typePreselect = null)
         {
@@ -189,7 +191,9 @@ public partial class AgentConfiguration : GalrozaOne.Core.Scheduler.IBackupSched
                 return null;
             for (ConfigurationNodePath? node = path; node != null; node = node.GetParent())
                 if (security.TryGetValue(node, out var credential))
-                    return credential.GetCredential(path, typePreselect);
+                    return typePreselect == typeof(PasswordCredential)
+                        ? new PasswordCredential(unprotect(credential.Credential), credential.ExpiresOn)
+                        : credential.GetCredential(path, typePreselect);
             return null;
         }
     }

@@ -186,6 +186,12 @@ namespace GalrozaOne.Core.Configuration.Stack
                 var dictionary = (IDictionary)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(keyType, valueType))!;
                 foreach (var literal in literals)
                 {
+                    // a value that carries its key (a node's rule names its node) is written alone
+                    if (typeof(IConfigurationKey).IsAssignableFrom(valueType) && FromLiteral(literal, valueType) is IConfigurationKey keyed)
+                    {
+                        dictionary[keyed.ObjectConfigurationKey] = keyed;
+                        continue;
+                    }
                     var separator = literal.IndexOf('=');
                     if (separator < 0)
                         throw new FormatException($"'{literal}' is no key=value pair");
@@ -258,7 +264,8 @@ namespace GalrozaOne.Core.Configuration.Stack
                 return new[] { s };
             if (GetDictionaryTypes(directType) is { } dictionaryTypes && value is IDictionary dictionary)
                 return dictionary.Keys.Cast<object>()
-                    .Select(k => ToLiteral(k, dictionaryTypes.Key) + "=" + ToLiteral(dictionary[k], dictionaryTypes.Value)).ToList();
+                    .Select(k => (typeof(IConfigurationKey).IsAssignableFrom(dictionaryTypes.Value) ? "" : ToLiteral(k, dictionaryTypes.Key) + "=")
+                                 + ToLiteral(dictionary[k], dictionaryTypes.Value)).ToList();
             if (GetItemType(directType) is { } itemType && value is IEnumerable items)
                 return items.Cast<object>().Select(i => ToLiteral(i, itemType)).ToList();
             return new[] { ToLiteral(value, directType) };
