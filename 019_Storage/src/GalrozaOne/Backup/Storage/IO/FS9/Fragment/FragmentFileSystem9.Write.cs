@@ -33,8 +33,8 @@ public partial class FragmentFileSystem9
         // a fork of a version being written is a fork of that version
         if (entryStream is not ProgressEntryStream progress)
             throw Regular(new NotSupportedException("FragmentFS9: forks are created on a version being written"));
-        // the main fork too is a stream of its own over the version's fork (the version's stream is no copy's to close:
-        // a copy closes each fork's stream, then disposes it)
+        if (entryFork.IsMainData())
+            return entryStream.Reference();
         var fork = GetForkStream(progress.VersionEntry, entryFork, transactionSource, identitySource, previousVersion);
         return new EntryStream(fork, progress.EntryPath, progress.Version, entryFork);
     }
