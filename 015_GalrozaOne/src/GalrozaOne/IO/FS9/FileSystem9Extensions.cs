@@ -638,7 +638,7 @@ public static class FileSystem9Extensions
                     none = sourceStream.Copy(destinationStream, null, ProgressCallback);
                 }
                 sourceStream.Close();
-                destinationStream.Close();
+                // the fork's stream is released once, by its using: it may be a reference of the entry's own stream
                 // Copy and CopyFragment return null when a transfer stops early; the fork, and the
                 // entry, then count as failed. Only the last step's result is kept.
                 if (none == null)
