@@ -211,8 +211,9 @@ internal sealed partial class GraphServer
         json["from"] = message.From.Mailboxes.Select(Recipient).FirstOrDefault();
         json["toRecipients"] = new JsonArray(message.To.Mailboxes.Select(Recipient).ToArray<JsonNode?>());
         json["ccRecipients"] = new JsonArray(message.Cc.Mailboxes.Select(Recipient).ToArray<JsonNode?>());
-        json["sentDateTime"] = message.Date.UtcDateTime.ToString("o");
-        json["receivedDateTime"] = message.Date.UtcDateTime.ToString("o");
+        var date = message.Headers.Contains(HeaderId.Date) ? message.Date.UtcDateTime.ToString("o") : null;
+        json["sentDateTime"] = date;
+        json["receivedDateTime"] = date;
         json["hasAttachments"] = message.Attachments.Any();
         json["body"] = message.HtmlBody is { } html
             ? new JsonObject { ["contentType"] = "html", ["content"] = html }
