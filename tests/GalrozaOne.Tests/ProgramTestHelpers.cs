@@ -3,10 +3,12 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Core.Security.Keyrings;
 using GalrozaOne.Reflection;
+using GalrozaOne.Security;
 using GalrozaOne.Security.Certificates;
 using GalrozaOne.Security.Secret;
 using GalrozaOne.Server;
@@ -14,6 +16,8 @@ using GalrozaOne.Server.Client;
 using GalrozaOne.Server.Client.Http;
 using GalrozaOne.Server.Client.Unified;
 using GalrozaOne.Server.Objects;
+using GalrozaOne.Tests.Programs;
+using Xunit;
 
 namespace GalrozaOne.Tests;
 
@@ -64,5 +68,34 @@ internal static class ProgramTestHelpers
         startInfo.Environment["TMPDIR"] = Path.Combine(home, "tmp");
         startInfo.Environment["NTP_SERVER"] = "127.0.0.1";
         return startInfo;
+    }
+    /// <summary>
+    /// Starts the backup-server stand-in (its data in home/server) with the customer, then the agent as the engine starts
+    /// it, pointed at that server (<paramref name="environment"/> adds its own variables), set up with the customer.
+    /// </summary>
+    public static Process StartAgentWithCustomer(string home, out StandInProcess server, Action<ProcessStartInfo>? environment = null)
+    {
+        server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller:secret");
+        CreateCustomer(server.Port, new PrilanixClientParameters { AllowInvalidCertificate = true });
+        Directory.CreateDirectory(Path.Combine(home, "config", "galroza.one"));
+        File.WriteAllText(Path.Combine(home, "config", "galroza.one", "Agent.conf"), $"Configuration.Servers=127.0.0.1:{server.Port}\nNetwork.AllowInvalidCertificate=true\n");
+        var startInfo = IsolatedStartInfo("GalrozaOne.Agent", home, $"--parent-pid={Environment.ProcessId}");
+        environment?.Invoke(startInfo);
+        var agent = Process.Start(startInfo)!;
+        agent.BeginOutputReadLine();
+        for (var attempt = 0; attempt < 240 && AgentTests.Send(11, "GET", "/a9/status") == null; attempt++)
+            Thread.Sleep(500);
+        AgentTests.Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
+        return agent;
+    }
+
+    /// <summary>Sets the credential of <paramref name="resource"/> through the core API, sealed with the session's certificate as the engine sends it.</summary>
+    public static string? SetCredential(string resource, string userName, string password, string authorization)
+    {
+        var answer = AgentTests.Send(41, "GET", "/c9/information/session/certificate", headers: authorization)!;
+        var certificate = X509CertificateUtility.FromBase64Line(answer[(answer.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4)..].Trim().Trim('"'))!;
+        var secret = new InSecret<SerializableNetworkCredential>(new SerializableNetworkCredential(userName, password), certificate);
+        var body = $"{{\"Key\":\"{System.Convert.ToBase64String(secret.EncryptedKey)}\",\"Data\":\"{System.Convert.ToBase64String(secret.EncryptedData)}\"}}";
+        return AgentTests.Send(41, "PUT", $"/c9/file/local/{resource}/credential", body, "application/json", authorization);
     }
 }

@@ -36,21 +36,14 @@ public class AzureAgentTests : IDisposable
         foreach (var path in Directory.GetFileSystemEntries(drive, "*", SearchOption.AllDirectories))
             File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddHours(-1));
         graph = new StandInProcess("GalrozaOne.Stubs.GraphServer", "Graph stand-in on", "--data", Path.Combine(home, "graph"));
-        server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller:secret");
-        ProgramTestHelpers.CreateCustomer(server.Port, new PrilanixClientParameters { AllowInvalidCertificate = true });
         // the server's global value that the plug-in asks for (its application's client ID)
         Directory.CreateDirectory(Path.Combine(home, "server", "configuration"));
         File.WriteAllText(Path.Combine(home, "server", "configuration", "AzureClientID"), "galroza-test-client");
-        Directory.CreateDirectory(Path.Combine(home, "config", "galroza.one"));
-        File.WriteAllText(Path.Combine(home, "config", "galroza.one", "Agent.conf"), $"Configuration.Servers=127.0.0.1:{server.Port}\nNetwork.AllowInvalidCertificate=true\n");
-        var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Agent", home, $"--parent-pid={Environment.ProcessId}");
-        startInfo.Environment["GALROZAONE_AZURE_GRAPH_URI"] = $"http://127.0.0.1:{graph.Port}/v1.0/";
-        startInfo.Environment["GALROZAONE_AZURE_LOGIN_URI"] = $"http://127.0.0.1:{graph.Port}/";
-        agent = Process.Start(startInfo)!;
-        agent.BeginOutputReadLine();
-        for (var attempt = 0; attempt < 180 && AgentTests.Send(11, "GET", "/a9/status") == null; attempt++)
-            Thread.Sleep(500);
-        AgentTests.Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
+        agent = ProgramTestHelpers.StartAgentWithCustomer(home, out server, startInfo =>
+        {
+            startInfo.Environment["GALROZAONE_AZURE_GRAPH_URI"] = $"http://127.0.0.1:{graph.Port}/v1.0/";
+            startInfo.Environment["GALROZAONE_AZURE_LOGIN_URI"] = $"http://127.0.0.1:{graph.Port}/";
+        });
     }
 
     public void Dispose()
@@ -65,21 +58,10 @@ public class AzureAgentTests : IDisposable
     private static string? Send(string method, string path, string? body = null, string contentType = "application/json")
         => AgentTests.Send(41, method, path, body, contentType, Authorization);
 
-    /// <summary>The tenant's credential (the tenant as user name), sealed with the session's certificate as the engine sends it.</summary>
-    private static void SetTenantCredential(string protocol)
-    {
-        var answer = Send("GET", "/c9/information/session/certificate")!;
-        var certificate = X509CertificateUtility.FromBase64Line(answer[(answer.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4)..].Trim().Trim('"'))!;
-        var secret = new InSecret<SerializableNetworkCredential>(new SerializableNetworkCredential(Tenant, ""), certificate);
-        using var body = new MemoryStream();
-        MimeSerializer.Default.Serialize(body, secret, secret.GetType(), new ContentType("application/json"));
-        Assert.StartsWith("HTTP/1.1 20", Send("PUT", $"/c9/file/local/{Tenant}/{protocol}/credential", Encoding.UTF8.GetString(body.ToArray())));
-    }
-
     [Fact]
     public void AOneDriveUsersDriveIsListedBackedUpAndRestoredThroughTheAgent()
     {
-        SetTenantCredential("onedrive");
+        Assert.StartsWith("HTTP/1.1 20", ProgramTestHelpers.SetCredential($"{Tenant}/onedrive", Tenant, "", Authorization));
         var drive = $"{Tenant}/onedrive/alice@contoso.test";
         var children = Send("GET", $"/c9/file/local/{drive}/children")!;
         Assert.Contains("\"Documents\"", children);

@@ -30,22 +30,15 @@ public class MailAgentTests : IDisposable
     {
         Directory.CreateDirectory(Path.Combine(home, "graph", "alice@contoso.test"));
         graph = new StandInProcess("GalrozaOne.Stubs.GraphServer", "Graph stand-in on", "--data", Path.Combine(home, "graph"), "--mail", Path.Combine(home, "mail"));
-        server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller:secret");
-        ProgramTestHelpers.CreateCustomer(server.Port, new PrilanixClientParameters { AllowInvalidCertificate = true });
         // the server's global values that the plug-in asks for in a session (its application's client ID and secret)
         Directory.CreateDirectory(Path.Combine(home, "server", "configuration"));
         File.WriteAllText(Path.Combine(home, "server", "configuration", "AzureClientID"), "galroza-test-client");
         File.WriteAllText(Path.Combine(home, "server", "configuration", "AzureSecretID"), "galroza-test-secret");
-        Directory.CreateDirectory(Path.Combine(home, "config", "galroza.one"));
-        File.WriteAllText(Path.Combine(home, "config", "galroza.one", "Agent.conf"), $"Configuration.Servers=127.0.0.1:{server.Port}\nNetwork.AllowInvalidCertificate=true\n");
-        var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Agent", home, $"--parent-pid={Environment.ProcessId}");
-        startInfo.Environment["GALROZAONE_AZURE_GRAPH_URI"] = $"http://127.0.0.1:{graph.Port}/v1.0/";
-        startInfo.Environment["GALROZAONE_AZURE_LOGIN_URI"] = $"http://127.0.0.1:{graph.Port}/";
-        agent = Process.Start(startInfo)!;
-        agent.BeginOutputReadLine();
-        for (var attempt = 0; attempt < 180 && AgentTests.Send(11, "GET", "/a9/status") == null; attempt++)
-            Thread.Sleep(500);
-        AgentTests.Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
+        agent = ProgramTestHelpers.StartAgentWithCustomer(home, out server, startInfo =>
+        {
+            startInfo.Environment["GALROZAONE_AZURE_GRAPH_URI"] = $"http://127.0.0.1:{graph.Port}/v1.0/";
+            startInfo.Environment["GALROZAONE_AZURE_LOGIN_URI"] = $"http://127.0.0.1:{graph.Port}/";
+        });
     }
 
     public void Dispose()
@@ -97,13 +90,7 @@ public class MailAgentTests : IDisposable
         WriteMessage("Inbox", "Lunch", "Noon?");
         WriteMessage("Projects", "Kick-off", "Monday at nine.");
         var original = ReadMailbox();
-        // the tenant's credential (the tenant as user name), sealed with the session's certificate as the engine sends it
-        var answer = Send("GET", "/c9/information/session/certificate");
-        var certificate = X509CertificateUtility.FromBase64Line(answer[(answer.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4)..].Trim().Trim('"'))!;
-        var secret = new InSecret<SerializableNetworkCredential>(new SerializableNetworkCredential(Tenant, ""), certificate);
-        using var credential = new MemoryStream();
-        MimeSerializer.Default.Serialize(credential, secret, secret.GetType(), new System.Net.Mime.ContentType("application/json"));
-        Assert.StartsWith("HTTP/1.1 20", Send("PUT", $"/c9/file/local/{Tenant}/outlook/credential", Encoding.UTF8.GetString(credential.ToArray())));
+        Assert.StartsWith("HTTP/1.1 20", ProgramTestHelpers.SetCredential($"{Tenant}/outlook", Tenant, "", Authorization));
 
         var mailbox = $"{Tenant}/outlook/alice@contoso.test";
         var folders = Send("GET", $"/c9/file/local/{mailbox}/children");

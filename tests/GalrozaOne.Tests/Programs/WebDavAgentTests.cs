@@ -32,15 +32,7 @@ public class WebDavAgentTests : IDisposable
         File.WriteAllBytes(Path.Combine(share, "docs", "b.bin"), RandomNumberGenerator.GetBytes(200_000));
         File.WriteAllText(Path.Combine(share, "docs", "sub", "c.txt"), "in the sub-folder");
         webDav = new StandInProcess("GalrozaOne.Stubs.WebDavServer", "WebDAV server stand-in on", "--root", share, "--user", "alice:secret");
-        server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller:secret");
-        ProgramTestHelpers.CreateCustomer(server.Port, new PrilanixClientParameters { AllowInvalidCertificate = true });
-        Directory.CreateDirectory(Path.Combine(home, "config", "galroza.one"));
-        File.WriteAllText(Path.Combine(home, "config", "galroza.one", "Agent.conf"), $"Configuration.Servers=127.0.0.1:{server.Port}\nNetwork.AllowInvalidCertificate=true\n");
-        agent = Process.Start(ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Agent", home, $"--parent-pid={Environment.ProcessId}"))!;
-        agent.BeginOutputReadLine();
-        for (var attempt = 0; attempt < 240 && AgentTests.Send(11, "GET", "/a9/status") == null; attempt++)
-            Thread.Sleep(500);
-        AgentTests.Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
+        agent = ProgramTestHelpers.StartAgentWithCustomer(home, out server);
     }
 
     public void Dispose()
@@ -55,15 +47,9 @@ public class WebDavAgentTests : IDisposable
     private static string? Send(string method, string path, string? body = null, string headers = "")
         => AgentTests.Send(41, method, path, body, "application/json", Authorization + headers);
 
-    /// <summary>The server's credential (at its host and protocol), sealed with the session's certificate as the engine sends it.</summary>
+    /// <summary>The server's credential (at its host and protocol)</summary>
     private void SetCredential(string password)
-    {
-        var answer = Send("GET", "/c9/information/session/certificate")!;
-        var certificate = X509CertificateUtility.FromBase64Line(answer[(answer.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4)..].Trim().Trim('"'))!;
-        var secret = new InSecret<SerializableNetworkCredential>(new SerializableNetworkCredential("alice", password), certificate);
-        var body = $"{{\"Key\":\"{System.Convert.ToBase64String(secret.EncryptedKey)}\",\"Data\":\"{System.Convert.ToBase64String(secret.EncryptedData)}\"}}";
-        Assert.StartsWith("HTTP/1.1 20", Send("PUT", $"/c9/file/local/localhost:{webDav.Port}/http/credential", body));
-    }
+        => Assert.StartsWith("HTTP/1.1 20", ProgramTestHelpers.SetCredential($"localhost:{webDav.Port}/http", "alice", password, Authorization));
 
     private void AssertSameFiles(string restored)
     {
