@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using GalrozaOne.Information;
 using GalrozaOne.Information.Platform;
 using GalrozaOne.IO.FS9;
+using GalrozaOne.Log;
 using GalrozaOne.MacOs.IO.FS9;
+using GalrozaOne.MacOs.Scheduler;
+using GalrozaOne.MetaAssembly.One;
 using GalrozaOne.Reflection;
+using GalrozaOne.Scheduler;
 using Xunit;
 
 namespace GalrozaOne.Tests.Platform;
@@ -40,12 +44,49 @@ public class MacFileSystemTests
     }
 
     /// <summary>
-    /// On macOS, PlatformProvider holds GalrozaOne.Common.MacOS and GalrozaOne.Common: the local file system comes from them.
+    /// On the macOS kernel, PlatformProvider's own assembly list takes the Unix module after the macOS one: the system
+    /// logger (which every backup and restore writes its end to) and the scheduled tasks of the report's and updater's
+    /// --install come from it, the tasks through the launchd provider.
+    /// </summary>
+    [Fact]
+    public void OnMacOsTheUnixModuleGivesTheSystemLoggerAndTheScheduler()
+    {
+        var home = Directory.CreateTempSubdirectory("galroza-macos-").FullName;
+        try
+        {
+            var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Tests", home, $"{typeof(MacFileSystemTests).FullName}.{nameof(LoggerAndSchedulerOfMacOs)}");
+            startInfo.RedirectStandardError = true;
+            using var process = System.Diagnostics.Process.Start(startInfo)!;
+            var error = process.StandardError.ReadToEndAsync();
+            process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(120_000));
+            Assert.True(process.ExitCode == 0, error.Result);
+        }
+        finally
+        {
+            Directory.Delete(home, true);
+        }
+    }
+
+    private static void LoggerAndSchedulerOfMacOs()
+    {
+        typeof(PlatformProvider).GetField("_platform", BindingFlags.Static | BindingFlags.NonPublic)!
+            .SetValue(null, (OSKernelType.MacOS, OSDistributionType.Default));
+        Assert.Equal("SyslogLogger", PlatformProvider.GetImplementation<ISystemLogger>().GetType().Name);
+        using var one = new OneFactory();
+        var scheduler = one.Get<IScheduledTaskProvider>();
+        Assert.Equal("CrondirTaskProvider", scheduler.GetType().Name);
+        var providers = (IEnumerable<object>)scheduler.GetType().GetMethod("GetTaskProviders", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(scheduler, null)!;
+        Assert.IsType<LaunchctlScheduledTaskProvider>(Assert.Single(providers));
+    }
+
+    /// <summary>
+    /// On macOS, PlatformProvider holds GalrozaOne.Common.MacOS, GalrozaOne.Common.Unix and GalrozaOne.Common: the local file system comes from them.
     /// </summary>
     private static void LocalFileSystemOfMacOs()
     {
-        typeof(PlatformProvider).GetField("_platformAssemblyList", BindingFlags.Static | BindingFlags.NonPublic)!
-            .SetValue(null, ImmutableArray.Create(typeof(MacOsFileSystem9).Assembly, typeof(PlatformProvider).Assembly));
+        typeof(PlatformProvider).GetField("_platform", BindingFlags.Static | BindingFlags.NonPublic)!
+            .SetValue(null, (OSKernelType.MacOS, OSDistributionType.Default));
         var fs = UnifiedFileSystem9.Local;
         var special = fs.AsService<ISpecialDirectoriesFileSystem9>()!;
         var home = EntryPath.FromUnix(Environment.GetEnvironmentVariable("HOME"));

@@ -88,7 +88,7 @@ public static class PlatformProvider
     /// <param name="assembly">The assembly.</param>
     private static IEnumerable<Assembly> GetChainAssemblies(Assembly assembly)
     {
-        // Probe order is distribution, then kernel, then Unix for Linux or Unix kernels, with the
+        // Probe order is distribution, then kernel, then Unix for Linux, Unix or macOS kernels, with the
         // calling assembly last; implementation lookup takes the first assembly in this order that
         // has a match, so a distribution module overrides kernel and Unix modules, which override
         // the base assembly.
@@ -120,7 +120,7 @@ public static class PlatformProvider
         if (Distribution != OSDistributionType.Default)
             yield return Distribution;
         yield return Kernel;
-        if (Kernel is OSKernelType.Linux or OSKernelType.Unix)
+        if (Kernel is OSKernelType.Linux or OSKernelType.Unix or OSKernelType.MacOS)
             yield return OSKernelType.Unix;
     }
 

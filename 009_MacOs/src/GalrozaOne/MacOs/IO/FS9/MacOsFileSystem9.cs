@@ -30,6 +30,9 @@ public class MacOsFileSystem9 : PosixFileSystem9, ISpecialDirectoriesFileSystem9
     private EntryPath productDirectory;
     private EntryPath toolDirectory;
 
+    /// <summary>UTIME_OMIT of macOS (sys/stat.h) is -2, where Linux has (1 &lt;&lt; 30) - 2</summary>
+    static MacOsFileSystem9() => UtimeOmit = -2;
+
     /// <summary>
     /// Initializes a new instance of the <see cref="MacOsFileSystem9"/> class.
     /// </summary>

@@ -362,6 +362,11 @@ public abstract partial class PosixFileSystem9
         => SetTimestamps(path, version, setAttributes, removeAttributes, null, lastWriteTime, transactionSource, identitySource);
 
     /// <summary>
+    /// The nanoseconds that leave a time as it is (UTIME_OMIT): Linux's value; a platform with another sets its own.
+    /// </summary>
+    protected static long UtimeOmit = (1L << 30) - 2;
+
+    /// <summary>
     /// Access and modification times to set on an entry, now or when its stream is closed.
     /// </summary>
     private sealed class TimesState
@@ -383,7 +388,7 @@ public abstract partial class PosixFileSystem9
         {
             // UTIME_OMIT leaves the time as it is
             if (!dateTime.HasValue)
-                return new Timespec { tv_sec = 0, tv_nsec = (1L << 30) - 2 };
+                return new Timespec { tv_sec = 0, tv_nsec = UtimeOmit };
             var ticks = dateTime.Value.ToUniversalTime().Ticks - DateTime.UnixEpoch.Ticks;
             return new Timespec { tv_sec = ticks / TimeSpan.TicksPerSecond, tv_nsec = ticks % TimeSpan.TicksPerSecond * 100 };
         }
