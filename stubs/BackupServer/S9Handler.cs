@@ -213,7 +213,7 @@ public sealed class S9Handler
         }
         if (area == "strategy" && parts.Length >= 4 && parts[3] == "space")
         {
-            // the allowed space set for the account (a parameter: no strategy gives one here), kept in its folder
+            // the allowed space set for the account (a parameter), kept in its folder
             var file = Path.Combine(_accounts.GetDirectory(account), "allowed-space");
             if (parts.Length == 5 && parts[4] == "allowed" && method == "PUT")
             {
@@ -227,8 +227,13 @@ public sealed class S9Handler
             }
             if (parts.Length == 4 && method == "GET")
             {
-                var space = new JObject { ["Account"] = ToAccountName(account), ["AllowedOrigin"] = "Parameter" };
-                if (File.Exists(file))
+                // the strategy's value (Account.AllowedSpace of the account's configuration in its keyrings) comes before the parameter
+                var strategy = ReadLines(Path.Combine(_accounts.GetDirectory(account), "keyrings", "BackupAgent[PS].conf"))
+                    .FirstOrDefault(l => l.StartsWith("Account.AllowedSpace:", StringComparison.Ordinal))?["Account.AllowedSpace:".Length..];
+                var space = new JObject { ["Account"] = ToAccountName(account), ["AllowedOrigin"] = strategy == null ? "Parameter" : "Strategy" };
+                if (strategy != null)
+                    space["Allowed"] = JToken.Parse(strategy);
+                else if (File.Exists(file))
                     space["Allowed"] = new JObject { ["Value"] = long.Parse(await File.ReadAllTextAsync(file), CultureInfo.InvariantCulture) };
                 await JsonAsync(context, new JArray(space), "application/json");
                 return;

@@ -186,12 +186,12 @@ public class AgentTests : IDisposable
         Assert.StartsWith("HTTP/1.1 200", Send(41, "GET", "/c9/information/network", headers: authorization));
         // path filters of the agent's own configuration (no edit set)
         Assert.StartsWith("HTTP/1.1 20", Send(41, "PUT", $"/c9/configuration/filters/localhost/file{home}", "{\"Exclusion\":[\"*.tmp\"]}", "application/json", authorization));
-        // the account's allowed space, stored by the backup server
-        Assert.StartsWith("HTTP/1.1 20", Send(41, "PUT", "/c9/strategy/reseller-customer/allowed-space", "5000000", "application/json", authorization));
-        using (var reseller = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(new CoreAuthenticationKey("reseller", new AuthenticationKey("secret")),
-                   new ServerNodes(new[] { ServerNode.FromServerName("127.0.0.1:" + server!.Port) })), new PrilanixClientParameters { AllowInvalidCertificate = true }))
-            reseller.AsService<IAdministrationPrilanixApi9>().SetAllowedSpace(7000000, ProgramTestHelpers.Customer);
-        Assert.Contains("7000000", Send(41, "GET", "/c9/strategy/reseller-customer/allowed-space", headers: authorization));
+        // the account's allowed space, set in its strategy configuration on the backup server, read back with its origin, then deleted
+        var space = "/c9/strategy/reseller-customer/allowed-space";
+        Assert.StartsWith("HTTP/1.1 20", Send(41, "PUT", space, "5000000", "application/json", authorization));
+        Assert.Contains("\"FromStrategy\":5000000", Send(41, "GET", space, headers: authorization));
+        Assert.StartsWith("HTTP/1.1 20", Send(41, "DELETE", space, headers: authorization));
+        Assert.Contains("\"FromStrategy\":null", Send(41, "GET", space, headers: authorization));
         // the versions that the download server offers
         Assert.Contains("99.1.17500.3", Send(41, "GET", "/c9/information/online/version", headers: authorization));
         Assert.Contains("99.1.17500.3", Send(41, "GET", "/c9/agent/versions", headers: authorization));
