@@ -214,6 +214,28 @@ public class EngineTests
     }
 
     [Fact]
+    public void AnAccountRefusedForItsPasswordLeavesTheAgentUnconfigured()
+    {
+        var home = Directory.CreateTempSubdirectory("galroza-engine-").FullName;
+        try
+        {
+            using var server = new StandInProcess("GalrozaOne.Stubs.BackupServer", "Backup server stand-in listening", "--data", Path.Combine(home, "server"), "--account", "reseller-customer:pw");
+            var configuration = Path.Combine(home, "config", "galroza.one", "Agent.conf");
+            Directory.CreateDirectory(Path.GetDirectoryName(configuration)!);
+            File.WriteAllText(configuration, "Network.AllowInvalidCertificate=true\n");
+            Assert.Contains("Can’t create account", RunEngineIn(home, $"'--account=reseller>customer@127.0.0.1:{server.Port}' --password=wrong"));
+            Assert.Equal("Network.AllowInvalidCertificate=true\n", File.ReadAllText(configuration));
+            // so the next --account is not taken for a second one
+            Assert.DoesNotContain("Can’t create account", RunEngineIn(home, $"'--account=reseller>customer@127.0.0.1:{server.Port}' --password=pw"));
+            Assert.Contains("Account: reseller-customer", File.ReadAllText(configuration));
+        }
+        finally
+        {
+            Directory.Delete(home, true);
+        }
+    }
+
+    [Fact]
     public void RemoteUsersReachTheEngineThroughTheRelayOfTheAccountsBackupServer()
     {
         var home = Directory.CreateTempSubdirectory("galroza-engine-").FullName;

@@ -1,3 +1,4 @@
+using System.Security.Authentication;
 using GalrozaOne.Core.Configuration.Stack;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.MetaAssembly.One;
@@ -40,9 +41,10 @@ public partial class AgentConfiguration
     /// <summary>
     /// Sets the agent up with an account and its password, as <see cref="AgentBootConfiguration.TrySetupAccountWithPassword"/>
     /// does; a host given with the account becomes the servers override first, so the account is loaded from it.
+    /// An account the server refuses leaves the configuration as it was.
     /// </summary>
-    /// <returns><c>true</c> when the agent now has its account.</returns>
-    public static bool SetupAccountWithPassword(string userName, string password, string? host)
+    /// <exception cref="AuthenticationException">The server refused the account.</exception>
+    public static void SetupAccountWithPassword(string userName, string password, string? host)
     {
         // Only the first parser that yields a name is used.
         var accountName = AccountNameFormatter.FindParsers(userName).Select(p => p.TryParse(userName)).FirstOrDefault(n => n != null)
@@ -52,8 +54,8 @@ public partial class AgentConfiguration
         var agent = factory.Get<AgentConfiguration>();
         if (!string.IsNullOrEmpty(host))
             agent.ServersOverride = new HashSet<string>(agent.ServersOverride ?? Enumerable.Empty<string>()) { host };
-        var configured = agent.TrySetupAccountWithPassword(accountName, password);
+        if (!agent.TrySetupAccountWithPassword(accountName, password))
+            throw new AuthenticationException($"Account {accountName} refused");
         aggregate.Commit();
-        return configured;
     }
 }
