@@ -24,7 +24,8 @@ namespace GalrozaOne.Core.Log
         /// A sub-event of a dynamic event is the member of the parent's sub-event enum that its name ends with: it is
         /// numbered and named by that member, as the parent's Get and RawSubEvent look it up. The assessment of a
         /// transfer is of the Information kind and its entries of the Details kind, the kinds the reports load them by;
-        /// the other events take their parent's. Every event is registered, so that it is found by its ID.
+        /// the other events take their parent's. Levels are taken so as well, but for errors, failures and hot entries
+        /// (below). Every event is registered, so that it is found by its ID.
         /// </summary>
         static CoreEvent9()
         {
@@ -62,7 +63,11 @@ namespace GalrozaOne.Core.Log
                     nameof(TransferEntry) => Log9Kind.Details,
                     _ => null
                 };
-                var descriptor = (Log9Event)global::System.Activator.CreateInstance(field.FieldType, parent, id, friendlyName, null, null, kind)!;
+                // an event named an error or a failure is of the Error level; a hot (Open) one, which its descriptions link to
+                // the warnings about hot backup, of the Warning level unless its parent's is higher; the others take their parent's
+                Log9Level? level = namePart.EndsWith("Error") || namePart.EndsWith("Failure") ? Log9Level.Error
+                    : namePart == "Open" && ((Log9EventDescriptor)parent).Level < Log9Level.Warning ? Log9Level.Warning : null;
+                var descriptor = (Log9Event)global::System.Activator.CreateInstance(field.FieldType, parent, id, friendlyName, null, level, kind)!;
                 field.SetValue(null, EventRegistry.Add(descriptor));
                 declared[field.Name] = descriptor;
                 branch ??= descriptor;

@@ -1,14 +1,18 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using GalrozaOne.Core.Log;
+using GalrozaOne.Core.Objects;
 using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Core.Security.Keyrings;
+using GalrozaOne.Log;
 using GalrozaOne.Reflection;
 using GalrozaOne.Security.Certificates;
 using GalrozaOne.Security.Secret;
@@ -216,8 +220,36 @@ public class AgentTests : IDisposable
         Assert.Contains("server@example.org", Send(41, "GET", "/c9/configuration/report/transfer", headers: authorization));
     }
 
+    [Fact]
+    public void AFileTheAgentMayNotReadIsCountedAsAnErroneousEntryAndEndsItsBackupAtErrorLevel()
+    {
+        StartAgent(StartServerWithCustomer());
+        Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
+        var source = Directory.CreateDirectory(Path.Combine(home, "src")).FullName;
+        File.WriteAllText(Path.Combine(source, "a.txt"), "readable");
+        File.WriteAllText(Path.Combine(source, "b.txt"), "root's own");
+        File.SetUnixFileMode(source, (UnixFileMode)0x1FF);
+        File.SetUnixFileMode(Path.Combine(source, "a.txt"), (UnixFileMode)0x1FF);
+        // b.txt is the test's own (root), mode 600: the agent, as nobody, may not read it
+        File.SetUnixFileMode(Path.Combine(source, "b.txt"), UnixFileMode.UserRead | UnixFileMode.UserWrite);
+        var authorization = "X-GalrozaOne-Authorized-Account: reseller-customer\r\n";
+        Assert.StartsWith("HTTP/1.1 201", Send(41, "PUT", $"/c9/file/selection/localhost/file{source}?include=%5B%22%22%5D&exclude=%5B%5D", headers: authorization));
+        var session = WaitForSession(Send(41, "POST", "/c9/session/backups?selection-sets=%5B%22%22%5D", headers: authorization)!, authorization);
+        // the session's lines, as the agent sends them to the backup server (every 10 s): its metrics, then its end
+        var dataLog = Path.Combine(home, "server", "accounts", "reseller-customer", "data.log");
+        Log9Entry[] entries = [];
+        for (var attempt = 0; attempt < 120 && !entries.Any(e => e.IsSameOrDescendantOf(CoreEvent9.TransferAssessmentEnd)); attempt++, Thread.Sleep(500))
+            entries = File.Exists(dataLog) ? File.ReadAllLines(dataLog).Where(l => l.Split(' ').Contains(session)).Select(Log9Entry.FromString).ToArray() : [];
+        var metrics = TransferSessionMetrics.Create(entries.Single(e => e.Event == CoreEvent9.TransferAssessmentMetricsBackup));
+        Assert.Equal(1, metrics.ErroneousProcessedEntriesCountValue);
+        Assert.Equal(1, metrics.ProcessedEntriesCountsValue![Event9Transfer.New]);
+        var end = entries.Single(e => e.IsSameOrDescendantOf(CoreEvent9.TransferAssessmentEnd));
+        Assert.Equal(CoreEvent9.TransferAssessmentEndBackupFinished, end.Event);
+        Assert.Equal(Log9Level.Error, end.Level);
+    }
+
     /// <summary>Waits until the session that a response names has run: listed in the agent's sessions, then no longer.</summary>
-    internal static void WaitForSession(string response, string authorization, string? session = null)
+    internal static string WaitForSession(string response, string authorization, string? session = null)
     {
         session ??= response[(response.LastIndexOf("\r\n\r\n", StringComparison.Ordinal) + 4)..].Trim().Trim('[', ']').Trim().Trim('"');
         Assert.NotEmpty(session);
@@ -225,5 +257,6 @@ public class AgentTests : IDisposable
             Thread.Sleep(200);
         for (var attempt = 0; attempt < 240 && Send(41, "GET", "/c9/session", headers: authorization)!.Contains(session); attempt++)
             Thread.Sleep(500);
+        return session;
     }
 }

@@ -428,9 +428,9 @@ public record TransferSessionContext : TransferSessionInformation
         if (logEntry == null)
             return;
         // An entry counts as tied to a file entry when it carries a PathValue, or a
-        // ProtectedPathValue with a Value kind; such entries go to the per-entry counters, all
-        // others to the general counters.
-        var isIOEvent = (logEntry.Kind == Log9Kind.Value &&
+        // ProtectedPathValue with the Details kind (the transfer entries' kind); such entries go to
+        // the per-entry counters, all others to the general counters.
+        var isIOEvent = (logEntry.Kind == Log9Kind.Details &&
                          logEntry.Event is ValueLog9EventDescriptor<ProtectedPathValue>)
                         || logEntry.Event is ValueLog9EventDescriptor<PathValue>;
         // Levels other than Warning, Error and Critical change no counter here but are still
