@@ -242,7 +242,8 @@ public class AgentTests : IDisposable
             entries = File.Exists(dataLog) ? File.ReadAllLines(dataLog).Where(l => l.Split(' ').Contains(session)).Select(Log9Entry.FromString).ToArray() : [];
         var metrics = TransferSessionMetrics.Create(entries.Single(e => e.Event == CoreEvent9.TransferAssessmentMetricsBackup));
         Assert.Equal(1, metrics.ErroneousProcessedEntriesCountValue);
-        Assert.Equal(1, metrics.ProcessedEntriesCountsValue![Event9Transfer.New]);
+        // a.txt is backed up; the folder is counted too when it is done before its child's failure
+        Assert.InRange(metrics.ProcessedEntriesCountsValue![Event9Transfer.New], 1, 2);
         var end = entries.Single(e => e.IsSameOrDescendantOf(CoreEvent9.TransferAssessmentEnd));
         Assert.Equal(CoreEvent9.TransferAssessmentEndBackupFinished, end.Event);
         Assert.Equal(Log9Level.Error, end.Level);
