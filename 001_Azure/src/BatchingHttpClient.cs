@@ -121,8 +121,20 @@ sealed class BatchingHttpClient : IAsyncHttpClient
             if (delay > TimeSpan.Zero)
                 GalrozaOne.Threading.Fiber.Sleep(delay);
             GalrozaOne.Log.Log9.WriteDebug($"Posting {batchRequest.Requests.Count}/{requests.Count} requests in batch");
-            var (response, batchResponse) = client.Post<BatchResponseModel>("$batch", batchRequest);
-            GraphService.CheckError(response);
+            BatchResponseModel batchResponse;
+            try
+            {
+                var (response, posted) = client.Post<BatchResponseModel>("$batch", batchRequest);
+                GraphService.CheckError(response);
+                batchResponse = posted;
+            }
+            catch (Exception ex)
+            {
+                foreach (var call in inProgress.Values.ToList())
+                    call.OnFailure(ex);
+                inProgress.Clear();
+                return okCountMax;
+            }
             // The timeout is measured from the first post. Once it has passed, retryable failures
             // are reported instead of resent. Without a timeout, retries never stop.
             bool retryOut = timeout.HasValue && GalrozaOne.Time.Now.DateTimeUtc - now > timeout.Value;
