@@ -76,7 +76,7 @@ internal static class ContentConverter
             {
                 if (typeof(TResult) == typeof(System.IO.Stream))
                 {
-                    return (TResult)(object)new System.IO.MemoryStream(isBase64 ? GalrozaOne.Utility.StringExtensions.Base64ToBytes(text) : System.Text.Encoding.ASCII.GetBytes(text));
+                    return (TResult)(object)new System.IO.MemoryStream(isBase64 ? GalrozaOne.Utility.StringExtensions.Base64ToBytes(text) : System.Text.Encoding.UTF8.GetBytes(text));
                 }
             }
         }
