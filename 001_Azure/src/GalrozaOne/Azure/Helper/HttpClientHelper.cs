@@ -48,9 +48,11 @@ namespace GalrozaOne.Azure.Helper
         {
             // A supplied handler is used as is, so the proxy and retryTimeout settings below do
             // not reach it.
+            var ownsHandler = messageHandler == null;
             if (messageHandler == null) { messageHandler = BuildMessageHandler(baseAddress, proxy, retryTimeout); }
 
-            var httpClient = new HttpClient(messageHandler) { BaseAddress = baseAddress };
+            // A supplied handler stays owned by the caller and is not disposed with this client.
+            var httpClient = new HttpClient(messageHandler, ownsHandler) { BaseAddress = baseAddress };
             // The whole-request timeout reuses retryTimeout. Without a value, HttpClient keeps its
             // default.
             if (retryTimeout.HasValue)
