@@ -66,7 +66,7 @@ namespace GalrozaOne.Azure.IO.FS9
         /// <summary>
         /// The service principal cache
         /// </summary>
-        private readonly ICache<ServiceKey, UserGraphService> userServiceCache = new MemoryCache<ServiceKey, UserGraphService>();
+        private readonly ICache<ServiceKey, UserGraphService> userServiceCache = CacheFactory.AsThreadSafe(new MemoryCache<ServiceKey, UserGraphService>());
         /// <summary>
         /// The user service
         /// </summary>
@@ -162,7 +162,7 @@ namespace GalrozaOne.Azure.IO.FS9
             if (userService != null)
                 return userService;
             // One user service per tenant and protocol is cached and built on that key's cached
-            // client. This cache is not wrapped as thread safe, unlike the client cache.
+            // client. This cache is wrapped as thread safe, like the client cache.
             return userServiceCache.Get(serviceKey, k => new(GetClient(k)));
         }
 
