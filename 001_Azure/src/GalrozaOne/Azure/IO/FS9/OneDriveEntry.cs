@@ -28,6 +28,8 @@ public class OneDriveEntry : EntryPath, IAzurePath
     private const string _sizeSerializationInfoKey = "Size";
     private const string _driveItemIDSerializationInfoKey = "DriveItemID";
     private const string _attributesSerializationInfoKey = "Attributes";
+    private const string _packageTypeSerializationInfoKey = "PackageType";
+    private const string _modifiedDateTimeOffsetSerializationInfoKey = "ModifiedDateTimeOffset";
 
     /// <summary>
     /// Initializes a new instance of the <see cref="OneDriveEntry" /> class.
@@ -74,6 +76,8 @@ public class OneDriveEntry : EntryPath, IAzurePath
         _size = info.GetValue<long>(_sizeSerializationInfoKey);
         _driveItemID = info.GetValue<string>(_driveItemIDSerializationInfoKey);
         _azurePath = info.GetValue<AzurePath>("AzurePath");
+        _packageType = info.GetValueOrDefault<string>(_packageTypeSerializationInfoKey);
+        _modifiedDateTimeOffset = info.GetValueOrDefault<int>(_modifiedDateTimeOffsetSerializationInfoKey);
     }
 
     /// <summary>
@@ -148,6 +152,8 @@ public class OneDriveEntry : EntryPath, IAzurePath
         info.AddValue2(_sizeSerializationInfoKey, GetSize());
         info.AddValue2(_driveItemIDSerializationInfoKey, GetDriveItemID());
         info.AddValue2("AzurePath", GetAzurePath());
+        info.AddValue2(_packageTypeSerializationInfoKey, _packageType);
+        info.AddValue2(_modifiedDateTimeOffsetSerializationInfoKey, _modifiedDateTimeOffset);
     }
 
     #endregion
