@@ -133,9 +133,9 @@ public class OneDriveFileSystem9 : AzureFileSystem9<OneDriveEntry>, ICopyFileSys
                     // known.
                     chunkStream.Disposing += (_, __) =>
                     {
-                        // Nothing was written, so no upload is made at all; an empty file is never
-                        // created this way.
-                        if (smallFileEntryStream.Length == 0) return;
+                        // Nothing was written, so the empty file is created with one direct
+                        // upload.
+                        if (smallFileEntryStream.Length == 0) { PutSmallFile(smallFileEntryStream, azurePath); return; }
                         // Sizes strictly below BigFileThreshold go as one direct upload; equal or
                         // larger sizes go through a chunked upload session.
                         if (smallFileEntryStream.Length < BigFileThreshold)
