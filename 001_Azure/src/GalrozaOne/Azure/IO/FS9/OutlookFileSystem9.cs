@@ -648,7 +648,7 @@ public partial class OutlookFileSystem9 : AzureFileSystem9<OutlookEntry>,
             var httpDispositionHeader = contentDispositionHeader[0].To<InternetMessageHttpHeaderField>();
             // Without a filename the part is uploaded as an inline attachment with a generated
             // name.
-            var filename = httpDispositionHeader.Tokens.Get("filename").SingleOrDefault()?.Text;
+            var filename = httpDispositionHeader.Tokens.Get("filename")?.SingleOrDefault()?.Text;
             var contentType = contentTypeHeader.First().To<InternetMessageHttpHeaderField>().Tokens.SingleValue().Text!;
             using var decodedContent = part.ReadBody().ReadDecodedBody();
             // modification-date is optional; when absent, the date text is null.
