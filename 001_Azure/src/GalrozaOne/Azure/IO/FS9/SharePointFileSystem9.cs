@@ -164,7 +164,7 @@ namespace GalrozaOne.Azure.IO.FS9
 
             OneDriveEntry CreateChild(Drive d)
             {
-                var p = entryPath / d.Name;
+                var p = entryPath / d.EntryName;
                 // Drive entries get no item ID and size 0. Their Azure path comes from
                 // ToAzurePath, which looks up the drive ID by name.
                 return new OneDriveEntry(null, p, d.Attributes, null, 0, null, ToAzurePath(p), null, 1);
