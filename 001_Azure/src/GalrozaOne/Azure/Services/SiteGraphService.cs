@@ -48,8 +48,8 @@ public class SiteGraphService : GraphService, ISiteService
 
     IReadOnlyCollection<Site> GetAllSitesByNameInternal()
     {
-        // Plain ToDictionary here throws if the listing returns the same id twice.
-        var sites = QueryValues<Site>("sites").ToDictionary(o => o.Id);
+        // The safe dictionary keeps each id once if the listing returns the same id twice.
+        var sites = QueryValues<Site>("sites").ToSafeDictionary(o => o.Id);
         var searchSites = GetSearchAllSites(sites);
         var allSites = sites.Values.Concat(searchSites.Values);
         // Search results often repeat sites from the plain listing, so the merge is keyed by id to
