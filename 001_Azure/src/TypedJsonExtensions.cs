@@ -25,7 +25,7 @@ internal static class TypedJsonExtensions
             else
             {
                 // Concrete collection types need a public constructor accepting this enumeration.
-                return System.Activator.CreateInstance(type, new object[] { items });
+                return System.Activator.CreateInstance(type, new object[] { GalrozaOne.Utility.EnumerableExtensions.ToTypedEnumeration(items, itemType) });
             }
         }
         if (typeof(GalrozaOne.Azure.Models.MappedObject).IsAssignableFrom(type))
