@@ -196,8 +196,9 @@ public partial class LinuxServiceController : IServiceController
         int NextRandomFile() => RandomGenerator.GenerateInt(1000000000);
 
         var dir = Path.Combine(temp, prefix + NextRandomFile());
-        // Fails if the directory already exists.
-        Directory.CreateDirectory(dir);
+        // Fails if the directory already exists; created owner-only (0700).
+        if (Syscall.mkdir(dir, FilePermissions.S_IRWXU) != 0)
+            throw new IOException($"Cannot create directory “{dir}”");
         try
         {
             var setupPath = ExtractResource("setup.sh", dir, appName, appPath, appArgs, appDesc, dependencies);
