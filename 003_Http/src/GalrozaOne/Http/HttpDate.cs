@@ -36,7 +36,7 @@ namespace GalrozaOne.Http
         /// </summary>
         /// <param name="dateTime">The date time.</param>
         /// <returns></returns>
-        public static string ToString(DateTime dateTime) => dateTime.ToString("R");
+        public static string ToString(DateTime dateTime) => (dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime).ToString("R");
 
         /// <summary>
         /// Converts date to string, HTTP-compliant.
