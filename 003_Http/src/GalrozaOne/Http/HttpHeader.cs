@@ -418,7 +418,7 @@ public abstract class HttpHeader
     /// <param name="weight">The weight.</param>
     public void SetHeader(string header, string value, double weight)
     {
-        var preferences = GetPreferences(GetHeader(header)).ToList();
+        var preferences = GetHeaderPreferences(header).ToList();
         // Values are matched case-insensitively. On a match only the q parameter is replaced and
         // any other parameters are kept.
         var indexOfExistingValue = preferences.FindIndex(_ => string.Equals(_.Value, value, StringComparison.OrdinalIgnoreCase));
