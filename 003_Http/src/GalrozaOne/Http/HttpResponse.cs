@@ -260,9 +260,9 @@ public partial class HttpResponse : HttpContent, IFormattable
     {
         // Read once so the null and zero checks below test the same value.
         var contentLength = ContentLength;
-        // Null or zero length skips reading; otherwise the body is drained so the stream is placed
+        // Zero length skips reading; otherwise (including no length) the body is drained so the stream is placed
         // after it.
-        if (contentLength is > 0)
+        if (contentLength != 0)
             ContentStream?.CopyTo(Stream.Null);
     }
     #endregion
