@@ -294,9 +294,12 @@ public partial class HttpServer : IDisposable
                     return httpResponse;
                 }
             } catch (ThreadInterruptedException) {
+                throw;
             } catch (HttpTransportException) {
+                throw;
             } catch (Exception exception) {
                 _logger?.Invoke(HttpLogLevel.Error, $"Unexpected exception in HTTP server: {exception}");
+                throw;
             }
         }
 
