@@ -109,18 +109,17 @@ namespace GalrozaOne.Http.IO.ContentStream
             if (contentDigest.Length == 0)
                 return null;
             // Each header value may list several comma-separated "name=base64" entries. Entries
-            // without exactly one '=' or with unknown names are skipped, and each one left wraps
-            // the stream in a reader that checks that digest. Base64 with '=' padding splits into
-            // more than two parts and is skipped as well.
+            // without an '=' or with unknown names are skipped, and each one left wraps
+            // the stream in a reader that checks that digest. Only the first '=' separates the
+            // name, so base64 '=' padding stays part of the digest.
             return contentDigest
                 .Select(v => new { MediaType = v, Algorithms = v.Split(',') })
                 .SelectMany(v => v.Algorithms, (v, a) => new { v.MediaType, Algorithm = a })
-                .Select(v => new { v.MediaType, Split = v.Algorithm.Split('=') })
+                .Select(v => new { v.MediaType, Split = v.Algorithm.Split('=', 2) })
                 .Where(v => v.Split.Length == 2)
-                .Select(v => new { v.Split, Digest = Convert.FromBase64String(v.Split[1]) })
-                .Select(v => new { v.Digest, Algorithm = CreateHash(v.Split[0]) })
+                .Select(v => new { v.Split, Algorithm = CreateHash(v.Split[0]) })
                 .Where(v => v.Algorithm != null)
-                .Select(v => new { Algorithm = v.Algorithm!, v.Digest })
+                .Select(v => new { Algorithm = v.Algorithm!, Digest = Convert.FromBase64String(v.Split[1]) })
                 .Aggregate(sourceStream, (s, v) => new HashContentReaderStream(s, v.Algorithm, v.Digest));
         }
 
