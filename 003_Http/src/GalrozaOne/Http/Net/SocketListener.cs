@@ -27,6 +27,7 @@ public class SocketListener : IDisposable, IListener
     private int _acceptingSockets;
     private int _acceptedSockets;
     private Func<long, DateTime, bool>? _expiry;
+    private volatile bool _stopped;
 
     /// <summary>
     ///     Initializes a new instance of the <see cref="SocketListener" /> class.
@@ -104,6 +105,7 @@ public class SocketListener : IDisposable, IListener
                     s.Dispatch(accepted, s.Ssl, Inactivity);
                 }
                 catch { }
+                finally { EndInactivity(); }
             });
         }
         catch (ThreadInterruptedException) { throw; }
@@ -216,6 +218,7 @@ public class SocketListener : IDisposable, IListener
     /// </summary>
     public virtual void Dispose()
     {
+        StopListen();
     }
 
     private static bool IsIPv6Supported()
@@ -279,6 +282,7 @@ public class SocketListener : IDisposable, IListener
     /// <param name="threadNameSuffix">The thread name suffix.</param>
     protected void CreateListener(ListenerConnect dispatch, string threadNameSuffix = "")
     {
+        _stopped = false;
         if (_useThreadWatchdog)
             _listeners.AddRange(_endPoints.Select(endPoint => SafeStartThread($"WatchListener {endPoint.IPEndPoint}{threadNameSuffix}",
                 () =>
@@ -438,8 +442,8 @@ public class SocketListener : IDisposable, IListener
         {
             var t = Thread.CurrentThread;
             var id = t.ManagedThreadId;
-            // Entries are keyed by managed thread id. A pooled thread that serves many connections
-            // reuses one entry, and touching it refreshes the idle clock for whichever connection
+            // Entries are keyed by managed thread id. An entry lasts until the dispatch on that
+            // thread returns, and touching it refreshes the idle clock for whichever connection
             // it serves now.
             if (!_threadInactivity.TryGetValue(id, out var item))
                 _threadInactivity[id] = item = new InactivityItem(t);
@@ -500,6 +504,12 @@ public class SocketListener : IDisposable, IListener
                     catch (ThreadInterruptedException) { }
                 }, false);
         }
+    }
+
+    private void EndInactivity()
+    {
+        lock (_threadInactivity)
+            _threadInactivity.Remove(Thread.CurrentThread.ManagedThreadId);
     }
 
     private Socket CreateListenerSocket(EndPoint endPoint)
@@ -585,6 +595,7 @@ public class SocketListener : IDisposable, IListener
     {
         // Listener threads are stopped before their sockets are released. Otherwise a running
         // listener would see the closed socket and bind a new one.
+        _stopped = true;
         _listeners.ForEach(l => QuitThread(l));
         _listeners.Clear();
         lock (_endPointSockets)
@@ -605,7 +616,7 @@ public class SocketListener : IDisposable, IListener
         long lastSequenceNumber = -1;
         Socket? lastSocket = null;
         var wakeupInterval = TimeSpan.FromSeconds(60);
-        while (true)
+        while (!_stopped && listenerThread.IsAlive)
         {
             // Calling this may also replace the socket when the Expiry rule says it is too old.
             CreateListenerSocket(endPoint, out var socketTime);
@@ -638,7 +649,7 @@ public class SocketListener : IDisposable, IListener
             // thread for the listener's lifetime.
             StartThread($"Wd{endPoint.IPEndPoint.ToDisplayString()}", ManageListenerExpiry, endPoint, myThread);
         }
-        while (true)
+        while (!_stopped)
             try
             {
                 s = CreateListenerSocket(endPoint, out var listenerSocketTime);
@@ -648,7 +659,7 @@ public class SocketListener : IDisposable, IListener
                     // change only when an accept has returned since its last wake-up.
                     listenerSocketTime.SequenceNumber++;
                     acceptedSocket = s.Accept();
-                    StartThread($"Ss{s.RemoteEndPoint!.ToDisplayString()}", args =>
+                    StartThread($"Ss{acceptedSocket.RemoteEndPoint?.ToDisplayString()}", args =>
                         {
                             try
                             {
@@ -660,12 +671,13 @@ public class SocketListener : IDisposable, IListener
                             }
                             catch (ObjectDisposedException) { }
                             catch (Exception) { }
+                            finally { EndInactivity(); }
                         }, new AcceptState { Socket = acceptedSocket, Dispatch = dispatch, Ssl = endPoint.Ssl }
                     );
                 }
             }
             catch (ThreadInterruptedException) { break; }
-            catch (ObjectDisposedException) { ReleaseListenerSocket(endPoint); }
+            catch (ObjectDisposedException) { if (_stopped) break; ReleaseListenerSocket(endPoint); }
             catch (Exception) { }
     }
 
