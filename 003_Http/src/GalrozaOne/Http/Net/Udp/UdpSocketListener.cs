@@ -87,6 +87,10 @@ public class UdpSocketListener : SocketListener5<ListenerRecv>
                     // may happen on port re assignment
                     socket = GetEndPointSocket(endPoint, out _, SocketType.Dgram, ProtocolType.Udp);
                 }
+                catch (Exception ex) when (socket != null)
+                {
+                    Logger(HttpLogLevel.Error, $"udp message handling failed: {ex}");
+                }
             }
             // Reached only after an interrupt breaks the loop.
             socket.Dispose();
