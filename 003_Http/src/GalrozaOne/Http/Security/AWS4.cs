@@ -44,6 +44,7 @@ namespace GalrozaOne.Http.Security
         public static string GetAWS4HashedCanonicalRequest(this HttpRequest httpRequest, string hashName, AWS4Parameters parameters)
         {
             using HashAlgorithm hashAlgorithm = GetHashAlgorithmByName(hashName);
+            string requestHash = httpRequest.GetAWS4RequestHash(hashName);
             // The blank line after the headers is required: the canonical headers block ends with
             // a newline of its own, then the signed header list follows. Header order and signed
             // header list both come from GetSortedCanonicalHeaders, so they always agree. Raw
@@ -55,7 +56,7 @@ namespace GalrozaOne.Http.Security
                                              {httpRequest.GetCanonicalHeaders()}
 
                                              {httpRequest.GetAWS4SignedHeaders()}
-                                             {httpRequest.GetAWS4RequestHash(hashName)}
+                                             {requestHash}
                                              """;
             // The hex string is lowercase or uppercase as ToHexString produces it; the service
             // compares this value inside the string to sign, so the casing must match what the
@@ -322,7 +323,7 @@ namespace GalrozaOne.Http.Security
                 : httpRequest.GetRequestHash(hashName);
             requestHash = hash.ToHexString();
             // Writing the header here mutates the request while building the canonical request,
-            // after the header list for this canonical request was already read.
+            // before the header list for this canonical request is read.
             httpRequest.SetHeader(contentHeader, requestHash);
             return requestHash;
         }
@@ -413,7 +414,7 @@ namespace GalrozaOne.Http.Security
                 return "";
             // Parameters are sorted by name, then value, before encoding, so duplicate names keep
             // a stable order.
-            return string.Join("&", queryParameters.OrderBy(qp => qp.Name).ThenBy(qp => qp.Value).Select(qp => qp.GetEncoded(parameters.QueryEncoding)));
+            return string.Join("&", queryParameters.OrderBy(qp => qp.Name, StringComparer.Ordinal).ThenBy(qp => qp.Value, StringComparer.Ordinal).Select(qp => qp.GetEncoded(parameters.QueryEncoding)));
         }
 
         /// <summary>
@@ -423,8 +424,7 @@ namespace GalrozaOne.Http.Security
         /// <returns></returns>
         private static string GetCanonicalHeaders(this HttpRequest httpRequest)
         {
-            // Each header value becomes its own "name:value" line; repeated headers give repeated
-            // lines with the same name.
+            // Each header becomes one "name:value" line; several values are joined with commas.
             return string.Join("\n", httpRequest.GetSortedCanonicalHeaders().Select(h => h.Key + ":" + h.Value));
         }
 
@@ -437,9 +437,12 @@ namespace GalrozaOne.Http.Security
             // The fixed list is merged with every x-amz- header, lowercased and sorted ordinally
             // by default string order; names with no value on the request yield nothing and are
             // left out of the signed header list.
-            foreach (string name in SignedRequestHeaders.Concat(httpRequest.Tags.Where(h => h.StartsWith("x-amz-", StringComparison.OrdinalIgnoreCase)).Select(h => h.ToLower())).OrderBy(h => h))
-                foreach (string value in httpRequest.GetHeaders(name, false))
-                    yield return new KeyValuePair<string, string>(name, value);
+            foreach (string name in SignedRequestHeaders.Concat(httpRequest.Tags.Where(h => h.StartsWith("x-amz-", StringComparison.OrdinalIgnoreCase)).Select(h => h.ToLower())).Distinct().OrderBy(h => h, StringComparer.Ordinal))
+            {
+                string[] values = httpRequest.GetHeaders(name, false).ToArray();
+                if (values.Length > 0)
+                    yield return new KeyValuePair<string, string>(name, string.Join(",", values));
+            }
         }
 
         /// <summary>
@@ -449,8 +452,7 @@ namespace GalrozaOne.Http.Security
         /// <returns></returns>
         public static string GetAWS4SignedHeaders(this HttpRequest httpRequest)
         {
-            // Names repeat here if a header has several values, since one entry is produced per
-            // value.
+            // Each name appears once, even if a header has several values.
             return string.Join(";", httpRequest.GetSortedCanonicalHeaders().Select(h => h.Key));
         }
     }
