@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using GalrozaOne.Http.Utility;
 
 namespace GalrozaOne.Http.Security;
 
@@ -56,8 +57,8 @@ public class DigestClientAuthenticationModule : IHttpRequestClientModule
 		var nc = $"{++digestValue.NonceCount:x8}";
 		var cnonce = Convert.ToBase64String(RandomNumberGenerator.GetBytes(16));
 		var qop = digestValue.Parameters.GetValueOrDefault("qop");
-		// The escaped path is used both in HA2 and in the uri field, so the two always match.
-		var uriPath = Uri.EscapeDataString(httpRequest.AbsolutePathAndQuery);
+		// The request target as the request line sends it is used both in HA2 and in the uri field.
+		var uriPath = UriUtility.GetEncodedPathAndQuery(httpRequest.Uri);
 		var hash = GetHash(hashAlgorithm);
 		var ha1 = hash($"{networkCredential.UserName}:{realm}:{networkCredential.Password}", encoding);
 		if (sess)
@@ -69,7 +70,7 @@ public class DigestClientAuthenticationModule : IHttpRequestClientModule
 		else
 			throw new NotSupportedException();
 		var response = hash($"{ha1}:{nonce}:{nc}:{cnonce}:{qop}:{ha2}", encoding);
-		var opaqueText = string.IsNullOrEmpty(opaque) ? "" : "opaque=\"" + opaque + "\"";
+		var opaqueText = string.IsNullOrEmpty(opaque) ? "" : ", opaque=\"" + opaque + "\"";
 		var authorization =
 			$"Digest username=\"{networkCredential.UserName}\", realm=\"{realm}\", uri=\"{uriPath}\", algorithm={hashAlgorithm}, nonce=\"{nonce}\", nc={nc}, cnonce=\"{cnonce}\", qop={qop}, response=\"{response}\" {opaqueText}";
 		return authorization;
