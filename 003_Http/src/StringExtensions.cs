@@ -97,7 +97,8 @@ static class StringExtensions
     {
         if (url == null)
             return false;
-        return ByName(ParseQueryParameters(url), key, caseSensitive) != null;
+        var queryStart = url.IndexOf('?') + 1;
+        return ByName(ParseQueryParameters(url.Substring(queryStart)), key, caseSensitive) != null;
     }
 
     public static byte[] DecodeBase64(this string str)
@@ -122,7 +123,25 @@ static class StringExtensions
 
     public static string UrlEncode(this string str, IEnumerable<char> reservedChars, Encoding encoding)
     {
-        return string.Join("", str.Select(ch => EscapeChar(ch, reservedChars, encoding)));
+        return string.Join("", SplitCodePoints(str).Select(s => s.Length == 1
+            ? EscapeChar(s[0], reservedChars, encoding)
+            : string.Join("", (encoding ?? Encoding.UTF8).GetBytes(s).Select(b => EscapeByte(b, reservedChars)))));
+    }
+
+    static IEnumerable<string> SplitCodePoints(string str)
+    {
+        for (var i = 0; i < str.Length; i++)
+        {
+            if (char.IsHighSurrogate(str[i]) && i + 1 < str.Length && char.IsLowSurrogate(str[i + 1]))
+            {
+                yield return str.Substring(i, 2);
+                i++;
+            }
+            else
+            {
+                yield return str[i].ToString();
+            }
+        }
     }
 
     static string EscapeChar(char ch, IEnumerable<char> reservedChars, Encoding encoding)
