@@ -104,7 +104,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     private static ConfigurationSelectionSetCommand? ToSelectionSetCommand(string key, CustomEvent? sali)
     {
         // An empty command yields null, which removes the command for that key.
-        if (sali.Command.IsNullOrEmpty())
+        if (sali is null || sali.Command.IsNullOrEmpty())
             return null;
 
         return new ConfigurationSelectionSetCommand(key, sali.IgnoreResult, sali.Command!);
