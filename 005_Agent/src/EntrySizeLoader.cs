@@ -98,7 +98,7 @@ internal sealed class EntrySizeLoader : GalrozaOne.Partial.ILoader<EntryPath, Se
             var knownChildren = _fileSystem9.GetChildren(key).Read();
             var extraChildren = knownChildren.Where(h => parentState.HasChild(h.Name));
             // Children are kept only when they or something below them is selected.
-            return knownChildren.Union(extraChildren).Where(k => IsSelfOrDescendantsSelected(k, parentState));
+            return knownChildren.Union(extraChildren).Where(k => IsSelfOrDescendantsSelected(k, parentState)).ToList();
         }
         catch (FileSystem9Exception)
         {
