@@ -249,7 +249,14 @@ public abstract class Class : IID
     {
         var (method, orderedArguments) = GetMethodAndArguments(selectorName, namedExtraArguments);
         if (method.IsClass)
-            throw new InvalidOperationException("Class method invoked as instance method");
+        {
+            var argumentsNames = namedExtraArguments.EnumerateOdds().Cast<string>().ToArray();
+            var instanceMethod = Information.MethodsBySelector[selectorName].FirstOrDefault(m => !m.IsClass && m.Matches(namedExtraArguments.Length > 0, argumentsNames));
+            if (instanceMethod == null)
+                throw new InvalidOperationException("Class method invoked as instance method");
+            method = instanceMethod;
+            orderedArguments = method.GetOrderedArguments(namedExtraArguments);
+        }
         // The receiver is the given id, not this class.
         return (TResult)method.Invoke(id, orderedArguments);
     }
