@@ -21,14 +21,15 @@ namespace GalrozaOne.MacOs.ObjC.Reflection
     {
         /// <summary>
         /// Used from the character after '['. For "12^f]" it captures size "12" and element "^f".
-        /// The lazy element group ends at the first ']'.
+        /// The element group keeps nested brackets balanced and ends at the matching ']'.
         /// </summary>
-        private static readonly Regex ArrayEx = new("(?<arraySize>\\d*)(?<elementType>.*?)\\]", RegexOptions.None, TimeSpan.FromSeconds(10));
+        private static readonly Regex ArrayEx = new("(?<arraySize>\\d*)(?<elementType>(?:[^\\[\\]]|(?<open>\\[)|(?<-open>\\]))*(?(open)(?!)))\\]", RegexOptions.None, TimeSpan.FromSeconds(10));
         /// <summary>
         /// Used from the character after '{'. For "CGPoint=dd}" it captures name "CGPoint" and
-        /// definition "dd". The greedy name group runs to the last '=' before the closing brace.
+        /// definition "dd". The name group runs to the first '='; the definition keeps nested
+        /// braces balanced and ends at the matching closing brace.
         /// </summary>
-        private static readonly Regex StructEx = new("(?<structName>.*)\\=(?<structDefinition>.*?)\\}", RegexOptions.None, TimeSpan.FromSeconds(10));
+        private static readonly Regex StructEx = new("(?<structName>[^=]*)\\=(?<structDefinition>(?:[^{}]|(?<open>\\{)|(?<-open>\\}))*(?(open)(?!)))\\}", RegexOptions.None, TimeSpan.FromSeconds(10));
         /// <summary>
         /// Used from the character after 'b'. For "b5" it captures "5".
         /// </summary>
