@@ -6,7 +6,7 @@ namespace GalrozaOne.MacOs.Foundation
         public NSBundle(ObjC.id id) : base(id) { }
 
         [ExternObjC]
-        public static NSBundle InitWithPath(NSString path) => default;
+        public NSBundle InitWithPath(NSString path) => default;
         [ExternObjC]
         public static NSBundle MainBundle() => default;
 
