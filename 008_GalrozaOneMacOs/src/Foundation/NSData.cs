@@ -18,6 +18,7 @@ namespace GalrozaOne.MacOs.Foundation
         public byte[] ToArray()
         {
             var result = new byte[Length()];
+            if (result.Length == 0) return result;
             Marshal.Copy(Bytes(), result, 0, result.Length);
             return result;
         }
