@@ -58,7 +58,7 @@ sealed class MacProcessProvider : GalrozaOne.Unix.Diagnostic.UnixProcessProvider
             #!/bin/sh
 
             PATH={Environment.GetEnvironmentVariable("PATH")}
-            {processPath} {arguments.Line}
+            '{processPath.Replace("'", "'\\''")}' {arguments.Line}
 
             rm {scriptPath}
 
