@@ -131,9 +131,9 @@ public sealed class AwsChallengeClientModule : IHttpRequestClientModule
     private object? GetAuthenticationLock(HttpEnvironment environment, HttpRequest request)
     {
         var environmentBag = GetConnectionEnvironmentBag(environment, request);
-        // A null lock object is returned for the connection bag; Enter on it is relied on to be
+        // A null lock object is returned for the per-request bag; Enter on it is relied on to be
         // usable in a using block.
-        if (environmentBag == environment.Connection)
+        if (environmentBag != environment.Connection)
             return null;
         return environmentBag.Get<object>("AWS challenge lock");
     }
