@@ -219,9 +219,8 @@ namespace GalrozaOne.Core.Configuration.Stack
                 SetValue(node.Value);
                 return this;
             }
-            // The child chosen must be an ancestor of the node with no child of its own lying
-            // under the new path, so the node descends to the deepest existing level before being
-            // attached.
+            // The child chosen must hold the node's path or be an ancestor of it, so the node
+            // descends to the deepest existing level before being attached.
             var closestAncestor = Children.FirstOrDefault(child => child.IsParentCandidateFor(node));
             // No child covers the new path, so it becomes a direct child here and takes over any
             // siblings that fall under it.
@@ -240,11 +239,11 @@ namespace GalrozaOne.Core.Configuration.Stack
         /// </returns>
         private bool IsParentCandidateFor(EntryPathNode<TValue> node)
         {
-            if (!IsAncestorOf(node))
+            if (!Path.IsSameOrAncestorOf(node.Path, StringComparison.Ordinal))
                 return false;
-            // A child lying under the new node's path means this one is not the closest parent,
-            // because the node would have to sit between them.
-            return Children.All(child => !child.Path.IsDescendantOf(node.Path, StringComparison.Ordinal));
+            // A child lying under the new node's path is moved beneath the node by Insert, so
+            // this one remains the right place to descend into.
+            return true;
         }
 
         /// <summary>
