@@ -233,13 +233,16 @@ namespace GalrozaOne.Core.Configuration.Stack
 
         private void WriteTransaction(IDictionary<(string key, bool anonymous), ImmutableArray<string>?> transactionalKeyValues)
         {
-            var modified = false;
-            // Every pending change is applied before one single save, so a commit writes storage
-            // at most once.
-            foreach (var keyValue in transactionalKeyValues)
-                modified |= UpdateKey(keyValue.Key.key, keyValue.Value, keyValue.Key.anonymous);
-            if (modified)
-                Save();
+            lock (syncRoot)
+            {
+                var modified = false;
+                // Every pending change is applied before one single save, so a commit writes storage
+                // at most once.
+                foreach (var keyValue in transactionalKeyValues)
+                    modified |= UpdateKey(keyValue.Key.key, keyValue.Value, keyValue.Key.anonymous);
+                if (modified)
+                    Save();
+            }
         }
 
         /// <summary>
@@ -367,9 +370,12 @@ namespace GalrozaOne.Core.Configuration.Stack
         {
             // Enumeration always reloads from the source, so values that are waiting in a
             // transaction or were changed since the last load are not included.
-            Load();
-            // Free lines without a key are left out of the enumeration.
-            return entries.Where(e => e?.Key != null).Select(e => new KeyValuePair<string, ImmutableArray<string>?>(e.Key, e.GetValue())).GetEnumerator();
+            lock (syncRoot)
+            {
+                Load();
+                // Free lines without a key are left out of the enumeration.
+                return entries.Where(e => e?.Key != null).Select(e => new KeyValuePair<string, ImmutableArray<string>?>(e.Key, e.GetValue())).ToList().GetEnumerator();
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
