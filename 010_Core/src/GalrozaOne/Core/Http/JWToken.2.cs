@@ -9,6 +9,7 @@ using GalrozaOne.Security.Cryptography.Signature;
 using GalrozaOne.Serialization;
 using JWT.Algorithms;
 using JWT.Builder;
+using JWT.Exceptions;
 #endregion
 
 namespace GalrozaOne.Core.Http;
@@ -202,9 +203,16 @@ public class JWToken
     /// <returns></returns>
     private static bool CheckSignature(string token, IJwtAlgorithm algorithm)
     {
-        var resultDictionary = JwtBuilder.Create().WithAlgorithm(algorithm)
-            .MustVerifySignature().Decode<IDictionary<string, object>>(token);
-        return resultDictionary != null;
+        try
+        {
+            var resultDictionary = JwtBuilder.Create().WithAlgorithm(algorithm)
+                .MustVerifySignature().Decode<IDictionary<string, object>>(token);
+            return resultDictionary != null;
+        }
+        catch (SignatureVerificationException)
+        {
+            return false;
+        }
     }
 
     /// <summary>
