@@ -79,22 +79,26 @@ public class QuotaLogger : IAutoDisposable, IDisposable
     {
         var quota = 0L;
         var accountName = _accountName;
-        // Clearing the writer cache first lets pending lines reach the delta files before they are
-        // read back below.
-        _writers.Clear();
-        var latest = _getLatestQuota(accountName);
-        var moment = latest?.Moment;
-        // Deltas stamped before the last stored moment are skipped, so only writes after that
-        // quota was recorded are added on top of it.
-        var preQuota = latest?.Quota ?? default;
-        quota = preQuota;
-        foreach (var delta in GetDeltas(accountName))
+        var preQuota = 0L;
+        lock (_lock)
         {
-            if (moment is { } from && delta.Timestamp < from)
-                continue;
-            // Each write is rounded to the cluster size before adding; for example with 4096-byte
-            // clusters a 100-byte write counts as one cluster.
-            quota += delta.Counter.RoundTo(_clusterSize);
+            // Clearing the writer cache first lets pending lines reach the delta files before they are
+            // read back below.
+            _writers.Clear();
+            var latest = _getLatestQuota(accountName);
+            var moment = latest?.Moment;
+            // Deltas stamped before the last stored moment are skipped, so only writes after that
+            // quota was recorded are added on top of it.
+            preQuota = latest?.Quota ?? default;
+            quota = preQuota;
+            foreach (var delta in GetDeltas(accountName))
+            {
+                if (moment is { } from && delta.Timestamp < from)
+                    continue;
+                // Each write is rounded to the cluster size before adding; for example with 4096-byte
+                // clusters a 100-byte write counts as one cluster.
+                quota += delta.Counter.RoundTo(_clusterSize);
+            }
         }
         // The setter is called only when some delta changed the total, so a refresh with no new
         // writes stores nothing.
