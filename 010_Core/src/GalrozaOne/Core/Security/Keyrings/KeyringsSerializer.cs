@@ -322,16 +322,16 @@ namespace GalrozaOne.Core.Security.Keyrings
 
             // create a derivation
             using var deriveBytes = legacySerializablePrivateKeyring.CreateDeriveBytes(privateKeyring.Password.AsSecureString).Item1;
-            var key = deriveBytes.GetBytes(32);
-            var privateKey = _pemSerializer.GetPemData(privateKeyring.PrivateKey, PemPartType.PrivateKey);
-            legacySerializablePrivateKeyring.PrivateKey = GalrozaOne.IO.Security.Cryptography.AutoEncrypt("AES-GCM", null, null,
-                (EncryptionKey)key, privateKey, 0, privateKey.Length, null);
             var dataKeyBytes = privateKeyring.DataKey.ToArray();
             // The data key is padded with random bytes up to 1024 so that the stored mask has a
             // fixed minimum size. For example, a 32-byte key gets 992 random bytes appended. A key
             // of 1024 bytes or more is stored unchanged and never truncated.
             dataKeyBytes = AdjustDataKeyLength(dataKeyBytes);
             var rnd = deriveBytes.GetBytes(dataKeyBytes.Length);
+            var key = rnd.Take(32).ToArray();
+            var privateKey = _pemSerializer.GetPemData(privateKeyring.PrivateKey, PemPartType.PrivateKey);
+            legacySerializablePrivateKeyring.PrivateKey = GalrozaOne.IO.Security.Cryptography.AutoEncrypt("AES-GCM", null, null,
+                (EncryptionKey)key, privateKey, 0, privateKey.Length, null);
             // The stored value is the data key XORed with password-derived bytes, so only the same
             // password recovers it. Its length is what the loader later passes as the derivation
             // length.
