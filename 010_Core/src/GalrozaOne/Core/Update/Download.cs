@@ -496,7 +496,7 @@ namespace GalrozaOne.Core.Update
         {
             var kernel = SystemKernel;
             var distribution = SystemDistribution.AsPackage();
-            var majorVersion = SystemVersion.Major;
+            var majorVersion = SystemVersion?.Major;
             var isManifest = GetIsManifest();
             switch (distribution)
             {
