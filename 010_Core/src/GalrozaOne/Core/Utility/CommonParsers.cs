@@ -114,10 +114,9 @@ namespace GalrozaOne.Core.Utility
             if (s.Length == 0)
                 return "\"\"";
             // quote if necessary
-            if (s.Any(InvalidLiteralChars.Contains))
+            if (s.Any(InvalidLiteralChars.Contains) || s.Contains(','))
                 return "\"" + s.Replace("\"", "\"\"") + "\"";
-            // A value with no space and no quote is returned as is. Commas are not in the set, so
-            // "a,b" stays unquoted.
+            // A value with no space, no quote and no comma is returned as is.
             return s;
         }
 
