@@ -44,6 +44,12 @@ namespace GalrozaOne.Core.Utility
             fileName = UnifiedFileSystem9.Local.GetCreatableEntryName(parentDirectory, fileName);
             tempFile = parentDirectory / fileName;
             var documentStream = UnifiedFileSystem9.Local.Create(tempFile);
+            // Without a transaction source, the file is opened once the write stream is disposed.
+            if (transactionSource == null)
+            {
+                documentStream.Disposed += (o, e) => OpenTemporary(tempFile);
+                return documentStream;
+            }
             // On commit, the file is opened only once the write stream is disposed, so the viewer
             // sees the complete content.
             transactionSource.RegisterCommit(() =>
