@@ -146,8 +146,19 @@ internal sealed class BatchingHttpClient : IAsyncHttpClient
             Log9.WriteDebug($"Posting {batchRequestModel.Requests.Count}/{batchRequestModels.Count} requests in batch");
             // The whole batch goes out as one POST to the "$batch" endpoint. Each entry is matched
             // back to its pending request by the Id generated in CreateRequestModel.
-            var (httpResponseMessage, batchResponse) = httpClient.Post<BatchResponseModel>("$batch", batchRequestModel);
-            GraphService.CheckError(httpResponseMessage);
+            BatchResponseModel batchResponse;
+            try
+            {
+                (var httpResponseMessage, batchResponse) = httpClient.Post<BatchResponseModel>("$batch", batchRequestModel);
+                GraphService.CheckError(httpResponseMessage);
+            }
+            catch (Exception exception)
+            {
+                foreach (var pending in requestsById.Values.ToList())
+                    pending.OnFailed(exception);
+                requestsById.Clear();
+                return previousSize;
+            }
             // Expiry is checked after the response arrives, so one more round is always sent
             // before a retryable failure becomes final.
             var expired = expiration.IsExpired();
