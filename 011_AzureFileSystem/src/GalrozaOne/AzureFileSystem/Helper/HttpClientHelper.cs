@@ -63,8 +63,9 @@ namespace GalrozaOne.AzureFileSystem.Helper
         {
             // A supplied handler is used as it is. The proxy settings and the handler's
             // RetryTimeout then do not apply, and only HttpClient.Timeout below does.
+            var ownsHandler = messageHandler == null;
             messageHandler ??= CreateHttpClientHandler(baseAddress, proxy, retryTimeout);
-            var httpClient = new HttpClient(messageHandler) { BaseAddress = baseAddress };
+            var httpClient = new HttpClient(messageHandler, ownsHandler) { BaseAddress = baseAddress };
             // Without a value, HttpClient keeps its default timeout. With one, the whole request,
             // including any retries inside the handler, is bounded by it.
             if (retryTimeout.HasValue)
