@@ -159,7 +159,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
             // site whose libraries are listed.
             var azurePath = AsAzurePath(entryPath, false);
             return from drive in DriveService(entryPath).GetDrives(azurePath)
-                   let resourceEntryPath = entryPath / drive.Name
+                   let resourceEntryPath = entryPath / drive.EntryName
                    select new OneDriveEntry(
                        null,
                        resourceEntryPath,
@@ -435,8 +435,8 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
         private string? GetDriveIDFromService(ServiceKey serviceKey, string resourceType, string secondKey, string driveName)
         {
             // This lookup runs with no host or protocol because only the resource part is needed
-            // to list drives; the match uses EntryName, not the display Name used when building
-            // child paths in GetDrives.
+            // to list drives; the match uses EntryName, the same name used when building child
+            // paths in GetDrives.
             return DriveService(serviceKey).GetDrives(new AzurePath(null, null, new AzurePathResourceDrivePart(resourceType, secondKey))).SingleOrDefault(o => o.EntryName == driveName)?.Id;
         }
 
