@@ -31,6 +31,9 @@ namespace GalrozaOne.AzureFileSystem.Models
         [JsonProperty("id_token")]
         public string IdToken { get; set; }
 
+        // Moment the token was received, used as the base for the relative lifetime.
+        private readonly DateTime _receivedUtc = Time.Now.DateTimeUtc;
+
         public DateTime Expiry
         {
             get
@@ -41,7 +44,7 @@ namespace GalrozaOne.AzureFileSystem.Models
                     return DateTimeUtility.ToDateTime(ExpiresOn.Value);
 
                 if (ExpiresIn.HasValue)
-                    return Time.Now.DateTimeUtc.AddSeconds(ExpiresIn.Value);
+                    return _receivedUtc.AddSeconds(ExpiresIn.Value);
 
                 // With neither field present the token is treated as never expiring.
                 return DateTimeUtility.UtcMaxValue;
