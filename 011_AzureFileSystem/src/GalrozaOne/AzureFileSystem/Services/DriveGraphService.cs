@@ -336,7 +336,7 @@ public partial class DriveGraphService : GraphService, IDriveService
             CheckError(httpResponseMessage);
             // A Location header means the job moved on, so polling continues there at once without
             // waiting.
-            var location = httpResponseMessage.Headers.GetValues(@"Location").SingleOrDefault();
+            var location = httpResponseMessage.Headers.TryGetValues(@"Location", out var locations) ? locations.SingleOrDefault() : null;
             if (location is not null)
             {
                 nextLocation = location;
