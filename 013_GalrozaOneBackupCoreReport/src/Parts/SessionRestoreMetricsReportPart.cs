@@ -31,7 +31,7 @@ public class SessionRestoreMetricsReportPart : ReportPart
             namedParameters["restoredTransferredSize"] = sessionMetrics.TransferredSize;
             // Unlike the backup part, the error count has no zero fallback here, and Value is read
             // directly below.
-            namedParameters["nonRestoredEntries"] = sessionMetrics.AnalyzedEntriesCount - sessionMetrics.ProcessedEntriesCount - sessionMetrics.ErroneousProcessedEntriesCount;
+            namedParameters["nonRestoredEntries"] = sessionMetrics.AnalyzedEntriesCount - sessionMetrics.ProcessedEntriesCount + sessionMetrics.ErroneousProcessedEntriesCount;
             namedParameters["erroneousEntries"] = sessionMetrics.ErroneousProcessedEntriesCount;
             namedParameters["noErroneousEntry"] = sessionMetrics.ErroneousProcessedEntriesCount.Value == 0;
             namedParameters["totalEntries"] = sessionMetrics.AnalyzedEntriesCount;
