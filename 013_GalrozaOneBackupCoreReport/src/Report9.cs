@@ -400,7 +400,8 @@ namespace GalrozaOne.Backup.Core.Report
             if (SendDirectEmail(accountName, prilanixApiClient, presentationConfiguration, brandingConfiguration, targetEmails, kind, cultureInfo, reportReference, attachmentPassword, null))
                 return;
             // if not sent directly, then let the server send it
-            TrySendWorkerEmail(prilanixApiClient, targetEmails, kind, reportReference, attachmentPassword);
+            if (reportReference != null)
+                TrySendWorkerEmail(prilanixApiClient, targetEmails, kind, reportReference, attachmentPassword);
         }
 
         /// <summary>
