@@ -88,7 +88,7 @@ public class ReportData
             a.To ?? b.To,
             a.TimeZoneInfo ?? b.TimeZoneInfo,
             a._activeAccountNames.SafeConcat(b._activeAccountNames),
-            a.NamedParameters.Concat(b.NamedParameters).ToDictionary(a => a.Key, a => a.Value, StringComparer.OrdinalIgnoreCase),
+            a.NamedParameters.Concat(b.NamedParameters.Where(p => !a.NamedParameters.ContainsKey(p.Key))).ToDictionary(a => a.Key, a => a.Value, StringComparer.OrdinalIgnoreCase),
             a.LogEncryptionKey ?? b.LogEncryptionKey,
             a._supervisionEvents ?? b._supervisionEvents);
     }
