@@ -152,7 +152,7 @@ public partial class MemberAccessor
                     // then throws a NullReferenceException rather than an invalid cast exception.
                     var instanceAs = Expression.TypeAs(instanceParameter, property.DeclaringType!);
                     // to get value
-                    var getProperty = Expression.Property(instanceAs, property);
+                    var getProperty = getMethod.IsStatic ? Expression.Property(null, property) : Expression.Property(instanceAs, property);
                     // Boxes value-type properties so one Func<object, object> shape serves every
                     // property type.
                     var convertToObject = Expression.TypeAs(getProperty, typeof(object));
