@@ -196,9 +196,9 @@ internal sealed class ActionFiber : NotifyingFiber
         System.Threading.Thread currentThread = thread;
         if (currentThread == null)
             return true;
-        System.Collections.Generic.IEnumerable<System.Threading.Thread> threads = System.Linq.Enumerable.OfType<System.Threading.Thread>(System.Diagnostics.Process.GetCurrentProcess().Threads);
-        int threadId = currentThread.ManagedThreadId;
-        return System.Linq.Enumerable.Any(threads, t => t.ManagedThreadId == threadId);
+        System.Collections.Generic.IEnumerable<System.Diagnostics.ProcessThread> threads = System.Linq.Enumerable.OfType<System.Diagnostics.ProcessThread>(System.Diagnostics.Process.GetCurrentProcess().Threads);
+        int threadId = nativeThreadId;
+        return System.Linq.Enumerable.Any(threads, t => t.Id == threadId);
     }
 
     #endregion
