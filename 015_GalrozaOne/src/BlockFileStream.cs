@@ -32,6 +32,10 @@ internal sealed class BlockFileStream : SparseStream
     /// </summary>
     private long _written;
     /// <summary>
+    /// The chunks this stream has already created
+    /// </summary>
+    private readonly System.Collections.Generic.HashSet<long> _createdChunks = new();
+    /// <summary>
     /// Initializes a new instance of the <see cref="BlockFileStream" /> class.
     /// </summary>
     /// <param name="destinationFolder">The destination path.</param>
@@ -118,8 +122,9 @@ internal sealed class BlockFileStream : SparseStream
         b.Insert(0, _prefix);
         start = chunk * _chunkLength;
         end = start + _chunkLength;
-        // The file is opened with truncation, so getting the stream for a chunk again starts that
-        // chunk file empty.
+        // A chunk is created (truncated) once; a chunk reached again is reopened with its data.
+        if (!_createdChunks.Add(chunk))
+            return _fileSystem.Open(_destinationFolder / b.ToString(), null, EntryAccess.ReadWrite, null, null);
         return _fileSystem.Create(_destinationFolder / b.ToString(), null, EntryAccess.Write | EntryAccess.Truncate, EntryVersionType.File, EntryVersionAttributes.None, null, null, null, null);
     }
 }
