@@ -49,9 +49,12 @@ sealed class ColoredFigletDriver :FIGdriver
                     lastKnownColor=drawingElement.GetColor();
                     // Each marker is a format placeholder whose number is the index of the
                     // parameter added next, e.g. "{0}" then "{1}".
-                    formattedText.Append("{"+parameters.Count+"}");
-                    // Value throws if a cell's color turns null after a colored cell.
-                    parameters.Add(new ColorMetaParameter(lastKnownColor.Value));
+                    // A cell whose color turns null after a colored cell emits no marker.
+                    if(lastKnownColor.HasValue)
+                    {
+                        formattedText.Append("{"+parameters.Count+"}");
+                        parameters.Add(new ColorMetaParameter(lastKnownColor.Value));
+                    }
                 }
                 formattedText.Append(drawingElement.Glyph);
             }
@@ -60,7 +63,7 @@ sealed class ColoredFigletDriver :FIGdriver
         // A null message adds nothing after the art; the art is still logged.
         if(message!=null)
         {
-            formattedText.AppendLine(message);
+            formattedText.AppendLine(message.Replace("{","{{").Replace("}","}}"));
         }
         return new Log9Entry((Log9Event)Event9.Log,level,default(Log9Kind),Log9Group.Current,new FormattedLiteralValue(formattedText.ToString(),parameters.ToArray()));
     }
