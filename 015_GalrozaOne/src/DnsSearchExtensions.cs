@@ -65,7 +65,8 @@ internal static class DnsSearchExtensions
     /// <returns></returns>
     private static IEnumerable<IPAddress> GetCanonicalNameAddresses(IHostInfo hostInfo, SearchContext context)
     {
-        if (hostInfo.GetHostName() == null)
+        if (hostInfo.GetHostName() == null
+            || string.Equals(hostInfo.GetHostName(), context.HostName, StringComparison.OrdinalIgnoreCase))
             return null;
         // Restarts the whole search on the canonical name, keeping the same requestor, level and
         // deadline.
