@@ -20,8 +20,9 @@ internal sealed class EnumerableToStringConverter : IConverter
     object IConverter.Convert(object value, Type sourceType, Type targetType, MultiConverter multiConverter)
     {
         // The joined text is passed on to the converter so the target type need not be string
-        // itself; if that conversion fails, the out value is returned as it was left.
-        multiConverter.TryConvert<string>(string.Join(Environment.NewLine, ConvertItems(value, multiConverter)), targetType, out var converted);
+        // itself; if that conversion fails, an exception is thrown.
+        if (!multiConverter.TryConvert<string>(string.Join(Environment.NewLine, ConvertItems(value, multiConverter)), targetType, out var converted))
+            throw new InvalidCastException($"Cannot convert {sourceType} to {targetType}.");
         return converted;
     }
 
