@@ -37,7 +37,7 @@ internal class FastBinarySerializer : GalrozaOne.Serialization.Serializer, ICrea
     #region Serialize
     /// <inheritdoc />
     public override void Serialize(System.IO.Stream stream, object instance, Type type)
-        => WriteObjectMembers(new CountingStream(stream), instance, instance.GetType());
+        => WriteObjectMembers(new CountingStream(stream), instance, type);
     #endregion
 
     #region Deserialize
@@ -72,7 +72,17 @@ internal class FastBinarySerializer : GalrozaOne.Serialization.Serializer, ICrea
     /// <summary>
     /// Reads the bytes.
     /// </summary>
-    protected virtual void ReadBytes(CountingStream stream, byte[] bytes, int count) => stream.Read(bytes, 0, count);
+    protected virtual void ReadBytes(CountingStream stream, byte[] bytes, int count)
+    {
+        var offset = 0;
+        while (offset < count)
+        {
+            var read = stream.Read(bytes, offset, count - offset);
+            if (read <= 0)
+                break;
+            offset += read;
+        }
+    }
 
     /// <summary>
     /// Reads the bytes.
