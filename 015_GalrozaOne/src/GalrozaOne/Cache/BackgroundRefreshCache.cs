@@ -108,16 +108,20 @@ public class BackgroundRefreshCache<TKey, TValue> : IAutoDisposable, IDisposable
         while (true)
         {
             _newItemEvent.WaitOne(UnitsUtility.Minutes(1));
+            var failedItems = new List<Item>();
             while (true)
             {
                 var item = Dequeue();
                 if (item == null)
                     break;
-                // A failed load is queued again at the back, so it is retried on the next pass
-                // with no delay or limit.
+                // A failed load is queued again after the drain, so it is retried on the next
+                // wake-up with no limit.
                 if (!Load(item))
-                    Enqueue(item);
+                    failedItems.Add(item);
             }
+            lock (_queue)
+                foreach (var failedItem in failedItems)
+                    _queue.Enqueue(failedItem);
         }
     }
 
@@ -164,19 +168,20 @@ public class BackgroundRefreshCache<TKey, TValue> : IAutoDisposable, IDisposable
     /// </summary>
     private Item? GetItem(TKey key, bool create)
     {
+        Item? item;
         using (var upgradableLock = _rwLock.UpgradableReadLockScope())
         {
-            if (!_items.TryGetValue(key, out var item))
+            if (!_items.TryGetValue(key, out item))
             {
                 if (!create)
                     return null;
                 using (upgradableLock.WriteLock())
                     _items[key] = item = new(key);
             }
-
-            RequestLoad(item);
-            return item;
         }
+
+        RequestLoad(item);
+        return item;
     }
 
     /// <summary>
@@ -201,7 +206,7 @@ public class BackgroundRefreshCache<TKey, TValue> : IAutoDisposable, IDisposable
         lock (item)
         {
             // an expired item has to be loaded again
-            if (DateTimeUtility.IsExpired(item.Expiry(), Time.Now.DateTimeUtc))
+            if (item.State() == ReloadStatus.Idle && DateTimeUtility.IsExpired(item.Expiry(), Time.Now.DateTimeUtc))
                 item.SetState(ReloadStatus.Queued);
             // load now
             if (item.State() == ReloadStatus.Queued)
