@@ -135,8 +135,8 @@ public class CustomExpiryCache<TKey, TValue> : ICache<TKey, TValue>
         // passes.
         if (_hasKeyExpired != null && _hasKeyExpired(key) || _hasValueExpired != null && _hasValueExpired(value))
         {
-            // An expired entry is only hidden here; it stays in the inner cache until it is
-            // overwritten, removed or cleared.
+            // An expired entry is removed from the inner cache.
+            _innerCache.Remove(key);
             value = default;
             return false;
         }
