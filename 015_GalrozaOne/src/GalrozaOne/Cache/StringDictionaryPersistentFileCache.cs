@@ -26,12 +26,12 @@ public class StringDictionaryPersistentFileCache : PersistentFileCache9<string, 
     protected override EntryPath GetKeyPath(string key) => Directory / GetKeyFileName(key);
 
     /// <summary>
-    /// Keys of 250 characters or more are replaced by a base32 SHA-1 hash, keeping file names
-    /// short; such keys cannot be recovered from the file name.
+    /// Keys of 250 characters or more, or containing characters not allowed in file names, are
+    /// replaced by a base32 SHA-1 hash; such keys cannot be recovered from the file name.
     /// </summary>
     private static string GetKeyFileName(string key)
     {
-        if (key.Length < 250)
+        if (key.Length < 250 && key.IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
             return key;
         // A new hasher is created per call because the static method shares no state.
         using var sha1 = SHA1.Create();
