@@ -125,5 +125,5 @@ public class ConcurrentHashSet<T> : ISet<T>
     /// <returns>
     /// true if <paramref name="item" /> was successfully removed from the <see cref="T:System.Collections.Generic.ICollection`1" />; otherwise, false. This method also returns false if <paramref name="item" /> is not found in the original <see cref="T:System.Collections.Generic.ICollection`1" />.
     /// </returns>
-    public bool Remove(T item) => data.Remove(item, out _);
+    public bool Remove(T item) => data.TryRemove(item, out _);
 }
