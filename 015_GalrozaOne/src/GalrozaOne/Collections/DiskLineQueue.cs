@@ -138,6 +138,11 @@ public class DiskLineQueue : IAutoDisposable
             // later Pull.
             return [];
         }
+        catch (FileSystem9EntryNotFoundException)
+        {
+            // another puller already took this sibling; the others are still collected
+            return [];
+        }
     }
 
     private IReadOnlyCollection<string> ReadSibling(EntryPath path)
