@@ -219,14 +219,15 @@ public class PersistentFileQueue9 : IAutoDisposable, IDisposable
             using (var stream = CreateDecompressionStream(fileSystem.Open(firstFileName, access: EntryAccess.Read, identitySource: identitySource)))
                 value = serializer.Deserialize(stream, valueType);
             // When the callback refuses, the file stays and the same item will be read again next
-            // time; the method still returns true.
+            // time; the method then returns false.
             if (beforeDeletion == null || beforeDeletion(value))
             {
                 fileSystem.Delete(firstFileName, access: EntryAccess.Write, identitySource: identitySource);
                 // if we deleted the only file, we're pretty sure the thing is empty == NoChanges
                 state = fileNames.Length == 2 ? State.Possible : HasNotifications ? State.NoChanges : State.Unknown;
+                return true;
             }
-            return true;
+            return false;
         }
         catch (FileSystem9EntryNotFoundException)
         {
@@ -241,7 +242,7 @@ public class PersistentFileQueue9 : IAutoDisposable, IDisposable
     /// <returns><c>true</c> if this queueload is empty; otherwise, <c>false</c>.</returns>
     public bool IsEmpty()
     {
-        if (HasNotifications)
+        if (HasNotifications && state != State.Unknown)
             return state == State.NoChanges;
         // otherwise locked check
         using var _ = Lock();
