@@ -23,5 +23,5 @@ public class ReferenceEqualityComparer<TItem> : IEqualityComparer<TItem>
     /// <param name="obj">The <see cref="T:System.Object" /> for which a hash code is to be returned.</param>
     /// <returns>A hash code for the specified object.</returns>
     public int GetHashCode(TItem obj)
-        => obj!.GetHashCode();
+        => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj!);
 }
