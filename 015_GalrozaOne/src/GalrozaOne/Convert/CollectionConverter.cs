@@ -56,12 +56,12 @@ namespace GalrozaOne.Convert
 		}
 
 		/// <summary>
-		/// An array source is returned as is, without copying and without checking its element
-		/// type; anything else is copied item by item into a new array of the target element type.
+		/// An array source already assignable to the target type is returned as is, without copying;
+		/// anything else is copied item by item into a new array of the target element type.
 		/// </summary>
 		private static object CreateArray(IEnumerable source, Type sourceCollectionType, Type targetCollectionType)
 		{
-			if (sourceCollectionType.IsArray)
+			if (sourceCollectionType.IsArray && targetCollectionType.IsAssignableFrom(sourceCollectionType))
 				return source;
 			// Items are buffered first so the array length is known before it is created.
 			var items = source.Cast<object>().ToArray();
