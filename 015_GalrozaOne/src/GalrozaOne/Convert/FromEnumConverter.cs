@@ -22,7 +22,7 @@ namespace GalrozaOne.Convert
                 return source.ToString();
             // Integer targets go through Int64 and then back into the registry, so the final
             // narrowing is done by whichever converter handles long to that type.
-            if (targetType == typeof(byte) || targetType == typeof(sbyte) || targetType == typeof(int) || targetType == typeof(uint) || targetType == typeof(long) || targetType == typeof(ulong))
+            if (targetType == typeof(byte) || targetType == typeof(sbyte) || targetType == typeof(short) || targetType == typeof(ushort) || targetType == typeof(int) || targetType == typeof(uint) || targetType == typeof(long) || targetType == typeof(ulong))
                 return converter.Convert(System.Convert.ToInt64(source), targetType);
             return converter.Convert(source.ToString(), targetType);
         }
