@@ -203,7 +203,7 @@ namespace GalrozaOne.Convert
             {
                 // A null source always succeeds. A value-type target receives its default
                 // instance, for example 0 for int or null for int?.
-                target = targetType.IsClass ? null : Activator.CreateInstance(targetType);
+                target = targetType.IsValueType ? Activator.CreateInstance(targetType) : null;
                 return true;
             }
             // small optimization: unreference
