@@ -34,7 +34,7 @@ namespace GalrozaOne.Dbm.Concurrent
 
         /// <summary>
         /// Process-wide registry keyed by id; it is also the lock for creating, counting and
-        /// releasing sessions, and for whole enumerations.
+        /// releasing sessions.
         /// </summary>
         private static readonly IDictionary<string, DbmSession> dbms = new Dictionary<string, DbmSession>();
 
@@ -108,9 +108,9 @@ namespace GalrozaOne.Dbm.Concurrent
 
         public IEnumerable<(ReadOnlyMemory<byte> Key, ReadOnlyMemory<byte> Value)> Enumerate()
         {
-            // Locks the registry, not the session, for the whole life of the enumerator; other ids
-            // cannot be created or released until it is disposed.
-            return new LockingEnumerable(dbm.GetDatabase().Enumerate(), dbms);
+            // Locks the shared session for the whole life of the enumerator; writers of this id
+            // wait until it is disposed.
+            return new LockingEnumerable(dbm.GetDatabase().Enumerate(), dbm);
         }
 
         public void Flush()
@@ -134,7 +134,7 @@ namespace GalrozaOne.Dbm.Concurrent
 
         public object GetService(Type serviceType)
         {
-            return serviceType == typeof(IDefragmentDbm) && dbm.GetDatabase().AsService<IServiceProvider>() != null
+            return serviceType == typeof(IDefragmentDbm) && dbm.GetDatabase().AsService<IDefragmentDbm>() != null
                 ? this : null;
         }
 
