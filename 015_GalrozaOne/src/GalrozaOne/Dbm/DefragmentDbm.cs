@@ -196,7 +196,8 @@ namespace GalrozaOne.Dbm
                 deleteLog = _openDeletionLog();
                 // From here on Set and Delete go to the logs instead of the main store, so the
                 // full copy below runs from a store nobody writes to.
-                _insertLogs = (insertLog, deleteLog);
+                lock (_backingDbmLock)
+                    _insertLogs = (insertLog, deleteLog);
                 var newDbm = _openNewBackingDbm();
                 // This copy runs without the lock, so reads and writes go on during the long part
                 // of the pass.
@@ -257,6 +258,8 @@ namespace GalrozaOne.Dbm
         /// <param name="data">The data.</param>
         public void Set(ReadOnlySpan<byte> key, ReadOnlySpan<byte> data)
         {
+            // Opens the main store before the lock is taken.
+            GetBackingDbm();
             lock (_backingDbmLock) // ensures it's called by BeginDefragment that it's not included
             {
                 // During a pass a write goes to the insertion log and clears any pending delete of
@@ -267,8 +270,8 @@ namespace GalrozaOne.Dbm
                     deleteLog.Delete(key);
                     return;
                 }
+                GetBackingDbm().Set(key, data);
             }
-            GetBackingDbm().Set(key, data);
             // Every write outside a pass offers handlers a defragment pass with
             // SeekOrigin.Current.
             var background = BeginDefragment(SeekOrigin.Current);
@@ -285,11 +288,16 @@ namespace GalrozaOne.Dbm
         {
             lock (_backingDbmLock) // ensures it's called by Defragment that it's not included
             {
-                // Only the insertion log is checked, so a key deleted during a pass can still be
-                // read from the main store until the pass ends.
-                var (insertLog, _) = _insertLogs ?? default;
+                // The insertion log is checked first, and a key in the deletion log reads as
+                // missing until the pass ends.
+                var (insertLog, deleteLog) = _insertLogs ?? default;
                 if (insertLog != null && insertLog.TryGet(key, out data))
                     return true;
+                if (deleteLog != null && deleteLog.TryGet(key, out _))
+                {
+                    data = default;
+                    return false;
+                }
             }
             return GetBackingDbm().TryGet(key, out data);
         }
@@ -300,6 +308,8 @@ namespace GalrozaOne.Dbm
         /// <param name="key">The key.</param>
         public void Delete(ReadOnlySpan<byte> key)
         {
+            // Opens the main store before the lock is taken.
+            GetBackingDbm();
             lock (_backingDbmLock) // ensures it's called by BeginDefragment that it's not included
             {
                 if (_insertLogs is (var insertLog, var deleteLog))
@@ -310,8 +320,8 @@ namespace GalrozaOne.Dbm
                     deleteLog.Set(key, default);
                     return;
                 }
+                GetBackingDbm().Delete(key);
             }
-            GetBackingDbm().Delete(key);
             var background = BeginDefragment(SeekOrigin.Current);
             background?.WaitOne();
         }
@@ -324,12 +334,12 @@ namespace GalrozaOne.Dbm
         /// </returns>
         public IEnumerable<(ReadOnlyMemory<byte> Key, ReadOnlyMemory<byte> Value)> Enumerate()
         {
-            // During a pass keys set then show up twice: once from the main store and once from
-            // the insertion log.
+            // During a pass keys found in the logs are hidden from the main store, and the
+            // insertion log is appended.
             var result = GetBackingDbm().Enumerate();
-            var (insertLog, _) = _insertLogs ?? default;
+            var (insertLog, deleteLog) = _insertLogs ?? default;
             if (insertLog != null)
-                result = result.Concat(insertLog.Enumerate());
+                result = result.Where(e => !insertLog.TryGet(e.Key.Span, out _) && !deleteLog.TryGet(e.Key.Span, out _)).Concat(insertLog.Enumerate());
             return result;
         }
 
