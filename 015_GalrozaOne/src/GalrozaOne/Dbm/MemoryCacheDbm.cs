@@ -62,9 +62,9 @@ namespace GalrozaOne.Dbm
         /// </summary>
         void IDisposable.Dispose()
         {
+            Flush();
             if (_backing != null)
             {
-                Flush();
                 _backing.Dispose();
                 _backing = null;
             }
@@ -174,11 +174,9 @@ namespace GalrozaOne.Dbm
         {
             var keyMemory = (ReadOnlyMemory<byte>)key.ToArray();
             var internalData = Get(keyMemory);
-            // Entries set only in memory were never written back, so removing them from the cache
-            // is enough.
-            if (internalData == null || internalData.FromBacking)
-                _backing?.Delete(key);
-            // otherwise it's only in memory, so no need to delete it from IO
+            // An entry set in memory may still have an older value in the backing store, so the
+            // key is always deleted there too.
+            GetBacking().Delete(key);
         }
 
         /// <summary>
