@@ -130,13 +130,15 @@ public class DefragmentSparrowDbm : DefragmentDbm<SparrowDbm>
         }
         catch (FileSystem9Exception fileSystemException)
         {
-            // Failures are only logged and never rethrown, so the caller is not told that the
-            // commit did not complete.
+            // Failures are logged and rethrown, so the caller is told that the commit did not
+            // complete.
             Log9.WriteError($"Error while committing dbm: {fileSystemException}");
+            throw;
         }
         catch (System.IO.IOException ioException)
         {
             Log9.WriteError($"Error while committing dbm: {ioException}");
+            throw;
         }
     }
 
