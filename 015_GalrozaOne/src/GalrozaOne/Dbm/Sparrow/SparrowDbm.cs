@@ -719,7 +719,14 @@ namespace GalrozaOne.Dbm.Sparrow
         /// </summary>
         public void Reset()
         {
-            InitializeDatabase();
+            lock (_driverLock)
+            {
+                SetEntriesCount(0);
+                SetOverwrittenEntriesCount(0);
+                SetOverwrittenBytesCount(0);
+                _stream.SetLength(_startOffset);
+                InitializeDatabase();
+            }
         }
 
         /// <summary>
@@ -779,7 +786,8 @@ namespace GalrozaOne.Dbm.Sparrow
         /// <returns></returns>
         public bool Contains(byte[] hashKey)
         {
-            return SeekKey(hashKey);
+            lock (_driverLock)
+                return SeekKey(hashKey);
         }
 
         /// <summary>
@@ -790,8 +798,11 @@ namespace GalrozaOne.Dbm.Sparrow
         {
             // Removal clears the parent's pointer; the record stays in the stream and the counters
             // are left unchanged.
-            if (SeekKey(hashKey, out var parent, out var childIndex))
-                ChangeChild(_stream, parent, childIndex, Bitfield.Empty);
+            lock (_driverLock)
+            {
+                if (SeekKey(hashKey, out var parent, out var childIndex))
+                    ChangeChild(_stream, parent, childIndex, Bitfield.Empty);
+            }
         }
 
         /// <summary>
