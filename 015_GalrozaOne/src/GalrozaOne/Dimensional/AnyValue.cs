@@ -74,7 +74,9 @@ public abstract class AnyValue : IFormattable
     /// Dictionary of types, keyed with their name
     /// Will be automatically populated: classes with <see cref="DimensionPropertiesAttribute"/> will be automatically retrieved
     /// </summary>
-    private static Dictionary<string, Type>? dimensionTypeCache;
+    private static volatile Dictionary<string, Type>? dimensionTypeCache;
+
+    private static readonly object DimensionTypeLock = new();
 
     /// <summary>
     /// Loads all dimensioned types and return them in a dictionary
@@ -86,8 +88,15 @@ public abstract class AnyValue : IFormattable
         var types = dimensionTypeCache;
         if (types == null)
         {
-            types = BuildDimensionTypes();
-            dimensionTypeCache = types;
+            lock (DimensionTypeLock)
+            {
+                types = dimensionTypeCache;
+                if (types == null)
+                {
+                    types = BuildDimensionTypes();
+                    dimensionTypeCache = types;
+                }
+            }
         }
         return types;
     }
@@ -103,8 +112,14 @@ public abstract class AnyValue : IFormattable
         // is replaced by the newer type.
         AppDomain.CurrentDomain.AssemblyLoad += (_, args) =>
         {
-            foreach (var (name, type) in GetAssemblyDimensionTypes(args.LoadedAssembly))
-                types[name] = type;
+            var added = GetAssemblyDimensionTypes(args.LoadedAssembly).ToList();
+            lock (DimensionTypeLock)
+            {
+                var updated = new Dictionary<string, Type>(dimensionTypeCache ?? types);
+                foreach (var (name, type) in added)
+                    updated[name] = type;
+                dimensionTypeCache = updated;
+            }
         };
 
         return types;
