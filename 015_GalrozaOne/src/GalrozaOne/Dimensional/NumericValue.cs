@@ -331,7 +331,7 @@ namespace GalrozaOne.Dimensional
         /// Gets a value indicating whether this instance is equal to other specified instance.
         /// </summary>
         /// <param name="other">The other.</param>
-        public override bool Equals(AnyValue? other) => CompareTo(other!) == 0;
+        public override bool Equals(AnyValue? other) => other is INumericValue && DimensionsEquals(other.Dimensions) && CompareTo(other) == 0;
 
         /// <inheritdoc />
         /// <returns>
