@@ -7,6 +7,7 @@ public class DisposableHandle<TEntity> : IDisposable
     where TEntity : IDisposable
 {
     private readonly SharedEntity _entity;
+    private bool _disposed;
 
     public DisposableHandle(TEntity entity)
     {
@@ -42,6 +43,9 @@ public class DisposableHandle<TEntity> : IDisposable
 
             // Each handle decrements once; only the handle that brings the count to zero disposes
             // the item, under the same lock used for new references.
+            if (_disposed)
+                return;
+            _disposed = true;
             if (--_entity.ReferenceCount != 0)
                 return;
             if (_entity.Item != null)
