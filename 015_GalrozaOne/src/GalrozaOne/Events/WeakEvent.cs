@@ -72,10 +72,10 @@ namespace GalrozaOne.Events
                                        || !paramTypes[1].ParameterType.IsAssignableFrom(typeof(TEventArgs)))
                 throw new ArgumentException("Delegate must be of type Action<object,TEventArgs>");
 
-            // The target itself is held strongly here; only the reference object is weak, so with
-            // no override the target stays alive as long as this handler.
+            // The target is held strongly only when an override is given; with no override the
+            // target is the weak reference itself and is resolved when the event is raised.
             var wh = new WeakHandler(new WeakReference(reference), eventHandler.Method,
-                eventHandler.Target, select);
+                referenceOverride != null ? eventHandler.Target : null, select);
             lock (_list)
             {
                 // AddOnce relies on WeakHandler.Equals, so adding the same method, reference and
@@ -123,7 +123,8 @@ namespace GalrozaOne.Events
                 for (var i = 0; i < _list.Count;)
                 {
                     var handlerDefinition = _list[i];
-                    if (handlerDefinition?.GetReference().Target == null)
+                    var liveReference = handlerDefinition?.GetReference().Target;
+                    if (liveReference == null)
                         // target no longer there, remove it now
                         _list.RemoveAt(i);
                     else
@@ -131,7 +132,7 @@ namespace GalrozaOne.Events
                         // The select function runs under the list lock, so it must not touch this
                         // event.
                         if (handlerDefinition.GetSelect() == null || handlerDefinition.GetSelect().Invoke(e))
-                            invocationList.Add((handlerDefinition.GetTarget(), handlerDefinition.GetMethod()));
+                            invocationList.Add((handlerDefinition.GetTarget() ?? liveReference, handlerDefinition.GetMethod()));
                         i++;
                     }
                 }
