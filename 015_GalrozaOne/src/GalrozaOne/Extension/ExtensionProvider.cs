@@ -89,8 +89,8 @@ public static class ExtensionProvider
         // The download lands beside the source folder, in the same source root, so later
         // discoveries pick it up.
         var downloadFolder = sourceFolder.GetParent();
-        // Falls back to the installed extension when no newer version exists or the old copies
-        // could not be removed.
+        // Falls back to the installed extension when no newer version exists, the download does
+        // not load or the old copies could not be removed.
         return CreateExtension(name, downloadFolder, sourceFolder, target, fs, version, outputFolder, extensionUpdater) ??
                 extension;
     }
@@ -112,12 +112,13 @@ public static class ExtensionProvider
         sw.Restart();
         var downloadPath = extensionUpdater.DownloadUpdate(name, downloadedVersion, fs, folder);
         WriteDebug($"DownloadUpdate {name}: {sw.ElapsedMilliseconds} ms");
-        // The old source and output copies must both be removed before the download is loaded;
-        // short-circuiting skips the output removal if the source removal fails, and then null is
-        // returned.
-        if ((checkFolder == null || fs.TryRemove(checkFolder)) &&
-            (outputFolder == null || fs.TryRemove(outputFolder)))
-            return CreateExtension(downloadPath, target, fs);
+        // The download is loaded first; the old source and output copies are removed only after it
+        // loads, and short-circuiting skips the output removal if the source removal fails, and then
+        // null is returned. An output folder shared with the download is kept.
+        var extension = CreateExtension(downloadPath, target, fs);
+        if (extension != null && (checkFolder == null || fs.TryRemove(checkFolder)) &&
+            (outputFolder == null || outputFolder.ToPlatform() == extension.GetDirectory().ToPlatform() || fs.TryRemove(outputFolder)))
+            return extension;
         return null;
     }
 
