@@ -60,7 +60,7 @@ namespace GalrozaOne.Formattable
             return format switch
             {
                 "h" => "g+ z",
-                "b" => "yyyy-MM-ddThh:mm:ss+Z",
+                "b" => "yyyy-MM-ddTHH:mm:ss+Z",
                 _ => format,
             };
         }
@@ -93,7 +93,7 @@ namespace GalrozaOne.Formattable
                 if (subt == "")
                 {
                     // UTC, no format
-                    if (value.DateTime.Kind == DateTimeKind.Utc)
+                    if (value.Offset == TimeSpan.Zero)
                     {
                         // if marked as Z
                         if (all == "Z")
