@@ -86,9 +86,9 @@ namespace GalrozaOne.IO
                     Position = _length;
                     break;
             }
-            // The target must lie within the written bytes; seeking to the exact length is
-            // rejected as well, so appending after a seek is not possible.
-            if (Position + offset >= _length || Position + offset < 0)
+            // The target must lie within the written bytes or at the exact length, so appending
+            // after a seek is possible.
+            if (Position + offset > _length || Position + offset < 0)
             {
                 Position = oldPosition;
                 throw new ArgumentOutOfRangeException();
@@ -127,12 +127,12 @@ namespace GalrozaOne.IO
                 // The chunk is handed over before writing the byte that would overflow it, so with
                 // a chunk size of 4 and 6 bytes written, one chunk of 4 goes out and 2 bytes
                 // remain.
-                if (_length == _initialChunkLength)
+                if (Position == _initialChunkLength)
                     Complete();
-                // Bytes go to the current position, so after a seek they overwrite earlier bytes
-                // while the length still grows.
+                // Bytes go to the current position, so after a seek they overwrite earlier bytes;
+                // the length grows only past its end.
                 _current[Position++] = buffer[readOffset];
-                _length++;
+                _length = Math.Max(_length, Position);
             }
         }
 
@@ -161,12 +161,12 @@ namespace GalrozaOne.IO
         /// </summary>
         private void Complete()
         {
-            // The chunk size is the current position, not the length, so bytes past a backward
-            // seek are dropped.
-            var data = new byte[Position];
-            Buffer.BlockCopy(_current, 0, data, 0, (int)Position);
+            // The chunk size is the length, not the current position, so bytes past a backward
+            // seek are kept.
+            var data = new byte[_length];
+            Buffer.BlockCopy(_current, 0, data, 0, (int)_length);
             // Handlers receive a fresh copy, so they may keep it after the buffer is replaced.
-            _onFilled?.Invoke(this, new ChunkStreamFilledEventArgs(data, Position));
+            _onFilled?.Invoke(this, new ChunkStreamFilledEventArgs(data, _length));
             _current = new byte[_initialChunkLength];
             // Both reset to zero, so positions reported in events are relative to the chunk, not
             // the whole stream.
