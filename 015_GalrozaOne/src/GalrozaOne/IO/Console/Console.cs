@@ -35,6 +35,7 @@ namespace GalrozaOne.IO.Console
                         case ConsoleVisibility.Hidden:
                         case ConsoleVisibility.Visible:
                             _console?.Hide(); // reset !
+                            _console = null;
                             AssignFromLegacy();
                             break;
                         default:
