@@ -20,8 +20,8 @@ namespace GalrozaOne.IO.Console
             // manual for the first three
             ConsoleColor.Black, ConsoleColor.DarkRed, ConsoleColor.DarkGreen, // 0,4,2
             // .NET says Cyan/Blue are inverted (!)
-            ConsoleColor.DarkYellow, ConsoleColor.Blue, ConsoleColor.DarkMagenta, // 6,1,5
-            ConsoleColor.Cyan, ConsoleColor.Gray, ConsoleColor.DarkGray, // 3,7,8
+            ConsoleColor.DarkYellow, ConsoleColor.DarkBlue, ConsoleColor.DarkMagenta, // 6,1,5
+            ConsoleColor.DarkCyan, ConsoleColor.Gray, ConsoleColor.DarkGray, // 3,7,8
             ConsoleColor.Red, ConsoleColor.Green, ConsoleColor.Yellow, // 9,10,11
             ConsoleColor.Blue, ConsoleColor.Magenta, ConsoleColor.Cyan,  // 12,13,14
             ConsoleColor.White // 15
@@ -106,14 +106,14 @@ namespace GalrozaOne.IO.Console
         public static ConsoleColor AnsiToConsoleColor(this RgbColor rgb)
         {
             int index = 0;
-            // Red sets bit 4, green bit 2 and blue bit 1, so the index follows ANSI ordering
+            // Red sets bit 1, green bit 2 and blue bit 4, so the index follows ANSI ordering
             // (red-green-blue), not ConsoleColor's own ordering; the lookup table translates
             // between them.
-            if (rgb.R > 85) index |= 4;
+            if (rgb.R > 85) index |= 1;
             if (rgb.G > 85) index |= 2;
-            if (rgb.B > 85) index |= 1;
+            if (rgb.B > 85) index |= 4;
             // Any channel above 170 selects the bright half of the table. For example (200, 0, 0)
-            // gives index 4 + 8 = 12, and (100, 100, 100) gives 7 with no intensity.
+            // gives index 1 + 8 = 9, and (100, 100, 100) gives 7 with no intensity.
             if (rgb.R > 170 || rgb.G > 170 || rgb.B > 170) index += 8;
             // The index is always within 0..15 because the bits 1, 2 and 4 sum to at most 7 and 8
             // is added at most once, matching the sixteen table entries.
