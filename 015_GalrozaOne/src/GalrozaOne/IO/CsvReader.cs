@@ -40,9 +40,18 @@ namespace GalrozaOne.IO
             var line = _textReader.ReadLine();
             if (line == null)
                 return null;
-            // Cells are trimmed of spaces, then of quotes; a doubled quote inside a cell is not
-            // turned back into one.
-            return line.SplitQuotes(Separator, Quote).Select(l => l.Trim().Trim(Quote)).ToArray();
+            // SplitQuotes already removes the enclosing quotes of a cell and turns doubled quotes back
+            // into one; only a quoted cell padded with spaces is left to unquote after trimming.
+            return line.SplitQuotes(Separator, Quote).Select(Unquote).ToArray();
+        }
+
+        /// <summary>
+        /// Trims a cell and removes the enclosing quotes that its padding kept in place.
+        /// </summary>
+        private static string Unquote(string cell)
+        {
+            var trimmed = cell.Trim();
+            return trimmed.Length == cell.Length ? trimmed : trimmed.Trim(Quote);
         }
     }
 }
