@@ -203,9 +203,9 @@ public readonly struct AnyPath
     [DebuggerStepThrough]
     public override int GetHashCode()
     {
-        // Hashes the stored object itself, so an entry stream and its entry path hash differently
-        // even though Equals may treat them as equal.
-        return _pathObject.GetSafeHashCode();
+        // Hashes the entry path when there is one, so an entry stream and its entry path hash
+        // alike, as Equals treats them as equal.
+        return ((object?)EntryPath ?? _pathObject).GetSafeHashCode();
     }
 
     /// <summary>
