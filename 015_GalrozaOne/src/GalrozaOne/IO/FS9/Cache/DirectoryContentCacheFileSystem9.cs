@@ -790,7 +790,7 @@ namespace GalrozaOne.IO.FS9.Cache
         }
 
         /// <summary>
-        /// An entry absent from the cache has its catalog entry dropped and is reported not found,
+        /// An entry absent from the cache has its parent's listing dropped and is reported not found,
         /// so the next call reloads it.
         /// </summary>
         private bool IsDirectoryInCache(DirectoryContentCacheFileSystem9Entry wrapperEntry, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource)
@@ -800,7 +800,7 @@ namespace GalrozaOne.IO.FS9.Cache
                 return entry.IsDirectory;
 
             Log9.WriteDebug($"{metaParameter}Refreshing cache from DCCacheFS9.GetChildren");
-            RefreshCache(wrapperEntry.InnerEntryPath);
+            RefreshCache(wrapperEntry.GetParent());
             throw new FileSystem9EntryNotFoundException("Directory not found", wrapperEntry);
         }
 
