@@ -86,7 +86,7 @@ public class EntryPathAnonymizer
         if (entryNameWithoutExtension.IsNullOrEmpty())
             return entryNameWithoutExtension;
 
-        var extendedRoot = Math.Max(GetBeginIndex(entryNameWithoutExtension, IsStandardLaterChar), 1);
+        var extendedRoot = GetBeginIndex(entryNameWithoutExtension, IsStandardLaterChar);
 
         var begin = extendedRoot;
         var end = GetWithExtensionEndIndex(entryNameWithoutExtension, begin, IsStandardLaterChar);
