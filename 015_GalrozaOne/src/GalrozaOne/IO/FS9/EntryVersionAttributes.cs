@@ -22,35 +22,35 @@ public enum EntryVersionAttributes
     /// <summary>
     /// Read-only attribute
     /// </summary>
-    ReadOnly = global::System.IO.FileAttributes.ReadOnly,
+    ReadOnly = (int)global::System.IO.FileAttributes.ReadOnly,
     /// <summary>
     /// Hidden attribute; this attribute might not be implemented
     /// </summary>
-    Hidden = global::System.IO.FileAttributes.Hidden,
+    Hidden = (int)global::System.IO.FileAttributes.Hidden,
     /// <summary>
     /// System attribute; this attribute might not be implemented
     /// </summary>
-    System = global::System.IO.FileAttributes.System,
+    System = (int)global::System.IO.FileAttributes.System,
     /// <summary>
     /// Archive attribute
     /// </summary>
-    Archive = global::System.IO.FileAttributes.Archive,
+    Archive = (int)global::System.IO.FileAttributes.Archive,
     /// <summary>
     /// Sparse attribute; this attribute might not be implemented
     /// </summary>
-    Sparse = global::System.IO.FileAttributes.SparseFile,
+    Sparse = (int)global::System.IO.FileAttributes.SparseFile,
     /// <summary>
     /// Compress attribute; this attribute might not be implemented
     /// </summary>
-    Compressed = global::System.IO.FileAttributes.Compressed,
+    Compressed = (int)global::System.IO.FileAttributes.Compressed,
     /// <summary>
     /// Encrypt attribute; this attribute might not be implemented
     /// </summary>
-    Encrypted = global::System.IO.FileAttributes.Encrypted,
+    Encrypted = (int)global::System.IO.FileAttributes.Encrypted,
     /// <summary>
     /// Not indexed attribute for search; this attribute might not be implemented
     /// </summary>
-    NotContentIndexed = global::System.IO.FileAttributes.NotContentIndexed,
+    NotContentIndexed = (int)global::System.IO.FileAttributes.NotContentIndexed,
     /// <summary>
     /// All known attributes, except the content indexing one
     /// </summary>
