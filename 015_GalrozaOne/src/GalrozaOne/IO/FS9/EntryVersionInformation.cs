@@ -133,8 +133,7 @@ public class EntryVersionInformation : EntryVersionEvent
     [DataMember(Name = nameof(Size))]
     public virtual EntrySize Size
     {
-        // Size may be null when no size was given, yet Equals and GetHashCode call members on it
-        // and would throw then.
+        // Size may be null when no size was given; Equals and GetHashCode allow for that.
         get => entrySize;
         init => entrySize = value;
     }
@@ -181,8 +180,7 @@ public class EntryVersionInformation : EntryVersionEvent
         // as a plain EntryVersionInformation.
         if (IsSerializable)
             return this;
-        // The clone drops ExtendedAttributes, which fall back to None, so a serializable copy
-        // never carries them.
+        // The clone keeps ExtendedAttributes along with the other values.
         return ShallowClone();
     }
 
@@ -190,7 +188,7 @@ public class EntryVersionInformation : EntryVersionEvent
     /// <returns></returns>
     /// <remarks>Sometimes (content ID) it makes sense to avoid references and actually have some clones</remarks>
     public EntryVersionInformation ShallowClone()
-        => new(Version, Size, CreationTimeUtc, LastWriteTimeUtc, Type, Attributes, State, InternalName);
+        => new(Version, Size, CreationTimeUtc, LastWriteTimeUtc, Type, Attributes, State, InternalName, ExtendedAttributes);
 
     /// <summary>Serves as a hash function for a particular type. </summary>
     /// <returns>A hash code for the current <see cref="T:System.Object" />.</returns>
@@ -200,7 +198,7 @@ public class EntryVersionInformation : EntryVersionEvent
            LastWriteTimeUtc.GetHashCode() ^
            Type.GetHashCode() ^
            Attributes.GetHashCode() ^
-           Size.GetHashCode() ^
+           (Size?.GetHashCode() ?? 0) ^
            InternalName.GetSafeHashCode()
         ;
 
@@ -209,7 +207,7 @@ public class EntryVersionInformation : EntryVersionEvent
     /// <returns>true if the current object is equal to the <paramref name="other">other</paramref> parameter; otherwise, false.</returns>
     public bool Equals(EntryVersionInformation? other)
         => other is not null && base.Equals(other) &&
-           CreationTimeUtc == other.CreationTimeUtc && LastWriteTimeUtc == other.LastWriteTimeUtc && Attributes == other.Attributes && Type == other.Type && Size.Equals(other.Size) && InternalName == other.InternalName;
+           CreationTimeUtc == other.CreationTimeUtc && LastWriteTimeUtc == other.LastWriteTimeUtc && Attributes == other.Attributes && Type == other.Type && object.Equals(Size, other.Size) && InternalName == other.InternalName;
 
     /// <summary>Determines whether the specified object is equal to the current object.</summary>
     /// <param name="obj">The object to compare with the current object.</param>
