@@ -132,11 +132,11 @@ public abstract partial class FileSystem9<TEntry> : ComponentSystem9<TEntry>, IF
     private IEnumerable<(EntryPath Path, ImmutableArray<EntryVersionInformation> Versions)> GetChildrenWithVersionsCore(AnyPath path, EntryAccess access, TransactionSource? transactionSource, IdentitySource? identitySource)
     {
         // GetChildren is enumerated lazily, and each child triggers its own GetVersions call with
-        // read access and no transaction or identity, whatever was passed here. Children whose
+        // read access and the transaction and identity passed here. Children whose
         // versions come back null are dropped, so with the default GetVersions that returns null
         // the result is always empty.
         return GetChildren(path, access, transactionSource, identitySource)
-            .Select(ProjectVersions)
+            .Select(a => (Path: a, Versions: GetVersions(a, EntryAccess.Read, transactionSource, identitySource)))
             .Where(a => a.Versions.HasValue)
             .Select(a => (a.Path, a.Versions!.Value));
     }
@@ -244,10 +244,9 @@ public abstract partial class FileSystem9<TEntry> : ComponentSystem9<TEntry>, IF
     {
         if (path.EntryStream != null)
         {
-            // A container stream already travels with the path, so main data is returned as that
-            // very stream, not a new reference; the caller must not dispose it as if it owned a
-            // fresh stream.
-            if (forkID.IsMainData()) return path.EntryStream;
+            // A container stream already travels with the path, so main data is returned as a new
+            // reference to that stream, which the caller may dispose.
+            if (forkID.IsMainData()) return path.EntryStream.Reference();
             return OpenNonMainDataFork(path, forkID, version, access, transactionSource, identitySource);
         }
 
