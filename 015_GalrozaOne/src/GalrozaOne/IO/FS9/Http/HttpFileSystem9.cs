@@ -329,18 +329,19 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
         _ = transactionSource;
         _ = identitySource;
         var entryPath = GetEntryPath(path);
-        using var request = CreateRequest(entryPath, "GET");
-        // The using declarations dispose the request and response when the method exits, both on
-        // success and on failure.
-        using var response = SendRequest(request);
-        CheckStatusCode(response, entryPath);
-        // Buffering happens before the content stream is taken over, so the body is read into
-        // memory while the response still owns it.
-        if (access.HasAny(EntryAccess.Buffer))
-            response.ContentStream.Buffer();
+        var request = CreateRequest(entryPath, "GET");
+        // The request and response are disposed here only on failure; on success the returned
+        // stream owns them.
+        HttpResponse? response = null;
         HttpStream? httpStream = null;
         try
         {
+            response = SendRequest(request);
+            CheckStatusCode(response, entryPath);
+            // Buffering happens before the content stream is taken over, so the body is read into
+            // memory while the response still owns it.
+            if (access.HasAny(EntryAccess.Buffer))
+                response.ContentStream.Buffer();
             // OwnContentStream hands the body to HttpStream, which then owns the request and
             // response and disposes them itself.
             httpStream = new(response.OwnContentStream(), request, response);
@@ -357,8 +358,14 @@ public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworking
         catch
         {
             // If building the result fails after HttpStream exists, it is disposed here so the
-            // connection is not left open.
-            httpStream?.Dispose();
+            // connection is not left open; otherwise the response and request are disposed.
+            if (httpStream != null)
+                httpStream.Dispose();
+            else
+            {
+                response?.Dispose();
+                request.Dispose();
+            }
             throw;
         }
     }
