@@ -91,7 +91,7 @@ public record DavResponse
     {
         // Per-propstat errors come first, then the error from this response's own status line;
         // nulls are dropped so only real failures count.
-        var exceptions = PropStats.Select(m => m.ToException()).Concat(new SingleItemList<Exception?>(ToExceptions()))
+        var exceptions = (PropStats ?? Array.Empty<DavPropStat>()).Select(m => m.ToException()).Concat(new SingleItemList<Exception?>(ToExceptions()))
          .WhereNonNull().ToImmutableArray();
         // No failure gives null, a single one is returned as is, and several are wrapped with the
         // response description as the message.
