@@ -219,6 +219,7 @@ public partial class WebDavFileSystem : HttpFileSystem9<DavEntry>, ICredentialFi
             OnThisOrParentNotExists(entryPath, () =>
             {
                 using var request = CreateRequest(GetEntryDecoratedUri(entryPath, false), "PUT");
+                request.ContentStream = HttpContentStream.Create();
                 entryStream.GetBuffer().SeekToBegin().Copy(request.ContentStream);
                 // Without Truncate, "If-None-Match: *" makes the server refuse the PUT when the
                 // resource already exists, so an existing file is never overwritten silently.
@@ -320,7 +321,7 @@ public partial class WebDavFileSystem : HttpFileSystem9<DavEntry>, ICredentialFi
             Information = new EntryVersionInformation(lastWriteTime, entrySize, prop.CreationDate, prop.GetLastModified, isDirectory ? EntryVersionType.Directory : EntryVersionType.File),
             DisplayName = displayName,
             ContentLength = prop.GetContentLength,
-            Forks = GetEntryForkInformation(prop).ToImmutableDictionary(EntryForkID (r) => r.Information)
+            Forks = GetEntryForkInformation(prop).ToImmutableDictionary(EntryForkID (r) => r.ID)
         };
         return davEntry;
     }
