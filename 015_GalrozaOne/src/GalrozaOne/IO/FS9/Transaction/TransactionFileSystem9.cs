@@ -187,9 +187,9 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 
 		try
 		{
-			// The current transaction and its ancestors are applied in that order. Where the same
+			// The ancestors are applied first and the current transaction last. Where the same
 			// name appears more than once, the last one applied wins.
-			foreach (var i in transactionSource.GetSelfAndAncestors())
+			foreach (var i in transactionSource.GetSelfAndAncestors().Reverse())
 			{
 				foreach (var oo in GetChildOperations(wrapperEntry.Entry, i, identitySource))
 					switch (oo.Action)
@@ -536,11 +536,13 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 					throw new ArgumentOutOfRangeException($"Unknown action {operation.Action}");
 			}
 		}
-		catch (FileSystem9EntryAlreadyExistsException)
+		catch (FileSystem9EntryAlreadyExistsException ex)
 		{
+			Log9.WriteError($"Error on {operation.Action} for {operation.TargetPath}: {ex}");
 		}
-		catch (FileSystem9EntryException)
+		catch (FileSystem9EntryException ex) when (ex is not FileSystem9EntryNotFoundException)
 		{
+			Log9.WriteError($"Error on {operation.Action} for {operation.TargetPath}: {ex}");
 		}
 		catch (FileSystem9Exception ex)
 		{
@@ -579,7 +581,7 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 			{
 				// Cached operations are dropped before the transaction folder is removed
 				// recursively. A folder that is already gone is ignored.
-				_commitCache.Remove(key);
+				_operationCache.Remove(key);
 			}
 			try
 			{
