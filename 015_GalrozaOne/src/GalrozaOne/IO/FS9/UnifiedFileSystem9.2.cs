@@ -144,7 +144,7 @@ namespace GalrozaOne.IO.FS9
             // Throws a protocol-not-supported exception when the component has no IFileSystem9
             // service or returns no stream.
             var (componentSystem, p) = ResolveComponentAndPath(path, null, LookupMode.FileSystem);
-            var entryStream = ServiceProviderUtility.AsService<IFileSystem9>(componentSystem)?.Create(p, version, access, type, attributes, transactionSource, identitySource, length, null);
+            var entryStream = ServiceProviderUtility.AsService<IFileSystem9>(componentSystem)?.Create(p, version, access, type, attributes, transactionSource, identitySource, length, previousVersion);
             if (entryStream == null)
                 throw CreateProtocolNotSupportedException(p);
             return entryStream;
@@ -371,7 +371,7 @@ namespace GalrozaOne.IO.FS9
             // A path that no component resolves yields an empty sequence.
             if (cs == null)
                 return Array.Empty<EntryPath>();
-            return ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.GetComponentFiles(p);
+            return ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.GetComponentFiles(p) ?? Array.Empty<EntryPath>();
         }
 
         /// <summary>
@@ -456,7 +456,7 @@ namespace GalrozaOne.IO.FS9
         public EntryStream OpenFork(AnyPath path, EntryForkID entryFork, DateTime? version = null, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
         {
             var (componentSystem, p) = ResolveComponentAndPath(path, version, LookupMode.FileSystem);
-            var entryStream = ServiceProviderUtility.AsService<IFileSystem9>(componentSystem)?.OpenFork(path, entryFork, version, access, transactionSource, identitySource);
+            var entryStream = ServiceProviderUtility.AsService<IFileSystem9>(componentSystem)?.OpenFork((path.EntryStream, p), entryFork, version, access, transactionSource, identitySource);
             if (entryStream == null)
                 throw CreateProtocolNotSupportedException(p);
             return entryStream;
