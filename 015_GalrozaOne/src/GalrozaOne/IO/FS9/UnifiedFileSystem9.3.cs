@@ -219,7 +219,10 @@ public partial class UnifiedFileSystem9 : IAutoDisposable, IDisposable, IFileSys
     }
 
     public ICredential GetNewCredential(AnyPath path)
-        => ResolveComponentAndPath(path, null, LookupMode.Full).Item1?.AsService<ICredentialFileSystem9>()?.GetNewCredential(path);
+    {
+        var (rootFileSystem, entryPath) = ResolveComponentAndPath(path, null, LookupMode.Full);
+        return rootFileSystem?.AsService<ICredentialFileSystem9>()?.GetNewCredential(entryPath);
+    }
 
     /// <inheritdoc />
     public long? BytesPerSecond
