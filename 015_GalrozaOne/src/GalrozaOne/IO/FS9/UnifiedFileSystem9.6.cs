@@ -198,7 +198,7 @@ public partial class UnifiedFileSystem9 : IFileSystem9, ICredentialFileSystem9, 
     {
         // With no matching component, nothing is written and no error is raised.
         var (service, servicePath) = ResolveComponentAndPath(path, null, LookupMode.Optional);
-        service?.AsService<IAtomicFileSystem>().WriteAtOnce(servicePath, access, writeNewContent, identitySource);
+        service?.AsService<IAtomicFileSystem>()?.WriteAtOnce(servicePath, access, writeNewContent, identitySource);
     }
 
     #region Static side
@@ -343,16 +343,19 @@ public partial class UnifiedFileSystem9 : IFileSystem9, ICredentialFileSystem9, 
             // the caller instead of here.
             return EnumerateAssemblyTypes(assembly).Read();
         }
-        catch (ReflectionTypeLoadException)
+        catch (ReflectionTypeLoadException e)
         {
-            // nothing here
+            Log9.WriteFailure($"Some types of {assembly.GetName().Name} could not be loaded: {e}");
+            return e.Types
+                .Where(t => t != null && typeof(IComponentSystem9).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract)
+                .ToArray();
         }
         catch (FileLoadException)
         {
             // nothing here
         }
 
-        // A type load failure anywhere makes the whole assembly contribute no components.
+        // A file load failure makes the whole assembly contribute no components.
         return Type.EmptyTypes;
     }
 
