@@ -510,7 +510,7 @@ namespace GalrozaOne.IO.FS9.Wrapper
                 return null;
             // If the inner system has no name service, the chain stops at AsService and the next
             // line keeps the path unchanged.
-            var correctPathCase = InnerFileSystem?.AsService<INameFileSystem9>().GetCorrectPathCase(wrapperEntry.InnerEntryPath);
+            var correctPathCase = InnerFileSystem?.AsService<INameFileSystem9>()?.GetCorrectPathCase(wrapperEntry.InnerEntryPath);
             // With no better casing known, the inner path is used as is.
             if (correctPathCase is null)
                 correctPathCase = wrapperEntry.InnerEntryPath;
@@ -523,7 +523,7 @@ namespace GalrozaOne.IO.FS9.Wrapper
         private string? InnerSystemGetCreatableEntryName(AnyPath entry, string name)
             => TryGetWrapperEntry(entry, EntryAccess.Read, null, null) is not { } innerEntryStream
                 ? null
-                : InnerFileSystem?.AsService<INameFileSystem9>().GetCreatableEntryName(innerEntryStream.InnerAnyPath, name);
+                : InnerFileSystem?.AsService<INameFileSystem9>()?.GetCreatableEntryName(innerEntryStream.InnerAnyPath, name);
 
         /// <inheritdoc />
         [ExecutionPoint]
@@ -534,7 +534,7 @@ namespace GalrozaOne.IO.FS9.Wrapper
             if (innerEntryPath is null)
                 return null;
             // Null here means no creatable path exists, and it is passed on as null.
-            var correctPath = InnerFileSystem?.AsService<INameFileSystem9>().GetCreatablePath(innerEntryPath.InnerEntryPath);
+            var correctPath = InnerFileSystem?.AsService<INameFileSystem9>()?.GetCreatablePath(innerEntryPath.InnerEntryPath);
             if (correctPath is null)
                 return null;
             // Converted to the outer space only when a path was found.
@@ -663,12 +663,12 @@ namespace GalrozaOne.IO.FS9.Wrapper
         [ExecutionPoint]
         private int InnerSystemGetNameHashCode(AnyPath entry, string name)
         {
-            // Falls back to the string's own hash when the entry cannot be resolved. That hash is
-            // case-sensitive even though the default comparison ignores case.
+            // Falls back to a case-insensitive hash when the entry cannot be resolved, matching
+            // the default comparison, which ignores case.
             if (TryGetWrapperEntry(entry, EntryAccess.Read, null, null)?.InnerEntryPath is { } innerEntryPath)
-                return InnerFileSystem.AsService<INameFileSystem9>()?.GetNameHashCode(innerEntryPath, name) ?? name.GetHashCode();
+                return InnerFileSystem.AsService<INameFileSystem9>()?.GetNameHashCode(innerEntryPath, name) ?? StringComparer.OrdinalIgnoreCase.GetHashCode(name);
             // Same fallback as above.
-            return name.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(name);
         }
 
         /// <inheritdoc />
@@ -1165,9 +1165,8 @@ namespace GalrozaOne.IO.FS9.Wrapper
         [ExecutionPoint]
         private AnyVersion InnerSystemToWrapperEntry(AnyVersion version)
         {
-            // The version path is parsed without an existence check. It is then wrapped, even
-            // though TryParse may return null.
-            EntryPath wrapperEntry = ToWrapperEntry(TryParse(version.Path, false, null, null));
+            // The version path is in the inner space and is wrapped directly.
+            EntryPath wrapperEntry = ToWrapperEntry(version.Path.AsEntryPath()!);
             // The version stamp is kept; only the path is translated.
             return new AnyVersion(wrapperEntry, version.Version);
         }
