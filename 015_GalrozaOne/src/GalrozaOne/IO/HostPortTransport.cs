@@ -99,6 +99,6 @@ public class HostPortTransport : PortTransport
     {
         // The base hash is rotated before it is combined with the host hash, so that equal parts
         // do not cancel each other out in the XOR.
-        return base.GetHashCode().RotateLeft(3) ^ Host.GetSafeHashCode();
+        return base.GetHashCode().RotateLeft(3) ^ (Host?.ToUpperInvariant()).GetSafeHashCode();
     }
 }
