@@ -82,9 +82,9 @@ namespace GalrozaOne.IO
                     _position += offset;
                     break;
                 case SeekOrigin.End:
-                    // Offset is subtracted, so a positive value moves back from the end: with
-                    // _length 100, Seek(10, End) gives 90.
-                    _position = _length - offset;
+                    // Offset is added, so a negative value moves back from the end: with
+                    // _length 100, Seek(-10, End) gives 90.
+                    _position = _length + offset;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("origin");
@@ -153,8 +153,10 @@ namespace GalrozaOne.IO
         {
             lock (_lock)
             {
-                // Writes are not capped at _length, so they can run past the view's end into the
+                // Writes that would run past the view's end are refused, so they never reach the
                 // rest of the backing stream.
+                if (count > _length - _position)
+                    throw new IOException("Write would extend past the end of the stream.");
                 if (_backingStream.CanSeek)
                     _backingStream.Seek(_offset + _position, SeekOrigin.Begin);
                 _backingStream.Write(buffer, offset, count);
