@@ -65,9 +65,11 @@ namespace GalrozaOne.IO.Terminal
                         break;
                     case TerminalVisibility.ForceVisibility:
                     case TerminalVisibility.ForceInvisibility:
-                        // An existing terminal is hidden first. LazyInstance then creates one only
-                        // when none exists yet.
-                        instance?.Hide();
+                        // Only forced invisibility hides an existing terminal (PlatformProvider keeps
+                        // one instance, so a new one would be the same). LazyInstance then creates
+                        // one only when none exists yet.
+                        if (value == TerminalVisibility.ForceInvisibility)
+                            instance?.Hide();
                         LazyInstance();
                         break;
                     default:
