@@ -60,7 +60,7 @@ public class CodeNameAttribute : Attribute
     public static Version? GetVersion(Assembly? assembly)
     {
         // Returns null when the assembly is null or carries no AssemblyVersionAttribute.
-        var assemblyVersion = assembly?.GetCustomAttribute<AssemblyVersionAttribute>()?.Version;
+        var assemblyVersion = assembly?.GetName().Version?.ToString();
         if (assemblyVersion is null)
             return null;
 
@@ -182,7 +182,7 @@ public class CodeNameAttribute : Attribute
     /// <value>
     /// The product.
     /// </value>
-    public static string ProductName => ProductParts.ElementAt(1);
+    public static string ProductName => ProductParts.Last();
 
     /// <summary>
     /// Holds the main assembly - this is the assembly that effectively embeds the attribute
