@@ -39,7 +39,11 @@ public class PlatformLauncher : IPlatformLauncher
         Environment.SetEnvironmentVariable("GalrozaOneRelaunched", "1");
 
         Log9.WriteDebug($"Launching self as sub-process: path={Environment.ProcessPath} command={Environment.CommandLine}");
-        var process = System.Diagnostics.Process.Start(Environment.ProcessPath!, Environment.CommandLine);
+        // The first argument is the main assembly: an app host of that name takes only the arguments after it,
+        // while a host such as dotnet needs it to load the assembly again.
+        var arguments = Environment.GetCommandLineArgs();
+        var appHost = Path.ChangeExtension(arguments[0], null) == Path.ChangeExtension(Environment.ProcessPath, null);
+        var process = System.Diagnostics.Process.Start(Environment.ProcessPath!, appHost ? arguments.Skip(1) : arguments);
         // The parent blocks until the child exits and reports the child's exit code.
         process!.WaitForExit();
         result = process.ExitCode;
