@@ -654,8 +654,9 @@ public static class PlatformProvider
     {
         var platformInstance = new ExpiringCacheEntry();
         platformInstance.SetPayload(implementation);
-        // An explicit implementation replaces any cached entry, found or not, and sets no status
-        // metadata, unlike entries built by the lookup.
+        platformInstance.SetMetadata(ImplementationStatus.Found);
+        // An explicit implementation replaces any cached entry, found or not, and is marked as
+        // found, like entries built by the lookup.
         PlatformImplementationCache.Set(typeof(TInterface), platformInstance);
     }
 
