@@ -21,7 +21,7 @@ public class SystemSupportInformation
     /// <param name="endOfLife">The end of life.</param>
     /// <param name="longTermSupport">The long term support.</param>
     /// <param name="supportOptions">The support options.</param>
-    public SystemSupportInformation(DateTime? endOfLife, DateTime? longTermSupport, SystemSupportOptions supportOptions = SystemSupportOptions.None)
+    public SystemSupportInformation(DateTime? endOfLife, DateTime? longTermSupport, SystemSupportOptions supportOptions = default)
     {
         // Fields are readonly, so they are set only here; the serializer fills them directly on
         // deserialization, bypassing this constructor.
@@ -29,8 +29,8 @@ public class SystemSupportInformation
         // When set, LongTermSupport takes precedence over EndOfLife in End, since extended support
         // outlasts the base end of life.
         LongTermSupport = longTermSupport;
-        // Defaults to None; with EmitDefaultValue false a None value is left out of the serialized
-        // form.
+        // Defaults to the zero value; with EmitDefaultValue false that value is left out of the
+        // serialized form.
         SupportOptions = supportOptions;
     }
 
