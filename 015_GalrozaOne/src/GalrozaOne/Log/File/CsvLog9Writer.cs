@@ -208,10 +208,10 @@ public class CsvLog9Writer : ILog9Writer
         }
         catch (UnauthorizedAccessException)
         {
-            // Once a suffix is set, a further access failure returns null and this retries
-            // forever, unless _entryPath is recomputed elsewhere.
+            // Once a suffix is set, a further access failure retries, and after more than ten
+            // tries hands back TextWriter.Null.
             if (!string.IsNullOrEmpty(_suffix))
-                return null;
+                return tryCount > 10 ? TextWriter.Null : null;
             // After more than ten refusals the writer falls back to an ".alt" file; clearing
             // _entryPath makes the next Path read build the new name.
             if (tryCount > 10)
