@@ -94,7 +94,7 @@ public class Log9CallContext
             threadName, GetVersion());
     }
 
-    private static MethodInfo? GetMethod()
+    private static MethodBase? GetMethod()
     {
         // Two frames are skipped so the walk starts above this method and FromCurrentContext.
         var stackTrace = new StackTrace(2);
@@ -116,7 +116,7 @@ public class Log9CallContext
                 || @class.GetCustomAttribute<CompilerGeneratedAttribute>() != null
                 )
                 continue;
-            return (MethodInfo)method;
+            return method;
         }
         return null;
     }
