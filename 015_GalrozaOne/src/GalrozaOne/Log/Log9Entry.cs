@@ -611,7 +611,7 @@ public partial class Log9Entry : ILiteralParameter, IEquatable<Log9Entry>, ILite
     public Log9Entry FailureAsError()
     {
         return Level != Log9Level.Failure ? this
-            : new Log9Entry(Event, Log9Level.Error, Kind, Group, Values);
+            : new Log9Entry(Event, Log9Level.Error, Kind, Group, Values, Time);
     }
 
     /// <summary>
