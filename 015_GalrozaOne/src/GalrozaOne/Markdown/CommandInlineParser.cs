@@ -99,7 +99,10 @@ public class CommandInlineParser : InlineParser, IPostInlineProcessor
                     table.Remove(row);
                     break;
                 case "style-rows":
-                    styleRows(MarkdownTreeExtensions.GetTableRow(command).Item1, commandInline.GetUrl());
+                    (table, row) = MarkdownTreeExtensions.GetTableRow(command);
+                    if (table == null)
+                        break;
+                    styleRows(table, commandInline.GetUrl());
                     break;
             }
 
