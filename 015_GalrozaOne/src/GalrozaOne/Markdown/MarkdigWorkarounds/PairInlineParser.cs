@@ -12,7 +12,7 @@ namespace GalrozaOne.Markdown.MarkdigWorkarounds;
 public class PairInline : ContainerInline
 {
     /// <summary>
-    /// Null on an opener that is still open. On a closer, it points to its opener.
+    /// Null on an opener that is still open, itself on a closed opener. On a closer, it points to its opener.
     /// </summary>
     private PairInline matchingInline;
 
@@ -90,6 +90,8 @@ public abstract partial class PairInlineParser<TPairInline> : InlineParser, IPos
         priorityInline.Column = column;
         priorityInline.IsClosed = true;
         priorityInline.MatchingInline = parentPriority;
+        // The opener points to itself, as once post-processed: no longer found as open, and not taken for a closer.
+        parentPriority.MatchingInline = parentPriority;
         processor.Inline = priorityInline;
         return true;
     }
