@@ -26,9 +26,10 @@ public static class MarkdownUtility
 
         pipeline ??= new MarkdownPipelineBuilder().Build();
 
-        // Only the first block is inspected and rendered. If the first block is not a leaf, such
-        // as a list, this falls back to full HTML with its wrappers.
-        if (Markdig.Markdown.Parse(markdown, pipeline).FirstOrDefault() is not LeafBlock leafBlock)
+        // Only a single leaf block is rendered inline. Anything else, such as a list or several
+        // blocks, falls back to full HTML with its wrappers.
+        var document = Markdig.Markdown.Parse(markdown, pipeline);
+        if (document.Count != 1 || document[0] is not LeafBlock leafBlock)
         {
             return Markdig.Markdown.ToHtml(markdown, pipeline);
         }
