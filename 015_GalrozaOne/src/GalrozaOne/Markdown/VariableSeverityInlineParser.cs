@@ -62,11 +62,13 @@ public class VisibilityInlineParser : PairInlineParser<VisibilityInline>
     }
 
     /// <summary>
-    /// Only "true" and "false" (any case) parse; "0", "1" and "(null)" all give false, so "1" hides
-    /// the text.
+    /// "true" and "false" (any case) parse and "1" gives true; "0" and "(null)" give false, so they
+    /// hide the text.
     /// </summary>
     private static bool ToBool(string @bool)
     {
+        if (@bool == "1")
+            return true;
         if (bool.TryParse(@bool, out var b))
             return b;
         return false;
