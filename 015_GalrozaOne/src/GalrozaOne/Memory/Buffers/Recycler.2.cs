@@ -65,7 +65,7 @@ public abstract class Recycler<TItem, TKey> : IDisposable
             pairs
                 .ForEach(o =>
                 {
-                    o.TryDispose();
+                    o.Value.TryDispose();
                 });
             pairs.Clear();
         }
