@@ -100,7 +100,7 @@ namespace GalrozaOne.Net
         {
             CookieCollection cookies;
             // Empty segments from "a=1;;b=2" or a trailing ';' are dropped before parsing.
-            string[] parts = cookieHeader.Split([';'], StringSplitOptions.RemoveEmptyEntries);
+            string[] parts = cookieHeader.Split([';'], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             cookies = new CookieCollection();
             foreach (string part in parts)
             {
