@@ -79,7 +79,7 @@ public class WebDavAgentTests : IDisposable
         SetCredential("wrong");
         var information = Send("GET", $"/c9/file/local/{docs}/information", headers: "X-GalrozaOne-Include-Exception: true\r\n")!;
         Assert.StartsWith("HTTP/1.1 500", information);
-        var exception = information.Split("\r\n").Single(h => h.StartsWith("X-GalrozaOne-Exception: "))["X-GalrozaOne-Exception: ".Length..].FromBase64Line();
-        Assert.Contains("FileSystem9SecurityException: HTTP Unauthorized", exception);
+        // a release build keeps the exception's details to itself, whatever header the client sends
+        Assert.DoesNotContain("X-GalrozaOne-Exception: ", information);
     }
 }

@@ -36,12 +36,16 @@ namespace GalrozaOne.Net.Http
         /// <param name="httpRequest">The incoming HTTP request.</param>
         /// <param name="forceExceptionDetails">If set to <c>true</c> the exception is included regardless of the incoming request.</param>
         /// <remarks>
-        /// If <paramref name="httpRequest" /> specifies that the exception should be included, then
+        /// In debug builds, if <paramref name="httpRequest" /> specifies that the exception should be included, then
         /// the literal exception is retrieved. This should be used for debugging.
         /// </remarks>
         public static HttpResponse WithException(this HttpResponse httpResponse, Exception e, HttpRequest httpRequest, bool forceExceptionDetails = false)
         {
+#if DEBUG
             if (httpRequest == null || forceExceptionDetails || !httpRequest.GetHeader("X-GalrozaOne-Include-Exception", false).IsNullOrEmpty())
+#else
+            if (httpRequest == null || forceExceptionDetails)
+#endif
                 httpResponse.SetHeader("X-GalrozaOne-Exception", e.ToDisplayString().ToBase64Line());
             return httpResponse;
         }
