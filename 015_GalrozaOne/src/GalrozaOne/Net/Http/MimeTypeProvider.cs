@@ -72,9 +72,9 @@ public abstract class MimeTypeProvider : IMimeTypeProvider
     /// </returns>
     public string GetExtensionByMimeType(string mimeType)
     {
-        // Only the text before the first dot is kept, so "text/vnd.a.b" becomes "text/vnd"; a
-        // value starting with a dot becomes empty and yields "".
-        mimeType = mimeType.SplitHalf('.').Item1;
+        // Only the text before the first semicolon is kept, so parameters such as a charset are
+        // dropped; a value starting with a semicolon becomes empty and yields "".
+        mimeType = mimeType.SplitHalf(';').Item1.Trim();
         if (mimeType.IsNullOrEmpty()) return "";
         return extensionByMimeType.Get(mimeType.ToLower(),
             a =>
