@@ -77,16 +77,19 @@ namespace GalrozaOne.Net.Http.Rest
                         // read response
                         using (HttpResponse httpResponse = HttpResponse.ReadFromStream(context.GetResponseStream(), null, restCall.RequestMethod == "HEAD"))
                         {
-                            // Any status other than OK, or no response at all, leaves the return
-                            // value unset, with no exception raised here.
-                            if (httpResponse != null && httpResponse.StatusCode == HttpStatusCode.OK)
-                                if (taskType != typeof(void))
+                            // An error status, or no response at all, raises an error when the
+                            // method returns a value or a task; a success without content (204, as
+                            // the REST server answers a null) gives null.
+                            if (taskType != typeof(void))
                                 {
+                                    if (httpResponse == null || (int)httpResponse.StatusCode < 200 || (int)httpResponse.StatusCode >= 300)
+                                        throw new WebException($"Request to {targetUri} failed: {(httpResponse == null ? "no response" : httpResponse.StatusCode.ToString())}");
                                     // For a task return type, deserialization targets the task's
                                     // result type, and the value is wrapped in a completed task.
                                     var isTask = RestType.IsTask(taskType, out var returnType);
                                     // a literal comes as text/plain (as the REST server sends it), as RestClient reads it
-                                    var value = returnType.IsLiteralizable() && new System.Net.Mime.ContentType(httpResponse["Content-Type"] ?? "application/octet-stream").MediaType == "text/plain"
+                                    var value = httpResponse.StatusCode == HttpStatusCode.NoContent || returnType == typeof(void) ? null
+                                        : returnType.IsLiteralizable() && new System.Net.Mime.ContentType(httpResponse["Content-Type"] ?? "application/octet-stream").MediaType == "text/plain"
                                         ? RestMethod.FromLiteral(new StreamReader(httpResponse.ContentStream).ReadToEnd(), returnType)
                                         : Serializer.Deserialize(httpResponse.ContentStream, returnType, httpResponse["Content-Type"]);
 
