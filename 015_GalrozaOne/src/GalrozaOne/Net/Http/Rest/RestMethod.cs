@@ -369,6 +369,8 @@ public class RestMethod
         foreach (var parameter in methodInfo.GetParameters())
         {
             var name = GetParameterName(parameter);
+            if (name == null)
+                continue;
             var parameterIndex = uriTemplate.IndexOf("{" + name + "}", StringComparison.Ordinal);
             RestMethodParameterType parameterType;
             if (parameterIndex < 0)
