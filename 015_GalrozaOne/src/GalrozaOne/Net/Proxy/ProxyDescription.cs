@@ -162,7 +162,8 @@ public class ProxyDescription : ILiteralParameter, ILiteralParameterFactory
         // "scheme=server:port" form, e.g. "socks=host:1080"; index > 0 requires a non-empty
         // scheme, so a leading '=' falls through to the later checks.
         var index = literal.IndexOf('=');
-        if (index > 0)
+        var schemeIndex = literal.IndexOf("://", StringComparison.OrdinalIgnoreCase);
+        if (index > 0 && (schemeIndex < 0 || index < schemeIndex))
         {
             var definition = literal.Substring(0, index);
             var value = literal.Substring(index + 1);
