@@ -138,7 +138,7 @@ public static class ShortTypeIdentifier
     {
         (string typeOnlyName, Assembly loadableAssembly) = parseGenericTypeName(typeName);
         // first, try to get it as a generic
-        var typeGenericArgsStartIndex = typeOnlyName.IndexOf('[');
+        var typeGenericArgsStartIndex = typeOnlyName.IndexOf("[[", StringComparison.Ordinal);
         if (typeGenericArgsStartIndex < 0)
             return loadType(typeOnlyName, loadableAssembly);
         // so, now this is a 'generic' type
