@@ -135,7 +135,7 @@ public class PasswordCredential : ICredential, IIdentity, ICredentialsSet
     /// <returns>
     /// The result of the conversion.
     /// </returns>
-    public static implicit operator NetworkCredential?(PasswordCredential? passwordCredential) => passwordCredential == null ? null : new NetworkCredential(passwordCredential.Name, passwordCredential.SecurePassword, passwordCredential.Domain);
+    public static implicit operator NetworkCredential?(PasswordCredential? passwordCredential) => passwordCredential == null ? null : new NetworkCredential(passwordCredential.UserName, passwordCredential.SecurePassword, passwordCredential.Domain);
 
     /// <summary>
     /// Determines whether the specified <see cref="object" />, is equal to this instance.
