@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Data;
+using System.Globalization;
 using GalrozaOne.IO;
 using GalrozaOne.Text;
 using GalrozaOne.Utility;
@@ -229,7 +230,19 @@ namespace GalrozaOne.Serialization
         protected virtual void SerializeDictionary(TextWriter outputTextWriter, string key, object value, int depth)
         {
             SerializeKey(outputTextWriter, key, depth);
-            SerializeValue(outputTextWriter, (IEnumerable<KeyValuePair<string, object>>)value, depth);
+            SerializeValue(outputTextWriter, value as IEnumerable<KeyValuePair<string, object>> ?? ToPairs((IEnumerable)value), depth);
+        }
+
+        private static IEnumerable<KeyValuePair<string, object>> ToPairs(IEnumerable items)
+        {
+            var pairs = new List<KeyValuePair<string, object>>();
+            foreach (var item in items)
+            {
+                var itemType = item.GetType();
+                var itemKey = itemType.GetProperty("Key").GetValue(item);
+                pairs.Add(new KeyValuePair<string, object>(System.Convert.ToString(itemKey, CultureInfo.InvariantCulture), itemType.GetProperty("Value").GetValue(item)));
+            }
+            return pairs;
         }
 
         protected virtual void SerializeArray(TextWriter outputTextWriter, string key, object value, int depth)
