@@ -88,7 +88,7 @@ public class NonStrictUTF8Encoding : Encoding
             <= 244 => TryReadUtf8(bytes, index, count, 0xF0, 0x7, 4),
             _ => TryReadUtf8(bytes, index, count, 0, 0xFF, 1)
         };
-        return ret;
+        return ret.u == null ? TryReadUtf8(bytes, index, count, 0, 0xFF, 1) : ret;
     }
 
     private static (UnicodeChar? u, int consumed) TryReadUtf8(byte[] bytes, int index, int count, byte mask, byte og, int length)
@@ -117,8 +117,8 @@ public class NonStrictUTF8Encoding : Encoding
         UnicodeChar? c = null;
         var r = 0;
         int length;
-        // Counting stops at the first byte sequence that is invalid or truncated, so the result
-        // covers only the valid prefix, matching what GetChars writes.
+        // Counting stops at the first byte sequence that cannot be read, so the result
+        // covers only the readable prefix, matching what GetChars writes.
         for (; count > 0; r += c!.Value.GetUcs2Chars().Length, index += length, count -= length)
         {
             (var i, length) = TryReadUtf8(bytes, index, count);
@@ -136,8 +136,8 @@ public class NonStrictUTF8Encoding : Encoding
     {
         UnicodeChar? u = null;
         var l = 0;
-        // Decoding stops silently at the first invalid sequence instead of throwing; any remaining
-        // bytes are dropped.
+        // Decoding stops silently at the first sequence that cannot be read instead of throwing; any
+        // remaining bytes are dropped.
         while (byteCount > 0)
         {
             var (i, count) = TryReadUtf8(bytes, byteIndex, byteCount);
