@@ -72,13 +72,12 @@ public static class StringUCS2Extensions
     /// <returns>UCS2 chars</returns>
     public static char[] GetUcs2Chars(this UnicodeChar unicodeChar)
     {
-        // Codes at or below 0xD800, or between 0xE000 and 0xFFFF, fit in a single char; other
+        // Codes at or below 0xFFFF, lone surrogates included, fit in a single char; other
         // codes go through ConvertFromUtf32.
-        if (unicodeChar.Code <= 0xD800 || (unicodeChar.Code > 0xDFFF && unicodeChar.Code <= 0xFFFF))
+        if (unicodeChar.Code <= 0xFFFF)
             return [(char)unicodeChar.Code];
-        // ConvertFromUtf32 throws for surrogate codes from 0xD801 to 0xDFFF and for codes above
-        // 0x10FFFF, so lone surrogates produced by GetUnicodeChars cannot always be turned back
-        // into chars.
+        // ConvertFromUtf32 throws for codes above 0x10FFFF; lone surrogates produced by
+        // GetUnicodeChars are returned as single chars above.
         return char.ConvertFromUtf32((int)unicodeChar.Code).ToCharArray();
     }
 
