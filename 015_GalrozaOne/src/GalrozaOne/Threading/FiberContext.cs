@@ -104,8 +104,10 @@ namespace GalrozaOne.Threading
         /// <param name="key">The key.</param>
         public static void DeleteData(string key)
         {
-            // Removes without taking the lock the indexer uses.
-            Current.GetData().Remove(key);
+            // Removes under the same lock the indexer uses.
+            var data = Current.GetData();
+            lock (data)
+                data.Remove(key);
         }
 
         #region Clone/Copy
