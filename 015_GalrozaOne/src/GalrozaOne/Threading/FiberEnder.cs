@@ -30,14 +30,22 @@ namespace GalrozaOne.Threading
         {
             // Remembers the fiber that polls, so LightDispose knows whom to wait for.
             _runner = Fiber.Current;
-            if (_mustEnd.Wait(wait))
+            try
             {
-                // Tells LightDispose that the runner saw the request and is leaving.
-                _ended.Set();
+                if (_mustEnd.Wait(wait))
+                {
+                    // Tells LightDispose that the runner saw the request and is leaving.
+                    _ended.Set();
+                    return true;
+                }
+                else
+                    return false;
+            }
+            catch (ObjectDisposedException)
+            {
+                // Events are only disposed after the end request was raised.
                 return true;
             }
-            else
-                return false;
         }
 
         /// <summary>
@@ -49,8 +57,8 @@ namespace GalrozaOne.Threading
             // The signal is raised before waiting, otherwise the runner would never see it and the
             // wait would last the full hour.
             _mustEnd.Set();
-            // if we're actually in runner,
-            if (_runner != null)
+            // if there is a runner and we're not in it,
+            if (_runner != null && _runner != Fiber.Current)
             {
                 // wait
                 if (!_runner.HasExited)
