@@ -174,7 +174,17 @@ namespace GalrozaOne.Threading
             if (KillExisting)
             {
                 Set(context, fiber);
-                fiber.Exit += (s, a) => Set(context, null);
+                fiber.Exit += (s, a) =>
+                {
+                    var fibers = GetFibers(context);
+                    lock (fibers)
+                    {
+                        Fiber current;
+                        // Only the entry still holding this fiber is cleared.
+                        if (fibers.TryGetValue(context.TargetMethod, out current) && current == fiber)
+                            fibers.Remove(context.TargetMethod);
+                    }
+                };
             }
         }
     }
