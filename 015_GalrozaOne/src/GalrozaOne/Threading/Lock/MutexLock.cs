@@ -13,10 +13,9 @@ namespace GalrozaOne.Threading.Lock
     {
         private readonly object _realLock = new object();
         private readonly ISet<TKey> _locked = new HashSet<TKey>();
-        private readonly ManualResetEvent _maybeUnlocked = new ManualResetEvent(false);
 
         /// <summary>
-        /// One shared event serves all keys, so any unlock wakes every waiter, and each one retries
+        /// One shared monitor serves all keys, so any unlock wakes every waiter, and each one retries
         /// the set under the lock.
         /// </summary>
         private void Lock(TKey key)
@@ -27,13 +26,11 @@ namespace GalrozaOne.Threading.Lock
                 {
                     if (_locked.Add(key))
                     {
-                        // Reset after a successful add; a waiter that reaches WaitOne after this
-                        // but before the next Unlock blocks until someone sets it again.
-                        _maybeUnlocked.Reset();
                         return;
                     }
+                    // Wait releases the lock atomically, so an unlock before the wait cannot be missed.
+                    Monitor.Wait(_realLock);
                 }
-                _maybeUnlocked.WaitOne();
             }
         }
 
@@ -42,8 +39,8 @@ namespace GalrozaOne.Threading.Lock
             lock (_realLock)
             {
                 _locked.Remove(key);
-                // Set inside the lock, so the removal is visible before any woken waiter retries.
-                _maybeUnlocked.Set();
+                // Pulse inside the lock, so the removal is visible before any woken waiter retries.
+                Monitor.PulseAll(_realLock);
             }
         }
 
