@@ -89,7 +89,7 @@ namespace GalrozaOne.Time.Formattable
                 // b for binary (sortable with UTC)
                 case "b":
                     // In "b", "+Z" is a custom code giving "Z" only for a zero offset.
-                    return "yyyy-MM-ddThh:mm:ss+Z";
+                    return "yyyy-MM-ddTHH:mm:ss+Z";
                 default:
                     return format;
             }
