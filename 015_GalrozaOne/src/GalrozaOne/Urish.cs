@@ -9,9 +9,13 @@ public class Urish
 
     public Urish(string literal, string defaultScheme = null)
     {
-        // A literal that parses as an absolute URI is used as it is. Otherwise the default scheme,
-        // http unless given, is prefixed.
+        // A literal that parses as an absolute URI is used as it is, unless it reads as host:port
+        // without "://". Otherwise the default scheme, http unless given, is prefixed.
         var uri = tryCast(literal);
+        var colon = uri == null ? -1 : literal.IndexOf(':');
+        if (uri != null && !literal.Contains("://") && colon >= 0 && colon + 1 < literal.Length
+            && char.IsDigit(literal[colon + 1]))
+            uri = null;
         if (uri == null)
             uri = tryCast(literal, defaultScheme ?? Uri.UriSchemeHttp);
         // Null when neither form parses; ToString and the Uri conversion then return null or
