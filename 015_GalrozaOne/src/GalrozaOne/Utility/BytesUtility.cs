@@ -37,7 +37,7 @@ namespace GalrozaOne.Utility
         /// Indexed by bit position; ClearBit ANDs with the entry, so it must hold every bit but the
         /// indexed one.
         /// </summary>
-        private static readonly byte[] orMasks;
+        private static readonly byte[] orMasks = { 0xFE, 0xFD, 0xFB, 0xF7, 0xEF, 0xDF, 0xBF, 0x7F };
 
         /// <summary>
         /// Two threads may each allocate a block on first use; both are all zeroes, so whichever
