@@ -68,9 +68,10 @@ namespace GalrozaOne.Utility
         /// <returns><c>true</c> if true range is implemented for this collection, <c>false</c> if individual adding</returns>
         public static bool SetRange<TItem>(this ICollection<TItem> collection, IEnumerable<TItem> items)
         {
-            // The old contents are gone even if enumerating items then throws.
+            // Items are read before clearing, so a query over the same collection still sees its contents.
+            var newItems = items.ToArray();
             collection.Clear();
-            return collection.AddRange(items);
+            return collection.AddRange(newItems);
         }
 
         /// <summary>
