@@ -149,8 +149,7 @@ public static class EnumerableExtensions
     /// <param name="select">The selection function.</param>
     public static IEnumerable<TSelectedItem> SelectIndex<TItem, TSelectedItem>(this IEnumerable<TItem> enumerable, Func<TItem, int, TSelectedItem> select)
     {
-        var i = 0;
-        return enumerable.Select(item => select(item, i++));
+        return enumerable.Select((item, i) => select(item, i));
     }
 
     /// <summary>
@@ -202,10 +201,10 @@ public static class EnumerableExtensions
         var list = items.ToArray();
         for (var i = 0; i < list.Length; i++)
         {
-            // randomGenerator(n) must return a value from 0 to n - 1. Any other value throws
-            // IndexOutOfRangeException on the swap. Each position is swapped once with the
-            // position this call picks.
-            var with = randomGenerator(list.Length);
+            // randomGenerator(n) must return a value from 0 to n - 1. Any other value can pick a
+            // wrong position or throw IndexOutOfRangeException on the swap. Each position is
+            // swapped once with the position this call picks among the remaining ones.
+            var with = i + randomGenerator(list.Length - i);
             if (with == i)
                 continue;
 
@@ -973,7 +972,6 @@ public static class EnumerableExtensions
     public static IEnumerable<object?> Enumerate(this IEnumerable enumerable)
     {
         var enumerator = enumerable.GetEnumerator();
-        enumerator.Reset();
         while (enumerator.MoveNext())
             yield return enumerator.Current;
     }
