@@ -13,9 +13,9 @@ namespace GalrozaOne.Utility
     public static class FormattableStringUtility
     {
         /// <summary>
-        /// Matches "{n}" or "{n:format}" so the index can be shifted while the format part is kept.
+        /// Matches "{n}", "{n,alignment}", "{n:format}" or "{n,alignment:format}" so the index can be shifted while the alignment and format parts are kept.
         /// </summary>
-        private static readonly Regex ArgumentRenumberingRegex = RegexFactory.Create(@"(?<prefix>\{)(?<index>\d+)(?<suffix>(\:[^\}]+)?\})", RegexOptions.Compiled);
+        private static readonly Regex ArgumentRenumberingRegex = RegexFactory.Create(@"(?<prefix>\{)(?<index>\d+)(?<suffix>(\,[^\}\:]+)?(\:[^\}]+)?\})", RegexOptions.Compiled);
 
         /// <summary>
         ///     Concatenates two <see cref="FormattableString"/>, supporting <c>null</c>
