@@ -144,13 +144,20 @@ public static class ProcessUtility
         }
 
         if (input != null)
-        {
             process.StandardInput.WriteLine(input);
+        if (readStdOut)
             process.StandardInput.Close();
-        }
 
         if (!options.HasAny(ProcessRunOptions.WaitForExit))
+        {
+            if (readStdOut)
+            {
+                _ = ReadStreamLines(process.StandardOutput, null, stdOutCallback);
+                _ = ReadStreamLines(process.StandardError, null, null);
+            }
+
             return (pid, null);
+        }
 
         var stdOutWriter = new StringBuilder();
         var readStdOutTask = ReadStreamLines(process.StandardOutput, stdOutWriter, stdOutCallback);
