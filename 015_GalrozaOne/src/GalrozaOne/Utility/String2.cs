@@ -32,7 +32,7 @@ public static class String2
     /// <summary>
     /// The format finder "regex" ({ asdf [ :qdcs ]})
     /// </summary>
-    private static readonly Regex s_formatFinderRx = RegexFactory.Create(@"\{(?<name>[\w\-.]*)(:(?<format>([^}]+|\{[^}]+})*))?\}", RegexOptions.None);
+    private static readonly Regex s_formatFinderRx = RegexFactory.Create(@"\{(?<name>[\w\-.]*)(:(?<format>([^{}]|\{[^{}]+})*))?\}", RegexOptions.None);
 
     /// <summary>
     /// Formats the specified format.
