@@ -428,8 +428,15 @@ public class StringEscaping
             c = escaped[pos++];
             if (c == EscapeChar)
                 unescaped.WriteByte((byte)Unescape(escaped, ref pos));
-            else
+            else if (c < 0x80)
                 unescaped.WriteByte((byte)c);
+            else
+            {
+                // non-ASCII chars left raw are written as their UTF-8 bytes
+                var count = char.IsSurrogatePair(escaped, pos - 1) ? 2 : 1;
+                unescaped.Write(Encoding.UTF8.GetBytes(escaped.Substring(pos - 1, count)));
+                pos += count - 1;
+            }
         }
 
         // GetBuffer can be longer than the data written, so only Length bytes are decoded.
