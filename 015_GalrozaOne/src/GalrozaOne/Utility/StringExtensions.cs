@@ -51,6 +51,8 @@ public static class StringExtensions
     /// <returns></returns>
     public static string TrimStart(this string str, string start, StringComparison stringComparison = StringComparison.Ordinal)
     {
+        if (start.IsNullOrEmpty())
+            return str;
         while (str.StartsWith(start, stringComparison))
             str = str.Substring(start.Length);
         return str;
@@ -183,9 +185,8 @@ public static class StringExtensions
             // against "a" fails.
             if (bIndex == b.Length)
                 return aIndex == a.Length;
-            // A '?' consumes exactly one character of the value; at the end of the value it still
-            // advances, leaving aIndex past a.Length, so the final check at the end of the pattern
-            // then fails and "?" never matches an empty remainder.
+            // A '?' consumes exactly one character of the value; at the end of the value there is
+            // nothing to consume, so "?" never matches an empty remainder.
             var bc = b[bIndex];
             switch (bc)
             {
@@ -201,6 +202,8 @@ public static class StringExtensions
                             return true;
                     return false;
                 case '?':
+                    if (aIndex == a.Length)
+                        return false;
                     break;
                 default:
                     if (aIndex == a.Length)
