@@ -26,7 +26,7 @@ public static class ZipUtility
         {
             var totalSizeRead = 0;
             var entries = 0;
-            using (var stream = new FileStream(path.ToPlatform(), FileMode.Open))
+            using (var stream = new FileStream(path.ToPlatform(), FileMode.Open, FileAccess.Read, FileShare.Read))
             using (var zip = new ZipArchive(stream, ZipArchiveMode.Read))
             {
                 // check all entries
@@ -53,7 +53,7 @@ public static class ZipUtility
                     } while (sizeRead > 0);
 
                     // entry is too big
-                    if (totalSizeRead > maximumEntrySize)
+                    if (entrySizeRead > maximumEntrySize)
                         return false;
 
                     // too many entries
