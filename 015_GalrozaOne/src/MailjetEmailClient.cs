@@ -52,8 +52,8 @@ internal sealed partial class MailjetEmailClient : IEmailClient
     }
 
     /// <summary>
-    /// An InvalidOperationException while building or sending is swallowed, so the caller sees no
-    /// error and the message is simply not sent.
+    /// An InvalidOperationException while building or sending is passed on to the caller, so the
+    /// caller learns that the message was not sent.
     /// </summary>
     public void Send(Email email)
     {
@@ -64,6 +64,7 @@ internal sealed partial class MailjetEmailClient : IEmailClient
         }
         catch (InvalidOperationException)
         {
+            throw;
         }
     }
 
