@@ -234,7 +234,7 @@ namespace GalrozaOne.Unix.IO.FS9
                 if (stat.IsContainer)
                 {
                     // container must be removed to do this
-                    return existing.IsContainer && options.HasAny(EntryMoveOptions.RemoveContainer);
+                    return false;
                 }
 
                 // A file never replaces a directory here; false leaves that case to the default
