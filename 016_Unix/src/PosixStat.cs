@@ -92,7 +92,7 @@ struct PosixStat : IStat
     /// Returns the size of the current instance.
     /// </summary>
     /// <value>The size.</value>
-    public EntrySize Size => new(_size, _size, _blockSize * _blocks);
+    public EntrySize Size => new(_size, _size, 512L * _blocks);
 
 
     /// <summary>
