@@ -32,6 +32,6 @@ public class ScramAuthentication
             clientFinalMessage.Literal;
         // ASCII encoding replaces any non-ASCII character with '?', which would change the signed
         // bytes.
-        return Encoding.ASCII.GetBytes(authMessage);
+        return Encoding.UTF8.GetBytes(authMessage);
     }
 }
