@@ -90,6 +90,7 @@ public record ScramData
         {
             // Entries without a value are dropped, so a bare string such as "n=u,x" round-trips
             // only as "n=u".
+            _data ??= new();
             foreach (var keyValuePair in Clean(Parse(value)))
             {
                 _data.Add(keyValuePair);
@@ -200,7 +201,7 @@ public record ScramData
     {
         if (base64Data == null) return null;
         // Throws FormatException when the input is not valid base64.
-        var message = Encoding.ASCII.GetString(Convert.FromBase64String(base64Data));
+        var message = Encoding.UTF8.GetString(Convert.FromBase64String(base64Data));
         var data = Parse(message).ToImmutableArray();
         if (!expectHeader)
             return new(null, data);
