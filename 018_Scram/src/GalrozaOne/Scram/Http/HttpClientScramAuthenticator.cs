@@ -14,7 +14,7 @@ public class HttpClientScramAuthenticator : HttpScramAuthenticator
     private readonly IScramFactory _factory;
     private readonly IReadOnlyDictionary<string, ScramCredential> _credentialsByRealm;
     /// <summary>
-    /// One client authenticator per algorithm name, created on first use; the lock in
+    /// One client authenticator per algorithm name and realm, created on first use; the lock in
     /// GetScramAuthenticator guards it across threads.
     /// </summary>
     private readonly Dictionary<string, ScramClientAuthenticator> _client = [];
@@ -32,12 +32,12 @@ public class HttpClientScramAuthenticator : HttpScramAuthenticator
             return null;
         lock (_client)
         {
-            if (_client.TryGetValue(authenticationState.Algorithm, out var authenticator))
+            var key = authenticationState.Algorithm + "\n" + authenticationState.Realm;
+            if (_client.TryGetValue(key, out var authenticator))
                 return authenticator;
-            // The credential is taken from the realm of the state that first creates the entry, so
-            // later states with the same algorithm reuse that credential whatever their realm. A
-            // realm with no stored credential throws KeyNotFoundException.
-            return _client[authenticationState.Algorithm] = new ScramClientAuthenticator(_factory.GetAlgorithms(authenticationState.Algorithm)!, _credentialsByRealm[authenticationState.Realm!]);
+            // The credential is taken from the realm of the state, and each realm gets its own
+            // entry per algorithm. A realm with no stored credential throws KeyNotFoundException.
+            return _client[key] = new ScramClientAuthenticator(_factory.GetAlgorithms(authenticationState.Algorithm)!, _credentialsByRealm[authenticationState.Realm!]);
         }
     }
 
