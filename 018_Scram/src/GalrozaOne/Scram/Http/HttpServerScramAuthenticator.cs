@@ -71,7 +71,8 @@ public class HttpServerScramAuthenticator : HttpScramAuthenticator
             return session.Session.IsAuthenticated.Value ? (session.User, session.SendAuthenticationInfo) : (null, false);
         // A session whose outcome is still open is finished here from the final data carried in
         // this header.
-        return (ProcessAuthenticated(algorithmToken, session, data, sid), session.SendAuthenticationInfo);
+        var authenticatedUser = ProcessAuthenticated(algorithmToken, session, data, sid);
+        return (authenticatedUser, _sessionProvider.TryGet(sid)?.SendAuthenticationInfo ?? false);
     }
 
     private string? ProcessAuthenticated(string algorithms, HttpScramServerSession session, IReadOnlyDictionary<string, string> data, string sid)
