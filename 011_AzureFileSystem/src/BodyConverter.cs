@@ -55,9 +55,9 @@ internal static partial class BodyConverter
         }
 
         // Plain text becomes a Stream only for a string body. It is either base64-decoded or taken
-        // as ASCII bytes, and every other combination throws.
+        // as UTF-8 bytes, and every other combination throws.
         if (contentType.MediaType == "text/plain" && body is string text && typeof(TResult) == typeof(Stream))
-            return (TResult)(object)new MemoryStream(base64 ? text.Base64ToBytes() : Encoding.ASCII.GetBytes(text));
+            return (TResult)(object)new MemoryStream(base64 ? text.Base64ToBytes() : Encoding.UTF8.GetBytes(text));
 
         throw new NotSupportedException();
     }
