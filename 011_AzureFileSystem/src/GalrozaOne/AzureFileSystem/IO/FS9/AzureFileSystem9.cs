@@ -149,7 +149,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
 		/// <summary>
 		/// The user service cache
 		/// </summary>
-		private readonly ICache<ServiceKey, UserGraphService> _userServices = new MemoryCache<ServiceKey, UserGraphService>();
+		private readonly ICache<ServiceKey, UserGraphService> _userServices = new MemoryCache<ServiceKey, UserGraphService>().AsThreadSafe();
 
 		/// <summary>
 		/// Gets the user service.
