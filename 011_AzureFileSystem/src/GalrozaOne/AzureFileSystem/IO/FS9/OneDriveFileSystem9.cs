@@ -151,10 +151,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
                 // here; this decides between a single PUT and a chunked session.
                 void EntryStream_Disposing(object sender, EventStreamDisposingEventArgs args)
                 {
-                    // don't bother uploading if void
-                    if (eventEntryStream.Length == 0)
-                        return;
-                    // not too big? upload directly
+                    // not too big (or void)? upload directly
                     if (eventEntryStream.Length < BigFileThreshold)
                         UploadStream(eventEntryStream, parentAzurePath);
                     else
