@@ -890,7 +890,7 @@ public partial class OutlookFileSystem9 : AzureFileSystem9<OutlookEntry>, ICopyF
             {
                 var dheader = cheader[0].To<InternetMessageHttpHeaderField>();
                 // The file name may be absent. SaveMessage then treats the part as inline.
-                var filename = dheader.Tokens.Get("filename").SingleOrDefault()?.Text;
+                var filename = dheader.Tokens.Get("filename")?.SingleOrDefault()?.Text;
                 var contentType = theader.First().To<InternetMessageHttpHeaderField>().Tokens.SingleValue().Text;
                 using var partStream = mpart.ReadBody().ReadDecodedBody();
                 // The modification date is optional. An unparsable date gives no date.
