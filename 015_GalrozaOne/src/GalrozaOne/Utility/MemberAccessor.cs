@@ -185,7 +185,7 @@ namespace GalrozaOne.Utility
                     var getLambdaExpression = Expression.Lambda(
                         Expression.TypeAs(
                             Expression.Property(
-                                Expression.TypeAs(instanceParameterExpression, propertyInfo.DeclaringType!),
+                                getterMethod.IsStatic ? null : Expression.TypeAs(instanceParameterExpression, propertyInfo.DeclaringType!),
                                 propertyInfo
                             ),
                             typeof(object)), instanceParameterExpression);
