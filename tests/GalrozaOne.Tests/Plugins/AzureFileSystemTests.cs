@@ -48,4 +48,17 @@ public class AzureFileSystemTests : IDisposable
         using var reader = new StreamReader(fs.Open(file));
         Assert.Equal("quarterly figures", reader.ReadToEnd());
     }
+
+    [Fact]
+    public void AnEmptyFileWrittenWithoutALengthIsCreatedOnTheDrive()
+    {
+        Directory.CreateDirectory(Path.Combine(data, "alice@contoso.test"));
+        HttpClientHelper.GraphUri = new Uri($"http://127.0.0.1:{port}/v1.0/");
+        HttpClientHelper.LoginUri = new Uri($"http://127.0.0.1:{port}/");
+
+        const string tenant = "5f0c6d1e-0000-4000-8000-000000000001";
+        using var fs = UnifiedFileSystem9.CreateUnified(new PasswordCredential(tenant, new SecureString()));
+        fs.Create(EntryPath.Absolute(tenant, "onedrive") / "alice@contoso.test" / "empty.txt").Dispose();
+        Assert.Equal(0, new FileInfo(Path.Combine(data, "alice@contoso.test", "empty.txt")).Length);
+    }
 }
