@@ -4,6 +4,7 @@ using System.Linq;
 using GalrozaOne.Backup.Storage.IO.FS9;
 using GalrozaOne.Backup.Storage.IO.FS9.Fragment;
 using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.Core.Security.Keyrings;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.IO.Security.Key;
@@ -85,6 +86,16 @@ public class FragmentStorageTests : IDisposable
 
         // the backing names are encrypted with the key: under another key the entry is not there
         Assert.Throws<FileSystem9EntryNotFoundException>(() => OpenStorage(RandomBytes(1024, 3)).Read(path));
+    }
+
+    [Fact]
+    public void ADataKeyKeptInAPasswordKeyringComesBackWithThatPassword()
+    {
+        var password = new AuthenticationKey("pw");
+        // a keyring without SCRAM keys is kept in the password-derived form
+        var keyrings = new KeyringsPair(password.AsSecureString, null);
+        var loaded = KeyringsSerializer.Default.DeserializePrivate(KeyringsSerializer.Default.Serialize(keyrings.PrivateKeyring), password);
+        Assert.Equal(keyrings.PrivateKeyring.DataKey.ToArray(), loaded.DataKey.ToArray());
     }
 
     private static byte[] RandomBytes(int count, int seed)
