@@ -25,4 +25,23 @@ public class DbmTests
         Assert.False(dbm.TryGet(B("a"), out _));
         Assert.Empty(dbm.Enumerate());
     }
+
+    [Fact]
+    public void WritesCachedInMemoryAreKeptWhenTheBackingStoreWasNeverOpened()
+    {
+        var folder = Directory.CreateTempSubdirectory("galroza-dbm-").FullName;
+        try
+        {
+            var path = EntryPath.FromUnix(Path.Combine(folder, "cache.dbm"));
+            using (IDbm cache = new MemoryCacheDbm(() => new SparrowDbm(path, 255, 5), 10))
+                cache.Set(B("a"), B("1"));
+            using var reopened = new SparrowDbm(path, 255, 5);
+            Assert.True(reopened.TryGet(B("a"), out var value));
+            Assert.Equal("1", S(value));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
 }
