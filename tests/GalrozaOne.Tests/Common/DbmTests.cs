@@ -44,4 +44,35 @@ public class DbmTests
             Directory.Delete(folder, true);
         }
     }
+
+    [Fact]
+    public void EnumeratingDuringADefragmentPassListsEachLiveKeyOnce()
+    {
+        var main = new SparrowDbm(new MemoryStream());
+        var defragment = false;
+        string[]? seen = null;
+        DefragmentDbm<SparrowDbm>? dbm = null;
+        dbm = new DefragmentDbm<SparrowDbm>(() => main, () => new SparrowDbm(new MemoryStream()), () => new SparrowDbm(new MemoryStream()),
+            () =>
+            {
+                // the pass has switched writes to its logs: a write, a delete and a listing now
+                dbm!.Set(B("b"), B("2"));
+                dbm.Delete(B("a"));
+                seen = dbm.Enumerate().Select(e => S(e.Key)).OrderBy(k => k).ToArray();
+                return new SparrowDbm(new MemoryStream());
+            },
+            (_, _, _, newMain) => main = newMain, false);
+        dbm.Defragment += (_, e) => e.Defragment = defragment;
+        dbm.Set(B("a"), B("1"));
+        dbm.Set(B("b"), B("1"));
+        defragment = true;
+        dbm.Set(B("c"), B("1"));
+        defragment = false;
+
+        Assert.Equal(new[] { "b", "c" }, seen);
+        Assert.False(dbm.TryGet(B("a"), out _));
+        Assert.True(dbm.TryGet(B("b"), out var b));
+        Assert.Equal("2", S(b));
+        Assert.Equal(new[] { "b", "c" }, dbm.Enumerate().Select(e => S(e.Key)).OrderBy(k => k));
+    }
 }
