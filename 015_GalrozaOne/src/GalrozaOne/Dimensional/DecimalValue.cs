@@ -424,8 +424,7 @@ namespace GalrozaOne.Dimensional
             // Any value sorts after null.
             if (other == null)
                 return 1;
-            // Comparing values with different dimensions throws, so Equals and the operators also
-            // throw instead of returning false.
+            // Comparing values with different dimensions throws; Equals checks the dimensions first.
             if (!DimensionsEquals(other))
                 throw new ArgumentException("Dimensions differ");
             return Value.CompareTo(other.Value);
@@ -438,7 +437,7 @@ namespace GalrozaOne.Dimensional
         /// <returns></returns>
         public bool Equals(DecimalValue? other)
         {
-            return CompareTo(other) == 0;
+            return other != null && DimensionsEquals(other) && CompareTo(other) == 0;
         }
 
         /// <summary>
