@@ -33,6 +33,16 @@ public class PosixFileSystemTests : IDisposable
     }
 
     [Fact]
+    public void TheMainForkOfAnOpenStreamMayBeDisposedWhileTheStreamIsRead()
+    {
+        File.WriteAllText(Path.Combine(folder, "a.txt"), "hello");
+        var fs = UnifiedFileSystem9.Local;
+        using var stream = fs.Open(EntryPath.FromUnix(folder) / "a.txt");
+        using (fs.OpenFork(stream, EntryForkID.MainData)) { }
+        Assert.Equal("hello", new StreamReader(stream).ReadToEnd());
+    }
+
+    [Fact]
     public void OpeningAMissingEntryRaisesNotFound()
     {
         var fs = UnifiedFileSystem9.Local;
