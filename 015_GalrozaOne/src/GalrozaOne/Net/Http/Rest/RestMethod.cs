@@ -236,7 +236,7 @@ public class RestMethod
     /// <returns></returns>
     public RestMethodParameterType? GetParameterType(string parameterName)
     {
-        if (_parameterTypes == null)
+        if (_parameterTypes == null || parameterName == null)
             return null;
         if (_parameterTypes.TryGetValue(parameterName, out RestMethodParameterType type))
             return type;
