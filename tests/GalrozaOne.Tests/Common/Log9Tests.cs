@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using GalrozaOne.Log;
 using Xunit;
 
@@ -29,5 +30,23 @@ public class Log9Tests
         var entry = Assert.Single(writer.Entries);
         Assert.Equal(Log9Level.Warning, entry.Level);
         Assert.Contains("disk backup is full", entry.Values[string.Empty].ToString());
+    }
+
+    private sealed class LoggingConstructor
+    {
+        public readonly Log9CallContext? Context;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public LoggingConstructor() => Context = Log9CallContext.FromCurrentContext();
+    }
+
+    [Fact]
+    public void ALogCallFromAConstructorNamesTheConstructorAndItsClass()
+    {
+        var context = new LoggingConstructor().Context;
+
+        Assert.NotNull(context);
+        Assert.Equal(".ctor", context!.MethodName);
+        Assert.Equal(typeof(LoggingConstructor).FullName, context.ClassName);
     }
 }
