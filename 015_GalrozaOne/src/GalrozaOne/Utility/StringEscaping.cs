@@ -315,7 +315,11 @@ public class StringEscaping
             {
                 if (escaped == null)
                     escaped = new StringBuilder(raw[..pos]);
-                escaped.Append(EscapeCharacter(c));
+                // a surrogate pair is written as the UTF-8 bytes of the whole character
+                if (!HandlesUnicode && char.IsSurrogatePair(raw, pos) && IsEscaped(raw[pos + 1]))
+                    escaped.Append(EscapeUtf8(raw.Substring(pos, 2)));
+                else if (!(!HandlesUnicode && pos > 0 && char.IsSurrogatePair(raw, pos - 1) && IsEscaped(raw[pos - 1])))
+                    escaped.Append(EscapeCharacter(c));
             }
             else escaped?.Append(c);
 
@@ -347,6 +351,17 @@ public class StringEscaping
         }
 
         return Escape(c);
+    }
+
+    /// <summary>
+    /// Escapes each UTF8 byte of the given text separately.
+    /// </summary>
+    /// <param name="s">The text.</param>
+    /// <returns>Escaped bytes</returns>
+    private string EscapeUtf8(string s)
+    {
+        var utf8bytes = Encoding.UTF8.GetBytes(s);
+        return string.Concat(utf8bytes.Select(b => (char)b).Select(Escape));
     }
 
     /// <summary>
