@@ -76,9 +76,9 @@ namespace GalrozaOne.Core.Utility
         {
             if (s == null)
                 return null;
-            // Only values holding a space or a quote need quoting.
+            // Only values holding a space, a quote or a comma need quoting.
             if (s.Length > 0)
-                if (!s.Any(c => escapedChars.Contains(c)))
+                if (!s.Any(c => escapedChars.Contains(c) || c == ','))
                     return s;
             // An empty string is quoted as "" so it stays a distinct value; embedded quotes are
             // doubled to match QuotedValueParser.
