@@ -236,7 +236,7 @@ public class RestMethod
     /// <returns></returns>
     public RestMethodParameterType? GetParameterType(string parameterName)
     {
-        if (_parameterTypes == null)
+        if (_parameterTypes == null || parameterName == null)
             return null;
         if (_parameterTypes.TryGetValue(parameterName, out RestMethodParameterType type))
             return type;
@@ -369,6 +369,8 @@ public class RestMethod
         foreach (var parameter in methodInfo.GetParameters())
         {
             var name = GetParameterName(parameter);
+            if (name == null)
+                continue;
             var parameterIndex = uriTemplate.IndexOf("{" + name + "}", StringComparison.Ordinal);
             RestMethodParameterType parameterType;
             if (parameterIndex < 0)
