@@ -101,12 +101,14 @@ public abstract partial class FileSystem9<TEntry> : ComponentSystem9<TEntry>, IF
     /// Pairs a path with its versions
     /// </summary>
     /// <param name="a">The path given by <see cref="GetChildren"/></param>
+    /// <param name="transactionSource">The transaction source used to list the children</param>
+    /// <param name="identitySource">The identity source used to list the children</param>
     /// <returns>The tuple of <c>path</c> and versions</returns>
-    private (EntryPath Path, ImmutableArray<EntryVersionInformation>? Versions) ProjectVersions(EntryPath a)
+    private (EntryPath Path, ImmutableArray<EntryVersionInformation>? Versions) ProjectVersions(EntryPath a, TransactionSource? transactionSource, IdentitySource? identitySource)
     {
-        // Versions are always read with read access and without transaction or identity sources,
-        // regardless of the access used to list the children.
-        return (a, GetVersions(a, EntryAccess.Read, null, null));
+        // Versions are always read with read access, regardless of the access used to list the
+        // children, and with the transaction and identity sources used to list them.
+        return (a, GetVersions(a, EntryAccess.Read, transactionSource, identitySource));
     }
 
     /// <summary>
@@ -136,7 +138,7 @@ public abstract partial class FileSystem9<TEntry> : ComponentSystem9<TEntry>, IF
         // versions come back null are dropped, so with the default GetVersions that returns null
         // the result is always empty.
         return GetChildren(path, access, transactionSource, identitySource)
-            .Select(a => (Path: a, Versions: GetVersions(a, EntryAccess.Read, transactionSource, identitySource)))
+            .Select(a => ProjectVersions(a, transactionSource, identitySource))
             .Where(a => a.Versions.HasValue)
             .Select(a => (a.Path, a.Versions!.Value));
     }
