@@ -262,6 +262,8 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Compatibility
         public override IEnumerable<IGrouping<EntryPath, EntryPath>>? TryLoadDirectoriesChildren(IEnumerable<EntryPath> directories, int recursionDepth,
             TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
         {
+            if (InnerFileSystem!.AsService<IBatchFileSystem9>() == null)
+                return null;
             return directories.SelectMany(s => GetDirectoriesChildren(s, recursionDepth, transactionSource, identitySource));
         }
 
@@ -349,7 +351,11 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Compatibility
         }
 
         private IEnumerable<EntryPath> GetEntries(TransactionSource? s, IdentitySource? identitySource) =>
-            GetLegacyReport().HasOldNetwork ? GetEntries(EntryPath.Absolute(), 3, s, identitySource) : Array.Empty<EntryPath>();
+            GetLegacyReport().HasOldNetwork
+                ? InnerFileSystem!.GetChildren(EntryPath.Absolute(), transactionSource: s, identitySource: identitySource)
+                    .Where(e => e.Name == null)
+                    .SelectMany(e => GetEntries(e, 2, s, identitySource))
+                : Array.Empty<EntryPath>();
 
         private IEnumerable<EntryPath> GetEntries(EntryPath s, int depth, TransactionSource? s1, IdentitySource? identitySource)
         {
