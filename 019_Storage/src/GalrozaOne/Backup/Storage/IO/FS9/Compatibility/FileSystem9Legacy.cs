@@ -69,7 +69,7 @@ public static class FileSystem9Legacy
 
         // This runs after every move has been made, so the folder is removed once its entries have
         // been regrouped.
-        fileSystemRoot.FileSystem.TryRemove(relativePath, access, true);
+        fileSystemRoot.FileSystem.TryRemove(fileSystemRoot.Root / relativePath, access, false);
     }
 
     /// <summary>
