@@ -171,7 +171,7 @@ internal sealed class FragmentEntryStream : Stream, IFragmentReferenceSource
 			// min(12288, 10000) - 8190 = 1810. At or past Length the result is zero or negative,
 			// so the loop stops and returns what was copied.
 			var readCount = Math.Min((int)(Math.Min((seek + 1) * fragmentSize, Length) - Position), count);
-			if (readCount == 0)
+			if (readCount <= 0)
 				break;
 			MapFragment(seek).Copy((int)(Position % fragmentSize), buffer, offset, readCount);
 			position += readCount;
