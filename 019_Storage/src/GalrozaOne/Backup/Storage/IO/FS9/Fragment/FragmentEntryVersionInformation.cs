@@ -263,6 +263,11 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
         /// </returns>
         public override EntryVersionInformation With(EntryVersionInformationAttributes entryVersionInformationAttributes)
             => new FragmentEntryVersionInformation(BackingPath, Version, Flags, entryVersionInformationAttributes,
-                fragmentFileSystem, transactionSource, identitySource);
+                fragmentFileSystem, transactionSource, identitySource)
+            {
+                ContentPath = ContentPath,
+                ContentFileSystem = ContentFileSystem,
+                Entry = Entry,
+            };
     }
 }
