@@ -73,18 +73,18 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                 var fragments = EnumerateChildEntries(folder, null, transactionSource, identitySource).ToSafeDictionary(e => e.Name);
                 foreach (var version in g)
                 {
-                    // missingEntries is dereferenced without a null check, so a caller that leaves
-                    // it null gets an exception as soon as one entry is absent.
+                    // missingEntries is optional; absent entries are recorded only when a caller
+                    // supplies it.
                     if (!fragments.TryGetValue(version.Path.Name, out var fragment))
                     {
-                        missingEntries.Add(new FileSystem9EntryNotFoundException("Entry not found", version.Path));
+                        missingEntries?.Add(new FileSystem9EntryNotFoundException("Entry not found", version.Path));
                         continue;
                     }
                     // The version must match a key of the by-date map exactly; a close or newer
                     // date is not accepted.
                     if (!GetVersionsByDate(fragment, transactionSource, identitySource).TryGetValue(version.Version, out var versionInformation))
                     {
-                        missingEntries.Add(new FileSystem9EntryNotFoundException("Parse version not found", version.Path)
+                        missingEntries?.Add(new FileSystem9EntryNotFoundException("Parse version not found", version.Path)
                                 .WithData("version", version.Version));
                         continue;
                     }
