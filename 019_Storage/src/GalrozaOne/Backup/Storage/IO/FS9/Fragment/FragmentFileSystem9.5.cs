@@ -355,6 +355,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>
     public static (string name, DateTime? version, FragmentEntryVersionFlags flags, FragmentEntryVersionFormat format) ParseBackingFileName(string rawName)
     {
         var (name, specifier, format) = SplitBackingFileName(rawName);
+        if (specifier == null)
+            return (name, null, FragmentEntryVersionFlags.None, format);
         var (version, flags) = GetVersionAndFlags(specifier);
         return (name, version, flags, format);
     }
