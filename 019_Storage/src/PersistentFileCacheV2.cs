@@ -62,6 +62,7 @@ internal sealed class PersistentFileCacheV2 : PersistentFileCache9<EntryPath, Na
             // Dispose alone does not close a retained stream; ActualDispose does the real release.
             if (writeStream is IRetainedStream retainedStream)
                 retainedStream.ActualDispose();
+            _writeStreams.Remove(key);
         }
 
         base.DeleteEntry(key);
