@@ -300,9 +300,10 @@ public class PrilanixApiClient : IPrilanixServiceProvider, IServiceProvider, IDi
                 allSuccess &= success;
             }
         }
-        // A null is cached too. A type that no node exposes, or that only failing nodes were tried
-        // for, is never looked up again on this instance.
-        this.runtimeInstances[type] = null;
+        // A null is cached only when every tried node answered. A type that no node exposes is
+        // never looked up again on this instance.
+        if (allSuccess)
+            this.runtimeInstances[type] = null;
         return null;
     }
 
