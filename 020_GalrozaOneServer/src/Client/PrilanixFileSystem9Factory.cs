@@ -193,7 +193,7 @@ public static class PrilanixFileSystem9Factory
     {
         IFileSystem9 fileSystem = UnifiedFileSystem9.CreateLocal();
         fileSystem.AsService<IDriveFileSystem9>()?.PlugVolume(volumeID, eject);
-        if (credentialsSet!.GetCredential<PasswordCredential>(EntryPath.Absolute("localhost", "volumes",
+        if (credentialsSet?.GetCredential<PasswordCredential>(EntryPath.Absolute("localhost", "volumes",
                 volumeID.FullVolumeID)) is { } passwordCredential)
             fileSystem.AsService<IDriveFileSystem9>()?.UnlockVolume(volumeID, passwordCredential.Password, !eject && relock);
         var volumePath = fileSystem.AsService<IDriveFileSystem9>()?.MountVolume(volumeID);
