@@ -203,16 +203,15 @@ namespace GalrozaOne.Server.Client.Unified
 			// When the local file system succeeded, local nodes are skipped here so the same node
 			// isn't replicated twice. Read() materializes the list so each node is connected once,
 			// not once per enumeration.
-			var hasRemoteNodes = e.GetServerNodes().Where(n => localFileSystemAttempt.GetValue() is null || !IsLocal(n))
-				.Select(n => (attempt: TryNewFileSystem(e.GetNamespaceName(), e.GetAccount(), n), node: n))
-				.Where(r => r.attempt.GetValue() is not null).Read();
+			var remoteAttempts = e.GetServerNodes().Where(n => localFileSystemAttempt.GetValue() is null || !IsLocal(n))
+				.Select(n => (attempt: TryNewFileSystem(e.GetNamespaceName(), e.GetAccount(), n), node: n)).Read();
+			var hasRemoteNodes = remoteAttempts.Where(r => r.attempt.GetValue() is not null).Read();
 			if (localFileSystemAttempt.GetValue() is null && !hasRemoteNodes.Any()) {
 				// neither local nor remote succeeded: fatal only if all attempts were fatal
 				selectedServers = ImmutableArray<ServerNode>.Empty;
-				// hasRemoteNodes is empty on this path, so All() is always true and the result
-				// depends only on the local attempt. With no local node the result is Fatal even
-				// if remote nodes returned Absent.
-				if (localFileSystemAttempt.IsFatal() && hasRemoteNodes.All(r => r.attempt.IsFatal()))
+				// The result is Fatal only when the local attempt and every remote attempt were
+				// fatal; any Absent remote result allows a retry.
+				if (localFileSystemAttempt.IsFatal() && remoteAttempts.All(r => r.attempt.IsFatal()))
 					return FileSystemResult<IFileSystem9>.Fatal;
 				return FileSystemResult<IFileSystem9>.Absent;
 			}
