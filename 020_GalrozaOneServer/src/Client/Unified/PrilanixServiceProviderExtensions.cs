@@ -52,7 +52,7 @@ public static class PrilanixServiceProviderExtensions
     /// name, so the caller only sees that account's entries.
     /// </summary>
     private static IFileSystem9? TryGetLocalFileSystem(this PrilanixApi9Client prilanixServiceProvider, AccountName accountName, string? @namespace) =>
-        prilanixServiceProvider.TryGetFileSystem(@namespace, accountName).Chroot((AnyPath)EntryPath.Relative(accountName.FullName), false);
+        prilanixServiceProvider.TryGetFileSystem(@namespace, accountName)?.Chroot((AnyPath)EntryPath.Relative(accountName.FullName), false);
 
     private static IFileSystem9? TryGetSdfsFileSystem(this PrilanixApi9Client prilanixServiceProvider, AccountName accountName, string? @namespace)
     {
