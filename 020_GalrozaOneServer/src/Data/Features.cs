@@ -53,8 +53,8 @@ namespace GalrozaOne.Server.Data
         public string? LiteralVersion
         {
             // Round-trips Version through its string form under the "ServerVersion" member; a null
-            // Version makes the getter throw.
-            get => Version.ToString();
+            // Version makes the getter return null.
+            get => Version?.ToString();
             // Version.Parse throws on null or malformed text, so a bad "ServerVersion" value fails
             // deserialization instead of leaving Version unset.
             set => Version = Version.Parse(value);
