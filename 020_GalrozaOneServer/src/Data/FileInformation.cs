@@ -135,9 +135,11 @@ namespace GalrozaOne.Server.Data
         /// <returns>A copy</returns>
         public FileInformation Clone()
         {
-            // Builds through Copy, so EntryPath and InternalName are not carried into the clone.
+            // Builds through Copy, then carries EntryPath and InternalName into the clone.
             FileInformation fileInformation = new();
             Copy(fileInformation);
+            fileInformation.EntryPath = EntryPath?.ShallowClone();
+            fileInformation.InternalName = InternalName;
             return fileInformation;
         }
 
