@@ -42,11 +42,11 @@ public static class DataPrilanixApi9Extensions
             yield return data;
             if (hasMore == false)
                 yield break;
-            // Skip moves forward by the requested chunk size, not by the number of entries
-            // returned, so a short page with hasMore true skips the gap.
-            skip += chunkSize;
+            // Skip moves forward by the number of entries returned, so a short page with hasMore
+            // true continues right after the last entry read.
+            skip += data.Length;
             if (limit.HasValue)
-                limit -= chunkSize;
+                limit -= data.Length;
         }
     }
 
@@ -70,8 +70,7 @@ public static class DataPrilanixApi9Extensions
         int pageSize = 10000, GetChunkedDataCallback callback = null, bool asParallel = false)
     {
         // Every kind from kind.Enumerate() is crossed with every 60-day window, so each (window,
-        // kind) pair is read separately and skip and limit apply to each pair rather than to the
-        // whole result.
+        // kind) pair is read separately, and skip and limit apply to the whole ordered result.
         IEnumerable<ValueTuple<DateTimeOffset?, DateTimeOffset?, Log9Kind>> chunkTimes = kind.Enumerate()
             .SelectMany(k => GetChunkTimes(minimumTime, maximumTime), (k, c) => (c.Item1, c.Item2, k));
 
@@ -80,15 +79,17 @@ public static class DataPrilanixApi9Extensions
                 .Select(c =>
                     dataPrilanixApi9
                         .GetChunkedData(eventID, c.Item1, c.Item2,
-                                    c.Item3, group, skip, limit, account, includeDescendants, pageSize, callback)
+                                    c.Item3, group, 0, skip + limit, account, includeDescendants, pageSize, callback)
                 )
-                .SelectMany(e => e.SelectMany(c => (IEnumerable<Log9Entry>)c)).OrderBy(e => e.Time);
+                .SelectMany(e => e.SelectMany(c => (IEnumerable<Log9Entry>)c)).OrderBy(e => e.Time)
+                .Skip(skip).Take(limit ?? int.MaxValue);
         else
             return chunkTimes.Select(c =>
                     dataPrilanixApi9
                         .GetChunkedData(eventID, c.Item1, c.Item2,
-                                    c.Item3, group, skip, limit, account, includeDescendants, pageSize, callback))
-                .SelectMany(e => e.SelectMany(c => (IEnumerable<Log9Entry>)c)).OrderBy(e => e.Time);
+                                    c.Item3, group, 0, skip + limit, account, includeDescendants, pageSize, callback))
+                .SelectMany(e => e.SelectMany(c => (IEnumerable<Log9Entry>)c)).OrderBy(e => e.Time)
+                .Skip(skip).Take(limit ?? int.MaxValue);
     }
 
     private static IEnumerable<(DateTimeOffset? minimumTime, DateTimeOffset? maximumTime)> GetChunkTimes(DateTimeOffset? minimumTime, DateTimeOffset? maximumTime)
