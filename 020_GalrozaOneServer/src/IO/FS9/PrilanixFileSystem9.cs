@@ -47,7 +47,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <summary>
     /// The box formats
     /// </summary>
-    private readonly IEnumerable<string> names;
+    private readonly IEnumerable<string> names = Array.Empty<string>();
 
     /// <summary>
     /// The instance tag
