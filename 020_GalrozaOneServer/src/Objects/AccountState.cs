@@ -211,7 +211,17 @@ namespace GalrozaOne.Server.Objects
         /// A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.
         /// </returns>
         public override int GetHashCode()
-            => HashCode.Combine(AccountName, ProvisionedBy, DisabledBy, DeletedBy, ScramRealms, StrategyAssignments, AgentConfiguration);
+            => HashCode.Combine(AccountName, SequenceHash(ProvisionedBy), SequenceHash(DisabledBy), SequenceHash(DeletedBy), SequenceHash(ScramRealms), SequenceHash(StrategyAssignments), AgentConfiguration);
+
+        private static int SequenceHash<T>(ImmutableArray<T>? items)
+        {
+            if (items is not { IsDefaultOrEmpty: false } array)
+                return 0;
+            var hash = new HashCode();
+            foreach (var item in array)
+                hash.Add(item);
+            return hash.ToHashCode();
+        }
 
         /// <summary>
         /// Returns a string that represents the current object.
