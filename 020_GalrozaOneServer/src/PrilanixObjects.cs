@@ -51,10 +51,10 @@ public static class PrilanixObjects
     public const string S9Report = $"{S9Prefix}/report";
 
     /// <summary>
-    /// Unlike its neighbours this appends "/report" after a prefix that already ends with a slash,
-    /// giving "/s9/{account}//report/configuration".
+    /// Like its neighbours this appends "report" after a prefix that already ends with a slash,
+    /// giving "/s9/{account}/report/configuration".
     /// </summary>
-    public const string S9ReportConfiguration = $"{S9AccountPrefix}/report/configuration";
+    public const string S9ReportConfiguration = $"{S9AccountPrefix}report/configuration";
 
     public const string S9AccountSecurity = $"{S9AccountPrefix}security";
 
