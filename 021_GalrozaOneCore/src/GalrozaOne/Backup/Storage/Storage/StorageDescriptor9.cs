@@ -248,7 +248,7 @@ public class StorageDescriptor9 : ILiteralParameter
         // network share with protocol "cifs", giving the same layout ToString expects.
         physicalParts.Add(uri.Host == "localhost" || uri.Host == "~" ? "localhost" : uri.Host);
         physicalParts.Add(uri.Host == "localhost" || uri.Host == "~" ? "files" : "cifs");
-        physicalParts.AddRange(uri.AbsolutePath.TrimStart('/').Split("/"));
+        physicalParts.AddRange(uri.AbsolutePath.TrimStart('/').Split("/").Select(p => Uri.UnescapeDataString(p)));
         if (uri.Scheme == Uri.UriSchemeFile)
             return FromPath(EntryPath.Absolute(physicalParts.ToArray()));
         physicalParts[1] = uri.Scheme;
