@@ -33,8 +33,12 @@ namespace GalrozaOne.Core.Objects.Network
         public static IEnumerable<ServerNode> GetHighestPriorityNodes(this IEnumerable<ServerNode> serverNodes)
         {
             serverNodes = serverNodes.Read();
-            // An empty list is only logged; First() below then throws InvalidOperationException.
-            if (!serverNodes.Any()) Log9.WriteError("Found no node for account");
+            // An empty list is logged and yields an empty set.
+            if (!serverNodes.Any())
+            {
+                Log9.WriteError("Found no node for account");
+                return Enumerable.Empty<ServerNode>();
+            }
 
             // Groups by affinity and keeps the top group whole, so affinities 19, 19 and 5 return
             // both nodes with 19.
