@@ -36,16 +36,10 @@ public class PurgeSessionMetrics
     /// </summary>
     /// <param name="log9Entry">The log9 entry.</param>
     /// <returns></returns>
-    public static CheckSessionMetrics? FromLog9Entry(Log9Entry? log9Entry)
+    public static PurgeSessionMetrics? FromLog9Entry(Log9Entry? log9Entry)
     {
         // A null entry gives null, so callers can pass the result of a lookup straight in.
         if (log9Entry is null)
-            return null;
-
-        if (ValueInstance.MissingData.TryGet(log9Entry) is null)
-            return null;
-
-        if (ValueInstance.CorruptedData.TryGet(log9Entry) is null)
             return null;
 
         return new(log9Entry);
