@@ -98,8 +98,8 @@ public class ReportInterval : ILiteralParameter, IEquatable<ReportInterval>
             return (null, DateTimeUtility.UtcMinValue, DateTimeUtility.UtcMinValue);
         // Both times must match to the minute, with no seconds. AssumeUniversal treats the text as
         // UTC, so the parsed instant does not depend on the machine's time zone.
-        if (!DateTime.TryParseExact(sria[0], "yyyyMMddTHHmm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out var from) ||
-            !DateTime.TryParseExact(sria[1], "yyyyMMddTHHmm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out var to))
+        if (!DateTime.TryParseExact(sria[0], "yyyyMMddTHHmm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out var from) ||
+            !DateTime.TryParseExact(sria[1], "yyyyMMddTHHmm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out var to))
             return (null, DateTimeUtility.UtcMinValue, DateTimeUtility.UtcMinValue);
         // The account text is read as a local full name.
         return (AccountName.FromLocalFullName(sri[0]), from, to);
