@@ -173,7 +173,7 @@ namespace GalrozaOne.Core.Objects.Security
         /// </returns>
         public bool Contains(AccountName accountName)
         {
-            return nodesByName.ContainsKey(accountName);
+            return nodesByName.ContainsKey(accountName.Type == AccountType.Server ? accountName.AsImpersonableOrSelfAccountName() : accountName);
         }
 
 
