@@ -37,8 +37,8 @@ public static class StrategyAssignmentExtensions
 
     /// <summary>
     /// A StrategyData already carries its content, so it is kept as is; any other ID is replaced by
-    /// the loader's result. A null from the loader is passed on unchecked into the new assignment.
+    /// the loader's result. When the loader returns null, the assignment is kept as is.
     /// </summary>
     private static StrategyAssignment EnsureLoaded(this StrategyAssignment a, Func<StrategyID, StrategyData?> b)
-        => a.StrategyID is StrategyData ? a : new(a.Assignee, a.Assigner, b(a.StrategyID)!);
+        => a.StrategyID is StrategyData ? a : b(a.StrategyID) is { } d ? new StrategyAssignment(a.Assignee, a.Assigner, d) : a;
 }
