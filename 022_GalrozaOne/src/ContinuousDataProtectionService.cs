@@ -98,6 +98,11 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
     private PrilanixClientParameters? _prilanixClientParameters;
 
     /// <summary>
+    /// Selection root
+    /// </summary>
+    private IEntryConfiguration? _selectionRoot;
+
+    /// <summary>
     /// Initializes a new instance of the <see cref="ContinuousDataProtectionService"/> class.
     /// </summary>
     /// <param name="transferSessionsProvider">The transfer sessions provider.</param>
@@ -133,8 +138,8 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
             }, UnitsUtility.h(1), false, true);
         // configure now, and each time something changes
         Configure(jobConfiguration, prilanixClientParameters);
-        // Reconfiguring on each change replaces the settings stored under the same selection sets
-        // key and adjusts watches incrementally.
+        // Reconfiguring on each change replaces the stored settings and adjusts watches
+        // incrementally.
         jobConfiguration.ChangeNotification.Add((_, _) => Configure(jobConfiguration, prilanixClientParameters), null, this);
     }
 
@@ -230,11 +235,23 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
         _prilanixClientParameters = clientParameters;
         _coreAccount = coreAccount;
         _serverNodes = serverNodes;
+        _selectionRoot = selectionRoot;
 
         // With no set selected, the account and client data are still updated, but no fiber is
-        // started and the watches are left untouched.
+        // started and every watch and stored setting is dropped.
         if (!selectionSets.AllSets && !selectionSets.Sets!.Value.Any())
+        {
+            lock (_settingsBySelectionSets)
+                _settingsBySelectionSets.Clear();
+            lock (_watches)
+            {
+                if (_notifyFile?.AsService<INotifyFileSystem9>() is { } stopNotify)
+                    foreach (var watch in _watches)
+                        stopNotify.StopListen(watch);
+                _watches.Clear();
+            }
             return;
+        }
 
         Log9.Write("Starting CDP");
         // If the local filesystem cannot notify, nothing is watched and no flush fiber is started.
@@ -255,6 +272,7 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
         var state = EntryRawBackupState.Root(selectionRoot, EntryPathComparer.Local);
         lock (_settingsBySelectionSets)
         {
+            _settingsBySelectionSets.Clear();
             _settingsBySelectionSets[selectionSets] =
                 new ProtectionState { protectionType = continuousDataProtectionType, delayBeforeSave = delayBeforeSave, saveInterval = saveInterval, maximumSaveSize = maximumSaveSize, rawBackupState = state };
         }
@@ -385,7 +403,7 @@ internal sealed class ContinuousDataProtectionService : IAutoDisposable, IDispos
         while (true)
         {
             FiberUtility.Sleep(UnitsUtility.s(1));
-            FlushChanges(coreAccount, serverNodes, clientParameters, selectionRoot);
+            FlushChanges(_coreAccount ?? coreAccount, _serverNodes ?? serverNodes, _prilanixClientParameters ?? clientParameters, _selectionRoot ?? selectionRoot);
         }
     }
 
