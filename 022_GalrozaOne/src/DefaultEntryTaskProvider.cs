@@ -325,7 +325,7 @@ internal sealed partial class DefaultEntryTaskProvider : GalrozaOne.Core.Backup9
             else if (!_ignoreFiles && IsSelfOrDescendantsSelected(entryBackupState.GetChild(unknownChild), selectionSets))
             {
                 // warn about a not found entry, except if it's new
-                if (componentFileSystem != null && !componentFileSystem.IsCreatedDuringBackup(child))
+                if (componentFileSystem == null || !componentFileSystem.IsCreatedDuringBackup(child))
                 {
                     var log9Entry = CoreEvent9.TransferEntryNotProcessedNotFoundSelected.GetLog9Entry(new(child, context.EncryptionKey));
                     context.Record(log9Entry);
