@@ -44,7 +44,7 @@ internal sealed class EntryChangeCriteria : IEntryTaskCriteria
     {
         var latestVersion = targetVersions?.MaxBy(v => v.Version);
         if (sourceInformation == null)
-            return latestVersion == null || latestVersion.State.HasAny(EntryState.Deleted) ? Event9Transfer.TransferRemove : TaskCode.None;
+            return latestVersion == null || latestVersion.State.HasAny(EntryState.Deleted) ? TaskCode.None : Event9Archive.Deleted;
         if (targetPath is null || latestVersion == null) // we can ignore targetCandidates if we have a latestVersion
             return Event9Transfer.New;
         if (latestVersion.State.HasAny(EntryState.Deleted))

@@ -25,7 +25,6 @@ public enum Event9Transfer
     /// </summary>
     [Description("associated")]
     Associated = 5,
-    /// <summary>Removed: no source and no live target version.</summary>
     [Description("removed")]
     TransferRemove = 6,
     /// <summary>Copy without the post-copy purge.</summary>
