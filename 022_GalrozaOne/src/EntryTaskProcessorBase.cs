@@ -771,7 +771,8 @@ private static void RecoverForked(IFileSystem9 targetFileSystem, EntryPath tempP
     // The current entry is moved aside under a name that is unique per call (name, a dot, then a
     // new GUID), so the temporary entry can take its place without overwriting it.
     var path = parentPath / $"{incrementalBackupPath.Name}.{Guid.NewGuid():D}";
-    if (targetFileSystem.Exists(incrementalBackupPath))
+    var movedAside = targetFileSystem.Exists(incrementalBackupPath);
+    if (movedAside)
         targetFileSystem.Move(incrementalBackupPath, targetFileSystem, path);
     try
     {
@@ -781,12 +782,14 @@ private static void RecoverForked(IFileSystem9 targetFileSystem, EntryPath tempP
     }
     catch
     {
-        targetFileSystem.Move(path, targetFileSystem, incrementalBackupPath);
+        if (movedAside)
+            targetFileSystem.Move(path, targetFileSystem, incrementalBackupPath);
         throw;
     }
     // The set-aside copy is deleted only after the temporary entry is in place. The final argument
     // requests a recursive delete, because the entry may be a directory.
-    targetFileSystem.Delete(path, null, EntryAccess.DataWrite, true);
+    if (movedAside)
+        targetFileSystem.Delete(path, null, EntryAccess.DataWrite, true);
 }
 
 /// <summary>
