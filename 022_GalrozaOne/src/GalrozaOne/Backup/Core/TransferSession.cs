@@ -298,9 +298,13 @@ internal class TransferSession : IBackupController, IEquatable<TransferSession>
         // Only locks with a compatible origin are reported to the caller; the session's own lock
         // is included only when its origin is in the compatible list.
         locks = [.. existingLocks.Where(l => lockOrigins.Contains(l.Origin))];
-        // Disposing the result removes the lock by origin through the same lock service, so it
+        // Disposing the result removes the lock by origin through a fresh client's lock service, so it
         // must be disposed once the session no longer needs the lock.
-        return Disposable.Create(o => lockApi.RemoveLock(o, null), origin);
+        return Disposable.Create(o =>
+        {
+            using var removeClient = CreatePrilanixClient();
+            removeClient.GetService<ILockPrilanixApi9>().RemoveLock(o, null);
+        }, origin);
     }
 
     public PrilanixApi9Client CreatePrilanixClient()
