@@ -396,6 +396,21 @@ namespace GalrozaOne.Core.Backup.Rotation
         /// <summary>
         /// Same -1 convention as SerializableAfterDays.
         /// </summary>
+        [XmlAttribute("AfterHours")]
+        public int SerializableAfterHours
+        {
+            get => AfterHours ?? -1;
+            init => AfterHours = value < 0 ? null : value;
+        }
+
+        public bool ShouldSerializeSerializableAfterHours()
+        {
+            return AfterHours != null;
+        }
+
+        /// <summary>
+        /// Same -1 convention as SerializableAfterDays.
+        /// </summary>
         [XmlAttribute("AfterWeeks")]
         public int SerializableAfterWeeks
         {
