@@ -64,7 +64,7 @@ public class ServerBackupTarget : BackupTarget
                 "onbox" => BackupTargetType.OnBox,
                 _ => throw new ArgumentOutOfRangeException(nameof(type), type, "Invalid server type")
             },
-            ServerUri = host.IsDefined ? new Uri("prilanix" + "://" + host.Get() + ":" + port.Get()) : null,
+            ServerUri = host.IsDefined ? new Uri("prilanix" + "://" + host.Get() + (port.IsDefined ? ":" + port.Get() : "")) : null,
             Limit = limit.GetOrDefault(),
             Label = label,
             Acl = acl ?? GetDefaultAcl(),
