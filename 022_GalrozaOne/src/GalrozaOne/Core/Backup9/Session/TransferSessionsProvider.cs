@@ -707,7 +707,8 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
                     if (context == null)
                         break;
                     if (backupTransferForwarders.TryGetValue(context.GetType(), out var backupTransferForwarder))
-                        backupTransferForwarder(context);
+                        using (locker)
+                            backupTransferForwarder(context);
                     else
                     {
                         // A queued session that is neither forwarded nor a BackupSession stops
@@ -717,8 +718,8 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
                             break;
                         Log9Utility.WriteFormat(Event9.LogRootPersistent, Log9Level.Debug, $"Pulled backup session {sessionContext.GetSessionId()} (targeting {sessionContext.GetStorageDescriptor()})");
                         // Disposing the lease after ExecutionPoint returns lowers runnersCount.
-                        // For forwarded sessions and non-backup sessions the lease is never
-                        // disposed here, so the count stays raised.
+                        // For non-backup sessions the lease is never disposed here, so the
+                        // count stays raised.
                         using (locker)
                             ExecutionPoint(sessionContext);
                     }
