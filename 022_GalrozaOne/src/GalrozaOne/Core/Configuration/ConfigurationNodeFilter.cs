@@ -12,7 +12,7 @@ public class ConfigurationNodeFilter : ConfigurationNode, ILiteralParameter, ICo
     private static readonly Token _exclude = (Token)"~exclude" > CacheQueryGrammar.FilterToken;
     private static readonly Token AtPathInclude = CacheQueryGrammar.PathDirective > _include | _include;
     private static readonly Token AtPathExclude = CacheQueryGrammar.PathDirective > _exclude | _exclude;
-    private static readonly Token AtPathClear = CacheQueryGrammar.PathDirective > (Token)"~clear" > (Token)"~inherited";
+    private static readonly Token AtPathClear = CacheQueryGrammar.PathDirective > (Token)"~clear" > (Token)"~inherited" | (Token)"~clear" > (Token)"~inherited";
     private static readonly Token AtPathNone = CacheQueryGrammar.PathDirective > (Token)"~none" | "~none";
     private readonly string _filter;
     private readonly ConfigurationNodeFilterType _action;
