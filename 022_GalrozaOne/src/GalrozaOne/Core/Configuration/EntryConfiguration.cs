@@ -310,6 +310,10 @@ public class EntryConfiguration: IEntryConfiguration
             ExclusionFilters = new(cloneContent ? ExclusionFilters.Value.ToList() : [], ExclusionFilters.Source),
             RetentionRules = new(cloneContent ? RetentionRules.Value?.ToList() : null, RetentionRules.Source),
             Credential = new(cloneContent ? Credential.Value : null, Credential.Source),
+            FollowSymlinks = cloneContent ? FollowSymlinks : null,
+            UseRct = cloneContent ? UseRct : null,
+            OpenSymlinks = cloneContent ? OpenSymlinks : null,
+            UseArchiveBit = cloneContent ? UseArchiveBit : null,
         };
         // When cloneContent is false the clone has no children as well as empty values. When it is
         // true, children are cloned deeply and recursively.
