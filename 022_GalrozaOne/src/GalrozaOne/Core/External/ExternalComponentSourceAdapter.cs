@@ -91,8 +91,8 @@ namespace GalrozaOne.Core.External
             // method returns whatever default the advice context already holds.
             if (json == null)
                 return;
-            // Any output containing "error" in any letter case, even inside a value or a name, is
-            // treated as a failure and is never deserialized as the result.
+            // Output containing "error" in any letter case is checked for an error report; only a
+            // report with a non-empty Error text is treated as a failure.
             if (json.Contains("error", StringComparison.OrdinalIgnoreCase))
                 ThrowError(serializer, json);
 
@@ -170,9 +170,19 @@ namespace GalrozaOne.Core.External
         /// <param name="json"></param>
         private static void ThrowError(Serializer serializer, string json)
         {
-            // Expects the output to deserialize as ExternalError; its Error text becomes the
-            // exception message.
-            var error = serializer.DeserializeString<ExternalError>(json);
+            // Throws only when the output deserializes as ExternalError with a non-empty Error
+            // text, which becomes the exception message.
+            ExternalError error;
+            try
+            {
+                error = serializer.DeserializeString<ExternalError>(json);
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            if (string.IsNullOrEmpty(error?.Error))
+                return;
             throw new FileSystem9EntryException(" Error in external command : " + error.Error);
         }
     }
