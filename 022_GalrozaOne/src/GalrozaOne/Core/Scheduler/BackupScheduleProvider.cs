@@ -105,8 +105,8 @@ public partial class BackupScheduleProvider : IBackupScheduleProvider
         if (SchedulerPaths.Length == 0)
             return;
 
-        // The current tasks are captured once, before the loop. Each attempt deletes this same
-        // set.
+        // The current tasks are captured once, before the loop. A retry deletes the tasks read
+        // back by the previous attempt.
         var scheduledTasks = EnumerateScheduledTasks().ToArray();
 
         // With ignoreSimilar set, the tasks are rewritten even when they already match the wanted
@@ -154,6 +154,7 @@ public partial class BackupScheduleProvider : IBackupScheduleProvider
                 return;
 
             // try again
+            scheduledTasks = newBackupSchedules;
             Fiber.Sleep(delay);
         }
     }
