@@ -15,7 +15,7 @@ namespace GalrozaOne.Core.Utility
 
         public static readonly Parser<string> QuotedValueParser = new((input) =>
         {
-            var current = input.Current;
+            var current = input.AtEnd ? '\0' : input.Current;
 
             // Failing without advancing lets XOr in ValueParser fall back to the literal parser.
             if (current != '"')
