@@ -106,8 +106,8 @@ public static partial class StreamExtensions
         if (cipherAlgorithm.NoCaseEquals("AES-GCM"))
             return CreateAesGcmCryptoStream(stream, writeMode, key.Value, associatedData);
         // Classic block ciphers need mode, padding and a transform cache; the IV passed on is
-        // null.
-        return CreateSymmetricAlgorithmStream(stream, writeMode, cipherAlgorithm, cipherModeName, paddingModeName!, key.Value, cryptoTransformCache!, null);
+        // the one given in associatedData.
+        return CreateSymmetricAlgorithmStream(stream, writeMode, cipherAlgorithm, cipherModeName, paddingModeName!, key.Value, cryptoTransformCache!, associatedData);
     }
 
     private static Stream CreateAesGcmCryptoStream(Stream target, bool writeMode, EncryptionKey key, byte[]? associatedData)
