@@ -251,7 +251,7 @@ public static class X509CertificateUtility
         // Marks the certificate as a CA with a path length of zero, so certificates it signs
         // cannot themselves act as CAs in a chain.
         if (usage.HasAll(CertificateUsage.CreateCertificate))
-            request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, false));
+            request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, true, 0, false));
 
         return request;
     }
