@@ -63,12 +63,24 @@ internal sealed class KeyedCipherSettings : CipherSettings
     /// <returns> A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table. </returns>
     public override int GetHashCode()
     {
-        // The IV hash is the array reference hash, so two IVs with equal bytes can hash
-        // differently though Equals treats them as equal.
+        // The IV hash is computed from its bytes, so IVs with equal bytes hash alike as Equals requires.
         return base.GetHashCode()
             ^ IsEncrypting.GetHashCode()
             ^ Key.GetHashCode()
-            ^ (InitializationVector?.GetHashCode() ?? 0)
+            ^ ContentHash(InitializationVector)
             ;
+    }
+
+    private static int ContentHash(byte[]? bytes)
+    {
+        if (bytes == null)
+            return 0;
+        unchecked
+        {
+            var hash = 17;
+            foreach (var b in bytes)
+                hash = hash * 31 + b;
+            return hash;
+        }
     }
 }
