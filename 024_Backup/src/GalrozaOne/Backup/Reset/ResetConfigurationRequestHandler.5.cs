@@ -59,11 +59,13 @@ namespace GalrozaOne.Backup.Reset
 
                 using (var streamReader = new StreamReader(httpRequest.ContentStream))
                 {
-                    // The whole body is unescaped before the fields are split, so an encoded '&'
-                    // or '=' inside the password becomes a separator and the field is cut short.
-                    var content = Uri.UnescapeDataString(streamReader.ReadToEnd());
-                    var accountName = content.GetUriQueryParameter("username");
-                    var accountPassword = content.GetUriQueryParameter("password");
+                    // The body is split into fields first and each value is unescaped afterwards,
+                    // so an encoded '&' or '=' inside the password stays part of the value.
+                    var content = streamReader.ReadToEnd();
+                    var rawAccountName = content.GetUriQueryParameter("username");
+                    var rawAccountPassword = content.GetUriQueryParameter("password");
+                    var accountName = rawAccountName == null ? null : Uri.UnescapeDataString(rawAccountName);
+                    var accountPassword = rawAccountPassword == null ? null : Uri.UnescapeDataString(rawAccountPassword);
 
                     resultMessage =
                         !accountName.IsNullOrEmpty() && !accountPassword.IsNullOrEmpty()
