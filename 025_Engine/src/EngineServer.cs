@@ -376,15 +376,16 @@ internal sealed partial class EngineServer
         Log9.WriteDebug($"Remote server: using {uri} as server, authentication module is {authenticationModule.GetType().Name}");
         using var httpClient = new HttpClient(proxyConfiguration, null, [.. HttpModule.Default.ConcatSingle(authenticationModule)]);
         var exceptIds = new HashSet<string>();
+        var forwarders = new List<Fiber>();
         // Requests are polled until maxTime has elapsed (8 hours from ServeRemote). The loop
-        // returns early when the server has nothing to hand out.
+        // ends early when the server has nothing to hand out.
         while (GalrozaOne.Time.Now.DateTimeUtc < until)
             try
             {
                 var (request, id) = GetRequest(httpClient, uri, exceptIds, exceptLocal);
                 if (request == null)
                     // nothing to do
-                    return;
+                    break;
                 // The ID is recorded before the forwarding fiber starts, so the next poll already
                 // excludes it. The fiber removes it once the response is posted.
                 if (exceptLocal)
@@ -394,9 +395,9 @@ internal sealed partial class EngineServer
                 Log9.WriteDebug($"Remote server: processing {request.Uri}");
 
                 // Each request is served in its own fiber so polling continues while earlier
-                // requests are still being answered. The HTTP client is disposed when this method
-                // returns, which may be while fibers still use it.
-                Fiber.Start($"Remote#{id}", ForwardRemoteRequest, httpClient, handler, request, uri, id, exceptIds);
+                // requests are still being answered. The HTTP client is disposed only after all
+                // of them have finished.
+                forwarders.Add(Fiber.Start($"Remote#{id}", ForwardRemoteRequest, httpClient, handler, request, uri, id, exceptIds));
             }
             catch (TimeoutException)
             {
@@ -410,6 +411,14 @@ internal sealed partial class EngineServer
             {
                 Log9.WriteWarning($"Exception in remote server: {exception}");
             }
+        // A forwarder that hangs holds the next poll back no longer than the client's receive timeout.
+        var waitUntil = GalrozaOne.Time.Now.DateTimeUtc + 60.Minutes();
+        foreach (var forwarder in forwarders)
+        {
+            var remaining = waitUntil - GalrozaOne.Time.Now.DateTimeUtc;
+            if (remaining <= TimeSpan.Zero || !forwarder.Wait(remaining))
+                break;
+        }
     }
 
     /// <summary>
