@@ -142,7 +142,7 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
     public bool IsConnected()
     {
         lock (_lock)
-            return !IsSubProcessValid(_subProcess);
+            return IsSubProcessValid(_subProcess);
     }
 
     /// <inheritdoc />
@@ -168,7 +168,10 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
                     Log9.WriteWarning("Can’t create sub process");
                     return null;
                 }
+                subProcess.EnableRaisingEvents = true;
                 subProcess.Exited += SubProcessOnExited;
+                // The old messaging client is bound to the previous process id.
+                _messagingClient = null;
                 // Flags the restart so the next Work call raises the closed handlers before
                 // sending.
                 _wasRestarted = true;
