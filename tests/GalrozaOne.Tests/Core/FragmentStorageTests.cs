@@ -89,6 +89,15 @@ public class FragmentStorageTests : IDisposable
     }
 
     [Fact]
+    public void AStoreFileNameWithoutAVersionParsesAsNoVersion()
+    {
+        // a name without a dot, as the store's "parameters" file beside the root entries
+        var (_, version, flags, _) = FragmentFileSystem9.ParseBackingFileName("parameters");
+        Assert.Null(version);
+        Assert.Equal(FragmentEntryVersionFlags.None, flags);
+    }
+
+    [Fact]
     public void ADataKeyKeptInAPasswordKeyringComesBackWithThatPassword()
     {
         var password = new AuthenticationKey("pw");
