@@ -73,7 +73,7 @@ public partial class OutlookFileSystem9 : AzureFileSystem9<OutlookEntry>,
     /// </summary>
     private readonly IMessageService? injectedMessageService;
 
-    private readonly IEnumerable<string> mailProtocols;
+    private readonly IEnumerable<string> mailProtocols = new[] { "outlook" };
     /// <summary>
     /// Shared empty listing returned for messages, which are files and have no children.
     /// </summary>
