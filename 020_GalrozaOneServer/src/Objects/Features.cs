@@ -43,10 +43,10 @@ public record Features
     /// The literal version.
     /// </value>
     [DataMember(Name = "ServerVersion")]
-    public string LiteralVersion
+    public string? LiteralVersion
     {
-        // Version must be set before this is read, or the getter throws on null.
-        get => Version.ToString();
+        // A null Version makes the getter return null.
+        get => Version?.ToString();
         // Version.Parse throws on null or malformed text, so a bad "ServerVersion" value makes
         // deserialization fail instead of yielding a default.
         init => Version = Version.Parse(value);
