@@ -2,10 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
 using GalrozaOne.Core.Security.Keyrings;
 using GalrozaOne.IO.FS9;
+using GalrozaOne.Log;
 using GalrozaOne.Reflection;
 using GalrozaOne.Security.Certificates;
 using GalrozaOne.Security.Secret;
@@ -62,5 +64,24 @@ public class BackupServerClientTests : IDisposable
         }
 
         Assert.Null(PrilanixApi9Client.TryLoadCoreAccount(nodes.ToArray(), name, new AuthenticationKey(Encoding.UTF8.GetBytes("nope"), "Password"), parameters));
+    }
+
+    [Fact]
+    public void APageOfTheLogTakesItsSkipAndLimitOverAllKindsInTimeOrder()
+    {
+        var parameters = new PrilanixClientParameters { AllowInvalidCertificate = true, RetryTimeout = 30.Seconds() };
+        var nodes = ProgramTestHelpers.CreateCustomer(port, parameters);
+        var account = PrilanixApi9Client.TryLoadCoreAccount(nodes.ToArray(), ProgramTestHelpers.Customer, ProgramTestHelpers.CustomerKey, parameters)!;
+        var start = DateTimeOffset.FromUnixTimeSeconds(DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 3600);
+        using var client = PrilanixApi9Client.Create(account, nodes, parameters);
+        var data = client.AsService<IDataPrilanixApi9>();
+        // a session's log, its lines alternately of the default and of the details kind
+        data.WriteData(Enumerable.Range(0, 6).Select(i => CoreEvent9.TransferAssessmentStartBackupContinuous.GetLog9Entry()
+            .WithTime(start + i.Minutes()).WithKind(i % 2 == 0 ? Log9Kind.Default : Log9Kind.Details)).ToArray());
+
+        // the agent's log page (no kind): the second and third lines
+        var page = data.GetPagedData(skip: 1, limit: 2).Select(e => e.Time.ToUnixTimeSeconds()).ToArray();
+
+        Assert.Equal(new[] { (start + 1.Minutes()).ToUnixTimeSeconds(), (start + 2.Minutes()).ToUnixTimeSeconds() }, page);
     }
 }
