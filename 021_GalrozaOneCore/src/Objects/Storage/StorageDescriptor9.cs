@@ -226,7 +226,7 @@ public partial class StorageDescriptor9 : ILiteralParameter, ILiteralParameterFa
             absolutePath.Add("cifs");
         }
 
-        absolutePath.AddRange(literalParsed.AbsolutePath.TrimStart('/').Split("/"));
+        absolutePath.AddRange(literalParsed.AbsolutePath.TrimStart('/').Split("/").Select(p => Uri.UnescapeDataString(p)));
         if (literalParsed.Scheme == Uri.UriSchemeFile)
             return FromPath(EntryPath.Absolute(absolutePath));
 
