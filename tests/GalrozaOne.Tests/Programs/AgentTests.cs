@@ -249,6 +249,29 @@ public class AgentTests : IDisposable
         Assert.Equal(Log9Level.Error, end.Level);
     }
 
+    [Fact]
+    public void AFileDeletedAtTheSourceIsRemovedFromTheTargetByTheNextBackup()
+    {
+        StartAgent(StartServerWithCustomer());
+        Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
+        var source = Directory.CreateDirectory(Path.Combine(home, "src")).FullName;
+        File.WriteAllText(Path.Combine(source, "a.txt"), "deleted later");
+        File.WriteAllText(Path.Combine(source, "b.txt"), "kept");
+        Directory.CreateDirectory(Path.Combine(home, "restored"));
+        foreach (var path in Directory.GetFileSystemEntries(home, "*", SearchOption.AllDirectories))
+            File.SetUnixFileMode(path, (UnixFileMode)0x1FF);
+        var authorization = "X-GalrozaOne-Authorized-Account: reseller-customer\r\n";
+        var parts = "localhost/file" + source;
+        Assert.StartsWith("HTTP/1.1 201", Send(41, "PUT", $"/c9/file/selection/{parts}?include=%5B%22%22%5D&exclude=%5B%5D", headers: authorization));
+        WaitForSession(Send(41, "POST", "/c9/session/backups?selection-sets=%5B%22%22%5D", headers: authorization)!, authorization);
+        File.Delete(Path.Combine(source, "a.txt"));
+        WaitForSession(Send(41, "POST", "/c9/session/backups?selection-sets=%5B%22%22%5D", headers: authorization)!, authorization);
+        var selection = $"{{\"Include\":[[\"{parts.Replace("/", "\",\"")}\"]],\"Exclude\":[]}}";
+        WaitForSession(Send(41, "POST", $"/c9/session/restore?location={Uri.EscapeDataString(Path.Combine(home, "restored"))}", selection, "application/json", authorization)!, authorization);
+        Assert.Equal("kept", File.ReadAllText(Path.Combine(home, "restored", "src", "b.txt")));
+        Assert.False(File.Exists(Path.Combine(home, "restored", "src", "a.txt")));
+    }
+
     /// <summary>Waits until the session that a response names has run: listed in the agent's sessions, then no longer.</summary>
     internal static string WaitForSession(string response, string authorization, string? session = null)
     {
