@@ -45,7 +45,7 @@ namespace GalrozaOne.Core.Utility
             {
                 // Fails without consuming input when the value is not quoted, so the XOr in
                 // ValueParser can fall back to the literal parser.
-                if (input.Current != '"')
+                if (input.AtEnd || input.Current != '"')
                     return new ParseResult<string> { WasSuccessful = false, Remainder = input };
                 // Set after a quote inside the value. The next character decides: another quote is
                 // an escaped literal quote, anything else means the value ended.
