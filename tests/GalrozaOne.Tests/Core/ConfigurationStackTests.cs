@@ -1,5 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
+using GalrozaOne.Agent.Configuration;
+using GalrozaOne.Core.Configuration;
 using GalrozaOne.Core.Configuration.Stack;
+using GalrozaOne.IO.FS9;
 using Xunit;
 
 namespace GalrozaOne.Tests.Core;
@@ -29,5 +33,43 @@ public class ConfigurationStackTests
         stack.Set("Backup.Name", "weekly");
         Assert.Equal("weekly", stack.Get("Backup.Name", "").Value);
         Assert.Same(user, stack.Get("Backup.Name", "").Source.ConfigurationSource);
+    }
+
+    private static ConfigurationStack Stack(string text) => ConfigurationStack.FromSources(new TextSource("user", text));
+
+    [Fact]
+    public void AClearInheritedFilterAtTheRootIsReadBackAsWritten()
+    {
+        var written = new ConfigurationNodeFilter(EntryPath.Absolute(), null, ConfigurationNodeFilterType.Clear).ToLiteralParameter();
+
+        var filter = Assert.Single(new AgentConfiguration(Stack("Configuration.Node.Filters=" + written + "\n")).Filters);
+
+        Assert.Equal(ConfigurationNodeFilterType.Clear, filter.Type);
+        Assert.Equal(0, filter.Node.Length);
+    }
+
+    [Fact]
+    public void AServerTargetWithAHostAndNoPortIsRead()
+    {
+        var target = Assert.Single(new AgentConfiguration(Stack("Configuration.BackupTargets=main server online main host backup.example.org\n")).BackupTargets.Values);
+
+        var server = Assert.IsType<GalrozaOne.Core.Backup9.BackupTargets.ServerBackupTarget>(target.Target);
+        Assert.Equal("backup.example.org", server.ServerUri!.Host);
+    }
+
+    [Fact]
+    public void FollowSymlinksSetAtANodeStaysWhenLocalhostIsHidden()
+    {
+        var nas = EntryPath.Absolute("nas");
+        var configuration = new AgentConfiguration(Stack(""))
+        {
+            ShowLocalhost = false,
+            FollowSymlinks = new Dictionary<ConfigurationNodePath, ConfigurationNodeBool> { [nas] = new(nas, true) },
+        };
+
+        var root = configuration.GetRootNode(out _);
+
+        Assert.Null(root.TryGetChild("localhost"));
+        Assert.True(root.TryGetChild("nas")!.FollowSymlinks?.Value);
     }
 }
