@@ -396,7 +396,7 @@ internal sealed partial class EngineServer
 
                 // Each request is served in its own fiber so polling continues while earlier
                 // requests are still being answered. The HTTP client is disposed only after all
-                // of them have finished.
+                // of them have finished, or the wait below gives up.
                 forwarders.Add(Fiber.Start($"Remote#{id}", ForwardRemoteRequest, httpClient, handler, request, uri, id, exceptIds));
             }
             catch (TimeoutException)
