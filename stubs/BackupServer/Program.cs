@@ -1,4 +1,4 @@
-// Stand-in for the backup server (the "Prilanix" S9 API that 020's client calls), for local runs and tests only.
+// Stand-in for the backup server (the "Prilanix" S9 API that GalrozaOne.Server's client calls), for local runs and tests only.
 // It serves over TLS (the client reaches prilanix://host:port over HTTPS) with a self-signed certificate kept in its
 // data folder, so the client runs with Network.AllowInvalidCertificate=true. It keeps everything it is sent under
 // the data folder and answers from there. Accounts log in with SCRAM; an account reaches its own data and its

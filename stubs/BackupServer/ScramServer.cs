@@ -1,5 +1,5 @@
 // Stand-in for the backup server's SCRAM login: the server side of the SCRAM exchange comes from the product's own
-// Scram part (018, HttpServerScramAuthenticator); this file gives it the accounts' keys and keeps its sessions.
+// GalrozaOne.Scram (HttpServerScramAuthenticator); this file gives it the accounts' keys and keeps its sessions.
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
 using System.Security.Cryptography;

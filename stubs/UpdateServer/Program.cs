@@ -1,4 +1,4 @@
-// Stand-in for the update (download) server that 010's Download reads (Branding.DownloadServerRoot), for local runs
+// Stand-in for the update (download) server that GalrozaOne.Core's Download reads (Branding.DownloadServerRoot), for local runs
 // and tests only. It serves the files of a folder as they are, over plain HTTP on 127.0.0.1: a request's path is the
 // file's path under the folder and its query (os, channel, version…) is not read. The update files are what a test
 // puts there, for instance backup/channel, backup/version, backup/url (the package's address, which may point back

@@ -1,4 +1,4 @@
-// Stand-in for a WebDAV server (the methods and properties that 015's WebDavFileSystem uses), for local runs and
+// Stand-in for a WebDAV server (the methods and properties that GalrozaOne.Common's WebDavFileSystem uses), for local runs and
 // tests only. It serves a folder over plain HTTP on 127.0.0.1, behind Basic authentication with the one user and
 // password of its command line: PROPFIND (depth 0 or 1: href, displayname, getcontentlength, getlastmodified,
 // creationdate, resourcetype and the dead properties set on the entry), GET/HEAD, PUT (409 when the parent
