@@ -25,8 +25,7 @@ public sealed class InternetMessageReader
             if (_message != null)
                 return _message;
             // The text is turned back into bytes for the MIME parser; 8-bit text keeps its UTF-8 form.
-            var bytes = Encoding.UTF8.GetBytes(_reader.ReadToEnd());
-            using var stream = new MemoryStream(bytes);
+            using var stream = new MemoryStream(Encoding.UTF8.GetBytes(_reader.ReadToEnd()));
             return _message = MimeKit.MimeMessage.Load(_factory.Options, stream);
         }
     }

@@ -38,8 +38,7 @@ public static class Invocation
         }
 
         var invoke = abstractedTarget ? null : GetInvoke(method, innerMethod, abstractedMethod);
-        var chain = new AdviceChain(target, method, parameters, AdviceCollector.GetMethodAdvices(method), invoke);
-        return chain.Invoke();
+        return new AdviceChain(target, method, parameters, AdviceCollector.GetMethodAdvices(method), invoke).Invoke();
     }
 
     private static MethodBase GetMethod(RuntimeMethodHandle handle, RuntimeTypeHandle typeHandle, object target)

@@ -33,7 +33,7 @@ public static class QuickLZ
         => (header[0] & 2) != 0 ? BinaryPrimitives.ReadInt32LittleEndian(header[5..]) : header[2];
 
     /// <summary>Length of the header of the packet that starts the span.</summary>
-    public static int SizeHeader(ReadOnlySpan<byte> header) => (header[0] & 2) != 0 ? 9 : 3;
+    public static int SizeHeader(ReadOnlySpan<byte> header) => (header[0] & 2) != 0 ? HeaderLength : 3;
 
     /// <summary>Compresses the data into one packet.</summary>
     public static byte[] Compress(ReadOnlySpan<byte> source)

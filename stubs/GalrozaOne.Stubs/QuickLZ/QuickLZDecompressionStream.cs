@@ -36,7 +36,7 @@ public sealed class QuickLZDecompressionStream : Stream
         var first = _source.ReadByte();
         if (first < 0)
             return false;
-        var headerLength = (first & 2) != 0 ? 9 : 3;
+        var headerLength = (first & 2) != 0 ? QuickLZ.HeaderLength : 3;
         var header = new byte[headerLength];
         header[0] = (byte)first;
         _source.ReadExactly(header, 1, headerLength - 1);

@@ -48,8 +48,7 @@ public class Socks4ProxyClient : IProxyClient
         try
         {
             var stream = client.GetStream();
-            var request = BuildRequest(destinationHost, destinationPort);
-            stream.Write(request);
+            stream.Write(BuildRequest(destinationHost, destinationPort));
             // VN (0) | CD | DSTPORT (2) | DSTIP (4)
             var reply = new byte[8];
             var read = 0;

@@ -74,8 +74,7 @@ public class AdviceProxy : DispatchProxy, IDisposable
         }
         var advices = GetAdvices(targetMethod);
         Func<object, object[], object> invoke = _target == null ? null : (t, a) => targetMethod.Invoke(t, a);
-        var chain = new AdviceChain(_target ?? this, targetMethod, args, advices, invoke);
-        var result = chain.Invoke();
+        var result = new AdviceChain(_target ?? this, targetMethod, args, advices, invoke).Invoke();
         // a handler that set nothing gives the type's default, not a null a value type can't hold
         if (result == null && targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void))
             return Activator.CreateInstance(targetMethod.ReturnType);
