@@ -7,16 +7,16 @@ using System.Collections.Generic;
 /// </summary>
 internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnumerable<T0>, IReadOnlyCollection<T0>, IReadOnlyList<T0>, ICollection<T0>, IList<T0>
 {
-    private readonly T0 _e;
+    private readonly T0 _item;
 
-    public SingleItemList(T0 e)
+    public SingleItemList(T0 item)
     {
-        _e = e;
+        _item = item;
     }
 
     IEnumerator IEnumerable.GetEnumerator()
     {
-        return new SingleItemEnumerator(_e);
+        return new SingleItemEnumerator(_item);
     }
 
     #region ICollection
@@ -39,7 +39,7 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
     void ICollection.CopyTo(Array array, int index)
     {
         // Writes the single element at index; the array must have room there.
-        array.SetValue(_e, index);
+        array.SetValue(_item, index);
     }
 
     #endregion ICollection
@@ -53,7 +53,7 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
             // Only index 0 is valid, since the list always has one element.
             if (index != 0)
                 throw new IndexOutOfRangeException();
-            return _e;
+            return _item;
         }
         set
         {
@@ -84,12 +84,12 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
     bool IList.Contains(object? value)
     {
         // Casts the argument to T0, so a value of another type throws instead of returning false.
-        return EqualityComparer<T0>.Default.Equals(_e, (T0)value!);
+        return EqualityComparer<T0>.Default.Equals(_item, (T0)value!);
     }
 
     int IList.IndexOf(object? value)
     {
-        if (EqualityComparer<T0>.Default.Equals(_e, (T0)value!))
+        if (EqualityComparer<T0>.Default.Equals(_item, (T0)value!))
             return 0;
 
         return -1;
@@ -116,7 +116,7 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
 
     IEnumerator<T0> IEnumerable<T0>.GetEnumerator()
     {
-        return new SingleItemEnumerator(_e);
+        return new SingleItemEnumerator(_item);
     }
 
     #endregion IEnumerable<T0>
@@ -138,7 +138,7 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
         {
             if (index != 0)
                 throw new IndexOutOfRangeException();
-            return _e;
+            return _item;
         }
     }
 
@@ -168,13 +168,13 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
 
     bool ICollection<T0>.Contains(T0 item)
     {
-        return EqualityComparer<T0>.Default.Equals(_e, item);
+        return EqualityComparer<T0>.Default.Equals(_item, item);
     }
 
     void ICollection<T0>.CopyTo(T0[] array, int arrayIndex)
     {
         // Writes only one slot, so arrayIndex must lie within the array.
-        array[arrayIndex] = _e;
+        array[arrayIndex] = _item;
     }
 
     bool ICollection<T0>.Remove(T0 item)
@@ -192,7 +192,7 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
         {
             if (index != 0)
                 throw new IndexOutOfRangeException();
-            return _e;
+            return _item;
         }
         set
         {
@@ -202,7 +202,7 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
 
     int IList<T0>.IndexOf(T0 item)
     {
-        if (EqualityComparer<T0>.Default.Equals(_e, item))
+        if (EqualityComparer<T0>.Default.Equals(_item, item))
             return 0;
         return -1;
     }
@@ -220,13 +220,13 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
     /// <summary>
     /// Yields the captured value once; a new enumerator is made for each GetEnumerator call.
     /// </summary>
-    private sealed class SingleItemEnumerator(T0 o) : IDisposable, IEnumerator, IEnumerator<T0>
+    private sealed class SingleItemEnumerator(T0 item) : IDisposable, IEnumerator, IEnumerator<T0>
     {
-        private readonly T0 _o = o;
+        private readonly T0 _item = item;
         /// <summary>
         /// True once the single element has been returned, so a second MoveNext returns false.
         /// </summary>
-        private bool _hasMore;
+        private bool _returned;
 
         #region IEnumerator
 
@@ -235,7 +235,7 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
         /// </summary>
         object? IEnumerator.Current
         {
-            get { return _o; }
+            get { return _item; }
         }
 
         /// <summary>
@@ -243,9 +243,9 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
         /// </summary>
         bool IEnumerator.MoveNext()
         {
-            if (!_hasMore)
+            if (!_returned)
             {
-                _hasMore = true;
+                _returned = true;
                 return true;
             }
             return false;
@@ -253,7 +253,7 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
 
         void IEnumerator.Reset()
         {
-            _hasMore = false;
+            _returned = false;
         }
         #endregion IEnumerator
 
@@ -261,7 +261,7 @@ internal sealed class SingleItemList<T0> : IEnumerable, ICollection, IList, IEnu
 
         T0 IEnumerator<T0>.Current
         {
-            get { return _o; }
+            get { return _item; }
         }
 
         #endregion IEnumerator<T0>

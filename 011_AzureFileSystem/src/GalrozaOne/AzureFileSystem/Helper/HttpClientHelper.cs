@@ -75,12 +75,12 @@ namespace GalrozaOne.AzureFileSystem.Helper
 
         private static HttpClientHandlerAzureFS9 CreateHttpClientHandler(Uri baseAddress, ProxyConfiguration proxy, TimeSpan? retryTimeout)
         {
-            var proxyCWebProxy = MakeWebProxy(baseAddress, proxy);
+            var webProxy = MakeWebProxy(baseAddress, proxy);
             var httpClientHandler =
                 new HttpClientHandlerAzureFS9
                 {
-                    Proxy = proxyCWebProxy,
-                    UseProxy = proxyCWebProxy != null,
+                    Proxy = webProxy,
+                    UseProxy = webProxy != null,
                     RetryTimeout = retryTimeout,
                     AllowAutoRedirect = false,
                 };

@@ -67,9 +67,9 @@ public class MessageGraphService : GraphService, IMessageService
         var resource = $"users/{parentEntry.UserID}/mailFolders/{parentEntry.FolderID}/messages";
         // The file name carries both the subject and the internet message ID; they overwrite any
         // subject and ID already present in the JSON so the stored message matches its path.
-        var oen = new OutlookEntryName(name);
-        message.Subject = oen.Subject;
-        message.InternetMessageID = oen.MessageID;
+        var entryName = new OutlookEntryName(name);
+        message.Subject = entryName.Subject;
+        message.InternetMessageID = entryName.MessageID;
 
         // inject legacy extended properties into the message
         var sentDateTime = message.GetProperty<DateTimeOffset?>("sentDateTime");
@@ -107,11 +107,9 @@ public class MessageGraphService : GraphService, IMessageService
     /// <param name="name">The name.</param>
     public MailFolder PutMailFolder(OutlookEntry parentEntry, string name)
     {
-        HttpResponseMessage? errorResponse = null;
         var resource = GetFolderResourceFromEntry(parentEntry);
         var (response, mailFolder) = Client.Post<MailFolder>(resource, new MailFolder { DisplayName = name, IsHidden = false });
-        errorResponse = response;
-        CheckError(errorResponse);
+        CheckError(response);
         return mailFolder;
     }
 
@@ -194,7 +192,7 @@ public class MessageGraphService : GraphService, IMessageService
         {
             // Read() evaluates the query right away, so a FileNotFoundException from the request
             // surfaces inside this try and is turned into an empty list.
-            var folders = QueryValues<MailFolder>($"{resource}", 2).Read();
+            var folders = QueryValues<MailFolder>(resource, 2).Read();
             return folders;
         }
         catch (FileNotFoundException)
@@ -212,9 +210,9 @@ public class MessageGraphService : GraphService, IMessageService
     public Attachment PutAttachment(string userID, string messageID, Attachment attachment)
     {
         var resource = $"users/{userID}/messages/{messageID}/attachments";
-        var (response, crsr) = Client.Post<Attachment>(resource, attachment);
+        var (response, createdAttachment) = Client.Post<Attachment>(resource, attachment);
         CheckError(response);
-        return crsr;
+        return createdAttachment;
     }
 
     /// <summary>
@@ -316,10 +314,10 @@ public class MessageGraphService : GraphService, IMessageService
         // which is left as is because a stored message keeps the ID given at creation.
         if (newName != sourceEntry.Name)
         {
-            var oen = new OutlookEntryName(newName);
+            var entryName = new OutlookEntryName(newName);
             var displacedMessage = new Message
             {
-                Subject = oen.Subject
+                Subject = entryName.Subject
             };
             CheckError(Client.Patch($"users/{sourceEntry.UserID}/messages/{messageId}", displacedMessage));
         }

@@ -870,32 +870,32 @@ public partial class OutlookFileSystem9 : AzureFileSystem9<OutlookEntry>, ICopyF
     {
         // Disposing this stream at the end releases the main data fork. Without main data there
         // are no parts to upload.
-        using var mstream = messageFork.Bundle.GetStream(EntryForkID.MainData);
-        if (mstream is null)
+        using var mimeStream = messageFork.Bundle.GetStream(EntryForkID.MainData);
+        if (mimeStream is null)
             return;
 
         // The fork was just written, so its position is at the end. Reading must start from the
         // beginning.
-        mstream.SeekToBegin();
-        using var reader = new StreamReader(mstream);
-        var mmessage = new InternetMessageReader(reader, InternetMessageFactory.Full).ReadBody().ReadParts().ToArray();
-        for (var i = 0; i < mmessage.Length; i++)
+        mimeStream.SeekToBegin();
+        using var reader = new StreamReader(mimeStream);
+        var parts = new InternetMessageReader(reader, InternetMessageFactory.Full).ReadBody().ReadParts().ToArray();
+        for (var i = 0; i < parts.Length; i++)
         {
-            var mpart = mmessage[i];
-            var mheaders = mpart.ReadAllHeaders();
+            var part = parts[i];
+            var headers = part.ReadAllHeaders();
             // Only parts carrying both a content-disposition and a content-type header are saved
             // as attachments. Other parts are skipped.
-            if (mheaders.TryGetValue("content-disposition", out var cheader)
-                && mheaders.TryGetValue("content-type", out var theader))
+            if (headers.TryGetValue("content-disposition", out var dispositionHeaders)
+                && headers.TryGetValue("content-type", out var typeHeaders))
             {
-                var dheader = cheader[0].To<InternetMessageHttpHeaderField>();
+                var disposition = dispositionHeaders[0].To<InternetMessageHttpHeaderField>();
                 // The file name may be absent. SaveMessage then treats the part as inline.
-                var filename = dheader.Tokens.Get("filename")?.SingleOrDefault()?.Text;
-                var contentType = theader.First().To<InternetMessageHttpHeaderField>().Tokens.SingleValue().Text;
-                using var partStream = mpart.ReadBody().ReadDecodedBody();
+                var filename = disposition.Tokens.Get("filename")?.SingleOrDefault()?.Text;
+                var contentType = typeHeaders.First().To<InternetMessageHttpHeaderField>().Tokens.SingleValue().Text;
+                using var partStream = part.ReadBody().ReadDecodedBody();
                 // The modification date is optional. An unparsable date gives no date.
                 SaveMessage(entry, jsonMessage, filename, partStream, contentType!,
-                    HttpDate.TryParse(dheader.Tokens.Get("modification-date")?.SingleOrDefault()?.Text));
+                    HttpDate.TryParse(disposition.Tokens.Get("modification-date")?.SingleOrDefault()?.Text));
             }
         }
     }
