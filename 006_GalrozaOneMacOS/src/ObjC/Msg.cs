@@ -113,9 +113,9 @@ public static class Msg
             returnVariable = il.DeclareLocal(signature.ReturnType);
             methodBuilder.InitLocals = true;
             il.Emit(OpCodes.Ldloca_S, returnVariable);
-            var onlyCtor = signature.ReturnType.GetConstructor(Type.EmptyTypes);
-            if (onlyCtor != null)
-                il.Emit(OpCodes.Call, onlyCtor);
+            var defaultConstructor = signature.ReturnType.GetConstructor(Type.EmptyTypes);
+            if (defaultConstructor != null)
+                il.Emit(OpCodes.Call, defaultConstructor);
             else
                 il.Emit(OpCodes.Initobj, signature.ReturnType);
             // This second address load is the by-reference argument; the first one was consumed by
@@ -215,41 +215,41 @@ public static class Msg
     {
         // Native signature: receiver and selector pointers, then each extra parameter mapped to
         // its native type.
-        var msgSend = new List<Type>(new[] {
+        var parameterTypes = new List<Type>(new[] {
             typeof(nint), // receiver 
             typeof(nint), // selector
         }.Concat(signature.ExtraParametersTypes.Select(ToInMarshalingType)));
         var returnType = ToOutMarshalingType(signature.ReturnType);
         // DefineParameter positions are 1-based; a struct return shifts the receiver from position
         // 1 to 2.
-        var privateImplementationDetails = 1;
+        var receiverPosition = 1;
         var msgSendName = "objc_msgSend";
         if (signature.ReturnsStruct)
         {
             // The return buffer becomes the first parameter, by reference, and the native function
             // returns void.
-            msgSend.Insert(0, returnType.MakeByRefType());
+            parameterTypes.Insert(0, returnType.MakeByRefType());
             returnType = typeof(void);
-            privateImplementationDetails++;
+            receiverPosition++;
             msgSendName = "objc_msgSend_stret";
         }
         var methodBuilder = typeBuilder.DefinePInvokeMethod(msgSendName, "libobjc.dylib",
             MethodAttributes.Private | MethodAttributes.Static | MethodAttributes.HideBySig | MethodAttributes.PinvokeImpl,
             CallingConventions.Standard,
-            returnType, msgSend.ToArray(), CallingConvention.Cdecl, CharSet.Ansi);
+            returnType, parameterTypes.ToArray(), CallingConvention.Cdecl, CharSet.Ansi);
         // PreserveSig keeps the native return value as is, with no HRESULT translation.
         methodBuilder.SetImplementationFlags(methodBuilder.GetMethodImplementationFlags() | MethodImplAttributes.PreserveSig);
-        methodBuilder.DefineParameter(privateImplementationDetails, ParameterAttributes.None, "receiver");
-        methodBuilder.DefineParameter(privateImplementationDetails + 1, ParameterAttributes.None, "selector");
+        methodBuilder.DefineParameter(receiverPosition, ParameterAttributes.None, "receiver");
+        methodBuilder.DefineParameter(receiverPosition + 1, ParameterAttributes.None, "selector");
         for (int i = 0; i < signature.ExtraParametersTypes.Length; i++)
         {
             var name = $"arg{i}";
             var parameterAttributeBuilder = GetCustomMarshalerAttributeBuilder(signature.ExtraParametersTypes[i], false);
             if (parameterAttributeBuilder != null)
-                methodBuilder.DefineParameter(privateImplementationDetails + 2 + i, ParameterAttributes.HasFieldMarshal, name)
+                methodBuilder.DefineParameter(receiverPosition + 2 + i, ParameterAttributes.HasFieldMarshal, name)
                     .SetCustomAttribute(parameterAttributeBuilder);
             else
-                methodBuilder.DefineParameter(privateImplementationDetails + 2 + i, ParameterAttributes.None, name);
+                methodBuilder.DefineParameter(receiverPosition + 2 + i, ParameterAttributes.None, name);
         }
         if (signature.ReturnsStruct)
         {

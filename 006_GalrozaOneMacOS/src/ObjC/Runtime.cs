@@ -88,14 +88,14 @@ public static class Runtime
         int returnLength = 0;
         IntPtr methodArrayPtr = class_copyMethodList(id.nativeObject, ref returnLength);
 
-        nint[] returnreference = new nint[returnLength];
+        nint[] methods = new nint[returnLength];
 
         // When the count is zero the pointer may be null, so the copy is skipped.
         if (returnLength > 0)
-            Marshal.Copy(methodArrayPtr, returnreference, 0, returnLength);
+            Marshal.Copy(methodArrayPtr, methods, 0, returnLength);
         Marshal.FreeHGlobal(methodArrayPtr);
 
-        return returnreference;
+        return methods;
     }
 
     private static IEnumerable<nint> GetProperties(id id)
@@ -103,41 +103,41 @@ public static class Runtime
         int returnLength = 0;
         IntPtr propertyArrayPtr = class_copyPropertyList(id.nativeObject, ref returnLength);
 
-        nint[] returnreference = new nint[returnLength];
+        nint[] properties = new nint[returnLength];
 
         if (returnLength > 0)
-            Marshal.Copy(propertyArrayPtr, returnreference, 0, returnLength);
+            Marshal.Copy(propertyArrayPtr, properties, 0, returnLength);
         Marshal.FreeHGlobal(propertyArrayPtr);
 
-        return returnreference;
+        return properties;
     }
 
     /// <summary>
     /// For a class, object_getClass returns its metaclass, so this lists class-level (+)
     /// properties; ClassGetProperties lists instance ones.
     /// </summary>
-    public static IEnumerable<nint> ClassGetClassGetProperties(id id)
+    public static IEnumerable<nint> ClassGetClassProperties(id id)
     {
-        return GetProperties((id)object_getClass(id.nativeObject));
+        return GetProperties(object_getClass(id.nativeObject));
     }
 
     public static IEnumerable<nint> ClassGetProperties(id id)
     {
-        return GetProperties((id)id.nativeObject);
+        return GetProperties(id);
     }
 
     /// <summary>
-    /// Same metaclass lookup as ClassGetClassGetProperties, returning class (+) methods rather than
+    /// Same metaclass lookup as ClassGetClassProperties, returning class (+) methods rather than
     /// instance methods.
     /// </summary>
     public static IEnumerable<nint> ClassGetClassMethods(id id)
     {
-        return GetMethods((id)object_getClass(id.nativeObject));
+        return GetMethods(object_getClass(id.nativeObject));
     }
 
     public static IEnumerable<nint> ClassGetMethods(id id)
     {
-        return GetMethods((id)id.nativeObject);
+        return GetMethods(id);
     }
 
     /// <summary>

@@ -19,9 +19,9 @@ namespace GalrozaOne.MacOs.ObjC.Marshaling
 		/// <summary>
 		/// Gets the instance.
 		/// </summary>
-		/// <param name="a">a.</param>
+		/// <param name="cookie">The cookie, ignored.</param>
 		/// <returns></returns>
-		public new static ICustomMarshaler GetInstance(string a)
+		public new static ICustomMarshaler GetInstance(string cookie)
         {
             // Hides the base GetInstance so the custom marshaling pattern obtains this singleton.
             // Its CleanUpNativeData leaves native buffers unfreed, while the base class releases
@@ -35,7 +35,7 @@ namespace GalrozaOne.MacOs.ObjC.Marshaling
         /// <param name="pNativeData">An IntPtr that points to the native data to destroy.</param>
         public override void CleanUpNativeData(nint pNativeData)
         {
-			// don't deallocate c string habibi
+			// don't deallocate the C string
         }
 	}
 }

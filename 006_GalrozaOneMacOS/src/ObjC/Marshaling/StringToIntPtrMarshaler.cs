@@ -20,9 +20,9 @@ namespace GalrozaOne.MacOs.ObjC.Marshaling
         /// <summary>
         /// Gets the instance.
         /// </summary>
-        /// <param name="a">first parameter. ignored.</param>
+        /// <param name="cookie">first parameter. ignored.</param>
         /// <returns></returns>
-		public static ICustomMarshaler GetInstance(string a)
+		public static ICustomMarshaler GetInstance(string cookie)
         {
             // The cookie argument is ignored; every use shares one stateless instance.
             return Instance;
@@ -82,7 +82,7 @@ namespace GalrozaOne.MacOs.ObjC.Marshaling
 				outptr,
 				outsize - 1,
 				0
-			); // add null terminator`
+			); // add null terminator
 			return outptr;
         }
 

@@ -385,9 +385,9 @@ namespace GalrozaOne.MacOs.ObjC.Reflection
             var match = ArrayEx.Match(objcEncodedType, index);
             var arraySizeString = match.Groups["arraySize"].Value;
             var arraySize = arraySizeString.Length <= 0 ? (int?)null : int.Parse(arraySizeString);
-            var tmp = 0;
+            var elementIndex = 0;
             // The element text is decoded as its own string, with a fresh index starting at 0.
-            var arrayElementType = InnerDecode(match.Groups["elementType"].Value, ref tmp);
+            var arrayElementType = InnerDecode(match.Groups["elementType"].Value, ref elementIndex);
             // Advances past the size, the element and the closing ']'.
             index += match.Length;
             return new ParameterInformation(arraySize, arrayElementType);
