@@ -26,7 +26,7 @@ sealed class LiveUnixProcess : GalrozaOne.Unix.Diagnostic.UnixSystemProcess
     {
         try
         {
-            return !(Process.GetProcessById(id) == null);
+            return Process.GetProcessById(id) != null;
         }
         catch
         {

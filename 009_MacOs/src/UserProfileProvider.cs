@@ -32,8 +32,8 @@ sealed class UserProfileProvider : IUserProfile
             if (_userProfileSummary == null)
             {
                 var uid = (uint)Syscall.getuid();
-                var suid = uid.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                _userProfileSummary = GetAll().SingleOrDefault(profile => profile.UID == suid);
+                var uidText = uid.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                _userProfileSummary = GetAll().SingleOrDefault(profile => profile.UID == uidText);
             }
 
             return _userProfileSummary;
@@ -59,13 +59,13 @@ sealed class UserProfileProvider : IUserProfile
     /// <summary>
     /// Gets an existing sub-directory.
     /// </summary>
-    /// <param name="dpath">The host directory</param>
+    /// <param name="directory">The host directory</param>
     /// <param name="name">The sub-directory name</param>
     /// <returns>
     /// Sub directory, or null.
     /// </returns>
-    static EntryPath GetSpecialPath(EntryPath dpath, string name)
-        => GetSpecialFolder(dpath / name);
+    static EntryPath GetSpecialPath(EntryPath directory, string name)
+        => GetSpecialFolder(directory / name);
 
     /// <summary>
     /// Gets the special directory, if it exists.
@@ -126,9 +126,9 @@ sealed class UserProfileProvider : IUserProfile
     /// <returns>Details of account</returns>
     static UserProfileSummary GetUserProfileSummary((string login, string uid) p)
     {
-        var fspath = NSFileManager.DefaultManager().HomeDirectoryForUser(p.login);
-        var path = fspath.ToEntryPath();
-        Log9.WriteDebug($"Home directory for user {p.login} is {path} (parsed from {fspath.AbsoluteString()})?");
+        var homeUrl = NSFileManager.DefaultManager().HomeDirectoryForUser(p.login);
+        var path = homeUrl.ToEntryPath();
+        Log9.WriteDebug($"Home directory for user {p.login} is {path} (parsed from {homeUrl.AbsoluteString()})?");
 
         var fallbackPath = EntryPath.Absolute("Users", p.login);
 
@@ -140,11 +140,11 @@ sealed class UserProfileProvider : IUserProfile
         }
             
         var flags = default(UserProfileFlags);
-        var uidn = long.Parse(p.uid);
+        var uidNumber = long.Parse(p.uid);
         // user IDs below 500 are system users
-        if (uidn < 500)
+        if (uidNumber < 500)
             flags |= UserProfileFlags.System;
-        if (uidn <= 3)
+        if (uidNumber <= 3)
             flags |= UserProfileFlags.WellKnown;
 
         return new(p.login, homePath, p.uid, p.uid, flags);

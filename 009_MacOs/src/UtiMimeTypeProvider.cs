@@ -41,7 +41,7 @@ internal sealed class UtiMimeTypeProvider : GalrozaOne.Net.Http.MimeTypeProvider
             yield break;
         // Dots are stripped so ".txt" and "txt" resolve alike, but the returned extension keeps
         // the caller's text, so ".txt" yields "..txt".
-        var type = UTType.TypeWithFilenameExtension((NSString)extension.Replace(".", "")).PreferredMIMEType();
+        var type = UTType.TypeWithFilenameExtension(extension.Replace(".", "")).PreferredMIMEType();
         if (type?.ToString() is not {} typeString)
             yield break;
         yield return new MimeTuple(typeString, $".{extension}");

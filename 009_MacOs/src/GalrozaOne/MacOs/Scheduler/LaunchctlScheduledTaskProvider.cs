@@ -91,13 +91,13 @@ namespace GalrozaOne.MacOs.Scheduler
         {
             // Existing files are keyed by program path and arguments, so a new schedule for the
             // same command joins an existing file instead of creating another one.
-            var onFiles = PlistProvider.GetPlists().GroupBy(s => (s.ApplicationPath, s.Arguments)).ToDictionary(g => g.Key, g => g.ToList());
+            var plistsByCommand = PlistProvider.GetPlists().GroupBy(s => (s.ApplicationPath, s.Arguments)).ToDictionary(g => g.Key, g => g.ToList());
             var updatedPlists = new HashSet<PlistFile>();
             foreach (var scheduledTask in scheduledTasks)
             {
                 // When no file exists for the command, a new one is created and remembered in the
                 // lookup, so later tasks for the same command in this call go into that same file.
-                var plists = onFiles.TryGetOrAddNew((scheduledTask.ApplicationPath, (CommandLineArguments)scheduledTask.Parameters), () => new List<PlistFile> { TouchPlists(scheduledTask, optionalDisplayName) });
+                var plists = plistsByCommand.TryGetOrAddNew((scheduledTask.ApplicationPath, (CommandLineArguments)scheduledTask.Parameters), () => new List<PlistFile> { CreatePlistFile(scheduledTask, optionalDisplayName) });
                 // A start hour already present in any file for the command is skipped, so
                 // repeating a create does not duplicate schedules.
                 if (plists.Any(p => p.Schedules.Contains(scheduledTask.StartHourOfWeek)))
@@ -159,7 +159,7 @@ namespace GalrozaOne.MacOs.Scheduler
             }
         }
 
-        private PlistFile TouchPlists(ScheduledTask scheduledTask, string friendlyDisplayName)
+        private PlistFile CreatePlistFile(ScheduledTask scheduledTask, string friendlyDisplayName)
         {
             var plistFile = PlistProvider.CreatePlist(friendlyDisplayName);
             plistFile.ApplicationPath = scheduledTask.ApplicationPath;

@@ -91,7 +91,7 @@ public class LaunchctlServiceController : IServiceController
     private static string GetRestartServiceString(string serviceName)
     {
         // The stop and start run in one shell, and start runs only if stop succeeds.
-        return $"/bin/sh -c '{"launchctl"} stop {serviceName} && {"launchctl"} start {serviceName}'";
+        return $"/bin/sh -c 'launchctl stop {serviceName} && launchctl start {serviceName}'";
     }
 
     /// <inheritdoc/>
@@ -114,9 +114,9 @@ public class LaunchctlServiceController : IServiceController
         return true;
     }
 
-    private static bool RunControlAction(string action, string serviceName)
+    private static bool RunControlAction(string program, string arguments)
     {
-        return RunControlAction($"{action} {serviceName}");
+        return RunControlAction($"{program} {arguments}");
     }
 
     private static bool RunControlAction(string commandLine)

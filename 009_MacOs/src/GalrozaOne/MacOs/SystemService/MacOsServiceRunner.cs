@@ -48,7 +48,7 @@ public class MacOsServiceRunner : IServiceRunner
     /// <summary>
     /// This command-line parameter is internal, used when
     /// <c>sudo</c> is used in Mono to start services, because <c>exit()</c>
-    /// (which is documented to kill all child threads and thus watchers) doesn't terminate wathers.
+    /// (which is documented to kill all child threads and thus watchers) doesn't terminate watchers.
     /// </summary>
     private static readonly IntParameter ParentProcessIdParameter = new("parent-pid", "Parent PID (process id)", ArgumentsParser.Fallback);
     private string? _serviceName;
@@ -142,11 +142,11 @@ public class MacOsServiceRunner : IServiceRunner
         // executable start this way:
         // Deploy file Exe/ProcessName.exe as Exe/ProcessName.serviceName
         // which can be simply obtained by:
-        var serviceName = Path.Combine(Path.GetDirectoryName(filePath)!, Path.GetFileNameWithoutExtension(filePath) + ".serviceName");
-        if (!File.Exists(serviceName))
+        var serviceNameFilePath = Path.Combine(Path.GetDirectoryName(filePath)!, Path.GetFileNameWithoutExtension(filePath) + ".serviceNameFilePath");
+        if (!File.Exists(serviceNameFilePath))
             return null;
         // we just want the service name, not the service version
-        return File.ReadAllText(serviceName).Trim().SplitHalf('/').Item1;
+        return File.ReadAllText(serviceNameFilePath).Trim().SplitHalf('/').Item1;
     }
 
     private void OnPosixSignal(PosixSignalContext context)
