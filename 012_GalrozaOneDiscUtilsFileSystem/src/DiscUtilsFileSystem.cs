@@ -170,8 +170,7 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
 
     public (DiscFileSystem? FileSystem, string LocalPath) GetDiskFileSystem(EntryPath path)
     {
-        var (fileSystem, localPath) = GetDiskFileSystem(path, true);
-        return (fileSystem, localPath);
+        return GetDiskFileSystem(path, true);
     }
 
     private (DiscFileSystem? FileSystem, string LocalPath) AddDiskFileSystem(PhysicalVolumeInfo? partitionToExtractFrom, EntryPath path)
@@ -334,10 +333,10 @@ public class DiscUtilsFileSystem : IFileSystem9, IDisplayInformationFileSystem9
         var entrySize = info is DiscFileInfo fileInfo ? new EntrySize(null, fileInfo.Length, null) : null;
         // A partition root gets the NestedContainer attribute; everything below it is reported
         // without one.
-        var fileAttributes = localPath == "" ? EntryVersionInformationAttributes.NestedContainer : EntryVersionInformationAttributes.None;
+        var extendedAttributes = localPath == "" ? EntryVersionInformationAttributes.NestedContainer : EntryVersionInformationAttributes.None;
         return ImmutableArray.Create(new[]
         {
-            new EntryVersionInformation(info.LastWriteTimeUtc, entrySize, info.CreationTimeUtc, info.LastWriteTimeUtc, info.Attributes.ToEntryVersionType(), info.Attributes.ToEntryVersionAttributes(), extendedAttributes: fileAttributes )
+            new EntryVersionInformation(info.LastWriteTimeUtc, entrySize, info.CreationTimeUtc, info.LastWriteTimeUtc, info.Attributes.ToEntryVersionType(), info.Attributes.ToEntryVersionAttributes(), extendedAttributes: extendedAttributes )
         });
     }
 

@@ -31,7 +31,7 @@ public class ProxmoxEntry(
 
     public string? Status => _status;
 
-    ResourceType type => _type;
+    ResourceType Type => _type;
 
     /// <summary>
     /// Gets a value indicating whether the file is VMA file.
@@ -48,7 +48,7 @@ public class ProxmoxEntry(
         // Name when null), "-", the instance name, then the extension. dumpPath is joined with no
         // separator added, so it must end with one. Example: Lxc type, display name "web",
         // instance "101" gives "vzdump-lxc-vm-web-101.tar" after dumpPath.
-        var name = $"{dumpPath}vzdump-{type.ToString().ToLower()}-vm-{DisplayName ?? Name}-{InstanceName}{TarExtension}";
+        var name = $"{dumpPath}vzdump-{Type.ToString().ToLower()}-vm-{DisplayName ?? Name}-{InstanceName}{TarExtension}";
 
         // Converts the built string using the current platform's path rules.
         return FromCurrentPlatform(name);
@@ -57,7 +57,7 @@ public class ProxmoxEntry(
     /// <summary>
     /// Gets the TAR extension for a given resource type
     /// </summary>
-    private string TarExtension => type switch
+    private string TarExtension => Type switch
     {
         ResourceType.Node or ResourceType.Storage or ResourceType.Pool or ResourceType.Qemu or ResourceType.Openvz or ResourceType.Sdn => ".vma",
         ResourceType.Lxc => ".tar",
