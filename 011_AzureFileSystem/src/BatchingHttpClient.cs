@@ -53,8 +53,7 @@ internal sealed class BatchingHttpClient : IAsyncHttpClient
 
     public int GetPendingCount()
     {
-        var count = _batchRequests.Count;
-        return count;
+        return _batchRequests.Count;
     }
 
     /// <summary>

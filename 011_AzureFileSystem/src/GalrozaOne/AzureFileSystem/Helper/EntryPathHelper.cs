@@ -21,7 +21,6 @@ public static class EntryPathHelper
         var entryKey = entry[2];
         // Keeps the text after the first separator; with no separator IndexOf gives -1, so the
         // whole key is returned.
-        var driveId = entryKey.Substring(entryKey.IndexOf(Separator) + 1);
-        return driveId;
+        return entryKey.Substring(entryKey.IndexOf(Separator) + 1);
     }
 }

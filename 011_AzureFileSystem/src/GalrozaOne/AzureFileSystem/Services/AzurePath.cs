@@ -133,10 +133,8 @@ public class AzurePath : IAzurePath
 
     public string GetResourcePath(string spec = null)
     {
-        string id;
         // Throws for a direct drive part, whose GetPath always throws.
-        id = DrivePart.GetPath(spec);
-        return id;
+        return DrivePart.GetPath(spec);
     }
 
     public string GetDriveItemPath(string spec = null)

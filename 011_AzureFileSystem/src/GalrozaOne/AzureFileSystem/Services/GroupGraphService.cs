@@ -47,6 +47,6 @@ namespace GalrozaOne.AzureFileSystem.Services
         /// <param name="name">The name.</param>
         /// <returns></returns>
         public Group GetGroupByName(string name)
-            => GetAllGroups().FirstOrDefault(_ => _.EntryName == name);
+            => GetAllGroups().FirstOrDefault(group => group.EntryName == name);
     }
 }

@@ -142,8 +142,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
 		{
 			// The cache is thread-safe and keyed on protocol and host only, so every path under
 			// one account shares a single AzureHttpClient, built on first request.
-			var httpClient = _azureHttpClients.Get(serviceKey, GetAzureHttpClient);
-			return httpClient;
+			return _azureHttpClients.Get(serviceKey, GetAzureHttpClient);
 		}
 
 		/// <summary>
@@ -159,8 +158,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
 		{
 			// An injected user service is shared by every key and the per-key cache is then never
 			// filled; otherwise one UserGraphService is built per key over that key's client.
-			var userService = _userService ?? _userServices.Get(serviceKey, _ => new UserGraphService(GetClient(_)));
-			return userService;
+			return _userService ?? _userServices.Get(serviceKey, key => new UserGraphService(GetClient(key)));
 		}
 
 		/// <summary>
@@ -299,7 +297,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
 			var entryPath = TryParse(path);
 			// A one-segment path whose host has a credential under any supported protocol is shown
 			// with its own name and the Azure icon.
-			if (entryPath.Length == 1 && SupportedProtocols.Select(_ => _credentialsSet.GetPasswordCredential(_, entryPath.Host)).Any(_ => _ != null))
+			if (entryPath.Length == 1 && SupportedProtocols.Select(protocol => _credentialsSet.GetPasswordCredential(protocol, entryPath.Host)).Any(credential => credential != null))
 				return new EntryDisplayInformation(entryPath.Name, typeof(ResourcesRoot).GetSiblingResourceBytes("Microsoft_Azure_64x64.png"), "image/png");
 			// Anything deeper, or a host that is not a GUID, gets no display information; only a
 			// single-segment GUID host reaches the organization lookup below, which returns a name

@@ -40,26 +40,26 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
             }
         }
 
-        private static string MakeExtension(string? o)
+        private static string MakeExtension(string? extension)
         {
             // Null or empty passes through unchanged, and then no extension is written.
-            if (o.IsNullOrEmpty())
-                return o!;
-            if (!o.StartsWith("."))
-                o = "." + o;
-            return o;
+            if (extension.IsNullOrEmpty())
+                return extension!;
+            if (!extension.StartsWith("."))
+                extension = "." + extension;
+            return extension;
         }
 
-        private static string MakeMessageID(string? o)
+        private static string MakeMessageID(string? messageID)
         {
             // Null or empty passes through, which leaves the name without a separator or ID.
-            if (o.IsNullOrEmpty())
-                return o!;
-            if (!o.StartsWith("<"))
-                o = "<" + o;
-            if (!o.EndsWith(">"))
-                o = o + ">";
-            return o;
+            if (messageID.IsNullOrEmpty())
+                return messageID!;
+            if (!messageID.StartsWith("<"))
+                messageID = "<" + messageID;
+            if (!messageID.EndsWith(">"))
+                messageID = messageID + ">";
+            return messageID;
         }
 
         private static string MakeEntryName(string subject, string? messageID, string? extension)
@@ -82,25 +82,25 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
             // The last '<' marks the ID, so a subject may itself contain angle brackets. For
             // example, "Re <x> hi <a@b>.eml" gives the subject "Re <x> hi", the ID "<a@b>" and the
             // extension ".eml".
-            var l = full.LastIndexOf('<');
-            var m = full.LastIndexOf('>');
-            if (l < 0)
+            var idStart = full.LastIndexOf('<');
+            var idEnd = full.LastIndexOf('>');
+            if (idStart < 0)
             {
-                var ldot = full.LastIndexOf('.');
+                var lastDot = full.LastIndexOf('.');
                 // Without an ID, the text after the last dot is the extension: "notes.txt" gives
                 // "notes" and ".txt".
-                if (ldot < 0)
+                if (lastDot < 0)
                     return (full, "", "");
-                return (full.Substring(0, ldot), "", full.Substring(ldot));
+                return (full.Substring(0, lastDot), "", full.Substring(lastDot));
             }
-            var ext = full.Substring(m + 1);
+            var ext = full.Substring(idEnd + 1);
             // Text after '>' that does not start with a dot is dropped.
             if (!ext.StartsWith("."))
                 ext = "";
             // With no closing '>' after '<', the ID runs to the end of the name.
-            if (m < l)
-                m = full.Length - 1;
-            return (full.Substring(0, l).TrimEnd(SubjectMessageIDSeparator, StringComparison.Ordinal), full.Substring(l, m + 1 - l), ext);
+            if (idEnd < idStart)
+                idEnd = full.Length - 1;
+            return (full.Substring(0, idStart).TrimEnd(SubjectMessageIDSeparator, StringComparison.Ordinal), full.Substring(idStart, idEnd + 1 - idStart), ext);
         }
     }
 }
