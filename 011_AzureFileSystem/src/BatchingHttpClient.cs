@@ -34,7 +34,7 @@ internal sealed class BatchingHttpClient : IAsyncHttpClient
             Url = url,
             Method = method,
             Body = body,
-            OnCompleted = (s, o, t) => tcs.SetResult((TResult)BodyConverter.CreateResponse(o, t)),
+            OnCompleted = (status, responseBody, contentType) => tcs.SetResult((TResult)BodyConverter.CreateResponse(responseBody, contentType)),
             OnFailed = exception => tcs.SetException(exception)
         };
 
@@ -245,7 +245,7 @@ internal sealed class BatchingHttpClient : IAsyncHttpClient
     /// <returns></returns>
     private static GenericRequestModel CreateRequestModel(PendingRequest batchRequest)
     {
-        var body = new GenericRequestModel
+        var requestModel = new GenericRequestModel
         {
             Id = Guid.NewGuid().ToString("N"),
             Url = batchRequest.Url,
@@ -253,13 +253,13 @@ internal sealed class BatchingHttpClient : IAsyncHttpClient
         };
 
         var (genericBody, genericContentType) = BodyConverter.ToBodyAndType(batchRequest.Body);
-        body.Body = genericBody;
+        requestModel.Body = genericBody;
         // The Headers dictionary is created only when a content type exists. Objects converted to
         // JObject get no explicit Content-Type.
         if (genericContentType != null)
-            (body.Headers ??= new Dictionary<string, string>())["Content-Type"] = genericContentType;
+            (requestModel.Headers ??= new Dictionary<string, string>())["Content-Type"] = genericContentType;
 
-        return body;
+        return requestModel;
     }
 
     private sealed class PendingRequest

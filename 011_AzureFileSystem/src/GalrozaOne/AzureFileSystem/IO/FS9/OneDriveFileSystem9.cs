@@ -218,13 +218,13 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
         private void UploadPackageAttribute(ReferencedEntryPath referencedEntryPath)
         {
             string package = null;
-            var packageArticle = referencedEntryPath.forks.GetStream(packageForkId);
-            if (packageArticle != null)
+            var packageStream = referencedEntryPath.forks.GetStream(packageForkId);
+            if (packageStream != null)
             {
                 // The fork stream was written by the caller and is at its end; it must be rewound
                 // before reading the package name.
-                packageArticle.SeekToBegin();
-                package = Encoding.UTF8.GetString(packageArticle.ReadAllBytes((int)packageArticle.Length));
+                packageStream.SeekToBegin();
+                package = Encoding.UTF8.GetString(packageStream.ReadAllBytes((int)packageStream.Length));
             }
 
             // IsDirectory was set from the Overwrite access flag, so it is passed as
@@ -312,8 +312,8 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
                 // falls through to the base behaviour.
                 if (!string.IsNullOrEmpty(oneDriveEntry.PackageType))
                 {
-                    var bytes = new MemoryStream(Encoding.UTF8.GetBytes(oneDriveEntry.PackageType));
-                    return new EntryStream(bytes, oneDriveEntry, oneDriveEntry.GetModifiedDateTime(), packageForkId);
+                    var stream = new MemoryStream(Encoding.UTF8.GetBytes(oneDriveEntry.PackageType));
+                    return new EntryStream(stream, oneDriveEntry, oneDriveEntry.GetModifiedDateTime(), packageForkId);
                 }
             }
             return base.OpenNonMainDataFork(path, entryFork, version, access, transactionSource, identitySource);
@@ -330,8 +330,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
             if (downloadLink == null || DateTimeUtility.IsExpired(downloadLink.Timestamp))
                 downloadLink = new UriTimestamp(DriveService(entry).GetDriveItemDownloadLink(entry), Time.Now.DateTime.AddMinutes(14));
 
-            var downloadUrl = downloadLink.Uri;
-            return OpenDownloadStream(entry, start, length, downloadUrl);
+            return OpenDownloadStream(entry, start, length, downloadLink.Uri);
         }
 
         // ranged download stream creator
@@ -345,7 +344,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
                 request.Headers.Range = new RangeHeaderValue(start, start + length - 1);
                 return await client.SendAsync(request);
             });
-            var readHeadersTask = response.Content.ReadAsStreamAsync();
+            var readContentTask = response.Content.ReadAsStreamAsync();
             switch (response.StatusCode)
             {
                 // A range past the end of the file gives null so the caller can tell end of data
@@ -354,7 +353,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
                     return null;
 
                 case HttpStatusCode.PartialContent:
-                    return readHeadersTask.Result;
+                    return readContentTask.Result;
 
                 case HttpStatusCode.NoContent:
                     return Stream.Null;
@@ -435,23 +434,11 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
 
         private static OneDriveEntry CreateOneDriveEntry(EntryPath entryPath, DriveItem driveItem)
         {
-            var type = driveItem.EntryType;
-            var attributes = driveItem.Attributes;
-            var lastModifiedDateTime = driveItem.LastModifiedDateTime;
-            var size = driveItem.Size;
-            var driveItemId = driveItem.ID;
-            var package = driveItem.Package;
-            return CreateOneDriveEntry(entryPath, type, attributes, lastModifiedDateTime, size, driveItemId, package?.PackageType);
+            return CreateOneDriveEntry(entryPath, driveItem.EntryType, driveItem.Attributes, driveItem.LastModifiedDateTime, driveItem.Size, driveItem.ID, driveItem.Package?.PackageType);
         }
         private static OneDriveEntry CreateOneDriveEntry(OneDriveEntry parent, string name, DriveItem driveItem)
         {
-            var type = driveItem.EntryType;
-            var attributes = driveItem.Attributes;
-            var lastModifiedDateTime = driveItem.LastModifiedDateTime;
-            var size = driveItem.Size;
-            var driveItemId = driveItem.ID;
-            var package = driveItem.Package;
-            return CreateOneDriveEntry(parent, name, type, attributes, lastModifiedDateTime, size, driveItemId, package?.PackageType);
+            return CreateOneDriveEntry(parent, name, driveItem.EntryType, driveItem.Attributes, driveItem.LastModifiedDateTime, driveItem.Size, driveItem.ID, driveItem.Package?.PackageType);
         }
 
         private static OneDriveEntry CreateUser(EntryPath entryPath, User user) => CreateUserEntry(entryPath / user.EntryName);
@@ -483,10 +470,9 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
             string mailBox = null;
             // Part 2 of the path is the user and parts from 3 on are the item path inside that
             // user's drive.
-            var azurePath = new AzurePath(host, protocol,
+            return new AzurePath(host, protocol,
                 new AzurePathResourceDrivePart(mailBoxName, mailBox, entryPath[2]),
                 new AzurePathDriveItemPart(entryPath.Parts.Skip(3), driveItemId));
-            return azurePath;
         }
 
         public override IEnumerable<EntryForkInformation> GetForks(AnyPath path, DateTime? version = default, EntryAccess access = EntryAccess.Read, TransactionSource transactionSource = null, IdentitySource identitySource = null)
