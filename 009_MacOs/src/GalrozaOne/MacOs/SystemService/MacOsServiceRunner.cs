@@ -142,7 +142,7 @@ public class MacOsServiceRunner : IServiceRunner
         // executable start this way:
         // Deploy file Exe/ProcessName.exe as Exe/ProcessName.serviceName
         // which can be simply obtained by:
-        var serviceNameFilePath = Path.Combine(Path.GetDirectoryName(filePath)!, Path.GetFileNameWithoutExtension(filePath) + ".serviceNameFilePath");
+        var serviceNameFilePath = Path.Combine(Path.GetDirectoryName(filePath)!, Path.GetFileNameWithoutExtension(filePath) + ".serviceName");
         if (!File.Exists(serviceNameFilePath))
             return null;
         // we just want the service name, not the service version

@@ -80,7 +80,7 @@ public partial class DriveGraphService : GraphService, IDriveService
     /// <param name="stream">The stream.</param>
     public void PutFileFromEntry(IAzurePath entry, Stream stream)
     {
-        var res = TryCreateFolderIfNeeded(entry, () =>
+        var response = TryCreateFolderIfNeeded(entry, () =>
         {
             // Rewinds the stream because the delegate may run twice when the parent folder has to
             // be created first.
@@ -93,19 +93,19 @@ public partial class DriveGraphService : GraphService, IDriveService
             return Client.Put(url, requestContent);
         });
 
-        CheckError(res);
+        CheckError(response);
     }
 
     public void PutChunkToSession(byte[] data, HttpClient uploadSessionHttpClient, ulong startRange, ulong endRange, ulong totalLength)
     {
-        var bytes = new ByteArrayContent(data);
+        var content = new ByteArrayContent(data);
         // Range ends are inclusive, so bytes 0-9 give a length of 10.
-        bytes.Headers.Add("Content-Length", (endRange - startRange + 1).ToString());
-        bytes.Headers.Add("Content-Range", $"bytes {startRange}-{endRange}/{totalLength}");
+        content.Headers.Add("Content-Length", (endRange - startRange + 1).ToString());
+        content.Headers.Add("Content-Range", $"bytes {startRange}-{endRange}/{totalLength}");
 
-        var res = uploadSessionHttpClient.Invoke(cl => cl.PutAsync("", bytes));
-        if (!res.IsSuccessStatusCode)
-            throw new ConnectionException(new ExceptionCode(res.StatusCode.ToString()), res.RequestMessage.RequestUri, new WebException(res.Content.ReadAsStringAsync().Result));
+        var response = uploadSessionHttpClient.Invoke(client => client.PutAsync("", content));
+        if (!response.IsSuccessStatusCode)
+            throw new ConnectionException(new ExceptionCode(response.StatusCode.ToString()), response.RequestMessage.RequestUri, new WebException(response.Content.ReadAsStringAsync().Result));
     }
 
     /// <summary>
@@ -126,9 +126,8 @@ public partial class DriveGraphService : GraphService, IDriveService
         return GetDriveItemChildren(children);
     }
 
-    private IEnumerable<DriveItem> GetDriveItemChildren(string children)
+    private IEnumerable<DriveItem> GetDriveItemChildren(string uriPath)
     {
-        var uriPath = children;
         return QueryValues<DriveItem>(uriPath);
     }
 
@@ -145,13 +144,13 @@ public partial class DriveGraphService : GraphService, IDriveService
     /// Will retry the operation if a not found error comes.
     /// This case means that in fact, the folder does not yet exist, so it creates it!
     /// </summary>
-    private (HttpResponseMessage httpResponseMessage, T1 item1) TryCreateFolderIfNeeded<T1>(IAzurePath entry, Func<(HttpResponseMessage httpResponseMessage, T1 item1)> func)
+    private (HttpResponseMessage httpResponseMessage, TResult result) TryCreateFolderIfNeeded<TResult>(IAzurePath entry, Func<(HttpResponseMessage httpResponseMessage, TResult result)> func)
     {
         // A NotFound answer is taken to mean a missing parent folder; the parent is created once
         // and the call repeated once, with no further retry.
-        var (httpResponseMessage, item1) = func();
+        var (httpResponseMessage, result) = func();
         if (httpResponseMessage.StatusCode != HttpStatusCode.NotFound)
-            return (httpResponseMessage, item1);
+            return (httpResponseMessage, result);
 
         // creates parent as a folder
         CreateFolder(entry.GetParentItemOrDrive());

@@ -171,13 +171,13 @@ public partial class OutlookFileSystem9 : AzureFileSystem9<OutlookEntry>, ICopyF
     {
         // The main data fork is the raw MIME message. The "json" fork is the service's JSON
         // representation of the same message.
-        var fork = new[]
+        var forks = new[]
         {
             (EntryForkID.MainData, mimeMessage),
             (JsonEntryForkID, jsonMessage.ToStream())
         };
 
-        return new ForkStreamSet(fork);
+        return new ForkStreamSet(forks);
     }
 
     /// <summary>
@@ -190,7 +190,7 @@ public partial class OutlookFileSystem9 : AzureFileSystem9<OutlookEntry>, ICopyF
         public int ReferenceCount;
         public readonly ForkStreamSet Bundle = new ForkStreamSet(Array.Empty<(EntryForkID ID, Stream Stream)>());
 
-        public ForkedEntryPath(EntryPath o) : base(o) { }
+        public ForkedEntryPath(EntryPath entryPath) : base(entryPath) { }
 
         public void Dispose() => Bundle.SafeDispose();
     }
@@ -500,7 +500,7 @@ public partial class OutlookFileSystem9 : AzureFileSystem9<OutlookEntry>, ICopyF
         var entryPath = TryParse(path);
         // recurse is false, so a missing folder throws instead of returning null. That keeps the
         // null-forgiving Values access from failing.
-        return (IEnumerable<EntryPath>)GetChildren(entryPath, false, access)!.Values;
+        return GetChildren(entryPath, false, access)!.Values;
     }
 
     /// <summary>
