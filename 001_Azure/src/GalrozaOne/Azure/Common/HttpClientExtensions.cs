@@ -28,11 +28,11 @@ namespace GalrozaOne.AzureFileSystem.Common {
             var httpRequestMessage = new HttpRequestMessage(new HttpMethod("PATCH"), requestUri) {Content = content};
             return client.SendAsync(httpRequestMessage, cancellationToken);
         }
-        private static Uri GetUri(string s) {
+        private static Uri GetUri(string requestUri) {
             // A null or empty string gives a null URI, leaving the target to the client's base
             // address.
-            if (!string.IsNullOrEmpty(s))
-                return new Uri(s, UriKind.RelativeOrAbsolute);
+            if (!string.IsNullOrEmpty(requestUri))
+                return new Uri(requestUri, UriKind.RelativeOrAbsolute);
             return null;
         }
         #region Retries
@@ -114,13 +114,13 @@ namespace GalrozaOne.AzureFileSystem.Common {
         /// <summary>
         /// Gets the delay of a retry.
         /// </summary>
-        /// <param name="s">The Retry-After as a string.</param>
-        private static TimeSpan GetDelay(string s) {
+        /// <param name="retryAfter">The Retry-After as a string.</param>
+        private static TimeSpan GetDelay(string retryAfter) {
             // Retry-After holds either seconds, e.g. "120" gives two minutes, or an HTTP date
             // measured from now; anything else gives zero.
-            if (int.TryParse(s, out var delayInSeconds))
+            if (int.TryParse(retryAfter, out var delayInSeconds))
                 return TimeSpan.FromSeconds(delayInSeconds);
-            var date = HttpDate.TryParse(s);
+            var date = HttpDate.TryParse(retryAfter);
             if (date != null)
                 return date.Value - Time.Now.DateTime;
             return TimeSpan.Zero;

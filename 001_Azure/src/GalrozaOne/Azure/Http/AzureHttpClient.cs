@@ -51,29 +51,29 @@ namespace GalrozaOne.AzureFileSystem.Http
         private HttpResponseMessage Invoke(Func<HttpClient, System.Threading.Tasks.Task<HttpResponseMessage>> send, int defaultRetryCount)
             => Common.HttpClientExtensions.Invoke(send, () => Client(), Reset, defaultRetryCount);
 
-        private static HttpContent ToContent(object? o) => BodyConverter.ToHttpContent(o);
+        private static HttpContent ToContent(object? body) => BodyConverter.ToHttpContent(body);
 
-        private HttpResponseMessage Invoke(string requestUri, object? o, Func<HttpClient, string, HttpContent?, System.Threading.Tasks.Task<HttpResponseMessage>> send)
-            => Invoke(c => send(c, requestUri, ToContent(o)), 2);
+        private HttpResponseMessage Invoke(string requestUri, object? body, Func<HttpClient, string, HttpContent?, System.Threading.Tasks.Task<HttpResponseMessage>> send)
+            => Invoke(client => send(client, requestUri, ToContent(body)), 2);
 
         public HttpResponseMessage Get(string requestUri)
-            => Invoke(requestUri, null, (o, s, _) => o.GetAsync(s));
+            => Invoke(requestUri, null, (client, uri, _) => client.GetAsync(uri));
 
-        public HttpResponseMessage Patch(string requestUri, object o)
-            => Invoke(requestUri, o, (o, s, c) => o.PatchAsync(s, c));
+        public HttpResponseMessage Patch(string requestUri, object body)
+            => Invoke(requestUri, body, (client, uri, content) => client.PatchAsync(uri, content));
 
-        public HttpResponseMessage Post(string requestUri, object o)
-            => Invoke(requestUri, o, (o, s, c) => o.PostAsync(s, c));
+        public HttpResponseMessage Post(string requestUri, object body)
+            => Invoke(requestUri, body, (client, uri, content) => client.PostAsync(uri, content));
 
-        public HttpResponseMessage Put(string requestUri, object o)
-            => Invoke(requestUri, o, (o, s, c) => o.PutAsync(s, c));
+        public HttpResponseMessage Put(string requestUri, object body)
+            => Invoke(requestUri, body, (client, uri, content) => client.PutAsync(uri, content));
 
         public HttpResponseMessage Delete(string requestUri)
-            => Invoke(requestUri, null, (o, s, c) => o.DeleteAsync(s));
+            => Invoke(requestUri, null, (client, uri, _) => client.DeleteAsync(uri));
 
         public System.Threading.Tasks.Task Invoke(string uri, string method, object? content = null)
         {
-            var httpResponse = Invoke(uri, content, (o, s, c) => o.SendAsync(new HttpRequestMessage(new HttpMethod(method), s) { Content = c }));
+            var httpResponse = Invoke(uri, content, (client, requestUri, requestContent) => client.SendAsync(new HttpRequestMessage(new HttpMethod(method), requestUri) { Content = requestContent }));
             // The error check runs only after retries are used up, so a response that failed every
             // attempt surfaces here.
             GraphService.CheckError(httpResponse);

@@ -25,15 +25,15 @@ namespace GalrozaOne.AzureFileSystem.Http
         /// <summary>
         /// POST, answer read as <typeparamref name="TResult"/>.
         /// </summary>
-        public (HttpResponseMessage, TResult) Post<TResult>(string requestUri, object o)
-            => Read<TResult>(Post(requestUri, o));
+        public (HttpResponseMessage, TResult) Post<TResult>(string requestUri, object body)
+            => Read<TResult>(Post(requestUri, body));
 
         /// <summary>
         /// Sends a request, checks its status and reads its answer.
         /// </summary>
         public Task<TResult> Invoke<TResult>(string uri, string method, object? content = null)
         {
-            var httpResponse = Invoke(uri, content, (o, s, c) => o.SendAsync(new HttpRequestMessage(new HttpMethod(method), s) { Content = c }));
+            var httpResponse = Invoke(uri, content, (client, requestUri, requestContent) => client.SendAsync(new HttpRequestMessage(new HttpMethod(method), requestUri) { Content = requestContent }));
             Services.GraphService.CheckError(httpResponse);
             return Task.FromResult(Read<TResult>(httpResponse).Item2);
         }
