@@ -58,14 +58,13 @@ public class SiteGraphService : GraphService, ISiteService
         return sites.Values;
     }
 
-    Dictionary<string, Site> GetSearchAllSites(Dictionary<string, Site> o)
+    Dictionary<string, Site> GetSearchAllSites(Dictionary<string, Site> sites)
     {
         try
         {
             // Any failure of the search query is swallowed and yields no extra sites, so the plain
             // listing still succeeds.
-            var searchSites = QueryValues<Site>("sites?search=*.*").ToSafeDictionary(site => site.Id);
-            return searchSites;
+            return QueryValues<Site>("sites?search=*.*").ToSafeDictionary(site => site.Id);
         }
         catch
         {

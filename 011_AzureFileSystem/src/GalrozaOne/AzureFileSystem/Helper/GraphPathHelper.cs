@@ -45,11 +45,10 @@ namespace GalrozaOne.AzureFileSystem.Helper
             var fullUri = entryPath.Uri.AbsoluteUri;
             // AbsoluteUri is escaped, so the result keeps percent-encoding. Removing host and
             // scheme leaves leading ':' and '/' characters, which are trimmed.
-            var relativePath = fullUri
+            return fullUri
                 .Replace(entryPath.FullHost, "")
                 .Replace(entryPath.Protocol, "")
                 .TrimStart('/', ':');
-            return relativePath;
         }
 
         /// <summary>
@@ -87,7 +86,7 @@ namespace GalrozaOne.AzureFileSystem.Helper
         public static string ToPathString(this IEnumerable<string> parts)
         {
             // Only the outer slashes are trimmed. For example, ["", "a", "b"] becomes "a/b".
-            return string.Join("/", parts.Select(x=>x)).Trim('/');
+            return string.Join("/", parts).Trim('/');
         }
     }
 }

@@ -379,8 +379,8 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
             // as not found, because SingleOrDefault yields null for no match and throws for
             // several.
             var driveId = GetDriveID(entryPath) ?? throw new FileSystem9EntryNotFoundException("Can’t find drive", entryPath);
-            var drivePath = new AzurePathDirectDrivePart(driveId);
-            return ConvertToAzurePath(entryPath, drivePath, driveItemId);
+            var drivePart = new AzurePathDirectDrivePart(driveId);
+            return ConvertToAzurePath(entryPath, drivePart, driveItemId);
         }
 
         /// <summary>
