@@ -211,7 +211,7 @@ namespace GalrozaOne.AzureFileSystem.Models
         /// A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table. 
         /// </returns>
         public override int GetHashCode() =>
-            Dictionary.Aggregate(0, (o, s) => o ^ s.Key.GetHashCode());
+            Dictionary.Aggregate(0, (hash, property) => hash ^ property.Key.GetHashCode());
 
         /// <summary>
         /// Gets the container.
