@@ -118,7 +118,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
         /// Internal constructor
         /// </summary>
         /// <param name="parent">The parent.</param>
-        /// <param name="name">The name.</param>
+        /// <param name="entryPath">The entry path.</param>
         /// <param name="type">The type.</param>
         /// <param name="attributes">The attributes.</param>
         /// <param name="lastModifiedDateTime">The last modified time.</param>
@@ -128,7 +128,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
         /// <param name="packageType">The package type.</param>
         /// <param name="timeZone">The time zone.</param>
         [SuppressMessage("ReSharper", "ArrangeRedundantParentheses")]
-        internal OneDriveEntry(OneDriveEntry parent, EntryPath name, EntryVersionType type, EntryVersionAttributes attributes, DateTime? lastModifiedDateTime, long size, string driveItemID, AzurePath azurePath, string packageType, int timeZone = 0) : base(name)
+        internal OneDriveEntry(OneDriveEntry parent, EntryPath entryPath, EntryVersionType type, EntryVersionAttributes attributes, DateTime? lastModifiedDateTime, long size, string driveItemID, AzurePath azurePath, string packageType, int timeZone = 0) : base(entryPath)
         {
             // Setting the init properties here instead of the fields keeps the constructor on the
             // same path as object initializers.

@@ -464,14 +464,10 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
 
         private static AzurePath DriveItemPath(EntryPath entryPath, string driveItemId)
         {
-            var host = entryPath.Host;
-            var protocol = entryPath.Protocol;
-            const string mailBoxName = "users";
-            string mailBox = null;
             // Part 2 of the path is the user and parts from 3 on are the item path inside that
             // user's drive.
-            return new AzurePath(host, protocol,
-                new AzurePathResourceDrivePart(mailBoxName, mailBox, entryPath[2]),
+            return new AzurePath(entryPath.Host, entryPath.Protocol,
+                new AzurePathResourceDrivePart("users", null, entryPath[2]),
                 new AzurePathDriveItemPart(entryPath.Parts.Skip(3), driveItemId));
         }
 
