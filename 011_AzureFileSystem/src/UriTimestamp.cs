@@ -13,7 +13,7 @@ internal sealed class UriTimestamp
 	/// <summary>
 	/// The expiration
 	/// </summary>
-	public readonly DateTime Timestamp;
+	public readonly DateTime Expiration;
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="UriTimestamp"/> class.
@@ -24,6 +24,6 @@ internal sealed class UriTimestamp
 	{
 		// The timestamp is an expiration, so the cached URL holds until this moment passes.
 		Uri = url;
-		Timestamp = expiration;
+		Expiration = expiration;
 	}
 }

@@ -327,7 +327,7 @@ namespace GalrozaOne.AzureFileSystem.IO.FS9
         {
             // Download links are cached with an expiry of 14 minutes from now and refreshed once
             // expired, so long range reads keep working across many requests.
-            if (downloadLink == null || DateTimeUtility.IsExpired(downloadLink.Timestamp))
+            if (downloadLink == null || DateTimeUtility.IsExpired(downloadLink.Expiration))
                 downloadLink = new UriTimestamp(DriveService(entry).GetDriveItemDownloadLink(entry), Time.Now.DateTime.AddMinutes(14));
 
             return OpenDownloadStream(entry, start, length, downloadLink.Uri);
