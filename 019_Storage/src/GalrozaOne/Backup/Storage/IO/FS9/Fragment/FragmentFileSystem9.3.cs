@@ -62,8 +62,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         // The argument array is positional and must follow parameterTypes one for one.
         return (EntryStream)AdviceInvoker.ProceedWithArgs(this, new object[] { path, version, access, type, attributes, transactionSource, identitySource, length, previousVersion },
             typeof(FragmentFileSystem9).GetMethod("Create", parameterTypes).MethodHandle,
-            typeof(FragmentFileSystem9).GetMethod("zo", BindingFlags.NonPublic | BindingFlags.Instance, null, parameterTypes, null).MethodHandle,
-            typeof(FragmentFileSystem9).GetMethod("zp", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(object), typeof(object[]) }, null).MethodHandle);
+            typeof(FragmentFileSystem9).GetMethod("CreateMainFork", BindingFlags.NonPublic | BindingFlags.Instance, null, parameterTypes, null).MethodHandle,
+            typeof(FragmentFileSystem9).GetMethod("InvokeCreateMainFork", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(object), typeof(object[]) }, null).MethodHandle);
     }
 
     /// <inheritdoc />

@@ -13,7 +13,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment;
 public partial class FragmentFileSystem9
 {
     [ExecutionPoint]
-    private EntryStream zo(AnyPath path, DateTime? version, EntryAccess access, EntryVersionType type, EntryVersionAttributes attributes,
+    private EntryStream CreateMainFork(AnyPath path, DateTime? version, EntryAccess access, EntryVersionType type, EntryVersionAttributes attributes,
         TransactionSource transactionSource, IdentitySource identitySource, ulong? length, EntryVersionInformation previousVersion)
     {
         var entryPath = GetEntryPath(path);
@@ -24,10 +24,10 @@ public partial class FragmentFileSystem9
         var mainFork = GetForkStream(versionEntry, EntryForkID.MainData, transactionSource, identitySource, previousVersion);
         return new ProgressEntryStream(this, versionEntry, mainFork, transactionSource, identitySource);
     }
-    private static object? zp(object? s, object?[] p) => ((FragmentFileSystem9)s!).zo((AnyPath)p[0]!, (DateTime?)p[1], (EntryAccess)p[2]!, (EntryVersionType)p[3]!, (EntryVersionAttributes)p[4]!, (TransactionSource)p[5]!, (IdentitySource)p[6]!, (ulong?)p[7], (EntryVersionInformation)p[8]!);
+    private static object? InvokeCreateMainFork(object? s, object?[] p) => ((FragmentFileSystem9)s!).CreateMainFork((AnyPath)p[0]!, (DateTime?)p[1], (EntryAccess)p[2]!, (EntryVersionType)p[3]!, (EntryVersionAttributes)p[4]!, (TransactionSource)p[5]!, (IdentitySource)p[6]!, (ulong?)p[7], (EntryVersionInformation)p[8]!);
 
     [ExecutionPoint]
-    private EntryStream zq(EntryStream entryStream, EntryForkID entryFork, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource,
+    private EntryStream CreateFork2(EntryStream entryStream, EntryForkID entryFork, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource,
         ulong? length, EntryVersionInformation previousVersion)
     {
         // a fork of a version being written is a fork of that version
@@ -38,7 +38,7 @@ public partial class FragmentFileSystem9
         var fork = GetForkStream(progress.VersionEntry, entryFork, transactionSource, identitySource, previousVersion);
         return new EntryStream(fork, progress.EntryPath, progress.Version, entryFork);
     }
-    private static object? zr(object? s, object?[] p) => ((FragmentFileSystem9)s!).zq((EntryStream)p[0]!, (EntryForkID)p[1]!, (EntryAccess)p[2]!, (TransactionSource)p[3]!, (IdentitySource)p[4]!, (ulong?)p[5], (EntryVersionInformation)p[6]!);
+    private static object? InvokeCreateFork(object? s, object?[] p) => ((FragmentFileSystem9)s!).CreateFork2((EntryStream)p[0]!, (EntryForkID)p[1]!, (EntryAccess)p[2]!, (TransactionSource)p[3]!, (IdentitySource)p[4]!, (ulong?)p[5], (EntryVersionInformation)p[6]!);
 
     /// <summary>
     /// Stores a version whose stream is closed.
