@@ -75,8 +75,8 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         var parameterTypes = new[] { typeof(EntryStream), typeof(EntryForkID), typeof(EntryAccess), typeof(TransactionSource), typeof(IdentitySource), typeof(ulong?), typeof(EntryVersionInformation) };
         return (EntryStream)AdviceInvoker.ProceedWithArgs(this, new object[] { entryStream, entryFork, access, transactionSource, identitySource, length, previousVersion },
             typeof(FragmentFileSystem9).GetMethod("CreateFork", parameterTypes).MethodHandle,
-            typeof(FragmentFileSystem9).GetMethod("zq", BindingFlags.NonPublic | BindingFlags.Instance, null, parameterTypes, null).MethodHandle,
-            typeof(FragmentFileSystem9).GetMethod("zr", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(object), typeof(object[]) }, null).MethodHandle);
+            typeof(FragmentFileSystem9).GetMethod("CreateFork2", BindingFlags.NonPublic | BindingFlags.Instance, null, parameterTypes, null).MethodHandle,
+            typeof(FragmentFileSystem9).GetMethod("InvokeCreateFork", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(object), typeof(object[]) }, null).MethodHandle);
     }
 
     /// <summary>
@@ -245,7 +245,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
             typeof(FragmentFileSystem9).GetMethod("InvokeGetForkInformation", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(object), typeof(object[]) }, null).MethodHandle);
     }
 
-#if false // a repeat: the forks of a version are read from its sealed archive by FragmentFileSystem9.12.cs
+#if false // a repeat: the forks of a version are read from its sealed archive by the EnumerateForks that is built
     /// <summary>
     /// Gets the forks.
     /// </summary>

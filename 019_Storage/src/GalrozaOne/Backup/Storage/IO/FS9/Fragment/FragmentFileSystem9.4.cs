@@ -187,7 +187,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         return true;
     }
 
-#if false // an older form of GetVersionBackings (FragmentFileSystem9.13.cs), which its callers use
+#if false // an older form of GetVersionBackings, which its callers use
     private IEnumerable<(EntryPath source, EntryPath target)> EnumerateVersionPaths(FragmentEntry entry, EntryPath targetPath, TransactionSource transactionSource, IdentitySource identitySource)
     {
         // The folder pair comes first, so a directory's backing folder moves before its version

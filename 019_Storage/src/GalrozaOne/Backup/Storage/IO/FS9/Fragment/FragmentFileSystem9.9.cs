@@ -23,7 +23,7 @@ partial class FragmentFileSystem9
         return false;
     }
 
-#if false // an older form of EnumerateDirectoriesChildren (FragmentFileSystem9.14.cs), which TryLoadDirectoriesChildren uses
+#if false // an older form of EnumerateDirectoriesChildren, which TryLoadDirectoriesChildren uses
     /// <summary>
     /// Groups the given entry paths.
     /// </summary>

@@ -192,7 +192,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         return EnumerateFileChecks(filesDirectory, o);
     }
 
-#if false // a repeat: the check of version files builds from FragmentFileSystem9.12.cs
+#if false // a repeat: the check of version files builds from the EnumerateFileChecks that is built
     [SuppressMessage("Style", "IDE0060:Supprimer le paramètre inutilisé", Justification = "We want to ensure the whole storage is read, so we use existing iterators")]
     private IEnumerable<FileSystemCheck> EnumerateFileChecks(EntryPath path, FileSystemCheckOptions options)
     {
