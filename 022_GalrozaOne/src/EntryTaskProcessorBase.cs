@@ -169,7 +169,7 @@ protected void TransferEntry(Event9Transfer mode, IFileSystem9 sourceFileSystem,
     if (backupController.IsRunning())
         ProcessStop(mode, sourcePath, backupController, context);
     else
-        Process2(mode, sourceFileSystem, sourcePath, sourceEvent, targetFileSystem, targetPath, targetVersions, targetVersion, rules, retentionPlan, retentionDate, postCopy, backupController, context, transferMode, onTransferError, targetComponentSystem, options, integrity);
+        CopyAndPurge(mode, sourceFileSystem, sourcePath, sourceEvent, targetFileSystem, targetPath, targetVersions, targetVersion, rules, retentionPlan, retentionDate, postCopy, backupController, context, transferMode, onTransferError, targetComponentSystem, options, integrity);
 }
 
 /// <summary>
@@ -206,7 +206,7 @@ private static void LogTimeout(Event9Transfer mode, EntryPath sourcePath, Transf
 }
 
 /// <summary>
-/// Process2s the specified mode.
+/// Copies the entry, then plans the purge of the target's versions.
 /// </summary>
 /// <param name="mode">The mode.</param>
 /// <param name="sourceFileSystem">The source file system.</param>
@@ -226,15 +226,15 @@ private static void LogTimeout(Event9Transfer mode, EntryPath sourcePath, Transf
 /// <param name="onTransferError">The on transfer error.</param>
 /// <param name="targetComponentSystem">The target component system.</param>
 /// <param name="options">The options.</param>
-/// <param name="_integrity">The criteria.</param>
-private bool Process2(Event9Transfer mode, IFileSystem9 sourceFileSystem, EntryPath sourcePath, EntryVersionEvent? sourceEvent,
+/// <param name="integrity">The criteria.</param>
+private bool CopyAndPurge(Event9Transfer mode, IFileSystem9 sourceFileSystem, EntryPath sourcePath, EntryVersionEvent? sourceEvent,
     IFileSystem9 targetFileSystem, EntryPath targetPath, ICollection<EntryVersionEvent>? targetVersions, DateTime targetVersion, IReadOnlyCollection<RetentionRule> rules, RetentionPlan? retentionPlan,
     DateTimeOffset retentionDate, PostCopy? postCopy, global::GalrozaOne.Core.Backup.IBackupController backupController, TransferSessionContext context, global::GalrozaOne.Core.Log.Event9TransferMode? transferMode, OnTransferError? onTransferError,
-    IComponentSystem9? targetComponentSystem, EntryTaskOptions options, TaskCodeCriteria _integrity)
+    IComponentSystem9? targetComponentSystem, EntryTaskOptions options, TaskCodeCriteria integrity)
 {
     Log9.WriteDebug($"Starting copy from {sourcePath.ToPlatformOrUri()}");
     // The purge below runs even when the copy failed or was stopped.
-    var isCopySuccessful = ProcessCopy2(mode, sourceFileSystem, sourcePath, sourceEvent, targetFileSystem, targetPath, targetVersion, postCopy, backupController, context, transferMode, onTransferError, targetComponentSystem, options, _integrity);
+    var isCopySuccessful = TryCopyAndRecord(mode, sourceFileSystem, sourcePath, sourceEvent, targetFileSystem, targetPath, targetVersion, postCopy, backupController, context, transferMode, onTransferError, targetComponentSystem, options, integrity);
     try
     {
         // after copy, we do some cleaning
@@ -250,11 +250,11 @@ private bool Process2(Event9Transfer mode, IFileSystem9 sourceFileSystem, EntryP
         // one record per inner error that carries a path. Any other exception is dropped here, so
         // the copy result is still returned.
         if (ex is FileSystem9Exception or AggregateException)
-            foreach (var fileSystem9PathNotSupported in ex.GetAllInnerExceptions().OfType<FileSystem9Exception>().Select(a => a.EntryPath))
+            foreach (var errorPath in ex.GetAllInnerExceptions().OfType<FileSystem9Exception>().Select(a => a.EntryPath))
             {
-                if (fileSystem9PathNotSupported is { })
+                if (errorPath is { })
                 {
-                    var log9Entry = CoreEvent9.TransferEntryRetentionError.GetLog9Entry(new ProtectedPathValue(fileSystem9PathNotSupported, context.EncryptionKey));
+                    var log9Entry = CoreEvent9.TransferEntryRetentionError.GetLog9Entry(new ProtectedPathValue(errorPath, context.EncryptionKey));
                     context.Record(log9Entry);
                 }
             }
@@ -263,7 +263,7 @@ private bool Process2(Event9Transfer mode, IFileSystem9 sourceFileSystem, EntryP
 }
 
 /// <summary>
-/// Processes the copy2.
+/// Copies the entry and records a failed copy.
 /// </summary>
 /// <param name="mode">The mode.</param>
 /// <param name="sourceFileSystem">The source file system.</param>
@@ -280,7 +280,7 @@ private bool Process2(Event9Transfer mode, IFileSystem9 sourceFileSystem, EntryP
 /// <param name="targetComponentSystem">The target component system.</param>
 /// <param name="options">The options.</param>
 /// <param name="criteria">The criteria.</param>
-private bool ProcessCopy2(Event9Transfer mode, IFileSystem9 sourceFileSystem, EntryPath sourcePath, EntryVersionEvent? sourceEvent,
+private bool TryCopyAndRecord(Event9Transfer mode, IFileSystem9 sourceFileSystem, EntryPath sourcePath, EntryVersionEvent? sourceEvent,
     IFileSystem9 targetFileSystem, EntryPath targetPath, DateTime targetVersion, global::GalrozaOne.Core.Backup9.PostCopy postCopy,
     global::GalrozaOne.Core.Backup.IBackupController backupController, TransferSessionContext context, global::GalrozaOne.Core.Log.Event9TransferMode? transferMode, global::GalrozaOne.Core.Backup9.OnTransferError onTransferError,
     IComponentSystem9 targetComponentSystem, global::GalrozaOne.Core.Backup9.EntryTaskOptions options, TaskCodeCriteria criteria)
@@ -289,7 +289,7 @@ private bool ProcessCopy2(Event9Transfer mode, IFileSystem9 sourceFileSystem, En
     try
     {
         // An entry that disappears during the copy is ignored without any record or callback.
-        result = ProcessCopy3(mode, sourceFileSystem, sourcePath, sourceEvent, targetFileSystem, targetPath, targetVersion, postCopy, backupController, context, transferMode, targetComponentSystem, options, criteria);
+        result = CopyAndRecord(mode, sourceFileSystem, sourcePath, sourceEvent, targetFileSystem, targetPath, targetVersion, postCopy, backupController, context, transferMode, targetComponentSystem, options, criteria);
     }
     catch (FileSystem9EntryNotFoundException)
     {
@@ -335,7 +335,7 @@ private bool ProcessCopy2(Event9Transfer mode, IFileSystem9 sourceFileSystem, En
     return result;
 }
 
-private bool ProcessCopy3(Event9Transfer mode, IFileSystem9 sourceFileSystem, EntryPath sourcePath, EntryVersionEvent? sourceEvent,
+private bool CopyAndRecord(Event9Transfer mode, IFileSystem9 sourceFileSystem, EntryPath sourcePath, EntryVersionEvent? sourceEvent,
     IFileSystem9 targetFileSystem, EntryPath targetPath, DateTime targetVersion, global::GalrozaOne.Core.Backup9.PostCopy postCopy,
     global::GalrozaOne.Core.Backup.IBackupController backupController, TransferSessionContext context, global::GalrozaOne.Core.Log.Event9TransferMode? transferMode,
     IComponentSystem9 targetComponentSystem, global::GalrozaOne.Core.Backup9.EntryTaskOptions options, TaskCodeCriteria criteria)
@@ -427,7 +427,7 @@ private (Event9TransferMode? TransferMode, Log9Level? LogLevel, IOEvent IOEvent,
         transferMode = Event9TransferMode.Open;
         var unsafePath = componentSystem.GetUnSafePath(sourcePath);
         // When no unsafe path is available, the original sharing violation is rethrown to
-        // ProcessCopy2, which records it as an error.
+        // TryCopyAndRecord, which records it as an error.
         if (unsafePath is null)
             throw;
         try
