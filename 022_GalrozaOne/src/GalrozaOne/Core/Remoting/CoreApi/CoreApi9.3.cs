@@ -384,7 +384,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
                 Nodes = nodes;
             }
 
-            public GalrozaOne.Core.Objects.Security.CoreAccount GetAccount2()
+            public GalrozaOne.Core.Objects.Security.CoreAccount GetCoreAccount()
             {
                 return Account;
             }
