@@ -108,8 +108,7 @@ public class ConfigurationNodeFilter : ConfigurationNode, ILiteralParameter, ICo
         // Sorting goes by node, then filter text, then type. Type is reached only when the filter
         // comparison is zero or Filter is null. When this Filter is null the type alone decides,
         // even if the other filter has text.
-        var r = Node.CompareTo(other.Node).NullIfZero() ?? Filter?.CompareTo(other.Filter).NullIfZero() ?? Type.CompareTo(other.Type);
-        return r;
+        return Node.CompareTo(other.Node).NullIfZero() ?? Filter?.CompareTo(other.Filter).NullIfZero() ?? Type.CompareTo(other.Type);
     }
 
     /// <summary>

@@ -353,8 +353,7 @@ namespace GalrozaOne.Backup.Storage.Engine
                     if ((str = input.ReadLine()) == null)
                         return null;
                     // Only the first line is used. It is split on '/' and resolved under "files".
-                    var entryPath = EntryPath.Relative("files") / EntryPath.Relative(str.Split('/'));
-                    return entryPath;
+                    return EntryPath.Relative("files") / EntryPath.Relative(str.Split('/'));
                 }
             }
         }

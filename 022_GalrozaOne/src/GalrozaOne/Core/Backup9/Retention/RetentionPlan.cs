@@ -407,8 +407,7 @@ namespace GalrozaOne.Core.Backup9.Retention
             // Counts whole Every periods in UTC hours since year 1, so a version's slot does not
             // depend on its Kind. For example, with Every = 24h, 10:00 and 20:00 on the same UTC
             // day give the same slot, while 23:00 and 01:00 the next day do not.
-            var space = (int)Math.Floor(versionTime.TotalHours / every.TotalHours);
-            return space;
+            return (int)Math.Floor(versionTime.TotalHours / every.TotalHours);
         }
 
         private sealed class PlanEntry

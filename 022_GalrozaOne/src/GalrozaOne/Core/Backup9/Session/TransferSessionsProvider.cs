@@ -544,8 +544,7 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
             threadContext.SetRestoreDeleted(restoreDeleted);
         }
         StartContext(threadContext);
-        var id = threadContext.GetSessionId();
-        return id;
+        return threadContext.GetSessionId();
     }
 
     /// <summary>

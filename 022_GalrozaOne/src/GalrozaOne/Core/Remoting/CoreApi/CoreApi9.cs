@@ -54,8 +54,7 @@ namespace GalrozaOne.Core.Remoting.CoreApi
                 var accountNodes = client.GetService<IAdministrationPrilanixApi9>().GetServers(accountName, RequestedAccountRelation.Self)
                     .SingleOrDefault();
                 // An unknown account falls back to the core account's server nodes.
-                var serverNodes = accountNodes?.ServerNodes ?? CoreAccountServerNodes;
-                return serverNodes;
+                return accountNodes?.ServerNodes ?? CoreAccountServerNodes;
             }
         }
 

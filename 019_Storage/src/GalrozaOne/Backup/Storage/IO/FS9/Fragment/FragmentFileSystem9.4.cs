@@ -23,8 +23,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
 
     protected override EntryPath TryParsePath(string literal)
     {
-        var path = base.TryParsePath(literal);
-        return path;
+        return base.TryParsePath(literal);
     }
 
     private FragmentEntry ResolveEntry(AnyPath path, TransactionSource transactionSource, IdentitySource identitySource)

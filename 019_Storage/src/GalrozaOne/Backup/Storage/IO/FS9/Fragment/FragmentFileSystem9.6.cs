@@ -358,8 +358,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
     {
         var separator = "/";
         // The first path part is dropped, so "/a/b/c" becomes "b/c".
-        var fullPath = string.Join(separator, Enumerable.Skip(path.Parts, 1));
-        return fullPath;
+        return string.Join(separator, Enumerable.Skip(path.Parts, 1));
     }
 
     private void MoveEntry(EntryPath from, EntryPath to,
