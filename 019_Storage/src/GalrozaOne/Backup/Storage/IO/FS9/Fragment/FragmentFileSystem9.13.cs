@@ -13,22 +13,22 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment;
 /// </summary>
 partial class FragmentFileSystem9
 {
-    private FragmentEntry GetEntry(EntryPath s, TransactionSource? transactionSource, IdentitySource? identitySource) =>
-        ResolveEntry(s, transactionSource, identitySource);
+    private FragmentEntry GetEntry(EntryPath path, TransactionSource? transactionSource, IdentitySource? identitySource) =>
+        ResolveEntry(path, transactionSource, identitySource);
 
-    private bool IsRecent(EntryPath s, DateTime cutoffTime) =>
-        GetLatestWriteTime(s) >= cutoffTime;
+    private bool IsRecent(EntryPath path, DateTime cutoffTime) =>
+        GetLatestWriteTime(path) >= cutoffTime;
 
-    private bool IsUnchecked(EntryPath s, ICache<string, bool> checkCache, FileSystemCheckOptions checkOptions,
+    private bool IsUnchecked(EntryPath path, ICache<string, bool> checkCache, FileSystemCheckOptions checkOptions,
         ISet<EntryPath> excludedPaths) =>
-        !CheckCachedEntry(checkCache, s, checkOptions, excludedPaths);
+        !CheckCachedEntry(checkCache, path, checkOptions, excludedPaths);
 
-    private static void Schedule(FragmentStream scheduler, Action action) =>
-        scheduler.AddChangedHandler((sender, e) => action());
+    private static void Schedule(FragmentStream stream, Action action) =>
+        stream.AddChangedHandler((sender, e) => action());
 
-    private int CountEntries(EntryPath s, HashSet<string> visitedNames, EntryAccess entryAccess, PathMarkTracker tracker,
+    private int CountEntries(EntryPath path, HashSet<string> visitedNames, EntryAccess entryAccess, PathMarkTracker tracker,
         AbortDelegate abortCheck, TransactionSource? transactionSource, IdentitySource? identitySource) =>
-        ProcessPurgeFile(s, visitedNames, entryAccess, tracker, abortCheck, transactionSource, identitySource);
+        ProcessPurgeFile(path, visitedNames, entryAccess, tracker, abortCheck, transactionSource, identitySource);
 
     private IEnumerable<FileSystemCheck> CheckMissingDataFiles(ICollection<EntryPath> entries, EntryPath folderPath,
         FileSystemCheckOptions options)
