@@ -141,13 +141,13 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
         /// </returns>
         private int GetKeyIndex()
         {
-            // The computed index is cached in batchSize. Once set, the key index stays fixed for
+            // The computed index is cached in keyIndex. Once set, the key index stays fixed for
             // this instance even if the year changes.
-            if (batchSize != null)
-                return (int)batchSize;
+            if (keyIndex != null)
+                return (int)keyIndex;
             // Computed only on first use; every later call returns the stored value.
             var encryptionKeyIndex = ComputeKeyIndex();
-            batchSize = encryptionKeyIndex;
+            keyIndex = encryptionKeyIndex;
             return encryptionKeyIndex;
         }
 

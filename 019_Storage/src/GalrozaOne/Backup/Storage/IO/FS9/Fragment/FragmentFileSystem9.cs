@@ -27,7 +27,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment;
 public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceProvider, IPurgeFileSystem9, IAuditFileSystem9, IAttributesFileSystem9, ICopyFileSystem9, IFragmentFileSystem9, ICheckFileSystem, IBatchFileSystem9
 {
     private string fileSystemName;
-    private int? batchSize;
+    private int? keyIndex;
     private readonly CryptoTransformCache cryptoTransformCache;
     private readonly INameCache? nameCache;
     /// <summary>
