@@ -389,7 +389,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         // A fragment shorter than the request returns only its length, so the caller can get fewer
         // bytes than asked.
         if (count > bytes.Length)
-            count = (int)bytes.Length;
+            count = bytes.Length;
         BytesUtility.Copy(bytes, 0, buffer, offset, count);
         return count;
     }
