@@ -294,7 +294,7 @@ internal sealed class BackupSession : TransferSession, IEquatable<BackupSession>
             {
                 // The computed state is compared with the cached one so that triggers fire once
                 // per transition rather than on every read of the property.
-                var controllerState = ControllerState__();
+                var controllerState = ComputeControllerState();
                 if (controllerState != _controllerState)
                 {
                     // The cache is updated before the triggers run, so a trigger that reads
@@ -381,7 +381,7 @@ internal sealed class BackupSession : TransferSession, IEquatable<BackupSession>
     /// Test current session's state, possibly mutating it (not exceedingly clean).
     /// </summary>
     /// <returns></returns>
-    private BackupControllerState ControllerState__()
+    private BackupControllerState ComputeControllerState()
     {
         // This reads the base state without taking the lock; the caller in ControllerState holds
         // it.
@@ -447,12 +447,12 @@ internal sealed class BackupSession : TransferSession, IEquatable<BackupSession>
                 // Any other storage type takes no lock: locks is empty and the result is null, so
                 // callers must tolerate a null disposable.
                 default:
-                    return TestSharedControl_(out locks);
+                    return AcquireNoLock(out locks);
             }
         }
     }
 
-    private static IDisposable TestSharedControl_(out ImmutableArray<Lock> locks)
+    private static IDisposable AcquireNoLock(out ImmutableArray<Lock> locks)
     {
         // The out parameter must be assigned before returning, so it is set to the empty array
         // rather than left as default, which would be an uninitialized ImmutableArray.
