@@ -225,7 +225,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                 isInitialized = true;
                 // Only settings present in the file override the defaults passed in. Missing
                 // values keep the caller's values.
-                if (serializer2.SafeDeserialize<FragmentParameterSet>(dataStream) is { } data)
+                if (parametersSerializer.SafeDeserialize<FragmentParameterSet>(dataStream) is { } data)
                 {
                     if (data.NameEncryptionAlgorithm2 != null)
                         parameters = parameters with { NameEncryptionAlgorithm = data.NameEncryptionAlgorithm2 };
@@ -276,7 +276,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                     FragmentSize = WriteFragmentSize,
                 };
                 using (var dataStream = GetInnerFileSystem().Create("parameters".ToRelativePath(), access: EntryAccess.Write))
-                    serializer2.Serialize(dataStream, data);
+                    parametersSerializer.Serialize(dataStream, data);
                 transaction.Commit();
             }
             catch (IOException)

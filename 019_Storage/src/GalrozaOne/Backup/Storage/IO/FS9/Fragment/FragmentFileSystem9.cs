@@ -90,7 +90,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
 
     private readonly ICache<(FragmentReference, TransactionSource, IdentitySource), byte[]> checkCache;
     private bool isInitialized;
-    private readonly ISerializer serializer2;
+    private readonly ISerializer parametersSerializer;
     private readonly Regex fragmentNameRegex;
     private readonly Regex versionNameRegex;
     private readonly Regex folderNameRegex;
@@ -120,7 +120,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         nameCache = this.parameters.NameCache;
         rootEntry = new(EntryPath.Relative(), null);
         checkCache = new MemoryCache<(FragmentReference, TransactionSource, IdentitySource), byte[]>(16);
-        serializer2 = new DataContractJsonSerializer();
+        parametersSerializer = new DataContractJsonSerializer();
         // the lines that PurgeVersionScript writes through the FunctionCall resources of PassiveScripts
         folderNameRegex = new Regex(@"^purgeVersion\(, (?<version>.*)\)$", RegexOptions.Compiled);
         hashLineRegex = new Regex(@"^purgeFragment\(, (?<h1>[^,]*), (?<h2>[^,]*), (?<hash>[^,]*), (?<versionLink>[^,)]*)\)$", RegexOptions.Compiled);
