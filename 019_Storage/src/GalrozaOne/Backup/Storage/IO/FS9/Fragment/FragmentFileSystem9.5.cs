@@ -273,7 +273,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>
             if (nameParts.Length == 2)
             {
                 var decimalTick = decimal.Parse("0." + nameParts[1], System.Globalization.CultureInfo.InvariantCulture);
-                ticks += (long)(decimalTick * 10000000);
+                ticks += (long)(decimalTick * TimeSpan.TicksPerSecond);
             }
             return (new DateTime(ticks, DateTimeKind.Utc), flags);
         }
@@ -316,7 +316,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>
         {
             var ticks = DateTime.ParseExact(dateParts[0], "yyyyMMdd'T'HHmmss", null, DateTimeStyles.AssumeLocal).Ticks;
             if (dateParts.Length == 2)
-                ticks += (long)(decimal.Parse("0." + dateParts[1], CultureInfo.InvariantCulture) * 10000000);
+                ticks += (long)(decimal.Parse("0." + dateParts[1], CultureInfo.InvariantCulture) * TimeSpan.TicksPerSecond);
             return (new DateTime(ticks, DateTimeKind.Utc), flags);
         }
         catch (FormatException)
