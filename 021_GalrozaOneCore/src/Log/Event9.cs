@@ -12,7 +12,7 @@ public static partial class Event9
     /// Adding an event means adding its line here with the same key; an event left out gets no
     /// French text from this method.
     /// </summary>
-    static void ch()
+    static void RegisterFrenchDescriptions()
     {
         // The start texts are fragments naming the operation rather than full sentences. The
         // SmartRestoreCheck entry shares the generic "transfert" wording.

@@ -9,7 +9,7 @@ public static partial class Event9
     /// description to one event object of this partial class. Other cultures, if any, are not
     /// registered here. The calls do not depend on one another, so their order has no effect.
     /// </summary>
-    static void cg()
+    static void RegisterEventDescriptions()
     {
         // The Start events form a tree by name: Start, then Backup, Restore, Synchronization and
         // so on, then a further qualifier. Each level gets its own text, so a log can show the
