@@ -78,7 +78,7 @@ public class AccessControlConfiguration
     /// CanChangePasswordDefault, which is true, applies through the Get call whenever the stack
     /// supplies no value for these names.
     /// </summary>
-    private static readonly string[] bik = new string[] { "AccessControl.CanChangePassword", "AccessControl.CanAccessConfigurationSecurity" };
+    private static readonly string[] CanChangePasswordKeyNames = new string[] { "AccessControl.CanChangePassword", "AccessControl.CanAccessConfigurationSecurity" };
     /// <summary>
     /// The default value for <see cref="CanChangePassword"/>.
     /// </summary>
@@ -110,7 +110,7 @@ public class AccessControlConfiguration
     /// order is preserved as written, and the string[] overloads of the stack decide what that
     /// order means.
     /// </summary>
-    private static readonly string[] bil = new string[] { "AccessControl.CanAccessSupervision", "AccessControl.CanAccessReports" };
+    private static readonly string[] CanAccessSupervisionKeyNames = new string[] { "AccessControl.CanAccessSupervision", "AccessControl.CanAccessReports" };
     /// <summary>
     /// The default value for <see cref="CanAccessSupervision"/>.
     /// </summary>
@@ -128,7 +128,7 @@ public class AccessControlConfiguration
     /// that sets either of them. The default of true from CanAccessUIDefault is used through the
     /// Get call whenever neither name yields a value from the stack.
     /// </summary>
-    private static readonly string[] bim = new string[] { "AccessControl.CanAccessUI", "AccessControl.CanAccessWebUI" };
+    private static readonly string[] CanAccessUIKeyNames = new string[] { "AccessControl.CanAccessUI", "AccessControl.CanAccessWebUI" };
     /// <summary>
     /// The default value for <see cref="CanAccessUI"/>.
     /// </summary>
@@ -324,12 +324,12 @@ public class AccessControlConfiguration
     /// <summary>
     /// Indicates whether account password can be changed.
     /// </summary>
-    public ConfigurationSourcedValue<bool> GetCanChangePassword(ConfigurationGetFlags flags = default) => ConfigurationStack.Get(bik, CanChangePasswordDefault, flags);
+    public ConfigurationSourcedValue<bool> GetCanChangePassword(ConfigurationGetFlags flags = default) => ConfigurationStack.Get(CanChangePasswordKeyNames, CanChangePasswordDefault, flags);
 
     /// <summary>
     /// Indicates whether account password can be changed.
     /// </summary>
-    public bool CanChangePassword { get => GetCanChangePassword().Value; set => ConfigurationStack.Set(bik, value); }
+    public bool CanChangePassword { get => GetCanChangePassword().Value; set => ConfigurationStack.Set(CanChangePasswordKeyNames, value); }
 
     /// <summary>
     /// Indicates whether Filters configuration is accessible.
@@ -374,12 +374,12 @@ public class AccessControlConfiguration
     /// <summary>
     /// Indicates whether supervision is accessible.
     /// </summary>
-    public ConfigurationSourcedValue<bool> GetCanAccessSupervision(ConfigurationGetFlags flags = default) => ConfigurationStack.Get(bil, CanAccessSupervisionDefault, flags);
+    public ConfigurationSourcedValue<bool> GetCanAccessSupervision(ConfigurationGetFlags flags = default) => ConfigurationStack.Get(CanAccessSupervisionKeyNames, CanAccessSupervisionDefault, flags);
 
     /// <summary>
     /// Indicates whether supervision is accessible.
     /// </summary>
-    public bool CanAccessSupervision { get => GetCanAccessSupervision().Value; set => ConfigurationStack.Set(bil, value); }
+    public bool CanAccessSupervision { get => GetCanAccessSupervision().Value; set => ConfigurationStack.Set(CanAccessSupervisionKeyNames, value); }
 
     /// <summary>
     /// Indicates whether restore is accessible.
@@ -394,12 +394,12 @@ public class AccessControlConfiguration
     /// <summary>
     /// Indicates whether UI is accessible.
     /// </summary>
-    public ConfigurationSourcedValue<bool> GetCanAccessUI(ConfigurationGetFlags flags = default) => ConfigurationStack.Get(bim, CanAccessUIDefault, flags);
+    public ConfigurationSourcedValue<bool> GetCanAccessUI(ConfigurationGetFlags flags = default) => ConfigurationStack.Get(CanAccessUIKeyNames, CanAccessUIDefault, flags);
 
     /// <summary>
     /// Indicates whether UI is accessible.
     /// </summary>
-    public bool CanAccessUI { get => GetCanAccessUI().Value; set => ConfigurationStack.Set(bim, value); }
+    public bool CanAccessUI { get => GetCanAccessUI().Value; set => ConfigurationStack.Set(CanAccessUIKeyNames, value); }
 
     /// <summary>
     /// Indicates whether storage server can be selected.
