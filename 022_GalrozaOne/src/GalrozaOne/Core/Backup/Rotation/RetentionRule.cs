@@ -279,12 +279,10 @@ namespace GalrozaOne.Core.Backup.Rotation
         {
             // The hash uses the same computed spans as Equals, so rules that are equal in
             // different units hash alike.
-            var ga = After;
             // After is rotated before the XOR so that swapping After and Every gives a different
             // hash.
-            var b = ga.GetHashCode().RotateLeft(7);
-            var ge = Every;
-            return b ^ ge.GetHashCode();
+            var b = After.GetHashCode().RotateLeft(7);
+            return b ^ Every.GetHashCode();
         }
 
         /// <summary>
