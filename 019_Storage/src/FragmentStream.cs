@@ -19,9 +19,9 @@ internal abstract class FragmentStream : Stream
     public abstract IEnumerable<FragmentReference> GetFragmentReferences();
 
     /// <summary>
-    /// Gets the fragment hash.
+    /// Gets the inline contents of a small fragment.
     /// </summary>
-    public abstract byte[] GetFragmentHash();
+    public abstract byte[] GetInlineContent();
 
     /// <summary>
     /// Adds a changed handler.

@@ -44,12 +44,12 @@ internal sealed class FragmentStream2 : FragmentStream, IFragmentStream
     /// <summary>
     /// Gets the small fragment contents, if there is no fragment reference.
     /// </summary>
-    public override byte[] GetFragmentHash() => _smallFragmentContents;
+    public override byte[] GetInlineContent() => _smallFragmentContents;
 
     /// <summary>
     /// Returns <c>true</c> when small fragment contents are available.
     /// </summary>
-    public bool HasInlineContent() => GetFragmentHash() != null;
+    public bool HasInlineContent() => GetInlineContent() != null;
 
     /// <summary>
     /// Returns <c>true</c> when at least one fragment reference is present.

@@ -184,7 +184,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
                 continue;
             var versionFork = new FragmentEntryFork(version.GetCreationTime(), forkId)
             {
-                Data = fork.GetFragmentHash(),
+                Data = fork.GetInlineContent(),
                 ForkLength = fork.Length,
                 FragmentSize = WriteFragmentSize,
                 FragmentReferences = fork.GetFragmentReferences().ToArray(),
