@@ -48,7 +48,7 @@ internal sealed class QueueEntryTaskProvider2 : IEntryTaskProvider, IAutoDisposa
         /// <summary>
         /// Protects the access to queues
         /// </summary>
-        private readonly ReaderWriterLockSlim lockCache = new();
+        private readonly ReaderWriterLockSlim queuesLock = new();
         /// <summary>
         /// Starts signalled so the first TryTake probes the queues without waiting for a push.
         /// </summary>
@@ -87,7 +87,7 @@ internal sealed class QueueEntryTaskProvider2 : IEntryTaskProvider, IAutoDisposa
             BatchQueue9<EntryTask>? queue;
             // An upgradable read lets concurrent lookups proceed, and only creation takes the
             // write lock. Queues are created lazily and, once present, are never replaced.
-            using (var semaphore = lockCache.UpgradableReadLockScope())
+            using (var semaphore = queuesLock.UpgradableReadLockScope())
             {
                 if ((queue = queues[i]) == null)
                 {
