@@ -604,16 +604,16 @@ private void ProcessArchive(global::GalrozaOne.Core.Log.Event9Archive mode, IFil
     var cache = targetPurgeVersions ?? targetFileSystem.GetLatestVersionEvent(targetPath);
     // SingleOrDefault throws when the passed-in versions hold more than one event, so callers are
     // expected to pass at most one.
-    var targetEvent1 = cache?.SingleOrDefault();
+    var targetEvent = cache?.SingleOrDefault();
     // important note: there are several kind of "no file here" possibilities
     // 1. there was a file, but now we consider the file was deleted because it doesn't exist any more
     // 2. we know that there the file was deleted (use case: sync) - GetEvent is a deletion event
     // 3. as 2. but there is no purge activity here
-    if (targetEvent1 is null)
+    if (targetEvent is null)
         return;
     // (2): here, GetEvent is some kind of event that means file does not exist
     // because here we don't have archive versions
-    if (targetEvent1.State.HasAny(EntryState.Deleted))
+    if (targetEvent.State.HasAny(EntryState.Deleted))
     {
         // (3): skip if there is no process retention (used when only archive is enabled)
         if (retentionPlan is null)
@@ -627,7 +627,7 @@ private void ProcessArchive(global::GalrozaOne.Core.Log.Event9Archive mode, IFil
     // GetCache reuses the passed-in versions. It reads from the file system only when none were
     // given.
     OnArchiveEntry(mode, targetFileSystem, targetPath, GetCache(ref targetPurgeVersions, targetFileSystem, targetPath),
-        targetVersion, targetEvent1, rules, retentionPlan, purgeDate, backupController, context);
+        targetVersion, targetEvent, rules, retentionPlan, purgeDate, backupController, context);
 }
 
 /// <summary>
