@@ -105,10 +105,10 @@ public static class AccountTopology
             if (accountTopologyApi == null)
                 return null;
             ServerNodes? topology = null;
-            var ttopology = GetAccountServerNodes(accountTopologyApi, accountName);
-            if (ttopology != null)
+            var foundTopology = GetAccountServerNodes(accountTopologyApi, accountName);
+            if (foundTopology != null)
             {
-                topology = ttopology;
+                topology = foundTopology;
                 // An empty topology counts as no answer, so the next server is tried.
                 if (topology.Count > 0)
                     return topology;
