@@ -125,10 +125,10 @@ public partial class BackupScheduleProvider : IBackupScheduleProvider
         {
             ScheduledTaskProvider.Delete(scheduledTasks.Select(x => x.Item1).ToArray());
             Fiber.Sleep(delay);
-            var scheduledTasks2 = EnumerateScheduledTasks().ToArray();
+            var remainingTasks = EnumerateScheduledTasks().ToArray();
             // Creating tasks is only attempted once none remain. Otherwise old and new tasks would
             // sit side by side.
-            if (scheduledTasks2.Length > 0)
+            if (remainingTasks.Length > 0)
             {
                 Log9.WriteError("Can not delete existing tasks");
                 continue;
