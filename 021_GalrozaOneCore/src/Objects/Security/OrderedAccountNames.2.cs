@@ -36,9 +36,9 @@ namespace GalrozaOne.Core.Objects.Security
             }
             // The insertion point is looked up with the name as given, while the node created
             // carries the modified name returned by CanAdd.
-            var userDataNode2 = (UserDataNode)GetInsertionNode(accountName);
+            var insertionNode = (UserDataNode)GetInsertionNode(accountName);
             // Depth is computed once and passed down, so every level tests against the same value.
-            var newNode = userDataNode2.TryInsert(modifiedAccountName, modifiedAccountName.GetHierarchyDepth(), userData, isVirtual);
+            var newNode = insertionNode.TryInsert(modifiedAccountName, modifiedAccountName.GetHierarchyDepth(), userData, isVirtual);
             base.Add(modifiedAccountName, newNode);
         }
 
