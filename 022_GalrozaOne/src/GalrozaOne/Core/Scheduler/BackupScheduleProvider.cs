@@ -232,21 +232,21 @@ public partial class BackupScheduleProvider : IBackupScheduleProvider
     /// (e.g. because of <see cref="BackupSchedule.SelectionSets"/>),
     /// use this method instead of <code>old.SequenceEqual(new)</code></para>
     /// </summary>
-    /// <param name="backupSchedules0">The old schedule.</param>
-    /// <param name="backupSchedules1">The new schedule.</param>
+    /// <param name="oldSchedules">The old schedule.</param>
+    /// <param name="newSchedules">The new schedule.</param>
     /// <returns>true if both lists hold the same schedules</returns>
-    private static bool SchedulesAreEqual(IList<BackupSchedule> backupSchedules0, IList<BackupSchedule> backupSchedules1)
+    private static bool SchedulesAreEqual(IList<BackupSchedule> oldSchedules, IList<BackupSchedule> newSchedules)
     {
         // The count check plus containment in both directions makes order irrelevant. Duplicates
         // are not matched one to one, so two lists of the same length that hold the same distinct
         // schedules in different multiplicities still compare equal.
-        if (backupSchedules0.Count != backupSchedules1.Count)
+        if (oldSchedules.Count != newSchedules.Count)
             return false;
 
-        if (!backupSchedules0.All(s => backupSchedules1.Any(s.Equals)))
+        if (!oldSchedules.All(s => newSchedules.Any(s.Equals)))
             return false;
 
-        if (!backupSchedules1.All(s => backupSchedules0.Any(s.Equals)))
+        if (!newSchedules.All(s => oldSchedules.Any(s.Equals)))
             return false;
 
         return true;
