@@ -168,7 +168,7 @@ namespace GalrozaOne.Backup.Storage.Engine
             Log9.WriteError($"Fragment {dataPath} was corrupted");
             // Metrics fields are updated atomically.
             Interlocked.Increment(ref checkSessionMetrics.CorruptedData);
-            reportLog(arg1: true, $"Account {accountName}: fragment {dataPath} (created on {(storageFileSystem.GetLatestVersions(dataPath)?.First().CreationTimeUtc)?.ToIsoString(9)}) was corrupted");
+            reportLog(true, $"Account {accountName}: fragment {dataPath} (created on {(storageFileSystem.GetLatestVersions(dataPath)?.First().CreationTimeUtc)?.ToIsoString(9)}) was corrupted");
             if (fix)
             {
                 storageFileSystem.Remove(dataPath);
@@ -226,7 +226,7 @@ namespace GalrozaOne.Backup.Storage.Engine
                 if (incorrectVersionCount > 0)
                 {
                     Interlocked.Increment(ref checkSessionMetrics.MissingData);
-                    reportLog(arg1: true, $"Account {accountName}: fragment {fragmentPath} has no data file ({incorrectVersionCount} related versions were marked as corrupted)");
+                    reportLog(true, $"Account {accountName}: fragment {fragmentPath} has no data file ({incorrectVersionCount} related versions were marked as corrupted)");
                 }
             }
             return removeFragment;
@@ -316,7 +316,7 @@ namespace GalrozaOne.Backup.Storage.Engine
             }).Where(p => !CheckedFragmentExists(checkedFragments, backupFileSystem, p)).Read())
             {
                 Log9.Write($"Link {folder} points to non-existing version, removing it");
-                reportLog(arg1: false, $"Account {accountName}: link {folder} was corrupted");
+                reportLog(false, $"Account {accountName}: link {folder} was corrupted");
                 if (!fix)
                     continue;
                 // Removing the link from innerItems too keeps the later missing-data and orphan
