@@ -14,19 +14,19 @@ public partial class FragmentFileSystem9
         /// Name encryption algorithm
         /// </summary>
         [DataMember(Name = "NameEncryptionAlgorithm")]
-        public string? NameEncryptionAlgorithm2;
+        public string? NameEncryptionAlgorithm;
 
         /// <summary>
         /// Name encryption cipher mode
         /// </summary>
         [DataMember(Name = "NameEncryptionCipherMode")]
-        public string? NameEncryptionCipherMode2;
+        public string? NameEncryptionCipherMode;
 
         /// <summary>
         /// Name encryption padding mode
         /// </summary>
         [DataMember(Name = "NameEncryptionPaddingMode")]
-        public string? NameEncryptionPaddingMode2;
+        public string? NameEncryptionPaddingMode;
 
         /// <summary>
         /// Signature algorithm

@@ -227,12 +227,12 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                 // values keep the caller's values.
                 if (parametersSerializer.SafeDeserialize<FragmentParameterSet>(dataStream) is { } data)
                 {
-                    if (data.NameEncryptionAlgorithm2 != null)
-                        parameters = parameters with { NameEncryptionAlgorithm = data.NameEncryptionAlgorithm2 };
-                    if (data.NameEncryptionCipherMode2 != null)
-                        parameters = parameters with { NameEncryptionCipherMode = data.NameEncryptionCipherMode2 };
-                    if (data.NameEncryptionPaddingMode2 != null)
-                        parameters = parameters with { NameEncryptionPaddingMode = data.NameEncryptionPaddingMode2 };
+                    if (data.NameEncryptionAlgorithm != null)
+                        parameters = parameters with { NameEncryptionAlgorithm = data.NameEncryptionAlgorithm };
+                    if (data.NameEncryptionCipherMode != null)
+                        parameters = parameters with { NameEncryptionCipherMode = data.NameEncryptionCipherMode };
+                    if (data.NameEncryptionPaddingMode != null)
+                        parameters = parameters with { NameEncryptionPaddingMode = data.NameEncryptionPaddingMode };
                     if (data.SignatureAlgorithm != null)
                         parameters = parameters with { SignatureAlgorithm = data.SignatureAlgorithm };
                     if (data.FragmentSize.HasValue)
@@ -269,9 +269,9 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                 using var transaction = Aggregate.New();
                 var data = new FragmentParameterSet
                 {
-                    NameEncryptionAlgorithm2 = NameEncryptionAlgorithm,
-                    NameEncryptionCipherMode2 = NameEncryptionCipherMode,
-                    NameEncryptionPaddingMode2 = NameEncryptionPaddingMode,
+                    NameEncryptionAlgorithm = NameEncryptionAlgorithm,
+                    NameEncryptionCipherMode = NameEncryptionCipherMode,
+                    NameEncryptionPaddingMode = NameEncryptionPaddingMode,
                     SignatureAlgorithm = GetSignatureAlgorithm(),
                     FragmentSize = WriteFragmentSize,
                 };
