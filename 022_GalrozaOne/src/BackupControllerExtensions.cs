@@ -6,16 +6,16 @@ using GalrozaOne.Core.Backup;
 internal static class BackupControllerExtensions
 {
 	/// <summary>
-	/// Determines whether this backup controller is still working.
+	/// Determines whether the session of this backup controller has ended (interrupted or timed out).
 	/// </summary>
-	public static bool IsRunning(this IBackupController controller)
+	public static bool HasSessionEnded(this IBackupController controller)
 	{
-		// A null controller is treated as not running.
+		// A null controller is treated as not ended.
 		if (controller == null)
 			return false;
 		var state = controller.ControllerState;
-		// The default state and Paused both count as not running; every other state counts as
-		// running.
+		// The default state and Paused both count as not ended; every other state counts as
+		// ended.
 		return state != default(BackupControllerState) && state != BackupControllerState.Paused;
 	}
 

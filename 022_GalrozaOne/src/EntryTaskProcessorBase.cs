@@ -166,7 +166,7 @@ protected void TransferEntry(Event9Transfer mode, IFileSystem9 sourceFileSystem,
     TransferSessionContext context, global::GalrozaOne.Core.Log.Event9TransferMode? transferMode, global::GalrozaOne.Core.Backup9.OnTransferError onTransferError,
     IComponentSystem9? targetComponentSystem, EntryTaskOptions options, TaskCodeCriteria integrity)
 {
-    if (backupController.IsRunning())
+    if (backupController.HasSessionEnded())
         ProcessStop(mode, sourcePath, backupController, context);
     else
         CopyAndPurge(mode, sourceFileSystem, sourcePath, sourceEvent, targetFileSystem, targetPath, targetVersions, targetVersion, rules, retentionPlan, retentionDate, postCopy, backupController, context, transferMode, onTransferError, targetComponentSystem, options, integrity);
@@ -368,7 +368,7 @@ private bool CopyAndRecord(Event9Transfer mode, IFileSystem9 sourceFileSystem, E
             }
             else
             {
-                if (backupController.IsRunning())
+                if (backupController.HasSessionEnded())
                     ProcessStop(mode, sourcePath, backupController, context);
             }
         }
@@ -401,7 +401,7 @@ private (Event9TransferMode? TransferMode, Log9Level? LogLevel, IOEvent IOEvent,
     EntryPath targetPath, DateTime targetVersion, IBackupController backupController, TransferSessionContext context, Event9TransferMode? transferMode,
     IComponentSystem9? componentSystem, EntryTaskOptions options)
 {
-    if (backupController.IsRunning())
+    if (backupController.HasSessionEnded())
         return (null, null, default(IOEvent), false);
     using var auditScope = AuditScope.New(targetFileSystem);
     // This handler adds physical bytes written on the target to the transfer totals. Progress
@@ -476,7 +476,7 @@ private (Event9TransferMode? TransferMode, Log9Level? LogLevel, IOEvent IOEvent,
     IBackupController backupController, TransferSessionContext context, AuditScope auditScope, Log9Level logLevel, Event9TransferMode transferMode,
     EntryCopyOptions copyOptions)
 {
-    if (backupController.IsRunning())
+    if (backupController.HasSessionEnded())
         return (null, null, default(IOEvent), false);
     var hadFork = false;
     using var aggregate = global::GalrozaOne.Transactions.Aggregate.NewOrExisting(Guid.NewGuid().ToString("N"));
@@ -489,7 +489,7 @@ private (Event9TransferMode? TransferMode, Log9Level? LogLevel, IOEvent IOEvent,
                 context.AddProcessedTotalSizes(mode, status.BytesCopied);
                 // The callback's return value tells the copy whether to go on. It is evaluated
                 // against the controller on every progress step.
-                return !backupController.IsRunning();
+                return !backupController.HasSessionEnded();
             case FileSystem9CopyOperation.Fork:
                 hadFork = true;
                 return true;

@@ -321,9 +321,9 @@ namespace GalrozaOne.Core.Backup9
                 }
                 catch (FileSystem9ConnectionException)
                 {
-                    // Rethrows when IsRunning() returns true. Otherwise it waits 5 minutes and
+                    // Rethrows when HasSessionEnded() returns true. Otherwise it waits 5 minutes and
                     // calls the function again, with no limit on the number of attempts.
-                    if (backupController.IsRunning())
+                    if (backupController.HasSessionEnded())
                         throw;
                     FiberUtility.Sleep(5.mn());
                 }
@@ -784,11 +784,11 @@ namespace GalrozaOne.Core.Backup9
             SnapshotComponentSystemPrepareComponent setRootState
         )
         {
-            // No snapshot when useSnapshot is false or IsRunning() returns true. The live unified
+            // No snapshot when useSnapshot is false or HasSessionEnded() returns true. The live unified
             // file system is then used as the backup source.
-            if (!useSnapshot || controllerBackup.IsRunning())
+            if (!useSnapshot || controllerBackup.HasSessionEnded())
             {
-                Log9Utility.WriteFormat(Event9.PersistentLog, Log9Level.Information, $"Not creating snapshot: useSnapshot={useSnapshot}, hasSessionEnded={controllerBackup.IsRunning()}");
+                Log9Utility.WriteFormat(Event9.PersistentLog, Log9Level.Information, $"Not creating snapshot: useSnapshot={useSnapshot}, hasSessionEnded={controllerBackup.HasSessionEnded()}");
                 return unifiedFileSystem9;
             }
 

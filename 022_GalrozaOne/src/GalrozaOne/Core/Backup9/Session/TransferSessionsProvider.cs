@@ -716,11 +716,11 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
                         if (context is not BackupSession sessionContext)
                             break;
                         Log9Utility.WriteFormat(Event9.LogRootPersistent, Log9Level.Debug, $"Pulled backup session {sessionContext.GetSessionId()} (targeting {sessionContext.GetStorageDescriptor()})");
-                        // Disposing the lease after ExecutionPoint returns lowers runnersCount.
+                        // Disposing the lease after ExecuteBackupSession returns lowers runnersCount.
                         // For non-backup sessions the lease is never disposed here, so the
                         // count stays raised.
                         using (locker)
-                            ExecutionPoint(sessionContext);
+                            ExecuteBackupSession(sessionContext);
                     }
                 }
             }
@@ -736,11 +736,11 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
     /// <param name="threadContext">The backup session.</param>
     // ReSharper disable once FunctionComplexityOverflow
     [SuppressMessage("ReSharper", "FunctionComplexityOverflow")]
-    private void ExecutionPoint(BackupSession threadContext)
+    private void ExecuteBackupSession(BackupSession threadContext)
     {
         // This is checked both before and after the random sleep, because the controller state can
         // change, for example through Abort or a caller timeout, while the session waits.
-        if (BackupControllerExtensions.IsRunning(threadContext))
+        if (BackupControllerExtensions.HasSessionEnded(threadContext))
             return;
         using (Log9Group.Scope(threadContext.GetSessionId()))
         {
@@ -752,7 +752,7 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
                 var randomDelay = threadContext.GetRandomDelay();
                 if (randomDelay.HasValue)
                     Fiber.Sleep(RandomGenerator.GenerateTimeSpanMinutes(TimeSpan.Zero, randomDelay.Value));
-                if (BackupControllerExtensions.IsRunning(threadContext))
+                if (BackupControllerExtensions.HasSessionEnded(threadContext))
                 {
                     Log9Utility.WriteFormat(Event9.LogRootPersistent, Log9Level.Debug, $"Session has ended while sleeping");
                     return;
