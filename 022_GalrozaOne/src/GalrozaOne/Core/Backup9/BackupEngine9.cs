@@ -1166,7 +1166,7 @@ namespace GalrozaOne.Core.Backup9
         /// <param name="brandingConfiguration">The branding configuration.</param>
         /// <param name="presentationConfiguration">The presentation configuration.</param>
         /// <returns></returns>
-        internal Log9Level RunBackupSession(RestoreSession restoreSession, BrandingConfiguration brandingConfiguration,
+        internal Log9Level Restore(RestoreSession restoreSession, BrandingConfiguration brandingConfiguration,
             PresentationConfiguration presentationConfiguration
         )
         {

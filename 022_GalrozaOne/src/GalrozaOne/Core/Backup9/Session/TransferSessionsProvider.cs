@@ -560,7 +560,7 @@ public class TransferSessionsProvider : IAutoDisposable, IDisposable
             // lock and registers as running on its own fiber.
             using (GetRunningLock(threadContext, out _))
             {
-                var level = backupEngine.RunBackupSession(threadContext, BrandingConfiguration, PresentationConfiguration);
+                var level = backupEngine.Restore(threadContext, BrandingConfiguration, PresentationConfiguration);
                 Log9.WriteDebug("Restore ended");
                 NotifyUser(threadContext, level, PresentationConfiguration, BrandingConfiguration);
             }
