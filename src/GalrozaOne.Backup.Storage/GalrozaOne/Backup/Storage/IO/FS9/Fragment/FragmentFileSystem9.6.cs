@@ -184,7 +184,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
                 continue;
             var versionFork = new FragmentEntryFork(version.GetCreationTime(), forkId)
             {
-                Data = fork.GetFragmentHash(),
+                Data = fork.GetInlineContent(),
                 ForkLength = fork.Length,
                 FragmentSize = WriteFragmentSize,
                 FragmentReferences = fork.GetFragmentReferences().ToArray(),
@@ -358,8 +358,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
     {
         var separator = "/";
         // The first path part is dropped, so "/a/b/c" becomes "b/c".
-        var fullPath = string.Join(separator, Enumerable.Skip(path.Parts, 1));
-        return fullPath;
+        return string.Join(separator, Enumerable.Skip(path.Parts, 1));
     }
 
     private void MoveEntry(EntryPath from, EntryPath to,
@@ -390,7 +389,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IPurgeFil
         // A fragment shorter than the request returns only its length, so the caller can get fewer
         // bytes than asked.
         if (count > bytes.Length)
-            count = (int)bytes.Length;
+            count = bytes.Length;
         BytesUtility.Copy(bytes, 0, buffer, offset, count);
         return count;
     }

@@ -225,14 +225,14 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                 isInitialized = true;
                 // Only settings present in the file override the defaults passed in. Missing
                 // values keep the caller's values.
-                if (serializer2.SafeDeserialize<FragmentParameterSet>(dataStream) is { } data)
+                if (parametersSerializer.SafeDeserialize<FragmentParameterSet>(dataStream) is { } data)
                 {
-                    if (data.NameEncryptionAlgorithm2 != null)
-                        parameters = parameters with { NameEncryptionAlgorithm = data.NameEncryptionAlgorithm2 };
-                    if (data.NameEncryptionCipherMode2 != null)
-                        parameters = parameters with { NameEncryptionCipherMode = data.NameEncryptionCipherMode2 };
-                    if (data.NameEncryptionPaddingMode2 != null)
-                        parameters = parameters with { NameEncryptionPaddingMode = data.NameEncryptionPaddingMode2 };
+                    if (data.NameEncryptionAlgorithm != null)
+                        parameters = parameters with { NameEncryptionAlgorithm = data.NameEncryptionAlgorithm };
+                    if (data.NameEncryptionCipherMode != null)
+                        parameters = parameters with { NameEncryptionCipherMode = data.NameEncryptionCipherMode };
+                    if (data.NameEncryptionPaddingMode != null)
+                        parameters = parameters with { NameEncryptionPaddingMode = data.NameEncryptionPaddingMode };
                     if (data.SignatureAlgorithm != null)
                         parameters = parameters with { SignatureAlgorithm = data.SignatureAlgorithm };
                     if (data.FragmentSize.HasValue)
@@ -269,14 +269,14 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                 using var transaction = Aggregate.New();
                 var data = new FragmentParameterSet
                 {
-                    NameEncryptionAlgorithm2 = NameEncryptionAlgorithm,
-                    NameEncryptionCipherMode2 = NameEncryptionCipherMode,
-                    NameEncryptionPaddingMode2 = NameEncryptionPaddingMode,
+                    NameEncryptionAlgorithm = NameEncryptionAlgorithm,
+                    NameEncryptionCipherMode = NameEncryptionCipherMode,
+                    NameEncryptionPaddingMode = NameEncryptionPaddingMode,
                     SignatureAlgorithm = GetSignatureAlgorithm(),
                     FragmentSize = WriteFragmentSize,
                 };
                 using (var dataStream = GetInnerFileSystem().Create("parameters".ToRelativePath(), access: EntryAccess.Write))
-                    serializer2.Serialize(dataStream, data);
+                    parametersSerializer.Serialize(dataStream, data);
                 transaction.Commit();
             }
             catch (IOException)

@@ -27,7 +27,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment;
 public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceProvider, IPurgeFileSystem9, IAuditFileSystem9, IAttributesFileSystem9, ICopyFileSystem9, IFragmentFileSystem9, ICheckFileSystem, IBatchFileSystem9
 {
     private string fileSystemName;
-    private int? batchSize;
+    private int? keyIndex;
     private readonly CryptoTransformCache cryptoTransformCache;
     private readonly INameCache? nameCache;
     /// <summary>
@@ -90,7 +90,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
 
     private readonly ICache<(FragmentReference, TransactionSource, IdentitySource), byte[]> checkCache;
     private bool isInitialized;
-    private readonly ISerializer serializer2;
+    private readonly ISerializer parametersSerializer;
     private readonly Regex fragmentNameRegex;
     private readonly Regex versionNameRegex;
     private readonly Regex folderNameRegex;
@@ -120,7 +120,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         nameCache = this.parameters.NameCache;
         rootEntry = new(EntryPath.Relative(), null);
         checkCache = new MemoryCache<(FragmentReference, TransactionSource, IdentitySource), byte[]>(16);
-        serializer2 = new DataContractJsonSerializer();
+        parametersSerializer = new DataContractJsonSerializer();
         // the lines that PurgeVersionScript writes through the FunctionCall resources of PassiveScripts
         folderNameRegex = new Regex(@"^purgeVersion\(, (?<version>.*)\)$", RegexOptions.Compiled);
         hashLineRegex = new Regex(@"^purgeFragment\(, (?<h1>[^,]*), (?<h2>[^,]*), (?<hash>[^,]*), (?<versionLink>[^,)]*)\)$", RegexOptions.Compiled);
@@ -192,7 +192,7 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         return EnumerateFileChecks(filesDirectory, o);
     }
 
-#if false // a repeat: the check of version files builds from FragmentFileSystem9.12.cs
+#if false // a repeat: the check of version files builds from the EnumerateFileChecks that is built
     [SuppressMessage("Style", "IDE0060:Supprimer le paramètre inutilisé", Justification = "We want to ensure the whole storage is read, so we use existing iterators")]
     private IEnumerable<FileSystemCheck> EnumerateFileChecks(EntryPath path, FileSystemCheckOptions options)
     {
