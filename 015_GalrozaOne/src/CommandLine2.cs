@@ -5,19 +5,19 @@ using GalrozaOne.Utility;
 /// <summary>
 /// Command line arguments
 /// </summary>
-internal sealed class CommandLine2 : CommandLineArguments
+internal sealed class ListCommandLine : CommandLineArguments
 {
     /// <summary>
     /// Cached joined line, built on first read of Line.
     /// </summary>
-    private string? _Line;
-    private readonly IReadOnlyList<string> _Arguments;
+    private string? _line;
+    private readonly IReadOnlyList<string> _arguments;
 
-    public CommandLine2(IEnumerable<string> Arguments)
+    public ListCommandLine(IEnumerable<string> arguments)
     {
         // Null arguments are dropped and the rest are copied, so later changes to the source
         // sequence are not seen.
-        _Arguments = Arguments.WhereNonNull().List();
+        _arguments = arguments.WhereNonNull().List();
     }
 
     /// <summary>
@@ -28,7 +28,7 @@ internal sealed class CommandLine2 : CommandLineArguments
     /// </value>
     public override string Line
     {
-        get { return _Line ??= JoinArguments(); }
+        get { return _line ??= JoinArguments(); }
     }
 
     /// <summary>
@@ -37,7 +37,7 @@ internal sealed class CommandLine2 : CommandLineArguments
     /// <value>
     /// The arguments.
     /// </value>
-    public override IReadOnlyList<string> Arguments => _Arguments;
+    public override IReadOnlyList<string> Arguments => _arguments;
 
     /// <summary>
     /// Gets the line.

@@ -34,7 +34,7 @@ internal sealed class ConcatenatedStream : SparseStream
 		{
 			segment.Offset = offset;
 			// Example: lengths 10, 20, 5 give offsets 0, 10, 30 and a total of 35.
-			offset += segment.GetLength2();
+			offset += segment.GetLength();
 		}
 	}
 
@@ -43,7 +43,7 @@ internal sealed class ConcatenatedStream : SparseStream
 		for (int i = 0; i < segments.Count; i++)
 		{
 			Segment segment = segments[i];
-			long? segmentEnd = segment.Offset + segment.GetLength2();
+			long? segmentEnd = segment.Offset + segment.GetLength();
 			// The last segment also claims the position equal to its end, so a seek to the very
 			// end of the stream still finds a segment.
 			if (i == segments.Count - 1)
@@ -59,7 +59,7 @@ internal sealed class ConcatenatedStream : SparseStream
 				}
 				segment.Stream.Seek(position - segment.Offset.Value, SeekOrigin.Begin);
 				start = segment.Offset.Value;
-				end = segment.Offset.Value + segment.GetLength2();
+				end = segment.Offset.Value + segment.GetLength();
 				return segment.Stream;
 			}
 		}
@@ -84,7 +84,7 @@ internal sealed class ConcatenatedStream : SparseStream
 
 	protected override long? GetLength()
 	{
-		return segments.Sum(segment => segment.GetLength2());
+		return segments.Sum(segment => segment.GetLength());
 	}
 
 	private Segment CreateSegment(EntryPath path)
@@ -105,7 +105,7 @@ internal sealed class ConcatenatedStream : SparseStream
 
 		public long? Offset;
 
-		public long GetLength2()
+		public long GetLength()
 		{
 			return Version.Size.MainDataForkLength.Value;
 		}

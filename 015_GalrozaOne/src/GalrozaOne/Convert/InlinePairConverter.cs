@@ -61,7 +61,7 @@ namespace GalrozaOne.Convert
     public class InlinePairConverter<TSource, TTarget> : IPairConverter
     {
         // the actual function
-        private readonly Func<TSource, TTarget> convertFunc2;
+        private readonly Func<TSource, TTarget> convertFunc;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="InlinePairConverter{TSource,TTarget}" /> class.
@@ -71,7 +71,7 @@ namespace GalrozaOne.Convert
         {
             // The delegate receives the source already cast to TSource, so a mismatched source
             // throws InvalidCastException in Convert.
-            convertFunc2 = convert;
+            convertFunc = convert;
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace GalrozaOne.Convert
         {
             // An unboxing cast: a boxed int given where TSource is long fails here rather than
             // being widened.
-            return convertFunc2((TSource)source);
+            return convertFunc((TSource)source);
         }
     }
 }

@@ -400,7 +400,7 @@ namespace GalrozaOne.Dbm
         /// </summary>
         /// <param name="mainDbm">The main DBM to wipe out.</param>
         /// <param name="newMainDbm">The new main database manager.</param>
-        public delegate void FinalizeNewMainDelegate(TDbm? mainDbm, TDbm insertionLog, TDbm deletionLog, TDbm newMair);
+        public delegate void FinalizeNewMainDelegate(TDbm? mainDbm, TDbm insertionLog, TDbm deletionLog, TDbm newMain);
 
         /// <summary>
         /// Wait handle that rethrows the exception raised during background defragmentation.

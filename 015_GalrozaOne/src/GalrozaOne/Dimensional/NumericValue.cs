@@ -78,7 +78,7 @@ namespace GalrozaOne.Dimensional
             // The coefficient is the value in prefix units, e.g. 3 145 728 with binary prefixes
             // gives divider 1048576 and coefficient 3 (shown as "3 Mi...").
             var coefficient = value / divider;
-            var strValue = FormatCoefficent(coefficient, formatProvider, showUnit);
+            var strValue = FormatCoefficient(coefficient, formatProvider, showUnit);
 
             // Plural naming is chosen when the coefficient's magnitude is at least 2, so 1.5 stays
             // singular and 2 becomes plural.
@@ -182,7 +182,7 @@ namespace GalrozaOne.Dimensional
         /// <param name="formatProvider">The format provider.</param>
         /// <param name="grouped">if set to <c>true</c> uses a grouped format.</param>
         /// <returns>The coefficient as a string.</returns>
-        private static string FormatCoefficent(decimal coefficient, IFormatProvider formatProvider, bool grouped)
+        private static string FormatCoefficient(decimal coefficient, IFormatProvider formatProvider, bool grouped)
         {
             // decimal.MaxValue is used as an infinity marker and printed as a symbol instead of as
             // digits.

@@ -318,17 +318,17 @@ public class Log9Event : Log9EventID
         return default((string Link, string Title));
     }
 
-    private sealed class DescriptionKey(string s, Log9EventDescriptionKind eda)
+    private sealed class DescriptionKey(string language, Log9EventDescriptionKind kind)
     {
         /// <summary>
         /// Language is lower-cased so lookups ignore case.
         /// </summary>
-        private readonly string _lower = s.ToLower();
-        private readonly Log9EventDescriptionKind _kind = eda;
+        private readonly string _lower = language.ToLower();
+        private readonly Log9EventDescriptionKind _kind = kind;
         public string GetLanguage() => _lower;
         public Log9EventDescriptionKind GetKind() => _kind;
         public override int GetHashCode() => GetLanguage().GetHashCode() ^ GetKind().GetHashCode();
-        public override bool Equals(object a) => a is DescriptionKey sot && GetLanguage() == sot.GetLanguage() && GetKind() == sot.GetKind();
+        public override bool Equals(object a) => a is DescriptionKey other && GetLanguage() == other.GetLanguage() && GetKind() == other.GetKind();
     }
 
     public Log9Event ShallowClone()

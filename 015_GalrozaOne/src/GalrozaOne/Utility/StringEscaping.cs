@@ -211,7 +211,7 @@ public class StringEscaping
     private static string MakeUrlUnreservedChars()
     {
         // The string is built once and cached for later calls.
-        return s_urlUnreservedChars ?? (s_urlUnreservedChars = MakeUrlReservedChars2(false));
+        return s_urlUnreservedChars ?? (s_urlUnreservedChars = MakeUrlEscapedChars(false));
     }
 
     /// <summary>
@@ -219,7 +219,7 @@ public class StringEscaping
     /// </summary>
     /// <param name="queryUnreserved">if set to <c>true</c> [query].</param>
     /// <returns></returns>
-    private static string MakeUrlReservedChars2(bool queryUnreserved)
+    private static string MakeUrlEscapedChars(bool queryUnreserved)
     {
         // RFC 2396 / 3986
         var chars = new StringBuilder();
@@ -260,7 +260,7 @@ public class StringEscaping
     /// <returns></returns>
     private static string MakeUrlQueryUnreservedChars()
     {
-        return s_urlQueryUnreservedChars ?? (s_urlQueryUnreservedChars = MakeUrlReservedChars2(true));
+        return s_urlQueryUnreservedChars ?? (s_urlQueryUnreservedChars = MakeUrlEscapedChars(true));
     }
 
     /// <summary>

@@ -11,13 +11,13 @@ namespace GalrozaOne.Diagnostic.Arguments;
 [CollectionBuilder(typeof(CommandLineArgumentsBuilder), "Create")]
 public abstract class CommandLineArguments : IEqualityComparer<CommandLineArguments>, IEquatable<CommandLineArguments>, IEnumerable<string>
 {
-    public static readonly CommandLineArguments Empty = new CommandLine2([]);
+    public static readonly CommandLineArguments Empty = new ListCommandLine([]);
 
     public static CommandLineArguments FromLine(string line) => new StringCommandLine(line);
 
-    public static CommandLineArguments FromArguments(IEnumerable<string> arguments) => new CommandLine2(arguments);
+    public static CommandLineArguments FromArguments(IEnumerable<string> arguments) => new ListCommandLine(arguments);
 
-    public static CommandLineArguments FromArguments(params string[] arguments) => new CommandLine2(arguments);
+    public static CommandLineArguments FromArguments(params string[] arguments) => new ListCommandLine(arguments);
 
     public abstract string Line { get; }
     public abstract IReadOnlyList<string> Arguments { get; }

@@ -27,16 +27,16 @@ public class LambdaRecycler<TItem> : Recycler<TItem>
 public class LambdaRecycler<TItem, TKey> : Recycler<TItem, TKey>
 {
     private readonly Func<TKey, TItem> keyCreator;
-    private readonly Func<TItem, bool> canReuse2;
+    private readonly Func<TItem, bool> canReuse;
 
     public LambdaRecycler(Func<TKey, TItem> creator, Func<TItem, bool> canReuse)
     {
         this.keyCreator = creator;
-        this.canReuse2 = canReuse;
+        this.canReuse = canReuse;
     }
 
     protected override bool CanReuse(TItem item)
-        => canReuse2(item);
+        => canReuse(item);
 
     protected override TItem Create(TKey key)
         => keyCreator(key);

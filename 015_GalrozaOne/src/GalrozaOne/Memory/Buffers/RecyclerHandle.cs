@@ -41,20 +41,20 @@ public class RecyclerHandle<TItem, TKey> : IDisposableValue<TItem>
     internal RecyclerHandle(KeyValuePair<TKey, TItem> kvp, Recycler<TItem, TKey> recycler)
     {
         this.pair = kvp;
-        this.owner2 = recycler;
+        this.owner = recycler;
     }
 
     private readonly KeyValuePair<TKey, TItem> pair;
 
     public TItem Value => pair.Value;
 
-    private readonly Recycler<TItem, TKey> owner2;
+    private readonly Recycler<TItem, TKey> owner;
 
     public void Dispose()
     {
         // A refused pair disposes both key and value, so a key shared elsewhere must tolerate
         // disposal.
-        if (!owner2.PushBack(pair))
+        if (!owner.PushBack(pair))
         {
             pair.Key.TryDispose();
             pair.Value.TryDispose();

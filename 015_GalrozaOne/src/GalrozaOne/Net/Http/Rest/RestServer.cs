@@ -290,7 +290,7 @@ public class RestServer : IEnumerable
         /// Gets the value.
         /// </summary>
         /// <returns></returns>
-        internal object? GetValue2() => value;
+        internal object? GetValue() => value;
     }
 
     /// <summary>
@@ -336,7 +336,7 @@ public class RestServer : IEnumerable
             bool isOutParameter = RestParameter.IsOutParameter(parameterInfo) && parameterName != null;
             if (parameterGetter != null)
             {
-                parameters.Add(parameterGetter.GetValue2());
+                parameters.Add(parameterGetter.GetValue());
                 if (isOutParameter)
                     outputParametersIndex[parameterName!] = pi;
             }
