@@ -260,12 +260,12 @@ internal sealed class FileSystemPathComparer : EntryPathComparer
 		{
 			return false;
 		}
-		for (int num = x.Length - 1; num >= 0; num--)
+		for (int i = x.Length - 1; i >= 0; i--)
 		{
-			// Each name is compared under its own parent prefix x[..num], because the naming rules
+			// Each name is compared under its own parent prefix x[..i], because the naming rules
 			// (for example case sensitivity) can differ by directory. Going from the last name
 			// backward usually finds a difference sooner.
-			if (!NamesEqual(x[..num], x[num], y[num]))
+			if (!NamesEqual(x[..i], x[i], y[i]))
 			{
 				return false;
 			}
@@ -304,12 +304,12 @@ internal sealed class FileSystemPathComparer : EntryPathComparer
 		// The hash loop starts at index 2, so the first two names never affect the hash. Paths
 		// that differ only there still compare by Equals, which keeps hashing consistent with
 		// equality even when names compare without regard to case.
-		int num = path.IsAbsolute.GetHashCode().RotateLeft(10) ^ path.Length;
+		int hash = path.IsAbsolute.GetHashCode().RotateLeft(10) ^ path.Length;
 		for (int i = 2; i < path.Length; i++)
 		{
-			num = num.RotateLeft(1) ^ GetNameHashCode(path[..i], path[i]);
+			hash = hash.RotateLeft(1) ^ GetNameHashCode(path[..i], path[i]);
 		}
-		return num;
+		return hash;
 	}
 
 	private int GetNameHashCode(EntryPath parent, string name)
@@ -341,13 +341,13 @@ internal sealed class FileSystemPathComparer : EntryPathComparer
 			}
 			return 1;
 		}
-		int num = Math.Min(x.Length, y.Length);
-		for (int i = 0; i < num; i++)
+		int commonLength = Math.Min(x.Length, y.Length);
+		for (int i = 0; i < commonLength; i++)
 		{
-			int num2 = CompareNames(x[..i], x[i], y[i]);
-			if (num2 != 0)
+			int comparison = CompareNames(x[..i], x[i], y[i]);
+			if (comparison != 0)
 			{
-				return num2;
+				return comparison;
 			}
 		}
 		return x.Length - y.Length;
@@ -369,9 +369,9 @@ internal sealed class FileSystemPathComparer : EntryPathComparer
 		{
 			return false;
 		}
-		for (int num = ancestor.Length - 1; num >= 0; num--)
+		for (int i = ancestor.Length - 1; i >= 0; i--)
 		{
-			if (!NamesEqual(ancestor[..num], ancestor[num], path[num]))
+			if (!NamesEqual(ancestor[..i], ancestor[i], path[i]))
 			{
 				return false;
 			}
@@ -655,21 +655,21 @@ internal readonly struct Bitfield
 	{
 		// Offsets of 2^63 or more turn negative in the cast to long, and Seek then fails instead
 		// of returning a matching position.
-		long num = (long)Offset();
-		return stream.Seek(num, SeekOrigin.Begin) == num;
+		long offset = (long)Offset();
+		return stream.Seek(offset, SeekOrigin.Begin) == offset;
 	}
 
 	public static Bitfield[] ReadTable(Stream stream, int size)
 	{
 		// The table always has 256 entries of size bytes each, so size << 8 equals size * 256;
 		// with size 5 this reads 1280 bytes in one call.
-		byte[] array = new byte[size << 8];
-		stream.ReadAll(array, 0, array.Length);
-		Bitfield[] array2 = new Bitfield[256];
+		byte[] bytes = new byte[size << 8];
+		stream.ReadAll(bytes, 0, bytes.Length);
+		Bitfield[] table = new Bitfield[256];
 		for (int i = 0; i < 256; i++)
 		{
-			array2[i] = new Bitfield(array.GetLong(size, 8, i * size));
+			table[i] = new Bitfield(bytes.GetLong(size, 8, i * size));
 		}
-		return array2;
+		return table;
 	}
 }

@@ -48,15 +48,15 @@ public class ControlInlineParser : InlineParser
             processor.GetSourcePosition(slice.Start + match.Length));
         // When the control name is not recognized no inline is set, yet the text is still
         // consumed, so the markup disappears from the output.
-        if (SelectionInline.Get(control, parameters) is SelectionInline linkInline)
+        if (SelectionInline.Get(control, parameters) is SelectionInline selectionInline)
         {
             // bind them together
-            linkInline.Span = span;
-            linkInline.Line = line;
-            linkInline.Column = column;
+            selectionInline.Span = span;
+            selectionInline.Line = line;
+            selectionInline.Column = column;
             // always closed
-            linkInline.IsClosed = true;
-            processor.Inline = linkInline;
+            selectionInline.IsClosed = true;
+            processor.Inline = selectionInline;
         }
 
         slice.Start += match.Length;

@@ -23,5 +23,5 @@ public class ControlInlineRenderer : IMarkdownObjectRenderer
     /// </summary>
     /// <param name="renderer"></param>
     /// <param name="objectToRender"></param>
-    public void Write(RendererBase renderer, MarkdownObject objectToRender) => ((SelectionInline)objectToRender).Write2(renderer);
+    public void Write(RendererBase renderer, MarkdownObject objectToRender) => ((SelectionInline)objectToRender).Write(renderer);
 }
