@@ -16,7 +16,7 @@ sealed class AttributeDataPair<TAttribute,TWebAttributeData>
     public TAttribute GetAttribute() {return attribute;}
     public TWebAttributeData GetWebAttributeData() {return webAttributeData;}
     [DebuggerHidden]
-    public override bool Equals(object obj){AttributeDataPair<TAttribute,TWebAttributeData>other=obj as AttributeDataPair<TAttribute,TWebAttributeData>;if((object)this==(object)other){return true;}if(other!=null&&System.Collections.Generic.EqualityComparer<TAttribute>.Default.Equals(attribute,other.attribute)){return System.Collections.Generic.EqualityComparer<TWebAttributeData>.Default.Equals(webAttributeData,other.webAttributeData);}return false;}
+    public override bool Equals(object obj){AttributeDataPair<TAttribute,TWebAttributeData>other=obj as AttributeDataPair<TAttribute,TWebAttributeData>;if(this==other){return true;}if(other!=null&&System.Collections.Generic.EqualityComparer<TAttribute>.Default.Equals(attribute,other.attribute)){return System.Collections.Generic.EqualityComparer<TWebAttributeData>.Default.Equals(webAttributeData,other.webAttributeData);}return false;}
     [DebuggerHidden]
     public override int GetHashCode(){return (350191812+System.Collections.Generic.EqualityComparer<TAttribute>.Default.GetHashCode(attribute))*-1521134295+System.Collections.Generic.EqualityComparer<TWebAttributeData>.Default.GetHashCode(webAttributeData);}
     [DebuggerHidden]

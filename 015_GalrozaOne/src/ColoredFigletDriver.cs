@@ -65,6 +65,6 @@ sealed class ColoredFigletDriver :FIGdriver
         {
             formattedText.AppendLine(message.Replace("{","{{").Replace("}","}}"));
         }
-        return new Log9Entry((Log9Event)Event9.Log,level,default(Log9Kind),Log9Group.Current,new FormattedLiteralValue(formattedText.ToString(),parameters.ToArray()));
+        return new Log9Entry(Event9.Log,level,default(Log9Kind),Log9Group.Current,new FormattedLiteralValue(formattedText.ToString(),parameters.ToArray()));
     }
 }

@@ -27,7 +27,7 @@ internal sealed class ConcatenatedStream : SparseStream
 		// computed from it up front.
 		if (segments.Any(segment => segment.Version?.Size?.MainDataForkLength == null))
 		{
-			throw new FileSystem9Exception("Files must have length", segments.First().Path, (ValueLog9EventDescriptor<PathValue>)null);
+			throw new FileSystem9Exception("Files must have length", segments.First().Path, null);
 		}
 		long offset = 0L;
 		foreach (Segment segment in segments)

@@ -610,7 +610,7 @@ internal class FastBinarySerializer : GalrozaOne.Serialization.Serializer, ICrea
         // raises an error instead.
         if (objectFields == -1)
             throw new FormatException("Can't determine fields count");
-        ReadMembers(stream, (int)objectFields, anObject, staticType);
+        ReadMembers(stream, objectFields, anObject, staticType);
     }
 
     public virtual void ReadMembers(CountingStream stream, int objectFieldCount, object objectInstance, Type staticType)

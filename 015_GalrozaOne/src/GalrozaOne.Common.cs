@@ -21,7 +21,7 @@ internal sealed class Pair2<TFirst, TSecond> {
     [System.Diagnostics.DebuggerHidden]
     public override bool Equals(object obj) {
         Pair2<TFirst, TSecond> other = obj as Pair2<TFirst, TSecond>;
-        if ((object)this == (object)other) {
+        if (this == other) {
             return true;
         }
         if (other != null && EqualityComparer<TFirst>.Default.Equals(_first, other._first)) {

@@ -15,7 +15,7 @@ sealed class MemberAttributePair<TMember,TAttribute>
     public TMember GetMember() {return member;}
     public TAttribute GetAttribute() {return attribute;}
     [DebuggerHidden]
-    public override bool Equals(object obj){MemberAttributePair<TMember,TAttribute>other=obj as MemberAttributePair<TMember,TAttribute>;if((object)this==(object)other){return true;}if(other!=null&&System.Collections.Generic.EqualityComparer<TMember>.Default.Equals(member,other.member)){return System.Collections.Generic.EqualityComparer<TAttribute>.Default.Equals(attribute,other.attribute);}return false;}
+    public override bool Equals(object obj){MemberAttributePair<TMember,TAttribute>other=obj as MemberAttributePair<TMember,TAttribute>;if(this==other){return true;}if(other!=null&&System.Collections.Generic.EqualityComparer<TMember>.Default.Equals(member,other.member)){return System.Collections.Generic.EqualityComparer<TAttribute>.Default.Equals(attribute,other.attribute);}return false;}
     [DebuggerHidden]
     public override int GetHashCode(){return (1747100228+System.Collections.Generic.EqualityComparer<TMember>.Default.GetHashCode(member))*-1521134295+System.Collections.Generic.EqualityComparer<TAttribute>.Default.GetHashCode(attribute);}
     [DebuggerHidden]

@@ -14,7 +14,7 @@ internal sealed class NetCoreRuntimeInformation : IRuntimeInformationProvider
 
     public Version RuntimeVersion => Environment.Version;
 
-    public DotNetRuntimeVersion DotNetRuntimeVersion => new DotNetRuntimeVersion(GetRuntime(), Environment.Version, (string)null);
+    public DotNetRuntimeVersion DotNetRuntimeVersion => new DotNetRuntimeVersion(GetRuntime(), Environment.Version, null);
 
     private static DotNetRuntime GetRuntime() => DotNetRuntime.NetCore;
 

@@ -54,7 +54,7 @@ internal sealed class ReadOnlyArrayWrapper<T> : IEnumerable, ICollection, IList,
     /// </summary>
     void ICollection.CopyTo(Array array, int index)
     {
-        ((ICollection)items).CopyTo(array, index);
+        items.CopyTo(array, index);
     }
 
     #endregion ICollection implementation

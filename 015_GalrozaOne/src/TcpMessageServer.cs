@@ -38,7 +38,7 @@ internal sealed class TcpMessageServer : IMessagingServer, IDisposable, IAutoDis
         IPAddress? registeredAddress = null;
         // The listener is built with the current fiber's thread context, so the calling thread
         // decides where callbacks run.
-        listener = new TcpSocketListener((HttpLogger?)null, null, false, true, false, false, Fiber.Current.ThreadContext, null, null);
+        listener = new TcpSocketListener(null, null, false, true, false, false, Fiber.Current.ThreadContext, null, null);
         // Only the first address of the range is registered, even when the range yields several.
         foreach (var address in IPListenerRangeUtility.GetAddresses(listenerRange).Take(1))
         {

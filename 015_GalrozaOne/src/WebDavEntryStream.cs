@@ -19,7 +19,7 @@ internal class WebDavEntryStream : EntryStream
     /// A null stream goes to the base class; reads go through InnerStream instead.
     /// </summary>
     public WebDavEntryStream(EntryPath path, DateTime date, EntryForkID forkId, string name = null, Type entryType = null)
-        : base((Stream)null, path, date, forkId, name, entryType)
+        : base(null, path, date, forkId, name, entryType)
     {
     }
 

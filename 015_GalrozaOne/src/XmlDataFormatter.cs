@@ -154,7 +154,7 @@ internal sealed class XmlDataFormatter : IDataFormatter
         // collections are written; a collection of one item reads back as a single value.
         foreach (var deserializedElement in deserializedElements.GroupBy(kv => kv.Key))
         {
-            var values = deserializedElement.Select(kv => (object?)kv.Value).ToArray();
+            var values = deserializedElement.Select(kv => kv.Value).ToArray();
             if (values.Length == 1)
                 dictionary[deserializedElement.Key] = values[0];
             else

@@ -20,9 +20,9 @@ namespace GalrozaOne.Aspect
         public void Advise(WeavingContext context)
         {
             var disposeMethod = typeof(IDisposable).GetMethod(nameof(IDisposable.Dispose));
-            context.TypeWeaver.After(disposeMethod, (Action<object>)DisposeSurrogate, WeaverAddFlags.OnSuccess);
+            context.TypeWeaver.After(disposeMethod, DisposeSurrogate, WeaverAddFlags.OnSuccess);
             if (!PlatformProvider.TestEnvironment)
-                context.TypeWeaver.AfterFinalizer((Action<object>)FinalizeSurrogate, WeaverAddFlags.OnSuccess);
+                context.TypeWeaver.AfterFinalizer(FinalizeSurrogate, WeaverAddFlags.OnSuccess);
         }
 
         /// <summary>

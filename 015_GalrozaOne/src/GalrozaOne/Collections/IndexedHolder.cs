@@ -20,7 +20,7 @@ public class IndexedHolder<TIndex, TValue> : Indexed<TIndex, TValue>
     }
 
     /// <inheritdoc />
-    public override object Get(object index) => Setter == null ? (object)_value : base.Get(index);
+    public override object Get(object index) => Setter == null ? _value : base.Get(index);
 
     /// <inheritdoc />
     public override void Set(object index, object value)

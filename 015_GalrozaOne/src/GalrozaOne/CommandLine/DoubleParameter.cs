@@ -11,7 +11,7 @@ namespace GalrozaOne.CommandLine
         {
             // The default is taken as a long and widened, so a fractional default cannot be
             // supplied.
-            Value = defaultValue != null ? (double)defaultValue : (double?)null;
+            Value = defaultValue != null ? (double)defaultValue : null;
         }
 
         public double? Value

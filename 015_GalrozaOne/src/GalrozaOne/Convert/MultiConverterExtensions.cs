@@ -78,7 +78,7 @@ namespace GalrozaOne.Convert
             // Goes through the overload with an explicit type, so a null source takes
             // MultiConverter's null path. Boxing a Nullable value that has a value yields the
             // underlying value, which the nullable unwrapping then handles.
-            return TryConvert(converter, (object)source, typeof(TSource), out target);
+            return TryConvert(converter, source, typeof(TSource), out target);
         }
 
         /// <summary>

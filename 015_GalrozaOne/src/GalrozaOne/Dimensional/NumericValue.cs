@@ -337,7 +337,7 @@ namespace GalrozaOne.Dimensional
         /// <returns>
         /// A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.
         /// </returns>
-        public override int GetHashCode() => ((object)Value).GetHashCode();
+        public override int GetHashCode() => Value.GetHashCode();
 
         /// <inheritdoc />
         int IComparable.CompareTo(object? a) => CompareTo(a as NumericValue<TValue>);

@@ -407,7 +407,7 @@ public abstract class Value : IFormattable, IEquatable<Value>
     /// <returns></returns>
     /// <exception cref="FormatException">Unknown format for a Value</exception>
     public static Value FromString(string literalValue, string? literalDimension)
-        => (Value?)DecimalValue.TryParse((object)literalValue, literalDimension) ??
+        => (Value?)DecimalValue.TryParse(literalValue, literalDimension) ??
             LiteralValue.TryParse(literalValue, literalDimension) ??
             throw new FormatException("Unknown format for a Value");
 

@@ -115,7 +115,7 @@ namespace GalrozaOne.Drawing
         /// toward zero.
         /// </summary>
         private static int Blend(int a, double aWeight, int b, double bWeight) 
-            => (int)((((double)a) * aWeight + b * bWeight) / (aWeight + bWeight));
+            => (int)((a * aWeight + b * bWeight) / (aWeight + bWeight));
 
         /// <summary>
         /// Perceived brightness in the range 0 to 255. The weights add up to 1, so white gives
@@ -433,7 +433,7 @@ namespace GalrozaOne.Drawing
             if (s.Length == 4)
                 return (byte.Parse(s[0]), byte.Parse(s[1]), byte.Parse(s[2]), byte.Parse(s[3]));
             if (s.Length == 3)
-                return ((byte)255, byte.Parse(s[0]), byte.Parse(s[1]), byte.Parse(s[2]));
+                return (255, byte.Parse(s[0]), byte.Parse(s[1]), byte.Parse(s[2]));
             return null;
         }
 
@@ -461,7 +461,7 @@ namespace GalrozaOne.Drawing
                     (byte)(byte.Parse(a.Substring(3, 1), System.Globalization.NumberStyles.HexNumber) * 0x11));
             // expanded rgb
             case 3:
-                return ((byte)255,
+                return (255,
                     (byte)(byte.Parse(a.Substring(0, 1), System.Globalization.NumberStyles.HexNumber) * 0x11),
                     (byte)(byte.Parse(a.Substring(1, 1), System.Globalization.NumberStyles.HexNumber) * 0x11),
                     (byte)(byte.Parse(a.Substring(2, 1), System.Globalization.NumberStyles.HexNumber) * 0x11));
@@ -484,7 +484,7 @@ namespace GalrozaOne.Drawing
             switch (s.Length)
             {
             case 3:
-                return ((byte)255, s[0], s[1], s[2]);
+                return (255, s[0], s[1], s[2]);
             case 4:
                 return (s[0], s[1], s[2], s[3]);
             default:

@@ -16,7 +16,7 @@ namespace GalrozaOne.Language
         /// The predicate sees the text read so far; a leading quote rejects, and trailing
         /// whitespace ends the word.
         /// </summary>
-        public static readonly Token NonSpacedText = new StringToken(s => s.StartsWith("\"") ? null : (bool?)!char.IsWhiteSpace(s[s.Length - 1])).CaptureAs();
+        public static readonly Token NonSpacedText = new StringToken(s => s.StartsWith("\"") ? null : !char.IsWhiteSpace(s[s.Length - 1])).CaptureAs();
         /// <summary>
         /// Reads an opening quote, captures everything until a closing quote appears, then consumes
         /// that quote.
@@ -26,8 +26,8 @@ namespace GalrozaOne.Language
         /// <summary>
         /// Accepts exactly one digit; a second character always fails.
         /// </summary>
-        public static readonly Token Digit = new StringToken(s => s.Length > 1 ? false : (char.IsDigit(s[0]) ? true : (bool?)null));
-        public static readonly Token Integer = new StringToken(s => { var c = s.Last(); return char.IsWhiteSpace(c) ? false : (char.IsDigit(c) ? true : (bool?)null); });
+        public static readonly Token Digit = new StringToken(s => s.Length > 1 ? false : (char.IsDigit(s[0]) ? true : null));
+        public static readonly Token Integer = new StringToken(s => { var c = s.Last(); return char.IsWhiteSpace(c) ? false : (char.IsDigit(c) ? true : null); });
         public static readonly Token RequiredWhitespace = new WhitespaceToken();
         public static readonly Token OptionalWhitespace = new WhitespaceToken(false);
         public static readonly Token N = Nothing;
@@ -69,11 +69,11 @@ namespace GalrozaOne.Language
         }
 
         public static Token operator &(Token a, Token b) => a.CreateAndToken(b);
-        public static Token operator &(Token a, string b) => a & (Token)new StringToken(b);
-        public static Token operator &(Token a, Func<string, bool?> b) => a & (Token)new StringToken(b);
+        public static Token operator &(Token a, string b) => a & new StringToken(b);
+        public static Token operator &(Token a, Func<string, bool?> b) => a & new StringToken(b);
         public static Token operator |(Token a, Token b) => a.CreateOrToken(b);
-        public static Token operator |(Token a, string b) => a | (Token)new StringToken(b);
-        public static Token operator |(Token a, Func<string, bool?> b) => a | (Token)new StringToken(b);
+        public static Token operator |(Token a, string b) => a | new StringToken(b);
+        public static Token operator |(Token a, Func<string, bool?> b) => a | new StringToken(b);
         public static Token operator ^(Token a, string key) => new CaptureToken(a, key);
         /// <summary>
         /// Both comparison operators of a pair must be declared in C#, so &lt; and &lt;= exist only

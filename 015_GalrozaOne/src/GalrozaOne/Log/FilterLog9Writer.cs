@@ -43,9 +43,9 @@ public class FilterLog9Writer : ILog9Writer, IAutoDisposable
         // Ignore is applied before keep, so an event under both lists is dropped; a null list
         // disables that filter, while an empty keep list drops everything.
         if (_ignore != null)
-            entries = entries.Where(a => _ignore.All(e => !((Log9EventID)a.Event).IsSameOrDescendantOf(e)));
+            entries = entries.Where(a => _ignore.All(e => !a.Event.IsSameOrDescendantOf(e)));
         if (_keep != null)
-            entries = entries.Where(a => _keep.Any(e => ((Log9EventID)a.Event).IsSameOrDescendantOf(e)));
+            entries = entries.Where(a => _keep.Any(e => a.Event.IsSameOrDescendantOf(e)));
         _log9Writer.Write(entries);
     }
 

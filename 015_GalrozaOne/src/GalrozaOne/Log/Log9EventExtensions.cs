@@ -106,7 +106,7 @@ namespace GalrozaOne.Log
         /// </param>
         public static TLog9Event WithExternalAlias<TLog9Event>(this TLog9Event log9Event, string alias, string? target = null) where TLog9Event : Log9Event
         {
-            ((Log9Event)log9Event).AddAlias(alias, target);
+            log9Event.AddAlias(alias, target);
             return log9Event;
         }
 

@@ -251,7 +251,7 @@ namespace GalrozaOne.Log
         /// <param name="level">The level.</param>
         /// <param name="formattableString">The format.</param>
         public static void WriteFormat(this Log9EventDescriptor @event, Log9Level level, FormattableString formattableString)
-            => Log9.Write(new Log9Entry((Log9Event)@event, level, @event.Kind, Log9Group.Current, new FormattedLiteralValue(formattableString.Format, formattableString.GetArguments())));
+            => Log9.Write(new Log9Entry(@event, level, @event.Kind, Log9Group.Current, new FormattedLiteralValue(formattableString.Format, formattableString.GetArguments())));
 
         /// <summary>
         /// Writes a table. Pads columns with white spaces.

@@ -74,7 +74,7 @@ namespace GalrozaOne.Security
         /// Returns an enumerator that iterates through the collection.
         /// </summary>
         /// <returns>A <see cref="T:System.Collections.Generic.IEnumerator`1" /> that can be used to iterate through the collection.</returns>
-        public IEnumerator<char> GetEnumerator() => ((IEnumerable)ExposedString).Cast<char>().GetEnumerator();
+        public IEnumerator<char> GetEnumerator() => ExposedString.Cast<char>().GetEnumerator();
 
         /// <summary>
         /// Returns an enumerator that iterates through a collection.

@@ -39,7 +39,7 @@ public static class AbortUtility
         if (duration == null)
             return null;
         // The end time is fixed once, when the delegate is created, not when it is first called.
-        var endTime = duration == null ? (DateTime?)null : GalrozaOne.Time.Now.DateTimeUtc + duration;
+        var endTime = duration == null ? null : GalrozaOne.Time.Now.DateTimeUtc + duration;
         return () =>
         {
             // The clock is read on every call, so the same delegate starts returning a stop

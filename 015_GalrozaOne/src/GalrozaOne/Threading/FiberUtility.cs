@@ -38,7 +38,7 @@ namespace GalrozaOne.Threading
             // first check, and the sequence ends with no items.
             for (var threadIndex = 0; threadIndex < maxThreads; threadIndex++)
             {
-                var fiber = Fiber.Start("//#" + (threadIndex + 1), (Action<int>)Process, UnitsUtility.KiB(16));
+                var fiber = Fiber.Start("//#" + (threadIndex + 1), Process, UnitsUtility.KiB(16));
                 fibers.Add(fiber);
                 fiber.Exit += delegate
                 {

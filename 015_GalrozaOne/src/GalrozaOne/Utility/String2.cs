@@ -103,7 +103,7 @@ public static class String2
     /// <exception cref="System.FormatException"></exception>
     public static string Format(this string format, Dictionary<string, object?> parameters)
     {
-        return format.Format((IDictionary<string, object?>)parameters, null);
+        return format.Format(parameters, null);
     }
 
     /// <summary>

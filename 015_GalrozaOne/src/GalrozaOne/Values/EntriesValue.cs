@@ -12,7 +12,7 @@ namespace GalrozaOne.Values;
 public partial class EntriesValue : NumericValue<long>
 {
     /// <inheritdoc />
-    public override decimal DecimalValue => (decimal)Value;
+    public override decimal DecimalValue => Value;
 
     /// <summary>
     /// Converts a <see cref="long"/> to a <see cref="EntriesValue"/>

@@ -9,7 +9,7 @@ namespace GalrozaOne.Utility
     /// <summary>
     /// Extensions that are globally available
     /// </summary>
-    public static partial class StringExtensions2
+    public static partial class StringProtectionExtensions
     {
         /// <summary>
         /// Reads data from a Base32 string, which is then unprotected:
@@ -80,8 +80,7 @@ namespace GalrozaOne.Utility
                         break;
                     characters.Add(c);
                 }
-                var secureString = new string(characters.ToArray()).ToSecureString();
-                return secureString;
+                return new string(characters.ToArray()).ToSecureString();
             }
         }
 

@@ -470,7 +470,7 @@ namespace GalrozaOne.Agent.Configuration
         {
             // Decrypts with the account's data key when an account is loaded; without one, no data
             // key is passed.
-            return Utility.StringExtensions2.Unprotect(protectedData, null, CoreAccount?.DataKey);
+            return Utility.StringProtectionExtensions.Unprotect(protectedData, null, CoreAccount?.DataKey);
         }
         public ProtectedNetworkCredential Protect(NetworkCredential networkCredential)
         {

@@ -30,7 +30,7 @@ public class PemSerializer
     /// </exception>
     public IEnumerable<(string Marker, ReadOnlyMemory<byte> Content, ImmutableArray<string> Headers)> Read(TextReader reader, bool throwException = true)
     {
-        foreach (var pemText in Io(reader, throwException))
+        foreach (var pemText in PemBlocks(reader, throwException))
         {
             var marker = pemText.Marker;
             // Only lines inside a BEGIN/END pair carry a marker, and only those are
@@ -40,7 +40,7 @@ public class PemSerializer
         }
     }
 
-    private static IEnumerable<(string Marker, ImmutableArray<string> Headers)> Io(TextReader reader, bool throwException)
+    private static IEnumerable<(string Marker, ImmutableArray<string> Headers)> PemBlocks(TextReader reader, bool throwException)
     {
         string currentMarker = null;
         var lines = new List<string>();
