@@ -13,10 +13,10 @@ sealed class MemberPair<T0, T1>
 	private readonly T1 _memberValue;
 
 	[DebuggerHidden]
-	public MemberPair(T0 tup0, T1 tup1)
+	public MemberPair(T0 member, T1 memberValue)
 	{
-		_member = tup0;
-		_memberValue = tup1;
+		_member = member;
+		_memberValue = memberValue;
 	}
 
 	public T0 GetMember()

@@ -61,9 +61,9 @@ sealed class SocketMessage : IMessage, IDisposable, IAutoDisposable
         _socket = socket;
         // One value of 300 sets both the linger time in seconds and the stream timeouts in
         // milliseconds (300 * 1000 = 300000, five minutes).
-        int num = 300;
-        int timeout = num * 1000;
-        _socket.LingerState = new LingerOption(enable: true, num);
+        int lingerSeconds = 300;
+        int timeout = lingerSeconds * 1000;
+        _socket.LingerState = new LingerOption(enable: true, lingerSeconds);
         _stream = new SafeNetworkStream(socket, false)
         {
             ReadTimeout = timeout,

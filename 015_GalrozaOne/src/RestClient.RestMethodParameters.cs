@@ -89,9 +89,9 @@ sealed class RestParameterBuilder
             isNonDefaultValue = false;
             return false;
         }
-        object item2 = item.Item2;
-        item2 = Formatter(name, item2);
-        isNonDefaultValue = !item2.SafeEquals(item.Item1.GetDefaultValue());
+        object value = item.Item2;
+        value = Formatter(name, value);
+        isNonDefaultValue = !value.SafeEquals(item.Item1.GetDefaultValue());
         // Marked before conversion, so a parameter counts as used even if converting it throws.
         _usedParameters.Add(name);
         Type directOrNullable = item.Item1.ParameterType.GetDirectOrNullable();
@@ -100,31 +100,31 @@ sealed class RestParameterBuilder
         if (Method.GetParameterType(name) == RestMethodParameterType.PathPart
             && (directOrNullable == typeof(string[]) || directOrNullable == typeof(EntryPath) || directOrNullable == typeof(IReadOnlyList<string>) || directOrNullable == typeof(System.Collections.Immutable.ImmutableArray<string>)))
         {
-            if (item2 is EntryPath entryPath)
+            if (value is EntryPath entryPath)
             {
                 literal = LiteralParameter.FromPath(EscapeParts(entryPath.Parts));
             }
             else
             {
-                literal = LiteralParameter.FromPath(EscapeParts((IEnumerable<string>)item2));
+                literal = LiteralParameter.FromPath(EscapeParts((IEnumerable<string>)value));
             }
         }
-        else if (item2 == null)
+        else if (value == null)
         {
             literal = "null";
         }
         else if (directOrNullable.IsEnum)
         {
-            literal = EnumUtility.ToString(item2, directOrNullable, EnumMapping.DataContract);
+            literal = EnumUtility.ToString(value, directOrNullable, EnumMapping.DataContract);
         }
         else if ((!directOrNullable.IsClass || directOrNullable == typeof(string) || typeof(IFormattable).IsAssignableFrom(directOrNullable))
             && !typeof(ILiteralParameter).IsAssignableFrom(directOrNullable))
         {
-            literal = item2;
+            literal = value;
         }
         else
         {
-            literal = RestMethod.ToLiteral(item2, null);
+            literal = RestMethod.ToLiteral(value, null);
         }
         // Dates with no format use round-trip "o", giving invariant ISO 8601 output.
         if ((literal is DateTime || literal is DateTimeOffset) && format.IsNullOrEmpty())
