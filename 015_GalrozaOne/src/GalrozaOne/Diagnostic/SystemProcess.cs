@@ -101,8 +101,7 @@ public abstract class SystemProcess
 		// instead of throwing.
 		try
 		{
-			var p = Process.GetProcessById(ID);
-			return p;
+			return Process.GetProcessById(ID);
 		}
 		catch
 		{

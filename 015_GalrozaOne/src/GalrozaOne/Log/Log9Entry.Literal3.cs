@@ -149,10 +149,8 @@ public partial class Log9Entry
         {
             var literal = _literal;
             var stringLength = literal.Length;
-            var offsetAndLength = range.GetOffsetAndLength(stringLength);
-            (var offset, var length) = offsetAndLength;
-            var resultStr = literal.Substring(offset, length);
-            return resultStr;
+            (var offset, var length) = range.GetOffsetAndLength(stringLength);
+            return literal.Substring(offset, length);
         }
     }
 }

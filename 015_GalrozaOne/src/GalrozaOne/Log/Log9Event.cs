@@ -253,8 +253,7 @@ public class Log9Event : Log9EventID
 
     private static TLog9Event Create<TLog9Event>(IEnumerable<int> id, Func<IEnumerable<int>, TLog9Event> constructor) where TLog9Event : Log9Event
     {
-        var log9Event = constructor(id);
-        return log9Event;
+        return constructor(id);
     }
 
     /// <summary>

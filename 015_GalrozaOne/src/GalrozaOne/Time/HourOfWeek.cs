@@ -92,15 +92,13 @@ private readonly long ticksOfWeek;
         // The sum may pass the end of the week or go below zero; the private constructor wraps it
         // back into the week.
         TimeSpan ticksOfDay = hourOfWeek.ToTimeSpan() + timeSpan;
-        var result = new HourOfWeek(ticksOfDay.Ticks);
-        return result;
+        return new HourOfWeek(ticksOfDay.Ticks);
     }
 
     public static HourOfWeek operator -(HourOfWeek hourOfWeek, TimeSpan timeSpan)
     {
         TimeSpan ticksOfDay = hourOfWeek.ToTimeSpan() - timeSpan;
-        var result = new HourOfWeek(ticksOfDay.Ticks);
-        return result;
+        return new HourOfWeek(ticksOfDay.Ticks);
     }
 
     public static bool operator ==(HourOfWeek a, HourOfWeek b)

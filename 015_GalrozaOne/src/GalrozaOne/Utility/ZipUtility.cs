@@ -42,7 +42,7 @@ public static class ZipUtility
                     {
                         // Decompresses for real instead of trusting the declared sizes, since the
                         // headers can understate them.
-                        sizeRead = zipStream.Read(buffer, 0, 1024);
+                        sizeRead = zipStream.Read(buffer, 0, buffer.Length);
                         entrySizeRead += sizeRead;
                         totalSizeRead += sizeRead;
                         // Checked on every chunk, so a high-ratio entry stops early; a zero

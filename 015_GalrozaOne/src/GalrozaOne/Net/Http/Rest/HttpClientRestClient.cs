@@ -130,8 +130,7 @@ public class HttpClientRestClient : IMethodAdvice
             if (resultType != typeof(void))
             {
                 var result = GetHttpVariables(response);
-                var value = RestClient.GetResult(GetResponseBytes(response), result, response["Content-Type"], resultType);
-                return value;
+                return RestClient.GetResult(GetResponseBytes(response), result, response["Content-Type"], resultType);
             }
         }
         catch (HttpProtocolException e)
