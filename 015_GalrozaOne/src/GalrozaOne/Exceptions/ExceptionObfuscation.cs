@@ -21,7 +21,7 @@ namespace GalrozaOne.Exceptions
         /// <param name="exception"></param>
         /// <returns></returns>
         public static string ToObfuscatedString(this Exception exception) =>
-            exception.ToDisplayString(ExceptionExtensions.ObfusactedBacktrace).ToObfuscatedString();
+            exception.ToDisplayString(ExceptionExtensions.ObfuscatedBacktrace).ToObfuscatedString();
 
         /// <summary>
         /// Gets this exception as an obfuscated string

@@ -20,7 +20,7 @@ namespace GalrozaOne.Utility
         ///     Stack frames skipped by <see cref="ToDisplayString"/> when called through ExceptionObfuscation.ToObfuscatedString:
         ///     ToDisplayString itself and ToObfuscatedString, so the trace starts at the caller
         /// </summary>
-        public const int ObfusactedBacktrace = 2;
+        public const int ObfuscatedBacktrace = 2;
 
         /// <summary>
         ///     Preserves exception stack trace

@@ -64,14 +64,14 @@ public class StringEscaping
     public static readonly StringEscaping UrlQuery;
 
     /// <summary>
-    /// The URL unreserved characters
+    /// The characters that URLs must escape
     /// </summary>
-    private static string? s_urlUnreservedChars;
+    private static string? s_urlMustEscapeChars;
 
     /// <summary>
-    /// The URL query branch unreserved characters
+    /// The characters that URL queries must escape
     /// </summary>
-    private static string? s_urlQueryUnreservedChars;
+    private static string? s_urlQueryMustEscapeChars;
 
     /// <summary>
     /// Initializes the <see cref="StringEscaping"/> class.
@@ -110,8 +110,8 @@ public class StringEscaping
             escapeHexPrefix: "x", escapeHexSuffix: ";");
         // The empty hex prefix produces %HH. Since there is no Unicode prefix, each escaped char
         // is written byte by byte as UTF-8.
-        Url = new StringEscaping('%', escapeControls: true, mustEscape: MakeUrlUnreservedChars(), escapeHexPrefix: "");
-        UrlQuery = new StringEscaping('%', escapeControls: true, mustEscape: MakeUrlQueryUnreservedChars(), escapeHexPrefix: "");
+        Url = new StringEscaping('%', escapeControls: true, mustEscape: MakeUrlMustEscapeChars(), escapeHexPrefix: "");
+        UrlQuery = new StringEscaping('%', escapeControls: true, mustEscape: MakeUrlQueryMustEscapeChars(), escapeHexPrefix: "");
     }
 
     /// <summary>
@@ -205,21 +205,21 @@ public class StringEscaping
     public string? EscapeHexSuffix => _escapeHexSuffix;
 
     /// <summary>
-    /// Makes the unescaped URL chars.
+    /// Makes the chars that URLs must escape.
     /// </summary>
     /// <returns></returns>
-    private static string MakeUrlUnreservedChars()
+    private static string MakeUrlMustEscapeChars()
     {
         // The string is built once and cached for later calls.
-        return s_urlUnreservedChars ?? (s_urlUnreservedChars = MakeUrlEscapedChars(false));
+        return s_urlMustEscapeChars ?? (s_urlMustEscapeChars = BuildUrlMustEscapeChars(false));
     }
 
     /// <summary>
-    /// Makes the URL query branch chars.
+    /// Builds the chars that URLs, or with queryUnreserved URL queries, must escape.
     /// </summary>
     /// <param name="queryUnreserved">if set to <c>true</c> [query].</param>
     /// <returns></returns>
-    private static string MakeUrlEscapedChars(bool queryUnreserved)
+    private static string BuildUrlMustEscapeChars(bool queryUnreserved)
     {
         // RFC 2396 / 3986
         var chars = new StringBuilder();
@@ -255,12 +255,12 @@ public class StringEscaping
     }
 
     /// <summary>
-    /// Makes the URL branch unreserved characters.
+    /// Makes the chars that URL queries must escape.
     /// </summary>
     /// <returns></returns>
-    private static string MakeUrlQueryUnreservedChars()
+    private static string MakeUrlQueryMustEscapeChars()
     {
-        return s_urlQueryUnreservedChars ?? (s_urlQueryUnreservedChars = MakeUrlEscapedChars(true));
+        return s_urlQueryMustEscapeChars ?? (s_urlQueryMustEscapeChars = BuildUrlMustEscapeChars(true));
     }
 
     /// <summary>
