@@ -20,9 +20,7 @@ internal sealed class ConcatenatedStream : SparseStream
 	public ConcatenatedStream(IEnumerable<EntryPath> paths, IFileSystem9 fileSystem)
 	{
 		this.fileSystem = fileSystem ?? UnifiedFileSystem9.Local;
-		List<Segment> list = new List<Segment>();
-		list.AddRange(paths.Select(CreateSegment));
-		segments = list;
+		segments = paths.Select(CreateSegment).ToList();
 		// Every file needs a known main data fork length, because offsets and total length are
 		// computed from it up front.
 		if (segments.Any(segment => segment.Version?.Size?.MainDataForkLength == null))

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GalrozaOne.Utility;
 
-static class FilterFactory
+static class PathPartsFactory
 {
    public static readonly ILookupTable Empty = new EmptyIndexedCollection();
 
@@ -15,9 +15,7 @@ static class FilterFactory
     {
         if (start == 0)
         {
-            int? d = count;
-            int e = source.GetCount();
-            if (d.GetValueOrDefault() == e & d.HasValue)
+            if (count == source.GetCount())
             {
                 return source;
             }
@@ -61,9 +59,7 @@ static class FilterFactory
 
     public static ILookupTable FromSequence(IEnumerable<string> values)
     {
-        List<string> list = new List<string>();
-        list.AddRange(values);
-        return Create(new ReadOnlyListWrapper<string>(list));
+        return Create(new ReadOnlyListWrapper<string>(new List<string>(values)));
     }
 
     /// <summary>

@@ -18,30 +18,30 @@ internal abstract class NotifyingFiber : Fiber
 
     private void AddExitHandler(EventHandler handler)
     {
-        EventHandler eventHandler;
+        EventHandler previous;
         EventHandler current = exitHandlers;
         // Lock-free combine: retry until no other thread replaced the handler list between the
         // read and the swap.
         do
         {
-            eventHandler = current;
-            EventHandler value = (EventHandler)Delegate.Combine(eventHandler, handler);
-            current = Interlocked.CompareExchange(ref exitHandlers, value, eventHandler);
+            previous = current;
+            EventHandler updated = (EventHandler)Delegate.Combine(previous, handler);
+            current = Interlocked.CompareExchange(ref exitHandlers, updated, previous);
         }
-        while (current != eventHandler);
+        while (current != previous);
     }
 
     private void RemoveExitHandler(EventHandler handler)
     {
-        EventHandler eventHandler;
+        EventHandler previous;
         EventHandler current = exitHandlers;
         do
         {
-            eventHandler = current;
-            EventHandler value = (EventHandler)Delegate.Remove(eventHandler, handler);
-            current = Interlocked.CompareExchange(ref exitHandlers, value, eventHandler);
+            previous = current;
+            EventHandler updated = (EventHandler)Delegate.Remove(previous, handler);
+            current = Interlocked.CompareExchange(ref exitHandlers, updated, previous);
         }
-        while (current != eventHandler);
+        while (current != previous);
     }
 
     public override event EventHandler? Exit

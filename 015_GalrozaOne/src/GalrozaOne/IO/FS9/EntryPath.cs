@@ -118,17 +118,17 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
     /// An empty path, absolute (the root) or relative.
     /// </summary>
     protected EntryPath(bool isAbsolute)
-        : this(isAbsolute, FilterFactory.Empty)
+        : this(isAbsolute, PathPartsFactory.Empty)
     {
     }
 
     protected EntryPath(bool isAbsolute, ReadOnlySpan<string> parts)
-        : this(isAbsolute, FilterFactory.FromStrings(parts))
+        : this(isAbsolute, PathPartsFactory.FromStrings(parts))
     {
     }
 
     protected EntryPath(bool isAbsolute, IEnumerable<string> parts)
-        : this(isAbsolute, FilterFactory.FromSequence(parts))
+        : this(isAbsolute, PathPartsFactory.FromSequence(parts))
     {
     }
 
@@ -136,7 +136,7 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
     /// A path made of a first part (the host, for an absolute path) and the following parts.
     /// </summary>
     protected EntryPath(bool isAbsolute, string? firstPart, string[] parts)
-        : this(isAbsolute, firstPart is null ? FilterFactory.FromStrings(parts) : FilterFactory.FromPrefixAndParts(firstPart, parts))
+        : this(isAbsolute, firstPart is null ? PathPartsFactory.FromStrings(parts) : PathPartsFactory.FromPrefixAndParts(firstPart, parts))
     {
     }
 
@@ -169,7 +169,7 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
     /// only a path that starts at the first part keeps being absolute.
     /// </summary>
     private EntryPath(EntryPath entryPath, int startIndex, int length)
-        : this(entryPath.IsAbsolute && startIndex == 0, FilterFactory.Wrap(entryPath._parts, startIndex, length))
+        : this(entryPath.IsAbsolute && startIndex == 0, PathPartsFactory.Wrap(entryPath._parts, startIndex, length))
     {
     }
 
@@ -178,7 +178,7 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
         if (uri is null)
         {
             IsAbsolute = true;
-            _parts = FilterFactory.Empty;
+            _parts = PathPartsFactory.Empty;
             return;
         }
         if (uri.IsAbsoluteUri)
@@ -207,14 +207,14 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
             if (!uri.Query.IsNullOrEmpty())
                 parts[^1] += uri.Query;
             IsAbsolute = true;
-            _parts = FilterFactory.FromSequence(parts);
+            _parts = PathPartsFactory.FromSequence(parts);
             return;
         }
         // A relative URI is split as it stands, without unescaping; FromLiteralParameter unescapes
         // before it gets here.
         var relativeParts = uri.ToString().Split(HostSeparator, StringSplitOptions.RemoveEmptyEntries);
         IsAbsolute = false;
-        _parts = FilterFactory.FromStrings(relativeParts.AsSpan());
+        _parts = PathPartsFactory.FromStrings(relativeParts.AsSpan());
     }
 
     /// <summary>
@@ -262,7 +262,7 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
     /// Gets empty entry path (no parts).
     /// </summary>
     [DataMember(Name = "Parts")]
-    public IEnumerable<string> Parts { get => YieldParts(); init => _parts = FilterFactory.FromSequence(value); }
+    public IEnumerable<string> Parts { get => YieldParts(); init => _parts = PathPartsFactory.FromSequence(value); }
 
     /// <summary>
     /// Parts count
@@ -513,7 +513,7 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
     {
         // The appended part is not checked here; ".." is only rejected when converting to a
         // platform string, by CheckPart.
-        return new EntryPath(IsAbsolute, FilterFactory.Narrow(_parts, appendedPart));
+        return new EntryPath(IsAbsolute, PathPartsFactory.Narrow(_parts, appendedPart));
     }
 
     /// <summary>
@@ -521,7 +521,7 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
     /// </summary>
     public static EntryPath operator /(EntryPath path, IEnumerable<string> appendedParts)
     {
-        return Catenate(path, FilterFactory.FromSequence(appendedParts));
+        return Catenate(path, PathPartsFactory.FromSequence(appendedParts));
     }
 
     /// <summary>
@@ -531,7 +531,7 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
     {
         if (parts.GetCount() == 0)
             return this;
-        return new EntryPath(IsAbsolute, FilterFactory.Combine(_parts, parts));
+        return new EntryPath(IsAbsolute, PathPartsFactory.Combine(_parts, parts));
     }
 
     /// <summary>
