@@ -449,7 +449,7 @@ public static class StringExtensions
     /// <returns></returns>
     public static IEnumerable<string> Split(this string value, string separator) => Split(value, separator, int.MaxValue);
 
-    private static IReadOnlyList<QueryParameter2>? GetUriQueryParameters(this string query)
+    private static IReadOnlyList<QueryParameter>? GetUriQueryParameters(this string query)
     {
         if (query == null) return null;
         // Only one leading '?' is removed, so a query with or without its marker parses the same.
@@ -460,14 +460,14 @@ public static class StringExtensions
         // Values are neither URL-decoded nor encoded; splitting is on the raw text, and '=' is
         // taken at its first occurrence only.
         var parameters = query.Split('&')
-            .Select(QueryParameter2.Parse).ToArray();
+            .Select(QueryParameter.Parse).ToArray();
         return parameters;
     }
 
-    private static string GetUriQueryString(IEnumerable<QueryParameter2> uriQueryParameters) =>
+    private static string GetUriQueryString(IEnumerable<QueryParameter> uriQueryParameters) =>
         string.Join("&", uriQueryParameters.Select(qp => qp.ToString()));
 
-    private static QueryParameter2? GetUriQueryParameter(this IEnumerable<QueryParameter2> uriQueryParameters, string parameter, bool ignoreCase)
+    private static QueryParameter? GetUriQueryParameter(this IEnumerable<QueryParameter> uriQueryParameters, string parameter, bool ignoreCase)
         => uriQueryParameters.FirstOrDefault(qp => qp.MatchesName(parameter, ignoreCase));
 
     /// <summary>
@@ -517,7 +517,7 @@ public static class StringExtensions
         // Only the first matching name is updated; later duplicates stay as they were. A new
         // parameter is appended at the end so existing order is preserved.
         if (setQueryParameter == null)
-            uriQueryParameters.Add(new QueryParameter2(parameter, value));
+            uriQueryParameters.Add(new QueryParameter(parameter, value));
         else
             setQueryParameter.SetValue(value);
         return GetUriQueryString(uriQueryParameters);
@@ -1076,12 +1076,12 @@ public static class StringExtensions
     public static bool IsNullOrEmpty(this SecureString? value) =>
         value == null || value.Length == 0;
 
-    private sealed class QueryParameter2
+    private sealed class QueryParameter
     {
         private readonly string _name;
         private string? _value;
 
-        public QueryParameter2(string name, string? value)
+        public QueryParameter(string name, string? value)
         {
             _name = name;
             SetValue(value);
@@ -1096,14 +1096,14 @@ public static class StringExtensions
         public bool MatchesName(string name, bool ignoreCase) =>
             string.Equals(GetName(), name, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
 
-        public static QueryParameter2? Parse(string? parameter)
+        public static QueryParameter? Parse(string? parameter)
         {
             if (parameter == null)
                 return null;
             var index = parameter.IndexOf('=');
             if (index >= 0)
-                return new QueryParameter2(parameter.Substring(0, index), parameter.Substring(index + 1));
-            return new QueryParameter2(parameter, null);
+                return new QueryParameter(parameter.Substring(0, index), parameter.Substring(index + 1));
+            return new QueryParameter(parameter, null);
         }
 
         public override string ToString()
