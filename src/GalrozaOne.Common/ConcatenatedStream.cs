@@ -20,21 +20,19 @@ internal sealed class ConcatenatedStream : SparseStream
 	public ConcatenatedStream(IEnumerable<EntryPath> paths, IFileSystem9 fileSystem)
 	{
 		this.fileSystem = fileSystem ?? UnifiedFileSystem9.Local;
-		List<Segment> list = new List<Segment>();
-		list.AddRange(paths.Select(CreateSegment));
-		segments = list;
+		segments = paths.Select(CreateSegment).ToList();
 		// Every file needs a known main data fork length, because offsets and total length are
 		// computed from it up front.
 		if (segments.Any(segment => segment.Version?.Size?.MainDataForkLength == null))
 		{
-			throw new FileSystem9Exception("Files must have length", segments.First().Path, (ValueLog9EventDescriptor<PathValue>)null);
+			throw new FileSystem9Exception("Files must have length", segments.First().Path, null);
 		}
 		long offset = 0L;
 		foreach (Segment segment in segments)
 		{
 			segment.Offset = offset;
 			// Example: lengths 10, 20, 5 give offsets 0, 10, 30 and a total of 35.
-			offset += segment.GetLength2();
+			offset += segment.GetLength();
 		}
 	}
 
@@ -43,7 +41,7 @@ internal sealed class ConcatenatedStream : SparseStream
 		for (int i = 0; i < segments.Count; i++)
 		{
 			Segment segment = segments[i];
-			long? segmentEnd = segment.Offset + segment.GetLength2();
+			long? segmentEnd = segment.Offset + segment.GetLength();
 			// The last segment also claims the position equal to its end, so a seek to the very
 			// end of the stream still finds a segment.
 			if (i == segments.Count - 1)
@@ -59,7 +57,7 @@ internal sealed class ConcatenatedStream : SparseStream
 				}
 				segment.Stream.Seek(position - segment.Offset.Value, SeekOrigin.Begin);
 				start = segment.Offset.Value;
-				end = segment.Offset.Value + segment.GetLength2();
+				end = segment.Offset.Value + segment.GetLength();
 				return segment.Stream;
 			}
 		}
@@ -84,7 +82,7 @@ internal sealed class ConcatenatedStream : SparseStream
 
 	protected override long? GetLength()
 	{
-		return segments.Sum(segment => segment.GetLength2());
+		return segments.Sum(segment => segment.GetLength());
 	}
 
 	private Segment CreateSegment(EntryPath path)
@@ -105,7 +103,7 @@ internal sealed class ConcatenatedStream : SparseStream
 
 		public long? Offset;
 
-		public long GetLength2()
+		public long GetLength()
 		{
 			return Version.Size.MainDataForkLength.Value;
 		}
