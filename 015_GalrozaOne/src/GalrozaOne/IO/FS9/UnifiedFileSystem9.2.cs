@@ -297,34 +297,34 @@ namespace GalrozaOne.IO.FS9
                 entryPath is { IsAbsolute: true, Length: 2 } ? Array.Empty<EntryVersionInformation>() : null;
             // Holders are merged in order. On equal LastWriteTimeUtc the version from the earlier
             // holder wins.
-            var results2 = entryStoredComponents.Aggregate(results, (current, csf) =>
-                GetVersionsOfComponent(entryPath, current, csf, access, transactionSource, identitySource));
+            var mergedVersions = entryStoredComponents.Aggregate(results, (current, holder) =>
+                GetVersionsOfComponent(entryPath, current, holder, access, transactionSource, identitySource));
 
-            return results2?.ToImmutableArray();
+            return mergedVersions?.ToImmutableArray();
         }
 
         [CanBeNull]
-        private static IEnumerable<EntryVersionInformation>? GetVersionsOfComponent(EntryPath entryPath, IEnumerable<EntryVersionInformation>? current, ComponentHolder csf,
+        private static IEnumerable<EntryVersionInformation>? GetVersionsOfComponent(EntryPath entryPath, IEnumerable<EntryVersionInformation>? current, ComponentHolder holder,
             EntryAccess access, TransactionSource? transactionSource, IdentitySource? identitySource)
         {
             // A component that returns no versions, while something has already been accumulated
             // and the holder carries VersionInformation, adds a single Deleted entry at that
             // version.
-            var a = csf.ComponentSystem?.GetVersions(entryPath, access, transactionSource, identitySource);
-            if (a == null)
-                if (current != null && csf.VersionInformation != null)
-                    a = ImmutableArray.Create(new EntryVersionInformation(csf.VersionInformation.Version, null, null, null, EntryVersionType.File, EntryVersionAttributes.None, EntryState.Deleted, null, EntryVersionInformationAttributes.None));
+            var componentVersions = holder.ComponentSystem?.GetVersions(entryPath, access, transactionSource, identitySource);
+            if (componentVersions == null)
+                if (current != null && holder.VersionInformation != null)
+                    componentVersions = ImmutableArray.Create(new EntryVersionInformation(holder.VersionInformation.Version, null, null, null, EntryVersionType.File, EntryVersionAttributes.None, EntryState.Deleted, null, EntryVersionInformationAttributes.None));
 
-            var r = MergeVersions(current, a);
-            if (r == null)
+            var merged = MergeVersions(current, componentVersions);
+            if (merged == null)
                 return null;
 
-            // When ReadIsEmpty() is true, the whole merged list is marked NestedContainer,
+            // When IsVirtual() is true, the whole merged list is marked NestedContainer,
             // including versions from earlier holders.
-            if (!csf.ReadIsEmpty())
-                return r;
+            if (!holder.IsVirtual())
+                return merged;
 
-            return ApplyNestedContainerAttribute(r, EntryVersionInformationAttributes.NestedContainer);
+            return ApplyNestedContainerAttribute(merged, EntryVersionInformationAttributes.NestedContainer);
         }
 
         /// <summary>
@@ -351,13 +351,13 @@ namespace GalrozaOne.IO.FS9
                 return versionInformations2;
             if (versionInformations2 == null)
                 return versionInformations;
-            var vil = versionInformations.ToList();
+            var versionList = versionInformations.ToList();
             // Null timestamps are compared as values too: a null in the first list drops every
             // null-timestamp entry of the second.
             var existingLastWriteTime =
-                new HashSet<DateTime?>(vil.Select(vi => vi.LastWriteTimeUtc));
+                new HashSet<DateTime?>(versionList.Select(vi => vi.LastWriteTimeUtc));
 
-            return vil.Concat(versionInformations2
+            return versionList.Concat(versionInformations2
                 .Where(csvi => !existingLastWriteTime.Contains(csvi.LastWriteTimeUtc)));
         }
 

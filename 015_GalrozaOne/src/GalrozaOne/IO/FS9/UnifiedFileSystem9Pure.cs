@@ -6,18 +6,16 @@ namespace GalrozaOne.IO.FS9
     {
         /// <summary>
         /// Pairs a component file system with an entry's version information and a flag for whether
-        /// the entry's sub-path is empty.
+        /// it was found inside a nested container (a virtual entry).
         /// </summary>
         private sealed class ComponentHolder : VersionComponent
         {
-            private readonly bool isEmpty;
+            private readonly bool isVirtual;
 
             public ComponentHolder(IComponentSystem9 componentSystem, bool isVirtual, EntryVersionInformation versionInformation)
             {
                 ComponentSystem = componentSystem;
-                // The isVirtual argument is stored as the empty flag, and Deconstruct hands it
-                // back under the same name.
-                isEmpty = isVirtual;
+                this.isVirtual = isVirtual;
                 VersionInformation = versionInformation;
             }
 
@@ -26,12 +24,12 @@ namespace GalrozaOne.IO.FS9
             /// </summary>
             public DateTime? ComponentDate => VersionInformation?.Version;
 
-            public bool ReadIsEmpty() => isEmpty;
+            public bool IsVirtual() => isVirtual;
 
             public void Deconstruct(out IComponentSystem9 componentSystem, out bool isVirtual, out EntryVersionInformation componentVersion)
             {
                 componentSystem = ComponentSystem;
-                isVirtual = ReadIsEmpty();
+                isVirtual = IsVirtual();
                 componentVersion = VersionInformation;
             }
         }
