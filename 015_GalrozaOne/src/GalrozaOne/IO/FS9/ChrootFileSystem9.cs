@@ -19,7 +19,7 @@ public class ChrootFileSystem9 : WrapperFileSystem9
     private readonly bool _absolute;
 
     // this identifier should identify the file system unambiguously
-    private readonly string _glocalIdentifier;
+    private readonly string _globalIdentifier;
     private readonly EntryPath _rootEntryPath;
 
     /// <inheritdoc />
@@ -29,7 +29,7 @@ public class ChrootFileSystem9 : WrapperFileSystem9
         _absolute = absolute;
         // Type name plus root URI keeps two chroots over different roots from claiming the same
         // entry group, while two chroots of one type over the same root share it.
-        _glocalIdentifier = GetType().AssemblyQualifiedName + root.LiteralUri;
+        _globalIdentifier = GetType().AssemblyQualifiedName + root.LiteralUri;
         _rootEntryPath = root;
     }
 
@@ -37,7 +37,7 @@ public class ChrootFileSystem9 : WrapperFileSystem9
     /// Gets a string that identifies the wrapped entries, ie each inner entry maps to one and only one wrapped entry,
     /// even in different file systems.
     /// </summary>
-    public override string WrapperEntryGroup => _glocalIdentifier;
+    public override string WrapperEntryGroup => _globalIdentifier;
 
     /// <summary>
     /// Gets the root.

@@ -302,7 +302,7 @@ public class EntryStream : Stream, IMimeType, IServiceProvider
     /// <exception cref="T:System.ObjectDisposedException">Methods were called after the stream was closed.</exception>
     public override int Read(byte[] buffer, int offset, int count)
     {
-        var rv = 0;
+        var bytesRead = 0;
         // The start position is saved so a failed read can rewind and try again; a stream that
         // cannot seek gets no retry.
         var pos = CanSeek ? (long?)Position : null;
@@ -310,7 +310,7 @@ public class EntryStream : Stream, IMimeType, IServiceProvider
         {
             try
             {
-                rv = InnerStream.Read(buffer, offset, count);
+                bytesRead = InnerStream.Read(buffer, offset, count);
                 break;
             }
             catch (IOException e)
@@ -330,7 +330,7 @@ public class EntryStream : Stream, IMimeType, IServiceProvider
                 throw new FileSystem9EntryException("I/O exception on file read", EntryPath, e, Event9.FilesystemFileErrorTechnicalIo);
             }
         }
-        return rv;
+        return bytesRead;
     }
 
     /// <summary>
@@ -362,7 +362,7 @@ public class EntryStream : Stream, IMimeType, IServiceProvider
     }
 
     /// <summary>
-    /// Returns service object oh the given type.
+    /// Returns service object of the given type.
     /// </summary>
     /// <param name="serviceType">An object that specifies the type of service object to get.</param>
     /// <returns>A service object of type <paramref name="serviceType" />.

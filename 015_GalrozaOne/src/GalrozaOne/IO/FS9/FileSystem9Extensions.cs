@@ -299,15 +299,15 @@ public static class FileSystem9Extensions
             throw new FileSystem9EntryNotFoundException("Source not found", sourceEntryPath);
         // Null means every source version, oldest to newest as GetVersions returns them; Read
         // materialises the list so Count is cheap.
-        var sourceVersions2 = sourceVersions ?? sourceEntryVersions.Value.Select(fs => (DateTime?)fs.Version).Read();
+        var versionsToCopy = sourceVersions ?? sourceEntryVersions.Value.Select(fs => (DateTime?)fs.Version).Read();
         // Several source versions cannot share one explicit target version, because each copied
         // version becomes a target version of its own.
-        if (targetVersion != null && sourceVersions2.Count > 1)
+        if (targetVersion != null && versionsToCopy.Count > 1)
             throw new InvalidOperationException("You can’t copy multiple source versions to a single target version");
         var access = GetTargetAccess(options);
         var readAccess = GetSourceAccess(options);
         var hasVersionAttributes = true;
-        foreach (var sourceVersion in sourceVersions2)
+        foreach (var sourceVersion in versionsToCopy)
             if (!CopyOneVersion(sourceFileSystem, sourceEntryPath, readAccess, sourceVersion, targetFileSystem,
                     sourceEntryVersions, targetPath, targetVersion, access,
                     options, callback, transactionSource, identitySource, ref hasVersionAttributes))

@@ -225,10 +225,10 @@ public partial class StandardNotifyFileSystem9 : INotifyFileSystem9, IAutoDispos
             switch (state)
             {
                 case ListenState.Running:
-                    var fc = PullChange();
-                    if (fc != null)
+                    var change = PullChange();
+                    if (change != null)
                     {
-                        Send(fc);
+                        Send(change);
                         continue;
                     }
                     break;
@@ -237,15 +237,15 @@ public partial class StandardNotifyFileSystem9 : INotifyFileSystem9, IAutoDispos
         }
     }
 
-    private void Send(FileChange fc)
+    private void Send(FileChange change)
     {
         // Paths that fail to parse reach subscribers as null.
-        var existing = fc.ExistingPath != null ? backingFileSystem.TryParse(fc.ExistingPath) : null;
-        var removed = fc.RemovedPath != null ? backingFileSystem.TryParse(fc.RemovedPath) : null;
-        var fileSystem9EventArgs = new NotifyFileSystem9EventArgs(fc.Type, existing, removed);
+        var existing = change.ExistingPath != null ? backingFileSystem.TryParse(change.ExistingPath) : null;
+        var removed = change.RemovedPath != null ? backingFileSystem.TryParse(change.RemovedPath) : null;
+        var fileSystem9EventArgs = new NotifyFileSystem9EventArgs(change.Type, existing, removed);
         try
         {
-            Log9.WriteDebug($"Notify Filesystem: {fc.Type} +{fc.ExistingPath} -{fc.RemovedPath}");
+            Log9.WriteDebug($"Notify Filesystem: {change.Type} +{change.ExistingPath} -{change.RemovedPath}");
             // Subscriber exceptions are logged and swallowed so one failing handler does not stop
             // the sender loop.
             EventUtility.Raise(EntryChanged, backingFileSystem, fileSystem9EventArgs);
@@ -258,8 +258,8 @@ public partial class StandardNotifyFileSystem9 : INotifyFileSystem9, IAutoDispos
 
     private FileChange? PullChange()
     {
-        GetQueue().TryPull(out var fc);
-        return fc;
+        GetQueue().TryPull(out var change);
+        return change;
     }
 
 

@@ -93,9 +93,9 @@ namespace GalrozaOne.IO.FS9.Component
             var existingList = allSelectionTopsList.Where(a => a.IsComponent() && a.Length == 3).Read();
             var fileComponentSystem9 = sourceFileSystem.AsService<IFileComponentSystem9>();
             // Tops whose lookup gives null (no component service, or not a component) are dropped.
-            var dic = allSelectionTopsList.Except(existingList).ToDictionary(a => a, a => fileComponentSystem9?.GetComponentFiles(a)).Where(a => a.Value != null).ToDictionary();
+            var componentFilesByTop = allSelectionTopsList.Except(existingList).ToDictionary(a => a, a => fileComponentSystem9?.GetComponentFiles(a)).Where(a => a.Value != null).ToDictionary();
            
-            var childrenComponents = dic.Select(a =>  new ComponentSnapshot(new ComponentEntry(a.Key),  a.Value.Select(g=>new ComponentSnapshotFile(g,g)),null));
+            var childrenComponents = componentFilesByTop.Select(a =>  new ComponentSnapshot(new ComponentEntry(a.Key),  a.Value.Select(g=>new ComponentSnapshotFile(g,g)),null));
                 
             var newComponentsByComponentType = ComponentsByComponentType.ToDictionary();
             

@@ -191,17 +191,17 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 			// name appears more than once, the last one applied wins.
 			foreach (var i in transactionSource.GetSelfAndAncestors().Reverse())
 			{
-				foreach (var oo in GetChildOperations(wrapperEntry.Entry, i, identitySource))
-					switch (oo.Action)
+				foreach (var operation in GetChildOperations(wrapperEntry.Entry, i, identitySource))
+					switch (operation.Action)
 					{
 						case TransactionOperation.ActionType.Create:
 						case TransactionOperation.ActionType.CreateOrTruncate:
-							children[oo.TargetPath.Name] = (EntryPath)CreateWrapperEntry(oo.TransactionPath, oo.TargetPath);
+							children[operation.TargetPath.Name] = (EntryPath)CreateWrapperEntry(operation.TransactionPath, operation.TargetPath);
 							break;
 
 						case TransactionOperation.ActionType.Delete:
 						case TransactionOperation.ActionType.DeleteRecursive:
-							children.Remove(oo.TargetPath.Name);
+							children.Remove(operation.TargetPath.Name);
 							break;
 
 						case TransactionOperation.ActionType.Commit:
@@ -398,8 +398,8 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 		var innerEntry = CreateKey(EntryPath.Relative(), transactionSource, identitySource, "");
 		// allowNonExistingSource is true whenever the transaction id can be parsed as a
 		// transaction key.
-		var everything = TransactionKey.TryParseTransactionId(transactionSource.ID, out _);
-		CommitTransaction(innerEntry.GetLogin(), everything, commitOptions.HasAny(TransactionCommitOptions.AllowAsynchronous), commitOptions.HasAny(TransactionCommitOptions.ReCommit), transactionSource, identitySource);
+		var allowNonExistingSource = TransactionKey.TryParseTransactionId(transactionSource.ID, out _);
+		CommitTransaction(innerEntry.GetLogin(), allowNonExistingSource, commitOptions.HasAny(TransactionCommitOptions.AllowAsynchronous), commitOptions.HasAny(TransactionCommitOptions.ReCommit), transactionSource, identitySource);
 	}
 	private void CommitTransaction(string keyId, bool allowNonExistingSource, bool allowAsynchronous, bool reCommit, TransactionSource transactionSource, IdentitySource identitySource)
 	{

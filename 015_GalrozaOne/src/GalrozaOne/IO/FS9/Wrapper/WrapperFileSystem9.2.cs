@@ -234,10 +234,10 @@ namespace GalrozaOne.IO.FS9.Wrapper
         {
             // ToWrapperEntry is called only for entries that are present, so a notification
             // carrying just one entry does not fail on the other.
-            var exisingEntry = e.ExistingEntry == null ? default : ToWrapperEntry(e.ExistingEntry);
+            var existingEntry = e.ExistingEntry == null ? default : ToWrapperEntry(e.ExistingEntry);
             var removedEntry = e.RemovedEntry == null ? default : ToWrapperEntry(e.RemovedEntry);
             // Change types pass through unchanged; only the paths are translated.
-            EventUtility.Raise(entryChanged, this, new NotifyFileSystem9EventArgs(e.ChangeTypes, exisingEntry, removedEntry));
+            EventUtility.Raise(entryChanged, this, new NotifyFileSystem9EventArgs(e.ChangeTypes, existingEntry, removedEntry));
         }
 
         /// <summary>
