@@ -35,11 +35,9 @@ public class EntryPathAnonymizer
     /// </summary>
     private EntryPathAnonymizer()
     {
-        EntryPath currentFolder = default;
         foreach (var entryPath in GetEntries())
         {
-            currentFolder = entryPath;
-            entryRootNode.GetOrAddPath(currentFolder!);
+            entryRootNode.GetOrAddPath(entryPath);
         }
     }
 

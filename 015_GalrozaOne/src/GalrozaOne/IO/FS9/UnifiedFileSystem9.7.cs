@@ -87,6 +87,6 @@ namespace GalrozaOne.IO.FS9
         private EntryPath ToEntryPath((AnyPath Path, byte[]? versionData) v) => ParseEntryPath(v.Path);
 
 
-        public void Dispose() => (this as IAutoDisposable).DisposeSurrogate();
+        public void Dispose() => this.DisposeSurrogate();
     }
 }

@@ -521,8 +521,7 @@ public partial class UnifiedFileSystem9 : IAutoDisposable, IDisposable, IFileSys
         if (!fileSystemsWithEntryPath.IsEmpty)
             return fileSystemsWithEntryPath.SelectMany(fswep => ExpandNestedMatches(fswep, mode, entryPath));
         // otherwise, just bring back the component system
-        IEnumerable<ComponentHolder> result = new[] { componentSystemWithVersion };
-        return result;
+        return new[] { componentSystemWithVersion };
     }
 
     /// <summary>

@@ -179,7 +179,7 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 			// add or remove names on top of them, keyed by name, so a staged create replaces an
 			// existing child with the same name.
 			foreach (var o in InnerFileSystem.GetChildren(Unwrap(wrapperEntry.InnerEntryPath, TransactionSource.None, identitySource), EntryAccess.Read, TransactionSource.None, identitySource))
-				children[o.Name] = (EntryPath)ToWrapperEntry(o);
+				children[o.Name] = ToWrapperEntry(o);
 		}
 		catch (FileSystem9EntryNotFoundException)
 		{
@@ -196,7 +196,7 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 					{
 						case TransactionOperation.ActionType.Create:
 						case TransactionOperation.ActionType.CreateOrTruncate:
-							children[operation.TargetPath.Name] = (EntryPath)CreateWrapperEntry(operation.TransactionPath, operation.TargetPath);
+							children[operation.TargetPath.Name] = CreateWrapperEntry(operation.TransactionPath, operation.TargetPath);
 							break;
 
 						case TransactionOperation.ActionType.Delete:

@@ -27,7 +27,7 @@ public class TransactionOperation
     public TransactionOperation(DateTime time, Wrapper.WrapperEntry? entry, ActionType action)
     {
         // those 2 properties will be serialized
-        serializableTargetPath = (EntryPath?)entry;
+        serializableTargetPath = entry;
         // Captured eagerly so both paths survive serialization even when the live entry is not
         // kept with the operation.
         serializableTransactionPath = entry?.InnerEntryPath;

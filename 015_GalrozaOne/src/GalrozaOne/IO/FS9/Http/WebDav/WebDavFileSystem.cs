@@ -120,8 +120,7 @@ public partial class WebDavFileSystem : HttpFileSystem9<DavEntry>, ICredentialFi
     private static Exception? GetMultiStatusException(HttpResponse httpResponse)
     {
         if (httpResponse.StatusCode != HttpStatusCode.MultiStatus) return null;
-        var exception = WebDavSerializer.Deserialize<MultiStatus>(httpResponse.ContentStream).ToException();
-        return exception;
+        return WebDavSerializer.Deserialize<MultiStatus>(httpResponse.ContentStream).ToException();
     }
 
     /// <inheritdoc />

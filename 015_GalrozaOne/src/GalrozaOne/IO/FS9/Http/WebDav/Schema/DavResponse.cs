@@ -105,9 +105,7 @@ public record DavResponse
 
     private Exception? ToExceptions()
     {
-        // Only FileSystem9Exception results are kept; any other exception type from the status
-        // code becomes null here and is not reported.
-        var exception = this.Status?.StatusCode.ToException(this.ResponseDescription) as FileSystem9Exception;
+        var exception = this.Status?.StatusCode.ToException(this.ResponseDescription);
         // collect possible error codes
         if (exception != null && Error != null)
         {
