@@ -66,14 +66,14 @@ public class EntrySize : IEquatable<EntrySize>
     /// </summary>
     private string DebugLiteral()
     {
-        var l = new List<string>();
+        var parts = new List<string>();
         if (LogicalLength.HasValue)
-            l.Add($"logical size: {LogicalLength}");
+            parts.Add($"logical size: {LogicalLength}");
         if (MainDataForkLength.HasValue)
-            l.Add($"main fork size: {MainDataForkLength}");
+            parts.Add($"main fork size: {MainDataForkLength}");
         if (PhysicalLength.HasValue)
-            l.Add($"physical size: {PhysicalLength}");
-        return string.Join(", ", l);
+            parts.Add($"physical size: {PhysicalLength}");
+        return string.Join(", ", parts);
     }
 
     /// <summary>

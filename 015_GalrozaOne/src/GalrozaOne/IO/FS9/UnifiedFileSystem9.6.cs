@@ -43,8 +43,8 @@ public partial class UnifiedFileSystem9 : IFileSystem9, ICredentialFileSystem9, 
         var unifiedFileSystem = UnifiedFileSystem9.Create();
 
         Log9Utility.WriteFormat(Event9.PersistentLog, Log9Level.Default, $"_componentSystemsBySnapshotProtocol count={componentSystemsByProtocol.Count}");
-        foreach (var a in componentSystemsByProtocol)
-            Log9Utility.WriteFormat(Event9.PersistentLog, Log9Level.Debug, $"protocol={a.Key}");
+        foreach (var protocolComponent in componentSystemsByProtocol)
+            Log9Utility.WriteFormat(Event9.PersistentLog, Log9Level.Debug, $"protocol={protocolComponent.Key}");
 
         // Paths that are null, or whose protocol has no snapshot-capable component, are dropped
         // here. They are neither snapshotted nor reported in pathsNotFound.
@@ -65,15 +65,15 @@ public partial class UnifiedFileSystem9 : IFileSystem9, ICredentialFileSystem9, 
         pathsNotFound = new List<EntryPath>();
         Log9Utility.WriteFormat(Event9.PersistentLog, Log9Level.Default, $"componentSystemByPaths count={componentSystemByPaths.Count}");
 
-        foreach (var a in componentSystemByPaths)
-            Log9Utility.WriteFormat(Event9.PersistentLog, Log9Level.Debug, $"paths= {string.Join(", ", a.Select(a => a.ToString()))}");
+        foreach (var componentPaths in componentSystemByPaths)
+            Log9Utility.WriteFormat(Event9.PersistentLog, Log9Level.Debug, $"paths= {string.Join(", ", componentPaths.Select(a => a.ToString()))}");
 
         foreach (var componentSystemByPath in componentSystemByPaths)
         {
             if (componentSystemByPath.Key.AsService<ISnapshotComponentSystem9>() is {} snapshotComponentSystem9)
             {
-                var componentSystem9 = snapshotComponentSystem9.CreateSnapshot(componentSystemByPath.Select(a => (AnyPath)a), targetPath, prepareComponent, out var notFoundByCs);
-                pathsNotFound.AddRange(notFoundByCs);
+                var componentSystem9 = snapshotComponentSystem9.CreateSnapshot(componentSystemByPath.Select(a => (AnyPath)a), targetPath, prepareComponent, out var notFoundByComponent);
+                pathsNotFound.AddRange(notFoundByComponent);
                 // register the new protocols
                 unifiedFileSystem.RegisterProtocols(componentSystem9);
             }

@@ -142,16 +142,16 @@ namespace GalrozaOne.IO.FS9.Cache
                 Log9Utility.WriteDebugPerformance(watch, $"{metaParameter}Loaded content for {entryPath} (+{preloadDepth} depth), {directoryCount} total directories");
                 // The result is read back from the catalog rather than from the loaded groups, so
                 // paths come out rebuilt the same way as in every other cached read.
-                var r = TryGetCacheChildren(entryPath, cacheStrategy)
+                var loadedChildren = TryGetCacheChildren(entryPath, cacheStrategy)
                     ?.ToSafeImmutableDictionary(v => v.Key, x => x.Value);
                 // At a preload depth above 1, a null result is returned so the caller retries at
                 // depth 1. At depth 1 nothing more can be tried and the entry is reported missing.
                 // That throw is caught below, so the catalog entry is refreshed before it
                 // propagates.
-                if (r == null && preloadDepth == 1)
+                if (loadedChildren == null && preloadDepth == 1)
                     throw new FileSystem9EntryNotFoundException($"No content found for {entryPath}", entryPath);
 
-                return r;
+                return loadedChildren;
             }
             catch (FileSystem9EntryNotFoundException)
             {
@@ -215,9 +215,9 @@ namespace GalrozaOne.IO.FS9.Cache
                     // dropped. Paths of Length below 2 are left alone, as in RefreshCache. A
                     // not-found from this refresh is ignored, so the original exception is the one
                     // rethrown.
-                    var p = entryPath.GetParent();
-                    if (p?.Length >= 2)
-                        EntryCatalog.Refresh(p);
+                    var parent = entryPath.GetParent();
+                    if (parent?.Length >= 2)
+                        EntryCatalog.Refresh(parent);
                 }
                 catch (FileSystem9EntryNotFoundException)
                 {
@@ -253,18 +253,18 @@ namespace GalrozaOne.IO.FS9.Cache
                 {
                     var path = kv.Key;
                     var files = kv.Value;
-                    var w = Stopwatch.StartNew();
+                    var watch = Stopwatch.StartNew();
                     using (lockArea.Zone(path))
                     {
-                        Log9Utility.WriteDebugPerformance(w.NewLap(), $"Entered lock zone in {path}");
+                        Log9Utility.WriteDebugPerformance(watch.NewLap(), $"Entered lock zone in {path}");
                         // now lock for cache
                         DoCheckAncestorDirectoriesCacheForAddition(path, cacheStrategy);
-                        Log9Utility.WriteDebugPerformance(w.NewLap(), $"DoCheckAncestorDirectoriesCacheForAddition {path}");
+                        Log9Utility.WriteDebugPerformance(watch.NewLap(), $"DoCheckAncestorDirectoriesCacheForAddition {path}");
                         // only check
                         if (TryGetCacheChildren(path, cacheStrategy) != null)
                             EntryCatalog.Update(path, files, cacheStrategy);
                     }
-                    Log9Utility.WriteDebugPerformance(w, $"Updated cache entries in directory {path} ({files.Length} children)");
+                    Log9Utility.WriteDebugPerformance(watch, $"Updated cache entries in directory {path} ({files.Length} children)");
                 }
             }
 
@@ -856,30 +856,30 @@ namespace GalrozaOne.IO.FS9.Cache
             // The helper returns false only when the entry is cached without versions; the parent
             // listing is then reloaded at depth 1. An entry missing from the cache returns null
             // with no reload.
-            if (!TryGetVersions(path, access, transactionSource, identitySource, out var r))
+            if (!TryGetVersions(path, access, transactionSource, identitySource, out var versions))
                 return TryGetVersionsFromCache(path, access, transactionSource, identitySource);
 
-            return r;
+            return versions;
         }
 
-        private bool TryGetVersions(DirectoryContentCacheFileSystem9Entry path, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource, out ImmutableArray<EntryVersionInformation>? r)
+        private bool TryGetVersions(DirectoryContentCacheFileSystem9Entry path, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource, out ImmutableArray<EntryVersionInformation>? versions)
         {
             var info = TryGetCachedContent(path, CreateCacheStrategy(access), transactionSource, identitySource, forceRefresh: false);
             if (info is null)
             {
-                r = null;
+                versions = null;
                 return true;
             }
 
-            r = info.Versions;
-            if (!r.HasValue)
+            versions = info.Versions;
+            if (!versions.HasValue)
             {
-                r = info.GetVersions();
-                if (r.HasValue)
-                    Log9.WriteDebug($"{metaParameter}DCCacheFS9.TryGetVersions {path}, had {r.Value.Length} given by GetVersions() (Versions said null)");
+                versions = info.GetVersions();
+                if (versions.HasValue)
+                    Log9.WriteDebug($"{metaParameter}DCCacheFS9.TryGetVersions {path}, had {versions.Value.Length} given by GetVersions() (Versions said null)");
             }
 
-            return r.HasValue;
+            return versions.HasValue;
         }
 
         [Conditional("DEBUG")]
@@ -933,10 +933,10 @@ namespace GalrozaOne.IO.FS9.Cache
             var entry = TryGetCachedContent(wrapperEntry, CreateCacheStrategy(access), transactionSource, identitySource, forceRefresh: false);
             if (entry is null)
                 return null;
-            var r = entry.LatestVersion;
-            if (r is null)
+            var latestVersion = entry.LatestVersion;
+            if (latestVersion is null)
                 return null;
-            return r.Value.ToImmutableArray();
+            return latestVersion.Value.ToImmutableArray();
         }
 
         /// <summary>

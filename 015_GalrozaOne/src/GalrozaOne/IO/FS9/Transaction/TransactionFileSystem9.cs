@@ -178,8 +178,8 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 			// Children already in the inner file system are listed first. Staged operations then
 			// add or remove names on top of them, keyed by name, so a staged create replaces an
 			// existing child with the same name.
-			foreach (var o in InnerFileSystem.GetChildren(Unwrap(wrapperEntry.InnerEntryPath, TransactionSource.None, identitySource), EntryAccess.Read, TransactionSource.None, identitySource))
-				children[o.Name] = ToWrapperEntry(o);
+			foreach (var innerChild in InnerFileSystem.GetChildren(Unwrap(wrapperEntry.InnerEntryPath, TransactionSource.None, identitySource), EntryAccess.Read, TransactionSource.None, identitySource))
+				children[innerChild.Name] = ToWrapperEntry(innerChild);
 		}
 		catch (FileSystem9EntryNotFoundException)
 		{
@@ -189,9 +189,9 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 		{
 			// The ancestors are applied first and the current transaction last. Where the same
 			// name appears more than once, the last one applied wins.
-			foreach (var i in transactionSource.GetSelfAndAncestors().Reverse())
+			foreach (var source in transactionSource.GetSelfAndAncestors().Reverse())
 			{
-				foreach (var operation in GetChildOperations(wrapperEntry.Entry, i, identitySource))
+				foreach (var operation in GetChildOperations(wrapperEntry.Entry, source, identitySource))
 					switch (operation.Action)
 					{
 						case TransactionOperation.ActionType.Create:
