@@ -34,7 +34,7 @@ namespace GalrozaOne.IO
             set
             {
                 _separator = value;
-                ResetSensitives();
+                ResetSensitiveCharacters();
             }
         }
 
@@ -46,7 +46,7 @@ namespace GalrozaOne.IO
         /// <summary>
         /// Resets the sensitive characters.
         /// </summary>
-        private void ResetSensitives()
+        private void ResetSensitiveCharacters()
         {
             // Cleared, not rebuilt, so the next access uses the new separator.
             _sensitiveCharacters = null!;

@@ -183,11 +183,10 @@ public partial class EntryPath
     {
         if (a.IsNullOrEmpty())
             return null;
-        var s = "://";
-        var protocolIndex = a.IndexOf(s, StringComparison.Ordinal);
+        var protocolIndex = a.IndexOf(Uri.SchemeDelimiter, StringComparison.Ordinal);
         if (protocolIndex < 0)
             return null;
-        var sections = a[(protocolIndex + s.Length)..].Split('/');
+        var sections = a[(protocolIndex + Uri.SchemeDelimiter.Length)..].Split('/');
         var parts = new List<string> { sections[0], a[..protocolIndex] };
         parts.AddRange(sections.Skip(1));
         return Absolute(parts);

@@ -1107,11 +1107,11 @@ public static class FileSystem9Extensions
             var entryPaths = ImmutableArray.Create(entryPath);
             if (recurse)
                 entryPaths = ImmutableCollectionsMarshal.AsImmutableArray(fileSystem9.GetChildrenRecursive(entryPath, RecursionDirection.DownTop, transactionSource, identitySource).Concat(entryPaths).ToArray());
-            foreach (var path2 in entryPaths)
+            foreach (var purgedPath in entryPaths)
             {
-                var versions = fileSystem9.GetVersions(path2)?.Select(fs => fs.Version).ToArray();
+                var versions = fileSystem9.GetVersions(purgedPath)?.Select(fs => fs.Version).ToArray();
                 if (versions != null)
-                    purgeFileSystem9.Purge(versions.Select(v => new AnyVersion(path2, v)), null, access, transactionSource, identitySource);
+                    purgeFileSystem9.Purge(versions.Select(v => new AnyVersion(purgedPath, v)), null, access, transactionSource, identitySource);
             }
         }
         else

@@ -358,7 +358,7 @@ namespace GalrozaOne.IO.FS9
                 new HashSet<DateTime?>(versionList.Select(vi => vi.LastWriteTimeUtc));
 
             return versionList.Concat(versionInformations2
-                .Where(csvi => !existingLastWriteTime.Contains(csvi.LastWriteTimeUtc)));
+                .Where(version => !existingLastWriteTime.Contains(version.LastWriteTimeUtc)));
         }
 
         /// <summary>

@@ -113,7 +113,7 @@ public partial class UnifiedFileSystem9 : IFileSystem9
       return SpecialDirectories?.GetExtensionsDirectory(toolRelativePath);
    }
 
-   #region ITransactionFileSystem>
+   #region ITransactionFileSystem9
    /// <summary>
    /// Determines whether this file system has pending transactions.
    /// </summary>

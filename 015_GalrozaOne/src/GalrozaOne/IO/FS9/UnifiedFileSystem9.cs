@@ -519,7 +519,7 @@ public partial class UnifiedFileSystem9 : IAutoDisposable, IDisposable, IFileSys
         // try to use an «hardcoded» file system
         var fileSystemsWithEntryPath = SelectVersionMatches(componentSystemWithVersion.ComponentSystem.AsService<IFileSystem9>(), mode, ref entryPath);
         if (!fileSystemsWithEntryPath.IsEmpty)
-            return fileSystemsWithEntryPath.SelectMany(fswep => ExpandNestedMatches(fswep, mode, entryPath));
+            return fileSystemsWithEntryPath.SelectMany(match => ExpandNestedMatches(match, mode, entryPath));
         // otherwise, just bring back the component system
         return new[] { componentSystemWithVersion };
     }

@@ -46,11 +46,11 @@ public class QuantityLimit : ILimit
     {
         // The delay is computed before func runs, but the quantity is recorded only after it
         // returns, so calls running at the same time can all pass the check.
-        var d = GetDelay(quantity);
-        if (d > TimeSpan.Zero)
+        var throttleDelay = GetDelay(quantity);
+        if (throttleDelay > TimeSpan.Zero)
         {
-            Log9.WriteDebug($"{mailbox} {description} quantity throttle: {d}");
-            FiberUtility.Sleep(d);
+            Log9.WriteDebug($"{mailbox} {description} quantity throttle: {throttleDelay}");
+            FiberUtility.Sleep(throttleDelay);
         }
 
         var returnValue = func();

@@ -73,12 +73,12 @@ public class SimpleQuantityLimit : ILimit
                 if (this.actualQuantity + quantity > maximumQuantity)
                 {
                     // too much, we have to wait!
-                    var d = this.delay - elapsed;
+                    var remainingDelay = this.delay - elapsed;
                     // The sleep happens while the lock is held, so every other caller blocks until
                     // this wait ends. For example, with delay 10 s and 4 s elapsed, the sleep
                     // lasts 6 s.
-                    Log9.WriteDebug($"{mailbox} {description} quantity throttle: {d}");
-                    FiberUtility.Sleep(d);
+                    Log9.WriteDebug($"{mailbox} {description} quantity throttle: {remainingDelay}");
+                    FiberUtility.Sleep(remainingDelay);
                     // new period
                     this.actualQuantity = quantity;
                     this.actualStart = Time.Now.DateTimeUtc;

@@ -335,7 +335,7 @@ namespace GalrozaOne.IO.FS9.Cache
             // as loads and updates. Paths that do not resolve, or have Length below 2, are not
             // refreshed.
             var innerDirectoryPath = TryGetWrapperEntry(directoryPath, EntryAccess.Read, null, null)?.Entry;
-            using var lz = lockArea.Zone(innerDirectoryPath);
+            using var lockZone = lockArea.Zone(innerDirectoryPath);
             if (innerDirectoryPath == null || innerDirectoryPath.Length < 2)
                 return;
 
@@ -1124,9 +1124,9 @@ namespace GalrozaOne.IO.FS9.Cache
         {
             // Pending purges can change any directory, so the whole catalog is invalidated
             // afterwards.
-            var n = base.ProcessPendingPurges(purgeDate, abort, access, transactionSource, identitySource);
+            var purgedCount = base.ProcessPendingPurges(purgeDate, abort, access, transactionSource, identitySource);
             EntryCatalog.Invalidate();
-            return n;
+            return purgedCount;
         }
 
         /// <summary>
