@@ -527,12 +527,12 @@ public static class FileSystem9Extensions
             if (callback == null)
                 return true;
             totalBytesRead+=bytesRead;
-            var cont = callback(new FileSystem9CopyStatus(sourcePath, bytesRead, totalBytesRead));
+            var continueCopy = callback(new FileSystem9CopyStatus(sourcePath, bytesRead, totalBytesRead));
             if (transactionSource.IsNone())
                 return true;
-            if (!cont)
+            if (!continueCopy)
                 stop = true;
-            return cont;
+            return continueCopy;
         }
 
         long? none = null;

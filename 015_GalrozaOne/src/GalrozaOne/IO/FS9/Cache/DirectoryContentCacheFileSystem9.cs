@@ -355,25 +355,25 @@ namespace GalrozaOne.IO.FS9.Cache
                 return;
 
             Log9.WriteDebug($"Clearing cache ID {id}");
-            var ufs = UnifiedFileSystem9.Local;
+            var localFileSystem = UnifiedFileSystem9.Local;
             // id only gates the call and appears in the log; which directory is removed depends on
             // targetID alone. A null targetID removes the whole Catalog directory recursively,
             // every target included.
             if (targetID is null)
             {
                 // remove whole cache directory
-                ufs.TryRemove(CreateCacheDirectory(ufs, ""), EntryAccess.Write, true);
+                localFileSystem.TryRemove(CreateCacheDirectory(localFileSystem, ""), EntryAccess.Write, true);
                 return;
             }
 
-            var cachePath = CreateCacheDirectory(ufs, targetID);
-            if (!ufs.Exists(cachePath))
+            var cachePath = CreateCacheDirectory(localFileSystem, targetID);
+            if (!localFileSystem.Exists(cachePath))
                 return;
 
             // remove individual files
-            ufs.GetChildren(cachePath).ForEach(p => ufs.TryRemove(p, EntryAccess.Write, false));
+            localFileSystem.GetChildren(cachePath).ForEach(p => localFileSystem.TryRemove(p, EntryAccess.Write, false));
             // and the directory too, if empty
-            ufs.TryRemove(cachePath, EntryAccess.Write, false);
+            localFileSystem.TryRemove(cachePath, EntryAccess.Write, false);
         }
 
         /// <summary>
@@ -709,9 +709,9 @@ namespace GalrozaOne.IO.FS9.Cache
             if (entryPath.Length <= 2)
                 return entryPath;
 
-            var parency = entryPath.GetParent();
+            var parentPath = entryPath.GetParent();
             var cacheStrategy = CreateCacheStrategy(access);
-            var parentDirectoryVersions = forceRefresh ? TryGetCacheChildren(parency, cacheStrategy, transactionSource, identitySource, false) : TryGetCacheChildren(parency, cacheStrategy);
+            var parentDirectoryVersions = forceRefresh ? TryGetCacheChildren(parentPath, cacheStrategy, transactionSource, identitySource, false) : TryGetCacheChildren(parentPath, cacheStrategy);
             if (parentDirectoryVersions is null)
                 return entryPath;
 
