@@ -149,13 +149,13 @@ public partial class EntryPath
     /// <summary>
     /// Attempts to extract EntryPath from an absolute URI
     /// </summary>
-    /// <param name="a">The literal.</param>
-    private static EntryPath? TryFromAbsoluteUri(string? a)
+    /// <param name="literal">The literal.</param>
+    private static EntryPath? TryFromAbsoluteUri(string? literal)
     {
         // Requiring "://" keeps Windows paths such as "C:\x" away from Uri.TryCreate, which would
         // otherwise read them as file URIs.
-        if (a is not ({ } s and not "") ||
-            !s.Contains("://") ||
+        if (literal is not ({ } s and not "") ||
+            !s.Contains(Uri.SchemeDelimiter) ||
             !Uri.TryCreate(s, UriKind.Absolute, out var uri))
             return null;
         return FromUri(uri);
@@ -178,16 +178,16 @@ public partial class EntryPath
     /// <summary>
     /// Attempts to parse literal as if it was a native file path
     /// </summary>
-    /// <param name="a">The literal.</param>
-    private static EntryPath? TryFromFileOrCifsUri(string? a)
+    /// <param name="literal">The literal.</param>
+    private static EntryPath? TryFromFileOrCifsUri(string? literal)
     {
-        if (a.IsNullOrEmpty())
+        if (literal.IsNullOrEmpty())
             return null;
-        var protocolIndex = a.IndexOf(Uri.SchemeDelimiter, StringComparison.Ordinal);
+        var protocolIndex = literal.IndexOf(Uri.SchemeDelimiter, StringComparison.Ordinal);
         if (protocolIndex < 0)
             return null;
-        var sections = a[(protocolIndex + Uri.SchemeDelimiter.Length)..].Split('/');
-        var parts = new List<string> { sections[0], a[..protocolIndex] };
+        var sections = literal[(protocolIndex + Uri.SchemeDelimiter.Length)..].Split('/');
+        var parts = new List<string> { sections[0], literal[..protocolIndex] };
         parts.AddRange(sections.Skip(1));
         return Absolute(parts);
     }

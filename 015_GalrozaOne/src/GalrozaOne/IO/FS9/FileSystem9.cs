@@ -100,15 +100,15 @@ public abstract partial class FileSystem9<TEntry> : ComponentSystem9<TEntry>, IF
     /// <summary>
     /// Pairs a path with its versions
     /// </summary>
-    /// <param name="a">The path given by <see cref="GetChildren"/></param>
+    /// <param name="path">The path given by <see cref="GetChildren"/></param>
     /// <param name="transactionSource">The transaction source used to list the children</param>
     /// <param name="identitySource">The identity source used to list the children</param>
     /// <returns>The tuple of <c>path</c> and versions</returns>
-    private (EntryPath Path, ImmutableArray<EntryVersionInformation>? Versions) ProjectVersions(EntryPath a, TransactionSource? transactionSource, IdentitySource? identitySource)
+    private (EntryPath Path, ImmutableArray<EntryVersionInformation>? Versions) ProjectVersions(EntryPath path, TransactionSource? transactionSource, IdentitySource? identitySource)
     {
         // Versions are always read with read access, regardless of the access used to list the
         // children, and with the transaction and identity sources used to list them.
-        return (a, GetVersions(a, EntryAccess.Read, transactionSource, identitySource));
+        return (path, GetVersions(path, EntryAccess.Read, transactionSource, identitySource));
     }
 
     /// <summary>

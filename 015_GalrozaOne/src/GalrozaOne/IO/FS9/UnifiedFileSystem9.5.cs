@@ -189,10 +189,10 @@ public partial class UnifiedFileSystem9 :
     /// The key is the owning back end, or null when the path resolves to none. Each grouped value
     /// pairs the item with its entry path.
     /// </summary>
-    private IEnumerable<IGrouping<NonNullKey<IComponentSystem9?>, (T, EntryPath)>> GroupByComponent<T>(IEnumerable<T> a, Func<T, EntryPath> b)
+    private IEnumerable<IGrouping<NonNullKey<IComponentSystem9?>, (T, EntryPath)>> GroupByComponent<T>(IEnumerable<T> items, Func<T, EntryPath> getPath)
     {
         // ReSharper disable once CognitiveComplexity
-        return a.Select(d => (Item: d, FsAndPath: ResolveComponentAndPath(b.Invoke(d), null, LookupMode.Writable)))
+        return items.Select(d => (Item: d, FsAndPath: ResolveComponentAndPath(getPath.Invoke(d), null, LookupMode.Writable)))
             .Select(d => (d, Value: (d.Item, d.FsAndPath.Item2)))
             .GroupBy(_ => new NonNullKey<IComponentSystem9?>(_.d.FsAndPath.Item1), _ => _.Value);
     }
