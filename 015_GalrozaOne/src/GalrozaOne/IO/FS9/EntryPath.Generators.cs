@@ -404,63 +404,62 @@ public partial class EntryPath
 
     private static bool IsDirectorySeparator(char first) => Win32PathSeparators.Contains(first);
 
-    private static bool IsAbsoluteLocalPath(string a) => IsDirectorySeparator(a.FirstOrDefault());
+    private static bool IsAbsoluteLocalPath(string path) => IsDirectorySeparator(path.FirstOrDefault());
 
-    private static bool StartsWithDoubleSeparator(string a)
+    private static bool StartsWithDoubleSeparator(string path)
     {
         // At least three characters are needed, so a lone "\\" is not taken as UNC.
-        return a.Length > 2 && IsDirectorySeparator(a[0]) && IsDirectorySeparator(a[1]);
+        return path.Length > 2 && IsDirectorySeparator(path[0]) && IsDirectorySeparator(path[1]);
     }
 
     /// <summary>
     /// Returns drive and rest
     /// </summary>
-    private static (string?, string) GetDriveWin32FileInfo(string a)
+    private static (string?, string) GetDriveWin32FileInfo(string path)
     {
         // Any letter followed by ':' counts as a drive, e.g. "D:\data" gives ("D:", "\data").
-        if (a.Length < 2)
-            return (null, a);
-        if (!char.IsLetter(a[0]))
-            return (null, a);
-        if (a[1] != ':')
-            return (null, a);
-        return (a[..2], a[2..]);
+        if (path.Length < 2)
+            return (null, path);
+        if (!char.IsLetter(path[0]))
+            return (null, path);
+        if (path[1] != ':')
+            return (null, path);
+        return (path[..2], path[2..]);
     }
 
     /// <summary>
     /// Returns what kind of file protocol the file has (e.g. "cifs:" for "\\server\folder\file.txt" )
     /// </summary>
-    internal static (string Protocol, string Host, string Path) SplitVolumeRoot(string a)
+    internal static (string Protocol, string Host, string Path) SplitVolumeRoot(string path)
     {
         // Long prefixes are removed first: "\\?\C:\x" becomes local "C:\x", and "\\?\UNC\srv\s"
         // becomes CIFS host "srv".
-        a = RemoveLongPathPrefix(a);
+        path = RemoveLongPathPrefix(path);
 
         // "GLOBALROOT\" is matched case-insensitively and stays as the first path part, so
         // ToWin32Full can restore its prefix.
-        if (a.StartsWith(GlobalRoot + Win32PathSeparator, StringComparison.OrdinalIgnoreCase))
-            return (FileProtocol, LocalHostName, a);
+        if (path.StartsWith(GlobalRoot + Win32PathSeparator, StringComparison.OrdinalIgnoreCase))
+            return (FileProtocol, LocalHostName, path);
 
-        if (!a.StartsWith("\\\\"))
-            return (FileProtocol, LocalHostName, a);
+        if (!path.StartsWith("\\\\"))
+            return (FileProtocol, LocalHostName, path);
 
-        var index = a.IndexOf('\\', 2);
+        var index = path.IndexOf('\\', 2);
         if (index > 0)
-            return (CifsProtocol, a.Substring(2, index - 2), a.Substring(index + 1));
+            return (CifsProtocol, path.Substring(2, index - 2), path.Substring(index + 1));
         // A server without a share, e.g. "\\srv", gives host "srv" and an empty path.
-        return (CifsProtocol, a.Substring(2), "");
+        return (CifsProtocol, path.Substring(2), "");
     }
 
     /// <summary>
-    /// The long UNC prefix is tested first because it also starts with the short prefix. 8 and 4
-    /// are the lengths of the two prefixes.
+    /// The long UNC prefix is tested first because it also starts with the short prefix.
     /// </summary>
-    private static string RemoveLongPathPrefix(string a) =>
-        a.StartsWith(Win32LongUncPrefix) ?
-            $"{Win32PathSeparator}{Win32PathSeparator}{a[8..]}" :
-            a.StartsWith(Win32UncPrefix) ?
-                a[4..] :
-                a;
+    private static string RemoveLongPathPrefix(string path) =>
+        path.StartsWith(Win32LongUncPrefix) ?
+            $"{Win32PathSeparator}{Win32PathSeparator}{path[Win32LongUncPrefix.Length..]}" :
+            path.StartsWith(Win32UncPrefix) ?
+                path[Win32UncPrefix.Length..] :
+                path;
 
     /// <summary>
     /// Converts to Win32
@@ -482,13 +481,13 @@ public partial class EntryPath
     /// <summary>
     /// converts to Win32
     /// </summary>
-    private static string ToWin32WithPrefixIfLong(string a, bool? uncIfPossible, string notLongPrefix, string? shortPrefix)
+    private static string ToWin32WithPrefixIfLong(string path, bool? uncIfPossible, string notLongPrefix, string? shortPrefix)
     {
         // A null flag adds the prefix only when the path is over 260 characters, the classic Win32
         // path limit; the length is measured without the prefix.
-        if (uncIfPossible ?? a.Length > 260)
-            return notLongPrefix + a;
-        return shortPrefix is not null ? shortPrefix + a : a;
+        if (uncIfPossible ?? path.Length > 260)
+            return notLongPrefix + path;
+        return shortPrefix is not null ? shortPrefix + path : path;
     }
 
     /// <summary>

@@ -442,16 +442,16 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
     /// A bare word such as "docs" passes this test, so FromUnix and FromWin32 treat it as a host
     /// rather than a relative name. A drive such as "C:" fails because of the ':'.
     /// </summary>
-    private static bool IsHostname(string? a)
+    private static bool IsHostname(string? name)
     {
-        if (a.IsNullOrEmpty())
+        if (name.IsNullOrEmpty())
             return false;
-        return char.IsLetterOrDigit(a[0]) && a.Skip(1).All(ch => !@"/\:@?""<>|".Contains(ch));
+        return char.IsLetterOrDigit(name[0]) && name.Skip(1).All(ch => !@"/\:@?""<>|".Contains(ch));
     }
 
-    private static bool IsAddress(string a)
+    private static bool IsAddress(string host)
     {
-        return IPAddress.TryParse(a, out _);
+        return IPAddress.TryParse(host, out _);
     }
 
     /// <summary>
@@ -548,11 +548,11 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
         return Catenate(path, subPath._parts);
     }
 
-    private static EntryPath Catenate(EntryPath a, ILookupTable parts)
+    private static EntryPath Catenate(EntryPath path, ILookupTable parts)
     {
         if (parts.GetCount() == 0)
-            return a;
-        return a.CatenateWithoutIndirection(parts);
+            return path;
+        return path.CatenateWithoutIndirection(parts);
     }
 
     /// <summary>
@@ -599,16 +599,16 @@ public partial class EntryPath : IEquatable<EntryPath>, IFormattable, ILiteralPa
     /// <summary>
     /// Inverse of ToString().
     /// </summary>
-    /// <param name="l">the file name (or absolute URI)</param>
+    /// <param name="literal">the file name (or absolute URI)</param>
     /// <returns>an EntryPath</returns>
-    public static EntryPath FromLiteralParameter(string l)
+    public static EntryPath FromLiteralParameter(string literal)
     {
         // Relative literals are written with a leading "/" by EnumerateParts. Anything else must
         // be an absolute URI, or the Uri constructor throws.
-        if (l.StartsWith("/"))
-            return new EntryPath(new Uri(Uri.UnescapeDataString(l), UriKind.Relative));
+        if (literal.StartsWith("/"))
+            return new EntryPath(new Uri(Uri.UnescapeDataString(literal), UriKind.Relative));
 
-        return new EntryPath(new Uri(l, UriKind.Absolute));
+        return new EntryPath(new Uri(literal, UriKind.Absolute));
     }
 
     /// <summary>

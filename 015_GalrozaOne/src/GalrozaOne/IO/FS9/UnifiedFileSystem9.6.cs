@@ -382,7 +382,7 @@ public partial class UnifiedFileSystem9 : IFileSystem9, ICredentialFileSystem9, 
     /// </summary>
     /// <param name="a">A.</param>
     /// <returns></returns>
-    private static IComponentSystem9 CreateComponentOfSameType(IComponentSystem9 a) => CreateComponent(a.GetType());
+    private static IComponentSystem9 CreateComponentOfSameType(IComponentSystem9 componentSystem) => CreateComponent(componentSystem.GetType());
 
     #endregion
 
