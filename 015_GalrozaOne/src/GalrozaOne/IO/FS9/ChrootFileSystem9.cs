@@ -98,18 +98,18 @@ public class ChrootFileSystem9 : WrapperFileSystem9
     /// <summary>
     /// Determines whether the entry is child of the other one.
     /// </summary>
-    /// <param name="a">The entry.</param>
-    /// <param name="b">The potential parent.</param>
+    /// <param name="entryPath">The entry.</param>
+    /// <param name="parentPath">The potential parent.</param>
     /// <returns>
     ///   <c>true</c> if the specified entry is child of the other one; otherwise, <c>false</c>.
     /// </returns>
-    private static bool IsChild(EntryPath a, EntryPath b)
+    private static bool IsChild(EntryPath entryPath, EntryPath parentPath)
     {
         // an empty parent contains everything
-        if (b.Length == 0) return true;
-        // if A is less deep than B, then it's not a child
-        if (a.Length < b.Length) return false;
+        if (parentPath.Length == 0) return true;
+        // if the entry is less deep than the parent, then it's not a child
+        if (entryPath.Length < parentPath.Length) return false;
         // compare
-        return a.Parts.Take(b.Length).SequenceEqual(b.Parts);
+        return entryPath.Parts.Take(parentPath.Length).SequenceEqual(parentPath.Parts);
     }
 }

@@ -93,15 +93,15 @@ namespace GalrozaOne.IO.FS9
         protected override EntryPath Wrap(EntryPath innerEntryPath)
             => NestedEntryPath / innerEntryPath;
 
-        private static bool StartsWith(EntryPath a, EntryPath b)
+        private static bool StartsWith(EntryPath path, EntryPath prefix)
         {
             // An empty prefix matches every path.
-            if (b.Length == 0)
+            if (prefix.Length == 0)
                 return true;
-            if (a.Length < b.Length)
+            if (path.Length < prefix.Length)
                 return false;
             // Compares whole parts, not characters, so /ab does not count as starting with /a.
-            return a.Parts.Take(b.Length).SequenceEqual(b.Parts);
+            return path.Parts.Take(prefix.Length).SequenceEqual(prefix.Parts);
         }
     }
 }
