@@ -42,8 +42,8 @@ public partial class UnifiedFileSystem9 : IFileSystem9, ICredentialFileSystem9, 
     {
         var unifiedFileSystem = UnifiedFileSystem9.Create();
 
-        Log9Utility.WriteFormat(Event9.PersistentLog, Log9Level.Default, $"_componentSystemsBySnapshotProtocol count={componentSystemsByProtocol.Count}");
-        foreach (var protocolComponent in componentSystemsByProtocol)
+        Log9Utility.WriteFormat(Event9.PersistentLog, Log9Level.Default, $"_componentSystemsBySnapshotProtocol count={componentSystemsBySnapshotProtocol.Count}");
+        foreach (var protocolComponent in componentSystemsBySnapshotProtocol)
             Log9Utility.WriteFormat(Event9.PersistentLog, Log9Level.Debug, $"protocol={protocolComponent.Key}");
 
         // Paths that are null, or whose protocol has no snapshot-capable component, are dropped

@@ -18,7 +18,7 @@ public partial class UnifiedFileSystem9
     /// </summary>
     private IComponentSystem9? FindByProtocolIfSupports<TService>(string? protocol) where TService : class
     {
-        if (protocol is null || !componentSystemsByProtocol.TryGetValue(protocol, out var componentSystem))
+        if (protocol is null || !componentSystemsBySnapshotProtocol.TryGetValue(protocol, out var componentSystem))
             return null;
         return componentSystem.AsService<TService>() is null ? null : componentSystem;
     }

@@ -42,7 +42,7 @@ public partial class UnifiedFileSystem9 : IAutoDisposable, IDisposable, IFileSys
 
     // context systems
     private readonly IDictionary<string, IComponentSystem9> protocolComponents = new Dictionary<string, IComponentSystem9>(StringComparer.OrdinalIgnoreCase);
-    private readonly IDictionary<string, IComponentSystem9> componentSystemsByProtocol = new Dictionary<string, IComponentSystem9>(StringComparer.OrdinalIgnoreCase);
+    private readonly IDictionary<string, IComponentSystem9> componentSystemsBySnapshotProtocol = new Dictionary<string, IComponentSystem9>(StringComparer.OrdinalIgnoreCase);
     private readonly List<IFileSystem9> fileSystems = new();
 
     // all component systems
@@ -100,7 +100,7 @@ public partial class UnifiedFileSystem9 : IAutoDisposable, IDisposable, IFileSys
     }
 
     public IEnumerable<string> SupportedProtocols => this.protocolComponents.Keys;
-    public IEnumerable<string> SnapshotSupportedProtocols => componentSystemsByProtocol.Keys;
+    public IEnumerable<string> SnapshotSupportedProtocols => componentSystemsBySnapshotProtocol.Keys;
 
     /// <summary>
     /// Occurs when a filesystem is registered
@@ -150,8 +150,8 @@ public partial class UnifiedFileSystem9 : IAutoDisposable, IDisposable, IFileSys
             Log9.WriteWarning($"Trying to assign self");
             return this;
         }
-        var unified = false;
-        // unified stays false when every protocol is already owned by another component. The
+        var added = false;
+        // added stays false when every protocol is already owned by another component. The
         // component is then not added to componentSystems and gets no notification subscription,
         // but RegisteredComponent is still raised.
         if (componentSystem.SupportedProtocols == null)
@@ -159,7 +159,7 @@ public partial class UnifiedFileSystem9 : IAutoDisposable, IDisposable, IFileSys
         foreach (var protocol in componentSystem.SupportedProtocols)
             if (CanRegisterProtocol(protocol, componentSystem))
             {
-                unified = true;
+                added = true;
                 protocolComponents[protocol] = componentSystem;
             }
 
@@ -167,10 +167,10 @@ public partial class UnifiedFileSystem9 : IAutoDisposable, IDisposable, IFileSys
         // relations.
         foreach (var protocol in componentSystem.SnapshotSupportedProtocols)
             // for snapshots, first is OK
-            componentSystemsByProtocol.TryAdd(protocol, componentSystem);
+            componentSystemsBySnapshotProtocol.TryAdd(protocol, componentSystem);
 
 
-        return FinishRegistration(componentSystem, unified);
+        return FinishRegistration(componentSystem, added);
     }
 
     /// <summary>
@@ -374,7 +374,7 @@ public partial class UnifiedFileSystem9 : IAutoDisposable, IDisposable, IFileSys
     /// <param name="mode">The lookup mode.</param>
     /// <returns></returns>
     private IComponentSystem9? GetSnapshotComponentSystem(EntryPath path, LookupMode mode)
-        => FindComponentMatch(path, mode, componentSystemsByProtocol, default, null).ComponentSystem;
+        => FindComponentMatch(path, mode, componentSystemsBySnapshotProtocol, default, null).ComponentSystem;
 
     /// <summary>
     /// Gets the protocol file system.
