@@ -49,7 +49,7 @@ public class EventStream<TUserData> : WrapperStream
         UserData = userData;
     }
 
-    private bool isDisposed2;
+    private bool isDisposed;
 
     /// <summary>
     /// Releases unmanaged and - optionally - managed resources.
@@ -59,20 +59,20 @@ public class EventStream<TUserData> : WrapperStream
     {
         // Disposing is raised before the wrapped stream is released, so handlers can still use the
         // stream passed in its args.
-        if (disposing && !isDisposed2)
+        if (disposing && !isDisposed)
             OnDisposing();
         base.Dispose(disposing);
         if (disposing)
         {
             // Disposed is raised once; a second explicit dispose logs a warning instead of raising
             // it again.
-            if (!isDisposed2)
+            if (!isDisposed)
                 OnDisposed();
             else
                 Log.Log9.WriteWarning($"{GetType()}.Dispose(bool) already disposed");
         }
         // Set even on finalizer calls, so a later explicit dispose raises neither event.
-        isDisposed2 = true;
+        isDisposed = true;
     }
 
     /// <summary>

@@ -345,19 +345,19 @@ namespace GalrozaOne.IO.FS9
         /// first. For example, {t1, t2} merged with {t2, t3} gives t1, t2, t3, with t2 taken from
         /// the first list.
         /// </summary>
-        private static IEnumerable<EntryVersionInformation>? MergeVersions(IEnumerable<EntryVersionInformation>? versionInformations, IEnumerable<EntryVersionInformation>? versionInformations2)
+        private static IEnumerable<EntryVersionInformation>? MergeVersions(IEnumerable<EntryVersionInformation>? firstVersions, IEnumerable<EntryVersionInformation>? secondVersions)
         {
-            if (versionInformations == null)
-                return versionInformations2;
-            if (versionInformations2 == null)
-                return versionInformations;
-            var versionList = versionInformations.ToList();
+            if (firstVersions == null)
+                return secondVersions;
+            if (secondVersions == null)
+                return firstVersions;
+            var firstVersionList = firstVersions.ToList();
             // Null timestamps are compared as values too: a null in the first list drops every
             // null-timestamp entry of the second.
             var existingLastWriteTime =
-                new HashSet<DateTime?>(versionList.Select(vi => vi.LastWriteTimeUtc));
+                new HashSet<DateTime?>(firstVersionList.Select(vi => vi.LastWriteTimeUtc));
 
-            return versionList.Concat(versionInformations2
+            return firstVersionList.Concat(secondVersions
                 .Where(version => !existingLastWriteTime.Contains(version.LastWriteTimeUtc)));
         }
 

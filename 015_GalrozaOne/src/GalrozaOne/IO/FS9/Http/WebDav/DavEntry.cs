@@ -46,7 +46,7 @@ public class DavEntry : EntryPath
     public record Fork
     {
         private readonly ReadOnlyMemory<byte> data;
-        private readonly EntryForkID iD = default;
+        private readonly EntryForkID id = default;
 
         public ReadOnlyMemory<byte> Data { get => data; init => data = value; }
         /// <summary>
@@ -56,7 +56,7 @@ public class DavEntry : EntryPath
         [DataMember(Name = "Data")]
         public string LiteralData { get => Encoding.UTF8.GetString(Data.Span); init => Data = Encoding.UTF8.GetBytes(value); }
         [DataMember(Name = "ID")]
-        public EntryForkID ID { get => iD; init => iD = value; }
+        public EntryForkID ID { get => id; init => id = value; }
         /// <summary>
         /// Length is the byte count, not the character count: "é" gives 2.
         /// </summary>
