@@ -475,13 +475,13 @@ namespace GalrozaOne.IO.FS9
             EntryMoveOptions options = EntryMoveOptions.None,
             TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
         {
-            var (cs1, s) = ResolveComponentAndPath(sourcePath, null, LookupMode.FileSystem);
-            var (cs2, t) = ResolveComponentAndPath(targetPath, null, LookupMode.FileSystem);
+            var (sourceComponent, sourceEntryPath) = ResolveComponentAndPath(sourcePath, null, LookupMode.FileSystem);
+            var (targetComponent, targetEntryPath) = ResolveComponentAndPath(targetPath, null, LookupMode.FileSystem);
             // Moves are only attempted within one component. Paths on different components give
             // false without throwing.
-            if (cs1 != cs2)
+            if (sourceComponent != targetComponent)
                 return false;
-            return cs1.IfService<ICopyFileSystem9, bool>(cs => cs.TryMove(s, t, options, transactionSource, identitySource));
+            return sourceComponent.IfService<ICopyFileSystem9, bool>(cs => cs.TryMove(sourceEntryPath, targetEntryPath, options, transactionSource, identitySource));
         }
 
         /// <summary>
@@ -534,12 +534,12 @@ namespace GalrozaOne.IO.FS9
             FileSystem9CopyCallback? callback = null,
             TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
         {
-            var (cs1, s) = ResolveComponentAndPath(sourcePath, null, LookupMode.FileSystem);
-            var (cs2, t) = ResolveComponentAndPath(targetPath, null, LookupMode.FileSystem);
+            var (sourceComponent, sourceEntryPath) = ResolveComponentAndPath(sourcePath, null, LookupMode.FileSystem);
+            var (targetComponent, targetEntryPath) = ResolveComponentAndPath(targetPath, null, LookupMode.FileSystem);
             // As with TryMove, copying across components is not attempted and gives false.
-            if (cs1 != cs2)
+            if (sourceComponent != targetComponent)
                 return false;
-            return cs1.IfService<ICopyFileSystem9, bool>(cs => cs.TryCopy(s, sourceVersions, t, options, callback, transactionSource, identitySource));
+            return sourceComponent.IfService<ICopyFileSystem9, bool>(cs => cs.TryCopy(sourceEntryPath, sourceVersions, targetEntryPath, options, callback, transactionSource, identitySource));
         }
         #endregion
     }
