@@ -367,11 +367,11 @@ namespace GalrozaOne.IO.FS9
         /// <param name="path">The path.</param>
         public IEnumerable<EntryPath> GetComponentFiles(AnyPath path)
         {
-            var (cs, p) = ResolveComponentAndPath(path, null, LookupMode.Component);
+            var (cs, entryPath) = ResolveComponentAndPath(path, null, LookupMode.Component);
             // A path that no component resolves yields an empty sequence.
             if (cs == null)
                 return Array.Empty<EntryPath>();
-            return ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.GetComponentFiles(p) ?? Array.Empty<EntryPath>();
+            return ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.GetComponentFiles(entryPath) ?? Array.Empty<EntryPath>();
         }
 
         /// <summary>
@@ -381,9 +381,9 @@ namespace GalrozaOne.IO.FS9
         /// <returns><c>true</c> if the file be local only, <c>false</c> otherwise</returns>
         public bool IsLocalReplicationOnly(AnyPath path)
         {
-            var (cs, p) = ResolveComponentAndPath(path, null, LookupMode.Component);
+            var (cs, entryPath) = ResolveComponentAndPath(path, null, LookupMode.Component);
             // False when the path is unresolved or the component has no IFileComponentSystem9.
-            return cs != null && ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.IsLocalReplicationOnly(p) == true;
+            return cs != null && ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.IsLocalReplicationOnly(entryPath) == true;
         }
 
         /// <summary>
@@ -394,10 +394,10 @@ namespace GalrozaOne.IO.FS9
         /// <returns>Indicating whether the path is ready for production usage, but also it could be <c>true</c> if the component doesn't support the concept of checkpoint.</returns>
         public bool HasProductionCheckpoint(AnyPath path)
         {
-            var (cs, p) = ResolveComponentAndPath(path, null, LookupMode.Component);
+            var (cs, entryPath) = ResolveComponentAndPath(path, null, LookupMode.Component);
             // False when the path is unresolved or the component has no IFileComponentSystem9. A
             // true result therefore always comes from the component itself.
-            return cs != null && ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.HasProductionCheckpoint(p) == true;
+            return cs != null && ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.HasProductionCheckpoint(entryPath) == true;
         }
         #endregion
         #region IFileSystem9
@@ -497,9 +497,9 @@ namespace GalrozaOne.IO.FS9
             EntryMoveOptions options = EntryMoveOptions.None,
             TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
         {
-            var (cs, s) = ResolveComponentAndPath(sourcePath, null, LookupMode.FileSystem);
+            var (cs, sourceEntryPath) = ResolveComponentAndPath(sourcePath, null, LookupMode.FileSystem);
             // False when the source is unresolved or its component has no ICopyFileSystem9.
-            return cs != null && ServiceProviderUtility.AsService<ICopyFileSystem9>(cs)?.TryMoveTo(s, targetFileSystem, targetPath, options, transactionSource, identitySource) == true;
+            return cs != null && ServiceProviderUtility.AsService<ICopyFileSystem9>(cs)?.TryMoveTo(sourceEntryPath, targetFileSystem, targetPath, options, transactionSource, identitySource) == true;
         }
 
         /// <summary>
@@ -515,8 +515,8 @@ namespace GalrozaOne.IO.FS9
         {
             // Only the target is resolved here. The source path is handed to the component exactly
             // as given.
-            var (cs, t) = ResolveComponentAndPath(targetPath, null, LookupMode.FileSystem);
-            return cs != null && ServiceProviderUtility.AsService<ICopyFileSystem9>(cs)?.TryMoveFrom(sourceFileSystem, sourcePath, t, options, transactionSource, identitySource) == true;
+            var (cs, targetEntryPath) = ResolveComponentAndPath(targetPath, null, LookupMode.FileSystem);
+            return cs != null && ServiceProviderUtility.AsService<ICopyFileSystem9>(cs)?.TryMoveFrom(sourceFileSystem, sourcePath, targetEntryPath, options, transactionSource, identitySource) == true;
         }
 
         /// <summary>
