@@ -19,7 +19,7 @@ public class ChrootFileSystem9 : WrapperFileSystem9
     private readonly bool _absolute;
 
     // this identifier should identify the file system unambiguously
-    private readonly string _glocalIdentifier;
+    private readonly string _globalIdentifier;
     private readonly EntryPath _rootEntryPath;
 
     /// <inheritdoc />
@@ -29,7 +29,7 @@ public class ChrootFileSystem9 : WrapperFileSystem9
         _absolute = absolute;
         // Type name plus root URI keeps two chroots over different roots from claiming the same
         // entry group, while two chroots of one type over the same root share it.
-        _glocalIdentifier = GetType().AssemblyQualifiedName + root.LiteralUri;
+        _globalIdentifier = GetType().AssemblyQualifiedName + root.LiteralUri;
         _rootEntryPath = root;
     }
 
@@ -37,7 +37,7 @@ public class ChrootFileSystem9 : WrapperFileSystem9
     /// Gets a string that identifies the wrapped entries, ie each inner entry maps to one and only one wrapped entry,
     /// even in different file systems.
     /// </summary>
-    public override string WrapperEntryGroup => _glocalIdentifier;
+    public override string WrapperEntryGroup => _globalIdentifier;
 
     /// <summary>
     /// Gets the root.
@@ -98,18 +98,18 @@ public class ChrootFileSystem9 : WrapperFileSystem9
     /// <summary>
     /// Determines whether the entry is child of the other one.
     /// </summary>
-    /// <param name="a">The entry.</param>
-    /// <param name="b">The potential parent.</param>
+    /// <param name="entryPath">The entry.</param>
+    /// <param name="parentPath">The potential parent.</param>
     /// <returns>
     ///   <c>true</c> if the specified entry is child of the other one; otherwise, <c>false</c>.
     /// </returns>
-    private static bool IsChild(EntryPath a, EntryPath b)
+    private static bool IsChild(EntryPath entryPath, EntryPath parentPath)
     {
         // an empty parent contains everything
-        if (b.Length == 0) return true;
-        // if A is less deep than B, then it's not a child
-        if (a.Length < b.Length) return false;
+        if (parentPath.Length == 0) return true;
+        // if the entry is less deep than the parent, then it's not a child
+        if (entryPath.Length < parentPath.Length) return false;
         // compare
-        return a.Parts.Take(b.Length).SequenceEqual(b.Parts);
+        return entryPath.Parts.Take(parentPath.Length).SequenceEqual(parentPath.Parts);
     }
 }

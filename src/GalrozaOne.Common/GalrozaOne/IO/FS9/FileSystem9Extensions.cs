@@ -299,15 +299,15 @@ public static class FileSystem9Extensions
             throw new FileSystem9EntryNotFoundException("Source not found", sourceEntryPath);
         // Null means every source version, oldest to newest as GetVersions returns them; Read
         // materialises the list so Count is cheap.
-        var sourceVersions2 = sourceVersions ?? sourceEntryVersions.Value.Select(fs => (DateTime?)fs.Version).Read();
+        var versionsToCopy = sourceVersions ?? sourceEntryVersions.Value.Select(fs => (DateTime?)fs.Version).Read();
         // Several source versions cannot share one explicit target version, because each copied
         // version becomes a target version of its own.
-        if (targetVersion != null && sourceVersions2.Count > 1)
+        if (targetVersion != null && versionsToCopy.Count > 1)
             throw new InvalidOperationException("You can’t copy multiple source versions to a single target version");
         var access = GetTargetAccess(options);
         var readAccess = GetSourceAccess(options);
         var hasVersionAttributes = true;
-        foreach (var sourceVersion in sourceVersions2)
+        foreach (var sourceVersion in versionsToCopy)
             if (!CopyOneVersion(sourceFileSystem, sourceEntryPath, readAccess, sourceVersion, targetFileSystem,
                     sourceEntryVersions, targetPath, targetVersion, access,
                     options, callback, transactionSource, identitySource, ref hasVersionAttributes))
@@ -527,12 +527,12 @@ public static class FileSystem9Extensions
             if (callback == null)
                 return true;
             totalBytesRead+=bytesRead;
-            var cont = callback(new FileSystem9CopyStatus(sourcePath, bytesRead, totalBytesRead));
+            var continueCopy = callback(new FileSystem9CopyStatus(sourcePath, bytesRead, totalBytesRead));
             if (transactionSource.IsNone())
                 return true;
-            if (!cont)
+            if (!continueCopy)
                 stop = true;
-            return cont;
+            return continueCopy;
         }
 
         long? none = null;
@@ -1107,11 +1107,11 @@ public static class FileSystem9Extensions
             var entryPaths = ImmutableArray.Create(entryPath);
             if (recurse)
                 entryPaths = ImmutableCollectionsMarshal.AsImmutableArray(fileSystem9.GetChildrenRecursive(entryPath, RecursionDirection.DownTop, transactionSource, identitySource).Concat(entryPaths).ToArray());
-            foreach (var path2 in entryPaths)
+            foreach (var purgedPath in entryPaths)
             {
-                var versions = fileSystem9.GetVersions(path2)?.Select(fs => fs.Version).ToArray();
+                var versions = fileSystem9.GetVersions(purgedPath)?.Select(fs => fs.Version).ToArray();
                 if (versions != null)
-                    purgeFileSystem9.Purge(versions.Select(v => new AnyVersion(path2, v)), null, access, transactionSource, identitySource);
+                    purgeFileSystem9.Purge(versions.Select(v => new AnyVersion(purgedPath, v)), null, access, transactionSource, identitySource);
             }
         }
         else

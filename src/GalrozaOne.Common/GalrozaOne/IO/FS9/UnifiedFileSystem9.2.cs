@@ -297,34 +297,34 @@ namespace GalrozaOne.IO.FS9
                 entryPath is { IsAbsolute: true, Length: 2 } ? Array.Empty<EntryVersionInformation>() : null;
             // Holders are merged in order. On equal LastWriteTimeUtc the version from the earlier
             // holder wins.
-            var results2 = entryStoredComponents.Aggregate(results, (current, csf) =>
-                GetVersionsOfComponent(entryPath, current, csf, access, transactionSource, identitySource));
+            var mergedVersions = entryStoredComponents.Aggregate(results, (current, holder) =>
+                GetVersionsOfComponent(entryPath, current, holder, access, transactionSource, identitySource));
 
-            return results2?.ToImmutableArray();
+            return mergedVersions?.ToImmutableArray();
         }
 
         [CanBeNull]
-        private static IEnumerable<EntryVersionInformation>? GetVersionsOfComponent(EntryPath entryPath, IEnumerable<EntryVersionInformation>? current, ComponentHolder csf,
+        private static IEnumerable<EntryVersionInformation>? GetVersionsOfComponent(EntryPath entryPath, IEnumerable<EntryVersionInformation>? current, ComponentHolder holder,
             EntryAccess access, TransactionSource? transactionSource, IdentitySource? identitySource)
         {
             // A component that returns no versions, while something has already been accumulated
             // and the holder carries VersionInformation, adds a single Deleted entry at that
             // version.
-            var a = csf.ComponentSystem?.GetVersions(entryPath, access, transactionSource, identitySource);
-            if (a == null)
-                if (current != null && csf.VersionInformation != null)
-                    a = ImmutableArray.Create(new EntryVersionInformation(csf.VersionInformation.Version, null, null, null, EntryVersionType.File, EntryVersionAttributes.None, EntryState.Deleted, null, EntryVersionInformationAttributes.None));
+            var componentVersions = holder.ComponentSystem?.GetVersions(entryPath, access, transactionSource, identitySource);
+            if (componentVersions == null)
+                if (current != null && holder.VersionInformation != null)
+                    componentVersions = ImmutableArray.Create(new EntryVersionInformation(holder.VersionInformation.Version, null, null, null, EntryVersionType.File, EntryVersionAttributes.None, EntryState.Deleted, null, EntryVersionInformationAttributes.None));
 
-            var r = MergeVersions(current, a);
-            if (r == null)
+            var merged = MergeVersions(current, componentVersions);
+            if (merged == null)
                 return null;
 
-            // When ReadIsEmpty() is true, the whole merged list is marked NestedContainer,
+            // When IsVirtual() is true, the whole merged list is marked NestedContainer,
             // including versions from earlier holders.
-            if (!csf.ReadIsEmpty())
-                return r;
+            if (!holder.IsVirtual())
+                return merged;
 
-            return ApplyNestedContainerAttribute(r, EntryVersionInformationAttributes.NestedContainer);
+            return ApplyNestedContainerAttribute(merged, EntryVersionInformationAttributes.NestedContainer);
         }
 
         /// <summary>
@@ -345,20 +345,20 @@ namespace GalrozaOne.IO.FS9
         /// first. For example, {t1, t2} merged with {t2, t3} gives t1, t2, t3, with t2 taken from
         /// the first list.
         /// </summary>
-        private static IEnumerable<EntryVersionInformation>? MergeVersions(IEnumerable<EntryVersionInformation>? versionInformations, IEnumerable<EntryVersionInformation>? versionInformations2)
+        private static IEnumerable<EntryVersionInformation>? MergeVersions(IEnumerable<EntryVersionInformation>? firstVersions, IEnumerable<EntryVersionInformation>? secondVersions)
         {
-            if (versionInformations == null)
-                return versionInformations2;
-            if (versionInformations2 == null)
-                return versionInformations;
-            var vil = versionInformations.ToList();
+            if (firstVersions == null)
+                return secondVersions;
+            if (secondVersions == null)
+                return firstVersions;
+            var firstVersionList = firstVersions.ToList();
             // Null timestamps are compared as values too: a null in the first list drops every
             // null-timestamp entry of the second.
             var existingLastWriteTime =
-                new HashSet<DateTime?>(vil.Select(vi => vi.LastWriteTimeUtc));
+                new HashSet<DateTime?>(firstVersionList.Select(vi => vi.LastWriteTimeUtc));
 
-            return vil.Concat(versionInformations2
-                .Where(csvi => !existingLastWriteTime.Contains(csvi.LastWriteTimeUtc)));
+            return firstVersionList.Concat(secondVersions
+                .Where(version => !existingLastWriteTime.Contains(version.LastWriteTimeUtc)));
         }
 
         /// <summary>
@@ -367,11 +367,11 @@ namespace GalrozaOne.IO.FS9
         /// <param name="path">The path.</param>
         public IEnumerable<EntryPath> GetComponentFiles(AnyPath path)
         {
-            var (cs, p) = ResolveComponentAndPath(path, null, LookupMode.Component);
+            var (cs, entryPath) = ResolveComponentAndPath(path, null, LookupMode.Component);
             // A path that no component resolves yields an empty sequence.
             if (cs == null)
                 return Array.Empty<EntryPath>();
-            return ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.GetComponentFiles(p) ?? Array.Empty<EntryPath>();
+            return ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.GetComponentFiles(entryPath) ?? Array.Empty<EntryPath>();
         }
 
         /// <summary>
@@ -381,9 +381,9 @@ namespace GalrozaOne.IO.FS9
         /// <returns><c>true</c> if the file be local only, <c>false</c> otherwise</returns>
         public bool IsLocalReplicationOnly(AnyPath path)
         {
-            var (cs, p) = ResolveComponentAndPath(path, null, LookupMode.Component);
+            var (cs, entryPath) = ResolveComponentAndPath(path, null, LookupMode.Component);
             // False when the path is unresolved or the component has no IFileComponentSystem9.
-            return cs != null && ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.IsLocalReplicationOnly(p) == true;
+            return cs != null && ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.IsLocalReplicationOnly(entryPath) == true;
         }
 
         /// <summary>
@@ -394,10 +394,10 @@ namespace GalrozaOne.IO.FS9
         /// <returns>Indicating whether the path is ready for production usage, but also it could be <c>true</c> if the component doesn't support the concept of checkpoint.</returns>
         public bool HasProductionCheckpoint(AnyPath path)
         {
-            var (cs, p) = ResolveComponentAndPath(path, null, LookupMode.Component);
+            var (cs, entryPath) = ResolveComponentAndPath(path, null, LookupMode.Component);
             // False when the path is unresolved or the component has no IFileComponentSystem9. A
             // true result therefore always comes from the component itself.
-            return cs != null && ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.HasProductionCheckpoint(p) == true;
+            return cs != null && ServiceProviderUtility.AsService<IFileComponentSystem9>(cs)?.HasProductionCheckpoint(entryPath) == true;
         }
         #endregion
         #region IFileSystem9
@@ -475,13 +475,13 @@ namespace GalrozaOne.IO.FS9
             EntryMoveOptions options = EntryMoveOptions.None,
             TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
         {
-            var (cs1, s) = ResolveComponentAndPath(sourcePath, null, LookupMode.FileSystem);
-            var (cs2, t) = ResolveComponentAndPath(targetPath, null, LookupMode.FileSystem);
+            var (sourceComponent, sourceEntryPath) = ResolveComponentAndPath(sourcePath, null, LookupMode.FileSystem);
+            var (targetComponent, targetEntryPath) = ResolveComponentAndPath(targetPath, null, LookupMode.FileSystem);
             // Moves are only attempted within one component. Paths on different components give
             // false without throwing.
-            if (cs1 != cs2)
+            if (sourceComponent != targetComponent)
                 return false;
-            return cs1.IfService<ICopyFileSystem9, bool>(cs => cs.TryMove(s, t, options, transactionSource, identitySource));
+            return sourceComponent.IfService<ICopyFileSystem9, bool>(cs => cs.TryMove(sourceEntryPath, targetEntryPath, options, transactionSource, identitySource));
         }
 
         /// <summary>
@@ -497,9 +497,9 @@ namespace GalrozaOne.IO.FS9
             EntryMoveOptions options = EntryMoveOptions.None,
             TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
         {
-            var (cs, s) = ResolveComponentAndPath(sourcePath, null, LookupMode.FileSystem);
+            var (cs, sourceEntryPath) = ResolveComponentAndPath(sourcePath, null, LookupMode.FileSystem);
             // False when the source is unresolved or its component has no ICopyFileSystem9.
-            return cs != null && ServiceProviderUtility.AsService<ICopyFileSystem9>(cs)?.TryMoveTo(s, targetFileSystem, targetPath, options, transactionSource, identitySource) == true;
+            return cs != null && ServiceProviderUtility.AsService<ICopyFileSystem9>(cs)?.TryMoveTo(sourceEntryPath, targetFileSystem, targetPath, options, transactionSource, identitySource) == true;
         }
 
         /// <summary>
@@ -515,8 +515,8 @@ namespace GalrozaOne.IO.FS9
         {
             // Only the target is resolved here. The source path is handed to the component exactly
             // as given.
-            var (cs, t) = ResolveComponentAndPath(targetPath, null, LookupMode.FileSystem);
-            return cs != null && ServiceProviderUtility.AsService<ICopyFileSystem9>(cs)?.TryMoveFrom(sourceFileSystem, sourcePath, t, options, transactionSource, identitySource) == true;
+            var (cs, targetEntryPath) = ResolveComponentAndPath(targetPath, null, LookupMode.FileSystem);
+            return cs != null && ServiceProviderUtility.AsService<ICopyFileSystem9>(cs)?.TryMoveFrom(sourceFileSystem, sourcePath, targetEntryPath, options, transactionSource, identitySource) == true;
         }
 
         /// <summary>
@@ -534,12 +534,12 @@ namespace GalrozaOne.IO.FS9
             FileSystem9CopyCallback? callback = null,
             TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
         {
-            var (cs1, s) = ResolveComponentAndPath(sourcePath, null, LookupMode.FileSystem);
-            var (cs2, t) = ResolveComponentAndPath(targetPath, null, LookupMode.FileSystem);
+            var (sourceComponent, sourceEntryPath) = ResolveComponentAndPath(sourcePath, null, LookupMode.FileSystem);
+            var (targetComponent, targetEntryPath) = ResolveComponentAndPath(targetPath, null, LookupMode.FileSystem);
             // As with TryMove, copying across components is not attempted and gives false.
-            if (cs1 != cs2)
+            if (sourceComponent != targetComponent)
                 return false;
-            return cs1.IfService<ICopyFileSystem9, bool>(cs => cs.TryCopy(s, sourceVersions, t, options, callback, transactionSource, identitySource));
+            return sourceComponent.IfService<ICopyFileSystem9, bool>(cs => cs.TryCopy(sourceEntryPath, sourceVersions, targetEntryPath, options, callback, transactionSource, identitySource));
         }
         #endregion
     }

@@ -178,8 +178,8 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 			// Children already in the inner file system are listed first. Staged operations then
 			// add or remove names on top of them, keyed by name, so a staged create replaces an
 			// existing child with the same name.
-			foreach (var o in InnerFileSystem.GetChildren(Unwrap(wrapperEntry.InnerEntryPath, TransactionSource.None, identitySource), EntryAccess.Read, TransactionSource.None, identitySource))
-				children[o.Name] = (EntryPath)ToWrapperEntry(o);
+			foreach (var innerChild in InnerFileSystem.GetChildren(Unwrap(wrapperEntry.InnerEntryPath, TransactionSource.None, identitySource), EntryAccess.Read, TransactionSource.None, identitySource))
+				children[innerChild.Name] = ToWrapperEntry(innerChild);
 		}
 		catch (FileSystem9EntryNotFoundException)
 		{
@@ -189,19 +189,19 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 		{
 			// The ancestors are applied first and the current transaction last. Where the same
 			// name appears more than once, the last one applied wins.
-			foreach (var i in transactionSource.GetSelfAndAncestors().Reverse())
+			foreach (var source in transactionSource.GetSelfAndAncestors().Reverse())
 			{
-				foreach (var oo in GetChildOperations(wrapperEntry.Entry, i, identitySource))
-					switch (oo.Action)
+				foreach (var operation in GetChildOperations(wrapperEntry.Entry, source, identitySource))
+					switch (operation.Action)
 					{
 						case TransactionOperation.ActionType.Create:
 						case TransactionOperation.ActionType.CreateOrTruncate:
-							children[oo.TargetPath.Name] = (EntryPath)CreateWrapperEntry(oo.TransactionPath, oo.TargetPath);
+							children[operation.TargetPath.Name] = CreateWrapperEntry(operation.TransactionPath, operation.TargetPath);
 							break;
 
 						case TransactionOperation.ActionType.Delete:
 						case TransactionOperation.ActionType.DeleteRecursive:
-							children.Remove(oo.TargetPath.Name);
+							children.Remove(operation.TargetPath.Name);
 							break;
 
 						case TransactionOperation.ActionType.Commit:
@@ -398,8 +398,8 @@ public class TransactionFileSystem9 : WrapperFileSystem9<TransactionEntry>
 		var innerEntry = CreateKey(EntryPath.Relative(), transactionSource, identitySource, "");
 		// allowNonExistingSource is true whenever the transaction id can be parsed as a
 		// transaction key.
-		var everything = TransactionKey.TryParseTransactionId(transactionSource.ID, out _);
-		CommitTransaction(innerEntry.GetLogin(), everything, commitOptions.HasAny(TransactionCommitOptions.AllowAsynchronous), commitOptions.HasAny(TransactionCommitOptions.ReCommit), transactionSource, identitySource);
+		var allowNonExistingSource = TransactionKey.TryParseTransactionId(transactionSource.ID, out _);
+		CommitTransaction(innerEntry.GetLogin(), allowNonExistingSource, commitOptions.HasAny(TransactionCommitOptions.AllowAsynchronous), commitOptions.HasAny(TransactionCommitOptions.ReCommit), transactionSource, identitySource);
 	}
 	private void CommitTransaction(string keyId, bool allowNonExistingSource, bool allowAsynchronous, bool reCommit, TransactionSource transactionSource, IdentitySource identitySource)
 	{
