@@ -23,7 +23,7 @@ sealed class SystemdCommandProvider : IServiceBackend
     /// <summary>
     /// Binary candidates for systemctl
     /// </summary>
-    public (string path, string[] args, bool self) PrepareServiceCommand(string command, string service)
+    public (string path, string[] args, bool self) PrepareServiceCommand(string serviceName, string action)
     {
         // The absolute path is preferred; otherwise the bare name is left to PATH lookup when the
         // command runs.
@@ -33,6 +33,6 @@ sealed class SystemdCommandProvider : IServiceBackend
 
         // Called as (service name, action): the action comes first on the command line, and the name is lower-cased as
         // the unit is installed (LinuxServiceController.Install). Output is not passed through.
-        return (systemCtl, new[] { service, command.ToLower() }, false);
+        return (systemCtl, new[] { action, serviceName.ToLower() }, false);
     }
 }
