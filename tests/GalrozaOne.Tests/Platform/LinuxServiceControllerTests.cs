@@ -33,7 +33,7 @@ public class LinuxServiceControllerTests
         // the backend the controller takes where PID 1 is systemd (setup.sh reaches the systemctl stand-in on PATH)
         var systemd = Activator.CreateInstance(typeof(LinuxServiceController).Assembly.GetType("SystemdCommandProvider")!, true)!;
         var controller = new LinuxServiceController();
-        typeof(LinuxServiceController).GetField("instance", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(controller, systemd);
+        typeof(LinuxServiceController).GetField("backend", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(controller, systemd);
         try
         {
             Assert.True(controller.Install(name, "/bin/sleep", "3600", name, "CI test service", true));

@@ -19,20 +19,20 @@ public partial class LinuxServiceController : IServiceController
     /// Built lazily on first use; not synchronized, so concurrent first calls may each build a
     /// backend.
     /// </summary>
-    private IServiceBackend instance;
-    private IServiceBackend Instance => this.instance ?? (this.instance = GetInstance());
+    private IServiceBackend backend;
+    private IServiceBackend Backend => this.backend ?? (this.backend = CreateBackend());
 
-    private Type SelfType => this.Instance.GetServiceType();
+    private Type ResourcesType => this.Backend.GetServiceType();
 
     /// <summary>
     /// Can control service ? ("systemctl" is present on system)
     /// </summary>
-    public bool CanControl => this.Instance.QueryCanControl();
+    public bool CanControl => this.Backend.QueryCanControl();
 
     /// <summary>
     /// Whether service restarts on error
     /// </summary>
-    public bool CanRestartOnError => this.Instance.QueryCanRestartOnError();
+    public bool CanRestartOnError => this.Backend.QueryCanRestartOnError();
 
     /// <summary>
     /// Install service
@@ -89,7 +89,7 @@ public partial class LinuxServiceController : IServiceController
     {
         // The third element asks for root, but this call does not use it and starts the command
         // detached.
-        var (path, args, withRoot) = this.Instance.PrepareServiceCommand(ServiceRunner.Instance.ServiceName, "restart");
+        var (path, args, withRoot) = this.Backend.PrepareServiceCommand(ServiceRunner.Instance.ServiceName, "restart");
         var commandLineArguments = (CommandLineArguments)args;
         // Detached so the restart can stop the current process without killing the command.
         ProcessProvider.Instance.RunDetached(path, commandLineArguments);
@@ -103,10 +103,10 @@ public partial class LinuxServiceController : IServiceController
     public bool Stop(string serviceName) => RunService(serviceName, "stop");
 
     /// <summary>
-    /// Gets the instance.
+    /// Picks the backend of the init system that PID 1 names.
     /// </summary>
     /// <returns></returns>
-    private static IServiceBackend GetInstance()
+    private static IServiceBackend CreateBackend()
     {
         string init = null;
         try
@@ -131,7 +131,7 @@ public partial class LinuxServiceController : IServiceController
 
     private bool RunService(string serviceName, string action)
     {
-        var (path, args, withRoot) = this.Instance.PrepareServiceCommand(serviceName, action);
+        var (path, args, withRoot) = this.Backend.PrepareServiceCommand(serviceName, action);
         var commandLineArguments = CommandLineArguments.FromArguments(args);
         // Waits for the command's exit code; any output on standard error is treated as failure, not only a nonzero
         // exit code.
@@ -156,7 +156,7 @@ public partial class LinuxServiceController : IServiceController
     {
         var path = Path.Combine(dir, name);
         // Returns null when the resource is absent; callers then get a null path.
-        using var r = SelfType.OpenSiblingResource(name);
+        using var r = ResourcesType.OpenSiblingResource(name);
         if (r is null)
         {
             return null;
@@ -185,7 +185,7 @@ public partial class LinuxServiceController : IServiceController
     {
         // Without a resource type nothing is extracted and the default result (0 for int) is
         // returned.
-        if (null == SelfType)
+        if (null == ResourcesType)
         {
             return default;
         }
