@@ -87,10 +87,9 @@ sealed class LinuxSystemProcess : SystemProcess
     /// </summary>
     public override void Kill(bool force)
     {
-        var kill = "kill";
         var killArguments = force ? "-9 " + ID : ID.ToString();
         // Without force, kill sends its default signal (TERM), with force KILL; this method does not
         // wait for the process to end.
-        ProcessUtility.Run(kill, killArguments);
+        ProcessUtility.Run("kill", killArguments);
     }
 }

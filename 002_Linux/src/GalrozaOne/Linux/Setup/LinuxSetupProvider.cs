@@ -41,13 +41,13 @@ public abstract class LinuxSetupProvider : GalrozaOne.Setup.SetupProvider
 #{{shell}}
 
 if [ "$1" == "" ]; then
-    echo PATH={{path}}{{extraPath}} > "{{("/etc/cron.d/arxone-upgrade-once")}}"
-    echo '*       *       *       *       *       root    {{shell}} "{{tempPathPlatform}}" auto > /var/log/galroza-one-backup-upgrade.log 2>&1' >> "{{("/etc/cron.d/arxone-upgrade-once")}}"
-    chmod 600 "{{("/etc/cron.d/arxone-upgrade-once")}}"
+    echo PATH={{path}}{{extraPath}} > "/etc/cron.d/arxone-upgrade-once"
+    echo '*       *       *       *       *       root    {{shell}} "{{tempPathPlatform}}" auto > /var/log/galroza-one-backup-upgrade.log 2>&1' >> "/etc/cron.d/arxone-upgrade-once"
+    chmod 600 "/etc/cron.d/arxone-upgrade-once"
     exit 0
 fi
 
-rm -f "{{("/etc/cron.d/arxone-upgrade-once")}}"
+rm -f "/etc/cron.d/arxone-upgrade-once"
 
 {{command}}
 

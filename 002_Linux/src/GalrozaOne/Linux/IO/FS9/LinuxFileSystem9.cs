@@ -97,15 +97,15 @@ namespace GalrozaOne.Linux.IO.FS9
             var entryPath = parentEntry / d_name;
             // statx is called on d_name relative to dirfd, so dirfd must stay open until this
             // returns.
-            Statx stat_ok = default;
+            Statx stat = default;
             // AT_SYMLINK_NOFOLLOW makes a symbolic link describe itself rather than its target.
             // Only the mode, owner, group, mtime, ctime, size and blocks fields are requested, so
             // the other Statx fields are not to be relied on.
             if (Native.Syscall.statx(dirfd, d_name, StatxFlags.AT_SYMLINK_NOFOLLOW,
                 StatxMask.STATX_MODE | StatxMask.STATX_UID | StatxMask.STATX_GID | StatxMask.STATX_MTIME | StatxMask.STATX_CTIME | StatxMask.STATX_SIZE | StatxMask.STATX_BLOCKS,
-                ref stat_ok) != 0)
+                ref stat) != 0)
                 throw ToException(Stdlib.GetLastError(), entryPath, null);
-            return new PosixEntry(entryPath, null, null, new LinuxStat(ref stat_ok));
+            return new PosixEntry(entryPath, null, null, new LinuxStat(ref stat));
         }
 
         /// <summary>
