@@ -214,7 +214,7 @@ namespace GalrozaOne.Unix.IO.FS9
             foreach (var mountPoint in mountPoints
                 .Where(mountPoint => path.IsChildOf(mountPoint.Value))
                 .Where(mountPoint => File.GetAttributes(ToPath(mountPoint.Value)).HasFlag(FileAttributes.ReparsePoint))
-                .Select(mountPoint => (Link: mountPoint.Value, Target: MapR(new FileInfo(ToPath(mountPoint.Value)).LinkTarget))))
+                .Select(mountPoint => (Link: mountPoint.Value, Target: MapFromLocal(new FileInfo(ToPath(mountPoint.Value)).LinkTarget))))
             {
                 // The path as seen through the mount point's target
                 result.Add(path.ReplaceBase(mountPoint.Link, mountPoint.Target));
@@ -234,7 +234,7 @@ namespace GalrozaOne.Unix.IO.FS9
         {
             // Names compare ordinally and case-insensitively; GetNameHashCode must use the same
             // comparer so equal names hash alike.
-            return ((IComparer<string?>)StringComparer.OrdinalIgnoreCase).Compare(aName, bName);
+            return StringComparer.OrdinalIgnoreCase.Compare(aName, bName);
         }
 
         public int GetNameHashCode(AnyPath parent, string name)

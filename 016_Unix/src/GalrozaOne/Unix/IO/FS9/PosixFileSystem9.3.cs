@@ -116,20 +116,19 @@ public abstract partial class PosixFileSystem9 : FileSystem9<PosixEntry>, IAudit
         throw ToException(error, path);
     }
 
-    private void DeleteEntry(AnyPath path, DateTime? dateTime, EntryAccess version, bool setChildren, TransactionSource transactionSource, IdentitySource identitySource)
+    private void DeleteEntry(AnyPath path, DateTime? version, EntryAccess access, bool recurse, TransactionSource transactionSource, IdentitySource identitySource)
     {
         var pathEntry = ValidateEntry(path);
-        EntryPath entryPath;
         if (pathEntry.IsContainer)
         {
             // Children are visited leaf first so that each directory is already empty when its own
             // removal runs; the child deletions pass false, since the outer recursion already
             // covers every level.
-            if (setChildren)
+            if (recurse)
                 foreach (var child in this.GetChildrenRecursive(pathEntry, RecursionDirection.DownTop, transactionSource, identitySource))
-                    Delete(entryPath = child, dateTime, version, false, transactionSource, identitySource);
+                    Delete(child, version, access, false, transactionSource, identitySource);
             // An empty errno list means any failure of the directory removal is thrown, including
-            // a directory that is not empty when setChildren is false.
+            // a directory that is not empty when recurse is false.
             ThrowUnlessErrnoAllowed(pathEntry, DelegateCache.Instance.RemoveDirectory, Array.Empty<Errno>());
             return;
         }

@@ -242,7 +242,7 @@ namespace GalrozaOne.Unix.IO.FS9
             GetNotifyFileSystem().ResumeListen();
         }
 
-        private void SetOwner2(AnyPath anyPath, object data)
+        private void SetOwnerGroup(AnyPath anyPath, object data)
         {
             // The data must be an OwnerGroup, as produced by GetOwnerGroup; any other type throws
             // InvalidCastException.

@@ -28,7 +28,7 @@ namespace GalrozaOne.Unix.IO.FS9
         /// <summary>
         /// Stops listening to any root.
         /// </summary>
-        private void StopListen2() => GetNotifyFileSystem().StopListen();
+        private void StopListenAll() => GetNotifyFileSystem().StopListen();
 
         /// <summary>
         /// Subscribes a handler to entry changes.

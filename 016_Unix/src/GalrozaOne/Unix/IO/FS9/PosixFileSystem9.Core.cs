@@ -335,7 +335,7 @@ public abstract partial class PosixFileSystem9
     public bool StopListen(AnyPath anyPath) => StopListenPath(anyPath);
 
     /// <inheritdoc />
-    public void StopListen() => StopListen2();
+    public void StopListen() => StopListenAll();
 
     /// <inheritdoc />
     public event EventHandler<IOEventArgs> DataWritten

@@ -35,7 +35,7 @@ public abstract partial class PosixFileSystem9
     /// <summary>
     /// The FS9 path of a local path.
     /// </summary>
-    private static EntryPath MapR(string? localPath) => EntryPath.FromUnix(localPath);
+    private static EntryPath MapFromLocal(string? localPath) => EntryPath.FromUnix(localPath);
 
     private static EntryPath ToRelative(string localPath) => EntryPath.FromUnix(localPath);
 
