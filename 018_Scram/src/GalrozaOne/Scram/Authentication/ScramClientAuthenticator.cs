@@ -59,9 +59,9 @@ public partial class ScramClientAuthenticator
         // session unchanged.
         return session?.Step switch
         {
-            null or ScramClientSessionStep.ServerDefault => Server0(out session),
-            ScramClientSessionStep.ServerFirst => Server1(serverMessage, ref session),
-            ScramClientSessionStep.ServerFinal => Server2(serverMessage, ref session),
+            null or ScramClientSessionStep.ServerDefault => StartExchange(out session),
+            ScramClientSessionStep.ServerFirst => ProcessServerFirstMessage(serverMessage, ref session),
+            ScramClientSessionStep.ServerFinal => ProcessServerFinalMessage(serverMessage, ref session),
             _ => null,
         };
     }
@@ -70,7 +70,7 @@ public partial class ScramClientAuthenticator
     /// Server call 0: initial calls (after connecting to server)
     /// </summary>
     /// <param name="session">The session.</param>
-    private ScramData Server0(out ScramClientSession? session)
+    private ScramData StartExchange(out ScramClientSession? session)
     {
         // Each start makes a new client nonce, so a restarted exchange never reuses the previous
         // one.
@@ -90,7 +90,7 @@ public partial class ScramClientAuthenticator
     /// </summary>
     /// <param name="serverMessage">The server message.</param>
     /// <param name="session">The session.</param>
-    private ScramData? Server1(ScramData? serverMessage, ref ScramClientSession session)
+    private ScramData? ProcessServerFirstMessage(ScramData? serverMessage, ref ScramClientSession session)
     {
         if (serverMessage == null || !CheckServerFirstMessage(serverMessage))
         {
@@ -120,7 +120,7 @@ public partial class ScramClientAuthenticator
     /// </summary>
     /// <param name="serverMessage">The server message.</param>
     /// <param name="session">The session.</param>
-    private ScramData? Server2(ScramData serverMessage, ref ScramClientSession session)
+    private ScramData? ProcessServerFinalMessage(ScramData serverMessage, ref ScramClientSession session)
     {
         var keys = session.Keys;
         var success = _core.CheckServerFinalMessage(_credential, session.ClientFirstMessage, session.ServerFirstMessage, session.ClientFinalMessage, serverMessage, ref keys);
