@@ -598,7 +598,7 @@ namespace GalrozaOne.MetaAssembly
 
             // Candidates are tried in order: the type itself, then its interfaces, then its base
             // types; the first one with a registered default implementation wins.
-            foreach (var type in GetQualifiedImpmlementationTypes(typeof(TImplementation)))
+            foreach (var type in GetQualifiedImplementationTypes(typeof(TImplementation)))
             {
                 var name = _informations.GetDefaultImplementationName(type);
                 var information = _informations.Get(name!);
@@ -611,11 +611,11 @@ namespace GalrozaOne.MetaAssembly
         }
 
         /// <summary>
-        /// Gets the qualified implmentation types.
+        /// Gets the qualified implementation types.
         /// </summary>
         /// <param name="type">The fallbakc type.</param>
         /// <returns></returns>
-        private static IEnumerable<Type> GetQualifiedImpmlementationTypes(Type type)
+        private static IEnumerable<Type> GetQualifiedImplementationTypes(Type type)
         {
             // The type appears twice, once alone and once as the start of TypeAndBaseTypes; the
             // duplicate only repeats a lookup.

@@ -50,9 +50,9 @@ public abstract class SingletonsSubFactory : IOneSubFactory
     {
         // The first assignable instance in load order wins, so the order of
         // LoadConfigurationInstances decides between several matches.
-        if (GetInstances().FirstOrDefault(x => interfaceOrImplementation.IsAssignableFrom(x!.GetType())) is {} instance1)
+        if (GetInstances().FirstOrDefault(x => interfaceOrImplementation.IsAssignableFrom(x!.GetType())) is {} singleton)
         {
-            instance = instance1;
+            instance = singleton;
             asSingleton = true;
             return true;
         }
