@@ -73,9 +73,9 @@ namespace GalrozaOne.Http.Net
         /// Gets a copy of the list of pending end points
         /// </summary>
         public IEnumerable<IPEndPoint> PendingEndPoints
-            => _PendingEndPoints();
+            => GetPendingEndPoints();
 
-        private IEnumerable<IPEndPoint> _PendingEndPoints()
+        private IEnumerable<IPEndPoint> GetPendingEndPoints()
         {
             lock (_pendingEndPoints)
             {
@@ -473,13 +473,13 @@ namespace GalrozaOne.Http.Net
         /// Loops and checks whether there is some activity.
         /// Returns once the end point socket has been invalidated.
         /// </summary>
-        protected void ListenerWatcherCheckActivity(EndPoint endPoint, ListenerActivity listenerActivity, TimeSpan pollInterval5)
+        protected void ListenerWatcherCheckActivity(EndPoint endPoint, ListenerActivity listenerActivity, TimeSpan pollInterval)
 		{
 			// local copy for future comparison
 			long previousAccepts = listenerActivity.Activity;
 			while (true)
 			{
-				Thread.Sleep(pollInterval5);
+				Thread.Sleep(pollInterval);
 
 				var accepts = listenerActivity.Activity;
 				// When dead-socket checking is off, this loop only keeps sleeping and never
@@ -647,7 +647,7 @@ namespace GalrozaOne.Http.Net
 		/// <summary>
 		/// Clears the expiry of the thread
 		/// </summary>
-		private void Unexpiry(Thread thread)
+		private void ClearExpiry(Thread thread)
 		{
 			lock (_threads)
 			{
@@ -678,19 +678,19 @@ namespace GalrozaOne.Http.Net
 			var watchContext = new
 			{
 				Parent = this,
-				Dispatch2 = dispatch,
+				Dispatch = dispatch,
 				ThreadNameSuffix = threadNameSuffix,
 			};
 			foreach (var ipEndPoint in _socketUses.Keys)
 			{
 				var endPointWatcher = new
 				{
-					EndPoint2 = ipEndPoint,
+					EndPoint = ipEndPoint,
 					Context = watchContext,
 				};
 				StartThread(
-					"Watch" + endPointWatcher.EndPoint2.IPEndPoint.ToDisplayString() + endPointWatcher.Context.ThreadNameSuffix,
-					tc => endPointWatcher.Context.Parent.ListenerWatcher(endPointWatcher.Context.Dispatch2, endPointWatcher.EndPoint2,
+					"Watch" + endPointWatcher.EndPoint.IPEndPoint.ToDisplayString() + endPointWatcher.Context.ThreadNameSuffix,
+					tc => endPointWatcher.Context.Parent.ListenerWatcher(endPointWatcher.Context.Dispatch, endPointWatcher.EndPoint,
 						endPointWatcher.Context.ThreadNameSuffix), true,
                     SocketListener5<Listener>.ThreadKind.Listener);
 			}
@@ -866,7 +866,7 @@ namespace GalrozaOne.Http.Net
             {
 				// Disposing clears the expiry completely instead of restoring an earlier value, so
 				// the thread can no longer be ended by the watcher.
-				_socketListener.Unexpiry(_thread);
+				_socketListener.ClearExpiry(_thread);
             }
 
             /// <summary>
