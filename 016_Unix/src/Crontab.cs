@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -31,14 +30,14 @@ internal sealed class CrondirTaskProvider : IScheduledTaskProvider, ICrondirSche
   /// </summary>
   public bool CanLimitTasks
   {
-    get => ((IEnumerable<ILocalScheduledTaskProvider>) this.GetTaskProviders()).All<ILocalScheduledTaskProvider>((Func<ILocalScheduledTaskProvider, bool>) (provider => provider.CanLimitTasks));
+    get => this.GetTaskProviders().All(provider => provider.CanLimitTasks);
   }
 
   public bool CanStartWhenAvailable
   {
     get
     {
-      return ((IEnumerable<ILocalScheduledTaskProvider>) this.GetTaskProviders()).All<ILocalScheduledTaskProvider>((Func<ILocalScheduledTaskProvider, bool>) (provider => provider.CanStartWhenAvailable));
+      return this.GetTaskProviders().All(provider => provider.CanStartWhenAvailable);
     }
   }
 
@@ -47,7 +46,7 @@ internal sealed class CrondirTaskProvider : IScheduledTaskProvider, ICrondirSche
     get
     {
       // This returns the first non-null Crondir in priority order, or null if there is none.
-      return ((IEnumerable<string>) ((IEnumerable<ICrondirScheduledTaskProvider>) ((IEnumerable) this.GetTaskProviders()).OfType<ICrondirScheduledTaskProvider>()).Select<ICrondirScheduledTaskProvider, string> ((Func<ICrondirScheduledTaskProvider, string>) (provider => provider.Crondir)).Where<string>((Func<string, bool>) (crondir => crondir != null))).FirstOrDefault<string>();
+      return this.GetTaskProviders().OfType<ICrondirScheduledTaskProvider>().Select(provider => provider.Crondir).Where(crondir => crondir != null).FirstOrDefault();
     }
   }
 
@@ -62,7 +61,7 @@ internal sealed class CrondirTaskProvider : IScheduledTaskProvider, ICrondirSche
     // Types that throw PlatformNotSupportedException become null and are dropped, and so are
     // providers whose Load returns false. The rest are sorted by descending Priority, so index 0
     // is the preferred back-end.
-    return ((IEnumerable<ILocalScheduledTaskProvider>) ((IEnumerable<object>) EnumerableExtensions.WhereNonNull<object>(((IEnumerable<Type>) GalrozaOne.Information.Platform.PlatformProvider.GetImplementations<ILocalScheduledTaskProvider>()).Select<Type, object>(new Func<Type, object>(CrondirTaskProvider.CreateProvider)))).Cast<ILocalScheduledTaskProvider>()).Where<ILocalScheduledTaskProvider>((Func<ILocalScheduledTaskProvider, bool>) (provider => provider.Load())).OrderByDescending<ILocalScheduledTaskProvider, int>((Func<ILocalScheduledTaskProvider, int>) (provider => provider.Priority)).List<ILocalScheduledTaskProvider>();
+    return EnumerableExtensions.WhereNonNull(GalrozaOne.Information.Platform.PlatformProvider.GetImplementations<ILocalScheduledTaskProvider>().Select(CreateProvider)).Cast<ILocalScheduledTaskProvider>().Where(provider => provider.Load()).OrderByDescending(provider => provider.Priority).List();
   }
 
   private static object? CreateProvider(Type type)
@@ -73,23 +72,23 @@ internal sealed class CrondirTaskProvider : IScheduledTaskProvider, ICrondirSche
     }
     catch (TargetInvocationException ex) when (ex.InnerException is PlatformNotSupportedException)
     {
-      return (object) null;
+      return null;
     }
     catch (PlatformNotSupportedException)
     {
-      return (object) null;
+      return null;
     }
   }
 
   public IEnumerable<ScheduledTask> GetTasks()
   {
-    return ((IEnumerable<ILocalScheduledTaskProvider>) this.GetTaskProviders()).SelectMany<ILocalScheduledTaskProvider, ScheduledTask>((Func<ILocalScheduledTaskProvider, IEnumerable<ScheduledTask>>) (provider => provider.GetTasks()));
+    return this.GetTaskProviders().SelectMany(provider => provider.GetTasks());
   }
 
   public void Create(string name, string description, string command, params ScheduledTask[] tasks)
   {
     // This always uses the highest-priority provider and throws if none loaded.
-    this.GetTaskProviders()[0].Create(name, description, command, new Func<CrontabScheduledTask, string>(CrondirTaskProvider.GetTaskName), tasks);
+    this.GetTaskProviders()[0].Create(name, description, command, GetTaskName, tasks);
   }
 
   private static string GetTaskName(CrontabScheduledTask task)
@@ -104,18 +103,18 @@ internal sealed class CrondirTaskProvider : IScheduledTaskProvider, ICrondirSche
     bool result = true;
     // Each task is routed to the first provider, in priority order, that owns it. A task no
     // provider owns gets a null key, and calling Delete on that group's key would throw.
-    foreach (IGrouping<ILocalScheduledTaskProvider, ScheduledTask> @group in ((IEnumerable<ScheduledTask>) tasks).Select(task => new
+    foreach (IGrouping<ILocalScheduledTaskProvider, ScheduledTask> @group in tasks.Select(task => new
     {
       Task = task,
-      Provider = ((IEnumerable<ILocalScheduledTaskProvider>) this.GetTaskProviders()).FirstOrDefault<ILocalScheduledTaskProvider>((Func<ILocalScheduledTaskProvider, bool>) (provider => provider.Owns(task)))
-    }).GroupBy(pair => pair.Provider, pair => pair.Task).Select(grouping => grouping))
-      result = @group.Key.Delete(@group.ToArray<ScheduledTask>()) && result;
+      Provider = this.GetTaskProviders().FirstOrDefault(provider => provider.Owns(task))
+    }).GroupBy(pair => pair.Provider, pair => pair.Task))
+      result = @group.Key.Delete(@group.ToArray()) && result;
     return result;
   }
 
   public DateTime? GetNextSchedule(ScheduledTask task, DateTime? from)
   {
     // This returns null when no provider owns the task.
-    return ((IEnumerable<ILocalScheduledTaskProvider>) this.GetTaskProviders()).FirstOrDefault<ILocalScheduledTaskProvider>((Func<ILocalScheduledTaskProvider, bool>) (provider => provider.Owns(task)))?.GetNextSchedule(task, from);
+    return this.GetTaskProviders().FirstOrDefault(provider => provider.Owns(task))?.GetNextSchedule(task, from);
   }
 }
