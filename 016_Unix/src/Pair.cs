@@ -11,24 +11,24 @@ sealed class Pair<T0, T1>
     /// Backing field for <see cref="First"/>
     /// </summary>
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private readonly T0 _i1;
+    private readonly T0 _first;
 
     /// <summary>
     /// Backing field for <see cref="Second"/>
     /// </summary>
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private readonly T1 _i2;
+    private readonly T1 _second;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="Pair{T0, T1}"/> class.
     /// </summary>
-    /// <param name="i1">The first item.</param>
-    /// <param name="i2">The second item.</param>
+    /// <param name="first">The first item.</param>
+    /// <param name="second">The second item.</param>
     [DebuggerHidden]
-    public Pair(T0 i1, T1 i2)
+    public Pair(T0 first, T1 second)
     {
-        _i1 = i1;
-        _i2 = i2;
+        _first = first;
+        _second = second;
     }
 
     /// <summary>
@@ -36,7 +36,7 @@ sealed class Pair<T0, T1>
     /// </summary>
     public T0 First()
     {
-        return _i1;
+        return _first;
     }
 
     /// <summary>
@@ -44,7 +44,7 @@ sealed class Pair<T0, T1>
     /// </summary>
     public T1 Second()
     {
-        return _i2;
+        return _second;
     }
 
     /// <summary>
@@ -63,7 +63,7 @@ sealed class Pair<T0, T1>
         if (this == other) return true;
         // A null or a different type is never equal; otherwise both items are compared with their
         // default comparers.
-        return other is not null && EqualityComparer<T0>.Default.Equals(_i1, other._i1) && EqualityComparer<T1>.Default.Equals(_i2, other._i2);
+        return other is not null && EqualityComparer<T0>.Default.Equals(_first, other._first) && EqualityComparer<T1>.Default.Equals(_second, other._second);
     }
 
     /// <summary>Returns the hash code for this instance.</summary>
@@ -76,8 +76,8 @@ sealed class Pair<T0, T1>
         // Mixes the two item hashes in order, so swapping items usually changes the hash; overflow
         // wraps in the default unchecked context.
         var hashCode = 1709205513;
-        hashCode = (hashCode + EqualityComparer<T0>.Default.GetHashCode(_i1)) * -1521134295;
-        return (hashCode + EqualityComparer<T1>.Default.GetHashCode(_i2));
+        hashCode = (hashCode + EqualityComparer<T0>.Default.GetHashCode(_first)) * -1521134295;
+        return (hashCode + EqualityComparer<T1>.Default.GetHashCode(_second));
     }
 
     /// <summary>
@@ -90,6 +90,6 @@ sealed class Pair<T0, T1>
     public override string ToString()
     {
         // The labels t and provider are printed as they stand, whatever the items actually hold.
-        return $"{{ t = {_i1}, provider = {_i2} }}";
+        return $"{{ t = {_first}, provider = {_second} }}";
     }
 }
