@@ -80,7 +80,7 @@ struct PosixStat : IStat
     /// <summary>
     /// Indicates whether the entry is readable but not writable for the current user.
     /// </summary>
-    public bool CanExecute()
+    public bool IsReadOnlyFile()
     {
         var (r, w) = RW;
         // True only when the read bit of that class is set and its write bit is not, so an entry
@@ -112,7 +112,7 @@ struct PosixStat : IStat
             var attributes = _permissions.ToEntryVersionAttributes();
             // Read-only here is judged for the current user, not only from the mode bits, so the
             // same entry can report differently under another account.
-            if (CanExecute()) attributes |= EntryVersionAttributes.ReadOnly;
+            if (IsReadOnlyFile()) attributes |= EntryVersionAttributes.ReadOnly;
             return attributes;
         }
     }
