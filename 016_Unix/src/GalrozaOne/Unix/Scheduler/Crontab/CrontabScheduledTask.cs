@@ -88,5 +88,5 @@ public class CrontabScheduledTask : GalrozaOne.Scheduler.ScheduledTask, ICloneab
     /// <summary>
     /// Returns a hash code for the specified instance.
     /// </summary>
-    public int GetHashCode(CrontabScheduledTask obj) => ((CrontabScheduledTask)obj).GetHashCode();
+    public int GetHashCode(CrontabScheduledTask obj) => obj.GetHashCode();
 }

@@ -175,18 +175,17 @@ namespace GalrozaOne.Unix.Scheduler.Crontab
             // lazy and is only enumerated when TryParse adds it to the line.
             var schedules = EnumerateValues(dow, DowKeywords)
                 .Select(i => ApplyWeekDay(scheduledTask, i))
-                .SelectMany(s => EnumerateValues(hr, HrKeywords).Select(i => CreateVariant(s, i)))
-                .SelectMany(s => EnumerateValues(mn, MnKeywords).Select(i => CreateVariantMn(s, i)));
+                .SelectMany(s => EnumerateValues(hr, HrKeywords).Select(i => ApplyHour(s, i)))
+                .SelectMany(s => EnumerateValues(mn, MnKeywords).Select(i => ApplyMinute(s, i)));
             return schedules;
         }
 
         static private bool IsNumeric(string s)
         {
-            int dummy;
-            return int.TryParse(s, out dummy);
+            return int.TryParse(s, out _);
         }
 
-        static private CrontabScheduledTask CreateVariant(CrontabScheduledTask s, int x)
+        static private CrontabScheduledTask ApplyHour(CrontabScheduledTask s, int x)
         {
             var startHourOfDay = s.StartHourOfDay;
             return new CrontabScheduledTask(s.ApplicationPath, s.Parameters,
@@ -194,7 +193,7 @@ namespace GalrozaOne.Unix.Scheduler.Crontab
                 s.User, s.CrontabLine);
         }
 
-        static private CrontabScheduledTask CreateVariantMn(CrontabScheduledTask s, int x)
+        static private CrontabScheduledTask ApplyMinute(CrontabScheduledTask s, int x)
         {
             var startHourOfDay = s.StartHourOfDay;
             return new CrontabScheduledTask(s.ApplicationPath, s.Parameters,
