@@ -142,33 +142,33 @@ public class DigestHttpServerAuthenticationModule : HttpServerAuthenticationModu
             return null;
         // The stored password is combined with "user:realm:" to form the MD5 hash of user, realm
         // and password that digest responses are built on.
-        var passwordsHashMd5 = DigestAuthentication.GetPasswordMD5Hash(passwordHash, encoding,
+        var passwordHashMd5Bytes = DigestAuthentication.GetPasswordMD5Hash(passwordHash, encoding,
             encoding.GetBytes(userName + ":" + _realm + ":"), null);
-        if (passwordsHashMd5 == null)
+        if (passwordHashMd5Bytes == null)
             return null;
-        var passwordHashMd5 = DigestAuthentication.ToHexString(passwordsHashMd5);
+        var passwordHashMd5 = DigestAuthentication.ToHexString(passwordHashMd5Bytes);
         var uriHashMd5 = DigestAuthentication.GetHexMD5Hash(httpVerb + ":" + authorizationDictionary["uri"], encoding);
         var nonce = authorizationDictionary["nonce"];
-        string response1;
+        string responseData;
         // With qop present, the response covers nc and cnonce as well; without it, the older form
         // that omits them is used.
         if (authorizationDictionary.TryGetValue("qop", out var qop))
         {
             var nonceCountValue = authorizationDictionary["nc"];
             var cnonce = authorizationDictionary["cnonce"];
-            response1 = $"{passwordHashMd5}:{nonce}:{nonceCountValue}:{cnonce}:{qop}:{uriHashMd5}";
+            responseData = $"{passwordHashMd5}:{nonce}:{nonceCountValue}:{cnonce}:{qop}:{uriHashMd5}";
         }
         else
         {
-            response1 = $"{passwordHashMd5}:{nonce}:{uriHashMd5}";
+            responseData = $"{passwordHashMd5}:{nonce}:{uriHashMd5}";
         }
 
-        var response2 = DigestAuthentication.GetHexMD5Hash(response1, encoding);
+        var expectedResponse = DigestAuthentication.GetHexMD5Hash(responseData, encoding);
         // if the response code as sent by the client is different to ours, the user is not properly authenticated
         var clientResponse = authorizationDictionary["response"];
         // Staleness is checked only after the response matches, so the stale flag is set only for
         // clients that know the password and just need a new nonce.
-        if (clientResponse != response2) return null;
+        if (clientResponse != expectedResponse) return null;
 
         // not checking for replays so far, but we might
         var staleNonceTest = IsStaleNonce(nonce);
