@@ -52,9 +52,9 @@ public static class HttpClientExtensions
     /// With no credential on the stream, any earlier Proxy-Authorization header is removed, so a
     /// reused request never carries stale proxy credentials.
     /// </summary>
-    private static void SetProxyAuthorization(HttpRequest httpRequest, HttpClientStream isStream)
+    private static void SetProxyAuthorization(HttpRequest httpRequest, HttpClientStream httpClientStream)
     {
-        var cred = isStream.HttpStream.ApplicationLayerCredential;
+        var cred = httpClientStream.HttpStream.ApplicationLayerCredential;
         if (cred != null)
             httpRequest.SetHeader("Proxy-Authorization", BasicClientAuthenticationModule.GetAuthorization(cred));
         else
@@ -65,12 +65,12 @@ public static class HttpClientExtensions
     /// A response is disposed in place of the stream when one exists, so the stream is disposed
     /// only when no response was built.
     /// </summary>
-    private static void DisposeIf(HttpResponse? response, HttpClientStream? isStream)
+    private static void DisposeIf(HttpResponse? response, HttpClientStream? httpClientStream)
     {
         if (response != null)
             response.Dispose();
         else
-            isStream?.Dispose();
+            httpClientStream?.Dispose();
     }
 
     /// <summary>

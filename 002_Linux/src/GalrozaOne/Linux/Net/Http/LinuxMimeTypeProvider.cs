@@ -87,8 +87,8 @@ namespace GalrozaOne.Linux.Net.Http
                 var mimeType = parts[0];
                 // One tuple per extension, with a leading dot: "image/jpeg jpeg jpg" gives ".jpeg"
                 // and ".jpg".
-                foreach (var extension1 in parts.Skip(1))
-                    yield return new MimeTuple(mimeType, $".{extension1}");
+                foreach (var extension in parts.Skip(1))
+                    yield return new MimeTuple(mimeType, $".{extension}");
             }
         }
     }

@@ -203,8 +203,7 @@ namespace GalrozaOne.Unix.IO.FS9
             var stat = PosixEntry.TryLoadStat(ToLiteralPath(entry));
             if (stat != null)
             {
-                var stat1 = stat;
-                return new PosixEntry((EntryPath)entry, null, null, stat1);
+                return new PosixEntry((EntryPath)entry, null, null, stat);
             }
 
             return null;
