@@ -447,9 +447,9 @@ namespace GalrozaOne.MetaAssembly
             _recursion++;
             try
             {
-                foreach (var className in EnumerateSetupTypes(assembly))
+                foreach (var setupType in EnumerateSetupTypes(assembly))
                 {
-                    foreach (var method in GetStaticSetupMethods(className))
+                    foreach (var method in GetStaticSetupMethods(setupType))
                     {
                         try
                         {
@@ -464,7 +464,7 @@ namespace GalrozaOne.MetaAssembly
                     }
 
                     // list all static methods without parameters returning something
-                    foreach (var method in GetStaticFactoryMethods(className))
+                    foreach (var method in GetStaticFactoryMethods(setupType))
                     {
                         // Factory methods are registered under "DeclaringType.MethodName", so two
                         // methods with the same name in different classes do not collide.
