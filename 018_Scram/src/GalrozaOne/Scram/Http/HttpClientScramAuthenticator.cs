@@ -17,7 +17,7 @@ public class HttpClientScramAuthenticator : HttpScramAuthenticator
     /// One client authenticator per algorithm name and realm, created on first use; the lock in
     /// GetScramAuthenticator guards it across threads.
     /// </summary>
-    private readonly Dictionary<string, ScramClientAuthenticator> _client = [];
+    private readonly Dictionary<string, ScramClientAuthenticator> _clientAuthenticators = [];
 
     public HttpClientScramAuthenticator(IScramFactory factory, IReadOnlyDictionary<string, ScramCredential> credentialsByRealm, Logger? logger = null)
         :base(logger)
@@ -30,14 +30,14 @@ public class HttpClientScramAuthenticator : HttpScramAuthenticator
     {
         if (authenticationState?.Algorithm == null)
             return null;
-        lock (_client)
+        lock (_clientAuthenticators)
         {
             var key = authenticationState.Algorithm + "\n" + authenticationState.Realm;
-            if (_client.TryGetValue(key, out var authenticator))
+            if (_clientAuthenticators.TryGetValue(key, out var authenticator))
                 return authenticator;
             // The credential is taken from the realm of the state, and each realm gets its own
             // entry per algorithm. A realm with no stored credential throws KeyNotFoundException.
-            return _client[key] = new ScramClientAuthenticator(_factory.GetAlgorithms(authenticationState.Algorithm)!, _credentialsByRealm[authenticationState.Realm!]);
+            return _clientAuthenticators[key] = new ScramClientAuthenticator(_factory.GetAlgorithms(authenticationState.Algorithm)!, _credentialsByRealm[authenticationState.Realm!]);
         }
     }
 
@@ -124,10 +124,10 @@ public class HttpClientScramAuthenticator : HttpScramAuthenticator
         if (scramData != null)
         {
             // after the first exchange, we need to give a sid, not a realm
-            var sid = authenticationState.SessionID == null ? "realm=" + authenticationState.Realm : "sid=" + authenticationState.SessionID;
+            var sessionParameter = authenticationState.SessionID == null ? "realm=" + authenticationState.Realm : "sid=" + authenticationState.SessionID;
             // Shape: "SCRAM-<algorithm> realm=<realm>, data=<base64>" until a sid is known, then
             // "SCRAM-<algorithm> sid=<sid>, data=<base64>".
-            authenticationState = authenticationState with { Authorization = [$"{AuthenticationTypePrefix}{authenticationState.Algorithm} {sid}, data={scramData.LiteralBase64}"] };
+            authenticationState = authenticationState with { Authorization = [$"{AuthenticationTypePrefix}{authenticationState.Algorithm} {sessionParameter}, data={scramData.LiteralBase64}"] };
         }
         return authenticationState;
     }

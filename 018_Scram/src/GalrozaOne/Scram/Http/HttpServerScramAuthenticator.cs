@@ -46,7 +46,7 @@ public class HttpServerScramAuthenticator : HttpScramAuthenticator
                 return authenticator;
             // The first request for a given pair builds the authenticator and stores it, so later
             // requests reuse the same instance.
-            return _authenticators[(algorithms, realm)] = authenticator = new(_authenticationInformations.GetAuthenticationInformations(realm), algorithms: _factory.GetAlgorithms(algorithms));
+            return _authenticators[(algorithms, realm)] = new(_authenticationInformations.GetAuthenticationInformations(realm), algorithms: _factory.GetAlgorithms(algorithms));
         }
     }
 
