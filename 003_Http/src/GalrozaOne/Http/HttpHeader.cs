@@ -230,10 +230,10 @@ public abstract class HttpHeader
     {
         // ToArray builds a fresh array, and AsImmutableArray wraps it without copying. No one else
         // holds that array, so the immutability holds.
-        return ImmutableCollectionsMarshal.AsImmutableArray(IGetHeaders(header, splitComma).ToArray());
+        return ImmutableCollectionsMarshal.AsImmutableArray(EnumerateHeaders(header, splitComma).ToArray());
     }
 
-    private IEnumerable<string> IGetHeaders(string header, bool splitComma)
+    private IEnumerable<string> EnumerateHeaders(string header, bool splitComma)
     {
         lock (_headers)
         {
@@ -255,9 +255,9 @@ public abstract class HttpHeader
     /// <value>
     /// The tags.
     /// </value>
-    public ImmutableArray<string> Tags => ITags();
+    public ImmutableArray<string> Tags => GetTags();
 
-    private ImmutableArray<string> ITags()
+    private ImmutableArray<string> GetTags()
     {
         lock (_headers)
             return ImmutableCollectionsMarshal.AsImmutableArray(_headers.Select(_ => _.Key).ToArray());
@@ -517,10 +517,10 @@ public abstract class HttpHeader
             var newParameters = new List<KeyValuePair<string, string?>>(_parameters);
             // Keys are compared ordinally and case-sensitively. The first matching key is replaced
             // in place; otherwise the parameter is appended at the end.
-            var count = EnumerableExtensions.FindIndex(_parameters, _ => _.Key == key);
+            var index = EnumerableExtensions.FindIndex(_parameters, _ => _.Key == key);
             var parameter = new KeyValuePair<string, string?>(key, value);
-            if (count.HasValue)
-                newParameters[count.Value] = parameter;
+            if (index.HasValue)
+                newParameters[index.Value] = parameter;
             else
                 newParameters.Add(parameter);
             // A new instance is returned and this one is left unchanged.
