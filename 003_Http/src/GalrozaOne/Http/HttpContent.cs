@@ -58,9 +58,8 @@ namespace GalrozaOne.Http
                 try
                 {
                     // explicitly calls the HttpContentStream.Dispose rather then the underlying MemoryStream or whatever.
-                    var httpContentStream = _contentStream as HttpContentStream;
-                    httpContentStream?.FlushInput();
-                    httpContentStream?.Dispose();
+                    _contentStream?.FlushInput();
+                    _contentStream?.Dispose();
                 }
                 catch (NotSupportedException)
                 {
@@ -315,22 +314,22 @@ namespace GalrozaOne.Http
         /// We maybe need a distinction, if a connection should be aborted or not, depending on the error level.
         /// </summary>
         /// <param name="httpStream">The HTTP stream.</param>
-        /// <param name="protocolHandshake">Read handshake</param>
+        /// <param name="pipeline">The reader pipeline.</param>
         /// <returns>Stream to be read to find the content</returns>
-        private HttpContentStream ReadContentStream(Stream httpStream, ContentReaderPipeline protocolHandshake)
+        private HttpContentStream ReadContentStream(Stream httpStream, ContentReaderPipeline pipeline)
         {
             // A null pipeline falls back to the default module, so callers may pass null.
-            protocolHandshake ??= HttpModule.Default;
+            pipeline ??= HttpModule.Default;
 
             // Decoding happens in two layers: first the transfer encoding over the raw stream,
             // then the checkers, then the content encoding over that result.
-            var contentStream = protocolHandshake.CreateDecoder(httpStream, GetHeader("Transfer-Encoding"), this);
-            var transferStream = protocolHandshake.Checkers
+            var contentStream = pipeline.CreateDecoder(httpStream, GetHeader("Transfer-Encoding"), this);
+            var transferStream = pipeline.Checkers
                 .Aggregate(contentStream, (stream, check) => check.TryCreateChecker(stream, this) ?? stream);
             // The transfer-level stream is kept alongside the decoded one so WriteToStream can
             // forward the bytes as received, without re-encoding.
             var transferContentStream = HttpContentStream.FromTransfer(transferStream);
-            return HttpContentStream.FromContent(protocolHandshake.CreateDecoder(transferStream, GetHeader("Content-Encoding"), this),
+            return HttpContentStream.FromContent(pipeline.CreateDecoder(transferStream, GetHeader("Content-Encoding"), this),
                 transferContentStream);
         }
 
