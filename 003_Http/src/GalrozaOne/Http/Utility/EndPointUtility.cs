@@ -91,12 +91,12 @@ namespace GalrozaOne.Http.Utility
             return new IPEndPoint(address, dnsEp.Port);
         }
 
-        private static bool IsIPv4MappedToIPv6(byte[] Address)
+        private static bool IsIPv4MappedToIPv6(byte[] address)
         {
             // True only for the IPv4-mapped form: bytes 0 to 9 are zero and bytes 10 and 11 are
             // 0xFF, as in ::ffff:192.0.2.1. The IPv4 address is then the last four bytes. The
             // array must hold at least 12 bytes.
-            return Address[0] == (byte)0 && Address[1] == (byte)0 && (Address[2] == (byte)0 && Address[3] == (byte)0) && ((Address[4] == (byte)0 && Address[5] == (byte)0 && (Address[6] == (byte)0 && Address[7] == (byte)0) && (Address[8] == (byte)0 && Address[9] == (byte)0 && (Address[10] == byte.MaxValue)) && Address[11] == byte.MaxValue));
+            return address[0] == 0 && address[1] == 0 && (address[2] == 0 && address[3] == 0) && ((address[4] == 0 && address[5] == 0 && (address[6] == 0 && address[7] == 0) && (address[8] == 0 && address[9] == 0 && (address[10] == byte.MaxValue)) && address[11] == byte.MaxValue));
         }
 
         public static IPAddress? AsIPv4(this IPAddress address)
