@@ -328,6 +328,6 @@ public static class HttpStatusCodeExtensions
     /// <summary>
     /// Any code from 400 up counts as an error, from 500 up as an internal error.
     /// </summary>
-    public static bool IsError(this HttpStatusCode code) => code >= (HttpStatusCode)400;
-    public static bool IsInternalError(this HttpStatusCode code) => code >= (HttpStatusCode)500;
+    public static bool IsError(this HttpStatusCode code) => code >= HttpStatusCode.BadRequest;
+    public static bool IsInternalError(this HttpStatusCode code) => code >= HttpStatusCode.InternalServerError;
 }
