@@ -236,13 +236,13 @@ public class TcpSocketListener : SocketListener5<ListenerConnect>
         IPEndPoint? remoteEndPoint;
         try
         {
-            var s = GetEndPointSocket(endPoint, out var socketUse, SocketType.Stream, ProtocolType.Tcp);
-            if (SocketUtility.Poll(s, _pollInterval, SelectMode.SelectRead))
+            var listenerSocket = GetEndPointSocket(endPoint, out var socketUse, SocketType.Stream, ProtocolType.Tcp);
+            if (SocketUtility.Poll(listenerSocket, _pollInterval, SelectMode.SelectRead))
             {
                 // The counter is allowed to wrap on overflow.
                 unchecked { socketUse.Accepts++; }
                 Logger(HttpLogLevel.Debug, $"incoming connection…");
-                socket = s.Accept();
+                socket = listenerSocket.Accept();
                 remoteEndPoint = socket.RemoteEndPoint as IPEndPoint;
                 Logger(HttpLogLevel.Debug, $"…from {remoteEndPoint.ToDisplayString()}");
                 // Activity is counted both on accept and on an empty poll, so the watcher sees a

@@ -71,12 +71,12 @@ public class UdpSocketListener : SocketListener5<ListenerRecv>
                     // wait.
                     socket.Poll(-1, SelectMode.SelectRead);
                     var length = socket.ReceiveFrom(buffer, buffer.Length, SocketFlags.None, ref remoteEndPoint);
-                    var table = dispatch(Encoding.ASCII.GetString(buffer, 0, length), remoteEndPoint);
+                    var reply = dispatch(Encoding.ASCII.GetString(buffer, 0, length), remoteEndPoint);
                     // A null or empty reply means no answer is sent.
-                    if (table == null || table.Length <= 0)
+                    if (reply == null || reply.Length <= 0)
                         continue;
                     socket.Poll(-1, SelectMode.SelectWrite);
-                    socket.SendTo(table, SocketFlags.None, remoteEndPoint);
+                    socket.SendTo(reply, SocketFlags.None, remoteEndPoint);
                 }
                 catch (ThreadInterruptedException)
                 {
