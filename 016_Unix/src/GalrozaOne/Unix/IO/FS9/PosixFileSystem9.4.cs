@@ -77,18 +77,18 @@ namespace GalrozaOne.Unix.IO.FS9
         private ImmutableArray<EntryVersionInformation>? TryGetVersions(AnyPath path, EntryAccess access,
                                               TransactionSource transactionSource, IdentitySource identitySource)
         {
-            var version = TryGetEntry(path);
+            var entry = TryGetEntry(path);
             // A missing entry, or one whose existence check throws a not-found exception, yields
             // null rather than an empty array.
-            if (version == null)
+            if (entry == null)
                 return null;
 
             try
             {
-                version.CheckExists();
+                entry.CheckExists();
                 // A single version is reported, wrapping the current entry without copying the
                 // array.
-                return ImmutableCollectionsMarshal.AsImmutableArray(new EntryVersionInformation[] { new PosixEntryVersionInformation(version, EntryVersionInformationAttributes.None) });
+                return ImmutableCollectionsMarshal.AsImmutableArray(new EntryVersionInformation[] { new PosixEntryVersionInformation(entry, EntryVersionInformationAttributes.None) });
             }
             catch (FileSystem9EntryNotFoundException)
             {
@@ -165,7 +165,7 @@ namespace GalrozaOne.Unix.IO.FS9
             try
             {
                 var fileDescriptor = OpenFileDescriptor(entry, GetOpenFlags(access, false));
-                var fileStream = new PosixFileStream(
+                return new PosixFileStream(
                     this,
                     fileDescriptor,
                     access,
@@ -173,7 +173,6 @@ namespace GalrozaOne.Unix.IO.FS9
                     EntryForkID.MainData,
                     MimeType.FromFileName(entry.LiteralPath),
                     null);
-                return fileStream;
             }
             catch (UnauthorizedAccessException)
             {

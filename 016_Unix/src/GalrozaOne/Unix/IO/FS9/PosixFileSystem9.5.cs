@@ -106,7 +106,7 @@ namespace GalrozaOne.Unix.IO.FS9
             EntryCopyOptions options,
             FileSystem9CopyCallback copyCallback,
             TransactionSource transaction,
-            IdentitySource security)
+            IdentitySource identitySource)
         {
             //
             // Support only basic copy (no callbacks, timestamps, etc.)
@@ -116,8 +116,8 @@ namespace GalrozaOne.Unix.IO.FS9
 
             // Containers are never fast-copied; returning false leaves directories to the default
             // recursive copy.
-            var stat = GetStat(source);
-            if (stat.IsContainer)
+            var sourceEntry = GetStat(source);
+            if (sourceEntry.IsContainer)
                 return false;
 
             var overwrite = options.HasAny(EntryCopyOptions.Overwrite);
@@ -138,14 +138,14 @@ namespace GalrozaOne.Unix.IO.FS9
                     return false;
                 // A hard link needs source and target on the same file system; a non-zero return
                 // from link makes the caller fall back to its default copy instead of throwing.
-                return Syscall.link(stat.LiteralPath, to.ToPlatform()) == 0;
+                return Syscall.link(sourceEntry.LiteralPath, to.ToPlatform()) == 0;
             }
             // else copy
             Log9.WriteLowDebug("Using System.IO.File.Copy");
 
             try
             {
-                Access(() => System.IO.File.Copy(stat.LiteralPath, to.ToPlatform(), overwrite), to);
+                Access(() => System.IO.File.Copy(sourceEntry.LiteralPath, to.ToPlatform(), overwrite), to);
             }
             catch (IOException)
             {
@@ -217,7 +217,7 @@ namespace GalrozaOne.Unix.IO.FS9
         /// <param name="options">Options</param>
         /// <param name="transactionSource">The transaction.</param>
         /// <param name="security"></param>
-        private bool MoveEntry(AnyPath source, AnyPath target, EntryMoveOptions options, TransactionSource transactionSource, IdentitySource security)
+        private bool MoveEntry(AnyPath source, AnyPath target, EntryMoveOptions options, TransactionSource transactionSource, IdentitySource identitySource)
         {
             // Any option beyond Overwrite, RemoveContainer and NoLocking makes this fast path
             // decline, so the caller uses its default move.
@@ -225,12 +225,12 @@ namespace GalrozaOne.Unix.IO.FS9
                 return false;
 
             var overwrite = options.HasAny(EntryMoveOptions.Overwrite);
-            var stat = GetStat(source);
+            var sourceEntry = GetStat(source);
             var to = GetEntryPath(target);
             var existing = TryGetEntry(to);
             if (existing != null)
             {
-                if (stat.IsContainer)
+                if (sourceEntry.IsContainer)
                 {
                     // container must be removed to do this
                     return false;
@@ -241,10 +241,10 @@ namespace GalrozaOne.Unix.IO.FS9
                 if (existing.IsContainer)
                     return false;
 
-                // An existing file target without Overwrite throws, carrying the source stat in
+                // An existing file target without Overwrite throws, carrying the source entry in
                 // Data; with Overwrite, false hands the replacement to the default move.
                 if (!overwrite)
-                    throw new FileSystem9EntryAlreadyExistsException("Target already exists", to) { Data = { { "source", stat } } };
+                    throw new FileSystem9EntryAlreadyExistsException("Target already exists", to) { Data = { { "source", sourceEntry } } };
                 return false;
             }
 
@@ -254,10 +254,10 @@ namespace GalrozaOne.Unix.IO.FS9
             {
                 // Files and directories both go through rename, which only works within one file
                 // system.
-                if (stat.IsContainer)
-                    Access(() => Stdlib.rename(stat.LiteralPath, to.ToPlatform()), to);
+                if (sourceEntry.IsContainer)
+                    Access(() => Stdlib.rename(sourceEntry.LiteralPath, to.ToPlatform()), to);
                 else
-                    Access(() => Stdlib.rename(stat.LiteralPath, to.ToPlatform()), to);
+                    Access(() => Stdlib.rename(sourceEntry.LiteralPath, to.ToPlatform()), to);
             }
             catch (Exception e)
             {
