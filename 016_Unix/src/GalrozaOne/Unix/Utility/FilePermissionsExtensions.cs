@@ -49,7 +49,7 @@ namespace GalrozaOne.Unix.Utility
         public static EntryVersionAttributes ToEntryVersionAttributes(this FilePermissions filePermissions)
         {
             // Every mode yields no attributes, whatever its permission bits.
-            return 0;
+            return EntryVersionAttributes.None;
         }
     }
 }
