@@ -26,13 +26,13 @@ namespace GalrozaOne.Unix.IO.FS9
             return BuildDriveInformation(mapPath);
         }
 
-        private DriveInformation BuildDriveInformation(EntryPath s)
+        private DriveInformation BuildDriveInformation(EntryPath drivePath)
         {
             // Any drive that cannot be queried, or is not in the cached drive list, gives null;
             // callers treat null as "not plugged".
             try
             {
-                if (!GetCachedDrives().TryGetValue(s, out var drive))
+                if (!GetCachedDrives().TryGetValue(drivePath, out var drive))
                 {
                     return null;
                 }
@@ -127,22 +127,22 @@ namespace GalrozaOne.Unix.IO.FS9
             // Without a mount path, a random-named entry under the drive itself is used.
             if (mountPath == null)
                 mountPath = ToRelative(Path.Combine(drivePath.ToString(), Path.GetRandomFileName()));
-            var s = ToPath(Map(mountPath));
+            var localMountPath = ToPath(Map(mountPath));
             // An existing directory at the mount path is removed first, because CreateSymbolicLink
             // fails when the path already exists.
-            if (Directory.Exists(s))
+            if (Directory.Exists(localMountPath))
             {
-                RemoveVirtualDirectory(s);
+                RemoveVirtualDirectory(localMountPath);
             }
-            Directory.CreateSymbolicLink(s, ToPath(drivePath));
+            Directory.CreateSymbolicLink(localMountPath, ToPath(drivePath));
             mountPoints[volumeID] = mountPath;
             return mountPath;
         }
 
         public void UnmountVolume(EntryPath mountPath)
         {
-            var s = ToPath(Map(mountPath));
-            RemoveVirtualDirectory(s);
+            var localMountPath = ToPath(Map(mountPath));
+            RemoveVirtualDirectory(localMountPath);
             foreach (var mountPoint in mountPoints.Where(m => m.Value.Equals(mountPath)).ToList())
                 mountPoints.TryRemove(mountPoint.Key, out _);
         }
