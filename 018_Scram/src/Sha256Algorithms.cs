@@ -11,14 +11,14 @@ internal sealed class Sha256Algorithms : IScramAlgorithms
 {
     public string Name => "SHA-256";
 
-    public ImmutableArray<byte> Hmac(ReadOnlySpan<byte> key, ReadOnlySpan<byte> input) => ImmutableCollectionsMarshal.AsImmutableArray(HMACSHA256.HashData(key, input).ToArray());
+    public ImmutableArray<byte> Hmac(ReadOnlySpan<byte> key, ReadOnlySpan<byte> input) => ImmutableCollectionsMarshal.AsImmutableArray(HMACSHA256.HashData(key, input));
 
-    public ImmutableArray<byte> Hash(ReadOnlySpan<byte> str) => ImmutableCollectionsMarshal.AsImmutableArray(SHA256.HashData(str).ToArray());
+    public ImmutableArray<byte> Hash(ReadOnlySpan<byte> str) => ImmutableCollectionsMarshal.AsImmutableArray(SHA256.HashData(str));
 
     public ImmutableArray<byte> Pbkdf2(ReadOnlySpan<byte> str, ReadOnlySpan<byte> salt, int iterations)
     {
         using Rfc2898DeriveBytes derive = new(str.ToArray(), salt.ToArray(), iterations, HashAlgorithmName.SHA256);
         // 32 bytes is the SHA-256 output size, so the salted password is exactly one PBKDF2 block.
-        return ImmutableCollectionsMarshal.AsImmutableArray(derive.GetBytes(32).ToArray());
+        return ImmutableCollectionsMarshal.AsImmutableArray(derive.GetBytes(SHA256.HashSizeInBytes));
     }
 }
