@@ -81,7 +81,7 @@ public class ScramClientAuthentication : ScramAuthentication
         // proof-free.
         clientFinalMessage = clientFinalMessage with
         {
-            ClientProof = ComputeClientProof(credential, clientFirstMessage, receivedMessage, clientFinalMessage, out keys).ToArray().ToImmutableArray(),
+            ClientProof = ComputeClientProof(credential, clientFirstMessage, receivedMessage, clientFinalMessage, out keys).ToImmutableArray(),
         };
 
         return clientFinalMessage;

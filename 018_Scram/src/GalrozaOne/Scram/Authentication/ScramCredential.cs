@@ -30,7 +30,7 @@ public class ScramCredential
         _user = user;
         // The password is kept as UTF-8 bytes; both constructors end up with the same byte form
         // used for key derivation.
-        _password = Encoding.UTF8.GetBytes(password).ToArray().ToImmutableArray();
+        _password = Encoding.UTF8.GetBytes(password).ToImmutableArray();
     }
 
     /// <summary>

@@ -186,7 +186,7 @@ public record ScramData
             if (value == null)
                 SetString("c", null);
             else
-                SetBytes("c", ImmutableCollectionsMarshal.AsImmutableArray(Encoding.ASCII.GetBytes(value.Literal).ToArray()));
+                SetBytes("c", ImmutableCollectionsMarshal.AsImmutableArray(Encoding.ASCII.GetBytes(value.Literal)));
         }
     }
 

@@ -27,10 +27,10 @@ public static class RandomString
     {
         // This is the number of bits of randomness per character, for example log2(36) ≈ 5.17 for
         // the alphanumeric set.
-        var x = Math.Log2(randomStringValues.Length);
+        var bitsPerCharacter = Math.Log2(randomStringValues.Length);
         // Rounding up gives at least the requested number of bits, for example 128 bits over 36
         // characters needs 25 characters.
-        var count = (int)Math.Ceiling(significantBits / x);
+        var count = (int)Math.Ceiling(significantBits / bitsPerCharacter);
         var buffer = new StringBuilder(count);
         for (var i = 0; i < count; i++)
         {
