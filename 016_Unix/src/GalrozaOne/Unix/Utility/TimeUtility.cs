@@ -15,7 +15,7 @@ namespace GalrozaOne.Unix.Utility
         public static DateTime ToDateTime(this Timespec timespec)
         {
             // Seconds and nanoseconds are taken as they stand; a value out of the DateTime range throws.
-            return DateTime.UnixEpoch.AddSeconds(timespec.tv_sec).AddTicks(timespec.tv_nsec / 100);
+            return DateTime.UnixEpoch.AddSeconds(timespec.tv_sec).AddTicks(timespec.tv_nsec / TimeSpan.NanosecondsPerTick);
         }
 
         /// <summary>

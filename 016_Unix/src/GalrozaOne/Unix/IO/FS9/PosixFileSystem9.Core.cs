@@ -390,7 +390,7 @@ public abstract partial class PosixFileSystem9
             if (!dateTime.HasValue)
                 return new Timespec { tv_sec = 0, tv_nsec = UtimeOmit };
             var ticks = dateTime.Value.ToUniversalTime().Ticks - DateTime.UnixEpoch.Ticks;
-            return new Timespec { tv_sec = ticks / TimeSpan.TicksPerSecond, tv_nsec = ticks % TimeSpan.TicksPerSecond * 100 };
+            return new Timespec { tv_sec = ticks / TimeSpan.TicksPerSecond, tv_nsec = ticks % TimeSpan.TicksPerSecond * TimeSpan.NanosecondsPerTick };
         }
     }
 }
