@@ -237,21 +237,21 @@ public partial class HttpResponse : HttpContent, IFormattable
     /// </summary>
     /// <param name="stream">The stream.</param>
     /// <param name="pipeline">The pipeline; can be null, in which case default is used</param>
-    /// <param name="requestLine">The request line.</param>
+    /// <param name="statusLine">The status line.</param>
     /// <param name="ignoreContent">if set to <c>true</c> the content is ignored</param>
     /// <returns></returns>
-    public static HttpResponse ReadFromStream(Stream stream, ContentReaderPipeline pipeline, out string requestLine, bool ignoreContent)
-        => ReadFromStream(new HttpResponse(), stream, pipeline, out requestLine, ignoreContent);
+    public static HttpResponse ReadFromStream(Stream stream, ContentReaderPipeline pipeline, out string statusLine, bool ignoreContent)
+        => ReadFromStream(new HttpResponse(), stream, pipeline, out statusLine, ignoreContent);
 
     /// <summary>
     /// Writes this response to a stream.
     /// </summary>
     /// <param name="stream">The stream.</param>
-    /// <param name="writerHandlers">The writer pipeline</param>
+    /// <param name="pipeline">The writer pipeline</param>
     /// <param name="options">The options.</param>
     /// <param name="ignoreContent">if set to <c>true</c> the content is ignored</param>
-    public void WriteToStream(Stream stream, ContentWriterPipeline? writerHandlers = null, HttpProtocolOptions options = HttpProtocolOptions.Default, bool ignoreContent = false)
-        => WriteToStream(stream, HttpProxyType.None, options, writerHandlers, ignoreContent, () => { }, false);
+    public void WriteToStream(Stream stream, ContentWriterPipeline? pipeline = null, HttpProtocolOptions options = HttpProtocolOptions.Default, bool ignoreContent = false)
+        => WriteToStream(stream, HttpProxyType.None, options, pipeline, ignoreContent, () => { }, false);
 
     /// <summary>
     /// In certain conditions, content must be skipped while ignoring the return value
