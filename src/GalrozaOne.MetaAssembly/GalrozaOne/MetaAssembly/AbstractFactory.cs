@@ -447,9 +447,9 @@ namespace GalrozaOne.MetaAssembly
             _recursion++;
             try
             {
-                foreach (var className in EnumerateSetupTypes(assembly))
+                foreach (var setupType in EnumerateSetupTypes(assembly))
                 {
-                    foreach (var method in GetStaticSetupMethods(className))
+                    foreach (var method in GetStaticSetupMethods(setupType))
                     {
                         try
                         {
@@ -464,7 +464,7 @@ namespace GalrozaOne.MetaAssembly
                     }
 
                     // list all static methods without parameters returning something
-                    foreach (var method in GetStaticFactoryMethods(className))
+                    foreach (var method in GetStaticFactoryMethods(setupType))
                     {
                         // Factory methods are registered under "DeclaringType.MethodName", so two
                         // methods with the same name in different classes do not collide.
@@ -598,7 +598,7 @@ namespace GalrozaOne.MetaAssembly
 
             // Candidates are tried in order: the type itself, then its interfaces, then its base
             // types; the first one with a registered default implementation wins.
-            foreach (var type in GetQualifiedImpmlementationTypes(typeof(TImplementation)))
+            foreach (var type in GetQualifiedImplementationTypes(typeof(TImplementation)))
             {
                 var name = _informations.GetDefaultImplementationName(type);
                 var information = _informations.Get(name!);
@@ -611,11 +611,11 @@ namespace GalrozaOne.MetaAssembly
         }
 
         /// <summary>
-        /// Gets the qualified implmentation types.
+        /// Gets the qualified implementation types.
         /// </summary>
         /// <param name="type">The fallbakc type.</param>
         /// <returns></returns>
-        private static IEnumerable<Type> GetQualifiedImpmlementationTypes(Type type)
+        private static IEnumerable<Type> GetQualifiedImplementationTypes(Type type)
         {
             // The type appears twice, once alone and once as the start of TypeAndBaseTypes; the
             // duplicate only repeats a lookup.

@@ -26,13 +26,13 @@ namespace GalrozaOne.Unix.IO.FS9
             return BuildDriveInformation(mapPath);
         }
 
-        private DriveInformation BuildDriveInformation(EntryPath s)
+        private DriveInformation BuildDriveInformation(EntryPath drivePath)
         {
             // Any drive that cannot be queried, or is not in the cached drive list, gives null;
             // callers treat null as "not plugged".
             try
             {
-                if (!GetCachedDrives().TryGetValue(s, out var drive))
+                if (!GetCachedDrives().TryGetValue(drivePath, out var drive))
                 {
                     return null;
                 }
@@ -127,22 +127,22 @@ namespace GalrozaOne.Unix.IO.FS9
             // Without a mount path, a random-named entry under the drive itself is used.
             if (mountPath == null)
                 mountPath = ToRelative(Path.Combine(drivePath.ToString(), Path.GetRandomFileName()));
-            var s = ToPath(Map(mountPath));
+            var localMountPath = ToPath(Map(mountPath));
             // An existing directory at the mount path is removed first, because CreateSymbolicLink
             // fails when the path already exists.
-            if (Directory.Exists(s))
+            if (Directory.Exists(localMountPath))
             {
-                RemoveVirtualDirectory(s);
+                RemoveVirtualDirectory(localMountPath);
             }
-            Directory.CreateSymbolicLink(s, ToPath(drivePath));
+            Directory.CreateSymbolicLink(localMountPath, ToPath(drivePath));
             mountPoints[volumeID] = mountPath;
             return mountPath;
         }
 
         public void UnmountVolume(EntryPath mountPath)
         {
-            var s = ToPath(Map(mountPath));
-            RemoveVirtualDirectory(s);
+            var localMountPath = ToPath(Map(mountPath));
+            RemoveVirtualDirectory(localMountPath);
             foreach (var mountPoint in mountPoints.Where(m => m.Value.Equals(mountPath)).ToList())
                 mountPoints.TryRemove(mountPoint.Key, out _);
         }
@@ -214,7 +214,7 @@ namespace GalrozaOne.Unix.IO.FS9
             foreach (var mountPoint in mountPoints
                 .Where(mountPoint => path.IsChildOf(mountPoint.Value))
                 .Where(mountPoint => File.GetAttributes(ToPath(mountPoint.Value)).HasFlag(FileAttributes.ReparsePoint))
-                .Select(mountPoint => (Link: mountPoint.Value, Target: MapR(new FileInfo(ToPath(mountPoint.Value)).LinkTarget))))
+                .Select(mountPoint => (Link: mountPoint.Value, Target: MapFromLocal(new FileInfo(ToPath(mountPoint.Value)).LinkTarget))))
             {
                 // The path as seen through the mount point's target
                 result.Add(path.ReplaceBase(mountPoint.Link, mountPoint.Target));
@@ -234,7 +234,7 @@ namespace GalrozaOne.Unix.IO.FS9
         {
             // Names compare ordinally and case-insensitively; GetNameHashCode must use the same
             // comparer so equal names hash alike.
-            return ((IComparer<string?>)StringComparer.OrdinalIgnoreCase).Compare(aName, bName);
+            return StringComparer.OrdinalIgnoreCase.Compare(aName, bName);
         }
 
         public int GetNameHashCode(AnyPath parent, string name)
