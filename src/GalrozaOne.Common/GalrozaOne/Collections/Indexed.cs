@@ -1,46 +1,16 @@
-namespace GalrozaOne.Collections;
-
-/// <summary>
-/// A supplier that provides objects from their hashable keys
-/// </summary>
-public class Indexed<TIndex, TValue> : Indexed
+namespace GalrozaOne.Collections
 {
     /// <summary>
-    /// The getter
+    /// idnexed instance
+    /// Even <see cref="Array">array</see> is accepted
     /// </summary>
-    protected readonly Func<TIndex, TValue> Getter;
-
-    /// <summary>
-    /// The setter
-    /// </summary>
-    protected readonly Action<TIndex, TValue> Setter;
-
-    /// <summary>
-    /// Initializes a new instance of the <see cref="Indexed{TIndex, TRecord}"/> class.
-    /// </summary>
-    /// <param name="getter">The getter.</param>
-    /// <param name="setter">The setter.</param>
-    public Indexed(Func<TIndex, TValue> getter, Action<TIndex, TValue> setter)
+    public abstract class Indexed
     {
-        // Either delegate may be null; the indexer and Get/Set then fail with a null reference
-        // when used.
-        Getter = getter;
-        Setter = setter;
+        /// <summary>
+        /// Index and value are object, so subclasses must cast and check types themselves.
+        /// </summary>
+        public abstract object Get(object index);
+
+        public abstract void Set(object index, object value);
     }
-
-    /// <summary>
-    /// Gets <see cref="TValue"/> with the specified index.
-    /// </summary>
-    public new TValue this[TIndex index]
-    {
-        get => Getter(index);
-        // Setter is called even when null here; only IndexedHolder guards against that case.
-        set => Setter(index, value);
-    }
-
-    /// <inheritdoc />
-    public override object Get(object index) => Getter((TIndex)index);
-
-    /// <inheritdoc />
-    public override void Set(object index, object value) => Setter((TIndex)index, (TValue)value);
 }

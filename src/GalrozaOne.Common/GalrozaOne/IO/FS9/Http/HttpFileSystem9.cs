@@ -1,518 +1,296 @@
+using System.Collections.Immutable;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using GalrozaOne.Http;
 using GalrozaOne.IO.FS9.Aspect;
+using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.IO.FS9.Security;
 using GalrozaOne.IO.FS9.Transactions;
-using GalrozaOne.Log;
-using GalrozaOne.MrAdvice.Annotation;
 using GalrozaOne.Net.Http;
+using GalrozaOne.Net.Name;
 using GalrozaOne.Net.Proxy;
 using GalrozaOne.Utility;
-using System.Collections.Immutable;
+using GalrozaOne.Log;
+using GalrozaOne.Time;
 using System.Net;
-using System.Reflection;
-using HttpClient = GalrozaOne.Http.HttpClient;
 
 namespace GalrozaOne.IO.FS9.Http;
 
 /// <summary>
-/// HTTP only file system
+/// HTTP file system
 /// </summary>
-/// <seealso cref="FileSystem9{TEntry}" />
+/// <seealso cref="FileSystem9&lt;EntryPath&gt;" />
 [HttpFileSystem9ExceptionWrapper]
-public abstract class HttpFileSystem9<TEntry> : FileSystem9<TEntry>, INetworkingFileSystem9, IProxyFileSystem9 where TEntry : EntryPath
+public class HttpFileSystem9 : FileSystem9<EntryPath>, INetworkingFileSystem9, IProxyFileSystem9
 {
     /// <summary>
-    /// Created on first use by GetHttpClient and dropped by DisposeClient, so settings changed
-    /// after that are picked up only by the next client.
+    /// Initializes a new instance of the <see cref="HttpFileSystem9"/> class.
     /// </summary>
-    private HttpClient? _httpClient;
-    private ProxyConfiguration? _proxyConfiguration;
-    /// <summary>
-    /// Passed by reference into every client's parameters, so all clients built by this instance
-    /// share the same environment dictionary.
-    /// </summary>
-    private readonly Dictionary<UriKey, Dictionary<string, HttpEnvironmentBag>> _httpEnvironment = [];
-    private TimeSpan _sendTimeout = HttpClientParameters.Default.SendTimeout;
-    private TimeSpan _receiveTimeout = HttpClientParameters.Default.ReceiveTimeout;
+    public HttpFileSystem9()
+    {
+    }
+
+    private HttpClient _httpClient;
+    private ProxyConfiguration _proxyConfiguration;
+    private readonly Dictionary<UriKey, Dictionary<string, HttpEnvironmentBag>> _httpEnvironments = new();
     private TimeSpan _connectTimeout = HttpClientParameters.Default.ConnectTimeout;
-    private TimeSpan _connectionRetryTimeout;
+    private TimeSpan _receiveTimeout = HttpClientParameters.Default.ReceiveTimeout;
+    private TimeSpan _sendTimeout = HttpClientParameters.Default.SendTimeout;
+    private TimeSpan _retryTimeout;
     private int? _mtu;
-    /// <summary>
-    /// Cached for the whole process. Concurrent first calls may each compute it, but they all
-    /// produce the same string.
-    /// </summary>
-    private static string? _userAgent;
 
-    /// <summary>
-    /// User agent
-    /// </summary>
-    /// <returns></returns>
-    private static string UserAgent()
+    private static string? _user;
+
+    protected override void LightDispose(bool disposing) => DisposeHttpClient();
+
+    private void DisposeHttpClient()
     {
-        if (_userAgent == null)
-        {
-            // The file version attribute is read here despite the variable name. When it is absent
-            // the agent becomes "GalrozaOne/X".
-            var informationalVersionAttribute = typeof(HttpFileSystem9<>).Assembly.GetCustomAttribute<AssemblyFileVersionAttribute>();
-            _userAgent = "GalrozaOne/" + (informationalVersionAttribute?.Version ?? "X");
-        }
-        return _userAgent;
-    }
-
-    /// <summary>
-    /// Gets the absolute URI from the path (can't be relative to current dir)
-    /// </summary>
-    /// <param name="path">The path.</param>
-    /// <returns></returns>
-    /// <exception cref="ArgumentException">Path must be absolute</exception>
-    private Uri GetAbsoluteUri(AnyPath path)
-    {
-        var entryPath = GetEntryPath(path);
-        if (!entryPath.IsAbsolute)
-            throw Regular(new ArgumentException("Path must be absolute"));
-        return entryPath.Uri;
-    }
-
-    /// <summary>
-    /// Creates an <see cref="HttpRequest"/>.
-    /// </summary>
-    /// <param name="path">The path.</param>
-    /// <param name="method">The method.</param>
-    /// <returns></returns>
-    private HttpRequest CreateRequest(AnyPath path, string method) => CreateRequest(GetAbsoluteUri(path), method);
-
-    /// <summary>
-    /// Gets the last modification from a response.
-    /// </summary>
-    /// <param name="response">The response.</param>
-    /// <returns></returns>
-    private static DateTime? GetLastModified(HttpResponse response) =>
-        DateTimeUtility.TryParseIso(response["Last-Modified"]) ??
-        HttpDate.TryParse(response["Last-Modified"]) ??
-        HttpDate.TryParse(response["Date"]);
-
-    /// <summary>
-    /// Checks the status code.
-    /// </summary>
-    /// <param name="response">The response.</param>
-    /// <param name="path">The path.</param>
-    /// <exception cref="GalrozaOne.IO.FS9.Exceptions.FileSystem9StateException"></exception>
-    [ExecutionPoint]
-    protected void CheckStatusCode(HttpResponse response, EntryPath path)
-    {
-        // Discards keep unused parameters referenced so the signature stays intact for the aspect
-        // layer.
-        _ = path;
-        // A null result means the status code is accepted; any other result is thrown unchanged.
-        var exception = ToException(response, path);
-        if (exception != null)
-            throw exception;
-    }
-
-    /// <summary>
-    /// Opens the stream.
-    /// </summary>
-    /// <param name="path">The path.</param>
-    /// <param name="lastWriteTimeUtc">The last write time UTC.</param>
-    /// <param name="access">The access.</param>
-    /// <param name="versionType">Type of the version.</param>
-    /// <param name="entryVersionAttributes">The entry version attributes.</param>
-    /// <param name="transactionSource">The transaction source.</param>
-    /// <param name="identitySource">The identity source.</param>
-    /// <param name="size">The size.</param>
-    /// <param name="entryVersionInformation"></param>
-    /// <returns></returns>
-    /// <exception cref="System.NotSupportedException"></exception>
-    [ExecutionPoint]
-    public override EntryStream? Create(AnyPath path, DateTime? lastWriteTimeUtc = null, EntryAccess access = EntryAccess.Write, EntryVersionType versionType = EntryVersionType.File,
-        EntryVersionAttributes entryVersionAttributes = EntryVersionAttributes.None, TransactionSource? transactionSource = null,
-        IdentitySource? identitySource = null, ulong? size = null,
-        EntryVersionInformation? entryVersionInformation = null)
-    {
-        _ = path;
-        _ = lastWriteTimeUtc;
-        _ = access;
-        _ = versionType;
-        _ = entryVersionAttributes;
-        _ = transactionSource;
-        _ = identitySource;
-        _ = size;
-        _ = entryVersionInformation;
-        // Writing is not supported on this storage, so opening a writable stream always fails.
-        throw Regular(new NotSupportedException());
-    }
-
-    /// <summary>
-    /// Creates the HTTP client.
-    /// </summary>
-    /// <returns></returns>
-    [ExecutionPoint]
-    protected virtual HttpClient CreateHttpClient() => new HttpClient(GetHttpClientParameters());
-
-    /// <summary>
-    /// Creates the request.
-    /// </summary>
-    /// <param name="uri">The URI.</param>
-    /// <param name="method">The method.</param>
-    /// <returns></returns>
-    [ExecutionPoint]
-    protected HttpRequest CreateRequest(Uri uri, string method) => new(uri, method, UserAgent());
-
-    /// <summary>
-    /// Creates a write-only file stream.
-    /// </summary>
-    /// <param name="path">The path.</param>
-    /// <param name="lastWriteTimeUtc">The last write time UTC.</param>
-    /// <param name="access">The access.</param>
-    /// <param name="createDirectories">Whether to create the directories.</param>
-    /// <param name="transactionSource">The transaction source.</param>
-    /// <param name="identitySource">The identity source.</param>
-    /// <exception cref="NotSupportedException"></exception>
-    [ExecutionPoint]
-    private void CreateFile(AnyPath path, DateTime? lastWriteTimeUtc, EntryAccess access,
-        bool createDirectories, TransactionSource transactionSource = default, IdentitySource identitySource = default)
-    {
-        _ = path;
-        _ = lastWriteTimeUtc;
-        _ = access;
-        _ = createDirectories;
-        _ = transactionSource;
-        _ = identitySource;
-        // Creating files is not supported, so this always throws regardless of the arguments.
-        throw Regular(new NotSupportedException());
-    }
-
-    /// <summary>
-    /// Disposes the HTTP client.
-    /// </summary>
-    /// <remarks>
-    /// DisposeClient can be called later by configuration methods.
-    /// </remarks>
-    [ExecutionPoint]
-    protected void DisposeClient()
-    {
-        // Setting the field to null after disposing lets GetHttpClient build a fresh client with
-        // the current settings on its next call.
         _httpClient?.Dispose();
         _httpClient = null;
     }
 
     /// <summary>
-    /// Gets the directory names without any information.
+    /// The client is built lazily from the current proxy, timeout and MTU fields, so changes to
+    /// those take effect only once the client is disposed and rebuilt.
     /// </summary>
-    /// <param name="path">The path.</param>
-    /// <param name="access">The access.</param>
-    /// <param name="transactionSource">The transaction source.</param>
-    /// <param name="identitySource">The identity source.</param>
-    /// <returns></returns>
-    /// <exception cref="NotSupportedException"></exception>
-    [ExecutionPoint]
-    public override IEnumerable<EntryPath> GetChildren(AnyPath path, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null,
-        IdentitySource? identitySource = null)
-    {
-        _ = path;
-        _ = access;
-        _ = transactionSource;
-        _ = identitySource;
-        // Folder listing is not supported, so enumeration always throws.
-        throw Regular(new NotSupportedException());
-    }
-
-    /// <summary>
-    /// Gets all stream names.
-    /// </summary>
-    /// <param name="path">The path.</param>
-    /// <param name="lastWriteTimeUtc">The last write time UTC.</param>
-    /// <param name="access">The access.</param>
-    /// <param name="transactionSource">The transaction source.</param>
-    /// <param name="identitySource">The identity source.</param>
-    /// <returns></returns>
-    [ExecutionPoint]
-    public override IEnumerable<EntryForkInformation> GetForks(AnyPath path, DateTime? lastWriteTimeUtc = null, EntryAccess access = EntryAccess.Read,
-        TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
-    {
-        _ = lastWriteTimeUtc;
-        // A HEAD request confirms that the entry exists. A missing entry raises not-found instead
-        // of yielding nothing.
-        var versions = GetVersions(path, EntryAccess.Read, transactionSource, identitySource);
-        if (versions == null)
-            throw new Exceptions.FileSystem9EntryNotFoundException("Entry not found", TryParse(path, false, null, null));
-        // HTTP resources expose only one data fork, so exactly one item is yielded.
-        yield return new EntryForkInformation(EntryForkID.MainData);
-    }
-
-    /// <summary>
-    /// Gets the HTTP client.
-    /// </summary>
-    /// <returns></returns>
-    [ExecutionPoint]
-    protected IHttpClient GetHttpClient() => _httpClient ??= CreateHttpClient();
-
-    /// <summary>
-    /// Gets the HTTP client arguments.
-    /// </summary>
-    /// <returns></returns>
-    [ExecutionPoint]
-    protected HttpClientParameters GetHttpClientParameters() => new()
-    {
-        ConnectProxy = _proxyConfiguration?.ConnectProxy,
-        HttpProxy = _proxyConfiguration?.HttpProxy,
-        Environment = _httpEnvironment,
-        Options = HttpProtocolOptions.Expect100Continue | HttpProtocolOptions.OpportunisticTlsCompression,
-        ConnectTimeout = _connectTimeout,
-        ReceiveTimeout = _receiveTimeout,
-        SendTimeout = _sendTimeout,
-        Mtu = _mtu,
-        Log = HttpLog9.Logger,
-        NameResolution = GalrozaOne.Net.Name.DnsEx.GetHostAddresses,
-    };
-
-    /// <summary>
-    /// Gets the versions.
-    /// </summary>
-    /// <param name="path">The path.</param>
-    /// <param name="access">The access.</param>
-    /// <param name="transactionSource">The transaction source.</param>
-    /// <param name="identitySource">The identity source.</param>
-    /// <returns></returns>
-    [ExecutionPoint]
-    public override ImmutableArray<EntryVersionInformation>? GetVersions(AnyPath path, EntryAccess access = EntryAccess.Read,
-        TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
-    {
-        _ = access;
-        _ = transactionSource;
-        _ = identitySource;
-        var entryPath = GetEntryPath(path);
-        // HEAD fetches the headers without the body, which is enough for the date and the size.
-        using var request = CreateRequest(entryPath, "HEAD");
-        using var response = SendRequest(request);
-        // A 404 is checked before CheckStatusCode so that a missing entry returns null rather than
-        // throwing.
-        if (response.StatusCode == HttpStatusCode.NotFound)
-            return null;
-        CheckStatusCode(response, entryPath);
-        // Date of today if can't be found
-        var date = HttpDate.TryParse(response["Last-Modified"]) ?? Time.Now.DateTimeUtc;
-        // This may be null when the server sends no Content-Length, and is then passed through as
-        // an unknown size.
-        var contentLength = response.ContentLength;
-        return ImmutableArray.Create(
-            new EntryVersionInformation(date, new(default, default, contentLength), null, date, EntryVersionType.File,
-                EntryVersionAttributes.None, EntryState.None, null, EntryVersionInformationAttributes.None));
-    }
-
-    /// <summary>
-    /// Implements system specific functionality. Resets inner state.
-    /// </summary>
-    /// <param name="disposing">Whether disposing or re-initializing.</param>
-    [ExecutionPoint]
-    protected override void LightDispose(bool disposing)
-    {
-        _ = disposing;
-        // Disposing and re-initializing both drop the client; a later request creates a new one.
-        DisposeClient();
-    }
-
-    /// <summary>
-    /// Opens the input stream.
-    /// </summary>
-    /// <param name="path">The path.</param>
-    /// <param name="lastWriteTimeUtc">The last write time UTC.</param>
-    /// <param name="access">Read or ReadWrite. Write is checked by method.</param>
-    /// <param name="transactionSource">The transaction source.</param>
-    /// <param name="identitySource">The identity source.</param>
-    /// <returns></returns>
-    [ExecutionPoint]
-    public override EntryStream? Open(AnyPath path, DateTime? lastWriteTimeUtc = null, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null,
-        IdentitySource? identitySource = null)
-    {
-        _ = transactionSource;
-        _ = identitySource;
-        var entryPath = GetEntryPath(path);
-        var request = CreateRequest(entryPath, "GET");
-        // The request and response are disposed here only on failure; on success the returned
-        // stream owns them.
-        HttpResponse? response = null;
-        HttpStream? httpStream = null;
-        try
+    private IHttpClient HttpClient => _httpClient ??= new HttpClient(
+        new HttpClientParameters
         {
-            response = SendRequest(request);
-            CheckStatusCode(response, entryPath);
-            // Buffering happens before the content stream is taken over, so the body is read into
-            // memory while the response still owns it.
-            if (access.HasAny(EntryAccess.Buffer))
-                response.ContentStream.Buffer();
-            // OwnContentStream hands the body to HttpStream, which then owns the request and
-            // response and disposes them itself.
-            httpStream = new(response.OwnContentStream(), request, response);
-            var lastModified = GetLastModified(response);
-            var contentType = response["Content-Type"];
-            // A missing or empty Content-Type falls back to a type guessed from the file name.
-            if (contentType.IsNullOrEmpty())
-                contentType = MimeType.FromFileName(entryPath.Name);
+            ConnectProxy = _proxyConfiguration?.ConnectProxy,
+            HttpProxy = _proxyConfiguration?.HttpProxy,
+            Environment = _httpEnvironments,
+            Options = HttpProtocolOptions.Default,
+            Log = HttpLog9.Logger,
+            ConnectTimeout = _connectTimeout,
+            ReceiveTimeout = _receiveTimeout,
+            SendTimeout = _sendTimeout,
+            Mtu = _mtu,
+            NameResolution = DnsEx.GetHostAddresses,
+        });
 
-            // When no usable date header is present, the current time is used as the modification
-            // date.
-            return new(httpStream, entryPath, lastModified ?? Time.Now.DateTimeUtc, EntryForkID.MainData, contentType);
-        }
-        catch
-        {
-            // If building the result fails after HttpStream exists, it is disposed here so the
-            // connection is not left open; otherwise the response and request are disposed.
-            if (httpStream != null)
-                httpStream.Dispose();
-            else
-            {
-                response?.Dispose();
-                request.Dispose();
-            }
-            throw;
-        }
-    }
-
-    /// <summary>
-    /// Sends the request.
-    /// </summary>
-    /// <param name="request">The request.</param>
-    /// <returns></returns>
-    /// <exception cref="GalrozaOne.IO.FS9.Exceptions.FileSystem9StateException"></exception>
-    [ExecutionPoint]
     private HttpResponse SendRequest(HttpRequest request)
     {
-        var client = GetHttpClient();
-        return SendRequest(client, request);
+        HttpResponse response = HttpClient.SendRequest(request, new HttpConnectionRetryParameters(_retryTimeout));
+        // Server-side error statuses become a state exception here, before any caller inspects the
+        // code, so ToException never sees them from this path.
+        if (response.StatusCode.IsInternalError())
+            throw new FileSystem9StateException($"Internal server error {(int)response.StatusCode}", GetEntryPath(request.Uri));
+        return response;
+    }
+
+    // http and https are the WebDAV file system's, which reads with the same GET (and lists, writes, authenticates):
+    // the unified file system takes one system a protocol, the first of two unrelated ones, so this one names none
+    public override IEnumerable<string> SupportedProtocols => _supportedProtocols;
+    private readonly IEnumerable<string> _supportedProtocols;
+
+    private static string? LocalVersion()
+    {
+        // The user-agent text is computed once and cached in a static field shared by all
+        // instances.
+        if (_user == null)
+        {
+            var version = typeof(HttpFileSystem9).Assembly.GetCustomAttribute<AssemblyFileVersionAttribute>();
+            _user = $"GalrozaOne/{version!.Version}";
+        }
+
+        return _user;
+    }
+
+    private long? _bytesPerSecond;
+    public long? BytesPerSecond { get => _bytesPerSecond; set => _bytesPerSecond = value; }
+
+    public ConnectionAudit ConnectionAudit => ConnectionAudit.Zero;
+
+    /// <summary>
+    /// The file system is read-only: creation, deletion and listing always throw
+    /// NotSupportedException.
+    /// </summary>
+    public override EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, EntryVersionType type = EntryVersionType.File, EntryVersionAttributes attributes = EntryVersionAttributes.None, TransactionSource? transactionSource = null, IdentitySource? identitySource = null, ulong? length = null, EntryVersionInformation? previousVersion = null) 
+        => throw Regular(new NotSupportedException());
+
+    public override void Delete(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, bool recurse = false, TransactionSource? transactionSource = null,
+        IdentitySource? identitySource = null) => throw Regular(new NotSupportedException());
+
+    public override IEnumerable<EntryPath> GetChildren(AnyPath path, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null, IdentitySource? identitySource = null) 
+        => throw Regular(new NotSupportedException());
+
+    private Uri PathToUri(AnyPath path)
+    {
+        EntryPath entryPath = GetEntryPath(path);
+        // Requests need a full URI, so relative paths are rejected before any network call.
+        if (!entryPath.IsAbsolute)
+            throw Regular(new ArgumentException("Path must be absolute"));
+        return entryPath.Uri;
+    }
+
+    private HttpRequest CreateRequest(Uri uri, string method) => new HttpRequest(uri, method, LocalVersion());
+    private HttpRequest CreateRequest(AnyPath path, string method) => CreateRequest(PathToUri(path), method);
+
+    public override ImmutableArray<EntryVersionInformation>? GetVersions(AnyPath path, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
+    {
+        var entryPath = GetEntryPath(path);
+        using var request = CreateRequest(entryPath, "HEAD");
+        using var response = SendRequest(request);
+        // A 404 means "no such entry" and yields null rather than an exception; any other error
+        // status throws through CheckStatusCode.
+        if (response.StatusCode == HttpStatusCode.NotFound)
+            return null;
+        CheckStatusCode(response.StatusCode, entryPath);
+        // A HEAD with no usable Last-Modified header is dated now (UTC), so the returned version
+        // is not stable between calls.
+        DateTime version = HttpDate.TryParse(response["Last-Modified"]) ?? Time.Now.DateTimeUtc;
+        long? length = response.ContentLength;
+        return ImmutableCollectionsMarshal.AsImmutableArray(new[]
+        {
+            new EntryVersionInformation(version, new EntrySize(null, null, length), null, version, EntryVersionType.File, EntryVersionAttributes.None)
+        });
     }
 
     /// <summary>
-    /// Sends the request.
+    /// Gets the forks.
     /// </summary>
-    /// <param name="client">The client.</param>
-    /// <param name="request">The request.</param>
-    /// <returns></returns>
-    /// <exception cref="GalrozaOne.IO.FS9.Exceptions.FileSystem9StateException">
-    /// Internal server error
-    /// </exception>
-    [ExecutionPoint]
-    protected HttpResponse SendRequest(IHttpClient client, HttpRequest request)
+    /// <param name="path">The path.</param>
+    /// <param name="version">The version.</param>
+    /// <param name="access">The access.</param>
+    /// <param name="transactionSource">The transaction source.</param>
+    /// <param name="identitySource">The identity source.</param>
+    /// <exception cref="GalrozaOne.IO.FS9.Exceptions.FileSystem9EntryNotFoundException">Entry not found</exception>
+    public override IEnumerable<EntryForkInformation> GetForks(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null,
+        IdentitySource? identitySource = null)
     {
-        // The retry timeout sets how long reconnection is attempted. The value 10 is passed as-is
-        // to the client.
-        var httpResponse = client.SendRequest(request, new HttpConnectionRetryParameters(_connectionRetryTimeout, null), 10, null);
-        // Server errors become a storage state error carrying the status number, for example
-        // "Internal server error 500".
-        if (httpResponse.StatusCode.IsInternalError())
-            throw new Exceptions.FileSystem9StateException($"Internal server error {(int)httpResponse.StatusCode}", GetEntryPath(request.Uri));
-        return httpResponse;
+        // Existence is checked with a HEAD request before yielding, so a missing entry throws on
+        // the first enumeration step, not at the call.
+        if (null == GetVersions(path, EntryAccess.Read, transactionSource, identitySource))
+            throw new FileSystem9EntryNotFoundException("Entry not found", TryParse(path));
+            
+        // HTTP up to this point does not support alternate data streams
+        yield return new EntryForkInformation(EntryForkID.MainData, null, false);
+    }
+
+    public override EntryStream Open(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Read, TransactionSource? transactionSource = null, IdentitySource? identitySource = null)
+    {
+        EntryPath entryPath = GetEntryPath(path);
+        using HttpRequest request = CreateRequest(entryPath, "GET");
+        HttpResponse response = SendRequest(request);
+        try
+        {
+            CheckStatusCode(response.StatusCode, entryPath);
+            // Buffering is done before the stream is wrapped, so the whole body is read while the
+            // response is still owned here.
+            if (access.HasAny(EntryAccess.Buffer))
+                response.ContentStream.Buffer();
+            HttpStream? httpStream = null;
+            try
+            {
+                // HttpStream will hold request and response for as long as needed
+                httpStream = new HttpStream(response.OwnContentStream(), request, response);
+                // if Last-Modified is not set, use Date
+                var entryVersion = GetVersion(response);
+                var mimeType = response["Content-Type"];
+                // An empty or missing Content-Type header falls back to a type guessed from the
+                // file name's extension.
+                if (mimeType.IsNullOrEmpty())
+                    mimeType = MimeType.FromFileName(entryPath.Name);
+                // When neither Last-Modified nor Date can be parsed, the stream is stamped with
+                // the current UTC time, so the reported version can differ between two opens of
+                // the same unchanged file.
+                return new EntryStream(httpStream, entryPath, entryVersion ?? Time.Now.DateTimeUtc, EntryForkID.MainData, mimeType);
+            }
+            catch
+            {
+                // Only reached if building the entry stream fails after the HttpStream exists; on
+                // success the caller owns and disposes the returned stream.
+                httpStream?.Dispose();
+                throw;
+            }
+        }
+        finally
+        {
+            // Runs on every path, including success, so the response is never left open here
+            // whether the status check throws or not.
+            response?.Dispose();
+        }
+    }
+    
+    protected static DateTime? GetVersion(HttpResponse httpResponse)
+        => DateTimeUtility.TryParseIso(httpResponse["Last-Modified"]) ?? HttpDate.TryParse(httpResponse["Last-Modified"]) ?? HttpDate.TryParse(httpResponse["Date"]);
+
+    public static void CheckStatusCode(HttpStatusCode code, EntryPath entryPath)
+    {
+        var exception = ToException(code, entryPath);
+        if (exception != null)
+            throw exception;
+    }
+
+    public static FileSystem9Exception? ToException(HttpStatusCode code, EntryPath entryPath)
+    {
+        // Non-error statuses map to null, so CheckStatusCode only throws for error codes.
+        if (!code.IsError())
+            return null;
+        switch(code)
+        {
+            case HttpStatusCode.NotFound:
+                return new FileSystem9EntryNotFoundException($"HTTP {code}", entryPath);
+            // Unauthorized and Forbidden both map to a security exception; every other error code
+            // is reported as a technical file error.
+            case HttpStatusCode.Unauthorized:
+                return new FileSystem9SecurityException($"HTTP {code}", entryPath);
+            case HttpStatusCode.Forbidden:
+                return new FileSystem9SecurityException($"HTTP {code}", entryPath);
+            default:
+                return new FileSystem9Exception($"HTTP {code}", entryPath, Event9.FilesystemFileErrorTechnical);
+        }
+    }
+
+    protected override EntryPath? TryParsePath(string literal)
+    {
+        // Relative literals are accepted too; absoluteness is checked only when a request is
+        // built.
+        if (!Uri.TryCreate(literal, UriKind.RelativeOrAbsolute, out var uri))
+            return null;
+        return EntryPath.FromUri(uri);
+    }
+
+    /// <summary>
+    /// Sets the proxy.
+    /// </summary>
+    /// <param name="proxyConfiguration">The proxy configuration.</param>
+    public void SetProxy(ProxyConfiguration? proxyConfiguration)
+    {
+        // The current client is dropped first so that the next request builds a client with the
+        // new proxy.
+        DisposeHttpClient();
+        _proxyConfiguration = proxyConfiguration;
+    }
+
+    /// <summary>
+    /// Sets the timeout.
+    /// </summary>
+    /// <param name="retryTimeout">The retry timeout.</param>
+    /// <param name="connectTimeout">The connect timeout.</param>
+    /// <param name="readTimeout">The read timeout.</param>
+    /// <param name="writeTimeout">The write timeout.</param>
+    public void SetTimeout(TimeSpan? retryTimeout = null, TimeSpan? connectTimeout = null, TimeSpan? readTimeout = null, TimeSpan? writeTimeout = null)
+    {
+        // Timeouts passed as null keep their previous value; the client is still rebuilt even if
+        // nothing changes.
+        DisposeHttpClient();
+        if (connectTimeout.HasValue)
+            _connectTimeout = connectTimeout.Value;
+        if (readTimeout.HasValue)
+            _receiveTimeout = readTimeout.Value;
+        if (writeTimeout.HasValue)
+            _sendTimeout = writeTimeout.Value;
+        if (retryTimeout.HasValue)
+            _retryTimeout = retryTimeout.Value;
     }
 
     /// <summary>
     /// Sets the MTU.
     /// </summary>
     /// <param name="mtu">The MTU.</param>
-    [ExecutionPoint]
-    public void SetMtu(int mtu) => _mtu = mtu;
-
-    /// <summary>
-    /// Sets the proxy.
-    /// </summary>
-    /// <param name="proxyConfiguration">The proxy configuration.</param>
-    [ExecutionPoint]
-    public void SetProxy(ProxyConfiguration proxyConfiguration)
+    public void SetMtu(int mtu)
     {
-        // The client is dropped first so that the next request builds a client that uses the new
-        // proxy.
-        DisposeClient();
-        _proxyConfiguration = proxyConfiguration;
+        _mtu = mtu;
     }
-
-    /// <summary>
-    /// Sets the timeout values.
-    /// </summary>
-    /// <param name="connectionRetryTimeout">Duration of disconnection till application error is raised</param>
-    /// <param name="connectTimeout">Connect timeout.</param>
-    /// <param name="receiveTimeout">Receive timeout.</param>
-    /// <param name="sendTimeout">Send timeout.</param>
-    [ExecutionPoint]
-    public void SetTimeout(TimeSpan? connectionRetryTimeout = null, TimeSpan? connectTimeout = null, TimeSpan? receiveTimeout = null,
-        TimeSpan? sendTimeout = null)
-    {
-        // Null arguments leave their current values unchanged. The client is still rebuilt on the
-        // next request.
-        DisposeClient();
-        if (connectTimeout.HasValue)
-            _connectTimeout = connectTimeout.Value;
-        if (receiveTimeout.HasValue)
-            _receiveTimeout = receiveTimeout.Value;
-        if (sendTimeout.HasValue)
-            _sendTimeout = sendTimeout.Value;
-        if (connectionRetryTimeout.HasValue)
-            _connectionRetryTimeout = connectionRetryTimeout.Value;
-    }
-
-    /// <summary>
-    /// Creates the exception from answer.
-    /// </summary>
-    /// <param name="response">The response.</param>
-    /// <param name="path">The path.</param>
-    /// <returns></returns>
-    [ExecutionPoint]
-    protected virtual Exception? ToException(HttpResponse response, EntryPath? path) => response.ToException(path);
-
-    /// <summary>
-    /// Tries to create a path from string.
-    /// </summary>
-    /// <param name="s">String path.</param>
-    /// <returns></returns>
-    [ExecutionPoint]
-    protected override EntryPath? TryParsePath(string? s) =>
-        Uri.TryCreate(s, UriKind.RelativeOrAbsolute, out var uri) ?
-        EntryPath.FromUri(uri) :
-        default;
-
-    /// <summary>
-    /// Gets or sets the overridden buffer size.
-    /// </summary>
-    /// <value>
-    /// Each module may have a preferred buffer size, depending on its implication.
-    /// If you set this value, then this buffer size will be used instead of that preferred size.
-    /// </value>
-    private long? _bufferSize;
-
-    /// <summary>
-    /// Gets or sets the overridden buffer size.
-    /// </summary>
-    /// <value>The size of the buffer.</value>
-    [ExecutionPoint]
-    private long? GetBufferSize() => _bufferSize;
-
-    /// <summary>
-    /// Sets the overridden buffer size.
-    /// </summary>
-    /// <value>The size of the buffer.</value>
-    [ExecutionPoint]
-    private void SetBufferSize(long? value) => _bufferSize = value;
-
-    /// <summary>
-    /// Gets the connection audit.
-    /// </summary>
-    /// <returns></returns>
-    [ExecutionPoint]
-    private ConnectionAudit GetConnectionAudit() => ConnectionAudit.Zero;
-
-    public long? BytesPerSecond { get => GetBufferSize(); set => SetBufferSize(value); }
-
-    public ConnectionAudit ConnectionAudit => GetConnectionAudit();
-
-
-    /// <summary>
-    /// Names of the HTTP methods.
-    /// </summary>
-    private readonly IEnumerable<string> _httpMethodNames = ["http", "https"];
-
-    /// <summary>
-    /// Gets the network file system HTTP methods.
-    /// </summary>
-    /// <returns></returns>
-    [ExecutionPoint]
-    public override IEnumerable<string> SupportedProtocols => _httpMethodNames;
 }

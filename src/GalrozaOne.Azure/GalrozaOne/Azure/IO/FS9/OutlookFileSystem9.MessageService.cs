@@ -1,5 +1,0 @@
-namespace GalrozaOne.Azure.IO.FS9;
-
-public partial class OutlookFileSystem9
-{
-}
