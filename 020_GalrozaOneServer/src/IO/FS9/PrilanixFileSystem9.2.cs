@@ -144,47 +144,47 @@ namespace GalrozaOne.Server.IO.FS9
         /// <summary>
         /// Creates an entry
         /// </summary>
-        /// <param name="e">The path.</param>
-        /// <param name="h">The version.</param>
-        /// <param name="s">What access to file/folder (the below list is indicative)</param>
-        /// <param name="as">The transaction source.</param>
-        /// <param name="by">The identity source.</param>
+        /// <param name="path">The path.</param>
+        /// <param name="forkId">The fork.</param>
+        /// <param name="access">What access to file/folder (the below list is indicative)</param>
+        /// <param name="transactionSource">The transaction source.</param>
+        /// <param name="identitySource">The identity source.</param>
         /// <returns></returns>
-        private EntryStream CreateWriteStream(EntryPath e, EntryForkID h, EntryAccess s, TransactionSource @as, IdentitySource by)
+        private EntryStream CreateWriteStream(EntryPath path, EntryForkID forkId, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource)
         {
             // Overwrite access selects PUT; any other access selects POST.
-            var request = new ClientRequest(e, "/", by, s.HasAny(EntryAccess.Overwrite) ? "PUT" : "POST", null);
-            ExecuteTransaction(request, @as);
+            var request = new ClientRequest(path, "/", identitySource, access.HasAny(EntryAccess.Overwrite) ? "PUT" : "POST", null);
+            ExecuteTransaction(request, transactionSource);
             // No data flows through this stream. It only carries the path, the current UTC time
             // and the fork.
-            var entryStream = new EntryStream(NoStream.Instance, e, Time.Now.DateTimeUtc, h);
+            var entryStream = new EntryStream(NoStream.Instance, path, Time.Now.DateTimeUtc, forkId);
             return entryStream;
         }
 
         /// <summary>
         /// Applies the write headers and executes the request
         /// </summary>
-        /// <param name="e">The path.</param>
-        /// <param name="h">The version.</param>
-        /// <param name="s">The access.</param>
-        /// <param name="as">The transaction source.</param>
-        /// <param name="by">The identity source.</param>
-        private void ApplyWriteHeaders(EntryStream e, DateTime? h, EntryAccess s, TransactionSource @as, IdentitySource by)
+        /// <param name="entryStream">The entry stream.</param>
+        /// <param name="version">The version.</param>
+        /// <param name="access">The access.</param>
+        /// <param name="transactionSource">The transaction source.</param>
+        /// <param name="identitySource">The identity source.</param>
+        private void ApplyWriteHeaders(EntryStream entryStream, DateTime? version, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource)
         {
             // The method choice must match CreateWriteStream, so the same access gives the same
             // verb.
-            var method = s.HasAny(EntryAccess.Overwrite) ? "PUT" : "POST";
-            var request = new ClientRequest(e.EntryPath, null, by, method, e);
-            if (e.MimeType != null)
-                request.AddHeader("Content-Type", e.MimeType);
+            var method = access.HasAny(EntryAccess.Overwrite) ? "PUT" : "POST";
+            var request = new ClientRequest(entryStream.EntryPath, null, identitySource, method, entryStream);
+            if (entryStream.MimeType != null)
+                request.AddHeader("Content-Type", entryStream.MimeType);
             // With NoHistory access, the server is asked not to keep history for this write.
-            if (s.HasAny(EntryAccess.NoHistory))
+            if (access.HasAny(EntryAccess.NoHistory))
                 request.AddHeader("X-GalrozaOne-Do-Not-Track", bool.TrueString);
 
             // The date is sent with 9 fractional digits, so sub-second precision is not lost.
-            if (h.HasValue)
-                request.AddHeader("X-GalrozaOne-LastWriteDate", h.Value.ToIsoString(9));
-            ExecuteTransaction(request, @as);
+            if (version.HasValue)
+                request.AddHeader("X-GalrozaOne-LastWriteDate", version.Value.ToIsoString(9));
+            ExecuteTransaction(request, transactionSource);
         }
 
         /// <summary>

@@ -417,7 +417,7 @@ partial class PrilanixFileSystem9
     private EntryStream OpenEntryStream(AnyPath path,
         DateTime? dateTime, EntryAccess entryAccess, EntryVersionType entryVersionType, EntryVersionAttributes entryVersionAttributes,
         TransactionSource transactionSource, IdentitySource? identitySource,
-        ulong? rules, EntryVersionInformation? versionInformation)
+        ulong? length, EntryVersionInformation? versionInformation)
     {
         var context = new EntryStreamContext
         {

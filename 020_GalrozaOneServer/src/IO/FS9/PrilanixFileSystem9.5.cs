@@ -25,36 +25,36 @@ namespace GalrozaOne.Server.IO.FS9;
 public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworkingFileSystem9, IProxyFileSystem9, ICredentialFileSystem9, IAuditFileSystem9, ITransactionFileSystem9, ICopyFileSystem9, IBatchFileSystem9
 {
     [ExecutionPoint]
-    private void DeleteCore(AnyPath e, DateTime? h, EntryAccess s, bool @as, TransactionSource by, IdentitySource @do)
+    private void DeleteCore(AnyPath path, DateTime? version, EntryAccess access, bool recurse, TransactionSource transactionSource, IdentitySource identitySource)
     {
         // Children are deleted one by one, each as a directory delete only when it is a directory,
         // before the entry itself is sent as a single DELETE.
-        EntryPath id = base.GetEntryPath(e);
-        ClientRequest @if;
+        EntryPath entryPath = base.GetEntryPath(path);
+        ClientRequest request;
         // not recursive in Prilanix... too dangerous
-        if (@as)
-            foreach (PrilanixEntry ns in EnumerateEntries(id, by, @do))
-                Delete(ns, null, EntryAccess.Metadata, ns.IsDirectory, by, @do);
-        @if = new ClientRequest(id, null, @do, "DELETE");
-        if (s.HasAny(EntryAccess.DoNotTrack))
-            @if.AddHeader("X-GalrozaOne-Do-Not-Track", bool.TrueString);
-        by = by.NonNull();
+        if (recurse)
+            foreach (PrilanixEntry child in EnumerateEntries(entryPath, transactionSource, identitySource))
+                Delete(child, null, EntryAccess.Metadata, child.IsDirectory, transactionSource, identitySource);
+        request = new ClientRequest(entryPath, null, identitySource, "DELETE");
+        if (access.HasAny(EntryAccess.DoNotTrack))
+            request.AddHeader("X-GalrozaOne-Do-Not-Track", bool.TrueString);
+        transactionSource = transactionSource.NonNull();
         // The transaction is made non-null first, so a missing one still reaches
         // ExecuteTransaction as a value.
-        ExecuteTransaction(@if, by);
+        ExecuteTransaction(request, transactionSource);
     }
 
     [ExecutionPoint]
-    private bool IsVersionedCore(AnyPath e)
+    private bool IsVersionedCore(AnyPath path)
     {
         return false;
     }
 
     [ExecutionPoint]
-    private IEnumerable<EntryPath> EnumerateCore(AnyPath e, EntryAccess h, TransactionSource s, IdentitySource @as)
+    private IEnumerable<EntryPath> EnumerateCore(AnyPath path, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource)
     {
-        EntryPath by = base.GetEntryPath(e);
-        return EnumerateEntries(by, s, @as);
+        EntryPath entryPath = base.GetEntryPath(path);
+        return EnumerateEntries(entryPath, transactionSource, identitySource);
     }
 
     [ExecutionPoint]
@@ -64,32 +64,32 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     }
 
     [ExecutionPoint]
-    private IEnumerable<EntryForkInformation> EnumerateForksCore(AnyPath e, DateTime? h, EntryAccess s, TransactionSource @as, IdentitySource by)
+    private IEnumerable<EntryForkInformation> EnumerateForksCore(AnyPath path, DateTime? version, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource)
     {
-        return EnumerateDataForkInformation(e, @as, by);
+        return EnumerateDataForkInformation(path, transactionSource, identitySource);
     }
 
     [ExecutionPoint]
-    private ICredential? GetCredentialCore(AnyPath e)
+    private ICredential? GetCredentialCore(AnyPath path)
     {
         return null;
     }
 
     [ExecutionPoint]
-    private ImmutableArray<EntryVersionInformation>? GetVersionsCore(AnyPath e, EntryAccess h, TransactionSource s, IdentitySource @as)
+    private ImmutableArray<EntryVersionInformation>? GetVersionsCore(AnyPath path, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource)
     {
         try
         {
-            s = s.NonNull();
+            transactionSource = transactionSource.NonNull();
 
-            EntryPath by = GetEntryPath(e);
-            PrilanixEntry? @do = by as PrilanixEntry;
-            if (@do == null)
-                @do = TryLoadEntry(by, s, @as, new[] { HttpStatusCode.NotFound });
-            if (@do == null)
+            EntryPath entryPath = GetEntryPath(path);
+            PrilanixEntry? entry = entryPath as PrilanixEntry;
+            if (entry == null)
+                entry = TryLoadEntry(entryPath, transactionSource, identitySource, new[] { HttpStatusCode.NotFound });
+            if (entry == null)
                 return null;
             // Only one version is ever reported: the current entry's information.
-            return ImmutableArray.Create(@do.Information);
+            return ImmutableArray.Create(entry.Information);
         }
         catch (FileSystem9EntryNotFoundException)
         {
@@ -114,157 +114,157 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     }
 
     [ExecutionPoint]
-    private EntryStream? OpenReadCore(AnyPath e, DateTime? h, EntryAccess s, TransactionSource @as, IdentitySource by)
+    private EntryStream? OpenReadCore(AnyPath path, DateTime? version, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource)
     {
-        @as = @as.NonNull();
-        EntryPath @do = base.GetEntryPath(e);
+        transactionSource = transactionSource.NonNull();
+        EntryPath entryPath = base.GetEntryPath(path);
         // Entries that already carry data are served from memory with no HTTP request.
-        if (@do is PrilanixEntry id && id.PreloadedData != null)
-            return new EntryStream(new MemoryStream(id.PreloadedData), id, id.Version, EntryForkID.MainData, null, null);
-        using HttpResponse of = SendTransaction(new ClientRequest(@do, null, by, "GET"), @as);
-        string? iterator = of["Content-Type"];
+        if (entryPath is PrilanixEntry entry && entry.PreloadedData != null)
+            return new EntryStream(new MemoryStream(entry.PreloadedData), entry, entry.Version, EntryForkID.MainData, null, null);
+        using HttpResponse response = SendTransaction(new ClientRequest(entryPath, null, identitySource, "GET"), transactionSource);
+        string? contentType = response["Content-Type"];
         // Without a Content-Type header, the type is guessed from the entry name.
-        if (iterator.IsNullOrEmpty())
-            iterator = MimeType.FromFileName(@do.Name);
-        Type? dk = TypeUtility.FromLiteral(of["X-GalrozaOne-Content-Type"]);
-        if (s.HasAny(EntryAccess.Preload))
-            of.ContentStream.Buffer();
+        if (contentType.IsNullOrEmpty())
+            contentType = MimeType.FromFileName(entryPath.Name);
+        Type? streamType = TypeUtility.FromLiteral(response["X-GalrozaOne-Content-Type"]);
+        if (access.HasAny(EntryAccess.Preload))
+            response.ContentStream.Buffer();
         // The stream takes ownership of the response content, so the body outlives the using
         // scope.
-        return new HttpEntryStream(of.OwnContentStream(), @do, GetResponseDate(of), of, iterator, dk);
+        return new HttpEntryStream(response.OwnContentStream(), entryPath, GetResponseDate(response), response, contentType, streamType);
     }
 
     [ExecutionPoint]
-    private bool HasTransactionCore(TransactionSource e, IdentitySource h)
+    private bool HasTransactionCore(TransactionSource transactionSource, IdentitySource identitySource)
     {
-        return EnumerateTransactions(e.NonNull(), false).FirstOrDefault() != null;
+        return EnumerateTransactions(transactionSource.NonNull(), false).FirstOrDefault() != null;
     }
 
     [ExecutionPoint]
-    private void RollbackCore(TransactionSource e, IdentitySource h)
+    private void RollbackCore(TransactionSource transactionSource, IdentitySource identitySource)
     {
-        RollbackTransaction(e);
+        RollbackTransaction(transactionSource);
     }
 
     [ExecutionPoint]
-    private void SetCredentialsCore(ICredentialsSet e)
+    private void SetCredentialsCore(ICredentialsSet credentialsSet)
     {
         // Each setting change drops cached clients so new ones pick up the value.
         DisposeClients();
-        credentials = e;
+        credentials = credentialsSet;
     }
 
     [ExecutionPoint]
-    private void SetMtuCore(int e)
+    private void SetMtuCore(int mtu)
     {
-        mtu = e;
+        this.mtu = mtu;
         DisposeClients();
     }
 
     [ExecutionPoint]
-    private void SetProxyConfigurationCore(Net.Proxy.ProxyConfiguration? e)
+    private void SetProxyConfigurationCore(Net.Proxy.ProxyConfiguration? proxyConfiguration)
     {
-        proxyConfiguration = e;
+        this.proxyConfiguration = proxyConfiguration;
         DisposeClients();
     }
 
     [ExecutionPoint]
-    private void SetTimeoutsCore(TimeSpan? e, TimeSpan? h, TimeSpan? s, TimeSpan? @as)
+    private void SetTimeoutsCore(TimeSpan? retryTimeout, TimeSpan? connectTimeout, TimeSpan? readTimeout, TimeSpan? writeTimeout)
     {
         // Only the connect and response timeouts are stored; the other two arguments are ignored.
-        if (h != null)
-            connectTimeout = h.Value;
-        if (e != null)
-            responseTimeout = e.Value;
+        if (connectTimeout != null)
+            this.connectTimeout = connectTimeout.Value;
+        if (retryTimeout != null)
+            responseTimeout = retryTimeout.Value;
         DisposeClients();
     }
 
     [ExecutionPoint]
-    private bool DeleteBatchCore(IEnumerable<AnyPath> e, EntryAccess h, TransactionSource s, IdentitySource @as)
+    private bool DeleteBatchCore(IEnumerable<AnyPath> paths, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource)
     {
-        bool by = true;
+        bool allDeleted = true;
         // Paths are grouped by their identity parts so each group needs one operations client and
         // one batch call.
-        foreach (IGrouping<ValueTuple<string, string, string>, PrilanixEntryPath> @do in e.Select(WrapEntry).GroupBy(e => e.GetIdentityParts()))
+        foreach (IGrouping<ValueTuple<string, string, string>, PrilanixEntryPath> group in paths.Select(WrapEntry).GroupBy(e => e.GetIdentityParts()))
         {
-            PrilanixEntryPath id = @do.First();
-            OperationsPrilanixApi? @if = CreateOperations(id.FullHost, id.GetDomainPart());
+            PrilanixEntryPath first = group.First();
+            OperationsPrilanixApi? operations = CreateOperations(first.FullHost, first.GetDomainPart());
             // A group with no operations client is skipped and makes the whole batch report false,
             // while later groups are still tried.
-            if (@if == null)
-                by = false;
+            if (operations == null)
+                allDeleted = false;
             else
                 try
                 {
-                    @if.DeleteFiles(@do.Select(e => e.GetSubPath()).ToArray(), h.HasAny(EntryAccess.DoNotTrack), id.GetAccountName());
+                    operations.DeleteFiles(group.Select(e => e.GetSubPath()).ToArray(), access.HasAny(EntryAccess.DoNotTrack), first.GetAccountName());
                 }
                 catch (NotSupportedException)
                 {
-                    by = false;
+                    allDeleted = false;
                 }
                 catch (FileNotFoundException)
                 {
-                    by = false;
+                    allDeleted = false;
                 }
                 catch (FileSystem9Exception)
                 {
-                    by = false;
+                    allDeleted = false;
                 }
         }
         // True only when every group was deleted without a handled failure.
-        return by;
+        return allDeleted;
     }
 
     [ExecutionPoint]
-    private IEnumerable<IGrouping<EntryPath, EntryPath>> GroupEntriesCore(IEnumerable<EntryPath> e, int h, TransactionSource s, IdentitySource @as)
+    private IEnumerable<IGrouping<EntryPath, EntryPath>> GroupEntriesCore(IEnumerable<EntryPath> directories, int recursionDepth, TransactionSource transactionSource, IdentitySource identitySource)
     {
         return new ChildGroupIterator(-2)
         {
             FileSystem = this,
-            Paths = e,
-            Limit = h
+            Paths = directories,
+            Limit = recursionDepth
         };
     }
 
     [ExecutionPoint]
-    private PrilanixEntry? TryLoadEntryCore(EntryPath? e, TransactionSource h, IdentitySource s, HttpStatusCode[] @as)
+    private PrilanixEntry? TryLoadEntryCore(EntryPath? path, TransactionSource transactionSource, IdentitySource identitySource, HttpStatusCode[] ignoreErrors)
     {
-        if (e == null)
+        if (path == null)
             return null;
-        using HttpResponse by = SendTransaction(new ClientRequest(e, null, s, "HEAD"), h, @as);
+        using HttpResponse response = SendTransaction(new ClientRequest(path, null, identitySource, "HEAD"), transactionSource, ignoreErrors);
         // Any error status gives null rather than an entry.
-        if (by.StatusCode.IsError())
+        if (response.StatusCode.IsError())
             return null;
-        return CreateEntryFromResponse(e, by);
+        return CreateEntryFromResponse(path, response);
     }
 
     [ExecutionPoint]
-    private bool MoveCore(AnyPath e, AnyPath h, EntryMoveOptions s, TransactionSource @as, IdentitySource by)
+    private bool MoveCore(AnyPath sourcePath, AnyPath targetPath, EntryMoveOptions options, TransactionSource transactionSource, IdentitySource identitySource)
     {
         // Moves are only attempted outside a transaction; with a transaction set, false is
         // returned.
-        if (!@as.IsNone())
+        if (!transactionSource.IsNone())
             return false;
 
-        EntryPath by2 = GetEntryPath(e);
-        EntryPath destination = GetEntryPath(h);
+        EntryPath source = GetEntryPath(sourcePath);
+        EntryPath destination = GetEntryPath(targetPath);
         // A destination needs at least six parts, since the move below strips the first five and
         // passes the rest as the storage-relative path.
         if (destination.Length < 6)
             return false;
         // Source and destination must share their first five parts, so a move never crosses host,
         // domain, account or storage area.
-        if (!destination.Parts.Take(5).SequenceEqual(by2.Parts.Take(5)))
+        if (!destination.Parts.Take(5).SequenceEqual(source.Parts.Take(5)))
             return false;
         // Only paths whose fifth part is "storage" are moved here; any other area returns false.
-        if (by2.Parts.Skip(4).FirstOrDefault() != "storage")
+        if (source.Parts.Skip(4).FirstOrDefault() != "storage")
             return false;
 
-        if (CreateClientForServer(by2.FullHost).AsService<IStorageOperationsPrilanixApi9>() is not { } @operator)
+        if (CreateClientForServer(source.FullHost).AsService<IStorageOperationsPrilanixApi9>() is not { } storageOperations)
             return false;
         // The account comes from the destination's fourth part, which the check above ties to the
         // source's.
-        @operator.Move(by2[5..], destination[5..], false, AccountName.FromLocalFullName(destination[3]));
+        storageOperations.Move(source[5..], destination[5..], false, AccountName.FromLocalFullName(destination[3]));
         return true;
     }
 }

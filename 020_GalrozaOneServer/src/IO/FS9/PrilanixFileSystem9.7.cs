@@ -19,19 +19,19 @@ partial class PrilanixFileSystem9
     /// </summary>
     private static IEnumerable<ValueTuple<EntryPath, DateTime>> EnumerateEntries(IFileSystem9 fileSystem, EntryPath path)
     {
-        foreach (var deletedPath in fileSystem.GetChildren(path, EntryAccess.Metadata, null, null))
+        foreach (var childPath in fileSystem.GetChildren(path, EntryAccess.Metadata, null, null))
         {
-            var versions = fileSystem.GetLatestVersions(deletedPath, EntryAccess.Metadata, null, null);
+            var versions = fileSystem.GetLatestVersions(childPath, EntryAccess.Metadata, null, null);
             // Entries without version information are skipped rather than descended into.
             if (versions == null)
                 continue;
             // An empty version list is treated like a directory and walked; otherwise only the
             // first version's timestamp is reported.
             if (versions.Value.Length == 0 || versions.Value[0].IsDirectory)
-                foreach (var version in EnumerateEntries(fileSystem, deletedPath))
+                foreach (var version in EnumerateEntries(fileSystem, childPath))
                     yield return version;
             else
-                yield return (deletedPath, versions.Value[0].Version);
+                yield return (childPath, versions.Value[0].Version);
         }
     }
 
@@ -91,10 +91,10 @@ partial class PrilanixFileSystem9
         return !f.Name.IsNullOrEmpty();
     }
 
-    private IEnumerable<EntryForkInformation> EnumerateDataForkInformation(AnyPath path, TransactionSource dataSource, IdentitySource identitySource)
+    private IEnumerable<EntryForkInformation> EnumerateDataForkInformation(AnyPath path, TransactionSource transactionSource, IdentitySource identitySource)
     {
-        dataSource = dataSource.NonNull();
-        var entry = ResolveEntry(GetEntryPath(path), dataSource, identitySource);
+        transactionSource = transactionSource.NonNull();
+        var entry = ResolveEntry(GetEntryPath(path), transactionSource, identitySource);
         // When the main data fork length is unknown, the physical length is reported instead, and
         // the final flag marks that substitution.
         var length = entry.Size.MainDataForkLength ?? entry.Size.PhysicalLength;
