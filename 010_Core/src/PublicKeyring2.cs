@@ -2,11 +2,11 @@ using GalrozaOne.Security.Pem;
 using System.Runtime.Serialization;
 
 /// <summary>
-/// The contract name differs from the class name, so serialized data keeps the old name. Renaming
-/// the members would break that data.
+/// The contract and member names are fixed, so serialized data keeps them. Renaming the members
+/// would break that data.
 /// </summary>
 [DataContract(Name = "SerializablePublicKeyring")]
-internal sealed class PublicKeyring2
+internal sealed class SerializablePublicKeyring
 {
     [DataMember(Name = "PublicKeyType")]
     public PemPartType PublicKeyType;

@@ -230,7 +230,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         /// </summary>
         private PublicKeyring LoadPublicKeyring(Stream stream)
         {
-            var serializablePublicKeyring = Serializer.Deserialize<PublicKeyring2>(stream);
+            var serializablePublicKeyring = Serializer.Deserialize<SerializablePublicKeyring>(stream);
             return FromSerializable(serializablePublicKeyring);
         }
 
@@ -285,9 +285,9 @@ namespace GalrozaOne.Core.Security.Keyrings
         /// <summary>
         /// To the serializable.
         /// </summary>
-        private PublicKeyring2 ToSerializable(PublicKeyring publicKeyring)
+        private SerializablePublicKeyring ToSerializable(PublicKeyring publicKeyring)
         {
-            var serializablePublicKeyring = new PublicKeyring2
+            var serializablePublicKeyring = new SerializablePublicKeyring
             {
                 PublicKeyType = PemPartType.PublicKey,
                 PublicKey = _pemSerializer.GetPemData(publicKeyring.PublicKey, PemPartType.PublicKey)
@@ -377,7 +377,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         /// <summary>
         /// From the serializable version
         /// </summary>
-        private PublicKeyring FromSerializable(PublicKeyring2 serializablePublicKeyring)
+        private PublicKeyring FromSerializable(SerializablePublicKeyring serializablePublicKeyring)
         {
             return new PublicKeyring(_pemSerializer.TryLoadRSA(serializablePublicKeyring.PublicKeyType,
                 serializablePublicKeyring.PublicKey));
