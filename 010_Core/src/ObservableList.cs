@@ -136,7 +136,7 @@ internal sealed class ObservableList<T0> : IList<T0>, IRangeCollection<T0>, IObs
         if (_comparer != null)
             return _comparer.Equals(left, right);
         // Both values are boxed so null on either side is compared without a null reference error.
-        return ((object?)left).SafeEquals((object?)right);
+        return left.SafeEquals(right);
     }
 
     /// <summary>

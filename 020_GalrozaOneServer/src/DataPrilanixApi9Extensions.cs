@@ -138,6 +138,6 @@ public static class DataPrilanixApi9Extensions
         Log9EventID eventID, int skip, int? limit, bool includeFullInformation)
     {
         Log9.WriteDebug($"Reading latest data for {account} and descendants");
-        return (IEnumerable<Log9Entry>)dataPrilanixApi9.GetLatestData(eventID, skip, limit, account, true, includeFullInformation: includeFullInformation);
+        return dataPrilanixApi9.GetLatestData(eventID, skip, limit, account, true, includeFullInformation: includeFullInformation);
     }
 }

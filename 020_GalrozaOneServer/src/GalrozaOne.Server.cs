@@ -7,7 +7,7 @@ internal static class BuildVersion
         if (System.DateTime.TryParseExact(
             "2026-12-02T11:36:47.0000000+01:00",
             "o",
-            (System.IFormatProvider)System.Globalization.CultureInfo.InvariantCulture,
+            System.Globalization.CultureInfo.InvariantCulture,
             System.Globalization.DateTimeStyles.AllowLeadingWhite | System.Globalization.DateTimeStyles.AllowTrailingWhite |
             System.Globalization.DateTimeStyles.AllowInnerWhite | System.Globalization.DateTimeStyles.AssumeLocal,
             out

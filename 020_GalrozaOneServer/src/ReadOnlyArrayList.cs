@@ -26,7 +26,7 @@ internal sealed class ReadOnlyArrayList<T0> : IEnumerable, ICollection, IList, I
     /// the array.
     /// </summary>
     object ICollection.SyncRoot => this;
-    void ICollection.CopyTo(Array array, int index) => ((ICollection)_array).CopyTo(array, index);
+    void ICollection.CopyTo(Array array, int index) => _array.CopyTo(array, index);
 
     /// <summary>
     /// Reads give the element; writes are refused even though an array would allow them.

@@ -125,7 +125,7 @@ namespace GalrozaOne.Server.Data
         /// </summary>
         [Description("Storage cluster size, in bytes")]
         [DataMember(Name = "ClusterSize")]
-        public int ClusterSize { get; set; } = (int)UnitsUtility.KiB(1);
+        public int ClusterSize { get; set; } = UnitsUtility.KiB(1);
 
         /// <summary>
         /// Gets or sets a value indicating whether this <see cref="Features"/> has per connection authentication key.

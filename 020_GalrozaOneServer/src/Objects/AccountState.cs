@@ -249,9 +249,8 @@ namespace GalrozaOne.Server.Objects
             RuntimeHelpers.EnsureSufficientExecutionStack();
             builder.Append(nameof(AccountName));
             builder.Append(" = ");
-            // The cast selects Append(object), which writes the value's ToString; a null value
-            // writes nothing after "= ".
-            builder.Append((object)AccountName);
+            // Append(object) writes the value's ToString; a null value writes nothing after "= ".
+            builder.Append(AccountName);
             builder.Append(", ");
             builder.Append(nameof(CommonName));
             builder.Append(" = ");
@@ -261,7 +260,7 @@ namespace GalrozaOne.Server.Objects
             builder.Append(" = ");
             // An array's ToString gives its type name, so this prints the array type rather than
             // the individual tags. A null Tags writes nothing.
-            builder.Append((object)Tags);
+            builder.Append(Tags);
             builder.Append(", ");
             builder.Append(nameof(IsSupervisor));
             builder.Append(" = ");
@@ -305,7 +304,7 @@ namespace GalrozaOne.Server.Objects
             builder.Append(" = ");
             // A null agent configuration leaves the entry empty after "= ", and the text ends here
             // with no trailing comma.
-            builder.Append((object?)AgentConfiguration);
+            builder.Append(AgentConfiguration);
             return true;
         }
 

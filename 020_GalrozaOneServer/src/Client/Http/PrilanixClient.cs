@@ -303,7 +303,7 @@ public class PrilanixClient : IDisposable
             SendTimeout = Parameters.SendTimeout,
             ReceiveTimeout = Parameters.ReceiveTimeout,
             RetryParameters = Parameters.RetryTimeout,
-            CertificateValidation = Parameters.AllowInvalidCertificate ? (HttpClientCertificateValidation)((_, _, _) => true) : null!,
+            CertificateValidation = Parameters.AllowInvalidCertificate ? ((_, _, _) => true) : null!,
             // authentication state is kept per client, not shared between credentials
             Environment = new(),
         };

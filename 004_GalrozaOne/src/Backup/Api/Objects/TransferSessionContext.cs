@@ -49,7 +49,7 @@ public record TransferSessionContext : TransferSessionInformation
     private readonly Dictionary<Event9Transfer, long> processedSizes = new();
     private readonly Dictionary<Event9Transfer, long> transferredSizes = new();
     private readonly Dictionary<(Log9EventID, Log9Level), int> nonOKEntryEvents = new();
-    private LogEncryptionKey encryptionKey = new LogEncryptionKey((byte[]?)null, "AES", "CBC", "PKCS7");
+    private LogEncryptionKey encryptionKey = new LogEncryptionKey(null, "AES", "CBC", "PKCS7");
 
     /// <summary>
     /// Initializes a new instance of the <see cref="TransferSessionContext"/> class.

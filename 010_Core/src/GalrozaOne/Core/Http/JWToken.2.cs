@@ -155,7 +155,7 @@ public class JWToken
     /// <returns></returns>
     private string ToJwt(IJwtAlgorithm algorithm)
     {
-        var signedToken = JwtBuilder.Create().WithAlgorithm(algorithm).Issuer(((Credential)Account).Name).Subject(TokenDescription)
+        var signedToken = JwtBuilder.Create().WithAlgorithm(algorithm).Issuer(Account.Name).Subject(TokenDescription)
             .ExpirationTime(ExpirationDateTime).Id(AuthorizationId).AddClaim("entitlements", JsonHelper.ToJsonString(RightsString))
             .MustVerifySignature().Encode();
         return signedToken;

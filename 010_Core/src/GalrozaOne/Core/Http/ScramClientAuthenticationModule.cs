@@ -287,9 +287,9 @@ public class ScramClientAuthenticationModule : IHttpRequestClientModule
         private bool PrintMembers(StringBuilder builder)
         {
             builder.Append("State = ");
-            builder.Append((object?)GetAuthenticationState());
+            builder.Append(GetAuthenticationState());
             builder.Append(", UserName = ");
-            builder.Append((object?)GetUserName());
+            builder.Append(GetUserName());
             builder.Append(", History = ");
             builder.Append((object?)History);
             return true;

@@ -66,7 +66,7 @@ public class QuotaLogger : IAutoDisposable, IDisposable
         // Each writer gets its own GUID-named file, so writers never append to the same delta
         // file.
         var path = GetQuotaDeltaPath(accountName) / $"{Guid.NewGuid():N}.log";
-        return new StreamWriter((Stream)FileSystem9.Create(path), Encodings.UTF8NoBom);
+        return new StreamWriter(FileSystem9.Create(path), Encodings.UTF8NoBom);
     }
 
     private static EntryPath GetQuotaDeltaPath()
@@ -113,7 +113,7 @@ public class QuotaLogger : IAutoDisposable, IDisposable
 
     private static IEnumerable<TimestampLiteral> GetAccountQuotaDeltas(EntryPath path, bool remove)
     {
-        using (var reader = new StreamReader((Stream)FileSystem9.Open(path)))
+        using (var reader = new StreamReader(FileSystem9.Open(path)))
         {
             while (reader.ReadLine() is { } line)
             {

@@ -278,16 +278,12 @@ public partial class PrivateKeyring
 
     private static ScramKey CreateScramKey(AuthenticationKey password, byte[] salt, int iterations, EncryptionKeyspan dataKey)
     {
-        ImmutableArray<byte> passwordBytes = default;
-
         IScramAlgorithms algorithms = ScramFactory.Default.GetAlgorithms("SHA2-512");
-        passwordBytes = password.Password;
-        ScramKeys scramKeys = algorithms.ComputeKeys(passwordBytes.AsSpan(), salt, iterations);
+        ScramKeys scramKeys = algorithms.ComputeKeys(password.Password.AsSpan(), salt, iterations);
 
         byte[] dataKeyBytes = dataKey.ToArray();
         DeriveBytesParameters derivation = new("pbkdf2", salt, "SHA2-512", iterations);
-        passwordBytes = password.Password;
-        IReadOnlyList<byte> derivedKey = DeriveBytesParametersExtensions.DeriveBytes(derivation, passwordBytes.AsSpan(), dataKeyBytes.Length);
+        IReadOnlyList<byte> derivedKey = DeriveBytesParametersExtensions.DeriveBytes(derivation, password.Password.AsSpan(), dataKeyBytes.Length);
 
         return new(
             password.Realm,
