@@ -23,13 +23,13 @@ internal sealed class ScramHashProvider(
     {
         using var hashAlgorithm = hashAlgorithmFactory();
 
-        using var hmacsha1 = new HashMAC.HashMAC(key.ToArray(), hashAlgorithm, blockOverride);
+        using var hashMAC = new HashMAC.HashMAC(key.ToArray(), hashAlgorithm, blockOverride);
         // AsImmutableArray wraps the array without copying; the ToArray before it makes sure
         // nothing else holds a reference to the wrapped array.
-        return ImmutableCollectionsMarshal.AsImmutableArray(hmacsha1.ComputeHash(message.ToArray()).ToArray());
+        return ImmutableCollectionsMarshal.AsImmutableArray(hashMAC.ComputeHash(message.ToArray()).ToArray());
     }
 
-    public ImmutableArray<byte> ComputeHash2(ReadOnlySpan<byte> value)
+    public ImmutableArray<byte> ComputeHash(ReadOnlySpan<byte> value)
     {
         using var hashAlgorithm = hashAlgorithmFactory();
 
@@ -52,7 +52,7 @@ internal sealed class ScramHashProvider(
     /// H and Hi are the SCRAM names for the plain hash and the PBKDF2 derivation; they forward to
     /// the public methods.
     /// </summary>
-    ImmutableArray<byte> IScramAlgorithms.Hash(ReadOnlySpan<byte> value) => ComputeHash2(value);
+    ImmutableArray<byte> IScramAlgorithms.Hash(ReadOnlySpan<byte> value) => ComputeHash(value);
 
     ImmutableArray<byte> IScramAlgorithms.Pbkdf2(ReadOnlySpan<byte> binaryData, ReadOnlySpan<byte> salt, int hashIterations) => DeriveKey(binaryData, salt, hashIterations);
 }

@@ -114,18 +114,18 @@ namespace GalrozaOne.Server.Objects
             // A date that fails to parse does not skip the line; Date is then left at
             // default(DateTime). The trailing "00" and "Z" are literal text, so only seven
             // fraction digits are kept.
-            DateTime.TryParseExact(tokens[0], "yyyyMMddTHHmmss.fffffff00Z", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out var _date);
-            var _operation = ParseOperation(tokens[1]);
-            if (_operation == null)
+            DateTime.TryParseExact(tokens[0], "yyyyMMddTHHmmss.fffffff00Z", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out var date);
+            var operation = ParseOperation(tokens[1]);
+            if (operation == null)
                 return null;
-            var tp = ParseEntryPath(tokens[2]);
-            entryPath = tp.entryPath;
-            string __namespace = tp.ns;
-            if (!long.TryParse(tokens[3], out var _quotaDelta))
+            var parsedPath = ParseEntryPath(tokens[2]);
+            entryPath = parsedPath.entryPath;
+            string entryNamespace = parsedPath.ns;
+            if (!long.TryParse(tokens[3], out var quotaDelta))
                 return null;
             // The namespace of the new path is discarded; only the one from tokens[2] is kept.
             EntryPath newEntryPath = tokens.Length > 4 ? ParseNewEntryPath(tokens[4]).entryPath : null;
-            return new EntryChange(_date, _operation.Value, entryPath, newEntryPath, __namespace, _quotaDelta);
+            return new EntryChange(date, operation.Value, entryPath, newEntryPath, entryNamespace, quotaDelta);
         }
 
         private static (EntryPath entryPath, string ns) ParseEntryPath(string value)

@@ -213,10 +213,10 @@ public class KeyringsFileConfigurationAccessorSource : TextConfigurationAccessor
         string value;
         // The whole configuration is rendered to a string first, so no stream is open on the file
         // while it is written.
-        using (var sr = new StringWriter())
+        using (var writer = new StringWriter())
         {
-            Write(sr);
-            value = sr.ToString();
+            Write(writer);
+            value = writer.ToString();
         }
 
         // An injected write file system takes precedence and is not disposed here; only

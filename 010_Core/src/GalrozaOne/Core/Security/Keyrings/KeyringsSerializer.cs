@@ -327,15 +327,15 @@ namespace GalrozaOne.Core.Security.Keyrings
             // fixed minimum size. For example, a 32-byte key gets 992 random bytes appended. A key
             // of 1024 bytes or more is stored unchanged and never truncated.
             dataKeyBytes = AdjustDataKeyLength(dataKeyBytes);
-            var rnd = deriveBytes.GetBytes(dataKeyBytes.Length);
-            var key = rnd.Take(32).ToArray();
+            var derivedBytes = deriveBytes.GetBytes(dataKeyBytes.Length);
+            var key = derivedBytes.Take(32).ToArray();
             var privateKey = _pemSerializer.GetPemData(privateKeyring.PrivateKey, PemPartType.PrivateKey);
             legacySerializablePrivateKeyring.PrivateKey = GalrozaOne.IO.Security.Cryptography.AutoEncrypt("AES-GCM", null, null,
                 (EncryptionKey)key, privateKey, 0, privateKey.Length, null);
             // The stored value is the data key XORed with password-derived bytes, so only the same
             // password recovers it. Its length is what the loader later passes as the derivation
             // length.
-            legacySerializablePrivateKeyring.DataKeyXDerivation = BytesUtility.Xor(dataKeyBytes, rnd).ToArray();
+            legacySerializablePrivateKeyring.DataKeyXDerivation = BytesUtility.Xor(dataKeyBytes, derivedBytes).ToArray();
             return legacySerializablePrivateKeyring;
         }
 
