@@ -90,7 +90,7 @@ public class PrilanixApiClient : IPrilanixServiceProvider, IServiceProvider, IDi
         ApiLevel = apiLevel;
         // Connection events from the underlying client are re-raised as this instance's Connecting
         // event.
-        prilanixClient.Connecting += OnSnowflakeTracking;
+        prilanixClient.Connecting += OnPrilanixClientConnecting;
         this.credentialsSet = credentialsSet;
         this.serverNodesIsOverride = serverNodesIsOverride;
         this.parameters = parameters;
@@ -777,11 +777,11 @@ public class PrilanixApiClient : IPrilanixServiceProvider, IServiceProvider, IDi
     #region Event handlers
 
     /// <summary>
-    /// Called when "snowflake" tracking.
+    /// Called when the Prilanix client connects.
     /// </summary>
     /// <param name="sender">The sender.</param>
     /// <param name="e">The <see cref="PrilanixQualityEventArgs"/> instance containing the event data.</param>
-    private void OnSnowflakeTracking(object? sender, PrilanixQualityEventArgs e)
+    private void OnPrilanixClientConnecting(object? sender, PrilanixQualityEventArgs e)
     {
         this.Connecting.Raise(this, e);
     }

@@ -194,17 +194,17 @@ namespace GalrozaOne.Server.Client.Unified
 			return CreateFileSystemRemotely(api, accountName, serverNode);
 		}
 
-		private FileSystemResult<IFileSystem9> TryNewReplicatedFileSystem(ClientCacheKey e, out ImmutableArray<ServerNode> selectedServers, bool optimistic)
+		private FileSystemResult<IFileSystem9> TryNewReplicatedFileSystem(ClientCacheKey key, out ImmutableArray<ServerNode> selectedServers, bool optimistic)
 		{
 			// Only the first local node is used for the in-process file system.
-			var localNode = e.GetServerNodes().FirstOrDefault(IsLocal);
+			var localNode = key.GetServerNodes().FirstOrDefault(IsLocal);
 			var localFileSystemAttempt =
-				localNode is not null ? TryCreateFileSystemLocally(e.GetNamespaceName(), e.GetAccount()) : FileSystemResult<IFileSystem9>.Fatal;
+				localNode is not null ? TryCreateFileSystemLocally(key.GetNamespaceName(), key.GetAccount()) : FileSystemResult<IFileSystem9>.Fatal;
 			// When the local file system succeeded, local nodes are skipped here so the same node
 			// isn't replicated twice. Read() materializes the list so each node is connected once,
 			// not once per enumeration.
-			var remoteAttempts = e.GetServerNodes().Where(n => localFileSystemAttempt.GetValue() is null || !IsLocal(n))
-				.Select(n => (attempt: TryNewFileSystem(e.GetNamespaceName(), e.GetAccount(), n), node: n)).Read();
+			var remoteAttempts = key.GetServerNodes().Where(n => localFileSystemAttempt.GetValue() is null || !IsLocal(n))
+				.Select(n => (attempt: TryNewFileSystem(key.GetNamespaceName(), key.GetAccount(), n), node: n)).Read();
 			var hasRemoteNodes = remoteAttempts.Where(r => r.attempt.GetValue() is not null).Read();
 			if (localFileSystemAttempt.GetValue() is null && !hasRemoteNodes.Any()) {
 				// neither local nor remote succeeded: fatal only if all attempts were fatal
@@ -324,28 +324,28 @@ namespace GalrozaOne.Server.Client.Unified
 			return serverNodePath / service.Split(new[] {'/'}, StringSplitOptions.RemoveEmptyEntries);
 		}
 
-		private ServiceHandle? GetCachedValue(ClientCacheKey e)
+		private ServiceHandle? GetCachedValue(ClientCacheKey key)
 		{
 			// The cache factory: replication None yields a client for a single node, any other
 			// mode a replicated client.
 			return GetReplication() == PrilanixApi9ClientReplication.None
-				? CreateSingleSharedApiClient(e)
-				: CreateReplicatedSharedApiClient(e);
+				? CreateSingleSharedApiClient(key)
+				: CreateReplicatedSharedApiClient(key);
 		}
 
 		/// <summary>
 		/// Creates a Prilanix API REST service from the first available server node.
 		/// </summary>
-		/// <param name="e">The e.</param>
+		/// <param name="key">The cache key.</param>
 		/// <returns></returns>
-		private ServiceHandle? CreateSingleSharedApiClient(ClientCacheKey e)
+		private ServiceHandle? CreateSingleSharedApiClient(ClientCacheKey key)
 		{
 			// GetAvailableServerNodes is lazy and throws at the end if no node was reachable. The
 			// first node that yields a handle ends enumeration, so that check is skipped once a
 			// handle is found.
-			foreach (var serverNode in GetAvailableServerNodes(e))
+			foreach (var serverNode in GetAvailableServerNodes(key))
 			{
-				var serviceHandle = CreateSharedApiClient(serverNode, e.GetServiceType());
+				var serviceHandle = CreateSharedApiClient(serverNode, key.GetServiceType());
 				if (serviceHandle == null)
 					continue;
 				return serviceHandle;
@@ -356,20 +356,20 @@ namespace GalrozaOne.Server.Client.Unified
 		/// <summary>
 		/// Creates Prilanix replicated API REST service.
 		/// </summary>
-		/// <param name="e">The e.</param>
+		/// <param name="key">The cache key.</param>
 		/// <returns></returns>
-		private ServiceHandle CreateReplicatedSharedApiClient(ClientCacheKey e)
+		private ServiceHandle CreateReplicatedSharedApiClient(ClientCacheKey key)
 		{
 			// Read() forces the full enumeration, so the "Can’t connect to any server" exception
 			// is thrown here when nothing is reachable.
-			var serverNodes = GetAvailableServerNodes(e).Read();
-			Log9.WriteDebug($"CreateReplicatedService {e.GetServiceType()} for nodes:");
+			var serverNodes = GetAvailableServerNodes(key).Read();
+			Log9.WriteDebug($"CreateReplicatedService {key.GetServiceType()} for nodes:");
 			foreach (var serverNode in serverNodes)
 				Log9.WriteDebug($"- {serverNode}");
-			var sharedService = (IAdvice)new ReplicatedPrilanixApiRestClient(e.GetAccount(), serverNodes, GetServiceProviderForClientOptions(), GetCredentialsSet(), GetPrilanixClientParameters());
+			var sharedService = (IAdvice)new ReplicatedPrilanixApiRestClient(key.GetAccount(), serverNodes, GetServiceProviderForClientOptions(), GetCredentialsSet(), GetPrilanixClientParameters());
 			// The handle owns the replicated client and disposes it when the cache entry is
 			// disposed.
-			return new ServiceHandle(sharedService.Handle(e.GetServiceType()), true);
+			return new ServiceHandle(sharedService.Handle(key.GetServiceType()), true);
 		}
 
 		/// <summary>
@@ -983,9 +983,9 @@ namespace GalrozaOne.Server.Client.Unified
 		/// Returns server nodes in balancing order
 		/// </summary>
 		/// <returns></returns>
-		private IEnumerable<ServerNode> GetServerNodes(ClientCacheKey e)
+		private IEnumerable<ServerNode> GetServerNodes(ClientCacheKey key)
 		{
-			return GetServerNodes(GetServerNodesBalancingFor(e));
+			return GetServerNodes(GetServerNodesBalancingFor(key));
 		}
 
 		private IEnumerable<ServerNode> GetServerNodes(BalancingType balancingType)
@@ -999,7 +999,7 @@ namespace GalrozaOne.Server.Client.Unified
 			};
 		}
 
-		private BalancingType GetServerNodesBalancingFor(ClientCacheKey e)
+		private BalancingType GetServerNodesBalancingFor(ClientCacheKey key)
 		{
 			if (!AllowBalancing())
 				return BalancingType.None;
@@ -1007,7 +1007,7 @@ namespace GalrozaOne.Server.Client.Unified
 			// Balancing applies only to data wrapper types or the analytics namespace. A
 			// string-keyed key has no service type, so this path would reach GetCustomAttribute
 			// with null.
-			if (e.GetServiceType().GetCustomAttribute<DataWrapperAttribute>() != null || e.GetNamespaces().Any(a => a == "analytics"))
+			if (key.GetServiceType().GetCustomAttribute<DataWrapperAttribute>() != null || key.GetNamespaces().Any(a => a == "analytics"))
 				return BalancingType.Any;
 			return BalancingType.None;
 		}

@@ -33,30 +33,30 @@ namespace GalrozaOne.Server.IO.FS9
         /// <summary>
         /// Resolves the path parts sent to the server
         /// </summary>
-        private IEnumerable<string> ResolveEntryParts(EntryPath e)
+        private IEnumerable<string> ResolveEntryParts(EntryPath entryPath)
         {
             // scheme is s9
-            if (e.Length < 5 || e[2] != "s9")
-                return e.Parts.Skip(2);
+            if (entryPath.Length < 5 || entryPath[2] != "s9")
+                return entryPath.Parts.Skip(2);
             // features must be applicable
-            var features = GetFeatures(e);
+            var features = GetFeatures(entryPath);
             // From major version 9 the server takes the path parts as they are, so no namespace
             // reordering is needed.
             if (features.Version.Major >= 9)
-                return e.Parts.Skip(2);
+                return entryPath.Parts.Skip(2);
             // s9/***/api/***
-            var target = e[4];
+            var target = entryPath[4];
             var prefix = "s9/" + target;
             // If the server already knows the "s9/target" namespace, the parts are also sent
             // unchanged.
             if (features.HasNamespace(prefix))
-                return e.Parts.Skip(2);
+                return entryPath.Parts.Skip(2);
             // s9/api/***/[target]/***
-            var @namespace = e[3];
+            var @namespace = entryPath[3];
             // Older servers expect target first, then namespace, then the rest. For example, the
             // parts x, y, s9, api, files, a, b become files, api, a, b.
             var parts = new List<string> { target, @namespace };
-            parts.AddRange(e.Parts.Skip(5));
+            parts.AddRange(entryPath.Parts.Skip(5));
             return parts;
         }
 
@@ -64,15 +64,15 @@ namespace GalrozaOne.Server.IO.FS9
         /// Sends a request, typically for the current path
         /// </summary>
         /// <param name="request">The request.</param>
-        /// <param name="entryStream">The entry stream.</param>
+        /// <param name="transactions">The transactions.</param>
         /// <param name="identity">The identity.</param>
         /// <param name="ignoreErrors">The ignore errors.</param>
         /// <returns></returns>
-        private HttpResponse SendRequestWithRetry(HttpRequest request, IEnumerable<RequestPool> entryStream, IIdentity identity, HttpStatusCode[] ignoreErrors)
+        private HttpResponse SendRequestWithRetry(HttpRequest request, IEnumerable<RequestPool> transactions, IIdentity identity, HttpStatusCode[] ignoreErrors)
         {
             // Transaction headers are added before the request is sent, so every retry carries the
             // same transaction context.
-            AddTransactionHeaders(entryStream, request);
+            AddTransactionHeaders(transactions, request);
             // set the on-behalf of if any
             var credential = credentials?.GetCredential(EntryPath.Absolute(null, Scheme));
             // The on-behalf-of header is set only when an application account calls for a

@@ -174,24 +174,24 @@ public record TransferSessionInformation : TransferSessionMetrics
     /// <summary>
     /// Overload so the getter's ToImmutableDictionary can pass a dictionary key tuple straight in.
     /// </summary>
-    private static string EventIDLevelKey((Log9EventID EventID, Log9Level Level) e) => EventIDLevelKey(e.EventID, e.Level);
+    private static string EventIDLevelKey((Log9EventID EventID, Log9Level Level) key) => EventIDLevelKey(key.EventID, key.Level);
 
     /// <summary>
     /// This format must stay in step with the string parser below: any change to how the event ID
     /// or level is written breaks reading keys produced by the other side.
     /// </summary>
-    private static string EventIDLevelKey(Log9EventID e, Log9Level level) => $"{e.ToLiteralParameter()}:{level}";
+    private static string EventIDLevelKey(Log9EventID eventID, Log9Level level) => $"{eventID.ToLiteralParameter()}:{level}";
 
     /// <summary>
     /// Parses a key made by the formatter above. The colon is the separator, so a key without one
-    /// fails when s[1] is read, and any text after a second colon is ignored.
+    /// fails when parts[1] is read, and any text after a second colon is ignored.
     /// </summary>
-    private static (Log9EventID EventID, Log9Level Level) EventIDLevelKey(string e)
+    private static (Log9EventID EventID, Log9Level Level) EventIDLevelKey(string key)
     {
         // Only the first two segments are used; an event ID whose literal contains a colon would
         // be cut short here.
-        var s = e.Split(':');
-        return (new Log9EventID(s[0]), EnumUtility.Parse<Log9Level>(s[1]));
+        var parts = key.Split(':');
+        return (new Log9EventID(parts[0]), EnumUtility.Parse<Log9Level>(parts[1]));
     }
 
     /// <summary>

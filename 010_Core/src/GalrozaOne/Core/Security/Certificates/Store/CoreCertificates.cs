@@ -119,11 +119,11 @@ public static class CoreCertificates
         => _dataKey ??= Store.Certificates.Single(e => e.SubjectContains("CN", "Data Key"));
 
     /// <summary>
-    /// True when e was issued from any server certificate. With no server certificates, Any returns
+    /// True when certificate was issued from any server certificate. With no server certificates, Any returns
     /// false, so nothing is recognised.
     /// </summary>
-    private static bool IsServerCertificate(this X509Certificate2 e)
-        => Servers.Any(s => e.IsIssuedFrom(s));
+    private static bool IsServerCertificate(this X509Certificate2 certificate)
+        => Servers.Any(s => certificate.IsIssuedFrom(s));
 
     /// <summary>
     /// Determines whether [is server certificate].
@@ -138,8 +138,8 @@ public static class CoreCertificates
     /// <summary>
     /// Same test as the server check, but run against the appliance certificates.
     /// </summary>
-    private static bool IsApplianceCertificate(this X509Certificate2 e)
-        => Appliances.Any(a => e.IsIssuedFrom(a));
+    private static bool IsApplianceCertificate(this X509Certificate2 certificate)
+        => Appliances.Any(a => certificate.IsIssuedFrom(a));
 
     /// <summary>
     /// Determines whether [is appliance certificate] [the specified certificate].
