@@ -78,7 +78,7 @@ public static class PrilanixFileSystem9Factory
                     // force servers
                     ServerNodes.FromServers([storageDescriptor.Server!]),
                     storageDescriptor.Server!.Host!,
-                    parameters with { Mtu = 1450 },
+                    parameters with { Mtu = Prilanix.OnBoxMtu },
                     access, fileSystemParameters, onNewCache,
                     out selectedServers, fragmentFileSystemParameters with { FragmentSize = Prilanix.OnBoxFragmentSize });
                 break;
@@ -309,8 +309,8 @@ public static class PrilanixFileSystem9Factory
                 prilanixFileSystem9.SetProxy(parameters.ProxyConfiguration);
                 prilanixFileSystem9.SetTimeout(parameters.RetryTimeout, parameters.ConnectTimeout,
                     parameters.ReceiveTimeout, parameters.SendTimeout);
-                var keyringRoot = EntryPath.Absolute(s.HostName, PrilanixFileSystem9.Scheme, "s9",
-                    (accountNameOverride ?? coreAccount.AccountName).FullName, "keyrings");
+                var keyringRoot = EntryPath.Absolute(s.HostName, PrilanixFileSystem9.Scheme, ServerDefinitions.VersionS9,
+                    (accountNameOverride ?? coreAccount.AccountName).FullName, Namespaces.Keyrings);
                 return new KeyValuePair<ServerNode, IFileSystem9>(s, prilanixFileSystem9.Chroot(keyringRoot));
             });
         return new ReplicatedAccountFileSystem9(null, replicatedKeyValues, assumeMirrorsAreSynchronized);

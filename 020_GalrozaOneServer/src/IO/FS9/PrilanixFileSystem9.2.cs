@@ -36,7 +36,7 @@ namespace GalrozaOne.Server.IO.FS9
         private IEnumerable<string> ResolveEntryParts(EntryPath entryPath)
         {
             // scheme is s9
-            if (entryPath.Length < 5 || entryPath[2] != "s9")
+            if (entryPath.Length < 5 || entryPath[2] != ServerDefinitions.VersionS9)
                 return entryPath.Parts.Skip(2);
             // features must be applicable
             var features = GetFeatures(entryPath);

@@ -365,7 +365,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         /// <summary>
         /// Adjusts DataKey length (must be at least 1024)
         /// </summary>
-        private static byte[] AdjustDataKeyLength(byte[] keyringDataKey, int length = 1024)
+        private static byte[] AdjustDataKeyLength(byte[] keyringDataKey, int length = PrivateKeyring.DataKeyMinimumLength)
         {
             // A key that is already long enough is returned as the same array, not a copy.
             if (keyringDataKey.Length >= length)
