@@ -29,18 +29,18 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
         // Only the first element, the source itself, may receive a new pool; ancestors are only
         // read.
         var inRegistration = true;
-        foreach (var s in source.GetSelfAndAncestors())
+        foreach (var current in source.GetSelfAndAncestors())
         {
             // The lock stays held while the caller handles each yielded pool, until the iterator
             // moves on.
-            lock (s)
+            lock (current)
             {
                 // Pools are stored per transaction under this key; a transaction without one reads
                 // as null.
-                var t = (RequestPool)s["PrilanixFS9.Transaction"];
-                if (t == null & includeSelf & inRegistration)
+                var pool = (RequestPool)current["PrilanixFS9.Transaction"];
+                if (pool == null & includeSelf & inRegistration)
                 {
-                    source["PrilanixFS9.Transaction"] = t = new RequestPool(GetSchemeName() + source.ID);
+                    source["PrilanixFS9.Transaction"] = pool = new RequestPool(GetSchemeName() + source.ID);
                     // Hooks are registered only when the pool is created, so later calls find the
                     // stored pool and register nothing again: the source's commit and rollback
                     // commit and roll back this pool.
@@ -49,8 +49,8 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
                 }
 
                 inRegistration = false;
-                if (t != null)
-                    yield return t;
+                if (pool != null)
+                    yield return pool;
             }
         }
     }

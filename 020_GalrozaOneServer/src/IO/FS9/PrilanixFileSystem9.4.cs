@@ -102,8 +102,8 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     {
         // Four random bytes give a short base32 token, lowercased so the id is case-stable,
         // wrapped as "R<token>-T".
-        var r = BytesUtility.ToBase32String(RandomGenerator.GenerateBytes(4), false).ToLower();
-        return $"R{r}-T";
+        var token = BytesUtility.ToBase32String(RandomGenerator.GenerateBytes(4), false).ToLower();
+        return $"R{token}-T";
     }
 
     /// <summary>

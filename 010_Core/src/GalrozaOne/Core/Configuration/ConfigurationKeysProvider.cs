@@ -66,9 +66,7 @@ public static class ConfigurationKeysProvider
     {
         if (xElement.Name != NsXsd.GetName("Description"))
             return (null, null);
-        var l = xElement.Attribute("Locale")?.Value;
-        var d = xElement.Value;
-        return (l, d);
+        return (xElement.Attribute("Locale")?.Value, xElement.Value);
     }
 
     /// <summary>

@@ -60,8 +60,7 @@ public static partial class Log9EntryFormatter
         text = SimplifyText(text, log9Entry, format.CultureInfo, format.Kind);
         if (format.TargetUnit != null)
         {
-            var d = format.TargetUnit.DisplayLabel;
-            text = JoinDetails(text, d, format.CultureInfo);
+            text = JoinDetails(text, format.TargetUnit.DisplayLabel, format.CultureInfo);
         }
         else if (format.StorageDescriptor != null)
         {

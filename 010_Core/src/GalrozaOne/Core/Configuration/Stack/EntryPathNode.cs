@@ -199,12 +199,12 @@ namespace GalrozaOne.Core.Configuration.Stack
                 if (Parent != null)
                     throw new MisconceptionException("");
                 // new root
-                var nroot = new EntryPathNode<TValue>(Path.GetAncestors().Last());
+                var newRoot = new EntryPathNode<TValue>(Path.GetAncestors().Last());
                 // Both the old root and the new node hang under the created root, so the caller
                 // must replace its reference with the returned node.
-                SetParent(nroot);
-                node.SetParent(nroot);
-                return nroot;
+                SetParent(newRoot);
+                node.SetParent(newRoot);
+                return newRoot;
             }
             // A node whose path is above this one becomes the new top, and this node is moved
             // beneath it by Insert.
