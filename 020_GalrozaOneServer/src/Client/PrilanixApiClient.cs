@@ -492,8 +492,7 @@ public class PrilanixApiClient : IPrilanixServiceProvider, IServiceProvider, IDi
         // The account name comes from the credential matching this node's entry path. It is null
         // when there is no credentials set.
         var accountName = this.credentialsSet?.GetCredential(serverNodePath).AsAccountName();
-        var prilanixApi = new SinglePrilanixApiRestClient(serverNodePath.Uri, PrilanixClient, accountName, false);
-        return prilanixApi;
+        return new SinglePrilanixApiRestClient(serverNodePath.Uri, PrilanixClient, accountName, false);
     }
 
     #endregion Service
@@ -689,8 +688,7 @@ public class PrilanixApiClient : IPrilanixServiceProvider, IServiceProvider, IDi
         // "{account}" is replaced, then the path is split into segments. For example,
         // "/s9/{account}/storage" with account "x" becomes entryPath/s9/x/storage. With no
         // account, empty parts are removed, giving entryPath/s9/storage.
-        var accountDirectory = (entryPath / (@namespace.Replace("{account}", accountName?.FullName ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries)));
-        return accountDirectory;
+        return entryPath / (@namespace.Replace("{account}", accountName?.FullName ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries));
     }
 
     #endregion FileSystem

@@ -22,7 +22,6 @@ internal static class IBAInternalVersion
         var month = localDate.Month + ((localDate.Year - 2009) * 12);
         // Example: local 2015-03-07 14:05 gives month 75, build 7 + 7500 = 7507 and revision 1405,
         // so the version is 10.5.7507.1405.
-        var version = new Version(10, 5, localDate.Day + month * 100, localDate.Hour * 100 + localDate.Minute);
-        return version;
+        return new Version(10, 5, localDate.Day + month * 100, localDate.Hour * 100 + localDate.Minute);
     }
 }

@@ -137,8 +137,7 @@ namespace GalrozaOne.Server.IO.FS9
         public override EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, EntryVersionType type = EntryVersionType.File, EntryVersionAttributes attributes = EntryVersionAttributes.None, TransactionSource transactionSource = null, IdentitySource identitySource = null, ulong? length = null, EntryVersionInformation previousVersion = null)
         {
             // A missing version defaults to local time, not UTC.
-            var entryStream = OpenEntryStream(path, version ?? DateTime.Now, access, type, attributes, transactionSource, identitySource, length, previousVersion);
-            return entryStream;
+            return OpenEntryStream(path, version ?? DateTime.Now, access, type, attributes, transactionSource, identitySource, length, previousVersion);
         }
 
         /// <summary>
@@ -157,8 +156,7 @@ namespace GalrozaOne.Server.IO.FS9
             ExecuteTransaction(request, transactionSource);
             // No data flows through this stream. It only carries the path, the current UTC time
             // and the fork.
-            var entryStream = new EntryStream(NoStream.Instance, path, Time.Now.DateTimeUtc, forkId);
-            return entryStream;
+            return new EntryStream(NoStream.Instance, path, Time.Now.DateTimeUtc, forkId);
         }
 
         /// <summary>
@@ -293,8 +291,7 @@ namespace GalrozaOne.Server.IO.FS9
             entryPath = path / fileInformation.Name;
             // A missing last write time falls back to the current UTC time.
             var lastWriteDate = fileInformation.LastWriteTime ?? Time.Now.DateTimeUtc;
-            var entry = new PrilanixEntry(entryPath, lastWriteDate, fileInformation.IsDirectory, new EntrySize(fileInformation.Length, fileInformation.Length), fileInformation.InternalName);
-            return entry;
+            return new PrilanixEntry(entryPath, lastWriteDate, fileInformation.IsDirectory, new EntrySize(fileInformation.Length, fileInformation.Length), fileInformation.InternalName);
         }
 
         /// <summary>
@@ -319,8 +316,7 @@ namespace GalrozaOne.Server.IO.FS9
                 responseLength = new EntrySize(null, longLength, response.ContentLength);
             else
                 responseLength = new EntrySize(null, null, null);
-            var entry = new PrilanixEntry(path, lastWriteTimeUtc, isDirectory, responseLength);
-            return entry;
+            return new PrilanixEntry(path, lastWriteTimeUtc, isDirectory, responseLength);
         }
 
         /// <summary>

@@ -367,8 +367,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
 
                 // Transactions are enumerated again here so the retry logic can resend within the
                 // same transaction context.
-                var response = SendRequestWithRetry(httpRequest, EnumerateTransactions(transactionSource, true), request.GetIdentity(), allowedStatusCodes);
-                return response;
+                return SendRequestWithRetry(httpRequest, EnumerateTransactions(transactionSource, true), request.GetIdentity(), allowedStatusCodes);
             }
             catch (HttpTransportException)
             {
@@ -535,8 +534,7 @@ public partial class PrilanixFileSystem9 : FileSystem9<PrilanixEntry>, INetworki
     /// <returns></returns>
     protected virtual HttpRequest CreateRequest(Uri uri, string method = "GET")
     {
-        var request = new HttpRequest(uri, method, GetUserAgent());
-        return request;
+        return new HttpRequest(uri, method, GetUserAgent());
     }
 
     /// <summary>

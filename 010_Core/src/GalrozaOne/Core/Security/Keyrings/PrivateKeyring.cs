@@ -215,8 +215,7 @@ public partial class PrivateKeyring
 
     private static byte[] EncryptDataKey(byte[] dataKey, string algorithm, string blockMode, string blockPadding, byte[] passwordHash)
     {
-        var cipher = GalrozaOne.IO.Security.Cryptography.Encrypt(algorithm, blockMode, blockPadding, (EncryptionKey)passwordHash, dataKey, 0, dataKey.Length, null, null);
-        return cipher;
+        return GalrozaOne.IO.Security.Cryptography.Encrypt(algorithm, blockMode, blockPadding, (EncryptionKey)passwordHash, dataKey, 0, dataKey.Length, null, null);
     }
 
     /// <summary>
@@ -243,8 +242,7 @@ public partial class PrivateKeyring
 
     private static byte[] DecryptDataKey(byte[] dataKey, string algorithm, string blockMode, string blockPadding, byte[] hash)
     {
-        var clear = GalrozaOne.IO.Security.Cryptography.Decrypt(algorithm, blockMode, blockPadding, (EncryptionKey)hash, dataKey, 0, dataKey.Length, null, null);
-        return clear;
+        return GalrozaOne.IO.Security.Cryptography.Decrypt(algorithm, blockMode, blockPadding, (EncryptionKey)hash, dataKey, 0, dataKey.Length, null, null);
     }
 
     public PrivateKeyring UpgradeScram()
