@@ -7,38 +7,38 @@ using ConfigurationKey = GalrozaOne.Core.Configuration.Stack.IConfigurationKey;
 /// <summary>
 /// Dictionary raising a change event each time its content is modified.
 /// </summary>
-/// <typeparam name="T0">The type of the keys.</typeparam>
-/// <typeparam name="T1">The type of the values.</typeparam>
-internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObservableValues
+/// <typeparam name="TKey">The type of the keys.</typeparam>
+/// <typeparam name="TValue">The type of the values.</typeparam>
+internal sealed class ObservableDictionary<TKey, TValue> : IDictionary<TKey, TValue>, IObservableValues
 {
     /// <summary>
     /// The delegate contained within this type.
     /// </summary>
-    private readonly IDictionary<T0, T1> @delegate;
+    private readonly IDictionary<TKey, TValue> @delegate;
 
     /// <summary>
     /// Initializes a new instance of the ObservableDictionary class.
     /// </summary>
     /// <param name="comparer">An IEqualityComparer to use when comparing keys.</param>
-    public ObservableDictionary(IEqualityComparer<T0> comparer)
+    public ObservableDictionary(IEqualityComparer<TKey> comparer)
     {
         // Key equality, including duplicate detection and lookups, is defined by the supplied
-        // comparer rather than by T0's own equality.
-        @delegate = new Dictionary<T0, T1>(comparer);
+        // comparer rather than by TKey's own equality.
+        @delegate = new Dictionary<TKey, TValue>(comparer);
     }
 
     /// <summary>
     /// Items carry their own key, so two items with the same key leave only the last one; an empty
     /// sequence yields an empty dictionary.
     /// </summary>
-    public ObservableDictionary(IEnumerable<T1> values, IEqualityComparer<T0> comparer) : this(comparer)
+    public ObservableDictionary(IEnumerable<TValue> values, IEqualityComparer<TKey> comparer) : this(comparer)
     {
         foreach (var value in values)
         {
             // Each value must implement IConfigurationKey and its ObjectConfigurationKey must be a
-            // T0, or the casts throw InvalidCastException and the constructor fails part way
+            // TKey, or the casts throw InvalidCastException and the constructor fails part way
             // through.
-            var key = (T0)((ConfigurationKey)(object)value).ObjectConfigurationKey;
+            var key = (TKey)((ConfigurationKey)(object)value).ObjectConfigurationKey;
             // The indexer is used instead of Add, so a later item with a key equal under the
             // comparer replaces an earlier one rather than throwing; no Changed event is raised
             // while constructing.
@@ -56,7 +56,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     {
         // Lets non-generic consumers of IObservableValues know the value type without reflection
         // on the generic arguments.
-        get { return typeof(T1); }
+        get { return typeof(TValue); }
     }
 
     #region Implementation of IObservableValues
@@ -92,7 +92,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
 
     #endregion
 
-    #region Implementation of IDictionary<T0,T1>
+    #region Implementation of IDictionary<TKey,TValue>
 
     /// <summary>
     /// Gets the count.
@@ -122,7 +122,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     /// <value>
     /// The keys.
     /// </value>
-    public ICollection<T0> Keys
+    public ICollection<TKey> Keys
     {
         // Returns the inner collection directly; it is not wrapped, so any change to the
         // dictionary is visible through it.
@@ -135,7 +135,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     /// <value>
     /// The values.
     /// </value>
-    public ICollection<T1> Values
+    public ICollection<TValue> Values
     {
         get { return @delegate.Values; }
     }
@@ -146,7 +146,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     /// <value>
     /// The value.
     /// </value>
-    public T1 this[T0 key]
+    public TValue this[TKey key]
     {
         get { return @delegate[key]; }
         set
@@ -164,7 +164,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     /// <returns>
     /// A <see cref="T:System.Collections.Generic.IEnumerator`1" /> that can be used to iterate through the collection.
     /// </returns>
-    public IEnumerator<KeyValuePair<T0, T1>> GetEnumerator()
+    public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
     {
         // Enumerating while the dictionary is modified follows the inner Dictionary rules and
         // throws on the next step.
@@ -186,7 +186,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     /// Adds the specified item.
     /// </summary>
     /// <param name="item">The item.</param>
-    public void Add(KeyValuePair<T0, T1> item)
+    public void Add(KeyValuePair<TKey, TValue> item)
     {
         @delegate.Add(item);
         // Raised only after the inner Add succeeds; a duplicate key throws before any notification
@@ -215,7 +215,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     /// <returns>
     ///   <c>true</c> if [contains] [the specified item]; otherwise, <c>false</c>.
     /// </returns>
-    public bool Contains(KeyValuePair<T0, T1> item)
+    public bool Contains(KeyValuePair<TKey, TValue> item)
     {
         return @delegate.Contains(item);
     }
@@ -225,7 +225,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     /// </summary>
     /// <param name="array">The array.</param>
     /// <param name="arrayIndex">Index of the array.</param>
-    public void CopyTo(KeyValuePair<T0, T1>[] array, int arrayIndex)
+    public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex)
     {
         @delegate.CopyTo(array, arrayIndex);
     }
@@ -235,7 +235,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     /// </summary>
     /// <param name="item">The item.</param>
     /// <returns></returns>
-    public bool Remove(KeyValuePair<T0, T1> item)
+    public bool Remove(KeyValuePair<TKey, TValue> item)
     {
         var result = @delegate.Remove(item);
         // Listeners are notified only when an entry was actually removed; a missing entry leaves
@@ -252,7 +252,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     /// <returns>
     ///   <c>true</c> if the specified key contains key; otherwise, <c>false</c>.
     /// </returns>
-    public bool ContainsKey(T0 key)
+    public bool ContainsKey(TKey key)
     {
         return @delegate.ContainsKey(key);
     }
@@ -262,7 +262,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     /// </summary>
     /// <param name="key">The key.</param>
     /// <param name="value">The value.</param>
-    public void Add(T0 key, T1 value)
+    public void Add(TKey key, TValue value)
     {
         @delegate.Add(key, value);
         Changed.Raise(this);
@@ -273,7 +273,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     /// </summary>
     /// <param name="key">The key.</param>
     /// <returns></returns>
-    public bool Remove(T0 key)
+    public bool Remove(TKey key)
     {
         var result = @delegate.Remove(key);
         // As with the pair overload, a key that was not present causes no notification.
@@ -288,7 +288,7 @@ internal sealed class ObservableDictionary<T0, T1> : IDictionary<T0, T1>, IObser
     /// <param name="key">The key.</param>
     /// <param name="value">The value.</param>
     /// <returns></returns>
-    public bool TryGetValue(T0 key, out T1 value)
+    public bool TryGetValue(TKey key, out TValue value)
     {
         return @delegate.TryGetValue(key, out value);
     }

@@ -8,19 +8,19 @@ using System.Linq;
 /// <summary>
 /// List that can emit an event when changed
 /// </summary>
-internal sealed class ObservableList<T0> : IList<T0>, IRangeCollection<T0>, IObservableValues
+internal sealed class ObservableList<T> : IList<T>, IRangeCollection<T>, IObservableValues
 {
     /// <summary>
     /// When null, equality falls back to object equality for Contains, Remove and IndexOf.
     /// </summary>
-    private readonly IEqualityComparer<T0>? _comparer;
-    private readonly List<T0> _list = new List<T0>();
+    private readonly IEqualityComparer<T>? _comparer;
+    private readonly List<T> _list = new List<T>();
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="ObservableList{T0}"/> class.
+    /// Initializes a new instance of the <see cref="ObservableList{T}"/> class.
     /// </summary>
     /// <param name="comparer">The comparer.</param>
-    public ObservableList(IEqualityComparer<T0>? comparer)
+    public ObservableList(IEqualityComparer<T>? comparer)
     {
         _comparer = comparer;
     }
@@ -38,7 +38,7 @@ internal sealed class ObservableList<T0> : IList<T0>, IRangeCollection<T0>, IObs
     /// <value>
     /// <c>true</c> if this instance is read only; otherwise, <c>false</c>.
     /// </value>
-    public bool IsReadOnly => ((IList<T0>)_list).IsReadOnly;
+    public bool IsReadOnly => ((IList<T>)_list).IsReadOnly;
 
     /// <summary>
     /// Gets the type of the element.
@@ -46,7 +46,7 @@ internal sealed class ObservableList<T0> : IList<T0>, IRangeCollection<T0>, IObs
     /// <value>
     /// The type of the element.
     /// </value>
-    public Type ElementType => typeof(T0);
+    public Type ElementType => typeof(T);
 
     /// <summary>
     /// Gets the values.
@@ -62,14 +62,14 @@ internal sealed class ObservableList<T0> : IList<T0>, IRangeCollection<T0>, IObs
     public event EventHandler? Changed;
 
     /// <summary>
-    /// Gets or sets the <see cref="T0"/> at the specified index.
+    /// Gets or sets the <see cref="T"/> at the specified index.
     /// </summary>
     /// <value>
-    /// The <see cref="T0"/>.
+    /// The <see cref="T"/>.
     /// </value>
     /// <param name="index">The index.</param>
     /// <returns>Item at this index</returns>
-    public T0 this[int index]
+    public T this[int index]
     {
         get => _list[index];
         // Setting always raises Changed, even when the new value equals the old one.
@@ -86,7 +86,7 @@ internal sealed class ObservableList<T0> : IList<T0>, IRangeCollection<T0>, IObs
     /// <returns>
     /// A <see cref="T:System.Collections.Generic.IEnumerator`1"/> that can be used to iterate through the collection.
     /// </returns>
-    public IEnumerator<T0> GetEnumerator() => _list.GetEnumerator();
+    public IEnumerator<T> GetEnumerator() => _list.GetEnumerator();
 
     /// <summary>
     /// Returns an enumerator that iterates through a collection.
@@ -100,17 +100,17 @@ internal sealed class ObservableList<T0> : IList<T0>, IRangeCollection<T0>, IObs
     /// Adds an item to the <see cref="T:System.Collections.Generic.ICollection`1"/>.
     /// </summary>
     /// <param name="item">The object to add to the <see cref="T:System.Collections.Generic.ICollection`1"/>.</param>
-    public void Add(T0 item)
+    public void Add(T item)
     {
         _list.Add(item);
         Changed.Raise(this);
     }
 
     /// <summary>
-    /// Adds item in the <see cref="ObservableList{T0}"/>.
+    /// Adds item in the <see cref="ObservableList{T}"/>.
     /// </summary>
     /// <param name="collection">Collection to add.</param>
-    public void AddRange(IEnumerable<T0> collection)
+    public void AddRange(IEnumerable<T> collection)
     {
         // Changed is raised once for the whole range, and also when the collection is empty.
         _list.AddRange(collection);
@@ -131,7 +131,7 @@ internal sealed class ObservableList<T0> : IList<T0>, IRangeCollection<T0>, IObs
         }
     }
 
-    private bool AreEqual(T0 left, T0 right)
+    private bool AreEqual(T left, T right)
     {
         if (_comparer != null)
             return _comparer.Equals(left, right);
@@ -146,14 +146,14 @@ internal sealed class ObservableList<T0> : IList<T0>, IRangeCollection<T0>, IObs
     /// <returns>
     /// true if <paramref name="item"/> is found in the <see cref="T:System.Collections.Generic.ICollection`1"/>; otherwise, false.
     /// </returns>
-    public bool Contains(T0 item) => _list.Any(e => AreEqual(e, item));
+    public bool Contains(T item) => _list.Any(e => AreEqual(e, item));
 
     /// <summary>
     /// Copies to.
     /// </summary>
     /// <param name="array">The array.</param>
     /// <param name="arrayIndex">Index of the array.</param>
-    public void CopyTo(T0[] array, int arrayIndex)
+    public void CopyTo(T[] array, int arrayIndex)
     {
         _list.CopyTo(array, arrayIndex);
     }
@@ -165,7 +165,7 @@ internal sealed class ObservableList<T0> : IList<T0>, IRangeCollection<T0>, IObs
     /// <returns>
     /// true if <paramref name="item"/> was successfully removed from the <see cref="T:System.Collections.Generic.ICollection`1"/>; otherwise, false. This method also returns false if <paramref name="item"/> is not found in the original <see cref="T:System.Collections.Generic.ICollection`1"/>.
     /// </returns>
-    public bool Remove(T0 item)
+    public bool Remove(T item)
     {
         // Every element matching the item counts, and Changed is raised only when at least one was
         // removed.
@@ -182,7 +182,7 @@ internal sealed class ObservableList<T0> : IList<T0>, IRangeCollection<T0>, IObs
     /// <returns>
     /// The index of <paramref name="item"/> if found in the list; otherwise, -1.
     /// </returns>
-    public int IndexOf(T0 item)
+    public int IndexOf(T item)
         => _list.IndexOf(item, _comparer).GetValueOrDefault(-1);
 
     /// <summary>
@@ -190,7 +190,7 @@ internal sealed class ObservableList<T0> : IList<T0>, IRangeCollection<T0>, IObs
     /// </summary>
     /// <param name="index">The index.</param>
     /// <param name="item">The item.</param>
-    public void Insert(int index, T0 item)
+    public void Insert(int index, T item)
     {
         // An index outside 0..Count throws before Changed can be raised.
         _list.Insert(index, item);

@@ -8,11 +8,11 @@ using System.Collections.Generic;
 /// Fixed-size read-only view over an array; all mutators throw NotSupportedException, and reads go
 /// straight to the wrapped array, so later changes to the array show through.
 /// </summary>
-internal sealed class ReadOnlyArrayList<T0> : IEnumerable, ICollection, IList, IEnumerable<T0>, IReadOnlyCollection<T0>, IReadOnlyList<T0>, ICollection<T0>, IList<T0>
+internal sealed class ReadOnlyArrayList<T> : IEnumerable, ICollection, IList, IEnumerable<T>, IReadOnlyCollection<T>, IReadOnlyList<T>, ICollection<T>, IList<T>
 {
-    private readonly T0[] _array;
+    private readonly T[] _array;
 
-    public ReadOnlyArrayList(T0[] array)
+    public ReadOnlyArrayList(T[] array)
     {
         _array = array;
     }
@@ -42,23 +42,23 @@ internal sealed class ReadOnlyArrayList<T0> : IEnumerable, ICollection, IList, I
     void IList.Remove(object value) => throw new NotSupportedException();
     void IList.RemoveAt(int index) => throw new NotSupportedException();
 
-    IEnumerator<T0> IEnumerable<T0>.GetEnumerator() => ((IEnumerable<T0>)_array).GetEnumerator();
+    IEnumerator<T> IEnumerable<T>.GetEnumerator() => ((IEnumerable<T>)_array).GetEnumerator();
 
-    int IReadOnlyCollection<T0>.Count => _array.Length;
-    T0 IReadOnlyList<T0>.this[int index] => _array[index];
-    int ICollection<T0>.Count => _array.Length;
-    bool ICollection<T0>.IsReadOnly => true;
-    void ICollection<T0>.Add(T0 item) => throw new NotSupportedException();
-    void ICollection<T0>.Clear() => throw new NotSupportedException();
+    int IReadOnlyCollection<T>.Count => _array.Length;
+    T IReadOnlyList<T>.this[int index] => _array[index];
+    int ICollection<T>.Count => _array.Length;
+    bool ICollection<T>.IsReadOnly => true;
+    void ICollection<T>.Add(T item) => throw new NotSupportedException();
+    void ICollection<T>.Clear() => throw new NotSupportedException();
     /// <summary>
     /// Equality lookups delegate to the array, using the element type's default comparer.
     /// </summary>
-    bool ICollection<T0>.Contains(T0 item) => ((ICollection<T0>)_array).Contains(item);
-    void ICollection<T0>.CopyTo(T0[] array, int arrayIndex) => ((ICollection<T0>)_array).CopyTo(array, arrayIndex);
-    bool ICollection<T0>.Remove(T0 item) => throw new NotSupportedException();
+    bool ICollection<T>.Contains(T item) => ((ICollection<T>)_array).Contains(item);
+    void ICollection<T>.CopyTo(T[] array, int arrayIndex) => ((ICollection<T>)_array).CopyTo(array, arrayIndex);
+    bool ICollection<T>.Remove(T item) => throw new NotSupportedException();
 
-    T0 IList<T0>.this[int index] { get => _array[index]; set => throw new NotSupportedException(); }
-    int IList<T0>.IndexOf(T0 item) => ((IList<T0>)_array).IndexOf(item);
-    void IList<T0>.Insert(int index, T0 item) => throw new NotSupportedException();
-    void IList<T0>.RemoveAt(int index) => throw new NotSupportedException();
+    T IList<T>.this[int index] { get => _array[index]; set => throw new NotSupportedException(); }
+    int IList<T>.IndexOf(T item) => ((IList<T>)_array).IndexOf(item);
+    void IList<T>.Insert(int index, T item) => throw new NotSupportedException();
+    void IList<T>.RemoveAt(int index) => throw new NotSupportedException();
 }

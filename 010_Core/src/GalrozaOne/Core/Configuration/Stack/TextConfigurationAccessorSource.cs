@@ -419,7 +419,7 @@ namespace GalrozaOne.Core.Configuration.Stack
                 var literalList = literal?.List();
                 if (literalList == null)
                     literalList = Format(key, GetValue());
-                SetLiterements(literalList);
+                SetLiterals(literalList);
                 this.index = index;
             }
 
@@ -453,22 +453,22 @@ namespace GalrozaOne.Core.Configuration.Stack
                 // Any real change regenerates the lines: the first line carries the key and each
                 // further value is written on its own continuation line, with null or empty values
                 // left out.
-                SetLiterements(Format(Key, value));
+                SetLiterals(Format(Key, value));
             }
 
             /// <summary>
             /// Gets the literals.
             /// </summary>
             /// <returns></returns>
-            public IReadOnlyList<string> GetLiterals() => literements;
+            public IReadOnlyList<string> GetLiterals() => literals;
 
             /// <summary>
             /// Sets the literalization.
             /// </summary>
-            /// <param name="literements">The literals.</param>
-            private void SetLiterements(IReadOnlyList<string> literements)
+            /// <param name="literals">The literals.</param>
+            private void SetLiterals(IReadOnlyList<string> literals)
             {
-                this.literements = literements;
+                this.literals = literals;
             }
 
             /// <summary>
@@ -477,9 +477,9 @@ namespace GalrozaOne.Core.Configuration.Stack
             /// <value>The index.</value>
             public int Index => index;
             /// <summary>
-            /// The literements
+            /// The literals
             /// </summary>
-            private IReadOnlyList<string> literements;
+            private IReadOnlyList<string> literals;
 
             /// <summary>
             /// Formats the specified value.
