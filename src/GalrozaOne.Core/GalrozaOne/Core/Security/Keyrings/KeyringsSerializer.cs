@@ -230,7 +230,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         /// </summary>
         private PublicKeyring LoadPublicKeyring(Stream stream)
         {
-            var serializablePublicKeyring = Serializer.Deserialize<PublicKeyring2>(stream);
+            var serializablePublicKeyring = Serializer.Deserialize<SerializablePublicKeyring>(stream);
             return FromSerializable(serializablePublicKeyring);
         }
 
@@ -285,9 +285,9 @@ namespace GalrozaOne.Core.Security.Keyrings
         /// <summary>
         /// To the serializable.
         /// </summary>
-        private PublicKeyring2 ToSerializable(PublicKeyring publicKeyring)
+        private SerializablePublicKeyring ToSerializable(PublicKeyring publicKeyring)
         {
-            var serializablePublicKeyring = new PublicKeyring2
+            var serializablePublicKeyring = new SerializablePublicKeyring
             {
                 PublicKeyType = PemPartType.PublicKey,
                 PublicKey = _pemSerializer.GetPemData(publicKeyring.PublicKey, PemPartType.PublicKey)
@@ -327,15 +327,15 @@ namespace GalrozaOne.Core.Security.Keyrings
             // fixed minimum size. For example, a 32-byte key gets 992 random bytes appended. A key
             // of 1024 bytes or more is stored unchanged and never truncated.
             dataKeyBytes = AdjustDataKeyLength(dataKeyBytes);
-            var rnd = deriveBytes.GetBytes(dataKeyBytes.Length);
-            var key = rnd.Take(32).ToArray();
+            var derivedBytes = deriveBytes.GetBytes(dataKeyBytes.Length);
+            var key = derivedBytes.Take(32).ToArray();
             var privateKey = _pemSerializer.GetPemData(privateKeyring.PrivateKey, PemPartType.PrivateKey);
             legacySerializablePrivateKeyring.PrivateKey = GalrozaOne.IO.Security.Cryptography.AutoEncrypt("AES-GCM", null, null,
                 (EncryptionKey)key, privateKey, 0, privateKey.Length, null);
             // The stored value is the data key XORed with password-derived bytes, so only the same
             // password recovers it. Its length is what the loader later passes as the derivation
             // length.
-            legacySerializablePrivateKeyring.DataKeyXDerivation = BytesUtility.Xor(dataKeyBytes, rnd).ToArray();
+            legacySerializablePrivateKeyring.DataKeyXDerivation = BytesUtility.Xor(dataKeyBytes, derivedBytes).ToArray();
             return legacySerializablePrivateKeyring;
         }
 
@@ -365,7 +365,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         /// <summary>
         /// Adjusts DataKey length (must be at least 1024)
         /// </summary>
-        private static byte[] AdjustDataKeyLength(byte[] keyringDataKey, int length = 1024)
+        private static byte[] AdjustDataKeyLength(byte[] keyringDataKey, int length = PrivateKeyring.DataKeyMinimumLength)
         {
             // A key that is already long enough is returned as the same array, not a copy.
             if (keyringDataKey.Length >= length)
@@ -377,7 +377,7 @@ namespace GalrozaOne.Core.Security.Keyrings
         /// <summary>
         /// From the serializable version
         /// </summary>
-        private PublicKeyring FromSerializable(PublicKeyring2 serializablePublicKeyring)
+        private PublicKeyring FromSerializable(SerializablePublicKeyring serializablePublicKeyring)
         {
             return new PublicKeyring(_pemSerializer.TryLoadRSA(serializablePublicKeyring.PublicKeyType,
                 serializablePublicKeyring.PublicKey));

@@ -215,8 +215,7 @@ public partial class PrivateKeyring
 
     private static byte[] EncryptDataKey(byte[] dataKey, string algorithm, string blockMode, string blockPadding, byte[] passwordHash)
     {
-        var cipher = GalrozaOne.IO.Security.Cryptography.Encrypt(algorithm, blockMode, blockPadding, (EncryptionKey)passwordHash, dataKey, 0, dataKey.Length, null, null);
-        return cipher;
+        return GalrozaOne.IO.Security.Cryptography.Encrypt(algorithm, blockMode, blockPadding, (EncryptionKey)passwordHash, dataKey, 0, dataKey.Length, null, null);
     }
 
     /// <summary>
@@ -243,8 +242,7 @@ public partial class PrivateKeyring
 
     private static byte[] DecryptDataKey(byte[] dataKey, string algorithm, string blockMode, string blockPadding, byte[] hash)
     {
-        var clear = GalrozaOne.IO.Security.Cryptography.Decrypt(algorithm, blockMode, blockPadding, (EncryptionKey)hash, dataKey, 0, dataKey.Length, null, null);
-        return clear;
+        return GalrozaOne.IO.Security.Cryptography.Decrypt(algorithm, blockMode, blockPadding, (EncryptionKey)hash, dataKey, 0, dataKey.Length, null, null);
     }
 
     public PrivateKeyring UpgradeScram()
@@ -278,16 +276,12 @@ public partial class PrivateKeyring
 
     private static ScramKey CreateScramKey(AuthenticationKey password, byte[] salt, int iterations, EncryptionKeyspan dataKey)
     {
-        ImmutableArray<byte> passwordBytes = default;
-
         IScramAlgorithms algorithms = ScramFactory.Default.GetAlgorithms("SHA2-512");
-        passwordBytes = password.Password;
-        ScramKeys scramKeys = algorithms.ComputeKeys(passwordBytes.AsSpan(), salt, iterations);
+        ScramKeys scramKeys = algorithms.ComputeKeys(password.Password.AsSpan(), salt, iterations);
 
         byte[] dataKeyBytes = dataKey.ToArray();
         DeriveBytesParameters derivation = new("pbkdf2", salt, "SHA2-512", iterations);
-        passwordBytes = password.Password;
-        IReadOnlyList<byte> derivedKey = DeriveBytesParametersExtensions.DeriveBytes(derivation, passwordBytes.AsSpan(), dataKeyBytes.Length);
+        IReadOnlyList<byte> derivedKey = DeriveBytesParametersExtensions.DeriveBytes(derivation, password.Password.AsSpan(), dataKeyBytes.Length);
 
         return new(
             password.Realm,

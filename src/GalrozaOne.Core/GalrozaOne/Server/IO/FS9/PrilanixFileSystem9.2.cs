@@ -33,30 +33,30 @@ namespace GalrozaOne.Server.IO.FS9
         /// <summary>
         /// Resolves the path parts sent to the server
         /// </summary>
-        private IEnumerable<string> ResolveEntryParts(EntryPath e)
+        private IEnumerable<string> ResolveEntryParts(EntryPath entryPath)
         {
             // scheme is s9
-            if (e.Length < 5 || e[2] != "s9")
-                return e.Parts.Skip(2);
+            if (entryPath.Length < 5 || entryPath[2] != ServerDefinitions.VersionS9)
+                return entryPath.Parts.Skip(2);
             // features must be applicable
-            var features = GetFeatures(e);
+            var features = GetFeatures(entryPath);
             // From major version 9 the server takes the path parts as they are, so no namespace
             // reordering is needed.
             if (features.Version.Major >= 9)
-                return e.Parts.Skip(2);
+                return entryPath.Parts.Skip(2);
             // s9/***/api/***
-            var target = e[4];
+            var target = entryPath[4];
             var prefix = "s9/" + target;
             // If the server already knows the "s9/target" namespace, the parts are also sent
             // unchanged.
             if (features.HasNamespace(prefix))
-                return e.Parts.Skip(2);
+                return entryPath.Parts.Skip(2);
             // s9/api/***/[target]/***
-            var @namespace = e[3];
+            var @namespace = entryPath[3];
             // Older servers expect target first, then namespace, then the rest. For example, the
             // parts x, y, s9, api, files, a, b become files, api, a, b.
             var parts = new List<string> { target, @namespace };
-            parts.AddRange(e.Parts.Skip(5));
+            parts.AddRange(entryPath.Parts.Skip(5));
             return parts;
         }
 
@@ -64,15 +64,15 @@ namespace GalrozaOne.Server.IO.FS9
         /// Sends a request, typically for the current path
         /// </summary>
         /// <param name="request">The request.</param>
-        /// <param name="entryStream">The entry stream.</param>
+        /// <param name="transactions">The transactions.</param>
         /// <param name="identity">The identity.</param>
         /// <param name="ignoreErrors">The ignore errors.</param>
         /// <returns></returns>
-        private HttpResponse SendRequestWithRetry(HttpRequest request, IEnumerable<RequestPool> entryStream, IIdentity identity, HttpStatusCode[] ignoreErrors)
+        private HttpResponse SendRequestWithRetry(HttpRequest request, IEnumerable<RequestPool> transactions, IIdentity identity, HttpStatusCode[] ignoreErrors)
         {
             // Transaction headers are added before the request is sent, so every retry carries the
             // same transaction context.
-            AddTransactionHeaders(entryStream, request);
+            AddTransactionHeaders(transactions, request);
             // set the on-behalf of if any
             var credential = credentials?.GetCredential(EntryPath.Absolute(null, Scheme));
             // The on-behalf-of header is set only when an application account calls for a
@@ -137,54 +137,52 @@ namespace GalrozaOne.Server.IO.FS9
         public override EntryStream Create(AnyPath path, DateTime? version = null, EntryAccess access = EntryAccess.Write, EntryVersionType type = EntryVersionType.File, EntryVersionAttributes attributes = EntryVersionAttributes.None, TransactionSource transactionSource = null, IdentitySource identitySource = null, ulong? length = null, EntryVersionInformation previousVersion = null)
         {
             // A missing version defaults to local time, not UTC.
-            var entryStream = OpenEntryStream(path, version ?? DateTime.Now, access, type, attributes, transactionSource, identitySource, length, previousVersion);
-            return entryStream;
+            return OpenEntryStream(path, version ?? DateTime.Now, access, type, attributes, transactionSource, identitySource, length, previousVersion);
         }
 
         /// <summary>
         /// Creates an entry
         /// </summary>
-        /// <param name="e">The path.</param>
-        /// <param name="h">The version.</param>
-        /// <param name="s">What access to file/folder (the below list is indicative)</param>
-        /// <param name="as">The transaction source.</param>
-        /// <param name="by">The identity source.</param>
+        /// <param name="path">The path.</param>
+        /// <param name="forkId">The fork.</param>
+        /// <param name="access">What access to file/folder (the below list is indicative)</param>
+        /// <param name="transactionSource">The transaction source.</param>
+        /// <param name="identitySource">The identity source.</param>
         /// <returns></returns>
-        private EntryStream CreateWriteStream(EntryPath e, EntryForkID h, EntryAccess s, TransactionSource @as, IdentitySource by)
+        private EntryStream CreateWriteStream(EntryPath path, EntryForkID forkId, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource)
         {
             // Overwrite access selects PUT; any other access selects POST.
-            var request = new ClientRequest(e, "/", by, s.HasAny(EntryAccess.Overwrite) ? "PUT" : "POST", null);
-            ExecuteTransaction(request, @as);
+            var request = new ClientRequest(path, "/", identitySource, access.HasAny(EntryAccess.Overwrite) ? "PUT" : "POST", null);
+            ExecuteTransaction(request, transactionSource);
             // No data flows through this stream. It only carries the path, the current UTC time
             // and the fork.
-            var entryStream = new EntryStream(NoStream.Instance, e, Time.Now.DateTimeUtc, h);
-            return entryStream;
+            return new EntryStream(NoStream.Instance, path, Time.Now.DateTimeUtc, forkId);
         }
 
         /// <summary>
         /// Applies the write headers and executes the request
         /// </summary>
-        /// <param name="e">The path.</param>
-        /// <param name="h">The version.</param>
-        /// <param name="s">The access.</param>
-        /// <param name="as">The transaction source.</param>
-        /// <param name="by">The identity source.</param>
-        private void ApplyWriteHeaders(EntryStream e, DateTime? h, EntryAccess s, TransactionSource @as, IdentitySource by)
+        /// <param name="entryStream">The entry stream.</param>
+        /// <param name="version">The version.</param>
+        /// <param name="access">The access.</param>
+        /// <param name="transactionSource">The transaction source.</param>
+        /// <param name="identitySource">The identity source.</param>
+        private void ApplyWriteHeaders(EntryStream entryStream, DateTime? version, EntryAccess access, TransactionSource transactionSource, IdentitySource identitySource)
         {
             // The method choice must match CreateWriteStream, so the same access gives the same
             // verb.
-            var method = s.HasAny(EntryAccess.Overwrite) ? "PUT" : "POST";
-            var request = new ClientRequest(e.EntryPath, null, by, method, e);
-            if (e.MimeType != null)
-                request.AddHeader("Content-Type", e.MimeType);
+            var method = access.HasAny(EntryAccess.Overwrite) ? "PUT" : "POST";
+            var request = new ClientRequest(entryStream.EntryPath, null, identitySource, method, entryStream);
+            if (entryStream.MimeType != null)
+                request.AddHeader("Content-Type", entryStream.MimeType);
             // With NoHistory access, the server is asked not to keep history for this write.
-            if (s.HasAny(EntryAccess.NoHistory))
+            if (access.HasAny(EntryAccess.NoHistory))
                 request.AddHeader("X-GalrozaOne-Do-Not-Track", bool.TrueString);
 
             // The date is sent with 9 fractional digits, so sub-second precision is not lost.
-            if (h.HasValue)
-                request.AddHeader("X-GalrozaOne-LastWriteDate", h.Value.ToIsoString(9));
-            ExecuteTransaction(request, @as);
+            if (version.HasValue)
+                request.AddHeader("X-GalrozaOne-LastWriteDate", version.Value.ToIsoString(9));
+            ExecuteTransaction(request, transactionSource);
         }
 
         /// <summary>
@@ -293,8 +291,7 @@ namespace GalrozaOne.Server.IO.FS9
             entryPath = path / fileInformation.Name;
             // A missing last write time falls back to the current UTC time.
             var lastWriteDate = fileInformation.LastWriteTime ?? Time.Now.DateTimeUtc;
-            var entry = new PrilanixEntry(entryPath, lastWriteDate, fileInformation.IsDirectory, new EntrySize(fileInformation.Length, fileInformation.Length), fileInformation.InternalName);
-            return entry;
+            return new PrilanixEntry(entryPath, lastWriteDate, fileInformation.IsDirectory, new EntrySize(fileInformation.Length, fileInformation.Length), fileInformation.InternalName);
         }
 
         /// <summary>
@@ -319,8 +316,7 @@ namespace GalrozaOne.Server.IO.FS9
                 responseLength = new EntrySize(null, longLength, response.ContentLength);
             else
                 responseLength = new EntrySize(null, null, null);
-            var entry = new PrilanixEntry(path, lastWriteTimeUtc, isDirectory, responseLength);
-            return entry;
+            return new PrilanixEntry(path, lastWriteTimeUtc, isDirectory, responseLength);
         }
 
         /// <summary>
