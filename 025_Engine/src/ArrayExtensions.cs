@@ -1,6 +1,3 @@
-using System.Runtime.InteropServices;
-
-[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 internal static class ArrayExtensions
 {
     /// <summary>

@@ -37,26 +37,26 @@ internal sealed partial class BackupRequestHandler : IHttpRequestHandler, IAutoD
     {
         // The agent runs as a separate sub-process reached over a messaging channel; every agent
         // call and proxied request goes through this one instance.
-        SubProcessMessagingClient subProcessV2 = new SubProcessMessagingClient("GalrozaOne.Agent", true, null);
-        this._backupSubProcess = subProcessV2;
+        SubProcessMessagingClient subProcess = new SubProcessMessagingClient("GalrozaOne.Agent", true, null);
+        this._backupSubProcess = subProcess;
 
         // Subscribers added through AddChangedHandler are notified each time the sub-process
         // reports it has loaded.
-        subProcessV2.Loaded += delegate
+        subProcess.Loaded += delegate
         {
             EventUtility.Raise(this._onLoaded, this);
         };
 
         // When the agent exits, any entry saved by the previous agent status is written once to
         // the log, so an unexpected stop is recorded.
-        subProcessV2.SubProcessExited += delegate
+        subProcess.SubProcessExited += delegate
         {
             Log9Entry log9Entry = AgentStatus.Load().PullPreviousOnReload();
             if (null != log9Entry)
-                log9Writer.Write(log9Entry.ToReadOnlySingleton<Log9Entry>());
+                log9Writer.Write(log9Entry.ToReadOnlySingleton());
         };
 
-        _agentApi = new MessagingClientRestClient(subProcessV2, (byte)BackupRequestOrigin.Attach).Handle<IAgentApi>();
+        _agentApi = new MessagingClientRestClient(subProcess, (byte)BackupRequestOrigin.Attach).Handle<IAgentApi>();
     }
 
     public IAgentApi GetAgentApi() => _agentApi;
@@ -68,7 +68,7 @@ internal sealed partial class BackupRequestHandler : IHttpRequestHandler, IAutoD
     public HttpResponse ProcessRequest(HttpRequest request, HttpRequestContext context)
     {
         var origin = context?.ClientAddress is { } address && IPAddress.IsLoopback(address) ? BackupRequestOrigin.LocalConsole : BackupRequestOrigin.Shell;
-        return FailSafe(() => ProcessPlus(request, origin), null);
+        return FailSafe(() => ProcessRequestFrom(request, origin), null);
     }
 
     /// <summary>
@@ -77,7 +77,7 @@ internal sealed partial class BackupRequestHandler : IHttpRequestHandler, IAutoD
     /// </summary>
     public HttpResponse Serve(HttpRequest request)
     {
-        return FailSafe(() => ProcessPlus(request, BackupRequestOrigin.Shell), null);
+        return FailSafe(() => ProcessRequestFrom(request, BackupRequestOrigin.Shell), null);
     }
 
     public void AddChangedHandler(EventHandler eventHandler)
@@ -89,8 +89,8 @@ internal sealed partial class BackupRequestHandler : IHttpRequestHandler, IAutoD
         do
         {
             comparand = loadedHandler;
-            EventHandler eventHandler_new = (EventHandler) Delegate.Combine((Delegate) comparand, (Delegate) eventHandler);
-            loadedHandler = Interlocked.CompareExchange<EventHandler>(ref this._onLoaded, eventHandler_new, comparand);
+            EventHandler combined = (EventHandler) Delegate.Combine(comparand, eventHandler);
+            loadedHandler = Interlocked.CompareExchange(ref this._onLoaded, combined, comparand);
         }
         while (loadedHandler != comparand);
     }
@@ -104,8 +104,8 @@ internal sealed partial class BackupRequestHandler : IHttpRequestHandler, IAutoD
         do
         {
             comparand = loadedHandler;
-            EventHandler eventHandler_new = (EventHandler) Delegate.Remove((Delegate) comparand, (Delegate) eventHandler);
-            loadedHandler = Interlocked.CompareExchange<EventHandler>(ref this._onLoaded, eventHandler_new, comparand);
+            EventHandler remaining = (EventHandler) Delegate.Remove(comparand, eventHandler);
+            loadedHandler = Interlocked.CompareExchange(ref this._onLoaded, remaining, comparand);
         }
         while (loadedHandler != comparand);
     }
@@ -117,7 +117,7 @@ internal sealed partial class BackupRequestHandler : IHttpRequestHandler, IAutoD
         (_backupSubProcess as IDisposable)?.Dispose();
     }
     
-    private HttpResponse ProcessPlus(HttpRequest request, BackupRequestOrigin origin)
+    private HttpResponse ProcessRequestFrom(HttpRequest request, BackupRequestOrigin origin)
     {
         if (request is null)
             return null;

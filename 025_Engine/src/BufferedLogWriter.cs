@@ -28,16 +28,16 @@ internal sealed class BufferedLogWriter : ILog9Writer, IAutoDisposable
     /// <summary>
     /// Clearing the inner writer disposes the previous one.
     /// </summary>
-    void IAutoDisposable.LightDispose(bool disposing) => SetInnerWriter((ILog9Writer) null);
+    void IAutoDisposable.LightDispose(bool disposing) => SetInnerWriter(null);
 
     public void SetInnerWriter(ILog9Writer writer)
     {
         // The replaced writer is disposed, so ownership passes to this class when it is set.
-        ILog9Writer writer1 = _writer;
+        ILog9Writer previousWriter = _writer;
         _writer = writer;
-        if (null == writer1)
+        if (null == previousWriter)
             return;
-        writer1.SafeDispose();
+        previousWriter.SafeDispose();
     }
 
     private ILog9Writer GetWriter()

@@ -18,7 +18,7 @@ internal sealed partial class EngineServer
     {
         AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
         WriteTitle();
-        ProtectRegistry();
+        RestartIfRuntimeUnsupported();
         using var log = new BufferedLogWriter(false);
         Log9.Register(log);
         var serviceRunner = ServiceRunner.Instance;
@@ -30,7 +30,7 @@ internal sealed partial class EngineServer
         // each time the agent (re)starts, its client information gives the log writer and the status page
         handler.AddChangedHandler((_, _) => Fiber.Start("EngineServer.AgentLoaded", () => LoadClientInformation(handler, log, startState)));
         httpServer.RegisterHandler(handler);
-        var scheduler = Fiber.Start("EngineServer.BackupScheduler", BackupScheduler2, handler);
+        var scheduler = Fiber.Start("EngineServer.BackupScheduler", WatchBackupScheduler, handler);
         var remote = Fiber.Start("EngineServer.Remote", () => ServeRemote(handler, stop));
         var watch = Fiber.Start("EngineServer.Watch", () => WatchAgent(handler, log, startState, stop));
         try

@@ -340,16 +340,16 @@ internal sealed partial class EngineServer
     /// Runs the remote server when the reverse proxy information targets it.
     /// </summary>
     /// <param name="handler">The backup request handler.</param>
-    /// <param name="prilanixProxyInformation">The reverse proxy information.</param>
-    private static void ServeRemote(BackupRequestHandler handler, ReverseProxyInformation prilanixProxyInformation)
+    /// <param name="reverseProxyInformation">The reverse proxy information.</param>
+    private static void ServeRemote(BackupRequestHandler handler, ReverseProxyInformation reverseProxyInformation)
     {
         // Only the "/s9/remote" namespace starts the remote server. Any other namespace does
         // nothing here.
-        if (prilanixProxyInformation.Namespace == "/s9/remote")
+        if (reverseProxyInformation.Namespace == "/s9/remote")
         {
             Log9.WriteDebug("Running remote server");
             // New services will not be used as remote
-            RunRemoteServer(handler, prilanixProxyInformation, 8.Hours(), prilanixProxyInformation.Namespace != "remote");
+            RunRemoteServer(handler, reverseProxyInformation, 8.Hours(), reverseProxyInformation.Namespace != "remote");
         }
     }
 
@@ -357,12 +357,12 @@ internal sealed partial class EngineServer
     /// Runs the remote server.
     /// </summary>
     /// <param name="handler">The backup request handler.</param>
-    /// <param name="prilanixClientInformation">The reverse proxy information.</param>
+    /// <param name="reverseProxyInformation">The reverse proxy information.</param>
     /// <param name="maxTime">The maximum running time.</param>
     /// <param name="exceptLocal">if set to <c>true</c> [except local].</param>
-    private static void RunRemoteServer(BackupRequestHandler handler, ReverseProxyInformation prilanixClientInformation, TimeSpan maxTime, bool exceptLocal)
+    private static void RunRemoteServer(BackupRequestHandler handler, ReverseProxyInformation reverseProxyInformation, TimeSpan maxTime, bool exceptLocal)
     {
-        var authenticationModule = GetAuthenticationModule(prilanixClientInformation);
+        var authenticationModule = GetAuthenticationModule(reverseProxyInformation);
         // Without usable credentials the call waits one minute and returns, which keeps a calling
         // loop from spinning.
         if (authenticationModule == null)
@@ -370,8 +370,8 @@ internal sealed partial class EngineServer
             FiberUtility.Sleep(1.Minutes());
             return;
         }
-        var proxyConfiguration = GetHttpClientProxyConfiguration(ProxyProvider.GetProxyConfiguration(prilanixClientInformation.Proxy), 60.Minutes(), false);
-        var uri = new Uri(prilanixClientInformation.Host, prilanixClientInformation.Namespace);
+        var proxyConfiguration = GetHttpClientProxyConfiguration(ProxyProvider.GetProxyConfiguration(reverseProxyInformation.Proxy), 60.Minutes(), false);
+        var uri = new Uri(reverseProxyInformation.Host, reverseProxyInformation.Namespace);
         var until = GalrozaOne.Time.Now.DateTimeUtc + maxTime;
         Log9.WriteDebug($"Remote server: using {uri} as server, authentication module is {authenticationModule.GetType().Name}");
         using var httpClient = new HttpClient(proxyConfiguration, null, [.. HttpModule.Default.ConcatSingle(authenticationModule)]);
@@ -532,7 +532,7 @@ internal sealed partial class EngineServer
     /// Watches the backup scheduler worker and restarts it when it exits or seems stuck.
     /// </summary>
     /// <param name="handler">The backup request handler.</param>
-    private static void BackupScheduler2(BackupRequestHandler handler)
+    private static void WatchBackupScheduler(BackupRequestHandler handler)
     {
         var progress = new SchedulerProgress();
         Fiber? fiber = null;
@@ -691,7 +691,7 @@ internal sealed partial class EngineServer
     /// <summary>
     /// Restarts the service when the .NET runtime version is not supported.
     /// </summary>
-    private static void ProtectRegistry()
+    private static void RestartIfRuntimeUnsupported()
     {
         // An unsupported .NET runtime makes the service restart itself.
         if (!PlatformProvider.GetImplementation<IRuntimeInformationProvider>().IsDotNetRunTimeVersionSupported)

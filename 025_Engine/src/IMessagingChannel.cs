@@ -1,16 +1,16 @@
 using GalrozaOne.Remoting;
 
 /// <summary>
-/// A messaging client that can also report its state, raise closed and message events, and be
+/// A messaging client that can also report its state, raise loaded and exited events, and be
 /// disposed.
 /// </summary>
 internal interface IMessagingChannel : IMessagingClient, IDisposable
 {
     bool IsOpen();
-    void AddClosedHandler(EventHandler handler);
-    void RemoveClosedHandler(EventHandler handler);
-    void AddMessageHandler(EventHandler<EventArgs> handler);
-    void RemoveMessageHandler(EventHandler<EventArgs> handler);
+    void AddLoadedHandler(EventHandler handler);
+    void RemoveLoadedHandler(EventHandler handler);
+    void AddExitedHandler(EventHandler<EventArgs> handler);
+    void RemoveExitedHandler(EventHandler<EventArgs> handler);
     bool IsConnected();
     Dictionary<string, object> GetProperties();
 }

@@ -15,7 +15,7 @@ internal sealed class LogBuffer : ILog9Writer, IAutoDisposable
     /// Holds at most the last 1000 entries; older ones are dropped as new ones arrive.
     /// </summary>
     private readonly Queue<Log9Entry> _buffer;
-    private long _offset;
+    private long _sequence;
     private Func<IAgentApi> _getAgentApi;
     private PrilanixClientInformation _clientInformation;
 
@@ -43,7 +43,7 @@ internal sealed class LogBuffer : ILog9Writer, IAutoDisposable
             foreach (Log9Entry logEntry in this._buffer)
                 entries[entryIndex++] = logEntry;
 
-            return ImmutableCollectionsMarshal.AsImmutableArray<Log9Entry>(entries);
+            return ImmutableCollectionsMarshal.AsImmutableArray(entries);
         }
     }
 
@@ -51,11 +51,11 @@ internal sealed class LogBuffer : ILog9Writer, IAutoDisposable
     /// Counts every entry ever written, including dropped ones, so a reader can tell how many it
     /// missed.
     /// </summary>
-    public long GetSequence() => this._offset;
+    public long GetSequence() => this._sequence;
 
-    private void SetAskedCount(long askedCount)
+    private void SetSequence(long sequence)
     {
-        this._offset = askedCount;
+        this._sequence = sequence;
     }
 
     void IAutoDisposable.LightDispose(bool disposing)
@@ -73,7 +73,7 @@ internal sealed class LogBuffer : ILog9Writer, IAutoDisposable
             foreach (Log9Entry logEntry in entries)
             {
                 this._buffer.Enqueue(logEntry);
-                SetAskedCount(this.GetSequence() + 1L);
+                SetSequence(this.GetSequence() + 1L);
                 // Trimmed after each entry, so the queue never holds more than 1000 entries.
                 while (this._buffer.Count > 1000)
                     this._buffer.Dequeue();
@@ -89,12 +89,12 @@ internal sealed class LogBuffer : ILog9Writer, IAutoDisposable
     /// <summary>
     /// The agent, when one is running (null otherwise).
     /// </summary>
-    public IAgentApi jn() => _getAgentApi?.Invoke();
+    public IAgentApi GetAgentApi() => _getAgentApi?.Invoke();
 
     /// <summary>
     /// The last client information the agent gave (null while it is still loading).
     /// </summary>
-    public PrilanixClientInformation jr() => _clientInformation;
+    public PrilanixClientInformation GetClientInformation() => _clientInformation;
 
     public void SetClientInformation(PrilanixClientInformation clientInformation)
     {

@@ -67,7 +67,7 @@ internal sealed class StatusRequestHandler : IHttpRequestHandler, IDisposable, I
         // including while client information is still loading.
         if (request.AbsolutePath is "/" or "" or null)
         {
-            var clientInformation = logBuffer.jr();
+            var clientInformation = logBuffer.GetClientInformation();
             return Redirect(request, clientInformation?.Credential != null ? "status" : "setup");
         }
         // Only paths under "/s/" serve resources; a null return lets other handlers take the
@@ -84,7 +84,7 @@ internal sealed class StatusRequestHandler : IHttpRequestHandler, IDisposable, I
     {
         // Every field is null-propagated, so the endpoint still answers before client information
         // is available.
-        var clientInformation = logBuffer.jr();
+        var clientInformation = logBuffer.GetClientInformation();
         var agentStatus = AgentStatus.Load();
         var status = new ServiceStatus
         {
@@ -146,7 +146,7 @@ internal sealed class StatusRequestHandler : IHttpRequestHandler, IDisposable, I
 
     private string ReplaceValues(string template)
     {
-        var clientInformation = logBuffer.jr();
+        var clientInformation = logBuffer.GetClientInformation();
         var values = CreateValues(logBuffer, clientInformation);
         AddServers(clientInformation, values);
         AddDrives(values);
@@ -158,7 +158,7 @@ internal sealed class StatusRequestHandler : IHttpRequestHandler, IDisposable, I
     /// </summary>
     private static Dictionary<string, object?> CreateValues(LogBuffer logBuffer, PrilanixClientInformation? clientInformation)
     {
-        var agentApi = logBuffer.jn();
+        var agentApi = logBuffer.GetAgentApi();
         var agentStatus = AgentStatus.Load();
         // The empty key maps to an empty string so that a bare placeholder in a template resolves
         // to nothing.

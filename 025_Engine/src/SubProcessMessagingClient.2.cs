@@ -7,8 +7,8 @@ internal sealed partial class SubProcessMessagingClient
     /// </summary>
     public event EventHandler Loaded
     {
-        add => AddClosedHandler(value);
-        remove => RemoveClosedHandler(value);
+        add => AddLoadedHandler(value);
+        remove => RemoveLoadedHandler(value);
     }
 
     /// <summary>
@@ -16,8 +16,8 @@ internal sealed partial class SubProcessMessagingClient
     /// </summary>
     public event EventHandler<EventArgs> SubProcessExited
     {
-        add => AddMessageHandler(value);
-        remove => RemoveMessageHandler(value);
+        add => AddExitedHandler(value);
+        remove => RemoveExitedHandler(value);
     }
 
     /// <inheritdoc />

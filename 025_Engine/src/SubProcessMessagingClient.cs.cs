@@ -27,7 +27,7 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
     private IMessagingClient? _messagingClient;
     private EventHandler? _restarted;
 
-    private EventHandler<EventArgs>? _restartedGeneric;
+    private EventHandler<EventArgs>? _exited;
 
     [OneFactoryInstance]
     public SubProcessMessagingClient(string prefix, bool elevate, IProcessProvider? processProvider = null)
@@ -52,7 +52,7 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
     }
 
     /// <inheritdoc />
-    public void AddClosedHandler(EventHandler handler)
+    public void AddLoadedHandler(EventHandler handler)
     {
         // Lock-free add: retries the compare-exchange until no other thread has replaced the
         // delegate between the read and the write.
@@ -60,7 +60,7 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
         do
         {
             previous = current;
-            // The handler list on _restarted is raised by CleanupWasFail after a restart, not when
+            // The handler list on _restarted is raised by RaiseLoadedIfRestarted after a restart, not when
             // the process exits.
             current = Interlocked.CompareExchange(ref _restarted, (EventHandler?)Delegate.Combine(previous, handler), previous);
         }
@@ -68,7 +68,7 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
     }
 
     /// <inheritdoc />
-    public void RemoveClosedHandler(EventHandler handler)
+    public void RemoveLoadedHandler(EventHandler handler)
     {
         EventHandler? current = _restarted, previous;
         do
@@ -80,27 +80,27 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
     }
 
     /// <inheritdoc />
-    public void AddMessageHandler(EventHandler<EventArgs> handler)
+    public void AddExitedHandler(EventHandler<EventArgs> handler)
     {
-        // Message handlers are stored in _restartedGeneric and raised by SubProcessOnExited when
+        // Exited handlers are stored in _exited and raised by SubProcessOnExited when
         // the subprocess exits.
-        EventHandler<EventArgs>? current = _restartedGeneric, previous;
+        EventHandler<EventArgs>? current = _exited, previous;
         do
         {
             previous = current;
-            current = Interlocked.CompareExchange(ref _restartedGeneric, (EventHandler<EventArgs>?)Delegate.Combine(previous, handler), previous);
+            current = Interlocked.CompareExchange(ref _exited, (EventHandler<EventArgs>?)Delegate.Combine(previous, handler), previous);
         }
         while (!ReferenceEquals(current, previous));
     }
 
     /// <inheritdoc />
-    public void RemoveMessageHandler(EventHandler<EventArgs> handler)
+    public void RemoveExitedHandler(EventHandler<EventArgs> handler)
     {
-        EventHandler<EventArgs>? current = _restartedGeneric, previous;
+        EventHandler<EventArgs>? current = _exited, previous;
         do
         {
             previous = current;
-            current = Interlocked.CompareExchange(ref _restartedGeneric, (EventHandler<EventArgs>?)Delegate.Remove(previous, handler), previous);
+            current = Interlocked.CompareExchange(ref _exited, (EventHandler<EventArgs>?)Delegate.Remove(previous, handler), previous);
         }
         while (!ReferenceEquals(current, previous));
     }
@@ -172,7 +172,7 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
                 subProcess.Exited += SubProcessOnExited;
                 // The old messaging client is bound to the previous process id.
                 _messagingClient = null;
-                // Flags the restart so the next Work call raises the closed handlers before
+                // Flags the restart so the next Work call raises the loaded handlers before
                 // sending.
                 _wasRestarted = true;
                 _subProcess = subProcess;
@@ -191,14 +191,14 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
 
     private void SubProcessOnExited(object? sender, EventArgs args)
     {
-        _restartedGeneric.Raise(this, EventArgs.Empty);
+        _exited.Raise(this, EventArgs.Empty);
     }
 
     private TResult Work<TResult>(Func<IMessagingClient, TResult> client)
     {
         // Restart notification is raised before the call, so handlers run on the caller's thread
         // ahead of the request.
-        CleanupWasFail();
+        RaiseLoadedIfRestarted();
         var trial = 1;
         // No outer limit: Work keeps retrying until the call succeeds or throws an exception other
         // than socket or connection errors.
@@ -232,7 +232,7 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
         }
     }
 
-    private void CleanupWasFail()
+    private void RaiseLoadedIfRestarted()
     {
         if (!_wasRestarted)
             return;

@@ -91,9 +91,9 @@ public static partial class ServiceApplication
     /// <param name="hostPart">The host part.</param>
     static void CreateAccountWithCreateToken(string account, string password, string createToken, string hostPart)
     {
-        using var f = new OneFactory();
+        using var oneFactory = new OneFactory();
         using var aggregate = Aggregate.New();
-        var agent = f.Get<AgentConfiguration>();
+        var agent = oneFactory.Get<AgentConfiguration>();
         var credential = new JwtCredential(createToken);
         // Only the first parser that yields a name whose last part is not empty is used, together
         // with its formatter.
@@ -168,8 +168,7 @@ public static partial class ServiceApplication
         var nodes = !hostPart.IsNullOrEmpty() ? new(ServerNode.FromServerName(hostPart).ToReadOnlySingleton()) : agent.BrandNodes;
         using var api = PrilanixApi9Client.Create(new PrilanixApi9ClientParameters(credential, nodes), agent.PrilanixClientParameters);
         // Returns null when the server lists no entry, and throws when it lists more than one.
-        var create = api.AsService<IAdministrationPrilanixApi9>().GetServers(credential.Account).SingleOrDefault()?.ServerNodes;
-        return create;
+        return api.AsService<IAdministrationPrilanixApi9>().GetServers(credential.Account).SingleOrDefault()?.ServerNodes;
     }
 
     /// <summary>
@@ -242,9 +241,9 @@ public static partial class ServiceApplication
     /// <summary>
     /// Runs the specified argument.
     /// </summary>
-    /// <param name="h">The service stop handle.</param>
+    /// <param name="stop">The service stop handle.</param>
     /// <param name="pidPath">The pid path.</param>
-    private static void RunService(WaitHandle h, string? pidPath)
+    private static void RunService(WaitHandle stop, string? pidPath)
     {
         try
         {
@@ -254,12 +253,12 @@ public static partial class ServiceApplication
             Log9.Register(logBuffer);
             using var httpServer = new AutoHttpServer(logBuffer);
             using var oneFactory = new OneFactory();
-            var hide = oneFactory.Create(() => new EngineServer(logBuffer, null, null, null, null, null, null));
+            var engineServer = oneFactory.Create(() => new EngineServer(logBuffer, null, null, null, null, null, null));
             // write own PID if path is set
 
             using var writer = RetrieveAndWritePid(pidPath);
             // Blocks until the stop handle is signalled.
-            hide.Run(h, httpServer);
+            engineServer.Run(stop, httpServer);
         }
         catch (Exception ex)
         {
@@ -297,35 +296,35 @@ public static partial class ServiceApplication
     private static void ManageService(bool install, bool upgrade, string dependencies, string serviceName, string servicePath)
     {
         using var oneFactory = new OneFactory();
-        var stc = oneFactory.Get<IServiceController>();
+        var serviceController = oneFactory.Get<IServiceController>();
         if (upgrade)
         {
-            UpgradeService(serviceName, stc);
+            UpgradeService(serviceName, serviceController);
         }
         else if (install)
         {
-            InstallService(dependencies, serviceName, servicePath, stc);
+            InstallService(dependencies, serviceName, servicePath, serviceController);
         }
         else
         {
-            UninstallService(serviceName, stc);
+            UninstallService(serviceName, serviceController);
         }
     }
 
-    private static void UpgradeService(string serviceName, IServiceController stc)
+    private static void UpgradeService(string serviceName, IServiceController serviceController)
     {
         Log9.Write("Upgrading backup agent service...");
         // Restarting the service picks up the upgraded binaries.
-        stc.Restart(serviceName, true);
+        serviceController.Restart(serviceName, true);
     }
 
-    private static void UninstallService(string serviceName, IServiceController stc)
+    private static void UninstallService(string serviceName, IServiceController serviceController)
     {
         Log9.Write("Uninstalling backup agent service (this may take a moment)...");
-        stc.Uninstall(serviceName);
+        serviceController.Uninstall(serviceName);
     }
 
-    private static void InstallService(string dependencies, string serviceName, string servicePath, IServiceController stc)
+    private static void InstallService(string dependencies, string serviceName, string servicePath, IServiceController serviceController)
     {
         string description;
         Log9.Write("Installing backup agent service...");
@@ -336,13 +335,13 @@ public static partial class ServiceApplication
         const string displayName = "Galroza One backup";
         description = "Galroza One backup engine";
         // Dependencies are space-separated; repeated spaces yield no empty names.
-        var arg = dependencies.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        var dependencyNames = dependencies.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         // Without an explicit path, the service points at the location of this assembly.
         if (servicePath == null)
-            stc.Install(serviceName, typeof(ServiceAssembly).Assembly, "", displayName, description, true, arg);
+            serviceController.Install(serviceName, typeof(ServiceAssembly).Assembly, "", displayName, description, true, dependencyNames);
         else
-            stc.Install(serviceName, servicePath, "", displayName, description, true, arg);
+            serviceController.Install(serviceName, servicePath, "", displayName, description, true, dependencyNames);
         // The service is started right after install.
-        stc.Start(serviceName, false);
+        serviceController.Start(serviceName, false);
     }
 }
