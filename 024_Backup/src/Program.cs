@@ -54,7 +54,7 @@ internal sealed partial class AgentProgram
 		{
 			// first parse arguments, because it could exit
 			var argumentsParser = new ArgumentsParser();
-			var ppid = new LongParameter("parent-pid", "Parent PID (process id)", argumentsParser);
+			var parentPid = new LongParameter("parent-pid", "Parent PID (process id)", argumentsParser);
 			var diagnoseHttp = new BoolParameter("diagnose-http", "Diagnose HTTP connection and exit", argumentsParser);
 			argumentsParser.Parse(args);
 
@@ -119,7 +119,7 @@ internal sealed partial class AgentProgram
 			AgentStatus.Instance.SetStep(AgentStatusStep.Running);
 			// A missing parent PID is passed as zero; a larger value is truncated by the cast to
 			// int.
-			requestHandler.Run(server, (int)ppid.Value.GetValueOrDefault());
+			requestHandler.Run(server, (int)parentPid.Value.GetValueOrDefault());
 		}
 		catch (Exception e)
 		{
@@ -140,14 +140,13 @@ internal sealed partial class AgentProgram
 		// The file writer follows configuration changes at runtime; it is registered as owner so
 		// the notification is tied to its lifetime.
 		configuration.ChangeNotification.Add((_, _) => logFileWriter.Enabled = configuration.LogFileEnabled, owner: logFileWriter);
-		var log9Writers = Log9WriterScope.Create(log, logFileWriter);
-		return log9Writers;
+		return Log9WriterScope.Create(log, logFileWriter);
 	}
 
 	internal static void OnUnhandledException(object? sender, UnhandledExceptionEventArgs e)
 	{
 		// The exception object may be any type; non-exceptions are not dumped.
-		var exception = e.ExceptionObject as Exception ?? null;
+		var exception = e.ExceptionObject as Exception;
 		if (exception != null)
 			ProcessUtility.Dump(exception, "agent");
 	}

@@ -45,7 +45,6 @@ internal sealed class SetupPageHandler : IHttpRequestHandler, GalrozaOne.IAutoDi
     {
         var haveToSubmitAccount = !_configuration.IsAccountConfigured;
         var resultMessage = _configuration.IsAccountConfigured ? LocalizedResource.GetLocalizedString(() => SetupPageLocales.AgentAlreadyConfigure) : "";
-        var result = new Dictionary<string, object?>();
         // The posted form is read only while no account is configured, so a post after setup
         // leaves the saved account unchanged.
         if (!_configuration.IsAccountConfigured && request.ContentStream != null)
@@ -63,9 +62,7 @@ internal sealed class SetupPageHandler : IHttpRequestHandler, GalrozaOne.IAutoDi
                 : LocalizedResource.GetLocalizedString(() => SetupPageLocales.IncorrectLogin);
         }
 
-        // The result dictionary is always empty, so the returned values are only the keys
-        // set here.
-        return new Dictionary<string, object?>(result)
+        return new Dictionary<string, object?>
         {
             ["ResultMessage"] = resultMessage ?? string.Empty,
             ["ResultClass"] = resultMessage.IsNullOrEmpty() ? null : haveToSubmitAccount ? "error-msg" : "success-msg",

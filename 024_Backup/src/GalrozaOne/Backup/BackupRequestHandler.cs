@@ -60,7 +60,7 @@ namespace GalrozaOne.Backup
         private readonly IList<IHttpRequestHandler> _globalRequestHandlers = new List<IHttpRequestHandler>();
         private readonly IList<IHttpServerModule> _globalHttpServerModules = new List<IHttpServerModule>();
         private int _parentPid;
-        private readonly IDisposable _dogIndicator;
+        private readonly IDisposable _watchDog;
 
         [UsedImplicitly]
         public BackupRequestHandler(
@@ -89,10 +89,10 @@ namespace GalrozaOne.Backup
 
 
             // This runs once at construction, before any handler is registered.
-            UpdateProductIdentity();
+            CheckAuthenticationKey();
             // The key is checked again on every configuration change, so an account configured
             // after startup still gets its key upgraded.
-            AgentConfiguration.ChangeNotification.Add((h, s) => UpdateProductIdentity());
+            AgentConfiguration.ChangeNotification.Add((h, s) => CheckAuthenticationKey());
             var stopwatch = Stopwatch.StartNew();
             Log9.WriteDebug("Loading Core AppDomain");
 
@@ -130,13 +130,13 @@ namespace GalrozaOne.Backup
 
             Fiber.Start("WatchParent", WatchParent);
             // The returned handle stops the watchdog when the object is disposed.
-            _dogIndicator = Fiber.StartEvery(Dog, 1.Minutes(), "WatchDog", true);
+            _watchDog = Fiber.StartEvery(WatchDog, 1.Minutes(), "WatchDog", true);
             stopwatch.WriteDebugPerformance($"Core AppDomain loaded");
         }
 
         void IDisposable.Dispose()
         {
-            _dogIndicator.Dispose();
+            _watchDog.Dispose();
             _contextualRequestHandlers.SafeDispose();
             _globalRequestHandlers.SafeDispose();
         }
@@ -254,12 +254,12 @@ namespace GalrozaOne.Backup
         {
             // Contextual handlers always run. For local requests the global handlers run first, so
             // the engine API takes precedence over the session, setup and reset handlers.
-            var reqAct = (IEnumerable<IHttpRequestHandler>) _contextualRequestHandlers;
+            IEnumerable<IHttpRequestHandler> requestHandlers = _contextualRequestHandlers;
 
             if (isLocal)
-                reqAct = _globalRequestHandlers.Concat(reqAct);
+                requestHandlers = _globalRequestHandlers.Concat(requestHandlers);
 
-            foreach (var requestHandler in reqAct)
+            foreach (var requestHandler in requestHandlers)
             {
                 try
                 {
@@ -380,7 +380,7 @@ namespace GalrozaOne.Backup
         /// the agent alive by refreshing activity. Otherwise the agent exits once 10 minutes pass
         /// with no recorded activity.
         /// </summary>
-        private void Dog()
+        private void WatchDog()
         {
             if (_transferSessionProvider.HasActivity)
                 ActivityRegistry.Touch();
@@ -440,8 +440,8 @@ namespace GalrozaOne.Backup
             var legacyPassword = AgentConfiguration.LegacyPassword;
             if (legacyPassword == null)
                 return null;
-            using (var ss = new SecureStringReader(legacyPassword))
-                return new string(ss.ExposedString);
+            using (var reader = new SecureStringReader(legacyPassword))
+                return new string(reader.ExposedString);
         }
 
         string IAccountChallengeAuthentication.Domain => null;
@@ -460,35 +460,35 @@ namespace GalrozaOne.Backup
 
         IScramAuthenticationInformations IRealmScramAuthenticationInformations.GetAuthenticationInformations(string account)
         {
-            var accountAuthenticationKey = AgentConfiguration.CoreAccount;
+            var coreAccount = AgentConfiguration.CoreAccount;
             // With no core account, empty SCRAM information is returned instead of null, so the
             // SCRAM module has something to check against.
-            if (accountAuthenticationKey == null)
+            if (coreAccount == null)
                 return new DictionaryScramAuthenticationInformations(null, Array.Empty<IScramAuthenticationInformation>(), null);
             // Here the argument is matched against each key's realm, not against the account name.
-            var scramKeys = accountAuthenticationKey.ScramKeys.Where(h => h.Realm == account);
-            return new DictionaryScramAuthenticationInformations(accountAuthenticationKey.AccountName.FullName, scramKeys, ScramFactory.Default);
+            var scramKeys = coreAccount.ScramKeys.Where(h => h.Realm == account);
+            return new DictionaryScramAuthenticationInformations(coreAccount.AccountName.FullName, scramKeys, ScramFactory.Default);
         }
 
         IReadOnlyCollection<string> IRealmScramAuthenticationInformations.GetRealms(string account)
         {
             var result = new List<string>();
-            var accountAuthenticationKey = AgentConfiguration.CoreAccount;
-            if (accountAuthenticationKey != null)
+            var coreAccount = AgentConfiguration.CoreAccount;
+            if (coreAccount != null)
             {
                 // Realms are listed only for the core account name. Any other name gets an empty
                 // list.
-                if (account == accountAuthenticationKey.AccountName.FullName)
+                if (account == coreAccount.AccountName.FullName)
                 {
-                    result.AddRange(accountAuthenticationKey.ScramKeys.Select(h => h.Realm));
+                    result.AddRange(coreAccount.ScramKeys.Select(h => h.Realm));
                 }
             }
             return result;
         }
 
-        private void UpdateProductIdentity(object sender, GalrozaOne.Core.Configuration.Stack.ConfigurationStackChangeEventArgs e)
+        private void CheckAuthenticationKey(object sender, GalrozaOne.Core.Configuration.Stack.ConfigurationStackChangeEventArgs e)
         {
-            UpdateProductIdentity();
+            CheckAuthenticationKey();
         }
 
         private readonly object _authenticationKeyLock = new object();
@@ -496,7 +496,7 @@ namespace GalrozaOne.Backup
         /// <summary>
         /// Upgrades the authentication key when required. Warning: the primary account might be null.
         /// </summary>
-        private void UpdateProductIdentity()
+        private void CheckAuthenticationKey()
         {
             lock (_authenticationKeyLock)
             {
@@ -516,7 +516,7 @@ namespace GalrozaOne.Backup
         }
 
         /// <summary>
-        /// Entry is guarded by the same lock that UpdateProductIdentity already holds. C# locks are
+        /// Entry is guarded by the same lock that CheckAuthenticationKey already holds. C# locks are
         /// re-entrant on the same thread, so this does not block when called from there.
         /// </summary>
         [Fork]

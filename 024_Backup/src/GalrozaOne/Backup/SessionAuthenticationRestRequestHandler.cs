@@ -75,8 +75,8 @@ namespace GalrozaOne.Backup
         {
             // Methods marked with the offline cache attribute get a zero max-age so responses are
             // revalidated on each request.
-            var method = invokedMethod.GetCustomAttribute<OfflineCacheAttribute>();
-            if (method != null)
+            var offlineCache = invokedMethod.GetCustomAttribute<OfflineCacheAttribute>();
+            if (offlineCache != null)
                 httpResponse.CacheControl = new HttpCacheControlType { MaxAge = TimeSpan.Zero };
         }
 

@@ -73,19 +73,19 @@ namespace GalrozaOne.Backup.Reset
             var errorLevel = true;
             // Shown when no account is configured; then the form is hidden and any posted
             // credentials are ignored.
-            var resultMessageButton = !((AgentBootConfiguration)Configuration).IsAccountConfigured
+            var resultMessageButton = !Configuration.IsAccountConfigured
                 ? LocalizedResource.GetLocalizedString(() => ResetPageLocales.NotConfigure, CultureInfo.CurrentUICulture)
                 : "";
             // Credentials are checked only when an account exists and the request has a body, read
             // as a UTF-8 form-encoded string.
-            if (((AgentBootConfiguration)Configuration).IsAccountConfigured && request.ContentStream != null)
+            if (Configuration.IsAccountConfigured && request.ContentStream != null)
             {
                 var stopWatch = Stopwatch.StartNew();
                 Log9.WriteDebug("Checking account");
                 
-                using (var sr = new StreamReader(request.ContentStream, Encoding.UTF8))
+                using (var reader = new StreamReader(request.ContentStream, Encoding.UTF8))
                 {
-                    var parsedQueryString = HttpUtility.ParseQueryString(sr.ReadToEnd());
+                    var parsedQueryString = HttpUtility.ParseQueryString(reader.ReadToEnd());
                     string username = parsedQueryString["username"];
                     string password = parsedQueryString["password"];
                     // Missing or empty fields give the invalid-credentials message without any
@@ -108,7 +108,7 @@ namespace GalrozaOne.Backup.Reset
                 { "ResultMessage", resultMessage ?? string.Empty },
                 { "ResultMessageButton", LocalizedResource.GetLocalizedString(() => ResetPageLocales.SuccessLabelButton, CultureInfo.CurrentUICulture) },
                 { "ResultClass", resultMessage.IsNullOrEmpty() ? "hide" : resultClass },
-                { "HideForm", ((AgentBootConfiguration)Configuration).IsAccountConfigured ? "" : "hidden" },
+                { "HideForm", Configuration.IsAccountConfigured ? "" : "hidden" },
                 { "HideConfigureButton", authenticated ? "" : "hidden" }
             });
         }
@@ -159,7 +159,7 @@ namespace GalrozaOne.Backup.Reset
             // The delete is attempted without checking its result; the configuration is then
             // reloaded so IsAccountConfigured reflects the removal.
             UnifiedFileSystem9.Local.TryDelete(configurationPath);
-            ((AgentBootConfiguration)Configuration).Reload(false);
+            Configuration.Reload(false);
         }
 
         /// <summary>
@@ -171,8 +171,7 @@ namespace GalrozaOne.Backup.Reset
         /// <returns></returns>
         private HttpResponse RespondWithLocalizedFile(HttpRequest request, string fileName, Dictionary<string, object> localizationProperties = null)
         {
-            const int statusCode = (int)HttpStatusCode.OK;
-            var response = new HttpResponse((HttpStatusCode)statusCode, request.HttpVersion);
+            var response = new HttpResponse(HttpStatusCode.OK, request.HttpVersion);
             var contentStream = response.ContentStream;
             byte[] content;
             // Only .html files go through placeholder substitution; other files are sent as their

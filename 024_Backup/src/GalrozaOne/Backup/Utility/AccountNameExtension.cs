@@ -26,11 +26,9 @@ namespace GalrozaOne.Backup.Utility
             var securePassword = password.ToSecureString();
             try
             {
-                // The configuration must be an AgentBootConfiguration; any other type throws an
-                // invalid cast here.
-                var coreAccount = ((AgentBootConfiguration)agentConfiguration).GetCoreAccount(accountName, (AuthenticationKey)securePassword);
+                var coreAccount = agentConfiguration.GetCoreAccount(accountName, (AuthenticationKey)securePassword);
 
-                ((AgentBootConfiguration)agentConfiguration).Reload(true);
+                agentConfiguration.Reload(true);
                 // A null core account means the credentials were refused; only a connection
                 // failure maps to ConnectionError, other exceptions propagate.
                 return coreAccount == null ? AccountCheckResult.AccountNotFoundOrWrongPassword : AccountCheckResult.OK;
