@@ -40,7 +40,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
         // and reading MethodHandle throws.
         return (string)AdviceInvoker.Proceed(this, arguments,
             typeof(AgentCoreApi).GetMethod(nameof(GetDiskEncryptionKey), new[] { typeof(string) }).MethodHandle,
-            typeof(AgentCoreApi).GetMethod(nameof(GetDiskEncryptionKey2), BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(string) }, null).MethodHandle,
+            typeof(AgentCoreApi).GetMethod(nameof(GetVolumeEncryptionKey), BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(string) }, null).MethodHandle,
             typeof(AgentCoreApi).GetMethod(nameof(InvokeGetDiskEncryptionKey), BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(object), typeof(object[]) }, null).MethodHandle);
     }
 
@@ -56,7 +56,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9
         var arguments = new object[] { volumeMountPoint };
         return (bool)AdviceInvoker.Proceed(this, arguments,
             typeof(AgentCoreApi).GetMethod(nameof(IsDiskLocked), new[] { typeof(string) }).MethodHandle,
-            typeof(AgentCoreApi).GetMethod(nameof(IsDiskLocked2), BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(string) }, null).MethodHandle,
+            typeof(AgentCoreApi).GetMethod(nameof(IsVolumeLocked), BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(string) }, null).MethodHandle,
             typeof(AgentCoreApi).GetMethod(nameof(InvokeIsDiskLocked), BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(object), typeof(object[]) }, null).MethodHandle);
     }
 

@@ -212,7 +212,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     }
 
     [ExecutionPoint]
-    private AgentInformation GetAgentInformation2()
+    private AgentInformation CollectAgentInformation()
     {
         var agentInformation = new AgentInformation
         {
@@ -228,7 +228,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         => storageUnitsCache.Get(enableRemote ?? true, GetStorageUnitsList);
 
     [ExecutionPoint]
-    private EntryPath[] GetComponentFiles2(EntryPath path)
+    private EntryPath[] ListComponentFiles(EntryPath path)
     {
         var fileComponentSystem = CreateUnifiedFileSystem(GetAgentConfiguration()).AsService<IFileComponentSystem9>();
         // When the file system does not expose IFileComponentSystem9, or GetComponentFiles returns
@@ -247,7 +247,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     }
 
     [ExecutionPoint]
-    private string GetDiskEncryptionKey2(string volume)
+    private string GetVolumeEncryptionKey(string volume)
         => GetDiskEncryptionKey(VolumeID.FromFullVolumeID(volume), GetUnifiedFileSystem());
 
     [ExecutionPoint]
@@ -270,7 +270,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         => UserProfile.IsElevated;
 
     [ExecutionPoint]
-    private bool IsDiskLocked2(string volume)
+    private bool IsVolumeLocked(string volume)
         => IsDiskLocked(VolumeID.FromFullVolumeID(volume), GetUnifiedFileSystem());
 
     [ExecutionPoint]

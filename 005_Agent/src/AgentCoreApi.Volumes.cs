@@ -26,10 +26,10 @@ internal sealed partial class AgentCoreApi
     private static bool IsNotNull(string? volume) => volume != null;
 
     private static object? InvokeGetDiskEncryptionKey(object target, object[] arguments)
-        => ((AgentCoreApi)target).GetDiskEncryptionKey2((string)arguments[0]);
+        => ((AgentCoreApi)target).GetVolumeEncryptionKey((string)arguments[0]);
 
     private static object InvokeIsDiskLocked(object target, object[] arguments)
-        => ((AgentCoreApi)target).IsDiskLocked2((string)arguments[0]);
+        => ((AgentCoreApi)target).IsVolumeLocked((string)arguments[0]);
 
     private static object InvokeQueueBackupTargets(object target, object[] arguments)
         => ((AgentCoreApi)target).QueueBackupTargets((string[])arguments[0], (string[])arguments[1], (bool)arguments[2], (bool)arguments[3],

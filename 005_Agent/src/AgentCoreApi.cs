@@ -164,8 +164,8 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         => transferSessionInformation.OrderBy(i => i.ID).Aggregate(1,
             (i, ti) => unchecked((i * 31) ^ ti.Type.GetHashCode()));
 
-    private static int GetLastOverviewHash() => instanceCounter;
-    private static void SetLastOverviewHash(int value) => instanceCounter = value;
+    private static int GetLastOverviewHash() => lastOverviewHash;
+    private static void SetLastOverviewHash(int value) => lastOverviewHash = value;
 
     private CoreStateOverview GetCachedOverview() => cachedOverview.Value!;
 

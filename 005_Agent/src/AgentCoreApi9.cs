@@ -42,7 +42,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     private readonly AgentConfiguration agentConfiguration;
     private readonly ReportConfiguration reportConfiguration;
     private readonly IBackupScheduleProvider backupScheduleProvider;
-    private static int instanceCounter;
+    private static int lastOverviewHash;
     private readonly IDictionary<string, (AgentConfiguration, MemoryConfigurationSource)> memoryConfigurations = new Dictionary<string, (AgentConfiguration, MemoryConfigurationSource)>();
     private readonly FilterEngine9 filterEngine = new FilterEngine9();
     private readonly TimeSpan fileSystemsCacheLifeTime = UnitsUtility.Minutes(1);
@@ -109,12 +109,12 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             // the first one stored is reused for the lifetime of this instance.
             lock (memoryConfigurations)
             {
-                if (memoryConfigurations.TryGetValue(coreAccount, out var c))
-                    return c.Item1;
-                var s = new MemoryConfigurationSource(coreAccount);
-                var c2 = new AgentConfiguration(ConfigurationStack.WithPrependWriter(s));
-                memoryConfigurations[coreAccount] = (c2, s);
-                return c2;
+                if (memoryConfigurations.TryGetValue(coreAccount, out var existing))
+                    return existing.Item1;
+                var source = new MemoryConfigurationSource(coreAccount);
+                var configuration = new AgentConfiguration(ConfigurationStack.WithPrependWriter(source));
+                memoryConfigurations[coreAccount] = (configuration, source);
+                return configuration;
             }
         }
     }
@@ -140,7 +140,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
 
     [Log]
     [BackupTraceBeginEnd]
-    public AgentInformation GetAgentInformation() => GetAgentInformation2();
+    public AgentInformation GetAgentInformation() => CollectAgentInformation();
 
 
     [Log]

@@ -5,19 +5,19 @@ using System.Collections.Generic;
 /// <summary>
 /// A pure read-only list (because ReadOnlyCollection just has no interface at all)
 /// </summary>
-/// <seealso cref="System.Collections.Generic.IReadOnlyList{T0}" />
-sealed class ReadOnlyArrayList<T0> : IList, IReadOnlyList<T0>, IList<T0>
+/// <seealso cref="System.Collections.Generic.IReadOnlyList{T}" />
+sealed class ReadOnlyArrayList<T> : IList, IReadOnlyList<T>, IList<T>
 {
     /// <summary>
     /// The array
     /// </summary>
-    private readonly T0[] array;
+    private readonly T[] array;
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="ReadOnlyArrayList{T0}" /> class.
+    /// Initializes a new instance of the <see cref="ReadOnlyArrayList{T}" /> class.
     /// </summary>
     /// <param name="array">The array.</param>
-    public ReadOnlyArrayList(T0[] array)
+    public ReadOnlyArrayList(T[] array)
     {
         // The array is kept by reference, not copied, so changes made through the caller's array
         // show up in this list.
@@ -127,7 +127,7 @@ sealed class ReadOnlyArrayList<T0> : IList, IReadOnlyList<T0>, IList<T0>
     /// <summary>
     /// Generic methods
     /// </summary>
-    IEnumerator<T0> IEnumerable<T0>.GetEnumerator() => ((IEnumerable<T0>)array).GetEnumerator();
+    IEnumerator<T> IEnumerable<T>.GetEnumerator() => ((IEnumerable<T>)array).GetEnumerator();
 
     /// <summary>
     /// Gets the number of elements in the collection.
@@ -135,7 +135,7 @@ sealed class ReadOnlyArrayList<T0> : IList, IReadOnlyList<T0>, IList<T0>
     /// <returns>
     /// The number of elements in the collection.
     /// </returns>
-    int IReadOnlyCollection<T0>.Count => array.Length;
+    int IReadOnlyCollection<T>.Count => array.Length;
 
     /// <summary>
     /// Gets the element at the specified index in the read-only list.
@@ -144,7 +144,7 @@ sealed class ReadOnlyArrayList<T0> : IList, IReadOnlyList<T0>, IList<T0>
     /// <returns>
     /// The element at the specified index in the read-only list.
     /// </returns>
-    T0 IReadOnlyList<T0>.this[int index] => array[index];
+    T IReadOnlyList<T>.this[int index] => array[index];
 
     /// <summary>
     /// Gets the number of elements contained in the <see cref="T:System.Collections.Generic.ICollection`1" />.
@@ -152,66 +152,66 @@ sealed class ReadOnlyArrayList<T0> : IList, IReadOnlyList<T0>, IList<T0>
     /// <returns>
     /// The number of elements contained in the <see cref="T:System.Collections.Generic.ICollection`1" />.
     /// </returns>
-    int ICollection<T0>.Count => array.Length;
+    int ICollection<T>.Count => array.Length;
 
     /// <summary>
     /// Gets a value indicating whether the <see cref="T:System.Collections.Generic.ICollection`1" /> is read-only.
     /// </summary>
     /// <returns>true if the <see cref="T:System.Collections.Generic.ICollection`1" /> is read-only; otherwise, false.</returns>
-    bool ICollection<T0>.IsReadOnly => true;
+    bool ICollection<T>.IsReadOnly => true;
 
     /// <summary>
     /// Adds the specified value.
     /// </summary>
     /// <param name="value">The value.</param>
-    void ICollection<T0>.Add(T0 value) => throw new NotSupportedException();
+    void ICollection<T>.Add(T value) => throw new NotSupportedException();
 
     /// <summary>
     /// Clears this instance.
     /// </summary>
-    void ICollection<T0>.Clear() => throw new NotSupportedException();
+    void ICollection<T>.Clear() => throw new NotSupportedException();
 
     /// <summary>
     /// Determines whether the specified value contains value.
     /// </summary>
     /// <param name="value">The value.</param>
-    bool ICollection<T0>.Contains(T0 value) => ((ICollection<T0>)array).Contains(value);
+    bool ICollection<T>.Contains(T value) => ((ICollection<T>)array).Contains(value);
 
     /// <summary>
     /// Copies to.
     /// </summary>
     /// <param name="array">The array.</param>
     /// <param name="index">The index.</param>
-    void ICollection<T0>.CopyTo(T0[] array, int index) => this.array.CopyTo(array, index);
+    void ICollection<T>.CopyTo(T[] array, int index) => this.array.CopyTo(array, index);
 
     /// <summary>
     /// Removes the specified value.
     /// </summary>
     /// <param name="value">The value.</param>
-    bool ICollection<T0>.Remove(T0 value) => throw new NotSupportedException();
+    bool ICollection<T>.Remove(T value) => throw new NotSupportedException();
 
     /// <summary>
-    /// Gets or sets up the <typeparamref name="T0"/> at the specified index.
+    /// Gets or sets up the <typeparamref name="T"/> at the specified index.
     /// </summary>
     /// <param name="index">The index.</param>
-    T0 IList<T0>.this[int index] { get => array[index]; set => throw new NotSupportedException(); }
+    T IList<T>.this[int index] { get => array[index]; set => throw new NotSupportedException(); }
 
     /// <summary>
     /// Indexes up.
     /// </summary>
     /// <param name="value">The value.</param>
-    int IList<T0>.IndexOf(T0 value) => ((IList<T0>)array).IndexOf(value);
+    int IList<T>.IndexOf(T value) => ((IList<T>)array).IndexOf(value);
 
     /// <summary>
     /// Inserts the specified index.
     /// </summary>
     /// <param name="index">The index.</param>
     /// <param name="value">The value.</param>
-    void IList<T0>.Insert(int index, T0 value) => throw new NotSupportedException();
+    void IList<T>.Insert(int index, T value) => throw new NotSupportedException();
 
     /// <summary>
     /// Removes the specified index.
     /// </summary>
     /// <param name="index">The index.</param>
-    void IList<T0>.RemoveAt(int index) => throw new NotSupportedException();
+    void IList<T>.RemoveAt(int index) => throw new NotSupportedException();
 }

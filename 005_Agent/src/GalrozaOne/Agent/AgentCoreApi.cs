@@ -259,7 +259,7 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
         GetAgentConfiguration().Remove(serverPath);
     }
     
-    public EntryPath[] GetComponentFiles(EntryPath serverPath) => GetComponentFiles2(serverPath);
+    public EntryPath[] GetComponentFiles(EntryPath serverPath) => ListComponentFiles(serverPath);
 
     ImmutableArray<UsedSelectionSet> IAgentCoreApi9.GetSelectionSets()
     {
