@@ -267,13 +267,13 @@ namespace GalrozaOne.Backup.Core.Report
             var filteredAccountStates = GetAccountStatus(accountApi9Client, accountName, parts);
 
             var activeAccountNames =
-                accountApi9Client.GetActiveAccounts(accountName, GetRelation(parts), null, null);
+                accountApi9Client.GetActiveAccounts(accountName, IncludesDescendants(parts), null, null);
             return new ReportData(null, null, filteredAccountStates, null, null, null, activeAccountNames, null, null, null);
         }
 
         private static ImmutableArray<AccountState> GetAccountStatus(IServiceProvider accountApi9Client, AccountName accountName, IEnumerable<ReportPart> parts)
         {
-            var relation = GetRelation(parts) ? RequestedAccountRelation.SelfAndDescendants : RequestedAccountRelation.Self;
+            var relation = IncludesDescendants(parts) ? RequestedAccountRelation.SelfAndDescendants : RequestedAccountRelation.Self;
             return accountApi9Client.GetService<IAdministrationPrilanixApi9>().GetStatus(relation, accountName, false);
         }
 
@@ -281,7 +281,7 @@ namespace GalrozaOne.Backup.Core.Report
         /// True when any part needs account-and-descendants data. Both the status query and the
         /// active account query then widen their scope.
         /// </summary>
-        private static bool GetRelation(IEnumerable<ReportPart> parts) =>
+        private static bool IncludesDescendants(IEnumerable<ReportPart> parts) =>
           parts.Where(p => p.Requirements.Any(r => r.Type == ReportPartRequirementType.AccountAndDescendants)).Any();
 
         private static ReportData LoadLatestData(PrilanixApi9Client prilanixApi9Client, AccountName accountName, IEnumerable<ReportPart> parts, BrandingConfiguration brandingConfiguration)

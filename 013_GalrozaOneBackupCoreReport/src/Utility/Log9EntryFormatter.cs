@@ -36,12 +36,12 @@ public static class Log9EntryFormatter
             cultureInfo = CultureInfo.CurrentUICulture;
         // With a null entry this is null, and the storage details are still wrapped around it by
         // the template.
-        var data1 = GetBaseDescription(log9Entry, cultureInfo, kind);
-        var (d1, d2) = StorageDescriptor9Formatter.GetDescription(storageDescriptor, kernelType, cultureInfo);
+        var baseDescription = GetBaseDescription(log9Entry, cultureInfo, kind);
+        var (label, value) = StorageDescriptor9Formatter.GetDescription(storageDescriptor, kernelType, cultureInfo);
         // The label and the value are joined with a space, and empty parts are skipped. For
         // example, ("Volume", null) gives "Volume".
-        d1 = new[] { d1, d2 }.JoinNonEmpty(" ");
-        var description = JoinDetails(data1, d1, cultureInfo);
+        var storageDescription = new[] { label, value }.JoinNonEmpty(" ");
+        var description = JoinDetails(baseDescription, storageDescription, cultureInfo);
         return description;
     }
 
