@@ -38,9 +38,9 @@ namespace GalrozaOne.Agent.Configuration
         /// <summary>
         /// Default server names are read from the brand section first, then the boot section.
         /// </summary>
-        private static readonly string[] ConfigurationSectionBrand = { "Boot.DefaultServers", "Branding.DefaultServers" };
+        private static readonly string[] DefaultServersKeys = { "Boot.DefaultServers", "Branding.DefaultServers" };
 
-        private static readonly string[] ConfigurationSectionBoot = ["key.vendor.example"];
+        private static readonly string[] DefaultServerNamesDefault = ["key.vendor.example"];
 
         private static readonly AccountName? DefaultAccountDefault = null;
 
@@ -73,10 +73,10 @@ namespace GalrozaOne.Agent.Configuration
         public AgentBootConfiguration(ConfigurationStack configurationStack)
         {
             ConfigurationStack = configurationStack;
-            ConfigureClusterOverride();
+            ForwardChangedNotification();
         }
 
-        private void ConfigureClusterOverride()
+        private void ForwardChangedNotification()
         {
             // Forwards every stack change to this instance's listeners and resets the external
             // override.
@@ -84,7 +84,7 @@ namespace GalrozaOne.Agent.Configuration
         }
 
         private ConfigurationSourcedValue<string[]> GetDefaultServerNames(ConfigurationGetFlags flags)
-            => ConfigurationStack.Get(ConfigurationSectionBrand, ConfigurationSectionBoot, flags);
+            => ConfigurationStack.Get(DefaultServersKeys, DefaultServerNamesDefault, flags);
 
         private string[] DefaultServerNames
             => GetDefaultServerNames(ConfigurationGetFlags.None).Value;
@@ -167,7 +167,7 @@ namespace GalrozaOne.Agent.Configuration
             set => ConfigurationStack.Set("Configuration.LogFileEnabled", value);
         }
 
-        private ServerNodes? BrandOrDefaultCoreNodes
+        private ServerNodes? ServersOverrideNodes
         {
             get
             {
@@ -307,10 +307,10 @@ namespace GalrozaOne.Agent.Configuration
             // With no account (offline mode) no topology lookup happens and the override nodes or
             // the brand nodes are returned.
             if (account != null)
-                serverNodes = AccountTopology.GetServers(account.AccountName, account, BrandNodes, PrilanixClientParameters, BrandOrDefaultCoreNodes);
+                serverNodes = AccountTopology.GetServers(account.AccountName, account, BrandNodes, PrilanixClientParameters, ServersOverrideNodes);
             // Order of fallback: account topology, then the override servers, then the brand
             // default servers.
-            serverNodes ??= BrandOrDefaultCoreNodes ?? BrandNodes;
+            serverNodes ??= ServersOverrideNodes ?? BrandNodes;
             return serverNodes;
         }
 
@@ -436,7 +436,7 @@ namespace GalrozaOne.Agent.Configuration
                 // entry instead of reusing a stale account. Entries live for five minutes and the
                 // cache is static, so it is shared by every instance; a null result is cached as
                 // well.
-                return _coreAccountCache.Get((accountName, authenticationKey, BrandNodes, BrandOrDefaultCoreNodes!), LoadCoreAccount);
+                return _coreAccountCache.Get((accountName, authenticationKey, BrandNodes, ServersOverrideNodes!), LoadCoreAccount);
             }
             catch (CryptographicException) { /* we had a failure, try a different set of credentials or just go idle mode */}
             return null;

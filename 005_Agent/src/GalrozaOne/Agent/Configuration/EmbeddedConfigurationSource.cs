@@ -54,7 +54,7 @@ public class EmbeddedConfigurationSource : IConfigurationSource
         // The readers keep the order of EnumerateConfigurationFiles: kernel and distribution
         // first, then kernel only, then the generic file.
         return contentStreams
-            .Select(r => new KeyValueConfigurationReader(r.Item1, r.Item2!))
+            .Select(r => new KeyValueConfigurationReader(r.name, r.stream!))
             .ToImmutableArray<IConfigurationReader>();
     }
 
