@@ -256,7 +256,7 @@ public static partial class ServiceApplication
             var engineServer = oneFactory.Create(() => new EngineServer(logBuffer, null, null, null, null, null, null));
             // write own PID if path is set
 
-            using var writer = RetrieveAndWritePid(pidPath);
+            using var writer = WritePid(pidPath);
             // Blocks until the stop handle is signalled.
             engineServer.Run(stop, httpServer);
         }
@@ -271,7 +271,7 @@ public static partial class ServiceApplication
     /// <summary>
     /// The PID file is written and closed at once; the return value is always null.
     /// </summary>
-    private static IDisposable? RetrieveAndWritePid(string? pidPath)
+    private static IDisposable? WritePid(string? pidPath)
     {
         if (pidPath.IsNullOrEmpty())
             return null;
@@ -326,14 +326,13 @@ public static partial class ServiceApplication
 
     private static void InstallService(string dependencies, string serviceName, string servicePath, IServiceController serviceController)
     {
-        string description;
         Log9.Write("Installing backup agent service...");
         if (servicePath != null)
             Log9.WriteDebug("Installing backup agent service path " + servicePath);
         else
             Log9.WriteDebug("Installing backup agent service path " + typeof(ServiceAssembly).Assembly.Location);
         const string displayName = "Galroza One backup";
-        description = "Galroza One backup engine";
+        const string description = "Galroza One backup engine";
         // Dependencies are space-separated; repeated spaces yield no empty names.
         var dependencyNames = dependencies.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         // Without an explicit path, the service points at the location of this assembly.
