@@ -257,8 +257,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
 
         var agentConfiguration = GetAgentConfigurationFor(backupSetName);
         var fileSystem = CreateUnifiedFileSystem(agentConfiguration);
-        var file = ResolveLocalFile(path, fileSystem, flags, agentConfiguration, version, null);
-        return file;
+        return ResolveLocalFile(path, fileSystem, flags, agentConfiguration, version, null);
     }
 
     [ExecutionPoint]

@@ -32,7 +32,7 @@ using File = GalrozaOne.Backup.Api.Data.File;
 /// </summary>
 internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9, IAgentCoreVersionApi9
 {
-    #region IACA9
+    #region Account
 
     bool IAgentCoreApi9.IsAccountConfigured() => GetAgentConfiguration().IsAccountConfigured;
 
@@ -41,7 +41,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         InSecret<string> inPassword,
         string? accessKeyOnServer,
         string? serverNodes)
-        => ConfigureAccountWithKey(name, (AuthenticationKey)((string)inPassword.GetData(SessionCertificate)).ToSecureString(), accessKeyOnServer,
+        => ConfigureAccountWithKey(name, (AuthenticationKey)inPassword.GetData(SessionCertificate).ToSecureString(), accessKeyOnServer,
             serverNodes);
 
     void IAgentCoreApi9.ConfigureAccountAuth(
@@ -65,7 +65,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     }
 
     void IAgentCoreApi9.ChangePassword(InSecret<string> inNewPassword)
-        => ApplyAuthKey((AuthenticationKey)((string)inNewPassword.GetData(SessionCertificate)).ToSecureString());
+        => ApplyAuthKey((AuthenticationKey)inNewPassword.GetData(SessionCertificate).ToSecureString());
 
     void IAgentCoreApi9.ChangeAccountAuthKey(InSecret<AuthenticationKey> inNewAuthKey)
         => ApplyAuthKey(inNewAuthKey.GetData(SessionCertificate));
@@ -73,7 +73,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     [AggregateCommit]
     private void ApplyAuthKey(AuthenticationKey newData) => GetAgentConfiguration().CreateInternalAccountAuthenticationKey(newData);
 
-    #endregion IACA9
+    #endregion Account
 
     // begin-snippet: AgentCoreApi9_ScriptSet
     #region Script set

@@ -454,8 +454,7 @@ namespace GalrozaOne.Backup
             // The challenge is the caller's key bytes encrypted with the account public key. The
             // result is null when no public key is configured.
             var testData = key.ToArray();
-            var encryptedRandomData = AgentConfiguration.AccountPublicKey?.Encrypt(testData);
-            return encryptedRandomData;
+            return AgentConfiguration.AccountPublicKey?.Encrypt(testData);
         }
 
         IScramAuthenticationInformations IRealmScramAuthenticationInformations.GetAuthenticationInformations(string account)
