@@ -31,8 +31,8 @@ public class Transfer : IAccountModel
     public EntriesValue? ErroneousProcessedEntries { get; }
 
     private Transfer(
-        AccountName accountName, DateTimeOffset start, DateTimeOffset? end, Log9Level? endLevel, Log9Event endEvent,
-        Log9Event? expectedEndEvent,
+        AccountName accountName, DateTimeOffset start, DateTimeOffset? end, Log9Level? endLevel, Log9Event startEvent,
+        Log9Event? endEvent,
         EntriesValue? analyzedEntries, EntriesValue? processedEntries,
         SizeValue? processedSize, SizeValue? transferredSize, EntriesValue? archivedEntries,
         EntriesValue? warningProcessedEntries, EntriesValue? erroneousProcessedEntries)
@@ -50,7 +50,7 @@ public class Transfer : IAccountModel
         ErroneousProcessedEntries = erroneousProcessedEntries;
         // Without an end entry, the end event becomes the backup or restore "no end" event, chosen
         // by whether the start event is a backup start or descends from it.
-        EndEvent = expectedEndEvent ?? (endEvent.IsSameOrDescendantOf(CoreEvent9.TransferAssessmentStartBackup) ? CoreEvent9.TransferAssessmentEndBackupNoEnd : CoreEvent9.TransferAssessmentEndRestoreNoEnd);
+        EndEvent = endEvent ?? (startEvent.IsSameOrDescendantOf(CoreEvent9.TransferAssessmentStartBackup) ? CoreEvent9.TransferAssessmentEndBackupNoEnd : CoreEvent9.TransferAssessmentEndRestoreNoEnd);
         AccountName = accountName;
     }
 

@@ -41,8 +41,7 @@ public static class Log9EntryFormatter
         // The label and the value are joined with a space, and empty parts are skipped. For
         // example, ("Volume", null) gives "Volume".
         var storageDescription = new[] { label, value }.JoinNonEmpty(" ");
-        var description = JoinDetails(baseDescription, storageDescription, cultureInfo);
-        return description;
+        return JoinDetails(baseDescription, storageDescription, cultureInfo);
     }
 
     /// <summary>
@@ -62,8 +61,7 @@ public static class Log9EntryFormatter
         // The fragments are joined with a localized separator. If every fragment is null, the
         // result is empty and JoinTexts returns the base text alone.
         var descriptions = string.Join(LocalizedResource.GetLocalizedString(() => Log9EntryLocales.JoinMany, cultureInfo), tsmText.WhereNonNull());
-        var description = JoinTexts(text, descriptions, cultureInfo);
-        return description;
+        return JoinTexts(text, descriptions, cultureInfo);
     }
 
     /// <summary>
@@ -84,8 +82,7 @@ public static class Log9EntryFormatter
         if (textFields.Length == 1)
             return baseText;
         var details = GetBaseDescription(detailsValue.Value, cultureInfo, kind);
-        var fieldText = string.Join("", textFields.SelectIndex((field, i) => i % 2 == 0 ? field : details));
-        return fieldText;
+        return string.Join("", textFields.SelectIndex((field, i) => i % 2 == 0 ? field : details));
     }
 
     private static string JoinDetails(string text, string details, CultureInfo cultureInfo)
