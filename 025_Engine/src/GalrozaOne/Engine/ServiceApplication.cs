@@ -185,7 +185,7 @@ public static partial class ServiceApplication
 
         var install = new BoolParameter("install", "Installs the application as a service");
         var upgrade = new BoolParameter("upgrade", "Performs a post-upgrade operation");
-        var serviceName = new StringParameter("service-name", "Sets service name", defaultValue: "arxone-backup");
+        var serviceName = new StringParameter("service-name", "Sets service name", defaultValue: Configuration.Service.Name);
         var uninstall = new BoolParameter("uninstall", "Uninstalls the application as a service");
         var dependencies = new StringParameter("dependencies", "Additional dependencies", defaultValue: "");
         var pidPath = new StringParameter("pid", "Set PID path", defaultValue: "");

@@ -112,7 +112,7 @@ namespace GalrozaOne.Updater
                 }
                 // Reached only when the update did not report success, so the backup service is
                 // brought back up.
-                ServiceController.Start("arxone-backup");
+                ServiceController.Start(Configuration.Service.Name);
             }
         }
 

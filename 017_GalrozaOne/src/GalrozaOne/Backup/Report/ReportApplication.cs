@@ -93,8 +93,8 @@ public static class ReportApplication
     }
     private static Log9WriterScope CreateDefault(IOneFactory one)
     {
-        var b = one.Get<AgentBootConfiguration>();
-        var prilanixLog = new PrilanixDataLog9Writer(b, b.PrilanixClientParameters);
+        var bootConfiguration = one.Get<AgentBootConfiguration>();
+        var prilanixLog = new PrilanixDataLog9Writer(bootConfiguration, bootConfiguration.PrilanixClientParameters);
         var defaultLogWriter = new DiskQueueLog9Writer(UnifiedFileSystem9.Local, prilanixLog).WithoutLogRootRaw();
         return Log9WriterScope.Create(defaultLogWriter);
     }
