@@ -41,7 +41,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // Only units with a non-null target volume id store a key, and Distinct stores each
         // volume's key once even when several units share that volume.
         foreach (var volumeId in unspecifiedStorageUnits
-            .Select(DelegateCache.Instance.GetTargetVolumeId)
+            .Select(TargetVolumes.Instance.GetTargetVolumeId)
             .Where(v => v != null)
             .Distinct().ToArray())
             StoreVolumeEncryptionKey(volumeId);

@@ -47,13 +47,13 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         };
     }
 
-    private static CustomEvent? BuildCustomEvent(ConfigurationSelectionSetCommand? selectionSetSoundDefinition, bool readOnly)
-    => selectionSetSoundDefinition is null
+    private static CustomEvent? BuildCustomEvent(ConfigurationSelectionSetCommand? command, bool readOnly)
+    => command is null
     ? null
     : new CustomEvent
     {
-        Command = selectionSetSoundDefinition.Command,
-        IgnoreResult = selectionSetSoundDefinition.IgnoreResult,
+        Command = command.Command,
+        IgnoreResult = command.IgnoreResult,
         IsReadOnly = readOnly
     };
 
@@ -101,13 +101,13 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     private static ConfigurationSelectionSetDefinition ToSelectionSetDefinition(SelectionSet selectionSet)
         => new(selectionSet.ID, selectionSet.Label, RgbColor.FromString(selectionSet.Color));
 
-    private static ConfigurationSelectionSetCommand? ToSelectionSetCommand(string key, CustomEvent? sali)
+    private static ConfigurationSelectionSetCommand? ToSelectionSetCommand(string key, CustomEvent? customEvent)
     {
         // An empty command yields null, which removes the command for that key.
-        if (sali is null || sali.Command.IsNullOrEmpty())
+        if (customEvent is null || customEvent.Command.IsNullOrEmpty())
             return null;
 
-        return new ConfigurationSelectionSetCommand(key, sali.IgnoreResult, sali.Command!);
+        return new ConfigurationSelectionSetCommand(key, customEvent.IgnoreResult, customEvent.Command!);
     }
 
     private static bool ApplyEntrySelections(EntryPath path, string[] addSelectionSets, string[] removeSelectionSets, EntryRawBackupState children,

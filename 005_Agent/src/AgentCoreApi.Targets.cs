@@ -32,9 +32,9 @@ internal sealed partial class AgentCoreApi
                ?? CreateTargetUnitFromStorage(storageUnit, storageUnit.State == StorageUnitState.Available);
     }
 
-    private sealed class DelegateCache
+    private sealed class TargetVolumes
     {
-        public static readonly DelegateCache Instance = new();
+        public static readonly TargetVolumes Instance = new();
 
         public string? GetTargetVolumeId(TargetUnit targetUnit) => targetUnit.StorageUnit?.VolumeID;
     }
