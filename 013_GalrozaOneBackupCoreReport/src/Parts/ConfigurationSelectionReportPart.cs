@@ -58,17 +58,17 @@ public class ConfigurationSelectionReportPart : ReportPart
         }
     }
 
-    private static void PrepareFilters(IDictionary<string, object> filterInclude,
+    private static void PrepareFilters(IDictionary<string, object> filters,
         IDictionary<string, object> selectionItem)
     {
-        var include = filterInclude.TryGetOrDefault("include") as string[];
+        var include = filters.TryGetOrDefault("include") as string[];
         if (include != null)
             selectionItem["filterInclude"] = include;
-        var exclude = filterInclude.TryGetOrDefault("exclude") as string[];
+        var exclude = filters.TryGetOrDefault("exclude") as string[];
         if (exclude != null)
             selectionItem["filterExclude"] = exclude;
         // Stored even when absent, so "filterReset" is always present and may be null.
-        selectionItem["filterReset"] = filterInclude.TryGetOrDefault("reset") as bool?;
+        selectionItem["filterReset"] = filters.TryGetOrDefault("reset") as bool?;
     }
 
     private static void PrepareSelection(IDictionary<string, object> selection,

@@ -42,13 +42,13 @@ public class SupervisionSessionsReportPart : ReportPart
             // Sessions that started before the report start are skipped even if they fall in the
             // loaded data.
             foreach (var transfer in transfers.Where(t => t.Start >= data.From))
-                AssessmentLine(sessions, data, reportErrors, transfer, ref isFirstLine, cultureInfo);
+                AddSessionLine(sessions, data, reportErrors, transfer, ref isFirstLine, cultureInfo);
         }
 
         namedParameters["sessions"] = sessions;
     }
 
-    private static void AssessmentLine(List<IDictionary<string, object>> sessions, ReportData reportData, ReportErrors reportErrors,
+    private static void AddSessionLine(List<IDictionary<string, object>> sessions, ReportData reportData, ReportErrors reportErrors,
         Transfer transfer, ref bool isFirstLine, CultureInfo cultureInfo)
     {
         const string NA = "-";

@@ -42,7 +42,7 @@ public class SupervisionSummaryReportPart : ReportPart
             // The list is ordered, so Last gives the most recent transfer; accounts without
             // transfers get null.
             var transfer = transfers?.Last();
-            AddNoBackupParameters(accountName, data, transfer, reportErrors, backup, backupWarnings, backupErrors, noBackup, cultureInfo);
+            AddAccountParameters(accountName, data, transfer, reportErrors, backup, backupWarnings, backupErrors, noBackup, cultureInfo);
         }
 
         namedParameters["noBackup"] = noBackup;
@@ -57,7 +57,7 @@ public class SupervisionSummaryReportPart : ReportPart
         namedParameters["hasAnyBackup"] = backup.Count > 0 || backupWarnings.Count > 0;
     }
 
-    private static void AddNoBackupParameters(AccountName accountName, ReportData reportData, Transfer? transfer, ReportErrors reportErrors,
+    private static void AddAccountParameters(AccountName accountName, ReportData reportData, Transfer? transfer, ReportErrors reportErrors,
         List<IDictionary<string, object>> backup, List<IDictionary<string, object>> backupWarnings, List<IDictionary<string, object>> backupErrors, List<IDictionary<string, object>> noBackup, CultureInfo cultureInfo)
     {
         var erroneousEntries = transfer?.ErroneousProcessedEntries?.Value ?? 0;
