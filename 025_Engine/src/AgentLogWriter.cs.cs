@@ -2,8 +2,7 @@ using GalrozaOne.Backup;
 using GalrozaOne.Log;
 
 /// <summary>
-/// Only the minimum level, flush and dispose are shown; the agent factory is stored but not called
-/// in the members shown.
+/// Writes log entries to the agent that the factory gives, through its agent API.
 /// </summary>
 internal sealed class AgentLogWriter : ILog9Writer
 {

@@ -115,7 +115,7 @@ internal sealed partial class EngineServer
         while (true)
         {
             DateTime? reached = null;
-            foreach (var time in AwaitScheduleResetRequest(handler, lastBackupTime))
+            foreach (var time in EnumerateNextBackupTimes(handler, lastBackupTime))
             {
                 Interlocked.Increment(ref progress.Heartbeat);
                 if (SleepUntil(time, null))

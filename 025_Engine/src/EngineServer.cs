@@ -370,11 +370,11 @@ internal sealed partial class EngineServer
             FiberUtility.Sleep(1.Minutes());
             return;
         }
-        var proxyConfiguration = GetHttpClientProxyConfiguration(ProxyProvider.GetProxyConfiguration(reverseProxyInformation.Proxy), 60.Minutes(), false);
+        var httpClientParameters = GetHttpClientParameters(ProxyProvider.GetProxyConfiguration(reverseProxyInformation.Proxy), 60.Minutes(), false);
         var uri = new Uri(reverseProxyInformation.Host, reverseProxyInformation.Namespace);
         var until = GalrozaOne.Time.Now.DateTimeUtc + maxTime;
         Log9.WriteDebug($"Remote server: using {uri} as server, authentication module is {authenticationModule.GetType().Name}");
-        using var httpClient = new HttpClient(proxyConfiguration, null, [.. HttpModule.Default.ConcatSingle(authenticationModule)]);
+        using var httpClient = new HttpClient(httpClientParameters, null, [.. HttpModule.Default.ConcatSingle(authenticationModule)]);
         var exceptIds = new HashSet<string>();
         var forwarders = new List<Fiber>();
         // Requests are polled until maxTime has elapsed (8 hours from ServeRemote). The loop
@@ -494,9 +494,9 @@ internal sealed partial class EngineServer
     }
 
     /// <summary>
-    /// Gets http client proxy configuration
+    /// Gets the HTTP client parameters: the proxy configuration, the receive timeout and the connection pool
     /// </summary>
-    private static HttpClientParameters GetHttpClientProxyConfiguration(ProxyConfiguration proxyConfiguration, TimeSpan receiveTimeout, bool globalConnectionPool)
+    private static HttpClientParameters GetHttpClientParameters(ProxyConfiguration proxyConfiguration, TimeSpan receiveTimeout, bool globalConnectionPool)
     {
         return new HttpClientParameters { HttpProxy = proxyConfiguration.HttpProxy, ConnectProxy = proxyConfiguration.ConnectProxy, NameResolution = DnsEx.GetHostAddresses, ReceiveTimeout = receiveTimeout, GlobalConnectionPool = globalConnectionPool };
     }
@@ -575,7 +575,7 @@ internal sealed partial class EngineServer
     /// <param name="handler">The backup request handler.</param>
     /// <param name="lastBackupTime">The last backup time.</param>
     /// <returns></returns>
-    private static IEnumerable<DateTime?> AwaitScheduleResetRequest(BackupRequestHandler handler, DateTime lastBackupTime)
+    private static IEnumerable<DateTime?> EnumerateNextBackupTimes(BackupRequestHandler handler, DateTime lastBackupTime)
     {
         // MinValue forces an agent load on the first iteration.
         var lastForceCheck = DateTime.MinValue;
