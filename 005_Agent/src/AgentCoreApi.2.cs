@@ -165,9 +165,9 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         {
             // The key is stored protected, under the node localhost/volumes/<volume id>, and
             // overwrites any earlier entry for the same node.
-            var volumeSecurityPath = new ConfigurationNodeSecurity((ConfigurationNodePath)EntryPath.Absolute("localhost", "volumes", volumeId.ID),
+            var volumeSecurity = new ConfigurationNodeSecurity((ConfigurationNodePath)EntryPath.Absolute("localhost", "volumes", volumeId.ID),
                 GetAgentConfiguration().Protect(new NetworkCredential(null, key)));
-            GetAgentConfiguration().Security[volumeSecurityPath.Node] = volumeSecurityPath;
+            GetAgentConfiguration().Security[volumeSecurity.Node] = volumeSecurity;
         }
     }
 

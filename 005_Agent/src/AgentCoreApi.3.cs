@@ -36,7 +36,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             }
 
         // Entries on the local host are hidden unless the agent configuration shows localhost.
-        if (!IsRemotePath(path))
+        if (!IsShownPath(path))
         {
             Log9.WriteLowDebug("Local file hidden by strategy");
             return (null, null, result, isNew, parent);
@@ -141,8 +141,8 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // localPath; names the disk already reported are removed next, so no entry is listed
         // twice.
         HashSet<string> tryChildrenNames = new HashSet<string>(configuration.RawChildrenNames.Select(n => n.Name), EntryPathComparer.Local.GetEqualityComparer(localPath));
-        foreach (var cc in children)
-            tryChildrenNames.Remove(cc.Name);
+        foreach (var child in children)
+            tryChildrenNames.Remove(child.Name);
 
         var favorites = tryChildrenNames.Where(c =>
         {
@@ -154,14 +154,14 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
             // A favourite name is only added when the configuration node has a selection and the
             // entry actually exists with the access these flags imply; every other name is
             // dropped.
-            var oportunity = fileSystem.GetVersions(path / c, GetEntryAccess(flags));
-            return oportunity is not null;
+            var versions = fileSystem.GetVersions(path / c, GetEntryAccess(flags));
+            return versions is not null;
         }).Read();
 
         if (favorites.Count > 0)
         {
-            foreach (var config in favorites)
-                Log9.WriteDebug($"Adding favorite {config} to {path} children");
+            foreach (var name in favorites)
+                Log9.WriteDebug($"Adding favorite {name} to {path} children");
             var addedChildren = favorites.Select(name => CreateFileEntry(path / name, fileSystem, flags, configuration, isNew, agentConfiguration, cultures, false));
             
             // Hidden entries (BackupIgnore) are removed unless ShowHidden or ShowDirectories is set.
@@ -195,7 +195,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         }
     }
 
-    private bool IsRemotePath(ConfigurationNodePath path)
+    private bool IsShownPath(ConfigurationNodePath path)
     {
         if (GetAgentConfiguration().ShowLocalhost)
             return true;
@@ -228,8 +228,8 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         {
             Log9.WriteError($"Error while getting versions from {path}: {exception}");
         }
-        (var fbackupsConfiguration, var fbackupsNew) = ResolveNodeConfiguration(parentConfiguration, parentIsNew, path.Name);
-        return BuildFileEntry(path, versions, fileSystem, flags, fbackupsConfiguration, fbackupsNew, parentConfiguration, agentConfiguration, cultures, detailed);
+        (var configuration, var isNew) = ResolveNodeConfiguration(parentConfiguration, parentIsNew, path.Name);
+        return BuildFileEntry(path, versions, fileSystem, flags, configuration, isNew, parentConfiguration, agentConfiguration, cultures, detailed);
     }
 
     /// <summary>
