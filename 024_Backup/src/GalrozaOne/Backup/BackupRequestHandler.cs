@@ -42,7 +42,7 @@ using JetBrains.Annotations;
 namespace GalrozaOne.Backup
 {
     /// <summary>
-    /// Shadow Request Handler
+    /// The agent's request handler: answers the requests the engine sends through the messaging server
     /// </summary>
     public class BackupRequestHandler : IDisposable, IAccountCheckPasswordAuthentication, IAccountGetPasswordAuthentication,
         IAccountChallengeAuthentication, IRealmScramAuthenticationInformations
