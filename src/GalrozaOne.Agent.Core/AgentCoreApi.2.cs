@@ -41,7 +41,7 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         // Only units with a non-null target volume id store a key, and Distinct stores each
         // volume's key once even when several units share that volume.
         foreach (var volumeId in unspecifiedStorageUnits
-            .Select(DelegateCache.Instance.GetTargetVolumeId)
+            .Select(TargetVolumes.Instance.GetTargetVolumeId)
             .Where(v => v != null)
             .Distinct().ToArray())
             StoreVolumeEncryptionKey(volumeId);
@@ -165,9 +165,9 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
         {
             // The key is stored protected, under the node localhost/volumes/<volume id>, and
             // overwrites any earlier entry for the same node.
-            var volumeSecurityPath = new ConfigurationNodeSecurity((ConfigurationNodePath)EntryPath.Absolute("localhost", "volumes", volumeId.ID),
+            var volumeSecurity = new ConfigurationNodeSecurity((ConfigurationNodePath)EntryPath.Absolute("localhost", "volumes", volumeId.ID),
                 GetAgentConfiguration().Protect(new NetworkCredential(null, key)));
-            GetAgentConfiguration().Security[volumeSecurityPath.Node] = volumeSecurityPath;
+            GetAgentConfiguration().Security[volumeSecurity.Node] = volumeSecurity;
         }
     }
 

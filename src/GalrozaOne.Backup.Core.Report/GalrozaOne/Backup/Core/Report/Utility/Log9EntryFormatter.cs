@@ -36,13 +36,12 @@ public static class Log9EntryFormatter
             cultureInfo = CultureInfo.CurrentUICulture;
         // With a null entry this is null, and the storage details are still wrapped around it by
         // the template.
-        var data1 = GetBaseDescription(log9Entry, cultureInfo, kind);
-        var (d1, d2) = StorageDescriptor9Formatter.GetDescription(storageDescriptor, kernelType, cultureInfo);
+        var baseDescription = GetBaseDescription(log9Entry, cultureInfo, kind);
+        var (label, value) = StorageDescriptor9Formatter.GetDescription(storageDescriptor, kernelType, cultureInfo);
         // The label and the value are joined with a space, and empty parts are skipped. For
         // example, ("Volume", null) gives "Volume".
-        d1 = new[] { d1, d2 }.JoinNonEmpty(" ");
-        var description = JoinDetails(data1, d1, cultureInfo);
-        return description;
+        var storageDescription = new[] { label, value }.JoinNonEmpty(" ");
+        return JoinDetails(baseDescription, storageDescription, cultureInfo);
     }
 
     /// <summary>
@@ -62,8 +61,7 @@ public static class Log9EntryFormatter
         // The fragments are joined with a localized separator. If every fragment is null, the
         // result is empty and JoinTexts returns the base text alone.
         var descriptions = string.Join(LocalizedResource.GetLocalizedString(() => Log9EntryLocales.JoinMany, cultureInfo), tsmText.WhereNonNull());
-        var description = JoinTexts(text, descriptions, cultureInfo);
-        return description;
+        return JoinTexts(text, descriptions, cultureInfo);
     }
 
     /// <summary>
@@ -84,8 +82,7 @@ public static class Log9EntryFormatter
         if (textFields.Length == 1)
             return baseText;
         var details = GetBaseDescription(detailsValue.Value, cultureInfo, kind);
-        var fieldText = string.Join("", textFields.SelectIndex((field, i) => i % 2 == 0 ? field : details));
-        return fieldText;
+        return string.Join("", textFields.SelectIndex((field, i) => i % 2 == 0 ? field : details));
     }
 
     private static string JoinDetails(string text, string details, CultureInfo cultureInfo)
