@@ -48,4 +48,16 @@ public class PosixFileSystemTests : IDisposable
         var fs = UnifiedFileSystem9.Local;
         Assert.Throws<FileSystem9EntryNotFoundException>(() => fs.Open(EntryPath.FromUnix(folder) / "missing.txt"));
     }
+
+    [Fact]
+    public void MovingWithOverwriteReplacesTheTarget()
+    {
+        File.WriteAllText(Path.Combine(folder, "a.txt"), "new");
+        File.WriteAllText(Path.Combine(folder, "b.txt"), "old");
+        var fs = UnifiedFileSystem9.Local;
+        var root = EntryPath.FromUnix(folder);
+        fs.Move(root / "a.txt", root / "b.txt", EntryMoveOptions.Overwrite);
+        Assert.False(File.Exists(Path.Combine(folder, "a.txt")));
+        Assert.Equal("new", File.ReadAllText(Path.Combine(folder, "b.txt")));
+    }
 }

@@ -156,10 +156,10 @@ namespace GalrozaOne.Unix.IO.FS9
             // The target needs Delete access only when it may be replaced. Otherwise no access is
             // requested on it.
             var posixTargetFile = GetPosixEntry(targetPath, overWrite ? EntryAccess.Delete : EntryAccess.None, transactionSource, identitySource);
-            // With Overwrite the rename uses RENAME_EXCHANGE, which swaps the two entries. Without
+            // With Overwrite a plain rename replaces the target, or creates it when absent. Without
             // it, RENAME_NOREPLACE makes the rename fail when the target already exists. Failure
             // comes back as false, not as an exception.
-            var errno = posixSourceFile.Rename(posixTargetFile, overWrite ? RenameFlags.RENAME_EXCHANGE : RenameFlags.RENAME_NOREPLACE);
+            var errno = posixSourceFile.Rename(posixTargetFile, overWrite ? RenameFlags.None : RenameFlags.RENAME_NOREPLACE);
             return errno == 0;
         }
 
