@@ -26,4 +26,17 @@ public class TarFileSystemTests
         using var text = new StreamReader(reader.Open(EntryPath.Relative("dir", "a.txt")));
         Assert.Equal("first", text.ReadToEnd());
     }
+
+    [Fact]
+    public void ATarWrittenUnderACatalogNameKeepsItsFolders()
+    {
+        var archive = new MemoryStream();
+        using (var writer = new TarFileSystem9(archive, null, "storage", ownsStream: false))
+        using (var stream = writer.Create(EntryPath.Relative("dir", "list.txt")))
+            stream.Write("first"u8);
+
+        archive.Position = 0;
+        using var reader = new TarFileSystem9(archive, ownsStream: false);
+        Assert.Equal(new[] { "dir" }, reader.GetChildren(EntryPath.Relative()).Select(p => p.Name));
+    }
 }

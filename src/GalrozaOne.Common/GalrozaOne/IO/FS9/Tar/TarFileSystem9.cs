@@ -79,13 +79,13 @@ public class TarFileSystem9 : FileSystem9<TarEntry>, IAuditFileSystem9
         CatalogEntryNameBase = $"{catalogEntryNameBase ?? nameof(TarFileSystem9)}.{GetHashCode():x8}";
 
         entryCatalog = FileSystem9CatalogUtility.CreateCatalog<CatalogTarEntry>(this);
-        // With a base name given, its first character becomes the only separator used to split and
-        // join tar paths. With no base name, both platform separators are accepted when reading,
-        // and the first is used when writing.
+        // With a base name given, tar's own '/' is the only separator used to split and join tar
+        // paths. With no base name, both platform separators are accepted when reading, and the
+        // first is used when writing.
         if (catalogEntryNameBase is null)
             TarPathSeparator = new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
         else
-            TarPathSeparator = new char[] { catalogEntryNameBase[0] };
+            TarPathSeparator = new char[] { '/' };
 
         // catalog builder...
         Task.Run(() => LoadInitialCatalog(!tarStream.CanSeek));
