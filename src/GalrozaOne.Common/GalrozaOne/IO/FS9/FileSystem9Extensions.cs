@@ -754,10 +754,9 @@ public static class FileSystem9Extensions
             if (options.HasAny(EntryMoveOptions.Truncate))
                 copyOptions |= EntryCopyOptions.Truncate;
             // Copy first and remove after, so the source is gone only once the copy has finished.
-            // The copy's result is not checked, so a copy that returns false still leads to the
-            // removal.
-            Copy(sourceFileSystem, sourcePath, null, targetFileSystem, targetPath, null, copyOptions, null, transactionSource, identitySource);
-            Remove(sourceFileSystem, sourcePath, options.HasAny(EntryMoveOptions.DoNotTrack) ? EntryAccess.DoNotTrack : EntryAccess.None, true, transactionSource, identitySource);
+            // A copy that returns false keeps the source.
+            if (Copy(sourceFileSystem, sourcePath, null, targetFileSystem, targetPath, null, copyOptions, null, transactionSource, identitySource))
+                Remove(sourceFileSystem, sourcePath, options.HasAny(EntryMoveOptions.DoNotTrack) ? EntryAccess.DoNotTrack : EntryAccess.None, true, transactionSource, identitySource);
         }
     }
 
