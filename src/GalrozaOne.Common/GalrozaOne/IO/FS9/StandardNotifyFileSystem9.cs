@@ -209,11 +209,11 @@ public partial class StandardNotifyFileSystem9 : INotifyFileSystem9, IAutoDispos
         global::GalrozaOne.Log.Log9.WriteDebug(message);
         while (true)
         {
-            // Blocks until StartSender signals; the signal is reset only after the queue has been
-            // drained.
+            // Blocks until StartSender signals; the signal is reset before the queue is drained, so
+            // a change queued meanwhile signals again.
             senderSignal?.Wait();
-            SendPending();
             senderSignal?.Reset();
+            SendPending();
         }
     }
 
