@@ -37,4 +37,14 @@ public class CrondirSchedulerTests : IDisposable
         Assert.False(provider.Owns(task));
         Assert.False(File.Exists(file) && File.ReadAllText(file).Contains("/opt/galroza/updater"));
     }
+
+    [Fact]
+    public void ALineWithAListOfMinutesAndARangeOfHoursGivesATaskForEach()
+    {
+        File.WriteAllLines(Path.Combine(folder, "galroza-backup"), new[] { "0,30 8-9 * * mon root /opt/galroza/agent --backup" });
+
+        var starts = new TemporaryCrondir(folder).GetTasks().Select(t => t.StartHourOfDay).OrderBy(t => t);
+
+        Assert.Equal(new[] { new TimeSpan(8, 0, 0), new TimeSpan(8, 30, 0), new TimeSpan(9, 0, 0), new TimeSpan(9, 30, 0) }, starts);
+    }
 }

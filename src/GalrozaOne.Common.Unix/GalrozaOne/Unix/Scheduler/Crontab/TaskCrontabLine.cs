@@ -141,7 +141,7 @@ namespace GalrozaOne.Unix.Scheduler.Crontab
             }
 
             // don't know what to do with * in the hour of day
-            // and we only accept numeric minutes
+            // and we only accept numeric minutes and hours, single or in lists and ranges
             if (!IsNumeric(hr) || !IsNumeric(mn))
             {
                 return null;
@@ -182,7 +182,7 @@ namespace GalrozaOne.Unix.Scheduler.Crontab
 
         static private bool IsNumeric(string s)
         {
-            return int.TryParse(s, out _);
+            return int.TryParse(s, out _) || s.Split(',', '-').All(p => int.TryParse(p, out _));
         }
 
         static private CrontabScheduledTask ApplyHour(CrontabScheduledTask s, int x)
