@@ -89,6 +89,22 @@ public class FragmentStorageTests : IDisposable
     }
 
     [Fact]
+    public void AnAfternoonPurgeWaitsForItsHour()
+    {
+        Sub("storage");
+        var path = EntryPath.Relative("old.bin");
+        var version = new DateTime(2026, 3, 2, 8, 0, 0, DateTimeKind.Utc);
+        var storage = OpenStorage(Key);
+        using (var stream = storage.Create(path, version))
+            stream.Write(RandomBytes(500, 4));
+        var purge = (IPurgeFileSystem9)storage;
+        purge.Purge(new[] { new AnyVersion(path, version) }, new DateTime(2026, 3, 2, 15, 0, 0));
+
+        Assert.Equal(0, purge.ProcessPendingPurges(new DateTime(2026, 3, 2, 9, 0, 0)));
+        Assert.True(purge.ProcessPendingPurges(new DateTime(2026, 3, 2, 16, 0, 0)) > 0);
+    }
+
+    [Fact]
     public void AStoreFileNameWithoutAVersionParsesAsNoVersion()
     {
         // a name without a dot, as the store's "parameters" file beside the root entries

@@ -342,7 +342,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
             // The date goes into the script file name so that pending purges can be filtered by
             // date without opening the file. Scripts with no date get an empty part, which gives
             // "purge--{guid}.v2".
-            var fileName = purgeDate == null ? "" : purgeDate.Value.ToString("yyyyMMddhhmmss");
+            var fileName = purgeDate == null ? "" : purgeDate.Value.ToString("yyyyMMddHHmmss");
             // The GUID keeps names unique when several scripts share the same purge date.
             var scriptFileName = $"purge-{fileName}-{Guid.NewGuid():n}.v2";
 
@@ -527,7 +527,7 @@ namespace GalrozaOne.Backup.Storage.IO.FS9.Fragment
                 DateTime fileDate;
                 if (string.IsNullOrEmpty(jsonDate))
                     fileDate = default;
-                else if (!DateTime.TryParseExact(jsonDate, "yyyyMMddhhmmss", null, System.Globalization.DateTimeStyles.None, out fileDate))
+                else if (!DateTime.TryParseExact(jsonDate, "yyyyMMddHHmmss", null, System.Globalization.DateTimeStyles.None, out fileDate))
                 {
                     Log9.WriteError($"Unable to parse date '{jsonDate}' in file {filteredFile}");
                     continue;
