@@ -118,7 +118,9 @@ public partial class FragmentFileSystem9 : FileSystem9<FragmentEntry>, IServiceP
         if (fragmentEntry != null)
             return fragmentEntry;
         var parentDirectoryEntry = GetOrCreateDirectoryEntry(entryPath.GetParent(), false, transactionSource, identitySource);
-        return FindChildEntry(parentDirectoryEntry!, entryPath.Name, transactionSource, identitySource);
+        if (parentDirectoryEntry == null)
+            return null;
+        return FindChildEntry(parentDirectoryEntry, entryPath.Name, transactionSource, identitySource);
     }
 
     /// <summary>
