@@ -101,10 +101,11 @@ namespace GalrozaOne.Serialization
         {
             try
             {
-                // The instance is created before reading, even through non-public constructors,
-                // and the reader then fills it in place. The type therefore needs a parameterless
-                // constructor.
-                var item = Activator.CreateInstance(itemType, nonPublic: true);
+                // The instance is created before reading, by a CreateInstance handler if one sets it,
+                // else even through non-public constructors, and the reader then fills it in place.
+                // Without a handler the type therefore needs a parameterless constructor.
+                var args = CreateInstance.Raise(this, new CreateInstanceEventArgs(itemType));
+                var item = args.InstanceSet ? args.Instance : Activator.CreateInstance(itemType, nonPublic: true);
                 DeserializeItem(inputStream, item, itemType);
                 return item;
             }
