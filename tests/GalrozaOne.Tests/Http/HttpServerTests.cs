@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Text;
 using GalrozaOne.Http;
 using GalrozaOne.Http.Net.Tcp;
+using GalrozaOne.Http.Security;
 using Xunit;
 
 namespace GalrozaOne.Tests.Http;
@@ -19,6 +20,16 @@ public class HttpServerTests
             response.ContentStream.Write(Encoding.UTF8.GetBytes("echo " + request.Method));
             return response;
         }
+
+        public void Dispose() { }
+    }
+
+    private sealed class UserHandler : IHttpRequestHandler, IAccountGetPasswordAuthentication
+    {
+        public string GetPassword(string login) => login == "user" ? "pw" : null!;
+
+        public HttpResponse? ProcessRequest(HttpRequest request, HttpRequestContext context)
+            => new(context.AuthenticatedUserName == "user" ? HttpStatusCode.OK : HttpStatusCode.Unauthorized, request.HttpVersion);
 
         public void Dispose() { }
     }
@@ -44,6 +55,33 @@ public class HttpServerTests
             Assert.Equal("echo GET", await client.GetStringAsync($"http://127.0.0.1:{server.Port}/echo"));
             var missing = await client.GetAsync($"http://127.0.0.1:{server.Port}/other");
             Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
+        }
+        finally
+        {
+            server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The digest client gets in with its own Authorization header; that header, sent again for another path, does not.
+    /// </summary>
+    [Fact]
+    public void ADigestAuthorizationHoldsOnlyForThePathItWasMadeFor()
+    {
+        var handler = new UserHandler();
+        var server = new HttpServer { Port = FreePort() };
+        server.Modules.Add(new DigestHttpServerAuthenticationModule(handler, "realm"));
+        server.Start(new TcpSocketListener(port: server.Port, ipv4: true, ipv6: false));
+        server.RegisterHandler(handler);
+        try
+        {
+            using var client = new GalrozaOne.Http.HttpClient(null, null, HttpModule.DefaultAnd(new DigestClientAuthenticationModule(new NetworkCredential("user", "pw"))));
+            using var request = new HttpRequest(new Uri($"http://127.0.0.1:{server.Port}/a b?c=1"));
+            using (var response = client.SendRequest(request))
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            using var other = new HttpRequest(new Uri($"http://127.0.0.1:{server.Port}/other")).WithHeader("Authorization", request.GetHeader("Authorization"));
+            using (var response = new GalrozaOne.Http.HttpClient().SendRequest(other))
+                Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
         }
         finally
         {

@@ -95,7 +95,7 @@ public class DigestHttpServerAuthenticationModule : HttpServerAuthenticationModu
         // value[0] is the scheme and value[1] the parameters; other schemes are left for other
         // modules.
         if (!StringExtensions.EqualsIgnoreCase(value[0], Digest)) return null;
-        return Authorize(value[1], httpRequest.Method, out staleNonce);
+        return Authorize(value[1], httpRequest.Method, httpRequest.AbsolutePathAndQuery, out staleNonce);
     }
 
     /// <summary>
@@ -103,14 +103,15 @@ public class DigestHttpServerAuthenticationModule : HttpServerAuthenticationModu
     /// </summary>
     /// <param name="authorizationString">The authorization string.</param>
     /// <param name="httpVerb">The HTTP verb.</param>
+    /// <param name="requestPathAndQuery">The request's own path and query (unescaped), which the uri field must name.</param>
     /// <param name="staleNonce">if set to <c>true</c> [stale nonce].</param>
     /// <returns></returns>
-    public string? Authorize(string authorizationString, string httpVerb, out bool staleNonce)
+    public string? Authorize(string authorizationString, string httpVerb, string requestPathAndQuery, out bool staleNonce)
     {
         staleNonce = false;
         // first try with UTF-8, and retry with ISO-8859-1 (cf 3.2.2.5)
-        return Authorize(authorizationString, httpVerb, ref staleNonce, Encoding.UTF8) ??
-            Authorize(authorizationString, httpVerb, ref staleNonce, GetEncodingIso8859());
+        return Authorize(authorizationString, httpVerb, requestPathAndQuery, ref staleNonce, Encoding.UTF8) ??
+            Authorize(authorizationString, httpVerb, requestPathAndQuery, ref staleNonce, GetEncodingIso8859());
     }
 
     /// <summary>
@@ -118,10 +119,11 @@ public class DigestHttpServerAuthenticationModule : HttpServerAuthenticationModu
     /// </summary>
     /// <param name="authorizationString">The authorization string.</param>
     /// <param name="httpVerb">The HTTP verb.</param>
+    /// <param name="requestPathAndQuery">The request's own path and query (unescaped).</param>
     /// <param name="staleNonce">if set to <c>true</c> [stale nonce].</param>
     /// <param name="encoding">The encoding.</param>
     /// <returns></returns>
-    private string? Authorize(string? authorizationString, string? httpVerb, ref bool staleNonce,
+    private string? Authorize(string? authorizationString, string? httpVerb, string requestPathAndQuery, ref bool staleNonce,
         Encoding? encoding)
     {
         // When no ISO-8859-1 encoding is available, the fallback attempt quietly yields null.
@@ -147,6 +149,10 @@ public class DigestHttpServerAuthenticationModule : HttpServerAuthenticationModu
         if (passwordHashMd5Bytes == null)
             return null;
         var passwordHashMd5 = DigestAuthentication.ToHexString(passwordHashMd5Bytes);
+        // The uri field must name this request's own target (cf 3.2.2.5), so a header made for
+        // one resource authenticates no other.
+        if (Uri.UnescapeDataString(authorizationDictionary["uri"]) != requestPathAndQuery)
+            return null;
         var uriHashMd5 = DigestAuthentication.GetHexMD5Hash(httpVerb + ":" + authorizationDictionary["uri"], encoding);
         var nonce = authorizationDictionary["nonce"];
         string responseData;
