@@ -172,6 +172,11 @@ sealed class MacSystemProxyProvider : ISystemProxyProvider
             return null;
             
         var proxyAndPort = finding[(finding.IndexOf(proxyType, StringComparison.Ordinal) + proxyType.Length + 1)..];
+        // scutil gives the port on a line of its own ("HTTPPort : 3128" beside "HTTPProxy : host")
+        var portType = proxyType.Replace("Proxy", "Port");
+        var portFinding = pieces.Find(s => s.Contains(portType));
+        if (portFinding != null)
+            proxyAndPort += ":" + portFinding[(portFinding.IndexOf(portType, StringComparison.Ordinal) + portType.Length + 1)..];
         return new($"{protocol}://{proxyAndPort}");
     }
 }

@@ -10,6 +10,7 @@ using GalrozaOne.Log;
 using GalrozaOne.MacOs.IO.FS9;
 using GalrozaOne.MacOs.Scheduler;
 using GalrozaOne.MetaAssembly.One;
+using GalrozaOne.Net.Proxy;
 using GalrozaOne.Reflection;
 using GalrozaOne.Scheduler;
 using Xunit;
@@ -66,6 +67,41 @@ public class MacFileSystemTests
         {
             Directory.Delete(home, true);
         }
+    }
+
+    /// <summary>
+    /// On macOS the system proxy comes from <c>scutil --proxy</c> (here a stand-in on PATH), which gives the port on a
+    /// line of its own: the proxy's URI keeps it.
+    /// </summary>
+    [Fact]
+    public void OnMacOsTheSystemProxyKeepsItsPort()
+    {
+        var home = Directory.CreateTempSubdirectory("galroza-macos-").FullName;
+        try
+        {
+            var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Tests", home, $"{typeof(MacFileSystemTests).FullName}.{nameof(ProxyOfMacOs)}");
+            startInfo.RedirectStandardError = true;
+            using var process = System.Diagnostics.Process.Start(startInfo)!;
+            var error = process.StandardError.ReadToEndAsync();
+            process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(120_000));
+            Assert.True(process.ExitCode == 0, error.Result);
+        }
+        finally
+        {
+            Directory.Delete(home, true);
+        }
+    }
+
+    private static void ProxyOfMacOs()
+    {
+        typeof(PlatformProvider).GetField("_platform", BindingFlags.Static | BindingFlags.NonPublic)!
+            .SetValue(null, (OSKernelType.MacOS, OSDistributionType.Default));
+        var bin = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME")!, "scutil-bin")).FullName;
+        File.WriteAllText(Path.Combine(bin, "scutil"), "#!/bin/sh\nprintf '<dictionary> {\\n  HTTPEnable : 1\\n  HTTPPort : 3128\\n  HTTPProxy : proxy.example\\n}\\n'\n");
+        File.SetUnixFileMode(Path.Combine(bin, "scutil"), (UnixFileMode)0x1ED);
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+        Assert.Equal("http=http://proxy.example:3128/", PlatformProvider.GetImplementation<ISystemProxyProvider>().GetDirectProxyUrl().ProxyList);
     }
 
     private static void LoggerAndSchedulerOfMacOs()
