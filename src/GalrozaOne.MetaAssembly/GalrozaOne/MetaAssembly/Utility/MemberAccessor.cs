@@ -337,7 +337,7 @@ public partial class MemberAccessor
     /// <param name="type">The type.</param>
     /// <param name="bindingFlags">The binding flags.</param>
     /// <returns></returns>
-    public static IDictionary<string, MemberAccessor> CollectByName<TAttribute>(Type type, BindingFlags bindingFlags = BindingFlags.Default)
+    public static IDictionary<string, MemberAccessor> CollectByName<TAttribute>(Type type, BindingFlags bindingFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
         where TAttribute : Attribute, INamingAttribute => Collect<string>(type, o => GetName(o, typeof(TAttribute)), bindingFlags);
 
     /// <summary>
