@@ -98,7 +98,12 @@ public class SwapMemoryCache<TKey, TValue> : ICache<TKey, TValue>, IDisposable, 
     /// </summary>
     /// <param name="key">The key.</param>
     /// <param name="value">The value.</param>
-    public void Set(TKey key, TValue value) => memoryCache.Set(key, value);
+    public void Set(TKey key, TValue value)
+    {
+        // A copy swapped out earlier is dropped first, so the key stays in one level only.
+        externalCache.Remove(key);
+        memoryCache.Set(key, value);
+    }
 
     public TValue Get(TKey key, Func<TKey, TValue> getValue) => this.GetOrAdd(key, getValue);
 
