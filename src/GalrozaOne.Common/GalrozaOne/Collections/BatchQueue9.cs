@@ -102,9 +102,9 @@ public class BatchQueue9<TItem> : IAutoDisposable, IDisposable
     {
         lock (queueLock)
         {
+            this.pushingQueue.Enqueue(item);
             // Raised inside the lock, so handlers run while it is held.
             Pushed.Raise(this);
-            this.pushingQueue.Enqueue(item);
             // if there are not enough items, return
             if (this.pushingQueue.Count < batchSize)
                 return;
