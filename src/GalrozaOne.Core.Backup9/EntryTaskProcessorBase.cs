@@ -504,8 +504,8 @@ private (Event9TransferMode? TransferMode, Log9Level? LogLevel, IOEvent IOEvent,
         return (null, null, default(IOEvent), false);
     aggregate.Commit();
     // The sizes come from the audit scope over the target file system. They cover everything
-    // written during this entry's scope.
-    return (transferMode, logLevel, auditScope.GlobalWritten, hadFork);
+    // this entry's fiber wrote during its scope.
+    return (transferMode, logLevel, auditScope.FiberLocalWritten, hadFork);
 }
 
 private void Purge(RetentionPlan? retentionPlan, IReadOnlyCollection<RetentionRule> rules, IFileSystem9 fileSystem, EntryVersionEvent? versionEvent, EntryPath path, ICollection<EntryVersionEvent>? versions,

@@ -18,6 +18,7 @@ public class AuditScope : IAutoDisposable
     private readonly int fiberID;
     private readonly string readID;
     private readonly string writeID;
+    private readonly object globalLock = new();
 
     /// <summary>
     /// A null file system is accepted; the scope then subscribes to nothing and all counters stay
@@ -37,7 +38,8 @@ public class AuditScope : IAutoDisposable
             fileSystem.DataWritten += OnDataWritten;
         }
 
-        // Only events raised from the fiber that created the scope are counted and re-raised.
+        // Only events raised from the fiber that created the scope are counted fiber-locally and
+        // re-raised.
         fiberID = Fiber.Current.ID;
     }
 
@@ -113,10 +115,11 @@ public class AuditScope : IAutoDisposable
     /// <param name="e">The <see cref="IOEventArgs"/> instance containing the event data.</param>
     private void OnDataWritten(object? sender, IOEventArgs e)
     {
-        // Events from other fibers are ignored, so the global totals also cover only the owning
-        // fiber.
+        // The global totals count every fiber; the fiber-local ones and the listeners only the
+        // owning fiber.
+        lock (globalLock)
+            GlobalWritten += e.IOEvent;
         if (e.FiberID != fiberID) return;
-        GlobalWritten += e.IOEvent;
         FiberLocalWritten += e.IOEvent;
         // Listeners are notified after both counters are updated, so they observe the new totals.
         DataWritten.Raise(sender, e);
@@ -134,8 +137,9 @@ public class AuditScope : IAutoDisposable
     /// <param name="e">The <see cref="IOEventArgs"/> instance containing the event data.</param>
     private void OnDataRead(object? sender, IOEventArgs e)
     {
+        lock (globalLock)
+            GlobalRead += e.IOEvent;
         if (e.FiberID != fiberID) return;
-        GlobalRead += e.IOEvent;
         FiberLocalRead += e.IOEvent;
         DataRead.Raise(sender, e);
     }
