@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using GalrozaOne.Log;
+using GalrozaOne.MrAdvice.Advice;
 using Xunit;
 
 namespace GalrozaOne.Tests.Common;
@@ -48,5 +49,25 @@ public class Log9Tests
         Assert.NotNull(context);
         Assert.Equal(".ctor", context!.MethodName);
         Assert.Equal(typeof(LoggingConstructor).FullName, context.ClassName);
+    }
+
+    public interface IErrorWriter
+    {
+        void WriteError();
+    }
+
+    private sealed class ErrorWriter : IErrorWriter
+    {
+        public void WriteError() => Log9.WriteError("not a failure");
+    }
+
+    [Fact]
+    public void AnErrorLoggedUnderReclassifyLog9LevelIsWrittenAsAWarning()
+    {
+        var writer = new CollectingWriter(Log9Level.Information);
+        using (Log9WriterScope.Create(writer))
+            new ReclassifyLog9Level().Handle<IErrorWriter>(new ErrorWriter(), null).WriteError();
+
+        Assert.Equal(Log9Level.Warning, Assert.Single(writer.Entries).Level);
     }
 }

@@ -34,7 +34,9 @@ public class ReclassifyLog9Level : Attribute, IMethodAdvice
 
     private Log9Entry ReclassifyErrorAsWarning(Log9Entry entry)
     {
-        // Only FailureAsError is applied here, and nothing else in this method changes the entry.
+        // Errors become warnings first, so that a failure turned into an error stays one.
+        if (entry.Level == Log9Level.Error)
+            entry = new Log9Entry(entry.Event, Log9Level.Warning, entry.Kind, entry.Group, entry.Values, entry.Time);
         if (FailureAsError)
             entry = entry.FailureAsError();
         return entry;
