@@ -6,6 +6,7 @@ using System.Text;
 using System.Globalization;
 using GalrozaOne.Agent.Configuration;
 using GalrozaOne.Backup.Core.Report;
+using GalrozaOne.Backup.Core.Report.Model;
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Core.Configuration.Stack;
 using GalrozaOne.Core.Objects.Report;
@@ -14,6 +15,7 @@ using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects;
 using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.Core.Values;
 using GalrozaOne.Core.Security.Keyrings;
 using GalrozaOne.Log;
 using GalrozaOne.Log.Descriptors;
@@ -156,5 +158,19 @@ public class ReportTests : IDisposable
         Assert.Contains("account was locked", mail);
         Assert.Contains("sessionId=session-failed", mail);
         Assert.Contains("\"Name\": \"Session report.xlsx\"", mail);
+    }
+
+    [Fact]
+    public void ASessionThatStartsWithARestoreIsAmongTheTransfers()
+    {
+        var start = CoreEvent9.TransferAssessmentStartRestore.GetLog9Entry().WithTime(DateTimeOffset.Now - 2.Hours())
+            .WithGroup(new Log9Group("session-restore")).WithValue(GalrozaOne.Core.ValueInstance.Account, new AccountNameValue(name));
+
+        using var client = PrilanixApi9Client.Create(account, nodes, parameters);
+        var states = client.AsService<IAdministrationPrilanixApi9>().GetStatus(RequestedAccountRelation.Self, name);
+
+        var transfer = Assert.Single(Transfer.Get(new ReportData(entries: new[] { start }, accountsStates: states)));
+
+        Assert.Equal(name, transfer.AccountName);
     }
 }

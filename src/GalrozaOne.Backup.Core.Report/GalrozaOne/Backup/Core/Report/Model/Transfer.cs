@@ -75,7 +75,7 @@ public class Transfer : IAccountModel
                     ((AnyValue<AccountName>)Account.TryGet(a)).Value
         )))
         {
-            var startEntry = group.OfType(CoreEvent9.TransferAssessmentStartBackup).FirstOrDefault();
+            var startEntry = group.OfType(CoreEvent9.TransferAssessmentStartBackup, CoreEvent9.TransferAssessmentStartRestore).FirstOrDefault();
             // A group with no start entry yields no session, even if it has end or metrics
             // entries.
             if (startEntry is null) continue;
