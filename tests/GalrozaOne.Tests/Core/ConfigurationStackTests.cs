@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using GalrozaOne.Agent.Configuration;
+using GalrozaOne.Core.Backup.Rotation;
 using GalrozaOne.Core.Configuration;
 using GalrozaOne.Core.Configuration.Stack;
 using GalrozaOne.IO.FS9;
@@ -71,5 +72,17 @@ public class ConfigurationStackTests
 
         Assert.Null(root.TryGetChild("localhost"));
         Assert.True(root.TryGetChild("nas")!.FollowSymlinks?.Value);
+    }
+
+    [Fact]
+    public void RemovingAPathDropsItsRetentionRules()
+    {
+        var nas = EntryPath.Absolute("nas");
+        var written = new ConfigurationNodeRetention(nas, RetentionRule.RemoveAfterDays(3).KeepNone()).ToLiteralParameter();
+        var configuration = new AgentConfiguration(Stack("Configuration.Node.Retention=" + written + "\n"));
+
+        configuration.Remove(nas);
+
+        Assert.Empty(configuration.Retention);
     }
 }

@@ -291,8 +291,15 @@ public partial class AgentConfiguration : AgentBootConfiguration,
 	private void RemoveSecurityForPath(EntryPath path)
 		=> GetSecurity().Value!.Remove(i => i.Key == path);
 
+	/// <summary>
+	/// The stored rules are read as a new set each time, so the set is written back once rules are removed from it.
+	/// </summary>
 	private void RemoveRetentionForPath(EntryPath path)
-		=> GetRetention().Value.ToList().RemoveAll(i => i.Path == path.StringValue);
+	{
+		var retention = GetRetention().Value;
+		if (retention.Remove(i => i.Path == path.StringValue) > 0)
+			Retention = retention;
+	}
 
 	private void RemoveFollowSymlinksForPath(EntryPath path)
 		=> GetFollowSymlinks().Value.Remove(i => i.Key == path);

@@ -221,9 +221,9 @@ namespace GalrozaOne.Agent.Configuration
         /// </summary>
         private static readonly string[] retentionKeys = new[] { "Configuration.Node.Retention", "Configuration.Node.Rotation", "Configuration.Rotation.Rules" };
         /// <summary>
-        /// <see cref="RetentionDefault"/>
+        /// <see cref="RetentionDefault"/>: a new empty set each time, as what is read is changed and written back
         /// </summary>
-        public static readonly ConfigurationGroupedSets<ConfigurationNodePath, ConfigurationNodeRetention> RetentionDefault = ConfigurationNodeRetention.Default;
+        public static ConfigurationGroupedSets<ConfigurationNodePath, ConfigurationNodeRetention> RetentionDefault => ConfigurationNodeRetention.Default;
         /// <summary>
         /// Configuration keys of <see cref="SmartRestoreCheckFindValidNeighborVersions"/>
         /// </summary>
