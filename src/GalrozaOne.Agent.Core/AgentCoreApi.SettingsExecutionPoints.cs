@@ -81,22 +81,26 @@ internal sealed partial class AgentCoreApi : CoreApi9, IAgentCoreApi9, ICoreApi9
     private void SetRetentionSteps(EntryPath path, RetentionStep[] stepsOrNullable, string backupSetName)
     {
         var agentConfiguration = GetAgentConfigurationFor(backupSetName);
+        // The rules are read as a new set, changed, and written back as a whole.
+        var retention = agentConfiguration.Retention;
         // A null array removes the retention key for the path altogether, which differs from an
         // empty array.
         if (stepsOrNullable == null)
         {
-            agentConfiguration.Retention.RemoveKey(path);
+            retention.RemoveKey(path);
+            agentConfiguration.Retention = retention;
             return;
         }
         // Steps for the path are replaced, not merged: the current list is cleared before the new
         // steps are added.
-        agentConfiguration.Retention[path].Clear();
+        retention[path].Clear();
         foreach (var step in stepsOrNullable)
-            agentConfiguration.Retention.Add(new(path, ToRetentionRule(step)));
+            retention.Add(new(path, ToRetentionRule(step)));
         // An empty array stores one entry with a null rule, so the path keeps an explicit "no
         // steps" entry instead of having its key removed as with null.
         if (stepsOrNullable.Length == 0)
-            agentConfiguration.Retention.Add(new(path, null));
+            retention.Add(new(path, null));
+        agentConfiguration.Retention = retention;
     }
 
     [ExecutionPoint]

@@ -203,6 +203,16 @@ public class AgentTests : IDisposable
     }
 
     [Fact]
+    public void RetentionSetForAPathIsWrittenToTheAgentsConfiguration()
+    {
+        StartAgent(StartServerWithCustomer());
+        Send(20, "POST", "/setup", "username=reseller%3Ecustomer&password=pw");
+        var authorization = "X-GalrozaOne-Authorized-Account: reseller-customer\r\n";
+        Assert.StartsWith("HTTP/1.1 20", Send(41, "PUT", $"/c9/configuration/retention/localhost/file{home}", "[{\"AfterHours\":72}]", "application/json", authorization));
+        Assert.Contains("remove after 3 days keep none", File.ReadAllText(Path.Combine(home, "config", "galroza.one", "Agent.conf")));
+    }
+
+    [Fact]
     public void TheAgentsConfigurationIsMirroredWithItsFileInTheAccountsKeyrings()
     {
         // the stand-in holds the customer as the server holds an account made with a password (keyrings included)
