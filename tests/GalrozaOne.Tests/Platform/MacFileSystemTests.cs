@@ -19,6 +19,27 @@ namespace GalrozaOne.Tests.Platform;
 
 public class MacFileSystemTests
 {
+    /// <summary>Runs this class's <paramref name="method"/> apart (as nobody, HOME and TMPDIR in a temp folder); gives its output.</summary>
+    private static string RunApart(string method)
+    {
+        var home = Directory.CreateTempSubdirectory("galroza-macos-").FullName;
+        try
+        {
+            var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Tests", home, $"{typeof(MacFileSystemTests).FullName}.{method}");
+            startInfo.RedirectStandardError = true;
+            using var process = System.Diagnostics.Process.Start(startInfo)!;
+            var error = process.StandardError.ReadToEndAsync();
+            var output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(120_000));
+            Assert.True(process.ExitCode == 0, error.Result);
+            return output;
+        }
+        finally
+        {
+            Directory.Delete(home, true);
+        }
+    }
+
     /// <summary>
     /// Runs <see cref="LocalFileSystemOfMacOs"/> apart (as nobody, HOME and TMPDIR in a temp folder): its platform
     /// module must not be loaded into the test run.
@@ -26,22 +47,7 @@ public class MacFileSystemTests
     [Fact]
     public void TheMacOsModuleServesTheLocalFileSystemAndItsSpecialFolders()
     {
-        var home = Directory.CreateTempSubdirectory("galroza-macos-").FullName;
-        try
-        {
-            var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Tests", home, $"{typeof(MacFileSystemTests).FullName}.{nameof(LocalFileSystemOfMacOs)}");
-            startInfo.RedirectStandardError = true;
-            using var process = System.Diagnostics.Process.Start(startInfo)!;
-            var error = process.StandardError.ReadToEndAsync();
-            var output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(120_000));
-            Assert.True(process.ExitCode == 0, error.Result);
-            Assert.EndsWith("\na.txt|sub:hello", output);
-        }
-        finally
-        {
-            Directory.Delete(home, true);
-        }
+        Assert.EndsWith("\na.txt|sub:hello", RunApart(nameof(LocalFileSystemOfMacOs)));
     }
 
     /// <summary>
@@ -52,21 +58,7 @@ public class MacFileSystemTests
     [Fact]
     public void OnMacOsTheUnixModuleGivesTheSystemLoggerAndTheScheduler()
     {
-        var home = Directory.CreateTempSubdirectory("galroza-macos-").FullName;
-        try
-        {
-            var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Tests", home, $"{typeof(MacFileSystemTests).FullName}.{nameof(LoggerAndSchedulerOfMacOs)}");
-            startInfo.RedirectStandardError = true;
-            using var process = System.Diagnostics.Process.Start(startInfo)!;
-            var error = process.StandardError.ReadToEndAsync();
-            process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(120_000));
-            Assert.True(process.ExitCode == 0, error.Result);
-        }
-        finally
-        {
-            Directory.Delete(home, true);
-        }
+        RunApart(nameof(LoggerAndSchedulerOfMacOs));
     }
 
     /// <summary>
@@ -76,21 +68,7 @@ public class MacFileSystemTests
     [Fact]
     public void OnMacOsTheSystemProxyKeepsItsPort()
     {
-        var home = Directory.CreateTempSubdirectory("galroza-macos-").FullName;
-        try
-        {
-            var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Tests", home, $"{typeof(MacFileSystemTests).FullName}.{nameof(ProxyOfMacOs)}");
-            startInfo.RedirectStandardError = true;
-            using var process = System.Diagnostics.Process.Start(startInfo)!;
-            var error = process.StandardError.ReadToEndAsync();
-            process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(120_000));
-            Assert.True(process.ExitCode == 0, error.Result);
-        }
-        finally
-        {
-            Directory.Delete(home, true);
-        }
+        RunApart(nameof(ProxyOfMacOs));
     }
 
     private static void ProxyOfMacOs()
