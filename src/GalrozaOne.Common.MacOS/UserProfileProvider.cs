@@ -94,14 +94,14 @@ sealed class UserProfileProvider : IUserProfile
     
 
     /// <summary>
-    /// Gets all user profiles (parses "dscl -plist . -list /Users UniqueID")
+    /// Gets all user profiles (parses "dscl . -list /Users UniqueID")
     /// </summary>
     /// <returns>User profiles</returns>
     static IEnumerable<(string login, string uid)> GetAllUserProfile()
     {
         string output;
         
-        (int rc, output) = ProcessUtility.Run("dscl", (CommandLineArguments)"-plist  . -list /Users UniqueID");
+        (int rc, output) = ProcessUtility.Run("dscl", (CommandLineArguments)". -list /Users UniqueID");
         if (output == null)
         {
             Log9.WriteDebug($"dscl returned {rc}");
@@ -158,7 +158,7 @@ sealed class UserProfileProvider : IUserProfile
     {
         string output;
 
-        (int rc, output) = ProcessUtility.Run("dscl", (CommandLineArguments)"-plist  . -list /Groups PrimaryGroupID");
+        (int rc, output) = ProcessUtility.Run("dscl", (CommandLineArguments)". -list /Groups PrimaryGroupID");
         if (output == null)
         {
             Log9.WriteDebug($"dscl returned {rc}");

@@ -13,6 +13,7 @@ using GalrozaOne.MetaAssembly.One;
 using GalrozaOne.Net.Proxy;
 using GalrozaOne.Reflection;
 using GalrozaOne.Scheduler;
+using GalrozaOne.Security.User;
 using Xunit;
 
 namespace GalrozaOne.Tests.Platform;
@@ -69,6 +70,28 @@ public class MacFileSystemTests
     public void OnMacOsTheSystemProxyKeepsItsPort()
     {
         RunApart(nameof(ProxyOfMacOs));
+    }
+
+    /// <summary>
+    /// On macOS the local groups come from <c>dscl . -list /Groups PrimaryGroupID</c> (here a stand-in on PATH that, as
+    /// the tool does, gives XML when asked with <c>-plist</c>): each name and id pair of its listing is a group.
+    /// </summary>
+    [Fact]
+    public void OnMacOsTheLocalGroupsAreReadFromTheDirectoryListing()
+    {
+        RunApart(nameof(GroupsOfMacOs));
+    }
+
+    private static void GroupsOfMacOs()
+    {
+        typeof(PlatformProvider).GetField("_platform", BindingFlags.Static | BindingFlags.NonPublic)!
+            .SetValue(null, (OSKernelType.MacOS, OSDistributionType.Default));
+        var bin = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME")!, "dscl-bin")).FullName;
+        File.WriteAllText(Path.Combine(bin, "dscl"), "#!/bin/sh\n[ \"$1\" = -plist ] && exec echo '<?xml version=\"1.0\"?><plist version=\"1.0\"><array/></plist>'\nprintf '_www    70\\nstaff   20\\n'\n");
+        File.SetUnixFileMode(Path.Combine(bin, "dscl"), (UnixFileMode)0x1ED);
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+        var group = Assert.Single(UserProfile.GetAllGroups());
+        Assert.Equal(("staff", 20), (group.Name, group.Id));
     }
 
     private static void ProxyOfMacOs()
