@@ -184,12 +184,12 @@ namespace GalrozaOne.Utility
         /// <returns></returns>
         public static long LittleEndianToInt64(this byte[] bytes)
         {
-            // Each byte shifts the result left by 8 bits, so the first byte ends up most
-            // significant, e.g. { 0x01, 0x02 } gives 258; more than 8 bytes overflow without
+            // Each byte, from the last, shifts the result left by 8 bits, so the first byte ends up
+            // least significant, e.g. { 0x01, 0x02 } gives 513; more than 8 bytes overflow without
             // checking.
             long result = 0;
-            foreach (var b in bytes)
-                result = (result * 256) + b;
+            for (var index = bytes.Length - 1; index >= 0; index--)
+                result = (result * 256) + bytes[index];
             return result;
         }
 
