@@ -1,3 +1,4 @@
+using System.Xml.Linq;
 using GalrozaOne.Utility;
 using Xunit;
 
@@ -11,4 +12,9 @@ public class UtilityTests
         Assert.Equal(0x0201, new byte[] { 0x01, 0x02 }.LittleEndianToInt64());
     }
 
+    [Fact]
+    public void AnXmlEscapedTextIsReadBackWholeByAnXmlParser()
+    {
+        Assert.Equal("a=\tb", XElement.Parse($"<text>{StringEscaping.Xml.Escape("a=\tb")}</text>").Value);
+    }
 }

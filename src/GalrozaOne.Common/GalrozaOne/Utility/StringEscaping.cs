@@ -92,7 +92,7 @@ public class StringEscaping
                 {'\t', "t"},
             },
             escapeUnicodePrefix: "u");
-        // XML escaping writes named entities where one exists and uses &xHH; for other chars. It
+        // XML escaping writes named entities where one exists and uses &#xHH; for other chars. It
         // has no Unicode prefix, so chars above 0x7F are written as UTF-8 bytes.
         Xml = new StringEscaping(
             '&',
@@ -105,9 +105,9 @@ public class StringEscaping
                 {'\'', "apos;"},
                 {'<', "lt;"},
                 {'>', "gt;"},
-                {'=', "eq;"},
+                {'=', "#x3D;"},
             },
-            escapeHexPrefix: "x", escapeHexSuffix: ";");
+            escapeHexPrefix: "#x", escapeHexSuffix: ";");
         // The empty hex prefix produces %HH. Since there is no Unicode prefix, each escaped char
         // is written byte by byte as UTF-8.
         Url = new StringEscaping('%', escapeControls: true, mustEscape: MakeUrlMustEscapeChars(), escapeHexPrefix: "");
