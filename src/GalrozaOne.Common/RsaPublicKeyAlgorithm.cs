@@ -104,11 +104,10 @@ internal sealed class RsaPublicKeyAlgorithm : PublicKeyAlgorithm
     /// <returns>A hash code for this instance.</returns>
     public override int GetHashCode()
     {
-        // Hashing mixes in HasPrivateKey while Equals ignores it, so two equal instances can give
-        // different hash codes.
+        // Hashing leaves out HasPrivateKey as Equals does, so a key pair and its public-only copy
+        // give the same hash code.
         return ObjectExtensions.GetSafeHashCode(GetRsa().KeyExchangeAlgorithm)
             ^ GetRsa().KeySize
-            ^ RSAUtility.HasPrivateKey(GetRsa()).GetHashCode()
             ;
     }
 }
