@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text;
 using GalrozaOne.IO.FS9;
 using GalrozaOne.IO.FS9.Tar;
 using Xunit;
@@ -38,5 +39,23 @@ public class TarFileSystemTests
         archive.Position = 0;
         using var reader = new TarFileSystem9(archive, ownsStream: false);
         Assert.Equal(new[] { "dir" }, reader.GetChildren(EntryPath.Relative()).Select(p => p.Name));
+    }
+
+    [Fact]
+    public void FilesWrittenAfterAReadFromTheSameTarAreAppendedAtItsEnd()
+    {
+        var archive = new MemoryStream();
+        using (var writer = new TarFileSystem9(archive, ownsStream: false))
+        {
+            writer.Write(EntryPath.Relative("a.txt"), "first");
+            writer.Read(EntryPath.Relative("a.txt"));
+            writer.Write(EntryPath.Relative("b.txt"), "second");
+            writer.Read(EntryPath.Relative("a.txt"));
+        }
+
+        archive.Position = 0;
+        using var reader = new TarFileSystem9(archive, ownsStream: false);
+        Assert.Equal("first", Encoding.UTF8.GetString(reader.Read(EntryPath.Relative("a.txt"))));
+        Assert.Equal("second", Encoding.UTF8.GetString(reader.Read(EntryPath.Relative("b.txt"))));
     }
 }

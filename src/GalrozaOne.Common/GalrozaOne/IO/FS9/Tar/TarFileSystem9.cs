@@ -27,7 +27,7 @@ namespace GalrozaOne.IO.FS9.Tar;
 [FileSystem9ExceptionWrapper]
 public class TarFileSystem9 : FileSystem9<TarEntry>, IAuditFileSystem9
 {
-    private readonly object writeLock = new();
+    private readonly object writeLock;
     private readonly Stream archiveStream;
     private readonly TarFileSystemFlags tarFlags;
     private readonly bool ownsArchiveStream;
@@ -72,6 +72,8 @@ public class TarFileSystem9 : FileSystem9<TarEntry>, IAuditFileSystem9
     public TarFileSystem9(Stream tarStream, EntryPath? catalogEntryDirectory = default, string? catalogEntryNameBase = default, TarFileSystemFlags flags = default, bool ownsStream = true)
     {
         this.archiveStream = tarStream;
+        // Reads lock the archive stream itself (SubReaderStream), so writes take the same lock.
+        this.writeLock = tarStream;
         this.tarFlags = flags;
         this.ownsArchiveStream = ownsStream;
         this.tarArchive = new TarArchive();
@@ -145,9 +147,12 @@ public class TarFileSystem9 : FileSystem9<TarEntry>, IAuditFileSystem9
     {
         entryCatalog.Dispose();
         // The end-of-archive marker is written only when the stream is writable, so a read-only
-        // archive is left as it is.
+        // archive is left as it is. Reads move the position, so the marker goes at the end.
         if (archiveStream.CanWrite)
+        {
+            archiveStream.Seek(0, SeekOrigin.End);
             tarArchive.WriteEnd(archiveStream);
+        }
         if (ownsArchiveStream)
             archiveStream.Dispose();
         GC.SuppressFinalize(this);
@@ -368,12 +373,14 @@ public class TarFileSystem9 : FileSystem9<TarEntry>, IAuditFileSystem9
         stream.WriteData += (p, e) => OnDataWritten(IOEvent.From(e.BytesTransferred));
         // Runs once, when the caller disposes the write stream. The header must state the final
         // content length, so it can only be written after all content has been buffered. Holding
-        // writeLock keeps header, content and padding contiguous in the archive.
+        // writeLock keeps header, content and padding contiguous at the end of the archive, where
+        // reads may have moved the position away from.
         stream.Disposed += (p, e) =>
         {
             lock (writeLock)
             {
                 // header
+                archiveStream.Seek(0, SeekOrigin.End);
                 var fileName = parentEntry / name;
                 var entryHeader = new TarHeader
                 {
@@ -453,7 +460,10 @@ public class TarFileSystem9 : FileSystem9<TarEntry>, IAuditFileSystem9
                 TimeStamp = timeStamp, FileMode = TarFileMode.Directory
             };
             lock (writeLock)
+            {
+                archiveStream.Seek(0, SeekOrigin.End);
                 tarArchive.WriteHeader(archiveStream, entryHeader);
+            }
         }
 
         return (new TarEntry(path, catalogEntry), now);
