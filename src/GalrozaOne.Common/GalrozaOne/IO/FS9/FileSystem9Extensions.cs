@@ -578,10 +578,9 @@ public static class FileSystem9Extensions
                         if (version != null && !changeTrackId.IsNullOrEmpty() && sourceLength.HasValue)
                         {
                             Log9Utility.WriteFormat(Event9.LogRootPersistent, Log9Level.Debug, $"Path = {sourcePath}; changeTrackId = {changeTrackId}");
-                            // The new version is still being written, so this read opens the
-                            // target's latest committed version (version null), which supplies
-                            // unchanged fragments.
-                            using var grainStream = targetFileSystem.OpenFork((AnyPath)entryStream, fork, null, EntryAccess.Read, null, null);
+                            // This read opens the reference version, the one the change
+                            // tracking compares against, which supplies unchanged fragments.
+                            using var grainStream = targetFileSystem.OpenFork((AnyPath)entryStream, fork, readSequence, EntryAccess.Read, null, null);
                             if (grainStream == null)
                             {
                                 return false;
@@ -613,7 +612,7 @@ public static class FileSystem9Extensions
                                     else
                                     {
                                         // Unchanged fragment: the same range is taken from the
-                                        // previous target version instead of reading the source.
+                                        // reference target version instead of reading the source.
                                         grainStream.Position = (long)position;
                                         none = fragmentedStream.CopyFragment(grainStream, fragmentSize, ProgressCallback);
                                     }
