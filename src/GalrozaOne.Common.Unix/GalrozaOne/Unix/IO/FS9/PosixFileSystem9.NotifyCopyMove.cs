@@ -166,8 +166,12 @@ namespace GalrozaOne.Unix.IO.FS9
         /// <returns>Entry stream.</returns>
         private EntryStream OpenStream(EntryPath path, EntryAccess access, bool overwrite)
         {
-            // The overwrite flag is not passed on; opening depends only on path and access.
-            return TryOpenFile(path, access);
+            // With overwrite, the existing content is dropped, so no stale data remains past the
+            // new writes.
+            var stream = TryOpenFile(path, access);
+            if (overwrite)
+                stream.SetLength(0);
+            return stream;
         }
 
         #region IFileSystem9<PosixEntry> Members
