@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using GalrozaOne.Cache;
 using GalrozaOne.Collections;
 using GalrozaOne.IO.FS9;
+using GalrozaOne.Utility;
 using Xunit;
 
 namespace GalrozaOne.Tests.Common;
@@ -33,5 +36,20 @@ public class CollectionsTests
         };
         queue.Push(7);
         Assert.Equal([7], pulled);
+    }
+
+    [Fact]
+    public void WaitingOnAnEventWithNoTimeoutLastsUntilTheEventIsSet()
+    {
+        using var signal = new ManualResetEventSlim(false);
+        TimeSpan? noTimeout = null;
+        var setter = Task.Run(() =>
+        {
+            Thread.Sleep(200);
+            signal.Set();
+        });
+        signal.Wait(noTimeout);
+        Assert.True(signal.IsSet);
+        setter.Wait();
     }
 }

@@ -24,9 +24,7 @@ public static class WaitHandleExtensions
     /// <param name="timeout">The timeout, if specified.</param>
     public static void Wait(this ManualResetEventSlim manualResetEventSlim, TimeSpan? timeout)
     {
-        // A null timeout returns at once without waiting, not forever; whether the event was
-        // signalled is discarded.
-        if (timeout != null)
-            _ = manualResetEventSlim.Wait(timeout.Value);
+        // A null timeout waits without limit; whether the event was signalled is discarded.
+        _ = manualResetEventSlim.Wait(timeout ?? Timeout.InfiniteTimeSpan);
     }
 }
