@@ -602,9 +602,9 @@ private void ProcessArchive(global::GalrozaOne.Core.Log.Event9Archive mode, IFil
     }
     // delete (or no copy) is generally used with retention rules, it's time to do that...
     var cache = targetPurgeVersions ?? targetFileSystem.GetLatestVersionEvent(targetPath);
-    // SingleOrDefault throws when the passed-in versions hold more than one event, so callers are
-    // expected to pass at most one.
-    var targetEvent = cache?.SingleOrDefault();
+    // The passed-in versions may hold every version of the entry; the latest one is the target
+    // event, as when the task code was chosen.
+    var targetEvent = cache?.MaxBy(v => v.Version);
     // important note: there are several kind of "no file here" possibilities
     // 1. there was a file, but now we consider the file was deleted because it doesn't exist any more
     // 2. we know that there the file was deleted (use case: sync) - GetEvent is a deletion event
