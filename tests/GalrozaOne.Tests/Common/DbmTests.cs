@@ -5,6 +5,7 @@ using System.Text;
 using GalrozaOne.Dbm;
 using GalrozaOne.Dbm.Sparrow;
 using GalrozaOne.IO.FS9;
+using GalrozaOne.IO.FS9.Exceptions;
 using Xunit;
 
 namespace GalrozaOne.Tests.Common;
@@ -74,5 +75,22 @@ public class DbmTests
         Assert.True(dbm.TryGet(B("b"), out var b));
         Assert.Equal("2", S(b));
         Assert.Equal(new[] { "b", "c" }, dbm.Enumerate().Select(e => S(e.Key)).OrderBy(k => k));
+    }
+
+    [Fact]
+    public void WritesAfterADefragmentPassDroppedOnASharingViolationReachTheMainStore()
+    {
+        var main = new SparrowDbm(new MemoryStream());
+        var defragment = false;
+        var dbm = new DefragmentDbm<SparrowDbm>(() => main, () => new SparrowDbm(new MemoryStream()), () => new SparrowDbm(new MemoryStream()),
+            () => throw new FileSystem9SharingViolationException("new main in use"), (_, _, _, newMain) => main = newMain, false);
+        dbm.Defragment += (_, e) => e.Defragment = defragment;
+        defragment = true;
+        dbm.Set(B("a"), B("1"));
+        defragment = false;
+        dbm.Set(B("b"), B("2"));
+
+        Assert.True(main.TryGet(B("b"), out var b));
+        Assert.Equal("2", S(b));
     }
 }

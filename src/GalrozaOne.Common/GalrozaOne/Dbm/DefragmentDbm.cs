@@ -225,8 +225,21 @@ namespace GalrozaOne.Dbm
             }
             catch (FileSystem9SharingViolationException)
             {
-                // A sharing violation drops this pass quietly; the logs stay in place and writes
-                // keep going to them.
+                // A sharing violation drops this pass quietly; what was written to the logs goes
+                // back to the main store, which takes the writes again.
+                lock (_backingDbmLock)
+                {
+                    if (_insertLogs != null)
+                    {
+                        foreach (var (key, data) in insertLog!.Enumerate())
+                            oldBacking!.Set(key.Span, data.Span);
+                        foreach (var (key, _) in deleteLog!.Enumerate())
+                            oldBacking!.Delete(key.Span);
+                        _insertLogs = null;
+                    }
+                }
+                insertLog?.Dispose();
+                deleteLog?.Dispose();
                 return;
             }
             catch (DbmCorruptionException ex)
