@@ -892,9 +892,14 @@ public abstract class Fiber : IEquatable<Fiber>
             Sleep(minSleepTime);
             if (everyInfos.Count == 0)
             {
-                // A StartEvery call made between the snapshot and this assignment can add a
-                // callback that stays unserved until another StartEvery starts a new scheduler.
-                _everyFiber = null;
+                // A StartEvery call made since the snapshot found this scheduler still set, so it
+                // is served by the next pass.
+                lock (Every)
+                {
+                    if (Every.Count != 0)
+                        continue;
+                    _everyFiber = null;
+                }
                 break;
             }
 
