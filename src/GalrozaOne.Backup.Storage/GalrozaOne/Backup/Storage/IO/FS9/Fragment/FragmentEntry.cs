@@ -103,8 +103,8 @@ public class FragmentEntry : ParentedEntryPath
             // order.
             return versionsByDate?.Values.Select(GetValidVersion).ToImmutableArray();
         }
-        // Each assignment regroups the whole set by date and replaces the previous history.
-        set => SetVersionsByDate(CreateImmutableVersions(value));
+        // Each assignment replaces the previous history; the set is grouped by date on the next read.
+        set { versionsCache = value; SetVersionsByDate(null); }
     }
 
     /// <summary>
@@ -118,10 +118,10 @@ public class FragmentEntry : ParentedEntryPath
         var unorderedVersions = versionsCache;
         if (unorderedVersions is null)
             return;
-        // clear cache
+        // replace it, before the cache is cleared, so a read meanwhile finds one or the other
+        SetVersionsByDate(CreateImmutableVersions(unorderedVersions));
+        // and clear cache
         versionsCache = null;
-        // and replace it
-        UnorderedVersions = unorderedVersions;
     }
 
     private ImmutableDictionary<DateTime, IReadOnlyList<FragmentEntryVersionInformation>>? CreateImmutableVersions(IEnumerable<FragmentEntryVersionInformation>? versions)
