@@ -88,4 +88,18 @@ public class HttpServerTests
             server.Stop();
         }
     }
+
+    [Fact]
+    public void AnAbsoluteRequestLineHasItsPathUnescapedOnce()
+    {
+        using var request = HttpRequest.ReadFromStream(new MemoryStream(Encoding.ASCII.GetBytes("GET http://127.0.0.1/100%2525.txt HTTP/1.1\r\n\r\n")));
+        Assert.Equal("/100%25.txt", request.AbsolutePath);
+    }
+
+    [Fact]
+    public void ARequestToABracketedIPv6HostGivesItsPortAndAbsoluteUri()
+    {
+        using var request = HttpRequest.ReadFromStream(new MemoryStream(Encoding.ASCII.GetBytes("GET /status HTTP/1.1\r\nHost: [::1]:10060\r\n\r\n")));
+        Assert.Equal(new Uri("http://[::1]:10060/status"), request.AbsoluteUri);
+    }
 }

@@ -255,10 +255,10 @@ public partial class HttpRequest : HttpContent, IFormattable, IAcceptMimeType
         get
         {
             var hostPort = HostPort;
-            // The first colon is taken as the port separator, so a bracketed IPv6 host would be
-            // split inside the address.
-            var colon = hostPort.IndexOf(':');
-            if (colon < 0)
+            // The last colon after any closing bracket is the port separator, so a bracketed IPv6
+            // host stays whole.
+            var colon = hostPort.LastIndexOf(':');
+            if (colon < 0 || colon < hostPort.LastIndexOf(']'))
                 return hostPort;
             return hostPort.Substring(0, colon);
         }
@@ -296,8 +296,8 @@ public partial class HttpRequest : HttpContent, IFormattable, IAcceptMimeType
         get
         {
             var hostPort = HostPort;
-            var colon = hostPort.IndexOf(':');
-            if (colon < 0)
+            var colon = hostPort.LastIndexOf(':');
+            if (colon < 0 || colon < hostPort.LastIndexOf(']'))
                 return null;
             // Throws FormatException when the text after the colon is not a number, for example an
             // empty port in "host:".
@@ -402,17 +402,15 @@ public partial class HttpRequest : HttpContent, IFormattable, IAcceptMimeType
             return false;
         _method = match.Groups["method"].Value;
         var url = match.Groups["url"].Value;
-        // The URL is unescaped before the Uri is built, so percent-encoded characters are decoded
-        // once here.
-        url = Uri.UnescapeDataString(url);
         if (Method == "CONNECT")
             Uri = new Uri("http://" + url );
         else
             try
             {
                 // Relative form is tried first because request lines normally carry only path and
-                // query; absolute form covers proxy requests.
-                Uri = new Uri(url, UriKind.Relative);
+                // query; absolute form covers proxy requests. Only the relative form is unescaped
+                // here: an absolute Uri keeps its escapes, which AbsolutePathAndQuery decodes.
+                Uri = new Uri(Uri.UnescapeDataString(url), UriKind.Relative);
             }
             catch (UriFormatException)
             {
