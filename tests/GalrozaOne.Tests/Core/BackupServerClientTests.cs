@@ -5,8 +5,10 @@ using System.Text;
 using GalrozaOne.Core.Log;
 using GalrozaOne.Core.Objects.Network;
 using GalrozaOne.Core.Objects.Security;
+using GalrozaOne.Core.Objects.Storage;
 using GalrozaOne.Core.Security.Keyrings;
 using GalrozaOne.IO.FS9;
+using GalrozaOne.IO.FS9.Exceptions;
 using GalrozaOne.Log;
 using GalrozaOne.Reflection;
 using GalrozaOne.Security.Certificates;
@@ -64,6 +66,17 @@ public class BackupServerClientTests : IDisposable
         }
 
         Assert.Null(PrilanixApi9Client.TryLoadCoreAccount(nodes.ToArray(), name, new AuthenticationKey(Encoding.UTF8.GetBytes("nope"), "Password"), parameters));
+    }
+
+    [Fact]
+    public void OpeningOnlineStorageWhereNoServerOpensItFailsInsteadOfGivingNoFileSystem()
+    {
+        var parameters = new PrilanixClientParameters { AllowInvalidCertificate = true, RetryTimeout = 30.Seconds() };
+        var nodes = ProgramTestHelpers.CreateCustomer(port, parameters);
+        var account = PrilanixApi9Client.TryLoadCoreAccount(nodes.ToArray(), ProgramTestHelpers.Customer, ProgramTestHelpers.CustomerKey, parameters)!;
+
+        // an account with no server to hold its storage
+        Assert.Throws<FileSystem9ConnectionException>(() => account.OpenStorage(new ServerNodes(Array.Empty<ServerNode>()), StorageDescriptor9.Online(), parameters, out _, null, null, out _));
     }
 
     [Fact]

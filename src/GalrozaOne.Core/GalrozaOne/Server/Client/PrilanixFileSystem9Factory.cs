@@ -207,7 +207,7 @@ public static class PrilanixFileSystem9Factory
         return (unifiedFileSystem9, path);
     }
 
-    private static IFileSystem9? OpenRemote(this CoreAccount coreAccount, ServerNodes serverNodes, string remoteFileSystemID,
+    private static IFileSystem9 OpenRemote(this CoreAccount coreAccount, ServerNodes serverNodes, string remoteFileSystemID,
         PrilanixClientParameters parameters, PrilanixFileSystem9FactoryAccess access, FileSystemParameters fileSystemParameters,
         OnDirectoryContentCacheNew? onNewCache,
         out ImmutableArray<ServerNode> selectedServers,
@@ -216,7 +216,7 @@ public static class PrilanixFileSystem9Factory
         using var prilanixApi9Client = PrilanixApi9Client.Create(coreAccount, serverNodes, parameters);
         var fileSystem = prilanixApi9Client.TryOpenFileSystem<IStoragePrilanixApi9>(out selectedServers, coreAccount.AccountName);
         if (fileSystem is null)
-            return null;
+            throw new FileSystem9ConnectionException("Can’t open storage on any server");
         return OpenRemoteStorage(coreAccount.AccountName, fragmentFileSystemParameters, remoteFileSystemID,
             fileSystem, access,
             fileSystemParameters, onNewCache);
