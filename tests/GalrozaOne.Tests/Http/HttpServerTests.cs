@@ -4,6 +4,7 @@ using System.Text;
 using GalrozaOne.Http;
 using GalrozaOne.Http.Net.Tcp;
 using GalrozaOne.Http.Security;
+using GalrozaOne.Net.Proxy;
 using Xunit;
 
 namespace GalrozaOne.Tests.Http;
@@ -86,6 +87,38 @@ public class HttpServerTests
         finally
         {
             server.Stop();
+        }
+    }
+
+    /// <summary>
+    /// A proxy that refuses the CONNECT sees the client close its connection to it.
+    /// </summary>
+    [Fact]
+    public void AProxyThatRefusesTheConnectHasItsConnectionClosedByTheClient()
+    {
+        var proxy = new TcpListener(IPAddress.Loopback, 0);
+        proxy.Start();
+        try
+        {
+            var closed = Task.Run(() =>
+            {
+                using var connection = proxy.AcceptTcpClient();
+                var stream = connection.GetStream();
+                stream.ReadTimeout = 10_000;
+                var request = "";
+                var buffer = new byte[4096];
+                while (!request.Contains("\r\n\r\n"))
+                    request += Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer));
+                stream.Write("HTTP/1.1 407 Proxy Authentication Required\r\nContent-Length: 0\r\n\r\n"u8);
+                return stream.Read(buffer) == 0;
+            });
+            var port = ((IPEndPoint)proxy.LocalEndpoint).Port;
+            Assert.Throws<IOException>(() => new HttpProxyConnectionProvider().ConnectSocket("127.0.0.1", port, "example.org", 443, null));
+            Assert.True(closed.Result);
+        }
+        finally
+        {
+            proxy.Stop();
         }
     }
 }

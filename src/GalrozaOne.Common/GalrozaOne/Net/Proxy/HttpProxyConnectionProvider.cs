@@ -15,6 +15,7 @@ public class HttpProxyConnectionProvider : IProxyConnectionProvider
 
     public Socket ConnectSocket(string proxyHost, int proxyPort, string targetHost, int targetPort, NetworkCredential? proxyCredential)
     {
+        Socket? socket = null;
         try
         {
             if (targetHost == null)
@@ -25,7 +26,7 @@ public class HttpProxyConnectionProvider : IProxyConnectionProvider
             // forces hostname to endPoint
             var proxyEndPoint = EndPointUtility.CreateEndPoint(proxyHost, proxyPort).ResolveToIPEndPoint()
                 ?? throw new ArgumentException("Can not resolve " + proxyHost, nameof(proxyHost));
-            var socket = HttpClient.ConnectDirect(proxyEndPoint, timeout, timeout, timeout);
+            socket = HttpClient.ConnectDirect(proxyEndPoint, timeout, timeout, timeout);
             using var proxyNetworkStream = new NetworkStream(socket, FileAccess.ReadWrite, false);
             using var httpProxyRequest =
                 new HttpRequest(new Uri($"http://{targetHost}:{targetPort}"), HttpRequestMethod.Connect);
@@ -58,7 +59,14 @@ public class HttpProxyConnectionProvider : IProxyConnectionProvider
         }
         catch (SocketException exc)
         {
+            socket?.Dispose();
             throw new IOException("Can not to connect to proxy", exc) { Data = { { "Proxy", proxyHost } } };
+        }
+        catch
+        {
+            // the proxy refused or did not answer: the connection to it is of no use
+            socket?.Dispose();
+            throw;
         }
     }
 }
