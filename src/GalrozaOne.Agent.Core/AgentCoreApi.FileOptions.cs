@@ -288,7 +288,7 @@ sealed partial class AgentCoreApi : global::GalrozaOne.Core.Remoting.CoreApi.Cor
     };
     
     private bool HasRctEntry(string selection) =>
-        GetAgentConfiguration().Selection.Where(csn => !csn.IncludeSubordinates).Any(selectionPath =>
+        GetAgentConfiguration().Selection.Where(csn => csn.SelectionSetName == selection && !csn.IncludeSubordinates).Any(selectionPath =>
         {
             // The node is assumed to exist for every selection path.
             var selectionNode = GetAgentConfiguration().GetRootNode().GetSubNodeDictionary().GetNode(selectionPath)!;
