@@ -82,14 +82,20 @@ public class MacFileSystemTests
         RunApart(nameof(GroupsOfMacOs));
     }
 
+    /// <summary>Puts a stand-in for the macOS tool <paramref name="tool"/>, a shell script, first on PATH.</summary>
+    private static void PutStandInOnPath(string tool, string script)
+    {
+        var bin = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME")!, tool + "-bin")).FullName;
+        File.WriteAllText(Path.Combine(bin, tool), "#!/bin/sh\n" + script);
+        File.SetUnixFileMode(Path.Combine(bin, tool), (UnixFileMode)0x1ED);
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+    }
+
     private static void GroupsOfMacOs()
     {
         typeof(PlatformProvider).GetField("_platform", BindingFlags.Static | BindingFlags.NonPublic)!
             .SetValue(null, (OSKernelType.MacOS, OSDistributionType.Default));
-        var bin = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME")!, "dscl-bin")).FullName;
-        File.WriteAllText(Path.Combine(bin, "dscl"), "#!/bin/sh\n[ \"$1\" = -plist ] && exec echo '<?xml version=\"1.0\"?><plist version=\"1.0\"><array/></plist>'\nprintf '_www    70\\nstaff   20\\n'\n");
-        File.SetUnixFileMode(Path.Combine(bin, "dscl"), (UnixFileMode)0x1ED);
-        Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+        PutStandInOnPath("dscl", "[ \"$1\" = -plist ] && exec echo '<?xml version=\"1.0\"?><plist version=\"1.0\"><array/></plist>'\nprintf '_www    70\\nstaff   20\\n'\n");
         var group = Assert.Single(UserProfile.GetAllGroups());
         Assert.Equal(("staff", 20), (group.Name, group.Id));
     }
@@ -98,10 +104,7 @@ public class MacFileSystemTests
     {
         typeof(PlatformProvider).GetField("_platform", BindingFlags.Static | BindingFlags.NonPublic)!
             .SetValue(null, (OSKernelType.MacOS, OSDistributionType.Default));
-        var bin = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME")!, "scutil-bin")).FullName;
-        File.WriteAllText(Path.Combine(bin, "scutil"), "#!/bin/sh\nprintf '<dictionary> {\\n  HTTPEnable : 1\\n  HTTPPort : 3128\\n  HTTPProxy : proxy.example\\n}\\n'\n");
-        File.SetUnixFileMode(Path.Combine(bin, "scutil"), (UnixFileMode)0x1ED);
-        Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+        PutStandInOnPath("scutil", "printf '<dictionary> {\\n  HTTPEnable : 1\\n  HTTPPort : 3128\\n  HTTPProxy : proxy.example\\n}\\n'\n");
         Assert.Equal("http=http://proxy.example:3128/", PlatformProvider.GetImplementation<ISystemProxyProvider>().GetDirectProxyUrl().ProxyList);
     }
 
