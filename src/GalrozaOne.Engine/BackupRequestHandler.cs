@@ -51,7 +51,7 @@ internal sealed partial class BackupRequestHandler : IHttpRequestHandler, IAutoD
         // the log, so an unexpected stop is recorded.
         subProcess.SubProcessExited += delegate
         {
-            Log9Entry log9Entry = AgentStatus.Load().PullPreviousOnReload();
+            Log9Entry log9Entry = AgentStatus.Load()?.PullPreviousOnReload();
             if (null != log9Entry)
                 log9Writer.Write(log9Entry.ToReadOnlySingleton());
         };

@@ -200,9 +200,9 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
         // ahead of the request.
         RaiseLoadedIfRestarted();
         var trial = 1;
-        // No outer limit: Work keeps retrying until the call succeeds or throws an exception other
-        // than socket or connection errors.
-        for (var subProcessTry = 0; ; subProcessTry++)
+        // Two rounds of 20 tries, the agent started again in between; then Work fails with a connection
+        // error, as it does at once on an exception other than socket or connection errors.
+        for (var subProcessTry = 0; subProcessTry < 2; subProcessTry++)
         {
             for (var sendTry = 0; sendTry < 20; sendTry++)
             {
@@ -230,6 +230,7 @@ internal sealed partial class SubProcessMessagingClient : IMessagingChannel, IMe
             // here.
             _subProcess = null;
         }
+        throw new ConnectionException("E0071", new Uri("tcp://localhost:6318"), null);
     }
 
     private void RaiseLoadedIfRestarted()

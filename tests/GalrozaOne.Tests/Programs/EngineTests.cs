@@ -108,6 +108,17 @@ public class EngineTests
         return Start(startInfo, port);
     }
 
+    /// <summary>Waits for the service's status page, as the service starts; gives it, or null if it never answers.</summary>
+    private static string? WaitForStatus(System.Net.Http.HttpClient client, int port)
+    {
+        for (var attempt = 0; attempt < 240; attempt++)
+        {
+            try { return client.GetStringAsync($"http://127.0.0.1:{port}/status").Result; }
+            catch (AggregateException) { Thread.Sleep(500); }
+        }
+        return null;
+    }
+
     [Fact]
     public void TheServiceAnswersStatusAndForwardsAgentRequestsToTheAgentItStarts()
     {
@@ -118,14 +129,7 @@ public class EngineTests
         try
         {
             using var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromMinutes(3) };
-            string? page = null;
-            for (var attempt = 0; attempt < 240 && page == null; attempt++)
-            {
-                try { page = client.GetStringAsync($"http://127.0.0.1:{port}/status").Result; }
-                catch (AggregateException) { Thread.Sleep(500); }
-            }
-            Assert.NotNull(page);
-            Assert.Contains("Galroza One backup service", page);
+            Assert.Contains("Galroza One backup service", WaitForStatus(client, port));
             // the setup page is the agent's (the engine's own routes are /status, /a9/status, /, /s/ and /q)
             // (until the agent it starts listens, the engine has nothing to forward to)
             var response = client.GetAsync($"http://127.0.0.1:{port}/setup").Result;
@@ -133,6 +137,33 @@ public class EngineTests
                 response = client.GetAsync($"http://127.0.0.1:{port}/setup").Result;
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.Contains("name=\"password\"", response.Content.ReadAsStringAsync().Result);
+        }
+        finally
+        {
+            engine.Kill(true);
+            engine.WaitForExit();
+            Directory.Delete(home, true);
+        }
+    }
+
+    [Fact]
+    public void AnAgentThatEndsBeforeItWritesItsStatusLeavesTheServiceRunning()
+    {
+        var home = Directory.CreateTempSubdirectory("galroza-engine-").FullName;
+        var port = FreePort();
+        var startInfo = ProgramTestHelpers.IsolatedStartInfo("GalrozaOne.Engine", home, "");
+        // an empty file in place of the agent's assembly: each agent that the engine starts ends at once
+        startInfo.ArgumentList[3] = startInfo.ArgumentList[3].Replace("&& exec", $"&& mount --bind /dev/null '{home}/bin/GalrozaOne.Agent.dll' && exec");
+        using var engine = Start(startInfo, port);
+        engine.BeginOutputReadLine();
+        try
+        {
+            using var client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+            Assert.NotNull(WaitForStatus(client, port));
+            // the request waits for an agent that does not answer, while the agents started for it end
+            Assert.ThrowsAny<AggregateException>(() => client.GetStringAsync($"http://127.0.0.1:{port}/setup").Result);
+            Assert.False(engine.HasExited);
+            Assert.Contains("Galroza One backup service", client.GetStringAsync($"http://127.0.0.1:{port}/status").Result);
         }
         finally
         {

@@ -11,7 +11,7 @@ public class EmptyDbm : IDbm
 {
     public int? MaximumKeyLength => null; // Unlimited
 
-    public void Delete(byte[] key)
+    public void Delete(ReadOnlySpan<byte> key)
     {
     }
 
@@ -19,7 +19,7 @@ public class EmptyDbm : IDbm
     {
     }
 
-    public IEnumerable<Tuple<byte[], byte[]>> Enumerate()
+    public IEnumerable<(ReadOnlyMemory<byte> Key, ReadOnlyMemory<byte> Value)> Enumerate()
     {
         yield break;
     }
@@ -32,13 +32,13 @@ public class EmptyDbm : IDbm
     {
     }
 
-    public void Set(byte[] key, byte[] data, int dataLength)
+    public void Set(ReadOnlySpan<byte> key, ReadOnlySpan<byte> data)
     {
     }
 
-    public bool TryGet(byte[] key, out byte[] data)
+    public bool TryGet(ReadOnlySpan<byte> key, out ReadOnlyMemory<byte> data)
     {
-        data = null;
+        data = default;
         return false;
     }
 }

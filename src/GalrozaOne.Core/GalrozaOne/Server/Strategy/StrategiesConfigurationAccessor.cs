@@ -32,7 +32,7 @@ public abstract class StrategiesConfigurationAccessor : StrategiesConfigurationS
     }
 
     /// <inheritdoc />
-    protected override ImmutableArray<IConfigurationReader> CreateReaders(AccountName accountName)
+    protected override IReadOnlyCollection<IConfigurationReader> CreateReaders(AccountName accountName)
     {
         // Cleared first, so that after the base call a non-null value shows that CreateReader
         // found this account's own parameters strategy.
